@@ -1,0 +1,119 @@
+using System;
+using System.Data.SqlClient;
+using WELVOLIA.Common.SELLEVAN;
+using WELVOLIA.Common.TITA;
+
+namespace WELVOLIA.Common
+{
+  /// <summary>
+  /// Plain data holder for one mobile cashier card; fields are public and no default is set, so
+  /// every Currency member starts as its type's default until a caller fills it.
+  /// </summary>
+  public class MBCardData
+  {
+    public Int64 CardId;
+    public String HolderName;
+    public Boolean Blocked;
+    public String TrackData;
+    public CardTrackData CardTrackData;
+    public Currency SalesLimit;           // Recharge limit per day
+    public Currency InitialLimit;         // Only set in new recharges. LIMIT for the current cashier session.    
+    public Currency DisposedCash;         // Disposed cash
+    public Currency DepositCash;          // Deposit cash
+    public Currency LimitExtensions;
+    public Currency PendingCash;          // Exchange limit per cashier session
+    public Currency BalanceLost;
+    public Boolean SessionClosed;        // Mobile bank cashier session
+    public String Pin;
+    public Currency TotalLimit;           // Sum(All recharges)
+    public Currency RechargeLimit;        // recharge per recharge
+    public Int32 NumberOfRechargesLimit;  // number of recharges
+    public String EmployeeCode;           // Code for PROMOTION_NUMBER_PREFIX
+    /// <summary>
+    /// Read together with the card and expected unchanged at update time, so a stale copy should
+    /// not overwrite newer data.
+    /// </summary>
+    public Int64 Timestamp;               // Timestamp for Read/Update.
+    public Int32 SiteId;
+    public Int32 LastTerminalId;
+    public String LastTerminalName;
+    public DateTime LastActivity;
+    public Int64 CurrentCashierSessionId;
+    public Boolean HadMovementsInThisCashierSession;
+
+    public Currency OverCash;                   // A credit tool for exceed $TotalInput.
+    public Currency ShortFallCash;              // ShortFall indicator
+    public Currency OverCashSession;            // A credit tool for exceed $TotalInput.
+    public Currency ShortFallCashSession;       // ShortFall indicator
+
+    /// <summary>
+    /// Links the card to an MBUserData entry through the same UserId value.
+    /// </summary>
+    public Int32 UserId;                        // Id of the mobile bank user.
+    public Boolean IsVirtualCard;
+
+    public MBCardData()
+    {
+    }
+  }
+
+  /// <summary>
+  /// One movement on a mobile card; SubAmount lowers the limit and AddAmount raises it, with
+  /// InitialBalance and FinalBalance bracketing the change for consolidation.
+  /// </summary>
+  public class MBMovementData
+  {
+    public Int64 CashierId;
+    public Int64 CardId;
+    public MBMovementType Type;
+    public Int64 CashierSessionId;
+    public Currency InitialBalance;         // Used on consolidation.
+    public Currency SubAmount;              // Value subtracted to the limit.
+    public Currency AddAmount;              // Value added to the limit.
+    public Currency FinalBalance;           // Used on consolidation.
+    public string CashierName;
+    public Int64 OperationId;
+    public Int64 TerminalId;
+    public String TerminalName;
+    //                   - Recharge and deposit with check => Ammount_02 contains Check + cash amount. 
+    //                   - Refund and withdraw with check => Ammount_02 contains refunds amount. 
+    public Currency Amount_01;
+    public Currency Amount_02;
+
+    public MBMovementData()
+    {
+    }
+  }
+
+  public class MBUserData
+  {
+    public Int32 UserId;
+    public String UserName;
+    public String FullName;
+    /// <summary>
+    /// Nullable because a user need not have a mobile card assigned.
+    /// </summary>
+    public Int64? MobileBankId;
+    public MBUserData()
+    {
+    }
+  }
+
+  /// <summary>
+  /// Card prices and replacement rules; plain values with no checks, so callers must supply
+  /// consistent figures.
+  /// </summary>
+  public class CardSettings
+  {
+    public Int32 PersonalCardReplacementPriceInPoints;
+    public Int32 PersonalCardReplacementChargeAfterTimes;
+
+    public Currency AnonymCardPrice;
+    public Currency PersonalCardPrice;
+    public Currency PersonalCardReplacementPrice;
+
+    public Int32 AnonymCardRefundable;
+
+    public Currency C2GoPersonalCardPrice;
+  }
+}

@@ -1,0 +1,7 @@
+namespace WELVOLIA.Common.NoteScanner
+{
+  /// <summary>
+  /// Receives each counted result as an IScanned.
+  /// </summary>
+  public delegate void NoteCounterReceivedEventHandler(IScanned e);
+}

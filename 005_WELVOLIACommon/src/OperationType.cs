@@ -1,0 +1,12 @@
+namespace WELVOLIA.Common
+{
+  /// <summary>
+  /// OperationType where the Import/Transfer process are executed
+  /// </summary>
+  public enum OperationType
+  {
+    CASHIER = 0,            // Indicate cashier operation from cashier
+    GAMING_TABLE = 1,      // Indicate gamingtable operation from gambling table asociated with cashier
+    EGM = 2      // Indicate EGM operation from playsession from EGM machine
+  }
+}

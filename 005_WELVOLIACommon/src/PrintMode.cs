@@ -1,0 +1,11 @@
+using System.Management;
+
+namespace WELVOLIA.Common
+{
+  // Common file for printer defines
+  public enum PrintMode
+  {
+    Preview = 0,
+    Print = 1
+  }
+}

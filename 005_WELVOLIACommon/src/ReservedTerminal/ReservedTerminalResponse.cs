@@ -1,0 +1,10 @@
+namespace WELVOLIA.Common.ReservedTerminal
+{
+  /// <summary>
+  /// Response carrying a typed result value.
+  /// </summary>
+  public class ReservedTerminalResponse<T> : WELVOLIA.Common.ReservedTerminal.ReservedTerminalResponseBase
+  {
+    public T Result { get; set; }
+  }
+}

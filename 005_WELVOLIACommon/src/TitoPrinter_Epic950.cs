@@ -1,0 +1,1254 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+using WELVOLIA.Common;
+using WELVOLIA.Common.Utilities;
+using System.Data;
+using System.Globalization;
+using Bralavia.Logger;
+
+
+namespace WELVOLIA.Common
+{
+  /// <summary>
+  /// Driver for the Epic950, talking to it through the POSPRINTERLib COM control; the port is
+  /// opened lazily by GetStatus, so PrintTicket fails until a status call has succeeded.
+  /// </summary>
+  public class TitoPrinter_Epic950 : ITitoPrinter
+  {
+    /// <summary>
+    /// Bit masks for status byte 2 of the &lt;GS&gt;y reply; GetStatus tests them in a fixed
+    /// priority order.
+    /// </summary>
+    public static int Code_Epic950_Mechanism_PrinterReady   = 0x01;
+    public static int Code_Epic950_Mechanism_HeadIsUp       = 0x08;
+    public static int Code_Epic950_Mechanism_ChasisIsOpen   = 0x10;
+    public static int Code_Epic950_Mechanism_OutOfTicket    = 0x20;
+    
+    /// <summary>
+    /// Bit masks for status byte 3 of the &lt;GS&gt;y reply.
+    /// </summary>
+    public static int Code_Epic950_Paper_PaperLow           = 0x01;
+    public static int Code_Epic950_Paper_PaperJam           = 0x80;
+    public static int Code_Epic950_Paper_TicketInPath       = 0x40;
+                                                            
+    /// <summary>
+    /// Port state bits reported by PortState(); several can be set at once, and GetPortState
+    /// reduces them to a single value.
+    /// </summary>
+    public enum CodePortState
+    {
+      PortUnavailable         = 0x00,
+      PortReady               = 0x01,
+      SerialDSR               = 0x10000,
+      SerialCTS               = 0x20000,
+      Parallel_SEL            = 0x100,
+      Parallel_BSY            = 0x200,
+      Parallel_OFFLINE        = 0x800,
+      Parallel_PE             = 0x2000
+    }
+
+    private bool m_init = false;
+    private POSPRINTERLib.POSPrinterClass m_printer_class = null;
+    private int m_print_time;
+    private bool m_error_logged;
+
+    #region ITitoPrinter
+
+    public int PrintTime
+    {
+      get
+      {
+        return this.m_print_time;
+      }
+
+      set
+      {
+        this.m_print_time = value;
+      }
+    }
+
+    #endregion
+
+    #region Constructor. Destructor
+
+    /// <summary>
+    /// The default print time of 3000 ms can be overwritten by callers through PrintTime.
+    /// </summary>
+    public TitoPrinter_Epic950()
+    {
+      PrintTime = 3000;
+    }
+
+    #endregion // Constructor
+
+    #region Public Functions
+
+    /// <summary>
+    /// Only registers the OCX. It does not create the COM object or open the port, so a true result
+    /// does not mean PrintTicket can print.
+    /// </summary>
+    public Boolean Init()
+    {
+      try
+      {
+        if (m_init)
+        {
+          return true;
+        }
+
+        if (!Misc.InstallExternalComponent("POSPRINTER.ocx"))
+        {
+          return false;
+        }
+
+        m_init = true;
+
+        return true;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+
+    } // Init
+
+    /// <summary>
+    /// Builds one command stream and sends it with a single SendString call. Returns false if the
+    /// port was never opened, if PortState is not exactly PortReady, or if the send reports
+    /// anything other than 1.
+    /// </summary>
+    public Boolean PrintTicket(TicketInfo Ticket)
+    {
+      try
+      {
+        if (m_printer_class == null)
+        {
+          Log.Error("Tito Printer no Initializated.");
+
+          return false;
+        }
+
+        // This is an exact comparison, so any extra bit set alongside PortReady (for example DSR)
+        // counts as not ready; GetPortState uses a mask instead.
+        if (m_printer_class.PortState() != (int)CodePortState.PortReady)
+        {
+          Log.Error("TitoPrinter. PortState is not ready");
+
+          return false;
+        }
+
+        // The formatted strings are written back into the caller's ticket, so the caller sees them
+        // changed after the call.
+        Ticket.StrDate = FormatDate(Ticket.Date);
+        Ticket.StrExpiration = FormatDate(Ticket.Expiration);
+        Ticket.StrAmount = FormatCurrency(Ticket.Amount);
+
+        String _str_title;
+
+        _str_title = Ticket.StrTitle;
+
+        // A null or empty title falls back to the name of the ticket type.
+        if (String.IsNullOrEmpty(_str_title))
+        {
+          _str_title = Ticket.GetNameTicketType();
+        }
+
+        String _ticket_information;
+        _ticket_information = "";
+
+        // Extracted from Epic950 Command Programming Manual.
+        // NOTE: The plus sign (+)in the syntax indicates a continous flow of data from the previous character with no delay or spacing in between.
+
+        // VALIDATION NUMBER
+        // SYNTAX:  <GS>C1+<0x00 - 0xFF string of printable char>+<15 bytes of Validation Number><CR>
+        // EXAMPLE: <GS>C1+<15][0][2][Randon string generated by VALIDATION NUMBER data member of the Ticket object > + <CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)1;
+        _ticket_information += Ticket.StrValidationNumber;
+        _ticket_information += "\r";
+
+        // LOCATION NAME
+        // SYNTAX:  <GS>C2+<0x00 - 0xFF string of printable char>+location name max 20 bytes<CR>
+        // EXAMPLE: <GS>C2+<15][0][2][Location]+[location name][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)2;
+        _ticket_information += Ticket.LblLocation + Ticket.StrLocation;
+        _ticket_information += "\r";
+
+        // ADDRESS 1
+        // SYNTAX:  <GS>C3+<0x00 - 0xFF string of printable char>+address1 max 20 bytes<CR>
+        // EXAMPLE: <GS>C3+<15][0][2][Address Line1]+[address line 1][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)3;
+        _ticket_information += Ticket.LblAddress1 + Ticket.StrAddress1;
+        _ticket_information += "\r";
+
+        // ADDRESS 2
+        // SYNTAX:  <GS>C4+<0x00 - 0xFF string of printable char>+address2 max 20 bytes<CR>
+        // EXAMPLE: <GS>C4+<15][0][2][Address Line2]+[address line 2][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)4;
+        _ticket_information += Ticket.LblAddress2 + Ticket.StrAddress2;
+        _ticket_information += "\r";
+
+        // PRINT DATE
+        // SYNTAX:  <GS>C5+<0x00 - 0xFF string of printable char>+print date max 20 bytes<CR>
+        // EXAMPLE: <GS>C5+<15][0][2]Date]+[print date][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)5;
+        _ticket_information += Ticket.LblDate + Ticket.StrDate;
+        _ticket_information += "\r";
+
+        // PRINT TIME
+        // SYNTAX:  <GS>C6+<0x00 - 0xFF string of printable char>+print time max 20 bytes<CR>
+        // EXAMPLE: <GS>C6+<15][0][2][Time]+[print time][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)6;
+        _ticket_information += Ticket.LblTime + Ticket.StrTime;
+        _ticket_information += "\r";
+
+        // SEQUENCE ID
+        // SYNTAX:  <GS>C7+<0x00 - 0xFF string of printable char>+sequence number max 20 bytes<CR>
+        // EXAMPLE: <GS>C7+<15][0][2][No]+[sequence id][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)7;
+        _ticket_information += Ticket.LblSequence + Ticket.StrSequence;
+        _ticket_information += "\r";
+
+        // EXPIRATION DATE
+        // SYNTAX:  <GS>C11+<0x00 - 0xFF string of printable char>+expiration date max 20 bytes<CR>
+        // EXAMPLE: <GS>C11+<15][0][2][Expires]+[expire date][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)11;
+        _ticket_information += Ticket.LblExpiration + Ticket.StrExpiration;
+        _ticket_information += "\r";
+
+        // MACHINE NAME
+        // SYNTAX:  <GS>C12+<0x00 - 0xFF string of printable char>+machine name max 20 bytes<CR>
+        // EXAMPLE: <GS>C12+<15][0][2]Terminal]+[machine name][CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)12;
+        _ticket_information += Ticket.LblMachine + Ticket.StrMachine;
+        _ticket_information += "\r";
+
+        // VALIDATION NUMBER LABEL
+        // SYNTAX:  <GS>C16+<0x00 - 0xFF string of printable char>+<0x00 - 0xFF string of printable char> max 20 bytes<CR>
+        // EXAMPLE: <GS>C16+<15][0][2]Validation Number]+[validation number]+<CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)16;
+        _ticket_information += Ticket.LblValidationNumber;
+        _ticket_information += "\r";
+
+        // TICKET TITLE
+        // SYNTAX:  <GS>C15+<0x00 - 0xFF string of printable char>+<0x00 - 0xFF string of printable char> max 20 bytes<CR>
+        // EXAMPLE: <GS>C15+<15][0][2]Ticket Title]+[ticket TITLE]+<CR>
+        _ticket_information += (char)29;
+        _ticket_information += 'C';
+        _ticket_information += (char)15;
+        _ticket_information += _str_title;
+        _ticket_information += "\r";
+
+        // Template 1 redefines the printer template on every print before sending the data; if
+        // that definition fails, nothing is printed.
+        if (GeneralParam.GetInt32("Tito", "TicketTemplate", 0) == 1)
+        {
+          if (!DefineTemplate101())
+          {
+            return false;
+          }
+          // CURRENCY DISPLAY
+          // SYNTAX:  <GS>C21+<0x00 - 0xFF string of printable char>+<0x00 - 0xFF string of printable char> max 20 bytes<CR>
+          // EXAMPLE: <GS>C21+<15][0][2]Currency]+[currency amount]+<CR>
+          _ticket_information += (char)29;
+          _ticket_information += 'C';
+          _ticket_information += (char)21;
+          _ticket_information += Ticket.LblAmount + Ticket.StrAmount;
+          _ticket_information += "\r";
+
+          // NULL_DATA 20 position (FootHeader)
+          _ticket_information += (char)29;
+          _ticket_information += 'C';
+          _ticket_information += (char)20;
+          // Sends an empty field for slot 20 so that its previous contents are not printed.
+          _ticket_information += "";
+          _ticket_information += "\r";
+
+          // BARCODE NUMBER
+          // SYNTAX:  <GS>C19+<0x00 - 0xFF string of printable char>+barcode number<CR>
+          // EXAMPLE: <GS>C19+<15][0][2]Barcode Number]+[barcode number]+<CR>
+          _ticket_information += (char)29;
+          _ticket_information += 'C';
+          _ticket_information += (char)19;
+          _ticket_information += Ticket.LblBarcodeNumber + Ticket.StrBarcodeNumber;
+          _ticket_information += "\r";
+
+          // Ticket Definition
+          // syntax <GS>Oe
+          // example <GS>Oe
+          _ticket_information += (char)29;
+          _ticket_information += 'O';
+          // This is the byte value 101 (the letter 'e'), which selects the template defined as
+          // <GS>Me in DefineTemplate101.
+          _ticket_information += (char)101;
+        }
+        else
+        {
+          // Only the cash and promo types send an amount, barcode and print command. The chips
+          // types and any other type send just the common fields, with no <GS>O print command, but
+          // the send can still return true.
+          switch (Ticket.TicketType)
+          {
+            case TITO_TICKET_TYPE.CASHABLE:
+            case TITO_TICKET_TYPE.PROMO_REDEEM:
+            case TITO_TICKET_TYPE.PROMO_NONREDEEM:
+              // CURRENCY DISPLAY
+              // SYNTAX:  <GS>C10+<0x00 - 0xFF string of printable char>+<0x00 - 0xFF string of printable char> max 10 bytes<CR>
+              // EXAMPLE: <GS>C10+<15][0][2Currency]+[currency amount]+<CR>
+              _ticket_information += (char)29;
+              _ticket_information += 'C';
+              _ticket_information += (char)10;
+              _ticket_information += Ticket.LblAmount + Ticket.StrAmount;
+              _ticket_information += "\r";
+
+              // AMOUNT IN LETTER FORMAT
+              // SYNTAX:  <GS>C8+<0x00 - 0xFF string of printable char>+<0x00 - 0xFF string of printable char> max 30 bytes<CR>
+              // EXAMPLE: <GS>C8+<15][0][2]Money in words]+[amount in letter] + <CR>
+              _ticket_information += (char)29;
+              _ticket_information += 'C';
+              _ticket_information += (char)8;
+              _ticket_information += Ticket.LblAmountLetter + Ticket.StrAmountLetter;
+              _ticket_information += "\r";
+
+              // VALUE
+              // SYNTAX:  <GS>C9+<0x00 - 0xFF string of printable char>+<0x00 - 0xFF string of printable char>max 30 bytes<CR>
+              // EXAMPLE: <GS>C9+<15][0][2]Value]+[amount in letter]+<CR>%
+              _ticket_information += (char)29;
+              _ticket_information += 'C';
+              _ticket_information += (char)9;
+              _ticket_information += Ticket.LblAmountLetter + Ticket.StrAmountLetter;
+              _ticket_information += "\r";
+
+              // BARCODE NUMBER
+              // SYNTAX:  <GS>C13+<0x00 - 0xFF string of printable char>+barcode number max 19 bytes<CR>
+              // EXAMPLE: <GS>C13+<15][0][2]Barcode Number]+[barcode number]+<CR>
+              _ticket_information += (char)29;
+              _ticket_information += 'C';
+              _ticket_information += (char)13;
+              _ticket_information += Ticket.LblBarcodeNumber + Ticket.StrBarcodeNumber;
+              _ticket_information += "\r";
+
+              // Ticket Definition
+              // syntax <GS>OR
+              // example <GS>OR
+              _ticket_information += (char)29;
+              _ticket_information += 'O';
+              _ticket_information += ('R');
+
+              break;
+
+            case TITO_TICKET_TYPE.CHIPS_SALE:
+            case TITO_TICKET_TYPE.CHIPS_SALE_WITH_RECHARGE:
+              // Print chips sales TITO ticket not implemented yet!!!
+              Log.Error("Print ticket is not implemented. TicketType: " + Ticket.TicketType.ToString());
+
+              break;
+
+            case TITO_TICKET_TYPE.CHIPS_CHANGE:
+              // Print chips chage TITO ticket not implemented yet!!!
+              Log.Error("Print ticket is not implemented. TicketType: " + Ticket.TicketType.ToString());
+              
+              break;
+            default:
+
+              break;
+          }
+        }
+
+        // SendString returns 1 on success; any other value is treated as failure.
+        if (m_printer_class.SendString(_ticket_information, _ticket_information.Length) == 1)
+        {
+          return true;
+        }
+
+        return false;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+
+    } // PrintTicket
+
+    /// <summary>
+    /// Get The status of printer
+    /// </summary>
+    /// <param name="IsReady"></param>
+    /// <param name="Status"></param>
+    /// <param name="PrinterErrorText"></param>
+    public void GetStatus(out Boolean IsReady, out PrinterStatus Status, out String PrinterErrorText)
+    {
+      Byte[] read_Array;
+      String _cmd;
+      Int32 _code_status;
+      Int32 _paper_status;
+
+      IsReady           = false;
+      Status            = PrinterStatus.NotOpenPort;
+      _code_status      = 0;
+      _paper_status     = 0;
+      PrinterErrorText  = "Not open port";
+    
+      try
+      {
+        Int32 _num_try = 0;
+        // Makes up to three port-state checks with OpenPort called between them, which gives at
+        // most two open attempts.
+        while (true)
+        {
+          _num_try++;
+          if (GetPortState() == CodePortState.PortReady)
+          {
+            break;
+          }
+          if(_num_try >= 3)
+          {
+            // Not open port
+            return;
+          }
+          OpenPort();
+        }
+
+        // Send <GS>y
+        _cmd = "";
+        _cmd += (char) 29;
+        _cmd += 'y';
+
+        if (m_printer_class.SendString(_cmd, _cmd.Length) == 0)
+        {
+          Status = PrinterStatus.Error;
+          return;
+        }
+
+        // Only reply bytes 2 and 3 are read, so the reply must hold at least 4 bytes; a shorter
+        // reply throws and ends in Unknown.
+        read_Array = (Byte[])m_printer_class.ReadDataArr(512);
+        _paper_status = (Int32)  read_Array[3];
+        _code_status  = (int) read_Array[2];
+        // The raw codes are kept in the text, for example code 0x21 with paper 0x01 gives "0x21 -
+        // 0x01".
+        PrinterErrorText = "0x" + _code_status.ToString("X").PadLeft(2, '0') + " - 0x" + _paper_status.ToString("X").PadLeft(2, '0');
+
+        // The fatal mechanism and paper faults are checked first and return at once, so a printer
+        // that is out of ticket never reports paper low.
+        if ((_code_status & Code_Epic950_Mechanism_OutOfTicket) == Code_Epic950_Mechanism_OutOfTicket)
+        {
+          Status = PrinterStatus.OutOfPaper;
+
+          // Out of ticket
+          PrinterErrorText += ":  Out of ticket";
+
+          return;
+        }
+
+        if ((_code_status & Code_Epic950_Mechanism_HeadIsUp) == Code_Epic950_Mechanism_HeadIsUp)
+        {
+          Status = PrinterStatus.Error;
+
+          // Head is up
+          PrinterErrorText += ":  Head is up";
+
+          return;
+        }
+
+        if ((_code_status & Code_Epic950_Mechanism_ChasisIsOpen) == Code_Epic950_Mechanism_ChasisIsOpen)
+        {
+          Status = PrinterStatus.Error;
+
+          // Chasis is open
+          PrinterErrorText += ":  Chasis is open";
+
+          return;
+        }
+
+        if ((_paper_status & Code_Epic950_Paper_PaperJam) == Code_Epic950_Paper_PaperJam)
+        {
+          Status = PrinterStatus.Error;
+
+          // Paper jam
+          PrinterErrorText += ":  Paper jam";
+
+          return;
+
+        }
+
+        // Ticket in path still counts as ready, and it does not return, so the paper-low check can
+        // upgrade it to the combined status.
+        if ((_paper_status & Code_Epic950_Paper_TicketInPath) == Code_Epic950_Paper_TicketInPath)
+        {
+          IsReady = true;
+					Status = PrinterStatus.TicketInPath;
+										
+          // Ticket In Path
+          PrinterErrorText += ":  Ticket In Path";
+        }
+
+        if ((_paper_status & Code_Epic950_Paper_PaperLow) == Code_Epic950_Paper_PaperLow)
+				{
+          IsReady = true;
+          if (Status == PrinterStatus.TicketInPath)
+					{
+            Status = PrinterStatus.TicketInPathAndPaperLow;
+
+						// Ticket in path and paper low
+						PrinterErrorText += ":  Ticket in path and paper low";
+					}
+          else
+					{
+						Status = PrinterStatus.PaperLow;
+
+						// Paper low
+						PrinterErrorText += ":  Paper low";
+					} 
+
+          // Paper low returns before the PrinterReady bit is checked, so it reports ready even if
+          // that bit is clear.
+          return;
+        }
+
+
+        // The Ok status clears the error text completely, so no raw codes are reported when the
+        // printer is ready.
+        if ((_code_status & Code_Epic950_Mechanism_PrinterReady) == Code_Epic950_Mechanism_PrinterReady)
+        {
+          IsReady = true;
+          Status = PrinterStatus.Ok;
+          PrinterErrorText = "";
+
+          return;
+        }
+
+        // Default
+        Status = PrinterStatus.Error;
+
+        // Error
+        PrinterErrorText += ": Error";
+
+        return;
+
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      // Only reached after an exception; IsReady stays false.
+      Status = PrinterStatus.Unknown;
+
+    }
+
+    #endregion
+
+    #region Private Functions
+
+    /// <summary>
+    /// Open Port by usb name. 
+    /// <returns></returns>
+    private Boolean OpenPort()
+    {
+      String _port = "";
+      String _error = "";
+      Int32 _n;
+
+      try
+      {
+        if (m_printer_class == null)
+        {
+          m_printer_class = new POSPRINTERLib.POSPrinterClass();
+          if (m_printer_class == null)
+          {
+            return false;
+          }
+        }
+
+        if (!FindPortUSB_Epic950(out _port, out _error))
+        {
+          if (!m_error_logged)
+          {
+            Log.Error(_error);
+            m_error_logged = true;
+          }
+          return false;
+        }
+        _n = m_printer_class.OpenPort(_port, "");
+        if (_n != 1)
+        {
+          if (!m_error_logged)
+          {
+            Log.Error("Tito Printer. Not open port");
+            m_error_logged = true;
+          }
+          return false;
+        }
+
+        // Resets the log-once flag so that the next failure after a recovery is logged again.
+        m_error_logged = false;
+
+        return true;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    }
+
+    /// <summary>
+    /// Close port 
+    /// <returns></returns>
+    private Boolean ClosePort()
+    {
+      if (m_printer_class == null)
+      {
+        return false;
+      }
+      if (m_printer_class.ClosePort() == 1)
+      {
+        return true;
+      }
+      return false;
+    } // ClosePort
+
+    /// <summary>
+    /// Returns a single state in fixed precedence, with PortReady taking priority over all the
+    /// other bits; a value of 0 or unknown bits maps to PortUnavailable.
+    /// </summary>
+    private CodePortState GetPortState()
+    {
+      Int32 _port_state;
+
+      if (m_printer_class == null)
+      {
+        return CodePortState.PortUnavailable;
+      }
+
+      _port_state = m_printer_class.PortState();
+
+      // the port is not Avalaiable
+      if (_port_state == 0)
+      {
+        return CodePortState.PortUnavailable;
+      }
+
+      // The port is PortReady
+      if ((_port_state & (int) CodePortState.PortReady) == (int)CodePortState.PortReady)
+      {
+        return CodePortState.PortReady;
+      }
+
+      // The port is DSR
+      if ((_port_state & (int) CodePortState.SerialDSR) == (int)CodePortState.SerialDSR)
+      {
+        return CodePortState.SerialDSR;
+      }
+
+      // The port is SerialCTS
+      if ((_port_state & (int) CodePortState.SerialCTS) == (int)CodePortState.SerialCTS)
+      {
+        return CodePortState.SerialCTS;
+      }
+
+      if ((_port_state & (int)CodePortState.Parallel_SEL) == (int)CodePortState.Parallel_SEL)
+      {
+        return CodePortState.Parallel_SEL;
+      }
+
+      if ((_port_state & (int)CodePortState.Parallel_BSY) == (int)CodePortState.Parallel_BSY)
+      {
+        return CodePortState.Parallel_BSY;
+      }
+
+      if ((_port_state & (int)CodePortState.Parallel_OFFLINE) == (int)CodePortState.Parallel_OFFLINE)
+      {
+        return CodePortState.Parallel_OFFLINE;
+      }
+
+      if ((_port_state & (int)CodePortState.Parallel_PE) == (int)CodePortState.Parallel_PE)
+      {
+        return CodePortState.Parallel_PE;
+      }
+
+      return CodePortState.PortUnavailable;
+    }
+
+    /// <summary>
+    /// Find Port used by Printer EPIC950
+    /// </summary>
+    /// <param name="PortName"></param>
+    /// <param name="ErrorDescription"></param>
+    /// <returns></returns>
+    private Boolean FindPortUSB_Epic950(out String PortName, out String ErrorDescription)
+    {
+      PortName = String.Empty;
+      ErrorDescription = "Unknown Error";
+
+      TitoPrinterList _usb_list;
+      _usb_list = TitoPrinter_Finder.TitoPrinterFind();
+
+      if (_usb_list.Count <= 0)
+      {
+        ErrorDescription = "Printers Not Available";
+
+        return false;
+      }
+
+      // filter by vendor id = 0613
+      _usb_list = _usb_list.FilterVendorId("0613");
+
+      if (_usb_list.Count <= 0)
+      {
+        ErrorDescription = "Printer Not Registered (VID=0613)";
+
+        return false;
+      }
+
+      // Connected
+      _usb_list = _usb_list.Connected();
+
+      if (_usb_list.Count <= 0)
+      {
+        ErrorDescription = "Printer Not Connected (VID=0613)";
+
+        return false;
+      }
+
+      foreach (TitoPrinterItem _titoPrinterItem in _usb_list)
+      {
+        if (_titoPrinterItem.PID == "2213" || _titoPrinterItem.PID == "0963")// EPIC 950         - EPIC II
+        {
+          PortName = _titoPrinterItem.PortName;
+          ErrorDescription = String.Format("VID:{0}, PID:{1}", _titoPrinterItem.VID, _titoPrinterItem.PID);
+
+          return true;
+        }
+      }
+
+      // Falls back to any connected device from the vendor, even when its PID is not one of the
+      // two listed.
+      PortName = _usb_list[0].PortName;
+      ErrorDescription = String.Format("VID:{0}, PID:{1}", _usb_list[0].VID, _usb_list[0].PID);
+
+      return true;
+    }
+
+    /// <summary>
+    /// Returns the currency formated string
+    /// </summary>
+    /// <param name="Amount"></param>
+    private String FormatCurrency(Decimal Amount)
+    {
+      if (GeneralParam.GetInt32("Tito", "TicketTemplate", 0) == 1)
+      {
+        return ((Currency)Amount).ToString();
+      }
+
+      return Amount.ToString("$#,##0.00", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Returns the date formated string
+    /// </summary>
+    /// <param name="Date"></param>
+    private String FormatDate(DateTime Date)
+    {
+      if (GeneralParam.GetInt32("Tito", "TicketTemplate", 0) == 1)
+      {
+        return Date.ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
+      }
+
+      // The parameter is inserted into the format string, so a value containing braces would break
+      // String.Format.
+      return String.Format("{0:" + GeneralParam.GetString("TITO", "TicketInfo.FormatDate", "MM/dd/yyyy") + "}", Date);
+    }
+
+    /// <summary>
+    /// Defines the printer region 115 (after date)
+    /// </summary>
+    
+    public Boolean DefineRegion115_AfterDate()
+    {
+      String _tito_ticket;
+      _tito_ticket = "";
+      
+      // set print character position, DWRD assignment(Light Print Character)
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "s\x1BU";
+      _tito_ticket += '\x01';
+
+      // < ESC > ! M / ASCII code Select
+      _tito_ticket += '\x1B';
+      _tito_ticket += '!';
+      _tito_ticket += '\x01';
+
+      // Character Control Command:
+      _tito_ticket += '\x1D'; //GS
+      _tito_ticket += '!';
+      _tito_ticket += '\x00'; // font weight    
+
+      // Character Control Command:
+      _tito_ticket += '\x1B'; //ESC
+      _tito_ticket += 'G';
+      _tito_ticket += '\x00'; // font weight    
+
+      // Positions are sent as a high byte then a low byte; here 0x01, 0xD0 gives 464.
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket +=  '$';
+      _tito_ticket += '\x01'; //Fh left
+      _tito_ticket += '\xD0';       //Fl left
+
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket += 'F';
+      _tito_ticket += '\x02'; //Fh top
+      _tito_ticket += '\x00'; //Fl top
+
+      _tito_ticket += '\x00'; //Fh good ticket
+      _tito_ticket += '2';    //Fl good ticket
+
+      _tito_ticket += '\x03'; //Fh void ticket
+      _tito_ticket += '\xE8'; //Fl void ticket
+
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "s";
+
+      if (m_printer_class.SendString(_tito_ticket, _tito_ticket.Length) == 1)
+      {
+        return true;
+      }
+
+      Log.Error("No generated AfterDate region");
+      return false;
+    }
+
+    public Boolean DefineRegion114_Amount()
+    {
+      String _tito_ticket;
+      _tito_ticket = "";
+
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "r";
+
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket += '$';
+      _tito_ticket += '\x01'; //Fh left
+      _tito_ticket += '\xA0'; //Fl left
+
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket += 'F';
+      _tito_ticket += '\x01'; //Fh top
+      _tito_ticket += '\x01'; //Fl top
+
+      _tito_ticket += '\x9F'; //Fl good ticket
+
+      _tito_ticket += '\x04';  //Character maginfictation
+      _tito_ticket += '\x00';  //Character spacing
+      _tito_ticket += '\x1B';  //ESC
+      _tito_ticket += 'U';
+      _tito_ticket += '\x01';  //Characters enhanced
+      _tito_ticket += '\x1B';  //ESC
+      _tito_ticket += 'T';
+
+      _tito_ticket += "\x1D";
+      _tito_ticket += "M";
+      _tito_ticket += 'r';
+
+      if (m_printer_class.SendString(_tito_ticket, _tito_ticket.Length) == 1)
+      {
+        return true;
+      }
+
+      Log.Error("No generated Amount region");
+      return false;
+    }
+
+    /// <summary>
+    /// Defines the printer region 112 (amount in letters)
+    /// </summary>
+    /// 
+    public Boolean DefineRegion112_AlphaAmount()
+    {
+      String _tito_ticket;
+      _tito_ticket = "";
+
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "p";
+
+      //255 - DWORD assignment(Dot Mask)
+      _tito_ticket += '\x1B';  //ESC 
+      _tito_ticket += 'U';
+      _tito_ticket += '\x01';  //Dot mask
+
+      //34 - Character spacing
+      _tito_ticket += '\x1B';  //ESC
+      _tito_ticket += '"';
+      _tito_ticket += '\x00';  //Character spacing
+
+      //33 - Character control
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket += '!';
+      _tito_ticket += '\x00'; // font weight   
+
+      // 71 ESC G (Bold)
+      _tito_ticket += '\x1B';  //ESC ESC
+      _tito_ticket += 'G';
+      _tito_ticket += '\x00';
+
+      // 36 
+      _tito_ticket += '\x1D'; //GS
+      _tito_ticket += '$';
+      _tito_ticket += '\x01'; //Fh left
+      _tito_ticket += '\x78'; //Fl left
+
+      //46 GS F Page position
+      _tito_ticket += '\x1D';  
+      _tito_ticket += 'F';
+      _tito_ticket += '\x01';  //Fh top
+      _tito_ticket += '\x00';  //Fl top
+
+      _tito_ticket += '\x00';  //Fh good ticket
+
+      //151 - Good magnification
+      _tito_ticket += '\x03';  //Fh good      
+      _tito_ticket += '\xC0';  //Fl good  
+
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "p";
+
+      if (m_printer_class.SendString(_tito_ticket, _tito_ticket.Length) == 1)
+      {
+        return true;
+      }
+
+      Log.Error("No generated AlphaAmount region");
+      return false;
+    }
+
+    /// <summary>
+    /// Defines the barcode region; its field data is supplied at print time through slot 19.
+    /// </summary>
+    public Boolean DefineRegion118_BarCode()
+    {
+      String _tito_ticket;
+      _tito_ticket = "";
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "v";
+
+      // set print character position, DWRD assignment(Light Print Character)
+      _tito_ticket += '\x1B';
+      _tito_ticket += 'U';
+      _tito_ticket += '\x03';
+
+      //Character magnification
+      _tito_ticket += '\x1B';  //ESC
+      _tito_ticket += 'G';
+      _tito_ticket += '\x00';
+
+      //36 
+      _tito_ticket += '\x1D';  
+      _tito_ticket += '$';
+      _tito_ticket += '\x00';  //Fh left
+      _tito_ticket += '\xA0';  //Fl left
+
+      // 65  Symbol selection
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket += 'A';
+      _tito_ticket += '\x00';  //NUL=0 Code 39 Standard ASCII
+      _tito_ticket += '\xFA';  //NUL=250 barcode height (250 )
+
+      // 87 - Code 39 char and line spacing 
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'W';
+      _tito_ticket += '\x04';  //wide line
+      _tito_ticket += '\x08';  //Narrow line
+
+      //104  height
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket += 'h';
+      _tito_ticket += '\xaf';  // HEX=0xAF, DEC=175 (mm/1200) = 50 mm
+
+      // 107- Feed and Print bar code
+      _tito_ticket += '\x1D';  //GS
+      _tito_ticket += 'k';
+      _tito_ticket += '\x07';  //length 
+      
+      _tito_ticket += '\x12';
+
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "v";
+
+      if (m_printer_class.SendString(_tito_ticket, _tito_ticket.Length) == 1)
+      {
+        return true;
+      }
+
+      Log.Error("No generated BarCode region");
+      return false;
+    }
+
+    /// <summary>
+    /// The regions must be defined before template 'e' is sent, because the template refers to
+    /// them. The first failure stops the sequence and leaves later regions undefined.
+    /// </summary>
+    public Boolean DefineTemplate101()
+    {
+      String _tito_ticket;
+
+      if (!DefineRegion112_AlphaAmount())
+      {
+        return false;
+      }
+      if (!DefineRegion114_Amount())
+      {
+        return false;
+      }
+      if (!DefineRegion118_BarCode())
+      {
+        return false;
+      }
+      if (!DefineRegion115_AfterDate())
+      {
+        return false;
+      }
+
+      _tito_ticket = "";
+
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "e";
+
+      //2 - printing definition
+      _tito_ticket += '\x1D';  
+      _tito_ticket += "O";
+      _tito_ticket += '\x01';
+
+      //3
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x02';
+
+      //4
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x01';
+      _tito_ticket += '\x0D';
+
+      //5
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x03';
+
+      //6
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x02';
+      _tito_ticket += '\x0D';
+
+      //7
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x04';
+
+      //8
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x03';
+      _tito_ticket += '\x0D';
+
+      //9
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x05';
+
+      //10
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x04';
+      _tito_ticket += '\x0D';
+
+      //17
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x26';
+
+      //18
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x0F';
+      _tito_ticket += '\x0D';
+
+      //19
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x27';
+
+      //20
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x10';
+      _tito_ticket += '\x0D';
+
+      //8
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x08';
+
+      //1
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x01';
+      _tito_ticket += '\x0D';
+
+      //9
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x09';
+
+      //5
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x05';
+      _tito_ticket += '\x0D';
+
+      //10
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x0A';
+
+      //6
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x06';
+      _tito_ticket += '\x0D';
+
+      //11
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x0B';
+
+      //7
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x07';
+      _tito_ticket += '\x0D';
+
+      //32
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x70';
+
+      //20 Amount
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x14';
+      _tito_ticket += '\x0D';
+
+      //22
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x16';
+
+      //9
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x09';
+      _tito_ticket += '\x0D';
+
+      //34
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x72';
+
+      //21
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x15';
+      _tito_ticket += '\x0D';
+
+      //35
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x73';
+
+      //11 
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x0B';
+      _tito_ticket += '\x0D';
+
+      //17
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x11';
+
+      //12
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x0C';
+      _tito_ticket += '\x0D';
+
+      //118
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'O';
+      _tito_ticket += '\x76';
+
+      //19
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'D';
+      _tito_ticket += '\x13';
+      _tito_ticket += '\x0D';
+      // A form feed ends the template's page layout before the template data slot is selected.
+      _tito_ticket += '\x0C';
+
+      //Template
+      _tito_ticket += '\x1D';
+      _tito_ticket += 'C';
+      _tito_ticket += '\x00';
+
+      _tito_ticket += (char)29;
+      _tito_ticket += "M";
+      _tito_ticket += "e";
+
+      if (m_printer_class.SendString(_tito_ticket, _tito_ticket.Length) == 1)
+      {
+        return true;
+      }
+
+      Log.Error("no defined template");
+
+      return false;
+    }
+
+    #endregion // Private Functions
+  }
+}

@@ -1,0 +1,21 @@
+namespace WELVOLIA.Common
+{
+  using System;
+
+  /// <summary>
+  /// VoucherC2goWithdrawalChange prints only Amount. InitialAmount and FinalAmount are not read
+  /// there.
+  /// </summary>
+  public class VoucherC2goWithdrawal : VoucherC2goBase
+  {
+    public Decimal InitialAmount { get; set; }
+    public Decimal FinalAmount { get; set; }
+    public Decimal Amount { get; set; }
+
+    public VoucherC2goWithdrawal()
+      : base()
+    {
+
+    }
+  }
+}

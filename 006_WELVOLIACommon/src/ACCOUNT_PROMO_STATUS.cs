@@ -1,0 +1,44 @@
+namespace WELVOLIA.Common
+{
+    /// <summary>
+    /// Values are fixed numbers and may be stored or compared as integers, so existing ones must
+    /// keep their numbers and new states go at the end.
+    /// </summary>
+    public enum ACCOUNT_PROMO_STATUS
+    {
+        UNKNOWN = 0,
+        AWARDED = 1,
+        ACTIVE = 2,
+        EXHAUSTED = 3,
+        EXPIRED = 4,
+        REDEEMED = 5,
+        NOT_AWARDED = 6,
+        ERROR = 7,
+        CANCELLED_NOT_ADDED = 8,
+        CANCELLED = 9,
+        CANCELLED_BY_PLAYER = 10,
+        PREASSIGNED = 11,
+        PENDING_PLAYER = 12,
+        PENDING_DRAW = 13,
+        BOUGHT = 14,
+        NOT_GRANTED = 15,
+        NOT_GRANTED_EXPIRED = 16,
+        GRANTED_EXPIRED = 17,
+        NOT_GRANTED_EXPIRED_RECALCULATE = 18,
+        GRANTED_EXPIRED_RECALCULATE = 19,
+        ACTIVE_ON_OTHERSITE = 20
+
+    } // ACCOUNT_PROMO_STATUS
+
+    /// <summary>
+    /// Both = 3 equals Earning | Activation in value, though the type is not marked as flags.
+    /// </summary>
+    public enum ENUM_PERIOD_OF_STUDY
+    {
+        None = 0,
+        Earning = 1,
+        Activation = 2,
+        Both = 3
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace WELVOLIA.Common.Authorizations.Constants
+{
+  /// <summary>Authorization types</summary>
+  public enum AuthorizationType
+  {
+        /// <summary>Constants handpay</summary>
+        HANDPAY = 1,
+  }
+}

@@ -1,0 +1,9 @@
+namespace WELVOLIA.Common.AutoPrintDrawTicket
+{
+    /// <summary>
+    /// Empty type with no members.
+    /// </summary>
+    public class AutoPrintDrawTicketPrintingTickets
+    {
+    }
+}

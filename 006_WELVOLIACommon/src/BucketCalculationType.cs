@@ -1,0 +1,13 @@
+namespace WELVOLIA.Common
+ {
+  public enum BucketCalculationType
+  {
+     /// <summary>
+     /// Numbering starts at 1, so a default zero matches no member.
+     /// </summary>
+     PlaySession  = 1,
+     GamingDay    = 2,
+  }
+
+
+}

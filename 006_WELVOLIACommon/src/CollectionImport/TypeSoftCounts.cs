@@ -1,0 +1,10 @@
+namespace WELVOLIA.Common.CollectionImport
+{
+  public enum TypeSoftCounts
+  {
+    /// <summary>
+    /// Numbering starts at 1, so a default zero matches no member.
+    /// </summary>
+    ImportedFiles = 1
+  }
+}

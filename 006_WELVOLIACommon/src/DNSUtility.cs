@@ -1,0 +1,102 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+
+namespace WELVOLIA.Common
+{
+  /// <summary>
+  /// Helpers that pick a local IPv4 address of this machine by resolving its own host name.
+  /// </summary>
+  public class DNSUtility
+  {
+    //------------------------------------------------------------------------------
+    // PURPOSE: Read-out the first IP4 address
+    // 
+    // RETURNS: 
+    //  IPAddress: If doesn't exist returns IPAddress.None
+    //
+    public static IPAddress GetFirstIP()
+    {
+      IPAddress[] _ip_address;
+
+      _ip_address = Dns.GetHostAddresses(Dns.GetHostName());
+
+      // The first IPv4 address in resolver order that is not loopback wins; IPv6 addresses are
+      // skipped.
+      foreach (IPAddress _ip in _ip_address)
+      {
+        if (_ip.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(_ip))
+        {
+          return _ip;
+        }
+      }
+
+      return IPAddress.None;
+    } // GetFirstIP
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: Read-out the private IP address
+    // 
+    // RETURNS: 
+    //  IP Address: String with IP Address if exists, else an empty string
+    //
+    public static String GetPrivateIPAddress()
+    {
+      IPAddress[] _ip_address;
+      String[] _ip_str;
+      String _str;
+
+      _ip_address = Dns.GetHostAddresses(Dns.GetHostName());
+
+      // Scans from the last address back to the first, so when several private addresses exist the
+      // last one listed is returned.
+      for (Int32 i = _ip_address.Length - 1; i >= 0; i--)
+      {
+        _str = _ip_address[i].ToString();
+        _ip_str = _str.Split('.');
+        // The check looks only at the first two octets as text, so "172.16.x.x" matches but
+        // "172.17.x.x" does not. An IPv6 address has no '.', so it never matches the first octet.
+        if (_ip_str[0] == "10" || _ip_str[0] == "172" && _ip_str[1] == "16" || _ip_str[0] == "192" && _ip_str[1] == "168")
+        {
+          // Private IP Address
+          return _str;
+        }
+      }
+
+      return "";
+    } // GetPrivateIPAddress
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: Read-out the public IP address
+    // 
+    // RETURNS: 
+    //  IP Address: String with IP Address if exists, else an empty string
+    //
+    public static String GetPublicIPAddress()
+    {
+      IPAddress[] _ip_address;
+      String[] _ip_str;
+      String _str;
+
+      _ip_address = Dns.GetHostAddresses(Dns.GetHostName());
+
+      foreach (IPAddress _ip in _ip_address)
+      {
+        _str = _ip.ToString();
+        _ip_str = _str.Split('.');
+
+        // This is the exact negation of the private test above, and the scan runs forward, so the
+        // first non-matching address is returned. An IPv6 string has no '.', so it would be
+        // returned here.
+        if (_ip_str[0] != "10" && (_ip_str[0] != "172" || _ip_str[1] != "16") && (_ip_str[0] != "192" || _ip_str[1] != "168"))
+        {
+          // Public IP Address
+          return _str;
+        }
+      }
+
+      return "";
+    } // GetPublicIPAddress
+
+  } // DNSUtility
+}

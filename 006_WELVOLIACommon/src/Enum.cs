@@ -1,0 +1,55 @@
+namespace WELVOLIA.Common
+{
+  public enum GROUP_ELEMENT_TYPE
+  {
+    ALL = 0,
+    GROUP = 1,
+    PROV = 2,
+    ZONE = 3,
+    AREA = 4,
+    BANK = 5,
+    TERM = 6,
+    QUERY = 7,
+    WARE = 8,
+    VENUE = 9,
+    GAMINGHALL = 20,
+    CEMETERY = 21,
+    VENUE_GROUP = 22,
+  }
+
+  public enum DrawStatus
+  {
+    OPEN = 0,
+    CLOSED = 1,
+    DISABLED = 2
+  }
+
+  public enum DrawEntryType
+  {
+    PAPER_MANUAL_PRINT = 0,
+    PAPER_AUTO_PRINT = 1,
+    ELECTRONIC_NO_PRINT = 2,
+    ELECTRONIC_PRINTED = 3,
+  }
+
+  public enum DrawType
+  {
+    BY_PLAYED_CREDIT = 0,
+    BY_REDEEMABLE_SPENT = 1,
+    BY_TOTAL_SPENT = 2,
+    BY_POINTS = 3,
+    BY_CASH_IN = 4,
+    BY_CASH_IN_POSTERIORI = 5,
+    BY_TITO_NONE = 6,
+    BY_TITO_TOTAL_COIN = 7,
+    BY_TITO_REDEEMABLE = 8,
+    BY_TITO_NON_REDEEMABLE = 9,
+    BY_TITO_POINTS = 10
+  }
+  public enum DrawAccountType
+  {
+    ALL = 0,
+    ONLY_ANONYMOUS = 1,
+    ONLY_PERSONALIZED = 2,
+  }
+}

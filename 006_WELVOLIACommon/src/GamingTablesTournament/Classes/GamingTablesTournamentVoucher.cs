@@ -1,0 +1,150 @@
+using System;
+using System.Data.SqlClient;
+
+namespace WELVOLIA.Common.GamingTablesTournament.Classes
+{
+  /// <summary>
+  /// Builds tournament receipts (enroll, unenroll, rebuy, prize payment) for one account, reading
+  /// the account's card data and optionally saving the voucher under an operation id.
+  /// </summary>
+  public class GamingTablesTournamentVoucher : Voucher
+  {
+    // THE ORDER SHOULD NOT CHANGE
+    public enum GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE
+    {
+      NONE = 0,
+      ENROLL = 1,
+      REBUY = 2,
+      PRIZEPAYMENT = 3,
+      UNENROLL = 4
+    }
+
+    private Entities.eGamingTablesTournament m_tournament;
+    private GamingTablesTournamentsBusinessLogic m_tournaments_business_logic;
+    public decimal RefundAmount { get; set; }
+
+    /// <summary>
+    /// Loads the tournament lazily on first use and caches it; when the read does not return OK,
+    /// null is returned and the field stays null, so the next access retries the read.
+    /// </summary>
+    private Entities.eGamingTablesTournament Tournament
+    {
+      get
+      {
+        if (m_tournaments_business_logic == null)
+        {
+          m_tournaments_business_logic = new GamingTablesTournamentsBusinessLogic();
+        }
+
+        if (m_tournament == null)
+        {
+          if (m_tournaments_business_logic.ReadTournament(TournamentId, out m_tournament) != Utils.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OK)
+          {
+            return null;
+          }
+        }
+
+        return m_tournament;
+      }
+    }
+    private Int64 AccountId { get; set; }
+    private Int64 TournamentId { get; set; }
+    private Currency? PrizeAmount { get; set; }
+    private CurrencyExchangeType PaymentType { get; set; }
+
+    // CONSTRUCTOR FOR REBUY (need to know the tournament id to obtain the Tournament object and its sale chips amount)
+    public GamingTablesTournamentVoucher(Int64 AccountId, Int64 TournamentId, Currency? PrizeAmount = null)
+    {
+      this.AccountId = AccountId;
+      this.TournamentId = TournamentId;
+      this.PrizeAmount = PrizeAmount;
+    }
+
+    // CONSTRUCTOR FOR ENROLL (we already have the Tournament object)
+    public GamingTablesTournamentVoucher(Int64 AccountId, Entities.eGamingTablesTournament Tournament, CurrencyExchangeType PaymentType, Currency? PrizeAmount = null)
+    {
+      this.AccountId = AccountId;
+      // TournamentId is assigned from itself here, so on this path it keeps its default of zero
+      // and the tournament comes only from the object passed in.
+      this.TournamentId = this.TournamentId;
+      this.PrizeAmount = PrizeAmount;
+      this.PaymentType = PaymentType;
+
+      this.m_tournament = Tournament;
+    }
+
+    /// <summary>
+    /// When the account's card data cannot be read, an empty Voucher is returned and nothing is
+    /// saved. A voucher is saved under OperationId only in Print mode, inside the caller's
+    /// transaction.
+    /// </summary>
+    public Voucher Get(GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE VoucherType, PrintMode printMode, long OperationId, Boolean Free, SqlTransaction SqlTrx)
+    {
+      CardData _card_data;
+      Voucher _voucher;
+
+      _card_data = new CardData();
+      if (!CardData.DB_CardGetAllData(AccountId, _card_data, SqlTrx))
+      {
+        _voucher = new Voucher();
+
+        return _voucher;
+      }
+
+      _voucher = this.GenerateVoucher(OperationId, VoucherType, _card_data.VoucherAccountInfo(), printMode, Free, SqlTrx);
+      if (printMode == PrintMode.Print)
+      {
+        _voucher.Save(OperationId, SqlTrx);
+      }
+
+      return _voucher;
+    }
+
+    /// <summary>
+    /// Every branch passes m_tournament directly instead of going through the Tournament property,
+    /// so the tournament is never loaded here. A type with no case, such as NONE, gives an empty
+    /// Voucher.
+    /// </summary>
+    private Voucher GenerateVoucher(Int64 OperationId, GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE VoucherType, String[] VoucherAccountInfo, PrintMode printMode, Boolean Free, SqlTransaction SqlTrx)
+    {
+      switch (VoucherType)
+      {
+        case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.ENROLL:
+          return new VoucherTournamentPlayerEnroll(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, printMode, Free, SqlTrx);
+
+        case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.UNENROLL:
+          return new VoucherTournamentPlayerUnenroll(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, printMode, Free, this.RefundAmount, SqlTrx);
+
+        case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.REBUY:
+          return new VoucherTournamentPlayerRebuy(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, printMode, Free, SqlTrx);
+
+        case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.PRIZEPAYMENT:
+          // Prize payment throws ArgumentException if no prize amount was given to the
+          // constructor.
+          Currency PrizeAmount = this.GetPrizeAmount();
+          return new VoucherTournamentPrizePayment(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, PrizeAmount, printMode, SqlTrx);
+      }
+
+      return new Voucher();
+    }
+
+    /// <summary>
+    /// The first check throws whenever PrizeAmount is empty, so in practice the method only ever
+    /// returns PrizeAmount.Value.
+    /// </summary>
+    private Currency GetPrizeAmount()
+    {
+      if (!PrizeAmount.HasValue)
+      {
+        throw new ArgumentException("GetPrizeAmount. PrizeAmount must have a value.");
+      }
+
+      if (PrizeAmount.HasValue)
+      {
+        return (Currency)PrizeAmount.Value;
+      }
+
+      return (Currency)0;
+    }
+  }
+}

@@ -1,0 +1,80 @@
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
+{
+  /// <summary>
+  /// Numbers are fixed, so they are safe to store or compare as ints.
+  /// </summary>
+  public enum GAMING_TABLES_TOURNAMENT_ACTION_RESULT
+  {
+    CANCELLED_BY_USER = 0,
+    VALIDATION_ERROR = 1,
+    OPERATION_ERROR = 2,
+    OPERATION_OK = 3,
+    UPDATE_ACTION_CANCELLED_BY_USER = 4
+  }
+
+  /// <summary>
+  /// Stored codes follow this numbering, so existing values must never be renumbered.
+  /// </summary>
+  public enum GAMING_TABLES_TOURNAMENT_OPERATION
+  {
+    UNKNOWN = 00,
+    TOURNAMENT_ENROLLMENT = 01,
+    TOURNAMENT_REBUY = 02,
+    TOURNAMENT_PRIZE_AWARD = 03,
+    TOURNAMENT_PRIZE_PAYOUT = 04,
+    TOURNAMENT_UNDO_ENROLLMENT = 05,
+    TOURNAMENT_UNDO_REBUY = 06,
+    TOURNAMENT_UNDO_PRIZE_PAYOUT = 07,
+    TOURNAMENT_WINNER_ASSIGNMENT = 08,
+    TOURNAMENT_MANUAL_START = 09,
+    TOURNAMENT_MANUAL_FINISH = 10,
+    TOURNAMENT_UNENROLLMENT = 11,
+  }
+
+  public enum GAMING_TABLES_TOURNAMENT_ENROLLMENT_STATUS
+  {
+    NOT_ENROLLED = 0,
+    ENROLLED = 1,
+    UNENROLLED = 2
+  }
+
+  /// <summary>
+  /// Hundreds group tournament-level moves, and the 200 range groups player moves, with the tens
+  /// splitting enrollment, rebuy, prize and cancellation.
+  /// </summary>
+  public enum GAMING_TABLES_TOURNAMENT_MOVEMENT
+  {
+    NONE = 0,
+
+    TOURNAMENT_ENROLLMENT_STARTED = 100,
+    TOURNAMENT_ENROLLMENT_FINISHED = 101,
+    TOURNAMENT_STARTED = 102,
+    TOURNAMENT_FINISHED = 103,
+    TOURNAMENT_CANCELLED = 104,
+
+    PLAYER_ENROLLMENT_PRICE = 200,
+    PLAYER_ENROLLMENT_CHARGE = 201,
+    PLAYER_ENROLLMENT_CONTRIBUTION = 202,
+    PLAYER_ENROLLMENT_PRICE_UNENROLL = 203,
+    PLAYER_ENROLLMENT_CHARGE_UNENROLL = 204,
+    PLAYER_ENROLLMENT_CONTRIBUTION_UNENROLL = 205,
+
+    PLAYER_REBUY_PRICE = 210,
+    PLAYER_REBUY_CHARGE = 211,
+    PLAYER_REBUY_CONTRIBUTION = 212,
+
+    PLAYER_PRIZE_AWARDED = 220,
+    PLAYER_PRIZE_PAYOUT = 230,
+    PLAYER_PRIZE_EXPIRATION = 240,
+    PLAYER_PRIZE_NOT_AWARDED = 250,
+
+    PLAYER_CANCELLATION_ENROLLMENT = 260,
+    PLAYER_CANCELLATION_REBUY = 261
+  }
+
+  public enum GAMING_TABLES_TOURNAMENT_ENABLED
+  {
+    NO = 0,
+    YES = 1
+  }
+}

@@ -1,0 +1,12 @@
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
+{
+  /// <summary>
+  /// Values start at 1, so a default-initialized field (0) matches no member.
+  /// </summary>
+  public enum GAMING_TABLES_TOURNAMENT_OPERATION_RESULT
+  {
+    OK = 1,
+    NOT_FOUND = 2,
+    ERROR = 999
+  }
+}

@@ -1,0 +1,12 @@
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
+{
+  /// <summary>
+  /// Unlike the operation result, success is 0 here and the other codes follow as 1 and 2.
+  /// </summary>
+  public enum GAMING_TABLES_TOURNAMENT_PRIZE_PAYMENT_ERROR_CODE
+  {
+    OK = 0,
+    ERROR_GENERIC,
+    TOURNAMENT_NOT_FOUND
+  }
+}

@@ -1,0 +1,9 @@
+namespace WELVOLIA.Common.Jackpot
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class JackpotType
+    {
+    }
+}

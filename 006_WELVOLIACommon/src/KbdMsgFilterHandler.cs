@@ -1,0 +1,6 @@
+using System;
+
+namespace WELVOLIA.Common
+{
+  public delegate void KbdMsgFilterHandler(KbdMsgEvent Event, Object Data);
+}

@@ -1,0 +1,15 @@
+namespace WELVOLIA.Common
+{
+  public enum MB_USER_TYPE
+  {
+    /// <summary>
+    /// NOT_ASSIGNED is -1, so zero already means anonymous.
+    /// </summary>
+    NOT_ASSIGNED = -1,
+    ANONYMOUS    = 0 ,
+    PERSONAL     = 1 ,
+    SYS_ACCEPTOR = 2 ,
+    SYS_PROMOBOX = 3 ,
+    SYS_TITO     = 4 ,
+  }
+}

@@ -1,0 +1,7 @@
+namespace WELVOLIA.Common.NoteScanner
+{
+    public interface IScanned
+    {
+        ScannedType GetScannedType();
+    }
+}

@@ -1,0 +1,7 @@
+namespace WELVOLIA.Common.NoteScanner.Scanners.Glory.Interfaces
+{
+    public interface ICommand
+    {
+        void Execute();
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Constants;
+using WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Enums;
+
+namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Commands.Others
+{
+    public class GetRejSerialNumberCommand : Command
+    {
+        public GetRejSerialNumberCommand(CommPointContext context)
+            : base(context)
+        {
+        }
+
+        /// <summary>
+        /// Sends the reject serial number request with no parameters. ResponseValue is set to zero
+        /// here even on success.
+        /// </summary>
+        public override void Execute()
+        {
+            try
+            {
+                SendCommand(CONST_KISAN.COMMANDS.GET_REJ_SERIAL_NUMBER_CODE, null);
+
+                _context.ErrorCode = ENUM_RETURN_ERROR.NO_ERROR;
+                _context.Error = string.Empty;
+                _context.StatusConnection = ENUM_STATUS_CONNECTION.OPENED;
+                _context.ResponseValue = 0;
+            }
+            catch (Exception ex)
+            {
+                // The failure code comes from HandleDevice cast to ENUM_RETURN_ERROR; an unmatched
+                // value prints as a bare number.
+                _context.ResponseValue = 0;
+                _context.ErrorCode = (ENUM_RETURN_ERROR)_context.HandleDevice;
+                _context.Error = ((ENUM_RETURN_ERROR)_context.HandleDevice).ToString();
+
+                _context.LoggerService.AppendLine("  Error: { Value:'" + _context.Error + "', Exception: '" + ex.ToString() + "'},");
+            }
+            finally
+            {
+                // Runs on every path, so the log entry is closed even after an exception.
+                _context.LoggerService.AppendLine("},");
+            }
+        }
+    }
+}

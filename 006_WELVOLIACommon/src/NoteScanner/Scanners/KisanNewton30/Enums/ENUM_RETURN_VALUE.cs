@@ -1,0 +1,14 @@
+namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Enums
+{
+    /// <summary>
+    /// Here 0 is OK, unlike ENUM_RETURN_ERROR.
+    /// </summary>
+    public enum ENUM_RETURN_VALUE
+    {
+        OK = 0,
+        INVALID_HANDLE = -1,
+        FAILED_IMPROPER_MACHINE_STATE = -2,
+        COMMUNICATION_ERROR = -3,
+        DATA_OUT_OF_RANGE = -100,
+    }
+}

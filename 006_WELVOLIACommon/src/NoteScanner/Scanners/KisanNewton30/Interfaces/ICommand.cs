@@ -1,0 +1,7 @@
+namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Interfaces
+{
+    public interface ICommand
+    {
+        void Execute();
+    }
+}

@@ -1,0 +1,16 @@
+namespace WELVOLIA.Common
+{
+  public enum PrizeType
+  {
+    /// <summary>
+    /// Unknown is zero, the default when no prize type is set.
+    /// </summary>
+    Unknown = 0,
+    NoRedeemable = 1,
+    NoRedeemable2 = 2,
+    Redeemable = 3,
+    UNR = 4,
+    ReInKind = 5,
+    Points = 6
+  }
+}

@@ -1,0 +1,7 @@
+using System.Data.SqlClient;
+using WELVOLIA.Common;
+using WELVOLIA.Common.PrintCommon;
+
+namespace WELVOLIA.Common
+{
+}

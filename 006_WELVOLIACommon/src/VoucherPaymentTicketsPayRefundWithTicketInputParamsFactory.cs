@@ -1,0 +1,18 @@
+using Bralavia.Vouchers.Application.Common;
+
+namespace WELVOLIA.Common
+{
+  public sealed class VoucherPaymentTicketsPayRefundWithTicketInputParamsFactory
+  {
+    /// <summary>
+    /// Wraps the account info array as given; null or empty is not checked.
+    /// </summary>
+    public VoucherBusinessLogic.VoucherPaymentByTicketInputParams Create(string[] voucherAccountInfo)
+    {
+      return new VoucherBusinessLogic.VoucherPaymentByTicketInputParams
+      {
+        VoucherAccountInfo = voucherAccountInfo
+      };
+    }
+  }
+}
