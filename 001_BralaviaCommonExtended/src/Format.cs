@@ -5,7 +5,7 @@ using WELVOLIA.Common;
 
 namespace Bralavia.CommonExtended
 {
-  public class Format
+  public partial class Format
   {
     static private CurrencyExchange m_national_currency;
     static private List<CurrencyExchange> m_currencies;

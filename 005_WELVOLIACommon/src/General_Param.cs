@@ -13,7 +13,7 @@ namespace WELVOLIA.Common
   /// Process-wide parameter store keyed "Group.Subject". Readers block until SetDataAvaiable is
   /// called, except inside the designer, and access goes through a reader/writer lock.
   /// </summary>
-  public static class GeneralParam
+  public static partial class GeneralParam
   {       
     const Int32 NUM_COLUMNS = 3;
     

@@ -21,7 +21,7 @@ using Bralavia.Constants;
 using Bralavia.Constants.Legacy;
 using Bralavia.Database;
 using WELVOLIA.Common.TITO;
-using WELVOLIA.Common.Terminal;
+using static WELVOLIA.Common.Terminal;
 using Bralavia.Logger;
 
 

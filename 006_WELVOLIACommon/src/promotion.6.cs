@@ -25,7 +25,7 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Constants.Legacy.Draws;
 using Bralavia.Constants.Legacy.Promotions;
 using CreditLineOperations = Bralavia.Constants.Account.ReasonText;
-using OperationCode = Bralavia.Constants.WIGEnums.OperationCode;
+using OperationCode = WELVOLIA.Common.OperationCode;
 using TransferENUM = Bralavia.Enums.Transfer;
 using Bralavia.Accounts.Application.Controllers.Interfaces;
 using WELVOLIA.CommonA;

@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common.GamingTablesTournament.Utils
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
 {
   /// <summary>
   /// Values start at 1, so a default-initialized field (0) matches no member.

@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common.GamingTablesTournament.Utils
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
 {
   /// <summary>
   /// NOT_AWARDED is 0, so a default value reads as not awarded.

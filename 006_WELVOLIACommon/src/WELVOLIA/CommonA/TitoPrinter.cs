@@ -1,6 +1,6 @@
 using System;
 using WELVOLIA.Common;
-using WELVOLIA.Common.Terminal;
+using static WELVOLIA.Common.Terminal;
 using WELVOLIA.CommonA.TITO;
 
 namespace WELVOLIA.CommonA

@@ -1,0 +1,44 @@
+// Tax types (joined from the copy in 005 CashDeskDrawBusinessLogic.cs, whose numbers are kept).
+namespace Bralavia.Constants.Legacy
+{
+  public enum ENUM_TAX_TYPE
+  {
+    TAX_DEFAULT = 0,
+    TAX_CHIPS = 1,
+    TAX_PROMO_RE = 2,
+    TAX_DRAW_CASH_PRIZE = 3,
+    TAX_W2G = 4,
+    TAX_1042S = 5,
+    BUILT_IN = 6,
+    CASHIER_TAX = 7,
+    CASH_IN_TAX_SPLIT1 = 8,
+    DRAW_RECHARGE_TAX = 9,
+    GAMING_DIFFERENCE_JACKPOT = 10,
+    GAMING_INCOME_JACKPOT = 11,
+    GAMING_TABLE = 12,
+    GAMING_TABLES = 13,
+    GAMING_TABLES_TAX = 14,
+    JACKPOT = 15,
+    JACKPOT_GENERAL_PARAMETERS = 16,
+    JACKPOT_LAW_165_501 = 17,
+    JACKPOT_LAW_248 = 18,
+    JACKPOT_NOT_SUBJECT_TAX_WITHHOLDING = 19,
+    JACKPOT_SUBJECT_TAX_WITHHOLDING = 20,
+    NATIONAL_TAX = 21,
+    NONE = 22,
+    NORMAL_TAX = 23,
+    NO_TAX = 24,
+    PRIZE_TAX = 25,
+    PROMOTION = 26,
+    PROVISIONAL = 27,
+    REEDEMABLE_PROMOTIONS_TAX = 28,
+    RETENTION = 29,
+    TAX_ON_AMOUNT_WON_MORE_THAN_5000 = 30,
+    TAX_ON_PRIZE_IN_KIND = 31,
+    TAX_ON_TOURNAMENTS_PRIZES = 32,
+    TAX_PROVISIONS = 33,
+    TAX_TYPE_PRIZE = 34,
+    TAX_TYPE_UNKNOWN = 35,
+    W2G_TAX = 36
+  } // ENUM_TAX_TYPE
+}

@@ -1,0 +1,9 @@
+// StartSessionInput: data a play session step of MultiPromos reads or returns.
+using System;
+
+namespace WELVOLIA.Common.MultiPromos
+{
+  public class StartSessionInput
+  {
+  } // StartSessionInput
+}

@@ -1,0 +1,20 @@
+namespace WELVOLIA.Common
+{
+  // WCP_CardTypes: kind of card linked to a track data (CARDS / account linked type), and the PlaySafe card kinds.
+  public enum WCP_CardTypes
+  {
+    CARD_TYPE_NOT_ASSIGNED = 0,
+    CARD_TYPE_PLAYER = 1,
+    CARD_TYPE_MBSMARTCARD = 2,
+    CARD_TYPE_PROMOBOX = 3,
+    CARD_TYPE_TECH = 4,
+    CARD_TYPE_EMPLOYEE = 5,
+    CARD_TYPE_WIN_C2GO_WITHOUT_COMMUNICATION = 6,
+    WCP_CARDTYPE_NOT_SET = 7,
+    WCP_CARDTYPE_PLAYSAFE = 8,
+    WCP_CARDTYPE_PLAYSAFE_INTERNAL = 9,
+    WCP_CARDTYPE_PLAYSAFE_EXTERNAL = 10,
+    WCP_CARDTYPE_PLAYSAFE_EXTERNAL_RECYCLED = 11,
+    WCP_CARDTYPE_PLAYSAFE_ENCRYPTED = 12
+  } // WCP_CardTypes
+}
