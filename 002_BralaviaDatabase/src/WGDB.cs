@@ -15,7 +15,7 @@ using Bralavia.Constants.Legacy;
 
 namespace Bralavia.Database
 {
-  public static class WGDB
+  public static partial class WGDB
   {
     #region Members
 

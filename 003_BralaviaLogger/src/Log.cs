@@ -283,6 +283,32 @@ namespace Bralavia.Logger
     }
 
     /// <summary>
+    /// The logger handed to the business controllers: what they write goes to every listener.
+    /// </summary>
+    public static ILogger GetLogger()
+    {
+      return new ListenersLogger();
+    }
+
+    private class ListenersLogger : ILogger
+    {
+      public void WriteLine(string LogMsg)
+      {
+        Log.Message(LogMsg);
+      }
+
+      // The listeners belong to Log: closing the controllers' logger leaves them open.
+      public void Close()
+      {
+      }
+
+      public void Close(string CloseMsg)
+      {
+        Log.Message(CloseMsg);
+      }
+    }
+
+    /// <summary>
     /// Errors and warnings are always written; messages and any other type are written only when
     /// IsWriteLogEnabled is true.
     /// </summary>

@@ -1188,7 +1188,7 @@ namespace WELVOLIA.Common
       _ps_id = (Int64)DrSession["pps_session_id"];
 
       _output = new MultiPromos.EndSessionOutput();
-      _output.SetError(MultiPromos.EndSessionStatus.NO_ERROR, String.Empty);
+      _output.SetError(EndSessionStatus.NO_ERROR, String.Empty);
 
       // Short-circuit: without RedemptionAvailable the review and the PLAY_SESSIONS update are
       // skipped, and the session is reported as invalid.

@@ -14,6 +14,7 @@ using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Logger;
 using Bralavia.Database;
 using Bralavia.CommonExtended;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

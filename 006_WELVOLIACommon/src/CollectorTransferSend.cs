@@ -10,6 +10,7 @@ namespace WELVOLIA.Common
     using System.Xml.XPath;
     using WELVOLIA.Common.Domain.DTO;
     using WELVOLIA.Common.TITO;
+    using Bralavia.Enums;
 
 
 

@@ -6,7 +6,7 @@ using WELVOLIA.Common;
 using WELVOLIA.CommonA;
 using Bralavia.Constants.Legacy;
 
-namespace WELVOLIA.Common
+namespace WELVOLIA.CommonA
 {
   /// <summary>
   /// Creates cashier_vouchers rows, attaches their rendered HTML and operation, and resolves the

@@ -9,6 +9,7 @@
 using System;
 using System.Data.SqlClient;
 using WELVOLIA.Common.TITO;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

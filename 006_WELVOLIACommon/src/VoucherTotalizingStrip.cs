@@ -13,6 +13,7 @@ using System.Text;
 using System.Data;
 using WELVOLIA.Common;
 using System.Web;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

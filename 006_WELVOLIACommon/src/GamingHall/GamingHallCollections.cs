@@ -6,6 +6,7 @@ using WELVOLIA.Common.TITO;
 using Bralavia.Logger;
 using Bralavia.Database;
 using WELVOLIA.CommonA;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common.GamingHall
 {

@@ -93,9 +93,9 @@ namespace WELVOLIA.CommonA
     {
       MovementType _mov;
       CASHIER_MOVEMENT _cashier_mov;
-      MultiPromos.AccountBalance _old_account_balance;
-      MultiPromos.AccountBalance _previous_balance;
-      MultiPromos.AccountBalance _curr_balance;
+      Common.MultiPromos.AccountBalance _old_account_balance;
+      Common.MultiPromos.AccountBalance _previous_balance;
+      Common.MultiPromos.AccountBalance _curr_balance;
 
       Decimal _movement_amount;
       Decimal _movement_plays;
@@ -188,7 +188,7 @@ namespace WELVOLIA.CommonA
           case TITO_TICKET_TYPE.CHIPS_DEALER_COPY:
             // Cashable tickets take the gross amount from the redeemable bucket. The movement
             // amount below still uses the net Amount.
-            _curr_balance = new MultiPromos.AccountBalance(this.GrossAmount, 0, 0);
+            _curr_balance = new Common.MultiPromos.AccountBalance(this.GrossAmount, 0, 0);
 
             if (this.CreatedTerminalType == (Int32)TITO_TERMINAL_TYPE.CASHIER)
             {
@@ -224,7 +224,7 @@ namespace WELVOLIA.CommonA
             break;
 
           case TITO_TICKET_TYPE.PROMO_REDEEM:
-            _curr_balance = new MultiPromos.AccountBalance(0, this.Amount, 0);
+            _curr_balance = new Common.MultiPromos.AccountBalance(0, this.Amount, 0);
 
             if (this.CreatedTerminalType == (Int32)TITO_TERMINAL_TYPE.CASHIER && this.IsCreationExternalSource)
             {
@@ -239,7 +239,7 @@ namespace WELVOLIA.CommonA
             break;
 
           case TITO_TICKET_TYPE.PROMO_NONREDEEM:
-            _curr_balance = new MultiPromos.AccountBalance(0, 0, this.Amount);
+            _curr_balance = new Common.MultiPromos.AccountBalance(0, 0, this.Amount);
 
             if (this.CreatedTerminalType == (Int32)TITO_TERMINAL_TYPE.CASHIER)
             {
@@ -267,12 +267,12 @@ namespace WELVOLIA.CommonA
           case TITO_TICKET_TYPE.OFFLINE:
             if (m_payment_type == Ticket.ENUM_PAYMENT_TYPE.NON_REDEEMABLE)
             {
-              _curr_balance = new MultiPromos.AccountBalance(0, 0, this.Amount);
+              _curr_balance = new Common.MultiPromos.AccountBalance(0, 0, this.Amount);
               _cashier_mov = CASHIER_MOVEMENT.TITO_TICKET_OFFLINE_PROMO_NOT_REDEEMABLE;
             }
             else
             {
-              _curr_balance = new MultiPromos.AccountBalance(this.Amount, 0, 0);
+              _curr_balance = new Common.MultiPromos.AccountBalance(this.Amount, 0, 0);
               _cashier_mov = CASHIER_MOVEMENT.TITO_TICKET_OFFLINE;
             }
             _mov = MovementType.TITO_TicketOffline;
@@ -286,7 +286,7 @@ namespace WELVOLIA.CommonA
           // Handpay and jackpot tickets move no account balance. Only the cashier movement carries
           // the amount.
           case TITO_TICKET_TYPE.HANDPAY:
-            _curr_balance = MultiPromos.AccountBalance.Zero;
+            _curr_balance = Common.MultiPromos.AccountBalance.Zero;
             _mov = MovementType.TITO_TicketMachinePrintedHandpay;
             _cashier_mov = CASHIER_MOVEMENT.TITO_TICKET_MACHINE_PRINTED_HANDPAY;
             _details = Resource.String("STR_UC_TITO_TICKET_MACHINE_PRINTED_HANDPAY");
@@ -295,7 +295,7 @@ namespace WELVOLIA.CommonA
             break;
 
           case TITO_TICKET_TYPE.JACKPOT:
-            _curr_balance = MultiPromos.AccountBalance.Zero;
+            _curr_balance = Common.MultiPromos.AccountBalance.Zero;
             _mov = MovementType.TITO_TicketMachinePrintedJackpot;
             _cashier_mov = CASHIER_MOVEMENT.TITO_TICKET_MACHINE_PRINTED_JACKPOT;
             _details = Resource.String("STR_UC_TITO_TICKET_MACHINE_PRINTED_JACKPOT");
@@ -304,7 +304,7 @@ namespace WELVOLIA.CommonA
             break;
 
           default:
-            _curr_balance = MultiPromos.AccountBalance.Zero;
+            _curr_balance = Common.MultiPromos.AccountBalance.Zero;
             _cashier_mov = CASHIER_MOVEMENT.OTHER;
             _mov = MovementType.Others;
             _movement_amount = 0;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using WELVOLIA.Common;
 using WELVOLIA.Common.GamingHall;
+using Bralavia.Enums;
 
 namespace WELVOLIA.CommonA.GamingHall
 {

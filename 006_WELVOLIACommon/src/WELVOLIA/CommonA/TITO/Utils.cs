@@ -141,22 +141,22 @@ namespace WELVOLIA.CommonA.TITO
     /// withdrawal. A zero Amount returns the current balance as the final one without touching the
     /// account.
     /// </summary>
-    public static Boolean AccountBalanceOut(Int64 accountId, MultiPromos.AccountBalance Amount, Int64 AccountPromotionId, out MultiPromos.AccountBalance InitialBalance, out MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
+    public static Boolean AccountBalanceOut(Int64 accountId, Common.MultiPromos.AccountBalance Amount, Int64 AccountPromotionId, out Common.MultiPromos.AccountBalance InitialBalance, out Common.MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
     {
-      InitialBalance = MultiPromos.AccountBalance.Zero;
-      FinalBalance = MultiPromos.AccountBalance.Zero;
+      InitialBalance = Common.MultiPromos.AccountBalance.Zero;
+      FinalBalance = Common.MultiPromos.AccountBalance.Zero;
 
             try
       {
         ISplitController _splitsController = new SplitController(Log.GetLogger());
 
         // Get Initial Balance
-        if (!MultiPromos.Trx_UpdateAccountBalance(accountId, MultiPromos.AccountBalance.Zero, out InitialBalance, SqlTrx))
+        if (!MultiPromos.Trx_UpdateAccountBalance(accountId, Common.MultiPromos.AccountBalance.Zero, out InitialBalance, SqlTrx))
         {
           return false;
         }
 
-        if (Amount == MultiPromos.AccountBalance.Zero)
+        if (Amount == Common.MultiPromos.AccountBalance.Zero)
         {
           FinalBalance = InitialBalance;
           return true;
@@ -193,24 +193,24 @@ namespace WELVOLIA.CommonA.TITO
     /// transaction, because the promo and redeemable portions are capped against it. FinalBalance
     /// stays zero when Amount is zero.
     /// </summary>
-    public static Boolean AccountBalanceOut(CardData Card, TypeSplitsDto Splits, MultiPromos.AccountBalance Amount, Int64 AccountPromotionId, MultiPromos.AccountBalance InitialBalance, out MultiPromos.AccountBalance FinalBalance, SqlTransaction transaction)
+    public static Boolean AccountBalanceOut(CardData Card, TypeSplitsDto Splits, Common.MultiPromos.AccountBalance Amount, Int64 AccountPromotionId, Common.MultiPromos.AccountBalance InitialBalance, out Common.MultiPromos.AccountBalance FinalBalance, SqlTransaction transaction)
     {
-      FinalBalance = MultiPromos.AccountBalance.Zero;
+      FinalBalance = Common.MultiPromos.AccountBalance.Zero;
 
       try
       {
-        MultiPromos.PromoBalance _promo_balance;
+        Common.MultiPromos.PromoBalance _promo_balance;
         DataTable _dt_promo;
         StringBuilder _sb;
         Currency _promo_amount;
         Currency _promo_not_redeemable;
 
-        if (Amount == MultiPromos.AccountBalance.Zero)
+        if (Amount == Common.MultiPromos.AccountBalance.Zero)
         {
           return true;
         }
 
-        FinalBalance = MultiPromos.AccountBalance.Zero;
+        FinalBalance = Common.MultiPromos.AccountBalance.Zero;
 
         if (Amount.PromoRedeemable > 0 || Amount.PromoNotRedeemable > 0)
         {
@@ -253,9 +253,9 @@ namespace WELVOLIA.CommonA.TITO
             _promo_not_redeemable = Math.Min(InitialBalance.PromoNotRedeemable, Amount.PromoNotRedeemable);
             _promo_amount = Math.Min(InitialBalance.PromoRedeemable, Amount.PromoRedeemable);
 
-            MultiPromos.AccountBalance _ab = new MultiPromos.AccountBalance(0, _promo_amount, _promo_not_redeemable);
+            Common.MultiPromos.AccountBalance _ab = new Common.MultiPromos.AccountBalance(0, _promo_amount, _promo_not_redeemable);
 
-            if (!MultiPromos.Trx_UpdateAccountBalance(Card.AccountId, MultiPromos.AccountBalance.Negate(_ab), out FinalBalance, transaction))
+            if (!MultiPromos.Trx_UpdateAccountBalance(Card.AccountId, Common.MultiPromos.AccountBalance.Negate(_ab), out FinalBalance, transaction))
             {
               return false;
             }
@@ -288,7 +288,7 @@ namespace WELVOLIA.CommonA.TITO
 
         if (Amount.Redeemable > 0)
         {
-          MultiPromos.AccountBalance _ab_redeemable;
+          Common.MultiPromos.AccountBalance _ab_redeemable;
           Currency _redeemable;
           Currency _promo_redeemable;
 
@@ -297,12 +297,12 @@ namespace WELVOLIA.CommonA.TITO
           // request of 50 removes 30 and 20.
           _redeemable = Math.Min(InitialBalance.Redeemable, Amount.Redeemable);
           _promo_redeemable = Math.Min(InitialBalance.PromoRedeemable, Math.Max(0, Amount.Redeemable - (Decimal)_redeemable));
-          _ab_redeemable = new MultiPromos.AccountBalance(_redeemable, _promo_redeemable, 0);
+          _ab_redeemable = new Common.MultiPromos.AccountBalance(_redeemable, _promo_redeemable, 0);
 
 
           // When the promo branch also ran, this call overwrites FinalBalance with the balance
           // after both deductions.
-          if (!MultiPromos.Trx_UpdateAccountBalance(Card.AccountId, MultiPromos.AccountBalance.Negate(_ab_redeemable), out FinalBalance, transaction))
+          if (!MultiPromos.Trx_UpdateAccountBalance(Card.AccountId, Common.MultiPromos.AccountBalance.Negate(_ab_redeemable), out FinalBalance, transaction))
           {
             return false;
           }
@@ -344,7 +344,7 @@ namespace WELVOLIA.CommonA.TITO
     /// Puts a cash amount in. Its devolution is the amount itself when within the ticket limit, and
     /// zero when above it.
     /// </summary>
-    public static Boolean AccountBalanceIn(Int64 AccountId, Currency Amount, out MultiPromos.AccountBalance InitialBalance, out MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
+    public static Boolean AccountBalanceIn(Int64 AccountId, Currency Amount, out Common.MultiPromos.AccountBalance InitialBalance, out Common.MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
     {
       Currency _max_devolution;
 
@@ -357,7 +357,7 @@ namespace WELVOLIA.CommonA.TITO
     /// Same as the cash overload, except the limit is checked against redeemable plus promo
     /// redeemable. Promo non-redeemable does not count.
     /// </summary>
-    public static Boolean AccountBalanceIn(Int64 AccountId, MultiPromos.AccountBalance Amount, out MultiPromos.AccountBalance InitialBalance, out MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
+    public static Boolean AccountBalanceIn(Int64 AccountId, Common.MultiPromos.AccountBalance Amount, out Common.MultiPromos.AccountBalance InitialBalance, out Common.MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
     {
       Currency _max_devolution;
 
@@ -366,11 +366,11 @@ namespace WELVOLIA.CommonA.TITO
       return AccountBalanceIn(AccountId, Amount, _max_devolution, out InitialBalance, out FinalBalance, SqlTrx);
     }
 
-    public static Boolean AccountBalanceIn(Int64 AccountId, Currency TotalAmount, Currency MaxDevolution, out MultiPromos.AccountBalance InitialBalance, out MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
+    public static Boolean AccountBalanceIn(Int64 AccountId, Currency TotalAmount, Currency MaxDevolution, out Common.MultiPromos.AccountBalance InitialBalance, out Common.MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
     {
-      MultiPromos.AccountBalance _ab;
+      Common.MultiPromos.AccountBalance _ab;
 
-      _ab = new MultiPromos.AccountBalance(TotalAmount, 0, 0);
+      _ab = new Common.MultiPromos.AccountBalance(TotalAmount, 0, 0);
 
       return AccountBalanceIn(AccountId, _ab, MaxDevolution, out InitialBalance, out FinalBalance, SqlTrx);
     }
@@ -380,10 +380,10 @@ namespace WELVOLIA.CommonA.TITO
     /// redeemable part is split between company cash and prepaid according to the CompanyA cash-in
     /// percentage.
     /// </summary>
-    public static Boolean AccountBalanceIn(Int64 AccountId, MultiPromos.AccountBalance TotalAmount, Currency MaxDevolution, out MultiPromos.AccountBalance InitialBalance, out MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
+    public static Boolean AccountBalanceIn(Int64 AccountId, Common.MultiPromos.AccountBalance TotalAmount, Currency MaxDevolution, out Common.MultiPromos.AccountBalance InitialBalance, out Common.MultiPromos.AccountBalance FinalBalance, SqlTransaction SqlTrx)
     {
       StringBuilder _sb;
-      MultiPromos.AccountBalance _ab;
+      Common.MultiPromos.AccountBalance _ab;
       Currency _redeemable;
       Currency _promo_redeemable;
       Currency _promo_not_redeemable;
@@ -391,14 +391,14 @@ namespace WELVOLIA.CommonA.TITO
       Currency _devolution;
       Currency _devolution_pre_paid;
 
-      InitialBalance = MultiPromos.AccountBalance.Zero;
-      FinalBalance = MultiPromos.AccountBalance.Zero;
+      InitialBalance = Common.MultiPromos.AccountBalance.Zero;
+      FinalBalance = Common.MultiPromos.AccountBalance.Zero;
 
       try
       {
         // The initial balance is read before any change so callers can report the before and after
         // amounts.
-        if (!MultiPromos.Trx_UpdateAccountBalance(AccountId, MultiPromos.AccountBalance.Zero, out InitialBalance, SqlTrx))
+        if (!MultiPromos.Trx_UpdateAccountBalance(AccountId, Common.MultiPromos.AccountBalance.Zero, out InitialBalance, SqlTrx))
         {
           return false;
         }
@@ -467,7 +467,7 @@ namespace WELVOLIA.CommonA.TITO
         if ((Currency)_devolution > 0 || (Currency)_promo_not_redeemable > 0)
         {
           // Add Balance
-          _ab = new MultiPromos.AccountBalance(_devolution, _devolution_pre_paid, _promo_not_redeemable);
+          _ab = new Common.MultiPromos.AccountBalance(_devolution, _devolution_pre_paid, _promo_not_redeemable);
 
           if (!MultiPromos.Trx_UpdateAccountBalance(AccountId, _ab, out FinalBalance, SqlTrx))
           {

@@ -1057,7 +1057,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
 
     public static Boolean CheckIfEnoughBalanceForTerminalDraw(Int64 AccountId, List<TerminalDrawGamesEntity> Games, out Decimal ChargeDraw, SqlTransaction Trx)
     {
-      MultiPromos.AccountBalance _account_balance;
+      Common.MultiPromos.AccountBalance _account_balance;
       Decimal _calculated_charge_draw;
 
       _calculated_charge_draw = 0;
@@ -1066,7 +1066,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
       try
       {
         //Obtenemos el saldo del jugador antes de procesar el sorteo
-        if (!MultiPromos.Trx_UpdateAccountBalance(AccountId, MultiPromos.AccountBalance.Zero, out _account_balance, Trx))
+        if (!MultiPromos.Trx_UpdateAccountBalance(AccountId, Common.MultiPromos.AccountBalance.Zero, out _account_balance, Trx))
         {
           Log.Error(String.Format("TerminalDraw Error. CheckIfEnoughBalanceForTerminalDraw(): Trx_UpdateAccountBalance(): AccountId: {0} ", AccountId));
 
@@ -1186,10 +1186,10 @@ namespace WELVOLIA.CommonA.TerminalDraw
 
       TerminalDrawAccountEntity _terminal_draw_recharges;
       Decimal _total_charge_draw;
-      MultiPromos.AccountBalance _account_balance;
+      Common.MultiPromos.AccountBalance _account_balance;
 
       //Obtenemos el saldo del jugador antes de procesar el sorteo
-      if (!MultiPromos.Trx_UpdateAccountBalance(AccountId, MultiPromos.AccountBalance.Zero, out _account_balance, SqlTrx))
+      if (!MultiPromos.Trx_UpdateAccountBalance(AccountId, Common.MultiPromos.AccountBalance.Zero, out _account_balance, SqlTrx))
       {
         Log.Error(String.Format("TerminalDraw Error: Trx_UpdateAccountBalance(): TerminalId: {0}; AccountId: {1} ", InternalId, AccountId));
 
@@ -1377,7 +1377,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
       Currency _re_awarded;
       Currency _nr_awarded;
       Boolean _is_winner;
-      MultiPromos.AccountBalance _account_balance;
+      Common.MultiPromos.AccountBalance _account_balance;
       Int64 _play_session_id;
       TerminalDrawAccountEntity _terminal_draw_recharges;
       AccountPromotion _account_promotion;
@@ -1539,7 +1539,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
         if(_at_least_an_operation)
         {
           //Call again the PSA_Update in order to obtain balance after drawn.
-          if (!MultiPromos.Trx_UpdateAccountBalance(AccountEntity.AccountId, MultiPromos.AccountBalance.Zero, out _account_balance, SqlTrx))
+          if (!MultiPromos.Trx_UpdateAccountBalance(AccountEntity.AccountId, Common.MultiPromos.AccountBalance.Zero, out _account_balance, SqlTrx))
           {
             Log.Error(String.Format("TerminalDraw Error: Trx_UpdateAccountBalance(): TerminalId: {0}; AccountId: {1} ", InternalId, AccountEntity.AccountId));
 
@@ -1838,7 +1838,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
     private static Boolean CalculateTotalChargeDraw(List<TerminalDrawGamesEntity> Games, out Decimal TotalChargeDraw)
     {
       TotalChargeDraw = 0;
-      MultiPromos.AccountBalance _account_balance_recharge = new MultiPromos.AccountBalance();
+      Common.MultiPromos.AccountBalance _account_balance_recharge = new Common.MultiPromos.AccountBalance();
 
       foreach (TerminalDrawGamesEntity _game in Games)
       {
@@ -1857,7 +1857,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
       return true;
     }
 
-    private static Boolean GetChargeDraw(TerminalDrawRechargeEntity Recharge, out MultiPromos.AccountBalance AccountBalanceRecharge)
+    private static Boolean GetChargeDraw(TerminalDrawRechargeEntity Recharge, out Common.MultiPromos.AccountBalance AccountBalanceRecharge)
     {
       // Para regalo, no es preciso GAME_ID, ya que los datos son enviados desde el front.
       if (Recharge.GameId == K_GAME_WELCOME_DRAW)
@@ -1873,9 +1873,9 @@ namespace WELVOLIA.CommonA.TerminalDraw
     /// </summary>
     /// <param name="Amount"></param>
     /// <returns></returns>
-    private static Boolean GetRecharge_WelcomeDraw(TerminalDrawRechargeEntity Recharge, out MultiPromos.AccountBalance AccountBalanceRecharge)
+    private static Boolean GetRecharge_WelcomeDraw(TerminalDrawRechargeEntity Recharge, out Common.MultiPromos.AccountBalance AccountBalanceRecharge)
     {
-      AccountBalanceRecharge = new MultiPromos.AccountBalance();
+      AccountBalanceRecharge = new Common.MultiPromos.AccountBalance();
 
       try
       {
@@ -1889,7 +1889,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
         // 15 the result is 15.
         _participation_amount = Math.Min(CashDeskDrawBusinessLogic.GetParticipationPrice((Int32)ENUM_CASHDESK.DRAW_02) / 100 * Recharge.AmountReBet, _max_participation_price);
 
-        AccountBalanceRecharge = new MultiPromos.AccountBalance(_participation_amount, 0, 0);
+        AccountBalanceRecharge = new Common.MultiPromos.AccountBalance(_participation_amount, 0, 0);
 
         return true;
       }
@@ -1907,9 +1907,9 @@ namespace WELVOLIA.CommonA.TerminalDraw
     /// <param name="GameId"></param>
     /// <param name="BetAmount"></param>
     /// <returns></returns>
-    private static Boolean GetRecharge_PromoGame(TerminalDrawRechargeEntity Recharge, out MultiPromos.AccountBalance AccountBalanceRecharge)
+    private static Boolean GetRecharge_PromoGame(TerminalDrawRechargeEntity Recharge, out Common.MultiPromos.AccountBalance AccountBalanceRecharge)
     {
-      AccountBalanceRecharge = new MultiPromos.AccountBalance();
+      AccountBalanceRecharge = new Common.MultiPromos.AccountBalance();
       try
       {
         // The price balance comes from the game's configuration, not from the recharge amounts.
@@ -2275,7 +2275,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
       OperationId = 0;
       ErrorMessage = String.Empty;
       Ticket _ticket;
-      MultiPromos.PromoBalance _promo_balance_used;
+      Common.MultiPromos.PromoBalance _promo_balance_used;
 
       // The code stays GIFT_CANT_CREATE until the request fully succeeds.
       ResponseCode = WCP_ResponseCodes.WCP_RC_GIFT_CANT_CREATE;

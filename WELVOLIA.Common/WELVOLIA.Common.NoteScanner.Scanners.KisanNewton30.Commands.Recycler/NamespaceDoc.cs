@@ -1,0 +1,8 @@
+// Declares the namespace of the KisanNewton30 Recycler commands, which the scanner's ContextManager imports;
+// the code holds no command of this group.
+namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Commands.Recycler
+{
+  internal static class NamespaceDoc
+  {
+  } // NamespaceDoc
+}
