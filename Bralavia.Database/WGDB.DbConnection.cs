@@ -72,6 +72,11 @@ namespace Bralavia.Database
     } // ConnectionString
 
     // An opened connection of the given kind, or null when it can't be opened.
+    public static SqlConnection Connection(DbConnection Db)
+    {
+      return Connection(Db, null);
+    } // Connection
+
     public static SqlConnection Connection(DbConnection Db, String TXName)
     {
       String _conn_string;

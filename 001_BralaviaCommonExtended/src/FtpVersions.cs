@@ -11,6 +11,7 @@ using CommonBralavia;
 using CommonBralavia.DataTypes;
 using Bralavia.Database;
 using Bralavia.Enums;
+using Bralavia.Constants.Legacy;
 using Bralavia.Logger;
 using Bralavia.Utilities;
 

@@ -23,7 +23,7 @@ using Bralavia.Constants;
 
 namespace WELVOLIA.Common
 {
-  public static class Misc
+  public static partial class Misc
   {
     private const string PREFIX_C2GO = "C2GO";
 

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Text;
 using System.Data.SqlClient;
+using Bralavia.Constants.Legacy;
 
 namespace WELVOLIA.Common
 {

@@ -6,12 +6,12 @@ using System.Text;
 using Bralavia.Database;
 using Bralavia.Logger;
 using Bralavia.Vouchers.Application.Services;
-using WELVOLIA.Common.Vouchers.Application;
+using Bralavia.Vouchers.Application;
 using WELVOLIA.Common.Domain;
 using WELVOLIA.Common.Domain.Repository;
 using Bralavia.Buckets.Application.Interfaces.Buckets;
 using Bralavia.Enums;
-using WELVOLIA.Common.Vouchers.Application.Dtos;
+using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 
 namespace WELVOLIA.Common
 {

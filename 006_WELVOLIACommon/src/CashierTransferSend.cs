@@ -5,8 +5,8 @@ using Bralavia.Database;
 using Bralavia.Logger;
 using Bralavia.Vouchers.Application.Services;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
-using WELVOLIA.Common.Vouchers.Application;
-using WELVOLIA.Common.Vouchers.Application.Dtos;
+using Bralavia.Vouchers.Application;
+using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Operations.Application.Interfaces.Operations;
 using Bralavia.Enums;
 

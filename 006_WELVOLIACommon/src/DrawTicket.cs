@@ -50,14 +50,14 @@ namespace WELVOLIA.Common
 
     private DateTime m_creation_date;
     private long m_draw_id;
-    private DrawType m_draw_type;
+    private Bralavia.Constants.Legacy.Draws.DrawType m_draw_type;
     private bool m_draw_is_auto_print;
-    private DrawEntryType m_draw_entry_type;
+    private Bralavia.Constants.Legacy.Draws.DrawEntryType m_draw_entry_type;
     private long m_account_id;
     private long m_first_draw_num;
     private long m_last_draw_num;
     private string m_draw_name;
-    private DrawTicketLogic.GetTicketCodes m_code;
+    private Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes m_code;
     private int m_limit;
     private int m_limit_per_operation;
     private long m_max_number;
@@ -175,7 +175,7 @@ namespace WELVOLIA.Common
       get { return m_draw_id; }
     }//DrawId
 
-    public DrawType DrawType
+    public Bralavia.Constants.Legacy.Draws.DrawType DrawType
     {
       set { m_draw_type = value; }
       get { return m_draw_type; }
@@ -187,7 +187,7 @@ namespace WELVOLIA.Common
       get { return m_draw_is_auto_print; }
     }//DrawIsAutoPrint
 
-    public DrawEntryType DrawEntryType
+    public Bralavia.Constants.Legacy.Draws.DrawEntryType DrawEntryType
     {
       set { m_draw_entry_type = value; }
       get { return m_draw_entry_type; }
@@ -242,7 +242,7 @@ namespace WELVOLIA.Common
       get { return m_draw_name; }
     }//DrawName
 
-    public DrawTicketLogic.GetTicketCodes CreationCode
+    public Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes CreationCode
     {
       set { m_code = value; }
       get { return m_code; }

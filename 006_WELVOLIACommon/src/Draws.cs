@@ -992,7 +992,7 @@ namespace WELVOLIA.Common
         Dictionary<DateTime, NumbersPerDay> _dic_numbers_per_day = new Dictionary<DateTime, NumbersPerDay>();
         NumbersPerDay _numbers_per_day = new NumbersPerDay();
 
-        if (drawingInfo.DrawType == DrawType.CashIn)
+        if (drawingInfo.DrawType == Bralavia.Constants.Legacy.Draws.DrawType.CashIn)
         {
           GetDrawParametersByCashIn(accountInfo.HolderGender
                                    , accountInfo.CardLevel
@@ -1003,7 +1003,7 @@ namespace WELVOLIA.Common
                                    , drawingInfo
                                    , out _dic_numbers_per_day);
         }
-        else if (drawingInfo.DrawType != DrawType.CashInPosteriori)
+        else if (drawingInfo.DrawType != Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori)
         {
           GetDrawParameters(accountInfo.HolderGender
                            , accountInfo.CardLevel
@@ -1019,7 +1019,7 @@ namespace WELVOLIA.Common
 
         switch (drawingInfo.DrawType)
         {
-          case DrawType.CashIn:
+          case Bralavia.Constants.Legacy.Draws.DrawType.CashIn:
             _spent_ant = 0;
 
             DateTime _dt_day;
@@ -1120,21 +1120,21 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case DrawType.CashInPosteriori:
+          case Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori:
             DataTable _dt_tracking;
             _dt_tracking = GetGroupByOperations(accountInfo.AccountId, drawingInfo);
 
             _dic_numbers_per_day = GetNumbersCashInPosteriori(drawingInfo, accountInfo, _dt_tracking);
             break;
 
-          case DrawType.PlayPosterioriChips:
+          case Bralavia.Constants.Legacy.Draws.DrawType.PlayPosterioriChips:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalPlayed / drawingInfo.NumberPrice);
             }
             break;
 
-          case DrawType.SpentPosterioriChips:
+          case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosterioriChips:
 
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
@@ -1143,7 +1143,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case DrawType.RedeemableSpentPosterioriChips:
+          case Bralavia.Constants.Legacy.Draws.DrawType.RedeemableSpentPosterioriChips:
 
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
@@ -1168,7 +1168,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case DrawType.NonRedeemableSpentPosterioriChips:
+          case Bralavia.Constants.Legacy.Draws.DrawType.NonRedeemableSpentPosterioriChips:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
 
@@ -1187,14 +1187,14 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case DrawType.SpentPosteriori:
+          case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosteriori:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalSpent / drawingInfo.NumberPrice);
             }
 
             break;
-          case DrawType.TotalSpentPosterioriChips:
+          case Bralavia.Constants.Legacy.Draws.DrawType.TotalSpentPosterioriChips:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               Currency _total_spent = _numbers_pd_day.Value.TotalSpent;
@@ -1212,7 +1212,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case DrawType.PointsWonPosteriori:
+          case Bralavia.Constants.Legacy.Draws.DrawType.PointsWonPosteriori:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               Currency _points = _numbers_pd_day.Value.AwardedPoints;
@@ -2495,7 +2495,7 @@ namespace WELVOLIA.Common
         {
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
           _cmd.Parameters.Add("@pDrawId", SqlDbType.BigInt).Value = DrawId;
-          _cmd.Parameters.Add("@pDrawEntryType", SqlDbType.Int).Value = (Int32)DrawEntryType.PosDraw;
+          _cmd.Parameters.Add("@pDrawEntryType", SqlDbType.Int).Value = (Int32)Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw;
 
           using (SqlDataReader _sql_reader = _cmd.ExecuteReader())
           {
@@ -2562,7 +2562,7 @@ namespace WELVOLIA.Common
       return _pending_draws;
     }
 
-    public static PendingDrawList GetDrawsForActivation(DateTime Date, Int64 AccountId, int EntryType = (Int32)DrawEntryType.PosDraw)
+    public static PendingDrawList GetDrawsForActivation(DateTime Date, Int64 AccountId, int EntryType = (Int32)Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw)
     {
       PendingDrawList _pending_draws;
       StringBuilder _sb;
@@ -3019,7 +3019,7 @@ namespace WELVOLIA.Common
           if (WELVOLIA.CommonA.Misc.TodayOpening().Ticks != _drawn_numbers.AwardedDay.Ticks)
           {
             if (draw_ticket.HasPeriodOfStudy &&
-              (draw_ticket.DrawEntryType == DrawEntryType.DrawTicket || draw_ticket.DrawEntryType == DrawEntryType.AutoPrint))
+              (draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.DrawTicket || draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint))
             {
               if (_dsl.IsSchedule(WGDB.Now, ENUM_PERIOD_OF_STUDY.Activation, out _id))
               {
@@ -3045,7 +3045,7 @@ namespace WELVOLIA.Common
                   // Activation tickets are queued only outside check mode: always from the
                   // cashier, and for auto-print draws otherwise.
                   if ((!only_check & from_cashier)  ||
-                    (!only_check & !from_cashier && draw_ticket.DrawEntryType == DrawEntryType.AutoPrint))
+                    (!only_check & !from_cashier && draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint))
                   {
                     ticket_draw_numbers_activation.Add(new DrawNumbers(draw_ticket, _drawn_numbers.AwardedDay, _draw_num, _draw_num, _last_number, 0));
                     _pend_activation += _draw_num;
@@ -3067,8 +3067,8 @@ namespace WELVOLIA.Common
           
             if (draw_ticket.HasPeriodOfStudy)
             {
-              if (draw_ticket.DrawEntryType == DrawEntryType.DrawTicket ||
-                draw_ticket.DrawEntryType == DrawEntryType.AutoPrint)
+              if (draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.DrawTicket ||
+                draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint)
               {
                 if (_dsl.IsSchedule(WGDB.Now, ENUM_PERIOD_OF_STUDY.Activation, out _id))
                 {
@@ -3078,7 +3078,7 @@ namespace WELVOLIA.Common
 
                   // Outside the cashier, today's POS-pending numbers are already counted elsewhere
                   // for DrawTicket draws, so they are taken off here.
-                  if (draw_ticket.DrawEntryType == DrawEntryType.DrawTicket && !from_cashier)
+                  if (draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.DrawTicket && !from_cashier)
                   {
                     _numbers -= _drawn_numbers.PosPendingNumbers;
                   }
@@ -3107,7 +3107,7 @@ namespace WELVOLIA.Common
                     _draw_num = _numbers / numbers_tickets;
 
                     if ((!only_check & from_cashier) ||
-                      (!only_check & !from_cashier && draw_ticket.DrawEntryType == DrawEntryType.AutoPrint))
+                      (!only_check & !from_cashier && draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint))
                     {
                       ticket_draw_numbers_activation.Add(new DrawNumbers(draw_ticket, _drawn_numbers.AwardedDay, _draw_num, _draw_num, _last_number, 0));
                       _pend_activation += _draw_num;
@@ -3370,7 +3370,7 @@ namespace WELVOLIA.Common
     {
       Dictionary<DateTime, NumbersPerDay> _dic_numbers_per_day = new Dictionary<DateTime, NumbersPerDay>();
 
-      if (_draw_ticket.DrawType == DrawType.CashIn)
+      if (_draw_ticket.DrawType == Bralavia.Constants.Legacy.Draws.DrawType.CashIn)
       {
         GetDrawParametersByCashIn(ShortAccountInfo.HolderGender,
                                   ShortAccountInfo.CardLevel,
@@ -3381,7 +3381,7 @@ namespace WELVOLIA.Common
                                   _draw_ticket,
                                   out _dic_numbers_per_day);
 
-      } else if (_draw_ticket.DrawType != DrawType.CashInPosteriori)
+      } else if (_draw_ticket.DrawType != Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori)
       {
         GetDrawParameters(ShortAccountInfo.HolderGender,
                               ShortAccountInfo.CardLevel,
@@ -3396,7 +3396,7 @@ namespace WELVOLIA.Common
       Currency _spent_ant;
       switch (_draw_ticket.DrawType)
       {
-        case DrawType.CashIn:
+        case Bralavia.Constants.Legacy.Draws.DrawType.CashIn:
           _spent_ant = 0;
 
           foreach (DataRow _row in _cash_in.Rows)
@@ -3482,21 +3482,21 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case DrawType.CashInPosteriori:
+        case Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori:
           DataTable _dt_tracking;
           _dt_tracking = GetGroupByOperations(ShortAccountInfo.AccountId, _draw_ticket);
 
           _dic_numbers_per_day = GetNumbersCashInPosteriori(_draw_ticket, ShortAccountInfo, _dt_tracking);
           break;
 
-        case DrawType.PlayPosterioriChips:
+        case Bralavia.Constants.Legacy.Draws.DrawType.PlayPosterioriChips:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalPlayed / _draw_ticket.NumberPrice);
           }
           break;
 
-        case DrawType.SpentPosterioriChips:
+        case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosterioriChips:
 
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
@@ -3505,7 +3505,7 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case DrawType.RedeemableSpentPosterioriChips:
+        case Bralavia.Constants.Legacy.Draws.DrawType.RedeemableSpentPosterioriChips:
 
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
@@ -3526,7 +3526,7 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case DrawType.NonRedeemableSpentPosterioriChips:
+        case Bralavia.Constants.Legacy.Draws.DrawType.NonRedeemableSpentPosterioriChips:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
 
@@ -3545,14 +3545,14 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case DrawType.SpentPosteriori:
+        case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosteriori:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalSpent / _draw_ticket.NumberPrice);
           }
 
           break;
-        case DrawType.TotalSpentPosterioriChips:
+        case Bralavia.Constants.Legacy.Draws.DrawType.TotalSpentPosterioriChips:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             Currency _total_spent = _numbers_pd_day.Value.TotalSpent;
@@ -3570,7 +3570,7 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case DrawType.PointsWonPosteriori:
+        case Bralavia.Constants.Legacy.Draws.DrawType.PointsWonPosteriori:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             Currency _points = _numbers_pd_day.Value.AwardedPoints;
@@ -3668,7 +3668,7 @@ namespace WELVOLIA.Common
               _numbers_pd_day.Value.NumNumbers -= _draw_num;
             }
           }
-          if (_draw_ticket.HasPeriodOfStudy && _draw_ticket.DrawEntryType == DrawEntryType.PosDraw)
+          if (_draw_ticket.HasPeriodOfStudy && _draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw)
           {
             Int64 _activation_num_entries;
             Int64 _earning_num_entries;
@@ -4333,7 +4333,7 @@ namespace WELVOLIA.Common
       StringBuilder _sb;
       SqlParameter _out_num_ticket;
       Int64 _ticket_number_max;
-      DrawEntryType _draw_type;
+      Bralavia.Constants.Legacy.Draws.DrawEntryType _draw_type;
 
       _draw_type = Draw.DrawEntryType;
 
@@ -4410,7 +4410,7 @@ namespace WELVOLIA.Common
                 DrawTicket.FirstDrawNum = DrawTicket.LastDrawNum - NumNumbers + 1;
                 // The entry type is re-read from DRAWS here. It replaces the value from the
                 // in-memory Draw, and that is what decides whether a voucher is built.
-                _draw_type = (DrawEntryType)_sql_reader.GetInt32(2);
+                _draw_type = (Bralavia.Constants.Legacy.Draws.DrawEntryType)_sql_reader.GetInt32(2);
               }
             } // Using SqlDataReader
           } // Using SqlCommand
@@ -4522,7 +4522,7 @@ namespace WELVOLIA.Common
 
         // PosDraw entries get a DRAW_TICKETS row but no ticket number or voucher. Every other
         // entry type gets a voucher generated and saved in the same transaction.
-        if (_draw_type != DrawEntryType.PosDraw)
+        if (_draw_type != Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw)
         {
           DrawTicket.TicketNumber = (Int64)_out_num_ticket.Value;
 

@@ -560,14 +560,14 @@ namespace WELVOLIA.Common
       IList<DrawNumbersDto> _list_awarded_numbers;
       Points                _spent_points;
       Int64                 _available_draw_numbers = 0;
-      DrawTicketLogic.GetTicketCodes _codes;
+      Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes _codes;
 
       Message = GIFT_INSTANCE_MSG.UNKNOWN;
 
       try
       { 
         _available_draw_numbers = 0;
-        _codes                  = DrawTicketLogic.GetTicketCodes.NotAvailableDraw;
+        _codes                  = Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.NotAvailableDraw;
 
         // The simulation writes through newTrx and reads through trx. Rolling back newTrx discards
         // any tickets it generated, so this check never leaves draw numbers behind.
@@ -593,7 +593,7 @@ namespace WELVOLIA.Common
           }
           else
           {
-            _codes = DrawTicketLogic.GetTicketCodes.NotAvailableDraw;
+            _codes = Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.NotAvailableDraw;
             _spent_points = (Points)Decimal.Zero;
             _list_awarded_numbers = new List<DrawNumbersDto>();
           }
@@ -601,15 +601,15 @@ namespace WELVOLIA.Common
 
         switch (_codes)
         {
-          case DrawTicketLogic.GetTicketCodes.NumberNotAvailableDraw:
+          case Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.NumberNotAvailableDraw:
             Message = GIFT_INSTANCE_MSG.DRAW_NUMBERS_NOT_AVAILABLE_ACCOUNT;
             break;
 
-          case DrawTicketLogic.GetTicketCodes.NumberNotAvailable:
+          case Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.NumberNotAvailable:
             Message = GIFT_INSTANCE_MSG.DRAW_NUMBERS_NOT_AVAILABLE;
             break;
 
-          case DrawTicketLogic.GetTicketCodes.Ok:
+          case Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.Ok:
             foreach (DrawNumbersDto _item in _list_awarded_numbers)
             {
               _available_draw_numbers += (Int64)_item.PendingNumbers;
@@ -630,7 +630,7 @@ namespace WELVOLIA.Common
 
             return true;
 
-          case DrawTicketLogic.GetTicketCodes.NotAvailableDraw:
+          case Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.NotAvailableDraw:
           default:
             Message = GIFT_INSTANCE_MSG.DRAW_NOT_AVAILABLE;
             break;
@@ -1464,7 +1464,7 @@ namespace WELVOLIA.Common
 
               var _responseDraw = drawsController.DrawsBusinessLogic.GenerateTicketsByPoints(_requestDraw, _trx.SqlTransaction, SqlTrx);
 
-              DrawTicketLogic.GetTicketCodes _get_tickets_code;
+              Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes _get_tickets_code;
               IList<DrawNumbersDto> _list_awarded_numbers;
               Points _total_spent_points;
 
@@ -1477,13 +1477,13 @@ namespace WELVOLIA.Common
               }
               else
               {
-                _get_tickets_code = DrawTicketLogic.GetTicketCodes.NotAvailableDraw;
+                _get_tickets_code = Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.NotAvailableDraw;
                 _total_spent_points = (Points)Decimal.Zero;
               }
 
               // No tickets, or tickets for zero points, abort the whole request through the
               // exception.
-              if (_get_tickets_code != DrawTicketLogic.GetTicketCodes.Ok || (Decimal)_total_spent_points <= 0)
+              if (_get_tickets_code != Bralavia.Constants.Legacy.DrawTicketLogic.GetTicketCodes.Ok || (Decimal)_total_spent_points <= 0)
               {
                 throw new Exception("No draw tickets can be generated. SpentPoints: " + SpentPoints);
               }
@@ -2950,7 +2950,7 @@ namespace WELVOLIA.Common
           dbCommand.Parameters.Add("@pGiftTypeServices", SqlDbType.Int).Value = GIFT_TYPE.SERVICES;
           dbCommand.Parameters.Add("@GiftTypeFunCredits", SqlDbType.Int).Value = GIFT_TYPE.FUNCREDIT;
           dbCommand.Parameters.Add("@pCancelableMinutes", SqlDbType.Int).Value = TimeToCancel;
-          dbCommand.Parameters.Add("@pDrawExecutionStatus", SqlDbType.Int).Value = ElectronicDrawing.ExecutionDrawStatus.Played;
+          dbCommand.Parameters.Add("@pDrawExecutionStatus", SqlDbType.Int).Value = Bralavia.Constants.Legacy.ElectronicDrawing.ExecutionDrawStatus.Played;
           using (SqlDataReader dbReader = dbCommand.ExecuteReader())
           {
             _dataTable.Load(dbReader);

@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
-using MultiPromos;
-using WELVOLIA.Common.Handpays;
+using WELVOLIA.Common.MultiPromos;
+using static WELVOLIA.Common.Handpays;
 using WELVOLIA.CommonA;
 using Bralavia.Enums;
 

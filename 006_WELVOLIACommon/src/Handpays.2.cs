@@ -4,7 +4,7 @@ using System.Text;
 using System.Data.SqlClient;
 using Bralavia.Basic;
 using WELVOLIA.Common.PlayerTracking;
-using WELVOLIA.Common.Cashier;
+using static WELVOLIA.Common.Cashier;
 using Bralavia.Vouchers.Application.Common;
 using Bralavia.CashierTerminal.Application.Common;
 using Bralavia.Taxes.Application.Common;

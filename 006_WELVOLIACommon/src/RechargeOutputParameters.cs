@@ -2,7 +2,7 @@ using System.Collections;
 using SystemTicket = WELVOLIA.CommonA.Ticket;
 using System;
 using Bralavia.Constants.Legacy;
-using MultiPromos;
+using WELVOLIA.Common.MultiPromos;
 
 namespace WELVOLIA.Common
 {

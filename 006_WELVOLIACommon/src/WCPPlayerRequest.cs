@@ -1,6 +1,6 @@
 namespace WELVOLIA.Common
 {
-  using PromoBOX;
+  using static PromoBOX;
   using System;
   using System.Collections;
   using WELVOLIA.Common;

@@ -12,11 +12,11 @@ namespace WELVOLIA.Common.MultiPromos
     public Decimal PromoRedeemable;
     public Decimal PromoNotRedeemable;
     public Decimal Reserved;
-    public Boolean ModeReserved;
     public Decimal BucketNRCredit;
     public Decimal BucketRECredit;
     public Decimal CustodyProvision;
-    public Decimal ChipsSalesRoundingAmount;
+    private Boolean m_mode_reserved;
+    public Decimal Operation_ChipsSalesRemainingAmount;
     public Boolean ChipsRoundingEnabled;
 
     public AccountBalance()
@@ -32,15 +32,15 @@ namespace WELVOLIA.Common.MultiPromos
 
     public AccountBalance(Decimal Redeemable, Decimal PromoRedeemable, Decimal PromoNotRedeemable,
                           Decimal Reserved, Boolean ModeReserved, Decimal BucketNRCredit, Decimal BucketRECredit,
-                          Decimal CustodyProvision, Decimal ChipsSalesRoundingAmount, Boolean ChipsRoundingEnabled)
+                          Decimal CustodyProvision, Decimal Operation_ChipsSalesRemainingAmount, Boolean ChipsRoundingEnabled)
       : this(Redeemable, PromoRedeemable, PromoNotRedeemable)
     {
       this.Reserved = Reserved;
-      this.ModeReserved = ModeReserved;
+      m_mode_reserved = ModeReserved;
       this.BucketNRCredit = BucketNRCredit;
       this.BucketRECredit = BucketRECredit;
       this.CustodyProvision = CustodyProvision;
-      this.ChipsSalesRoundingAmount = ChipsSalesRoundingAmount;
+      this.Operation_ChipsSalesRemainingAmount = Operation_ChipsSalesRemainingAmount;
       this.ChipsRoundingEnabled = ChipsRoundingEnabled;
     } // AccountBalance
 
@@ -54,13 +54,34 @@ namespace WELVOLIA.Common.MultiPromos
       PromoRedeemable = Balance.PromoRedeemable;
       PromoNotRedeemable = Balance.PromoNotRedeemable;
       Reserved = Balance.Reserved;
-      ModeReserved = Balance.ModeReserved;
+      m_mode_reserved = Balance.m_mode_reserved;
+      ModeReservedChanged = Balance.ModeReservedChanged;
       BucketNRCredit = Balance.BucketNRCredit;
       BucketRECredit = Balance.BucketRECredit;
       CustodyProvision = Balance.CustodyProvision;
-      ChipsSalesRoundingAmount = Balance.ChipsSalesRoundingAmount;
+      Operation_ChipsSalesRemainingAmount = Balance.Operation_ChipsSalesRemainingAmount;
       ChipsRoundingEnabled = Balance.ChipsRoundingEnabled;
     } // AccountBalance
+
+    // Set when a caller changes the reserved mode after the balance was read: only then does the
+    // update write AC_MODE_RESERVED.
+    public Boolean ModeReservedChanged { get; private set; }
+
+    public Boolean ModeReserved
+    {
+      get { return m_mode_reserved; }
+      set
+      {
+        m_mode_reserved = value;
+        ModeReservedChanged = true;
+      }
+    } // ModeReserved
+
+    // The reserved part of the redeemable credit (AC_RE_RESERVED), never more than the redeemable.
+    public Decimal GetOnlyReserved
+    {
+      get { return Math.Max(0, Math.Min(Reserved, TotalRedeemable)); }
+    } // GetOnlyReserved
 
     // A new empty balance each time: callers change the one they get.
     public static AccountBalance Zero
@@ -91,6 +112,17 @@ namespace WELVOLIA.Common.MultiPromos
     public static AccountBalance Negate(AccountBalance Balance)
     {
       return new AccountBalance(-Balance.Redeemable, -Balance.PromoRedeemable, -Balance.PromoNotRedeemable);
+    } // Negate
+
+    // The negated balance that also releases Reserved from AC_RE_RESERVED.
+    public static AccountBalance Negate(AccountBalance Balance, Decimal Reserved)
+    {
+      AccountBalance _negated;
+
+      _negated = Negate(Balance);
+      _negated.Reserved = -Reserved;
+
+      return _negated;
     } // Negate
 
     public static AccountBalance operator +(AccountBalance A, AccountBalance B)

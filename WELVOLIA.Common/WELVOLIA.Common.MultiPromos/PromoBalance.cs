@@ -25,6 +25,16 @@ namespace WELVOLIA.Common.MultiPromos
       get { return new PromoBalance(); }
     } // Zero
 
+    public static PromoBalance operator +(PromoBalance A, PromoBalance B)
+    {
+      PromoBalance _sum;
+
+      _sum = new PromoBalance(A.Balance + B.Balance, A.Points + B.Points);
+      _sum.FunCredits = A.FunCredits + B.FunCredits;
+
+      return _sum;
+    } // operator +
+
     public override String ToString()
     {
       return String.Format("{0}, Points={1}, FunCredits={2}", Balance, Points, FunCredits);

@@ -1,5 +1,6 @@
 // An error reported by the JetScan counter (moved from the 005 JetScanErrorProccesor.cs).
 using System;
+using Bralavia.Constants.Legacy;
 
 namespace WELVOLIA.Common.NoteScanner
 {

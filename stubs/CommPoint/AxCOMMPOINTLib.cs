@@ -81,12 +81,22 @@ namespace AxCOMMPOINTLib
     public event _DCommPointEvents_HopperOnEventHandler HopperOn;
     public event _DCommPointEvents_StackerEmptyEventHandler StackerEmpty;
     public event _DCommPointEvents_StautsUpdateEventHandler StautsUpdate;
+    public event EventHandler DblClick;
 
     public AxCommPoint()
     {
       this.DepositStatus = NO_STATUS;
       this.DepositCounts = String.Empty;
     } // AxCommPoint
+
+    protected override void OnDoubleClick(EventArgs e)
+    {
+      base.OnDoubleClick(e);
+      if (DblClick != null)
+      {
+        DblClick(this, e);
+      }
+    } // OnDoubleClick
 
     public void AboutBox()
     {

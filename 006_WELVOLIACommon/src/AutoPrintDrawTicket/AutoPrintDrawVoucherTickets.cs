@@ -10,15 +10,15 @@ namespace WELVOLIA.Common.AutoPrintDrawTicket
     {
         private long m_draw_ticket_id;
         private long m_account_id;
-        private AutoPrintDrawTickets.AutoPrintDrawTicketStatus m_draw_ticket_status;
-        private Draws.DrawEntryType m_draw_entry_type;
+        private Bralavia.Constants.Legacy.AutoPrintDrawTickets.AutoPrintDrawTicketStatus m_draw_ticket_status;
+        private Bralavia.Constants.Legacy.Draws.DrawEntryType m_draw_entry_type;
 
         public long DrawTicketId
         {
             set { this.m_draw_ticket_id = value; }
             get { return this.m_draw_ticket_id; }
         }
-        public Draws.DrawEntryType DrawEntryType
+        public Bralavia.Constants.Legacy.Draws.DrawEntryType DrawEntryType
         {
             set { this.m_draw_entry_type = value; }
             get { return this.m_draw_entry_type; }
@@ -30,13 +30,13 @@ namespace WELVOLIA.Common.AutoPrintDrawTicket
             get { return this.m_account_id; }
         }
 
-        public AutoPrintDrawTickets.AutoPrintDrawTicketStatus DrawTicketStatus
+        public Bralavia.Constants.Legacy.AutoPrintDrawTickets.AutoPrintDrawTicketStatus DrawTicketStatus
         {
             set { this.m_draw_ticket_status = value; }
             get { return this.m_draw_ticket_status; }
         }
 
-        public AutoPrintDrawVoucherTickets(long DrawTicketId, long AccountId, AutoPrintDrawTickets.AutoPrintDrawTicketStatus DrawTicketStatus, Draws.DrawEntryType DrawEntryType)
+        public AutoPrintDrawVoucherTickets(long DrawTicketId, long AccountId, Bralavia.Constants.Legacy.AutoPrintDrawTickets.AutoPrintDrawTicketStatus DrawTicketStatus, Bralavia.Constants.Legacy.Draws.DrawEntryType DrawEntryType)
         {
             this.m_draw_ticket_id = DrawTicketId;
             this.m_account_id = AccountId;

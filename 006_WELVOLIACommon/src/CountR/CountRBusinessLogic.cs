@@ -33,7 +33,7 @@ using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Operations.Application.DataAccess.Operations;
 using Bralavia.Taxes.Application;
 using Bralavia.Vouchers.Application.Builders.Helpers;
-using static Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using static Bralavia.Constants.Legacy.CountRBusinessLogic;
 
 namespace WELVOLIA.Common.CountR

@@ -70,7 +70,7 @@ namespace WELVOLIA.Common.DrawingFactory
         CardLevel = generateTicketsAccountInfo.CardLevel,
         HolderBirthday = generateTicketsAccountInfo.HolderBirthday,
         HolderGender = generateTicketsAccountInfo.HolderGender,
-        HolderIsVip = generateTicketsAccountInfo.HolderIsVip,
+        HolderIsVip = generateTicketsAccountInfo.HolderIsVIP,
         HolderName = generateTicketsAccountInfo.HolderName,
         HolderNationality = generateTicketsAccountInfo.HolderNationality,
         PlaySessionId = generateTicketsAccountInfo.PlaySessionId,

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using WELVOLIA.Common.Jackpot;
-using WELVOLIA.Common.Jackpot.PrizeAwards;
+using static WELVOLIA.Common.Jackpot.PrizeAwards;
 using Bralavia.Constants;
 using Bralavia.Constants.Legacy;
 using Bralavia.Database;

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
-using WELVOLIA.Common.Handpays;
+using static WELVOLIA.Common.Handpays;
 using WELVOLIA.Common.MultiPromos;
 using WELVOLIA.Common.Jackpot;
 using Bralavia.Logger;

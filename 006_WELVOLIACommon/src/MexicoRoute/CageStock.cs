@@ -6,6 +6,7 @@ using System.Data;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using Bralavia.Constants.Legacy;
+using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {

@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Text;
 using Bralavia.Enums;
 using Bralavia.Logger;
+using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {

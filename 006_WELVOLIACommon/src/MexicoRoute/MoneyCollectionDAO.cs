@@ -10,6 +10,7 @@ using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using WELVOLIA.Common.TableUtilities;
+using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {

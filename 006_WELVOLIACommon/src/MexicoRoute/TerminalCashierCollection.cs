@@ -12,6 +12,7 @@ using Bralavia.Vouchers.Application;
 using WELVOLIA.Common.OperationsBusiness;
 using WELVOLIA.Common.TITO;
 using Enums = Bralavia.Enums;
+using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {
@@ -304,7 +305,7 @@ namespace WELVOLIA.Common.MexicoRoute
 
           // SALE_CHIPS takes the collected denominations back out of cage stock. When the cage
           // does not hold enough, the whole cancel stops before any movement is changed.
-          if (!_cage_stock.CheckAndUpdateCageStock(DenominationsCollected, Enums.CASHIER_MOVEMENT.SALE_CHIPS, _db_trx.SqlTransaction))
+          if (!_cage_stock.CheckAndUpdateCageStock(DenominationsCollected, Bralavia.Enums.CASHIER_MOVEMENT.SALE_CHIPS, _db_trx.SqlTransaction))
           {
             Log.Error(String.Format("There is not enought stock in the Cage to Cancel the Collect in the Terminal {0}", TerminalId));
 
@@ -629,7 +630,7 @@ namespace WELVOLIA.Common.MexicoRoute
       }
 
       // INSERT the cashiers.cashier_movements and cashier_movement_currencies
-      if (!InsertCashierMovements(Enums.CASHIER_MOVEMENT.TITO_DELIVERY_FROM_TERMINAL, SessionsAndOperations.OperationIdTerminalCollect, SessionsAndOperations.TerminalCashierSessionCollect, TerminalToCollect.DenominationsCollect, _money_collection_id, SqlTrx))
+      if (!InsertCashierMovements(Bralavia.Enums.CASHIER_MOVEMENT.TITO_DELIVERY_FROM_TERMINAL, SessionsAndOperations.OperationIdTerminalCollect, SessionsAndOperations.TerminalCashierSessionCollect, TerminalToCollect.DenominationsCollect, _money_collection_id, SqlTrx))
       {
         Log.Error(String.Format("Error on MovementsToCollectAndRefillTerminal: Could not insert cashiers movements for the Terminal in its CashierSessionId {0}", SessionsAndOperations.TerminalCashierSessionCollect.CashierSessionId));
 
@@ -656,7 +657,7 @@ namespace WELVOLIA.Common.MexicoRoute
       CageStock _cage_stock = new CageStock();
       // RECEIVE_CHIPS adds the collected denominations to cage stock. The stock is updated last,
       // after every movement has been recorded.
-      if (!_cage_stock.CheckAndUpdateCageStock(TerminalToCollect.DenominationsCollect, Enums.CASHIER_MOVEMENT.RECEIVE_CHIPS, SqlTrx))
+      if (!_cage_stock.CheckAndUpdateCageStock(TerminalToCollect.DenominationsCollect, Bralavia.Enums.CASHIER_MOVEMENT.RECEIVE_CHIPS, SqlTrx))
       {
         Log.Error(String.Format("Error on MovementsToCollectAndRefillTerminal: Error updating the stock in the Cage for the Collect in the Terminal {0}", _terminal_id));
 
@@ -706,10 +707,10 @@ namespace WELVOLIA.Common.MexicoRoute
         }
       }
 
-      Enums.CASHIER_MOVEMENT _cashier_movement;
+      Bralavia.Enums.CASHIER_MOVEMENT _cashier_movement;
       if (m_is_refill_to_cashier)
       {
-        _cashier_movement = Enums.CASHIER_MOVEMENT.TITO_REQUEST_TO_CASHIER;
+        _cashier_movement = Bralavia.Enums.CASHIER_MOVEMENT.TITO_REQUEST_TO_CASHIER;
 
         // there is no enough balance in the cashier SS to deliver the needed cash to satisfy the refill
         if ((Decimal)Cashier.UpdateSessionBalance(SqlTrx, m_cashier_session.CashierSessionId, 0) <  DenominationsRefill.Total)
@@ -721,7 +722,7 @@ namespace WELVOLIA.Common.MexicoRoute
       }
       else
       {
-        _cashier_movement = Enums.CASHIER_MOVEMENT.TITO_REQUEST_TO_TERMINAL;
+        _cashier_movement = Bralavia.Enums.CASHIER_MOVEMENT.TITO_REQUEST_TO_TERMINAL;
       }
 
       // INSERT cashiers.cashier_movements and cashier_movement_currencies RECORDS for the Cage Source of the terminal_refill request
@@ -733,7 +734,7 @@ namespace WELVOLIA.Common.MexicoRoute
       }
 
       // INSERT cashiers.cashier_movement_currencies RECORDS for the Cage source in the cashiers table for Mico2        
-      if (!InsertCageCurrenciesIntoCashierMovements(DenominationsRefill, Enums.CASHIER_MOVEMENT.MB_CASHIN, _cage_movement_id, m_cashier_session, SessionsAndOperations.OperationIdCashier, SqlTrx))
+      if (!InsertCageCurrenciesIntoCashierMovements(DenominationsRefill, Bralavia.Enums.CASHIER_MOVEMENT.MB_CASHIN, _cage_movement_id, m_cashier_session, SessionsAndOperations.OperationIdCashier, SqlTrx))
       {
         Log.Message(String.Format("Error on InsertCageCurrenciesIntoCashierMovements: Could not insert request movements in the CashierSessionId {0}", m_cashier_session.CashierSessionId));
 
@@ -741,7 +742,7 @@ namespace WELVOLIA.Common.MexicoRoute
       }
 
       // INSERT the cashiers.cashier_movements and cashier_movement_currencies for the Terminal hopper refilled
-      if (!InsertCashierMovements(Enums.CASHIER_MOVEMENT.TITO_HOPPER_REFILL, SessionsAndOperations.OperationIdTerminalRefill, SessionsAndOperations.TerminalCashierSessionRefill, DenominationsRefill, RelatedId ?? SessionsAndOperations.OperationIdCashier, SqlTrx))
+      if (!InsertCashierMovements(Bralavia.Enums.CASHIER_MOVEMENT.TITO_HOPPER_REFILL, SessionsAndOperations.OperationIdTerminalRefill, SessionsAndOperations.TerminalCashierSessionRefill, DenominationsRefill, RelatedId ?? SessionsAndOperations.OperationIdCashier, SqlTrx))
       {
         Log.Error(String.Format("Error on InsertCashierMovements: Could not insert cashiers movements for the Terminal in its CashierSessionId {0}", SessionsAndOperations.TerminalCashierSessionRefill.CashierSessionId));
 
@@ -754,7 +755,7 @@ namespace WELVOLIA.Common.MexicoRoute
         CageStock _cage_stock = new CageStock();
         // A total of zero skips the stock update. Otherwise SALE_CHIPS takes the refilled
         // denominations out of cage stock.
-        if (DenominationsRefill.Total > 0 && !_cage_stock.CheckAndUpdateCageStock(DenominationsRefill, Enums.CASHIER_MOVEMENT.SALE_CHIPS, SqlTrx))
+        if (DenominationsRefill.Total > 0 && !_cage_stock.CheckAndUpdateCageStock(DenominationsRefill, Bralavia.Enums.CASHIER_MOVEMENT.SALE_CHIPS, SqlTrx))
         {
           Log.Error(String.Format("There is not enought stock in the Cage to refill the hopper in the Terminal {0}", TerminalId));
 
@@ -870,7 +871,7 @@ namespace WELVOLIA.Common.MexicoRoute
     /// <param name="CashierSessionInfo"></param>
     /// <param name="SqlTrx"></param>
     /// <returns></returns>
-    private Boolean InsertCageCurrenciesIntoCashierMovements(TerminalDenominations TerminalDenominations, Enums.CASHIER_MOVEMENT CashierMovement, Int64 CageMovementId, CashierSessionInfo CashierSessionInfo, Int64 OperationId, SqlTransaction SqlTrx)
+    private Boolean InsertCageCurrenciesIntoCashierMovements(TerminalDenominations TerminalDenominations, Bralavia.Enums.CASHIER_MOVEMENT CashierMovement, Int64 CageMovementId, CashierSessionInfo CashierSessionInfo, Int64 OperationId, SqlTransaction SqlTrx)
     {
       CashierMovementsTable _cashier_movement_table = new CashierMovementsTable(CashierSessionInfo);
 
@@ -909,7 +910,7 @@ namespace WELVOLIA.Common.MexicoRoute
     /// <param name="TerminalDenominations">Denominations to move in the cashier</param>
     /// <param name="SqlTrx"></param>
     /// <returns></returns>
-    private Boolean InsertCashierMovements(Enums.CASHIER_MOVEMENT MovementType, Int64 OperationId, CashierSessionInfo MovementCashierSession, TerminalDenominations TerminalDenominations, Int64? RelatedId, SqlTransaction SqlTrx, Boolean IsCancel = false)
+    private Boolean InsertCashierMovements(Bralavia.Enums.CASHIER_MOVEMENT MovementType, Int64 OperationId, CashierSessionInfo MovementCashierSession, TerminalDenominations TerminalDenominations, Int64? RelatedId, SqlTransaction SqlTrx, Boolean IsCancel = false)
     {
       Decimal _exchange = -1;
       CashierMovementsTable _cashier_movement_table;
@@ -968,7 +969,7 @@ namespace WELVOLIA.Common.MexicoRoute
       return _cashier_movement_table.Save(SqlTrx);
     }
 
-    private Boolean InsertCashierMovements(Enums.CASHIER_MOVEMENT MovementType, Int64 OperationId, CashierSessionInfo MovementCashierSession, SqlTransaction SqlTrx)
+    private Boolean InsertCashierMovements(Bralavia.Enums.CASHIER_MOVEMENT MovementType, Int64 OperationId, CashierSessionInfo MovementCashierSession, SqlTransaction SqlTrx)
     {
       CashierMovementsTable _cashier_movement_table;
 
@@ -987,7 +988,7 @@ namespace WELVOLIA.Common.MexicoRoute
     private Boolean AddMovementToCloseCashierSession(Int32 TerminalId, Int64 OperationId, CashierSessionInfo CashierSessionTerminal, SqlTransaction SqlTrx)
     {
       // INSERT their cashiers.cashier_movements and cashier_movement_currencies for the Terminal that send the terminal_collections request
-      if (!InsertCashierMovements(Enums.CASHIER_MOVEMENT.CASHIER_OPEN, OperationId, CashierSessionTerminal, SqlTrx))
+      if (!InsertCashierMovements(Bralavia.Enums.CASHIER_MOVEMENT.CASHIER_OPEN, OperationId, CashierSessionTerminal, SqlTrx))
       {
         return false;  // Control error
       }
@@ -1128,7 +1129,7 @@ namespace WELVOLIA.Common.MexicoRoute
 
           if (_terminal.IsStackerChangedOK)
           {
-            InsertCashierMovements(Enums.CASHIER_MOVEMENT.TITO_CHANGE_STACKER, OperationId, m_cashier_session, SqlTrx);
+            InsertCashierMovements(Bralavia.Enums.CASHIER_MOVEMENT.TITO_CHANGE_STACKER, OperationId, m_cashier_session, SqlTrx);
 
             ++_terminals_processed;
 
@@ -1277,7 +1278,7 @@ namespace WELVOLIA.Common.MexicoRoute
       return OperationUndo.UndoOperation(_input_undo_operation, false, out VoucherList, SqlTrx);
     }
 
-    private Boolean GetCashierSessionFromTerminal(Int32 TerminalId, Enums.CASHIER_SESSION_STATUS Status, out CashierSessionInfo CashierSessionInTerminal, SqlTransaction SqlTrx)
+    private Boolean GetCashierSessionFromTerminal(Int32 TerminalId, Bralavia.Enums.CASHIER_SESSION_STATUS Status, out CashierSessionInfo CashierSessionInTerminal, SqlTransaction SqlTrx)
     {
       CashierSessionInTerminal = null;
 
@@ -1358,7 +1359,7 @@ namespace WELVOLIA.Common.MexicoRoute
       public Boolean BuildCollect(CashierSessionInfo CashierSession, TerminalCollectRefill TerminalCollectRefill, Boolean IsCollectToCashier, SqlTransaction SqlTrx)
       {
           // Search for the cashier session in the terminal in STATUS_PENDING_CLOSING
-          if (!GetCashierSessionFromTerminal(CashierSession, TerminalCollectRefill.TerminalId, Enums.CASHIER_SESSION_STATUS.PENDING_CLOSING, out m_terminal_session_collect, SqlTrx))
+          if (!GetCashierSessionFromTerminal(CashierSession, TerminalCollectRefill.TerminalId, Bralavia.Enums.CASHIER_SESSION_STATUS.PENDING_CLOSING, out m_terminal_session_collect, SqlTrx))
           {
             Log.Message(String.Format("There is not a cashier's session in Pending_Closing status for the TerminalId {0}", TerminalCollectRefill.TerminalId));
 
@@ -1366,7 +1367,7 @@ namespace WELVOLIA.Common.MexicoRoute
           }
 
         // Search for the cashier session in the terminal in STATUS_OPEN
-        if (!GetCashierSessionFromTerminal(CashierSession, TerminalCollectRefill.TerminalId, Enums.CASHIER_SESSION_STATUS.OPEN, out m_terminal_session_refill, SqlTrx))
+        if (!GetCashierSessionFromTerminal(CashierSession, TerminalCollectRefill.TerminalId, Bralavia.Enums.CASHIER_SESSION_STATUS.OPEN, out m_terminal_session_refill, SqlTrx))
         {
           Log.Message(String.Format("There is not a cashier's session in Open status for the TerminalId {0}", TerminalCollectRefill.TerminalId));
 
@@ -1395,7 +1396,7 @@ namespace WELVOLIA.Common.MexicoRoute
         m_operation_id_terminal_collect = 0;
 
         // Search for the cashier session in the terminal in STATUS_OPEN
-        if (!GetCashierSessionFromTerminal(CashierSession, TerminalCollectRefill.TerminalId, Enums.CASHIER_SESSION_STATUS.OPEN, out m_terminal_session_refill, SqlTrx))
+        if (!GetCashierSessionFromTerminal(CashierSession, TerminalCollectRefill.TerminalId, Bralavia.Enums.CASHIER_SESSION_STATUS.OPEN, out m_terminal_session_refill, SqlTrx))
         {
           // The Terminal has not a open cashier session (status open)
           Log.Message(String.Format("There is not a cashier's session in Open status for the TerminalId {0}", TerminalCollectRefill.TerminalId));
@@ -1419,7 +1420,7 @@ namespace WELVOLIA.Common.MexicoRoute
       #endregion Public_metodos
 
       #region Private_Methods
-      private Boolean GetCashierSessionFromTerminal(CashierSessionInfo CashierSession, Int32 TerminalId, Enums.CASHIER_SESSION_STATUS Status, out CashierSessionInfo CashierSessionInTerminal, SqlTransaction SqlTrx)
+      private Boolean GetCashierSessionFromTerminal(CashierSessionInfo CashierSession, Int32 TerminalId, Bralavia.Enums.CASHIER_SESSION_STATUS Status, out CashierSessionInfo CashierSessionInTerminal, SqlTransaction SqlTrx)
       {
         CashierSessionInTerminal = null;
 

@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
 using WELVOLIA.Common.CashierSessions;
 using WELVOLIA.Common.MultiPromos;
+using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {

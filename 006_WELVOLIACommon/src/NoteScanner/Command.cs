@@ -1,4 +1,6 @@
 using System;
+using WELVOLIA.Common.NoteScanner.Scanners.Glory.Enums;
+using WELVOLIA.Common.NoteScanner.Scanners.Glory.Interfaces;
 
 namespace WELVOLIA.Common.NoteScanner
 {

@@ -10,7 +10,7 @@ using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using WELVOLIA.Common.OperationsBusiness;
 using WELVOLIA.CommonA;
 using Bralavia.Constants.Legacy;
-using static Bralavia.Constants.Legacy.Cages;
+using Bralavia.Constants.Legacy.Cages;
 
 namespace WELVOLIA.Common.ReopenSessions
 {

@@ -7,7 +7,7 @@ using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using WELVOLIA.Common;
-using WELVOLIA.Common.CageMeters;
+using static WELVOLIA.Common.CageMeters;
 using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common.TITO

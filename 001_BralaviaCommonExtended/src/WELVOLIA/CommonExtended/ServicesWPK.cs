@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Text;
 using Bralavia.Database;
 using Bralavia.Enums;
+using Bralavia.Constants.Legacy;
 using Bralavia.Logger;
 
 namespace WELVOLIA.CommonExtended

@@ -9,7 +9,7 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Taxes.Application.Controllers;
 using Bralavia.Taxes.Application.Controllers.Interfaces;
-using MultiPromos;
+using WELVOLIA.Common.MultiPromos;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Database;

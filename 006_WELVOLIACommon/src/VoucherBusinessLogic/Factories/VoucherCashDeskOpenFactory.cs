@@ -2,8 +2,8 @@ using System.Data.SqlClient;
 using Bralavia.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

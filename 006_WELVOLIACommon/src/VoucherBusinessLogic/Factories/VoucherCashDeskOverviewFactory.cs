@@ -7,7 +7,7 @@ using Bralavia.Taxes.Application.Controllers.Interfaces;
 using Bralavia.Vouchers.Application.AutoPrint.Entities.CashierSessions;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using static WELVOLIA.Common.Tax.SpecialTaxes;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using static WELVOLIA.CommonA.Misc;
 using static WELVOLIA.CommonA.CurrencyExchange;
 using WELVOLIA.CommonA.GamingHall;

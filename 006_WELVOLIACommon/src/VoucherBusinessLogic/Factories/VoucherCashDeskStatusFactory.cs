@@ -8,7 +8,7 @@ using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 using static WELVOLIA.CommonA.Misc;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories

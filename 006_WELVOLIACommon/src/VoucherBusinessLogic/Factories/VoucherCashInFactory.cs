@@ -6,8 +6,8 @@ using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories

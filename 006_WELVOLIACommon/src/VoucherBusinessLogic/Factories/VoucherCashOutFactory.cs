@@ -13,8 +13,8 @@ using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
 using System.Data;
 using WELVOLIA.Common.IRS;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using static WELVOLIA.CommonA.PaymentTicket;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories

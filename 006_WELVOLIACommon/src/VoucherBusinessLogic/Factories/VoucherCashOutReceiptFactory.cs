@@ -3,8 +3,8 @@ using Bralavia.Vouchers.Application.AutoPrint.Entities;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -5,7 +5,7 @@ using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

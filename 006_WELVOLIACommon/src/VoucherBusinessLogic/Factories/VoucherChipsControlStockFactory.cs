@@ -5,8 +5,8 @@ using Bralavia.Enums;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

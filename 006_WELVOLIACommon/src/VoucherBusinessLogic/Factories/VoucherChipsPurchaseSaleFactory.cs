@@ -2,7 +2,7 @@ using System.Data.SqlClient;
 using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Vouchers.Application.CommonExtended.VouchersFactories.Identity.Currency;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

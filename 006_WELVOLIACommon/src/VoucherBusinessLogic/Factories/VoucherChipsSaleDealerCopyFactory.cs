@@ -2,8 +2,8 @@ using System;
 using System.Data.SqlClient;
 using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
-using static Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -6,7 +6,7 @@ using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 using System.Data.SqlClient;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

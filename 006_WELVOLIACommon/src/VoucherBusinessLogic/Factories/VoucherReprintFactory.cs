@@ -5,7 +5,7 @@ using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using System.Data.SqlClient;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

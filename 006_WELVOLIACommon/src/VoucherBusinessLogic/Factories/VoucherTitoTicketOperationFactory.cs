@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 using WELVOLIA.CommonA.TITO;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -7,7 +7,7 @@ using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using System;
 using System.Data.SqlClient;
-using static Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

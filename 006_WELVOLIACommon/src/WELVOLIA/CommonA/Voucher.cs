@@ -11,7 +11,7 @@ using System.Web;
 using System.Text;
 
 using WELVOLIA.Common;
-using WELVOLIA.Common.Vouchers;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Database;
 using Bralavia.Logger;
 

@@ -7,6 +7,7 @@ using WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Services;
 
 namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30
 {
+    using ContextManager = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Services.ContextManager;
     /// <summary>
     /// Clase adaptada para interactuar con el dispositivo COMMPOINT
     /// </summary>

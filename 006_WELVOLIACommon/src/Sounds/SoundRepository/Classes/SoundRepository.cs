@@ -16,7 +16,7 @@ namespace WELVOLIA.Common.Sounds.SoundRepository.Classes
   /// Data access for stored sounds. All commands run on the connection and transaction of the
   /// DB_TRX given to the constructor, so the caller owns commit and rollback.
   /// </summary>
-  public class SoundRepository : WELVOLIA.Common.Sounds.SoundRepository.Interfaces.ISoundRepository
+  public partial class SoundRepository : WELVOLIA.Common.Sounds.SoundRepository.Interfaces.ISoundRepository
   {
     DB_TRX m_db_trx;
     private WELVOLIA.Common.Sounds.SoundRepository.Queries.Interfaces.ISoundSelectQueryString m_select;

@@ -439,7 +439,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
               _cmd.Parameters.Add("@pNumberOfDraws", SqlDbType.Int).Value = GetCashierDrawGroups();
             }
           }
-          _cmd.Parameters.Add("@pDrawType", SqlDbType.Int).Value = (Int32)DrawType.ANDROID;
+          _cmd.Parameters.Add("@pDrawType", SqlDbType.Int).Value = (Int32)Bralavia.Constants.Legacy.Draws.DrawType.ANDROID;
 
           using (SqlDataAdapter _da = new SqlDataAdapter(_cmd))
           {
@@ -816,7 +816,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
 
       RechargeData.Buffet = new Buffet();
       RechargeData.Buffet.Apply = true;
-      RechargeData.Buffet.DrawType = (Int32)DrawType.ANDROID;
+      RechargeData.Buffet.DrawType = (Int32)Bralavia.Constants.Legacy.Draws.DrawType.ANDROID;
 
 
       // Buffet Data

@@ -1,0 +1,19 @@
+// CreatePaymentCancellationVoucherRequestDto: the voucher of a cancelled payment with points.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Constants.Legacy.Buckets;
+using Bralavia.Enums;
+using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
+using WELVOLIA.Common;
+
+namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
+{
+  public class CreatePaymentCancellationVoucherRequestDto
+  {
+    public Int64 OperationId { get; set; }
+    public Int64 AccountId { get; set; }
+    public Decimal Amount { get; set; }
+    public String ProductName { get; set; }
+  } // CreatePaymentCancellationVoucherRequestDto
+}

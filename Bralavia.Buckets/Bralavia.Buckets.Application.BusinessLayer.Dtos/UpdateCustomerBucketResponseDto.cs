@@ -1,0 +1,15 @@
+// UpdateCustomerBucketResponseDto: the result of changing a customer bucket.
+using System;
+using System.Collections.Generic;
+using Bralavia.Constants.Legacy.Buckets;
+using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
+
+namespace Bralavia.Buckets.Application.BusinessLayer.Dtos
+{
+  public class UpdateCustomerBucketResponseDto
+  {
+    public Boolean Status { get; set; }
+    public Decimal OldValue { get; set; }
+    public Decimal NewValue { get; set; }
+  } // UpdateCustomerBucketResponseDto
+}

@@ -1,0 +1,29 @@
+// ENUM_SAS_METER_HISTORY: the kind of a SAS meters history record (TSMH_TYPE). METERS_RESET_SAS_METER_COLLECTION
+// keeps the number 1 that the code's comment gives; the rest follow in order. The electronic rollovers take one
+// record type per turn count, from ELECTRONIC_ROLLOVER_TURNS to ELECTRONIC_ROLLOVER_TURNS_MAX.
+namespace Bralavia.Constants.Legacy
+{
+  public enum ENUM_SAS_METER_HISTORY
+  {
+    NORMAL = 0,
+    METERS_RESET_SAS_METER_COLLECTION = 1,
+    METER_RESET = 2,
+    ROLLOVER = 3,
+    ROLLOVER_WITH_TURNS = 4,
+    FIRST_TIME = 5,
+    DISCARDED = 6,
+    DENOM_CHANGE = 7,
+    DENOM_CHANGE_GROUPED = 8,
+    MANUAL_INPUT = 9,
+    MACHINE_RAM_CLEAR = 10,
+    MACHINE_RAM_CLEAR_GROUPED = 11,
+    SERVICE_RAM_CLEAR = 12,
+    SERVICE_RAM_CLEAR_GROUPED = 13,
+    MACHINE_DISCONNECTED = 14,
+    MACHINE_CONNECTED = 15,
+    MACHINE_SAS_HOST_CHANGE = 16,
+    ATI_FALSE_JACKPOT_ROLLOVER = 17,
+    ELECTRONIC_ROLLOVER_TURNS = 18,
+    ELECTRONIC_ROLLOVER_TURNS_MAX = 27,
+  } // ENUM_SAS_METER_HISTORY
+}

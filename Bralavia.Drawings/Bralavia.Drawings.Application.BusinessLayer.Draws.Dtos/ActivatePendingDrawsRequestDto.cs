@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Drawings.Application.BusinessLayer.Dtos;
+using Bralavia.Drawings.Application.CoreFramework;
+using Bralavia.Constants.Legacy.Draws;
+
+namespace Bralavia.Drawings.Application.BusinessLayer.Draws.Dtos
+{
+  // ActivatePendingDrawsRequestDto: the request the draw engine takes (activate pending draws request), with the values and callbacks its factory sets.
+  public class ActivatePendingDrawsRequestDto
+  {
+    public long AccountId { get; set; }
+    public IList<PendingDrawDto> PendingDrawsToActivate { get; set; }
+    public CardDataDto Card { get; set; }
+    public Func<int, DecodeBirthdayFilterResponseDto> PromotionDecodeBirthdayFilter { get; set; }
+    public Func<int, DecodeCreatedAccountFilterResponseDto> PromotionDecodeCreatedAccountFilter { get; set; }
+    public Func<long, long, long> GetCurrentOrLastPlaySessionId { get; set; }
+    public Func<long, long> GetCurrentOrLastGamingSessionId { get; set; }
+    public Func<long, long, DRAW_OFFER_SOURCE, GetLastGameSessionIdByAccountResponseDto> GetCurrentOrLastGameSessionId { get; set; }
+    public Func<DrawTicketDto, long, IDbTransaction, ResponseDto<Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherCardDraw>> VoucherGenerationAndSave { get; set; }
+  } // ActivatePendingDrawsRequestDto
+}

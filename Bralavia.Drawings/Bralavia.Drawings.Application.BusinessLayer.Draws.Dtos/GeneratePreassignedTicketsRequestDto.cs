@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Drawings.Application.BusinessLayer.Dtos;
+using Bralavia.Drawings.Application.CoreFramework;
+using Bralavia.Constants.Legacy.Draws;
+
+namespace Bralavia.Drawings.Application.BusinessLayer.Draws.Dtos
+{
+  // GeneratePreassignedTicketsRequestDto: the request the draw engine takes (generate preassigned tickets request), with the values and callbacks its factory sets.
+  public class GeneratePreassignedTicketsRequestDto
+  {
+    public CardDataDto Card { get; set; }
+    public bool DrawsIgnoreOnlyToday { get; set; }
+    public long AccountId { get; set; }
+    public long DrawId { get; set; }
+    public long Entries { get; set; }
+    public Func<long, long, long> GetCurrentOrLastPlaySessionId { get; set; }
+    public Func<long, long> GetCurrentOrLastGamingSessionId { get; set; }
+    public Func<long, long, DRAW_OFFER_SOURCE, GetLastGameSessionIdByAccountResponseDto> GetCurrentOrLastGameSessionId { get; set; }
+    public DateTime LowerLimitDateTime { get; set; }
+    public bool OnlyCheck { get; set; }
+    public long OperationId { get; set; }
+    public Func<int, DecodeBirthdayFilterResponseDto> PromotionDecodeBirthdayFilter { get; set; }
+    public Func<int, DecodeCreatedAccountFilterResponseDto> PromotionDecodeCreatedAccountFilter { get; set; }
+    public Func<DrawTicketDto, long, IDbTransaction, ResponseDto<Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherCardDraw>> VoucherGenerationAndSave { get; set; }
+  } // GeneratePreassignedTicketsRequestDto
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace Bralavia.Drawings.Application.BusinessLayer.Draws.Dtos
+{
+  // GetAccountDrawNumbersRequestDto: the request the draw engine takes (get account draw numbers request), with the values and callbacks its factory sets.
+  public class GetAccountDrawNumbersRequestDto
+  {
+    public long AccountId { get; set; }
+    public bool DrawsIgnoreOnlyToday { get; set; }
+    public bool IsPromoBox { get; set; }
+    public bool OnlyToday { get; set; }
+    public DateTime LowerLimitDateTime { get; set; }
+  } // GetAccountDrawNumbersRequestDto
+}

@@ -1,0 +1,7 @@
+namespace Bralavia.Drawings.Application.BusinessLayer.Dtos
+{
+  // PendingDrawDto: a pending draw an account can activate.
+  public class PendingDrawDto
+  {
+  } // PendingDrawDto
+}

@@ -1,0 +1,17 @@
+// GetBralaviaGeneralParamsDto: the general parameters of the loyalty program.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Constants.Legacy;
+using Bralavia.Enums;
+using WELVOLIA.Common;
+
+namespace Bralavia.LoyaltyProgram.Application.BusinessLayer.Dtos
+{
+  public class GetBralaviaGeneralParamsDto
+  {
+    public Int32 DefinedLevels { get; set; }
+    public Int32 LevelsDaysCountingPoints { get; set; }
+    public Int32 MaxLevels { get; set; }
+  } // GetBralaviaGeneralParamsDto
+}

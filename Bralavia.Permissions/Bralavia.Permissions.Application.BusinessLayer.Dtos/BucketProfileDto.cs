@@ -1,0 +1,19 @@
+// BucketProfileDto: a bucket of a user profile.
+using System;
+
+namespace Bralavia.Permissions.Application.BusinessLayer.Dtos
+{
+  public class BucketProfileDto
+  {
+    public Int64 ProfileId { get; set; }
+    public Int64 BucketId { get; set; }
+    public String BucketName { get; set; }
+    public Int32 BucketType { get; set; }
+    public Boolean Enabled { get; set; }
+    public Decimal LimitByDay { get; set; }
+    public Decimal LimitByPlayer { get; set; }
+    public Boolean PermissionAdd { get; set; }
+    public Boolean PermissionSet { get; set; }
+    public Boolean PermissionSubtract { get; set; }
+  } // BucketProfileDto
+}

@@ -1,0 +1,18 @@
+// FindByGuiIdProfileIdRequestDto: the GUI and profile whose forms are looked for.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Constants.Legacy;
+using Bralavia.Enums;
+using WELVOLIA.Common;
+
+namespace Bralavia.Permissions.Application.BusinessLayer.Dtos
+{
+  public class FindByGuiIdProfileIdRequestDto
+  {
+    public Int32 FormId { get; set; }
+    public ENUM_GUI GuiId { get; set; }
+    public Int32 ProfileId { get; set; }
+    public Int32? UserId { get; set; }
+  } // FindByGuiIdProfileIdRequestDto
+}

@@ -1,0 +1,16 @@
+// ProfileFormDto: a form of a user profile with its permissions.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Constants.Legacy;
+using Bralavia.Enums;
+using WELVOLIA.Common;
+
+namespace Bralavia.Permissions.Application.BusinessLayer.Dtos
+{
+  public class ProfileFormDto
+  {
+    public Boolean ReadPermission { get; set; }
+    public Int32? UserId { get; set; }
+  } // ProfileFormDto
+}

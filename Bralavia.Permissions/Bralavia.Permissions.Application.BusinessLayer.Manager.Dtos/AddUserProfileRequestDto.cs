@@ -1,0 +1,21 @@
+// AddUserProfileRequestDto: a user profile to add.
+using System;
+using Bralavia.Permissions.Application.BusinessLayer.Dtos;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Constants.Legacy;
+using Bralavia.Enums;
+using WELVOLIA.Common;
+
+namespace Bralavia.Permissions.Application.BusinessLayer.Manager.Dtos
+{
+  public class AddUserProfileRequestDto
+  {
+    public IList<BucketProfileRequestDto> BucketProfile { get; set; }
+    public Boolean GenerateMasterId { get; set; }
+    public Boolean IsMultisiteCenter { get; set; }
+    public IList<ProfileFormDto> ProfileForms { get; set; }
+    public System.Func<UpdateBucketByProfileRequestDto, IDbTransaction, Boolean> UpdateBucketByProfile { get; set; }
+    public UserProfileDto UserProfile { get; set; }
+  } // AddUserProfileRequestDto
+}

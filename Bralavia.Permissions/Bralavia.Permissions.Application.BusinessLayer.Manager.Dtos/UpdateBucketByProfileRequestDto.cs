@@ -1,0 +1,13 @@
+// UpdateBucketByProfileRequestDto: the buckets of a user profile to write.
+using System;
+using System.Collections.Generic;
+using Bralavia.Permissions.Application.BusinessLayer.Dtos;
+
+namespace Bralavia.Permissions.Application.BusinessLayer.Manager.Dtos
+{
+  public class UpdateBucketByProfileRequestDto
+  {
+    public Int64 ProfileId { get; set; }
+    public List<BucketProfileRequestDto> ListBucketProfile { get; set; }
+  } // UpdateBucketByProfileRequestDto
+}

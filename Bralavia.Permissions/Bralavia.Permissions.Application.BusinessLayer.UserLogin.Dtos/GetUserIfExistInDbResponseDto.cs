@@ -1,0 +1,17 @@
+// GetUserIfExistInDbResponseDto: whether a user exists, with its data.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Constants.Legacy;
+using Bralavia.Enums;
+using WELVOLIA.Common;
+using Bralavia.Permissions.Application.BusinessLayer.Dtos;
+
+namespace Bralavia.Permissions.Application.BusinessLayer.UserLogin.Dtos
+{
+  public class GetUserIfExistInDbResponseDto
+  {
+    public Boolean Success { get; set; }
+    public UserInfoDto UserInfo { get; set; }
+  } // GetUserIfExistInDbResponseDto
+}

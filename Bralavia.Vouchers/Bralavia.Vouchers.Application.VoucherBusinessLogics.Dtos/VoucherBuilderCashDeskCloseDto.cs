@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using Bralavia.Vouchers.Application;
+using WELVOLIA.Common;
+using WELVOLIA.Common.Entrances.Enums;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for builder cash desk close: what its factory fills in and its voucher reads.
+  public class VoucherBuilderCashDeskCloseDto : VoucherInformation
+  {
+    public Bralavia.Vouchers.Application.TypeVoucherSessionStats.TypeVoucherSessionStats CashierSessionStats { get; set; }
+    public CashierTransferInformation CashierTransferInformation { get; set; }
+    public Dictionary<CurrencyIsoType, string> DicCurrencyDescriptions { get; set; }
+    public bool ErrorInSplitCurrencies { get; set; }
+    public bool HasToHideShortOrOverOnBankCardWithPinpadAndConciliation { get; set; }
+    public bool IsBankCardCloseCashEnabled { get; set; }
+    public bool IsCashierChipsSaleMode { get; set; }
+    public bool IsColletor { get; set; }
+    public ENUM_RECEPTION_MODE ReceptionMode { get; set; }
+    public object SplitDataTextPromo { get; set; }
+    public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.Withdrawal Withdrawal { get; set; }
+    public object WorkMode { get; set; }
+  } // VoucherBuilderCashDeskCloseDto
+}

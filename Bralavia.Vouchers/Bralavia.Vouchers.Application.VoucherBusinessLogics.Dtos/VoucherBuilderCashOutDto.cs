@@ -1,0 +1,22 @@
+using Bralavia.Vouchers.Application;
+using WELVOLIA.Common;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for builder cash out: what its factory fills in and its voucher reads.
+  public class VoucherBuilderCashOutDto : VoucherInformation
+  {
+    public object BarCodeExternal { get; set; }
+    public bool CashierTaxOnPrizeMode { get; set; }
+    public bool IsEnabledCashDeskDraws { get; set; }
+    public bool IsPaymentTicketModePrintOnlyVoucher { get; set; }
+    public bool IsTaxCustodyEnabled { get; set; }
+    public bool IsTitoTaxWaiverEnable { get; set; }
+    public string PaymentTicketName { get; set; }
+    public bool ShowPromotionalCouponLine { get; set; }
+    public TaxCustodyType TaxCustodyType { get; set; }
+    public string TaxesHtml { get; set; }
+    public string TerminalName { get; set; }
+    public Bralavia.Vouchers.Application.VoucherCashOutEntity VoucherCashoutEntity { get; set; }
+  } // VoucherBuilderCashOutDto
+}

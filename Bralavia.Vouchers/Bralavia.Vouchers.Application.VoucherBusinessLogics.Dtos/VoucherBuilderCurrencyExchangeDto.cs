@@ -1,0 +1,16 @@
+using Bralavia.Enums;
+using Bralavia.Vouchers.Application;
+using WELVOLIA.Common;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for builder currency exchange: what its factory fills in and its voucher reads.
+  public class VoucherBuilderCurrencyExchangeDto : VoucherInformation
+  {
+    public long AccountId { get; set; }
+    public CurrencyExchangeResult ExchangeResult { get; set; }
+    public CurrencyExchangeType ExchangeType { get; set; }
+    public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits SplitInformation { get; set; }
+    public string[] VoucherAccountInfo { get; set; }
+  } // VoucherBuilderCurrencyExchangeDto
+}

@@ -1,0 +1,12 @@
+using Bralavia.Vouchers.Application;
+using WELVOLIA.Common;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for cage sessions report: what its factory fills in and its voucher reads.
+  public class VoucherCageSessionsReportDto : VoucherInformation
+  {
+    public CageSessionReport CageSessionReport { get; set; }
+    public ParametersCageSessionsReport ParametersOverview { get; set; }
+  } // VoucherCageSessionsReportDto
+}

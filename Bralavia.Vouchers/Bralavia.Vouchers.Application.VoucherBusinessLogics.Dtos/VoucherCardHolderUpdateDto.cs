@@ -1,0 +1,11 @@
+using Bralavia.Vouchers.Application;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for card holder update: what its factory fills in and its voucher reads.
+  public class VoucherCardHolderUpdateDto : VoucherInformation
+  {
+    public Bralavia.Vouchers.Application.CardData Account { get; set; }
+    public object IdentificationTypes { get; set; }
+  } // VoucherCardHolderUpdateDto
+}

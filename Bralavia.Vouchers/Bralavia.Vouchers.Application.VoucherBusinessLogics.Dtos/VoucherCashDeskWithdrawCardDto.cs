@@ -1,0 +1,13 @@
+using Bralavia.Enums;
+using Bralavia.Vouchers.Application;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for cash desk withdraw card: what its factory fills in and its voucher reads.
+  public class VoucherCashDeskWithdrawCardDto : VoucherInformation
+  {
+    public CASHIER_MOVEMENT MovementType { get; set; }
+    public object ResultInSplit { get; set; }
+    public object TypeSplits { get; set; }
+  } // VoucherCashDeskWithdrawCardDto
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Bralavia.Vouchers.Application;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for chips swap with ticket tito: what its factory fills in and its voucher reads.
+  public class VoucherChipsSwapWithTicketTitoDto : VoucherInformation
+  {
+    public ChipsInformation ChipsInformation { get; set; }
+    public string FormatValidationNumber { get; set; }
+    public bool IsDealerCopy { get; set; }
+    public object LoadTicket { get; set; }
+    public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits Splits { get; set; }
+    public IDictionary<long, decimal> Tickets { get; set; }
+    public string[] VoucherAccountInfo { get; set; }
+  } // VoucherChipsSwapWithTicketTitoDto
+}

@@ -1,0 +1,18 @@
+using Bralavia.Constants.Legacy;
+using Bralavia.Vouchers.Application;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for draw cash desk: what its factory fills in and its voucher reads.
+  public class VoucherDrawCashDeskDto : VoucherInformation
+  {
+    public Bralavia.Vouchers.Application.CashdeskDrawResult CashDeskDrawResult { get; set; }
+    public ENUM_DRAW_CONFIGURATION CashDeskId { get; set; }
+    public bool ComplementaryVoucher { get; set; }
+    public Func6<short, string> GetCashDeskDrawVoucherComplementaryTitle { get; set; }
+    public Func6<short, string> GetCashDeskDrawVoucherTitle { get; set; }
+    public Func6<short, string> GetCashDeskPostfij { get; set; }
+    public Func6<short, PrizeMode> GetPrizeMode { get; set; }
+    public string[] VoucherAccountInfo { get; set; }
+  } // VoucherDrawCashDeskDto
+}

@@ -1,0 +1,15 @@
+using Bralavia.Constants.Legacy;
+using Bralavia.Vouchers.Application;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for draw cash desk min: what its factory fills in and its voucher reads.
+  public class VoucherDrawCashDeskMinDto : VoucherPrinter
+  {
+    public Bralavia.Vouchers.Application.CashdeskDrawResult CashDeskDrawResult { get; set; }
+    public ENUM_DRAW_CONFIGURATION CashDeskId { get; set; }
+    public bool ComplementaryVoucher { get; set; }
+    public object GetCashDeskPostfij { get; set; }
+    public object GetPrizeMode { get; set; }
+  } // VoucherDrawCashDeskMinDto
+}

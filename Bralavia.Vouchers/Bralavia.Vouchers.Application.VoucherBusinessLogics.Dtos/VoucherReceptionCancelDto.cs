@@ -1,0 +1,10 @@
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for reception cancel: what its factory fills in and its voucher reads.
+  public class VoucherReceptionCancelDto : VoucherReceptionBase
+  {
+    public string BarCodeExternalCode { get; set; }
+    public object ChangeRateFormat { get; set; }
+    public object ExpirationDateValidationGamingDays { get; set; }
+  } // VoucherReceptionCancelDto
+}

@@ -1,0 +1,10 @@
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
+{
+  // Voucher data for reception: what its factory fills in and its voucher reads.
+  public class VoucherReceptionDto : VoucherReceptionBase
+  {
+    public string Coupon { get; set; }
+    public Bralavia.Vouchers.Application.Func3<long, string> GetExternalCode { get; set; }
+    public JunketInformation JunketInformation { get; set; }
+  } // VoucherReceptionDto
+}

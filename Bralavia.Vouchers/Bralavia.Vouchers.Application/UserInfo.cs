@@ -1,0 +1,17 @@
+namespace Bralavia.Vouchers.Application
+{
+  // The user a voucher names: id, login name and full name.
+  public class UserInfo
+  {
+    public UserInfo(int Id, string Name)
+    {
+      this.Id = Id;
+      this.Name = Name;
+    }
+
+    public int Id { get; set; }
+    public string Name { get; set; }
+    public string FullName { get; set; }
+    public bool IsUserGamingTable { get; set; }
+  } // UserInfo
+}

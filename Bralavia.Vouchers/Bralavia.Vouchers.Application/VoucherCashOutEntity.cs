@@ -1,0 +1,7 @@
+namespace Bralavia.Vouchers.Application
+{
+  // Voucher model: voucher cash out entity, as the voucher code fills and reads it.
+  public class VoucherCashOutEntity
+  {
+  } // VoucherCashOutEntity
+}

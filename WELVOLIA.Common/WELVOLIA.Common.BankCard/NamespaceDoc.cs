@@ -1,0 +1,8 @@
+// Declares the namespace WELVOLIA.Common.BankCard that the PIN pad and TPV recharge files import; the code
+// keeps no type in it (their types stand in WELVOLIA.Common and WELVOLIA.Common.PinPad).
+namespace WELVOLIA.Common.BankCard
+{
+  internal static class NamespaceDoc
+  {
+  } // NamespaceDoc
+}

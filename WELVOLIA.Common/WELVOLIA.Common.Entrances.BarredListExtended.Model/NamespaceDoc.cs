@@ -1,0 +1,8 @@
+// Declares the namespace WELVOLIA.Common.Entrances.BarredListExtended.Model that ExcelBarredListRules imports; it uses no type of it (its model and
+// factories stand in WELVOLIA.Common.Entrances.BarredListExtended).
+namespace WELVOLIA.Common.Entrances.BarredListExtended.Model
+{
+  internal static class NamespaceDoc
+  {
+  } // NamespaceDoc
+}

@@ -1,0 +1,7 @@
+// Declares the namespace WELVOLIA.Common.Entrances.BlackList.Custom that first-commit files import; they use no type of it.
+namespace WELVOLIA.Common.Entrances.BlackList.Custom
+{
+  internal static class NamespaceDoc
+  {
+  } // NamespaceDoc
+}

@@ -1,0 +1,41 @@
+// GIFT_TYPE: the kind of a gift (GI_TYPE of GIFTS). The five kinds of the 005 copy keep their
+// numbers (OBJECT 0, NOT_REDEEMABLE_CREDIT 1, DRAW_NUMBERS 2, SERVICES 3, REDEEMABLE_CREDIT 4,
+// UNKNOWN 999); the other names the callers use for them stand for the same numbers (the ones
+// ending in _0 ... _4 and _999 carry their number), the kinds only the newer code names follow
+// in order.
+namespace WELVOLIA.Common
+{
+  public enum GIFT_TYPE
+  {
+    OBJECT = 0,
+    NOT_REDEEMABLE_CREDIT = 1,
+    DRAW_NUMBERS = 2,
+    SERVICES = 3,
+    REDEEMABLE_CREDIT = 4,
+    UNKNOWN = 999,
+    DEVOLUTION_0 = OBJECT,
+    NOT_REDEEMABLE_1 = NOT_REDEEMABLE_CREDIT,
+    NOT_REDEEMABLE = NOT_REDEEMABLE_CREDIT,
+    NO_REDEEMABLE = NOT_REDEEMABLE_CREDIT,
+    NON_REDEEMABLE = NOT_REDEEMABLE_CREDIT,
+    GIFT_TYPE_NRC = NOT_REDEEMABLE_CREDIT,
+    DRAWS_2 = DRAW_NUMBERS,
+    NUMBERS = DRAW_NUMBERS,
+    GIFT_TYPE_DRAW = DRAW_NUMBERS,
+    MILESIMBER_3 = SERVICES,
+    TOTAL_POINT_REDEMPTION_4 = REDEEMABLE_CREDIT,
+    REDEEMABLE = REDEEMABLE_CREDIT,
+    GIFT_TYPE_RC = REDEEMABLE_CREDIT,
+    Unknown_999 = UNKNOWN,
+    FUNCREDIT = 5,
+    FUN_CREDITS = FUNCREDIT,
+    RECHARGE_REQUEST = 6,
+    GIFT_MONEY = 7,
+    TITO_TICKETS = 8,
+    REDEEMABLE_TITO = 9,
+    SINGLE_REDEEMABLE = 10,
+    CONCEPT = 11,
+    MANUAL = 12,
+    POINTS = 13,
+  } // GIFT_TYPE
+}

@@ -1,0 +1,7 @@
+// Declares the namespace WELVOLIA.Entrances.BlackList.Model.GlobalBlacklist that first-commit files import; they use no type of it.
+namespace WELVOLIA.Entrances.BlackList.Model.GlobalBlacklist
+{
+  internal static class NamespaceDoc
+  {
+  } // NamespaceDoc
+}
