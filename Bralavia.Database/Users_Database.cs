@@ -25,6 +25,20 @@ namespace Bralavia.Database
       EXPIRED = 1,
     }
 
+    public const Int32 DEFAULT_TIME_OUT_GUI = 60;
+    public const Int32 DEFAULT_TIME_OUT_ALARMS = 60;
+
+    public delegate void AutoLogoutEventHandler(string Title, string Message);                    // Check Session control
+    public static event AutoLogoutEventHandler AutoLogout;
+    public static void OnAutoLogout(string Title, string Message)
+    {
+      // Check Session control
+      if (AutoLogout != null)
+      {
+        AutoLogout(Title, Message);
+      }
+    } // OnAutoLogout
+
     // Current user 
     private static UserActionData m_action_data = new UserActionData();
 
@@ -372,7 +386,7 @@ namespace Bralavia.Database
         {
           // If the logout handler throws, the process exits, so a session is never left running
           // past its timeout.
-          Users.OnAutoLogout(_title, _message);
+          OnAutoLogout(_title, _message);
         }
         catch (Exception _ex)
         {
@@ -396,7 +410,7 @@ namespace Bralavia.Database
           {
             try
             {
-              Users.OnAutoLogout(_title, _message);
+              OnAutoLogout(_title, _message);
             }
             catch (Exception _ex)
             {
@@ -475,7 +489,7 @@ namespace Bralavia.Database
         if (_user_logged) // In WGGUI: It is not logged yet => Session is not expired
         {
           // An Elapse of 60 makes the session expire 60 seconds before the configured timeout.
-          _expired = IsExpired(Application, _last_activity, Users.DEFAULT_TIME_OUT_GUI);
+          _expired = IsExpired(Application, _last_activity, DEFAULT_TIME_OUT_GUI);
         }
       }
 
@@ -552,7 +566,7 @@ namespace Bralavia.Database
       // expired.
       if (!Int32.TryParse(Misc.ReadGeneralParams("User", _parameter), out _timeout_minutes))
       {
-        _timeout_minutes = Users.DEFAULT_TIME_OUT_GUI;
+        _timeout_minutes = DEFAULT_TIME_OUT_GUI;
       }
 
       _timeout = new TimeSpan(0, _timeout_minutes, 0);
@@ -597,7 +611,7 @@ namespace Bralavia.Database
       // defaults are currently 60 minutes.
       if (!Int32.TryParse(Misc.ReadGeneralParams("User", _parameter), out _timeout_minutes))
       {
-        _timeout_minutes = Users.DEFAULT_TIME_OUT_ALARMS;
+        _timeout_minutes = DEFAULT_TIME_OUT_ALARMS;
       }
 
       _timeout = new TimeSpan(0, _timeout_minutes, 0);

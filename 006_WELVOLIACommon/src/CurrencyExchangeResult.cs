@@ -1,4 +1,5 @@
 using System;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

@@ -2,6 +2,7 @@ namespace WELVOLIA.Common
 {
   using System;
   using System.Collections.Generic;
+  using Bralavia.Enums;
 
   [Serializable()]
   public class CurrencyIsoType

@@ -108,7 +108,29 @@ namespace WELVOLIA.Common
     /// <summary>
     /// Tax bits are the low nibble; TAXED and NO_TAX are separate bits, so both can be set at once.
     /// </summary>
-    MASK_TAX = 0x0F             // 0000 1111b
+    MASK_TAX = 0x0F,            // 0000 1111b
+
+    // States that Handpays (006) also names
+    CANCELED = 0x0100,
+    CURRENTEOD = 0x0200,
+    ERROR = 0x0400,
+    TIMEOUT = 0x0020,
+    DENIED_AML = 0x0040,
+    MANUAL = 0x0080,
+    TAX_CREDIT = 0x0004,
+    TAX_RETENTION = 0x0008,
+    TAXES_NOT_APPLICATED = 0x00010000,
+    WAITING_FOR_TAX_WAIVER = 0x00020000,
+    CANCEL_PENDING = 0x00040000,
+    OVERFLOW_PAYED = 0x00080000,
+    DEVOLUTION_PAID = PAID | 0x00100000,
+    DRAWING_PAID = PAID | 0x00200000,
+    PAID_NO_TAX_APPLIED = PAID | TAXES_NOT_APPLICATED,
+    // A handpay reset by an undo of the local payment system
+    NONE = 0x40000000,
+    PAYED = PAID,
+    MASK = MASK_STATUS,
+    MASK_TAXES = MASK_TAX | TAXES_NOT_APPLICATED | WAITING_FOR_TAX_WAIVER
   }
 
   public enum PlayerTracking_Mode

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
-using Tax.SpecialTaxes;
+using static WELVOLIA.Common.Tax.SpecialTaxes;
 using Bralavia.Database;
 using Bralavia.Logger;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using WELVOLIA.CommonA.CommonConstants;
+using Bralavia.Enums;
 using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using Bralavia.Constants.Enums;
+// using Bralavia.Constants.Enums;
 using Bralavia.Database;
 using WELVOLIA.Common.Enums;
 
@@ -76,7 +76,7 @@ namespace WELVOLIA.Common
     /// <param name="OperationId">Operation Id</param>
     /// <param name="ResponseCode">Response code of the end of the method - WCP_ResponseCodes</param>
     /// <returns>True or False if everything was ok</returns>
-    public Boolean ProcessPlayerRequestGift(WCPPlayerRequestGift Player, out ArrayList OutVoucherList, out WELVOLIA.CommonA.Ticket OutTickets, out MultiPromos.PromoBalance OutPromo, out Int64 OperationId, out Bralavia.Constants.Enums.WCP_ResponseCodes ResponseCode)
+    public Boolean ProcessPlayerRequestGift(WCPPlayerRequestGift Player, out ArrayList OutVoucherList, out WELVOLIA.CommonA.Ticket OutTickets, out MultiPromos.PromoBalance OutPromo, out Int64 OperationId, out WELVOLIA.Common.WCP_ResponseCodes ResponseCode)
     {
       String _response_message = String.Empty;
 
@@ -109,7 +109,7 @@ namespace WELVOLIA.Common
     /// <param name="OperationId">Operation ID</param>
     /// <param name="ResponseCode">Returns the response code - WCP_ResponseCodes</param>
     /// <param name="ResponseMessage">Returns the response string message</param>
-    public Boolean ProcessPlayerRequestGift(WCPPlayerRequestGift Player, out ArrayList OutVoucherList, out WELVOLIA.CommonA.Ticket OutTickets, out MultiPromos.PromoBalance OutPromo, out Int64 OperationId, out Bralavia.Constants.Enums.WCP_ResponseCodes ResponseCode, out String ResponseMessage)
+    public Boolean ProcessPlayerRequestGift(WCPPlayerRequestGift Player, out ArrayList OutVoucherList, out WELVOLIA.CommonA.Ticket OutTickets, out MultiPromos.PromoBalance OutPromo, out Int64 OperationId, out WELVOLIA.Common.WCP_ResponseCodes ResponseCode, out String ResponseMessage)
     {
       long _gift_id;
       long _draw_id;

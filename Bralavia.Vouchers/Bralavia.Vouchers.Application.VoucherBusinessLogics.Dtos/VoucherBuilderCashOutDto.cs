@@ -14,7 +14,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public bool IsTitoTaxWaiverEnable { get; set; }
     public string PaymentTicketName { get; set; }
     public bool ShowPromotionalCouponLine { get; set; }
-    public TaxCustodyType TaxCustodyType { get; set; }
+    public Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.TaxCustodyType TaxCustodyType { get; set; }
     public string TaxesHtml { get; set; }
     public string TerminalName { get; set; }
     public Bralavia.Vouchers.Application.VoucherCashOutEntity VoucherCashoutEntity { get; set; }

@@ -7,6 +7,6 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherCageSessionsReportDto : VoucherInformation
   {
     public CageSessionReport CageSessionReport { get; set; }
-    public ParametersCageSessionsReport ParametersOverview { get; set; }
+    public WELVOLIA.Common.VoucherCageSessionsReport.ParametersCageSessionsReport ParametersOverview { get; set; }
   } // VoucherCageSessionsReportDto
 }

@@ -13,7 +13,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public Currency InAmount { get; set; }
     public Currency NetAmount { get; set; }
     public bool Show { get; set; }
-    public TypeSplits Splits { get; set; }
+    public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits Splits { get; set; }
     public string[] VoucherAccountInfo { get; set; }
   } // VoucherCancelBankTransactionDto
 }

@@ -5,7 +5,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   // Voucher data for card credit transfer: what its factory fills in and its voucher reads.
   public class VoucherCardCreditTransferDto : VoucherInformation
   {
-    public TransferCreditAmounts Amounts { get; set; }
+    public WELVOLIA.Common.Accounts.TransferCreditAmounts Amounts { get; set; }
     public bool ErrorInSplitCurrencies { get; set; }
     public long SourceAccountId { get; set; }
     public long TargetAccountId { get; set; }

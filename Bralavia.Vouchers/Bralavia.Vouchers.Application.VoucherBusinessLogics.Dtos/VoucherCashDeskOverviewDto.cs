@@ -19,7 +19,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public bool IsCenterAndMultiCurrency { get; set; }
     public bool IsCollector { get; set; }
     public bool IsEnabledCashDeskDraws { get; set; }
-    public ParametersCashDeskOverview ParametersOverview { get; set; }
+    public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.ParametersCashDeskOverview ParametersOverview { get; set; }
     public ENUM_RECEPTION_MODE ReceptionMode { get; set; }
     public bool SpecialTaxesBillInIsCashierCashInTaxEnabled { get; set; }
     public string SpecialTaxesBillInTaxConcept { get; set; }

@@ -3,7 +3,7 @@ using Bralavia.Vouchers.Application;
 namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
 {
   // Voucher data for cash out: what its factory fills in and its voucher reads.
-  public class VoucherCashOutDto : VoucherInformation
+  public class VoucherCashOutDto : VoucherCashOutEntity
   {
     public bool CashierTaxOnPrizeMode { get; set; }
     public bool EnableTitoTaxWaiver { get; set; }

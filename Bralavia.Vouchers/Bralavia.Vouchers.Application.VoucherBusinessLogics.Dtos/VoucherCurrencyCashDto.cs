@@ -14,7 +14,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public bool IsBankCardCloseCashEnabled { get; set; }
     public bool IsCashierChipsSaleMode { get; set; }
     public bool IsMovementFilter { get; set; }
-    public ParametersCashDeskOverview ParametersOverview { get; set; }
+    public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.ParametersCashDeskOverview ParametersOverview { get; set; }
     public ENUM_RECEPTION_MODE ReceptionMode { get; set; }
     public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.Withdrawal Withdrawal { get; set; }
   } // VoucherCurrencyCashDto

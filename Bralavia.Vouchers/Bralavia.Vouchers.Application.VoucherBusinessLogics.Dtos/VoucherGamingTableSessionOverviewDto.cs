@@ -7,6 +7,6 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherGamingTableSessionOverviewDto : VoucherInformation
   {
     public Bralavia.Vouchers.Application.GamingTable GamingTable { get; set; }
-    public ParametersGamingTableSessionOverview ParametersOverview { get; set; }
+    public WELVOLIA.Common.VoucherGamingTableSessionOverview.ParametersGamingTableSessionOverview ParametersOverview { get; set; }
   } // VoucherGamingTableSessionOverviewDto
 }

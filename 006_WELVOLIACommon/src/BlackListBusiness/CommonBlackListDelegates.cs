@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Bralavia.Accounts.Application.BusinessLayer.CardData.Dtos;
+using Bralavia.Accounts.Application.BusinessLayer.Dtos;
+using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Accounts.Application.Controllers;
 using Bralavia.Accounts.Application.Controllers.Interfaces;
 using Bralavia.BlackList.Application.BusinessLayer.BarredListService.Dtos;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
-using Bralavia.Common.OperationsBusiness;
+// using Bralavia.Common.OperationsBusiness;
 using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;
@@ -1380,7 +1380,7 @@ namespace WELVOLIA.Common.MexicoRoute
       {
 
         // INSERT a DB_Operation in CashierSession for sending a terminals_collection from Cashier to Terminal
-        var _insert_operation_or_refill_request = CommonOperationsFactory.Create(CashierSession.CashierSessionId).Create(IsRefillToCashier ? Bralavia.Common.OperationsBusiness.OperationCode.CASHIER_REFILL_TERMINALS : Bralavia.Common.OperationsBusiness.OperationCode.CASHIER_COLLECT_TERMINALS, 0, CashierSession.CashierSessionId, 0, 0, TerminalCollectRefill.DenominationsRefill.TotalCurrency);
+        var _insert_operation_or_refill_request = CommonOperationsFactory.Create(CashierSession.CashierSessionId).Create(IsRefillToCashier ? WELVOLIA.Common.OperationCode.CASHIER_REFILL_TERMINALS : WELVOLIA.Common.OperationCode.CASHIER_COLLECT_TERMINALS, 0, CashierSession.CashierSessionId, 0, 0, TerminalCollectRefill.DenominationsRefill.TotalCurrency);
         var _operation_id = operationsController.OperationsBusinessLogic.InsertOperation(_insert_operation_or_refill_request, SqlTrx);
         m_operation_id_cashier = _operation_id.DataOut;
         if (!_operation_id.Success)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 
 using WELVOLIA.Common.AutoPrint.DAO;
-using Bralavia.Vouchers.Application.AutoPrint.Entities;
+using WELVOLIA.Common.AutoPrint.Entities;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;

@@ -5,7 +5,7 @@ namespace WELVOLIA.Common.BucketsBusinessLogic.Factories
   using System;
 
   using Bralavia.Buckets.Application.BusinessLayer.BucketGamingDayService.Dto;
-  using Bralavia.Domain.Services.Application.CoreFramework;
+  using Bralavia.Database;
 
   #endregion
 

@@ -1,5 +1,5 @@
 using System.Data.SqlClient;
-using Bralavia.Vouchers.Application.AutoPrint.Entities;
+using WELVOLIA.Common.AutoPrint.Entities;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 using Bralavia.Database;

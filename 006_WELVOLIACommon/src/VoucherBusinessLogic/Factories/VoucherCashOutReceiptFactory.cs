@@ -1,5 +1,5 @@
 using System.Data.SqlClient;
-using Bralavia.Vouchers.Application.AutoPrint.Entities;
+using WELVOLIA.Common.AutoPrint.Entities;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;

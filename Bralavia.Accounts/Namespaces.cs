@@ -1,0 +1,26 @@
+// The namespaces that first-commit files name in a using line and that hold no type (yet), so those
+// directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
+
+namespace Bralavia.Accounts.Application.Builders
+{
+}
+
+namespace Bralavia.Accounts.Application.BusinessLayer.Accounts.Dtos
+{
+}
+
+namespace Bralavia.Accounts.Application.BusinessLayer.PointsAndCredit.Dtos
+{
+}
+
+namespace Bralavia.Accounts.Application.Models
+{
+}
+
+namespace Bralavia.Accounts.Application.Services
+{
+}
+
+namespace Bralavia.Accounts.HolderLevels.Application.Presentation.Dtos
+{
+}

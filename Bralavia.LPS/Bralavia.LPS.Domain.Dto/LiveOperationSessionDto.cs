@@ -1,0 +1,11 @@
+namespace Bralavia.LPS.Domain.Dto
+{
+  // LiveOperationSessionDto: the user and cashier session a cashier terminal works under (LIVE_OPERATIONS_SESSIONS).
+  public class LiveOperationSessionDto
+  {
+    public int CashierTerminalId { get; set; }
+    public int UserId { get; set; }
+    public long CashierSessionId { get; set; }
+    public int VenueId { get; set; }
+  } // LiveOperationSessionDto
+}

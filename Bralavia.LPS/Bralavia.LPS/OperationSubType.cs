@@ -1,0 +1,14 @@
+namespace Bralavia.LPS
+{
+  // OperationSubType: the step of a live operation (LIVE_OPERATIONS.LO_OPERATION_SUBTYPE, stored by name).
+  public enum OperationSubType
+  {
+    NONE = 0,
+    OUTPUUT_TICKET = 1,
+    HandPay = 2,
+    BasicHandPay = 3,
+    HandPayCancel = 4,
+    Requested = 5,
+    Cancelled = 6,
+  } // OperationSubType
+}

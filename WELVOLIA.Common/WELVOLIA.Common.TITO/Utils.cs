@@ -1,0 +1,38 @@
+using System;
+
+namespace WELVOLIA.Common.TITO
+{
+  // Utils: the TITO mode checks that the code names as WELVOLIA.Common.TITO.Utils. IsTitoMode, IsMico2
+  // and IsMico3 come from 005_WELVOLIACommon/src/TITO/Utils.cs; the ticket address hands on to
+  // WELVOLIA.CommonA.TITO.Utils (006).
+  public class Utils
+  {
+    // True if the system is working in TITO mode: TITO, GamingHall or MICO2
+    public static Boolean IsTitoMode()
+    {
+      SYSTEM_MODE _system_mode;
+
+      _system_mode = Misc.SystemMode();
+
+      return _system_mode == SYSTEM_MODE.TITO
+          || _system_mode == SYSTEM_MODE.GAMINGHALL
+          || _system_mode == SYSTEM_MODE.MICO2;
+    } // IsTitoMode
+
+    public static Boolean IsMico2()
+    {
+      return Misc.SystemMode() == SYSTEM_MODE.MICO2;
+    } // IsMico2
+
+    public static Boolean IsMico3()
+    {
+      return GeneralParam.GetBoolean("MICO3", "Enabled", false) && Misc.SystemMode() == SYSTEM_MODE.MICO2;
+    } // IsMico3
+
+    // Address line 1 or 2 printed on a ticket the terminal itself issues (no cashier session)
+    public static String GetValueAddres(Terminal.TerminalInfo TerminalInfo, Int32 IndexAddres)
+    {
+      return WELVOLIA.CommonA.TITO.Utils.GetValueAddres(TerminalInfo, 0, IndexAddres);
+    } // GetValueAddres
+  } // Utils
+}
