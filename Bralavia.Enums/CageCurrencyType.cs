@@ -1,4 +1,4 @@
-// CageCurrencyType: the kind of money a cage movement or stock row counts (bills, coins, chips, others); CAGE_CURRENCY_TYPE columns hold it.
+// CageCurrencyType: the kind of money a cage movement or stock row counts (bills, coins, chips, others); CAGE_CURRENCY_TYPE columns hold it. Others is 99, as the cage queries write it ("ELSE 99 ... -- 99: Other").
 namespace Bralavia.Enums
 {
   public enum CageCurrencyType
@@ -17,7 +17,7 @@ namespace Bralavia.Enums
     ChipsSale = 11,
     ChipsSaleTotal = 12,
     ChipsSaleWithCashIn = 13,
-    Others = 14,
-    Ticket = 15
+    Ticket = 14,
+    Others = 99
   } // CageCurrencyType
 }

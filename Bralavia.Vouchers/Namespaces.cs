@@ -82,6 +82,10 @@ namespace Bralavia.Vouchers.Application.Entities
 {
 }
 
+namespace Bralavia.Vouchers.Application.Enums.CommonDefinitions
+{
+}
+
 namespace Bralavia.Vouchers.Application.Extensions
 {
 }

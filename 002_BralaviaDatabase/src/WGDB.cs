@@ -12,6 +12,7 @@ using Bralavia.Logger;
 using Bralavia.Utilities;
 using Bralavia.Constants;
 using Bralavia.Constants.Legacy;
+using WELVOLIA.Common.Helpers;
 
 namespace Bralavia.Database
 {

@@ -8,7 +8,7 @@ namespace WELVOLIA.Common
     public String Name;
     public String Description;
     public Decimal UnitPrice;
-    public CageMeters.CageSourceTargetCashierAction CashierAction;
+    public Bralavia.Constants.Legacy.CageMeters.CageSourceTargetCashierAction CashierAction;
     public Boolean OnlyNationalCurrency;
     public Decimal PriceFactor;
     public SequenceId SequenceId;

@@ -11,6 +11,7 @@ using System.Data.SqlClient;
 using System.Text;
 using WELVOLIA.Common;
 using Bralavia.Enums;
+using WELVOLIA.Common.PinPad;
 
 namespace WELVOLIA.Common
 {

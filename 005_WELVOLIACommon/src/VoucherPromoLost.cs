@@ -33,7 +33,7 @@ namespace WELVOLIA.Common {
     public VoucherPromoLost (String[] VoucherAccountInfo,
                         Int64 AccountId,
                         TYPE_SPLITS SplitInformation,
-                        Voucher.PrintMode Mode,
+                        PrintMode Mode,
                         DataTable Promotions,
                         Boolean IsReward,
                         Boolean SingleTicket,

@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 using WELVOLIA.Common.PinPad;
 using WELVOLIA.Common;
+using Bralavia.Enums;
 
 
 namespace WELVOLIA.Common

@@ -190,9 +190,9 @@ namespace WELVOLIA.Common
           if (AccountId > 0)
           {
             _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
-            _cmd.Parameters.Add("@pStatusPendingPlayer", SqlDbType.BigInt).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
-            _cmd.Parameters.Add("@pStatusBought", SqlDbType.BigInt).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.BOUGHT;
-            _cmd.Parameters.Add("@pStatusPendingDraw", SqlDbType.BigInt).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
+            _cmd.Parameters.Add("@pStatusPendingPlayer", SqlDbType.BigInt).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
+            _cmd.Parameters.Add("@pStatusBought", SqlDbType.BigInt).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.BOUGHT;
+            _cmd.Parameters.Add("@pStatusPendingDraw", SqlDbType.BigInt).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
           }
         
 
@@ -239,12 +239,12 @@ namespace WELVOLIA.Common
           _sql_cmd.Parameters.Add("@pPromotionId", SqlDbType.Int).Value = PromotionId;
           _sql_cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
           _sql_cmd.Parameters.Add("@pOperationId", SqlDbType.BigInt).Value = OperationId;
-          _sql_cmd.Parameters.Add("@pStatus", SqlDbType.BigInt).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
-          _sql_cmd.Parameters.Add("@pNewStatus", SqlDbType.BigInt).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
-          _sql_cmd.Parameters.Add("@pStatusPreAsigned", SqlDbType.BigInt).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PREASSIGNED;
+          _sql_cmd.Parameters.Add("@pStatus", SqlDbType.BigInt).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
+          _sql_cmd.Parameters.Add("@pNewStatus", SqlDbType.BigInt).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
+          _sql_cmd.Parameters.Add("@pStatusPreAsigned", SqlDbType.BigInt).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PREASSIGNED;
           if (!Promotion.ExecutePlayCashAutomatically())
           {
-            _sql_cmd.Parameters.Add("@pStatusPendingDraw", SqlDbType.BigInt).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
+            _sql_cmd.Parameters.Add("@pStatusPendingDraw", SqlDbType.BigInt).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
             _sql_cmd.Parameters.Add("@pManual ", SqlDbType.BigInt).Value = Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.MANUAL;
           }
           _sql_cmd.Parameters.Add("@pPeriodicBirthday", SqlDbType.BigInt).Value = Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.BIRTHDAY;
@@ -468,18 +468,18 @@ namespace WELVOLIA.Common
           if (RowStatus)
           {
             // RowStatus true re-grants the row to the player; false marks it as not granted.
-            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
+            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
           }
           else
           {
-            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.NOT_GRANTED;
+            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.NOT_GRANTED;
           }
           _cmd.Parameters.Add("@pPromotionId", SqlDbType.Int).Value = PromotionId;
 
           // QueryStatus
-          _cmd.Parameters.Add("@pNotGranted", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.NOT_GRANTED;
-          _cmd.Parameters.Add("@pPlayerPending", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
-          _cmd.Parameters.Add("@pCancelledbyPlayer", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.CANCELLED_BY_PLAYER;
+          _cmd.Parameters.Add("@pNotGranted", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.NOT_GRANTED;
+          _cmd.Parameters.Add("@pPlayerPending", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
+          _cmd.Parameters.Add("@pCancelledbyPlayer", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.CANCELLED_BY_PLAYER;
           _cmd.Parameters.Add("@pUniqueID", SqlDbType.Int).Value = UniqueId;
 
           // The opening date is bound only when an origin is given, matching the extra condition
@@ -657,19 +657,19 @@ namespace WELVOLIA.Common
           {
             // With a promo game, rows become pending for the player; without one, they go back to
             // preassigned. Expired rows are revived either way while the promotion is active.
-            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
+            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
           }
           else
           {
-            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PREASSIGNED;
+            _cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PREASSIGNED;
           }
 
           _cmd.Parameters.Add("@pPromotionId", SqlDbType.Int).Value = PromotionId;
 
           // QueryStatus
-          _cmd.Parameters.Add("@pPlayerPending", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
-          _cmd.Parameters.Add("@pPreAssigned", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PREASSIGNED; 
-          _cmd.Parameters.Add("@pExpired", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.EXPIRED;
+          _cmd.Parameters.Add("@pPlayerPending", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
+          _cmd.Parameters.Add("@pPreAssigned", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PREASSIGNED; 
+          _cmd.Parameters.Add("@pExpired", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.EXPIRED;
 
           // Draw price and return percentage come from the promo game and are copied onto every
           // matched row.

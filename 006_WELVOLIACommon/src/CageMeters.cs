@@ -4,7 +4,7 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using WELVOLIA.Common;
-using WELVOLIA.Common.Catalog;
+using static WELVOLIA.Common.Catalog;
 using Bralavia.Logger;
 using Bralavia.Enums;
 using Bralavia.Database;

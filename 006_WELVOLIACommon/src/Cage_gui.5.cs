@@ -1,5 +1,5 @@
 using System;
-using WELVOLIA.Common.Buckets;
+using static WELVOLIA.Common.Buckets;
 using System.Data;
 using System.Data.SqlClient;
 using Bralavia.Buckets;

@@ -774,12 +774,12 @@ namespace WELVOLIA.Common
           _cmd.Parameters.Add("@pREinKind", SqlDbType.Int).Value = ACCOUNT_PROMO_CREDIT_TYPE.RE_IN_KIND;
           _cmd.Parameters.Add("@pFunCredit", SqlDbType.Int).Value = ACCOUNT_PROMO_CREDIT_TYPE.FUN;
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
-          _cmd.Parameters.Add("@pStatusRedeemed", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.REDEEMED;
-          _cmd.Parameters.Add("@pStatusPendingPlayer", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
-          _cmd.Parameters.Add("@pStatusPendingDraw", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
-          _cmd.Parameters.Add("@pStatusBought", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.BOUGHT;
-          _cmd.Parameters.Add("@pStatusActive", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.ACTIVE;
-          _cmd.Parameters.Add("@pStatusCancelledByPlayer", SqlDbType.Int).Value = Bralavia.Enums.ACCOUNT_PROMO_STATUS.CANCELED_BY_PLAYER;
+          _cmd.Parameters.Add("@pStatusRedeemed", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.REDEEMED;
+          _cmd.Parameters.Add("@pStatusPendingPlayer", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_PLAYER;
+          _cmd.Parameters.Add("@pStatusPendingDraw", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.PENDING_DRAW;
+          _cmd.Parameters.Add("@pStatusBought", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.BOUGHT;
+          _cmd.Parameters.Add("@pStatusActive", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.ACTIVE;
+          _cmd.Parameters.Add("@pStatusCancelledByPlayer", SqlDbType.Int).Value = WELVOLIA.Common.ACCOUNT_PROMO_STATUS.CANCELED_BY_PLAYER;
           _cmd.Parameters.Add("@pPoints", SqlDbType.Int).Value = ACCOUNT_PROMO_CREDIT_TYPE.POINT;
 
           using (SqlDataAdapter _da = new SqlDataAdapter(_cmd))

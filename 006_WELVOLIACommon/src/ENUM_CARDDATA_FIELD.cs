@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy
 {
   public enum ENUM_CARDDATA_FIELD
   {

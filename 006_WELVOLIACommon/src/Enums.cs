@@ -1,6 +1,6 @@
 using System;
 
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy
 {
   public enum LIABILITY_MOVEMENTS
   {

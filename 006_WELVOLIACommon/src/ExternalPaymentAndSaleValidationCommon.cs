@@ -42,7 +42,7 @@ namespace WELVOLIA.Common
         private const decimal DEFAULT_EVP_CASHIER_SALE_LIMIT = 0;
         private const string DEFAULT_EVP_WCP_FIXED_IP = "";
         private const string DEFAULT_EVP_WCP_PORT = "8085";
-        private const int DEFAULT_EVP_LOG_MODE = (int)ExternalPaymentAndSaleValidation.EnumExternalPaymentAndSaleValidationLogMode.LOGMODE_DISABLED;
+        private const int DEFAULT_EVP_LOG_MODE = (int)ExternalPaymentAndSaleValidation.EnumExternalPaymentAndSaleValidationLogMode.LOG_MODE_DISABLED;
         private const bool DEFAULT_EVP_THREAD_ENABLED = false;
         private const int DEFAULT_EVP_NUMBER_OF_RECORDS_TO_PROCESS_DEFAULT = 500;
         private const int DEFAULT_EVP_NUMBER_OF_RECORDS_TO_PROCESS_MIN = 1;
@@ -338,7 +338,7 @@ namespace WELVOLIA.Common
         public static bool LogConnectionsToWS()
         {
             return (GeneralParam.GetInt32(GP_GROUP_KEY_EXTERNAL_PAYMENT_VALIDATION, GP_SUBJECT_EPV_LOG_MODE, DEFAULT_EVP_LOG_MODE) ==
-                    (int)ExternalPaymentAndSaleValidation.EnumExternalPaymentAndSaleValidationLogMode.LOGMODE_ENABLED);
+                    (int)ExternalPaymentAndSaleValidation.EnumExternalPaymentAndSaleValidationLogMode.LOG_MODE_ENABLED);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceProcess;
 
 
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy
 {
   public enum ADDRESS_VALIDATION
   {

@@ -17,6 +17,8 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using WELVOLIA.Common;
 using Bralavia.Logger;
+using Point = System.Drawing.Point;
+using Size = System.Drawing.Size;
 
 namespace WELVOLIA.Common
 {

@@ -119,7 +119,7 @@ namespace WELVOLIA.Common
     {
       long _ticket_id = 0;
 
-      if (isPaymentByTicket && PaymentTicket.GetPaymentTicketMode() != Bralavia.Constants.TITO.HandpayTicketCreationMode.NoTicket)
+      if (isPaymentByTicket && PaymentTicket.GetPaymentTicketMode() != PaymentTicket.PaymentTicketMode.PrintOnlyVoucher)
       {
         // With no tax, the amount is taken as net whatever the hand pay type is.
         if (Handpay.TaxAmount == 0)

@@ -5,7 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Bralavia.Logger;
 using WELVOLIA.Common;
-using WELVOLIA.Common.Handpays;
+using static WELVOLIA.Common.Handpays;
 using Bralavia.Database;
 using Bralavia.CommonExtended;
 using Bralavia.LPS;
@@ -333,7 +333,7 @@ namespace WELVOLIA.Common
       {
         DateTime = handPayCommon.DateTime,
         VenueId = SharedFunctions.GetVenueID(handPayCommon.TerminalId, (SqlTransaction)dbTransaction),
-        OperationType = OperationType.HANDPAY.ToString(),
+        OperationType = Bralavia.LPS.OperationType.HANDPAY.ToString(),
         OperationSubType = operationSubType.ToString(),
         ReferenceId1 = handPayCommon.HandpayId,
         ReferenceId2 = (long)handPayCommon.Status,
@@ -370,7 +370,7 @@ namespace WELVOLIA.Common
        {
          DateTime = handpayRegisterOrCancelParameters.HandpayDate,
          VenueId = SharedFunctions.GetVenueID(handpayRegisterOrCancelParameters.TerminalId, (SqlTransaction)dbTransaction),
-         OperationType = OperationType.HANDPAY.ToString(),
+         OperationType = Bralavia.LPS.OperationType.HANDPAY.ToString(),
          OperationSubType = operationSubType.ToString(),
          ReferenceId1 = handpayRegisterOrCancelParameters.HandpayId,
          TxtData1 = SerializeObject(handpayRegisterOrCancelParameters),
@@ -395,7 +395,7 @@ namespace WELVOLIA.Common
       {
         DateTime = ticket.CreatedDateTime,
         VenueId = SharedFunctions.GetVenueID(ticket.CreatedTerminalId, (SqlTransaction)dbTransaction),
-        OperationType = OperationType.TITO.ToString(),
+        OperationType = Bralavia.LPS.OperationType.TITO.ToString(),
         OperationSubType = OperationSubType.OUTPUUT_TICKET.ToString(),
         ReferenceId1 = ticket.ValidationNumber,
         TxtData1 = SerializeObject(ticket),
@@ -414,7 +414,7 @@ namespace WELVOLIA.Common
       {
         DateTime = ticket.CreatedDateTime,
         VenueId = SharedFunctions.GetVenueID(ticket.CreatedTerminalId, (SqlTransaction)dbTransaction),
-        OperationType = OperationType.TITO.ToString(),
+        OperationType = Bralavia.LPS.OperationType.TITO.ToString(),
         OperationSubType = operationSubType.ToString(),
         ReferenceId1 = ticket.ValidationNumber,
         TxtData2 = voucherHtml,
@@ -435,7 +435,7 @@ namespace WELVOLIA.Common
       {
         DateTime = ticket.CreatedDateTime,
         VenueId = SharedFunctions.GetVenueID(ticket.CreatedTerminalId, (SqlTransaction)dbTransaction),
-       OperationType = OperationType.TITO.ToString(),
+       OperationType = Bralavia.LPS.OperationType.TITO.ToString(),
        OperationSubType = operationSubType.ToString(),
        ReferenceId1 = ticket.ValidationNumber,
        ReferenceId2 = conceptId,
@@ -464,7 +464,7 @@ namespace WELVOLIA.Common
       {
         DateTime = ticket.CreatedDateTime,
         VenueId = SharedFunctions.GetVenueID(ticket.CreatedTerminalId, (SqlTransaction)dbTransaction),
-        OperationType = OperationType.TITO.ToString(),
+        OperationType = Bralavia.LPS.OperationType.TITO.ToString(),
         OperationSubType = operationSubType.ToString(),
         ReferenceId1 = ticket.ValidationNumber,
         TxtData1 = SerializeObject(ticket),
@@ -486,7 +486,7 @@ namespace WELVOLIA.Common
       {
         DateTime = ticket.CreatedDateTime,
         VenueId = SharedFunctions.GetVenueID(ticket.CreatedTerminalId, (SqlTransaction)dbTransaction),
-        OperationType = OperationType.TITO.ToString(),
+        OperationType = Bralavia.LPS.OperationType.TITO.ToString(),
         OperationSubType = OperationSubType.OUTPUUT_TICKET.ToString(),
         ReferenceId1 = ticket.ValidationNumber,
         TxtData1 = SerializeObject(ticket),
@@ -519,7 +519,7 @@ namespace WELVOLIA.Common
       {
         DateTime = ticket.CreatedDateTime,
         VenueId = SharedFunctions.GetVenueID(ticket.CreatedTerminalId, (SqlTransaction)dbTransaction),
-        OperationType = OperationType.TITO.ToString(),
+        OperationType = Bralavia.LPS.OperationType.TITO.ToString(),
         OperationSubType = operationSubType.ToString(),
         ReferenceId1 = ticket.ValidationNumber,
         TxtData1 = ticketJson,

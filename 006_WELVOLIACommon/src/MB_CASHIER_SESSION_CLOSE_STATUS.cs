@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy
 {
   public enum MB_CASHIER_SESSION_CLOSE_STATUS
   {

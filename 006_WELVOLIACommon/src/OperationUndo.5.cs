@@ -23,7 +23,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Holds the error codes and input types used when a cash operation is reversed.
   /// </summary>
-  public class OperationUndo
+  public partial class OperationUndo
   {
     #region Enums
 

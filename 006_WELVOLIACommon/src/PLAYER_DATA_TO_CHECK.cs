@@ -1,6 +1,6 @@
 using System.Data.SqlClient;
 
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy
 {
   /// <summary>
   /// Members are numbered explicitly, so reordering them keeps stored values unchanged.

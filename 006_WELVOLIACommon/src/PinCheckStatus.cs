@@ -9,6 +9,8 @@ namespace WELVOLIA.Common
     WRONG_PIN = 1,
     ACCOUNT_BLOCKED = 2,
     ERROR = 3,
-    ACCOUNT_NO_PIN = 4
+    ACCOUNT_NO_PIN = 4,
+    BLOCKED = ACCOUNT_BLOCKED,
+    EMPTY = ACCOUNT_NO_PIN
   }
 }

@@ -15,14 +15,14 @@ namespace WELVOLIA.Common
     public Decimal m_percent_probability;
     public Int32 m_prize_id;
     public ACCOUNT_PROMO_CREDIT_TYPE m_credit_type;
-    public CashDeskDraw.PrizeType m_prize_type;
+    public Bralavia.Constants.Legacy.CashDeskDraw.PrizeType m_prize_type;
     public Int32 m_position;
     public Boolean m_is_winner_type;
 
     /// <summary>
     /// m_position is left at zero here; Copy is the only shown place that sets it.
     /// </summary>
-    public SinglePrizeCategory(Currency Fixed, Decimal Percent, Decimal PercentageProbability, Int32 PrizeId, CashDeskDraw.PrizeType PrizeType, Boolean IsWinnerType)
+    public SinglePrizeCategory(Currency Fixed, Decimal Percent, Decimal PercentageProbability, Int32 PrizeId, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType PrizeType, Boolean IsWinnerType)
     {
       m_fixed = Fixed;
       m_percent = Percent;
@@ -91,26 +91,26 @@ namespace WELVOLIA.Common
     /// Any prize type not listed, as well as NoPrize, maps to NONE, so a new prize type silently
     /// becomes a no-credit prize until a case is added here.
     /// </summary>
-    internal ACCOUNT_PROMO_CREDIT_TYPE GetPromoCreditTypeByPrizeType(CashDeskDraw.PrizeType Type)
+    internal ACCOUNT_PROMO_CREDIT_TYPE GetPromoCreditTypeByPrizeType(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType Type)
     {
       switch (Type)
       {
-        case CashDeskDraw.PrizeType.Coin:
+        case Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Coin:
           return ACCOUNT_PROMO_CREDIT_TYPE.POINT;
 
-        case CashDeskDraw.PrizeType.Cash_NotWinner:
+        case Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_NotWinner:
           return ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH;
 
-        case CashDeskDraw.PrizeType.Cash_Winner:
+        case Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_Winner:
           return ACCOUNT_PROMO_CREDIT_TYPE.WINNER_RE_CASH;
 
-        case CashDeskDraw.PrizeType.NR2:
+        case Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NR2:
           return ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR2_CASH;
 
-        case CashDeskDraw.PrizeType.RE2:
+        case Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.RE2:
           return ACCOUNT_PROMO_CREDIT_TYPE.WINNER_RE_CASH_TAX_2;
 
-        case CashDeskDraw.PrizeType.NoPrize:
+        case Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NoPrize:
         default:
           return ACCOUNT_PROMO_CREDIT_TYPE.NONE;
       }
@@ -120,30 +120,30 @@ namespace WELVOLIA.Common
     /// The mapping is many-to-one: two credit types fold into Cash_Winner and two into NR2, so a
     /// round trip through GetPromoCreditTypeByPrizeType does not always return the starting value.
     /// </summary>
-    internal CashDeskDraw.PrizeType GetPrizeTypeByPromoCreditType(ACCOUNT_PROMO_CREDIT_TYPE Type)
+    internal Bralavia.Constants.Legacy.CashDeskDraw.PrizeType GetPrizeTypeByPromoCreditType(ACCOUNT_PROMO_CREDIT_TYPE Type)
     {
       switch (Type)
       {
         case ACCOUNT_PROMO_CREDIT_TYPE.POINT:
-          return CashDeskDraw.PrizeType.Coin;
+          return Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Coin;
 
         case ACCOUNT_PROMO_CREDIT_TYPE.WINNER_RE_CASH:
         case ACCOUNT_PROMO_CREDIT_TYPE.WINNER_PARTICIPATING_CASH:
-          return CashDeskDraw.PrizeType.Cash_Winner;
+          return Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_Winner;
 
         case ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH:
-          return CashDeskDraw.PrizeType.Cash_NotWinner;
+          return Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_NotWinner;
 
         case ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR2_CASH:
         case ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH_TAX_1:
-          return CashDeskDraw.PrizeType.NR2;
+          return Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NR2;
 
         case ACCOUNT_PROMO_CREDIT_TYPE.WINNER_RE_CASH_TAX_2:
-          return CashDeskDraw.PrizeType.RE2;
+          return Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.RE2;
 
         case ACCOUNT_PROMO_CREDIT_TYPE.NONE:
         default:
-          return CashDeskDraw.PrizeType.NoPrize;
+          return Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NoPrize;
 
       }
 

@@ -7,9 +7,9 @@ namespace WELVOLIA.Common
     /// <summary>
     /// Wraps the account info array as given; null or empty is not checked.
     /// </summary>
-    public VoucherBusinessLogic.VoucherPaymentByTicketInputParams Create(string[] voucherAccountInfo)
+    public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherPaymentByTicketInputParams Create(string[] voucherAccountInfo)
     {
-      return new VoucherBusinessLogic.VoucherPaymentByTicketInputParams
+      return new Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherPaymentByTicketInputParams
       {
         VoucherAccountInfo = voucherAccountInfo
       };

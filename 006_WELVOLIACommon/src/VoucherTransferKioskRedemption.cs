@@ -11,7 +11,7 @@ namespace WELVOLIA.Common
   /// Voucher for cash moved between a cashier session and a kiosk, either way. The operation code
   /// picks refill or withdraw and so decides the title and which session is shown as the kiosk.
   /// </summary>
-  public class VoucherTransferKioskRedemption : Voucher
+  public class VoucherTransferKioskRedemption : WELVOLIA.CommonA.Voucher
   {
     private Boolean IsRefillVoucher = false;
 

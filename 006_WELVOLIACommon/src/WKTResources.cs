@@ -15,6 +15,7 @@ using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Drawing;
 using WELVOLIA.Common.Enums;
+using WktResource = WELVOLIA.Common.Enums.WktResource;
 using Bralavia.Logger;
 
 namespace WELVOLIA.Common

@@ -1,5 +1,6 @@
 // AccountsDelegatesDto: the legacy functions the card data business logic calls back.
 using System;
+using Bralavia.Domain.BusinessLayer.Dtos;
 using System.Collections.Generic;
 using System.Data;
 using Bralavia.Constants.Legacy;
@@ -23,5 +24,6 @@ namespace Bralavia.Accounts.Application.BusinessLayer.CardData.Dtos
     public System.Func<Int32, String> IdentificationTypes_DocIdTypeString { get; set; }
     public System.Func<Int64, String> IdentificationTypes_GetIdentificationName { get; set; }
     public System.Func<Boolean, DataTable> IdentificationTypes_GetIdentificationTypes { get; set; }
+    public System.Func<Int64, CardDataDto, IDbTransaction, ResponseDto<CardDataDto>> CardData_DB_CardGetPersonalData { get; set; }
   } // AccountsDelegatesDto
 }

@@ -3,6 +3,7 @@ using Bralavia.Logger;
 using Bralavia.Accounts.Application.BusinessLayer.CustomerPreferences;
 using Bralavia.Accounts.Application.BusinessLayer.CustomerPreferences.Interfaces;
 using Bralavia.Accounts.Application.Controllers.Interfaces;
+using Bralavia.Catalogs.Application.Controllers.Interfaces;
 
 namespace Bralavia.Accounts.Application.Controllers
 {

@@ -1,7 +1,10 @@
-// IGamingTableAlarmsBusinessLogic: the work on the alarms of gaming tables.
+// IGamingTableAlarmsBusinessLogic: the thresholds of the gaming table alarms.
+using System;
+
 namespace Bralavia.Alarms.Application.BusinessLayer.GamingTableAlarms.Interfaces
 {
   public interface IGamingTableAlarmsBusinessLogic
   {
+    T GetGeneralParamAlarmsGamingTables<T>(String SubjectKey);
   } // IGamingTableAlarmsBusinessLogic
 }

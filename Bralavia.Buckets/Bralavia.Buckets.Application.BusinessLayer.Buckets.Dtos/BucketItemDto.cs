@@ -17,5 +17,6 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
     public Int64 PpsSessionId { get; set; }
     public Int64 PpsTerminalId { get; set; }
     public String TerminalName { get; set; }
+    public Decimal InitialBalance { get; set; }
   } // BucketItemDto
 }

@@ -1,4 +1,4 @@
-// BucketsByAccountDto: one bucket of an account with its value (CUSTOMER_BUCKET).
+// BucketsByAccountDto: one bucket that applies to an account (by its level), with its factors (BU_BUCKET_ID, BUL_A_FACTOR, BUL_B_FACTOR, BU_K_FACTOR, VALUE).
 using System;
 using System.Collections;
 using System.Data;
@@ -15,7 +15,9 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
   public class BucketsByAccountDto
   {
     public BucketId BucketId { get; set; }
-    public String BucketName { get; set; }
+    public Decimal AFactor { get; set; }
+    public Decimal BFactor { get; set; }
+    public Decimal KFactor { get; set; }
     public Decimal Value { get; set; }
   } // BucketsByAccountDto
 }

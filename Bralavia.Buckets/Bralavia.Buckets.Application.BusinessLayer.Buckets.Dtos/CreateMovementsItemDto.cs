@@ -1,4 +1,4 @@
-// CreateMovementsItemDto: one account of a list of bucket changes: its balance before and after and the amounts added and taken.
+// CreateMovementsItemDto: one customer bucket changed by a batch: the account, the bucket, its value before and the value added, with the play session and terminal it was won in.
 using System;
 using System.Collections;
 using System.Data;
@@ -15,11 +15,12 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
   public class CreateMovementsItemDto
   {
     public Int64 AccountId { get; set; }
-    public String TrackData { get; set; }
+    public BucketId BucketId { get; set; }
     public Decimal InitialBalance { get; set; }
     public Decimal AddAmount { get; set; }
-    public Decimal SubAmount { get; set; }
     public Decimal FinalBalance { get; set; }
-    public String Details { get; set; }
+    public Int64 PlaySessionId { get; set; }
+    public Int64 TerminalId { get; set; }
+    public String TerminalName { get; set; }
   } // CreateMovementsItemDto
 }

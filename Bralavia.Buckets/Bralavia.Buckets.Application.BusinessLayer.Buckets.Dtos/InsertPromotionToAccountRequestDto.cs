@@ -1,5 +1,6 @@
 // InsertPromotionToAccountRequestDto: a bucket credit to give to an account as a promotion, with the readers and writer to use.
 using System;
+using Bralavia.Domain.BusinessLayer.Dtos;
 using System.Collections;
 using System.Data;
 using Bralavia.Constants.Legacy;
@@ -26,5 +27,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
     public CashierSessionInfoDto CashierSessionInfoInput2GetById { get; set; }
     public System.Func<GU_USER_TYPE> GetUserTypePromobox { get; set; }
     public System.Func<Boolean> IsNoteAcceptorEnabled { get; set; }
+    public System.Func<PROMOTION_TYPE, IDbTransaction, ResponseDto<AccountPromotionDto>> ReadPromotionData { get; set; }
+    public System.Func<AddPromotionRequestDto, IDbTransaction, ResponseDto<RechargeOutputParametersDto>> AddPromotion { get; set; }
   } // InsertPromotionToAccountRequestDto
 }

@@ -1,7 +1,11 @@
-// IBucketsMapper: maps bucket data read from the database to its DTOs.
+// IBucketsMapper: maps the bucket values a batch added to the movements they create.
+using System.Collections.Generic;
+using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
+
 namespace Bralavia.Buckets.Application.BusinessLayer.Mappers.Interfaces
 {
   public interface IBucketsMapper
   {
+    IList<CreateMovementsItemDto> Map(IList<BucketItemDto> Items);
   } // IBucketsMapper
 }

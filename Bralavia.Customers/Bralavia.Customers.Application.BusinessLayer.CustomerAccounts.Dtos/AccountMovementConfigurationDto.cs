@@ -10,8 +10,9 @@ namespace Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos
 {
   public class AccountMovementConfigurationDto
   {
-    public Int64 DocumentId { get; set; }
+    public Int32? DocumentId { get; set; }
     public String GroupDescription { get; set; }
+    public Int32 MovementTypeCreate { get; set; }
     public Int32? MovementTypeUpdate { get; set; }
     public String ParamaterName { get; set; }
   } // AccountMovementConfigurationDto

@@ -1,6 +1,12 @@
-// ProfileFormBusinessLogic: the work on the user profiles and their forms and buckets, through WGDB and DB_TRX.
+// ProfileFormBusinessLogic: the forms of the user profiles and their read permission
+// (GUI_PROFILE_FORMS), and the users whose profile may read a form (GUI_USERS by GU_PROFILE_ID).
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Text;
 using Bralavia.Logger;
+using Bralavia.Permissions.Application.BusinessLayer.Dtos;
 using Bralavia.Permissions.Application.BusinessLayer.ProfileForm.Interfaces;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm
@@ -13,5 +19,75 @@ namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm
     {
       m_logger = Logger;
     } // ProfileFormBusinessLogic
+
+    public IList<ProfileFormDto> FindByGuiIdProfileId(FindByGuiIdProfileIdRequestDto Request, SqlTransaction Trx)
+    {
+      List<ProfileFormDto> _list;
+      StringBuilder _sb;
+
+      _list = new List<ProfileFormDto>();
+      _sb = new StringBuilder();
+      _sb.AppendLine(" SELECT   GPF_READ_PERM                 ");
+      _sb.AppendLine("   FROM   GUI_PROFILE_FORMS             ");
+      _sb.AppendLine("  WHERE   GPF_PROFILE_ID = @pProfileId  ");
+      _sb.AppendLine("    AND   GPF_GUI_ID     = @pGuiId      ");
+      _sb.AppendLine("    AND   GPF_FORM_ID    = @pFormId     ");
+
+      using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
+      {
+        _cmd.Parameters.Add("@pProfileId", SqlDbType.Int).Value = Request.ProfileId;
+        _cmd.Parameters.Add("@pGuiId", SqlDbType.Int).Value = (Int32)Request.GuiId;
+        _cmd.Parameters.Add("@pFormId", SqlDbType.Int).Value = Request.FormId;
+        using (SqlDataReader _reader = _cmd.ExecuteReader())
+        {
+          while (_reader.Read())
+          {
+            _list.Add(new ProfileFormDto
+            {
+              ReadPermission = !_reader.IsDBNull(0) && Convert.ToBoolean(_reader[0]),
+              UserId = Request.UserId,
+            });
+          }
+        }
+      }
+
+      return _list;
+    } // FindByGuiIdProfileId
+
+    public IList<UserInfoDto> FindUsersCollectors(FindUsersCollectorsRequestDto Request, SqlTransaction Trx)
+    {
+      List<UserInfoDto> _list;
+      StringBuilder _sb;
+
+      _list = new List<UserInfoDto>();
+      _sb = new StringBuilder();
+      _sb.AppendLine(" SELECT   GU_USER_ID, GU_USERNAME, GU_FULL_NAME                  ");
+      _sb.AppendLine("   FROM   GUI_USERS                                              ");
+      _sb.AppendLine("  INNER JOIN GUI_PROFILE_FORMS ON GPF_PROFILE_ID = GU_PROFILE_ID   ");
+      _sb.AppendLine("  WHERE   GPF_GUI_ID    = @pGuiId                                ");
+      _sb.AppendLine("    AND   GPF_FORM_ID   = @pFormId                               ");
+      _sb.AppendLine("    AND   GPF_READ_PERM = 1                                      ");
+      _sb.AppendLine("  ORDER BY GU_USERNAME                                           ");
+
+      using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
+      {
+        _cmd.Parameters.Add("@pGuiId", SqlDbType.Int).Value = (Int32)Request.GuiId;
+        _cmd.Parameters.Add("@pFormId", SqlDbType.Int).Value = Request.FormId;
+        using (SqlDataReader _reader = _cmd.ExecuteReader())
+        {
+          while (_reader.Read())
+          {
+            _list.Add(new UserInfoDto
+            {
+              UserId = Convert.ToInt32(_reader[0]),
+              UserName = _reader.IsDBNull(1) ? String.Empty : _reader.GetString(1),
+              FullName = _reader.IsDBNull(2) ? String.Empty : _reader.GetString(2),
+            });
+          }
+        }
+      }
+
+      return _list;
+    } // FindUsersCollectors
   } // ProfileFormBusinessLogic
 }

@@ -1,5 +1,8 @@
-// AccountPromotionFunCreditsBusinessLogic: the work on the fun credits of account promotions, through WGDB and DB_TRX.
+// AccountPromotionFunCreditsBusinessLogic: the fun credits an account holds in its promotions, through
+// the first commit's WELVOLIA.Common.AccountPromotionFunCredits.
 using System;
+using System.Data.SqlClient;
+using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Logger;
 using Bralavia.Promotions.Application.BusinessLayer.AccountPromotionFunCredits.Interfaces;
 
@@ -13,5 +16,24 @@ namespace Bralavia.Promotions.Application.BusinessLayer.AccountPromotionFunCredi
     {
       m_logger = Logger;
     } // AccountPromotionFunCreditsBusinessLogic
+
+    public ResponseDto<Decimal> GetTotalFunCreditsByAccount(Int64 AccountId, SqlTransaction Trx)
+    {
+      ResponseDto<Decimal> _response;
+
+      _response = new ResponseDto<Decimal>();
+      try
+      {
+        _response.DataOut = WELVOLIA.Common.AccountPromotionFunCredits.GetTotalFunCreditsByAccount(AccountId);
+        _response.Success = true;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+        _response.Message = _ex.Message;
+      }
+
+      return _response;
+    } // GetTotalFunCreditsByAccount
   } // AccountPromotionFunCreditsBusinessLogic
 }

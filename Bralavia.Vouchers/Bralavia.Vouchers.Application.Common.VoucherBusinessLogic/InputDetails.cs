@@ -13,9 +13,9 @@ namespace Bralavia.Vouchers.Application.Common.VoucherBusinessLogic
     public int CardPrice { get; set; }
     public int CashIn1 { get; set; }
     public int CashIn2 { get; set; }
-    public object CashInSIG { get; set; }
-    public object CashInTaxBillIn { get; set; }
-    public object CashInTaxCustody { get; set; }
+    public decimal CashInSIG { get; set; }
+    public decimal CashInTaxBillIn { get; set; }
+    public decimal CashInTaxCustody { get; set; }
     public int CashInTaxSplit1 { get; set; }
     public int CashInTaxSplit2 { get; set; }
     public Currency ExchangeCommission { get; set; }

@@ -7,9 +7,9 @@ namespace Bralavia.Vouchers.Application.Common.VoucherBusinessLogic
   // Voucher model: voucher card handpay cancellation input params, as the voucher code fills and reads it.
   public class VoucherCardHandpayCancellationInputParams
   {
-    public MultiPromos.AccountBalance FinalAmount { get; set; }
+    public decimal FinalAmount { get; set; }
     public decimal HandpayAmount { get; set; }
-    public MultiPromos.AccountBalance InitialAmount { get; set; }
+    public decimal InitialAmount { get; set; }
     public int Level { get; set; }
     public string TerminalName { get; set; }
     public string TerminalProvider { get; set; }

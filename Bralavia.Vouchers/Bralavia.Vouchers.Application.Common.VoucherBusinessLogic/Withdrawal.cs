@@ -1,3 +1,5 @@
+using Bralavia.Enums;
+
 namespace Bralavia.Vouchers.Application.Common.VoucherBusinessLogic
 {
   // Voucher model: withdrawal, as the voucher code fills and reads it.
@@ -5,13 +7,13 @@ namespace Bralavia.Vouchers.Application.Common.VoucherBusinessLogic
   {
     public decimal AmountTotal { get; set; }
     public int Count { get; set; }
-    public object CountDelivered { get; set; }
-    public object CountDeliveredCutOff { get; set; }
-    public object CountNoDeliveredCutOff { get; set; }
-    public object Dt { get; set; }
-    public object DtPinpad { get; set; }
-    public object Reconciliated { get; set; }
-    public object ToRecon { get; set; }
-    public object Type { get; set; }
+    public int CountDelivered { get; set; }
+    public int CountDeliveredCutOff { get; set; }
+    public int CountNoDeliveredCutOff { get; set; }
+    public System.Data.DataTable Dt { get; set; }
+    public System.Data.DataTable DtPinpad { get; set; }
+    public bool Reconciliated { get; set; }
+    public int ToRecon { get; set; }
+    public CurrencyExchangeType Type { get; set; }
   } // Withdrawal
 }

@@ -42,30 +42,30 @@ namespace Bralavia.Vouchers.Application.Structs
     public class TypeCashRedeem
     {
       public List<CancellableOperation> CancellableOperations { get; set; }
-      public object Cancellation { get; set; }
-      public object CardDeposit { get; set; }
-      public object DecimalRounding { get; set; }
+      public decimal Cancellation { get; set; }
+      public decimal CardDeposit { get; set; }
+      public decimal DecimalRounding { get; set; }
       public bool DecimalRoundingEnabled { get; set; }
-      public object Devolution { get; set; }
+      public decimal Devolution { get; set; }
       public Currency DevolutionCustody { get; set; }
       public bool IsDeposit { get; set; }
       public decimal LostBalance { get; set; }
       public decimal Prize { get; set; }
-      public object ServiceCharge { get; set; }
+      public decimal ServiceCharge { get; set; }
       public decimal ServiceChargeOnPrize { get; set; }
-      public object ServiceChargeOnRefund { get; set; }
-      public object Tax1 { get; set; }
+      public decimal ServiceChargeOnRefund { get; set; }
+      public decimal Tax1 { get; set; }
       public string Tax1Name { get; set; }
-      public object Tax1Pct { get; set; }
-      public object Tax2 { get; set; }
+      public decimal Tax1Pct { get; set; }
+      public decimal Tax2 { get; set; }
       public string Tax2Name { get; set; }
-      public object Tax2Pct { get; set; }
-      public object Tax3 { get; set; }
+      public decimal Tax2Pct { get; set; }
+      public decimal Tax3 { get; set; }
       public string Tax3Name { get; set; }
-      public object Tax3Pct { get; set; }
-      public object TaxReturn { get; set; }
+      public decimal Tax3Pct { get; set; }
+      public decimal TaxReturn { get; set; }
       public bool TaxReturnEnabled { get; set; }
-      public object TotalCashIn { get; set; }
+      public decimal TotalCashIn { get; set; }
     } // TypeCashRedeem
 
     public class TypeCardReplacement
@@ -99,7 +99,7 @@ namespace Bralavia.Vouchers.Application.Structs
 
     public class CancellableOperation
     {
-      public MultiPromos.AccountBalance Balance { get; set; }
+      public WELVOLIA.Common.MultiPromos.AccountBalance Balance { get; set; }
       public decimal CashInTaxAmount { get; set; }
       public decimal CommissionToBAmount { get; set; }
       public bool IsTerminalDraw { get; set; }
@@ -109,7 +109,7 @@ namespace Bralavia.Vouchers.Application.Structs
 
     public class VoucherSafeKeepingFillInFillOutInputParams
     {
-      public object AmountFillInOut { get; set; }
+      public decimal AmountFillInOut { get; set; }
       public object CageSession { get; set; }
       public decimal CurrentBalance { get; set; }
       public object GuiUser { get; set; }

@@ -17,7 +17,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public bool IsCashierChipsSaleMode { get; set; }
     public bool IsColletor { get; set; }
     public ENUM_RECEPTION_MODE ReceptionMode { get; set; }
-    public object SplitDataTextPromo { get; set; }
+    public string SplitDataTextPromo { get; set; }
     public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.Withdrawal Withdrawal { get; set; }
     public object WorkMode { get; set; }
   } // VoucherBuilderCashDeskCloseDto

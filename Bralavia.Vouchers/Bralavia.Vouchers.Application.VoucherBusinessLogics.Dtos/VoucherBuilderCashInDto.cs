@@ -11,7 +11,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public Bralavia.Vouchers.Application.CashdeskDrawResult CashDeskDrawResult { get; set; }
     public ENUM_DRAW_CONFIGURATION CashDeskId { get; set; }
     public InputDetails Details { get; set; }
-    public object EnabledCashDeskDraws { get; set; }
+    public bool EnabledCashDeskDraws { get; set; }
     public object GetPrizeMode { get; set; }
     public bool IsCashPrizeCashDeskDraw { get; set; }
     public JunketInformation JunketInfo { get; set; }

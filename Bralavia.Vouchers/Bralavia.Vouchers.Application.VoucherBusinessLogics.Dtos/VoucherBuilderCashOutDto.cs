@@ -6,7 +6,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   // Voucher data for builder cash out: what its factory fills in and its voucher reads.
   public class VoucherBuilderCashOutDto : VoucherInformation
   {
-    public object BarCodeExternal { get; set; }
+    public string BarCodeExternal { get; set; }
     public bool CashierTaxOnPrizeMode { get; set; }
     public bool IsEnabledCashDeskDraws { get; set; }
     public bool IsPaymentTicketModePrintOnlyVoucher { get; set; }

@@ -1,5 +1,6 @@
 using Bralavia.Vouchers.Application;
 using WELVOLIA.Common;
+using Bralavia.Constants.Legacy;
 
 namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
 {

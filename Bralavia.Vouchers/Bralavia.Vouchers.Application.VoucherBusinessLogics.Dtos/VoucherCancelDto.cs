@@ -7,7 +7,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherCancelDto : VoucherInformation
   {
     public long CancellableOperationId { get; set; }
-    public object CancellableOperationPromoRedeemable { get; set; }
+    public decimal CancellableOperationPromoRedeemable { get; set; }
     public CASHIER_MOVEMENT MovementType { get; set; }
     public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits SplitInformation { get; set; }
     public string[] VoucherAccountInfo { get; set; }

@@ -7,7 +7,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherCashDeskWithdrawCardDto : VoucherInformation
   {
     public CASHIER_MOVEMENT MovementType { get; set; }
-    public object ResultInSplit { get; set; }
-    public object TypeSplits { get; set; }
+    public bool ResultInSplit { get; set; }
+    public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits TypeSplits { get; set; }
   } // VoucherCashDeskWithdrawCardDto
 }

@@ -4,7 +4,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherReceptionCancelDto : VoucherReceptionBase
   {
     public string BarCodeExternalCode { get; set; }
-    public object ChangeRateFormat { get; set; }
+    public string ChangeRateFormat { get; set; }
     public object ExpirationDateValidationGamingDays { get; set; }
   } // VoucherReceptionCancelDto
 }

@@ -8,7 +8,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   {
     public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits Splits { get; set; }
     public Currency TaxCustody { get; set; }
-    public object TaxCustodyConcept { get; set; }
+    public string TaxCustodyConcept { get; set; }
     public string TaxCustodyName { get; set; }
     public string[] VoucherAccountInfo { get; set; }
   } // VoucherTaxCustodyDto

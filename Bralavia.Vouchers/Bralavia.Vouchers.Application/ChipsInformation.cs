@@ -8,12 +8,12 @@ namespace Bralavia.Vouchers.Application
   public class ChipsInformation
   {
     public decimal ChipsAmount { get; set; }
-    public object ChipsDifference { get; set; }
+    public decimal ChipsDifference { get; set; }
     public Dictionary<ChipItem, int> ChipsItemsUnits { get; set; }
     public CurrencyExchangeType CurrencyExchangeType { get; set; }
-    public object DevolutionRoundingSaleChips { get; set; }
+    public decimal DevolutionRoundingSaleChips { get; set; }
     public Currency FillChipsAmount { get; set; }
-    public object GamingTableDealerCopyTicketsExpirationDays { get; set; }
+    public int GamingTableDealerCopyTicketsExpirationDays { get; set; }
     public string GamingTableTableName { get; set; }
     public string GamingTableTypeName { get; set; }
     public bool HasRoundingSaleChips { get; set; }
@@ -22,6 +22,6 @@ namespace Bralavia.Vouchers.Application
     public bool IsOperationPurchase { get; set; }
     public bool IsOperationSale { get; set; }
     public string IsoCode { get; set; }
-    public object IsoCodeNationalCurrency { get; set; }
+    public string IsoCodeNationalCurrency { get; set; }
   } // ChipsInformation
 }

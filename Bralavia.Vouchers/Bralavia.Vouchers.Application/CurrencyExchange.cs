@@ -9,7 +9,7 @@ namespace Bralavia.Vouchers.Application
     public string Description { get; set; }
     public bool IsCasinoChip { get; set; }
     public string IsoCode { get; set; }
-    public object NationalCurrency { get; set; }
+    public string NationalCurrency { get; set; }
     public CurrencyExchangeType Type { get; set; }
   } // CurrencyExchange
 }

@@ -7,8 +7,8 @@ namespace Bralavia.Vouchers.Application
     public bool PrintTextPromotion { get; set; }
     public bool PrintVoucher { get; set; }
     public long PromotionId { get; set; }
-    public object TextPromotion { get; set; }
-    public object TextVoucher { get; set; }
-    public object TitleVoucher { get; set; }
+    public string TextPromotion { get; set; }
+    public string TextVoucher { get; set; }
+    public string TitleVoucher { get; set; }
   } // JunketInformation
 }

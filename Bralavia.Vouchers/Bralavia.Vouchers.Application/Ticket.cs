@@ -39,7 +39,7 @@ namespace Bralavia.Vouchers.Application
     public TITO_TICKET_STATUS Status { get; set; }
     public decimal TaxAmount { get; set; }
     public decimal TaxPct { get; set; }
-    public List<CountRTaxes> Taxes { get; set; }
+    public List<WELVOLIA.Common.CountR.CountRTaxes> Taxes { get; set; }
     public string TerminalNameHandpay { get; set; }
     public long TicketID { get; set; }
     public TITO_TICKET_TYPE TicketType { get; set; }

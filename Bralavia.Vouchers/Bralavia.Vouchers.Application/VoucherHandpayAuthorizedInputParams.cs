@@ -25,7 +25,7 @@ namespace Bralavia.Vouchers.Application
     public string TerminalName { get; set; }
     public string TerminalProvider { get; set; }
     public Currency TotalRedeemed { get; set; }
-    public object TotalToPay { get; set; }
+    public decimal TotalToPay { get; set; }
     public string TypeName { get; set; }
   } // VoucherHandpayAuthorizedInputParams
 }

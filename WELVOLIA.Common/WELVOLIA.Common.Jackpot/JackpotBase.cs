@@ -9,6 +9,8 @@ namespace WELVOLIA.Common.Jackpot
   public abstract class JackpotBase
   {
     public const Int32 DEFAULT_ID_VALUE = -1;
+    // Minutes from midnight that close a whole day (an award window open all day runs from 0 to this)
+    public const Int32 DEFAULT_TIME_TO_VALUE = 1440;
 
     // How a jackpot's prize reaches the winner
     public enum PayoutModeType

@@ -1,4 +1,5 @@
 using System;
+using Bralavia.Constants.Legacy;
 
 namespace WELVOLIA.Common
 {

@@ -82,6 +82,17 @@ namespace WELVOLIA.Common
       return WELVOLIA.CommonA.Misc.IsVoucherModeTV();
     } // IsVoucherModeTV
 
+    public static Boolean IsVoucherModeMelnolorNewSeries()
+    {
+      return WELVOLIA.CommonA.Misc.IsVoucherModeMelnolorNewSeries();
+    } // IsVoucherModeMelnolorNewSeries
+
+    // The PS voucher series is in use when it has a label (general param Cashier.Voucher.Mode.02 Series.PS).
+    public static Boolean IsEnabledSeriePS()
+    {
+      return !String.IsNullOrEmpty(GeneralParam.GetString("Cashier.Voucher.Mode.02", "Series.PS", String.Empty));
+    } // IsEnabledSeriePS
+
     public static ShowDenominationsMode CageDenominationsShowMode()
     {
       return WELVOLIA.CommonA.Misc.CageDenominationsShowMode();

@@ -272,6 +272,44 @@ namespace WELVOLIA.Common
     } // GetGameMetersUpdateCommand
 
     //------------------------------------------------------------------------------
+    // PURPOSE: True when the flag is set in the terminal's SAS flags (TERMINALS.TE_SAS_FLAGS).
+    //
+    public static Boolean SASFlagActived(Int32 SasFlags, SAS_FLAGS Flag)
+    {
+      return ((Int64)SasFlags & (Int64)Flag) == (Int64)Flag;
+    } // SASFlagActived
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: True when the flag is set in the SAS flags of the terminal; a terminal that can't be read has none.
+    //
+    public static Boolean SASFlagActived(SAS_FLAGS Flag, Int32 TerminalId, SqlTransaction Trx)
+    {
+      Object _obj;
+
+      try
+      {
+        using (SqlCommand _cmd = new SqlCommand("SELECT ISNULL(TE_SAS_FLAGS, 0) FROM TERMINALS WHERE TE_TERMINAL_ID = @pTerminalId", Trx.Connection, Trx))
+        {
+          _cmd.Parameters.Add("@pTerminalId", SqlDbType.Int).Value = TerminalId;
+          _obj = _cmd.ExecuteScalar();
+        }
+
+        if (_obj == null || _obj == DBNull.Value)
+        {
+          return false;
+        }
+
+        return SASFlagActived(Convert.ToInt32(_obj), Flag);
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    } // SASFlagActived
+
+    //------------------------------------------------------------------------------
     // PURPOSE: The general-param group of a venue: the group itself when there is no venue.
     //
     public static String GetGroupKey(Int32 VenueId, String Group)

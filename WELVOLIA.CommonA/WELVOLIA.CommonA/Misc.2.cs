@@ -274,11 +274,6 @@ namespace WELVOLIA.CommonA
       return IsPinPadEnabled() && GeneralParam.GetBoolean("PinPad", "Conciliation.Enabled", false);
     } // HasToHideShortOrOverOnBankCardWithPinpadAndConciliation
 
-    public static Boolean HasToHideShortOrOverOnBankCardWithPinpadAndConciliation(VoucherCashDeskOverview.ParametersCashDeskOverview ParametersOverview)
-    {
-      return HasToHideShortOrOverOnBankCardWithPinpadAndConciliation();
-    } // HasToHideShortOrOverOnBankCardWithPinpadAndConciliation
-
     public static Boolean IsPaymentOrderCheckCodeEnabled()
     {
       return GeneralParam.GetBoolean("PaymentOrder", "Enabled", false) && GeneralParam.GetBoolean("PaymentOrder", "CheckCode.Enabled", false);

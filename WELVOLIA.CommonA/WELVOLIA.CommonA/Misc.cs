@@ -4,7 +4,6 @@ using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using WELVOLIA.Common;
-using WELVOLIA.Common.ExternalPaymentAndSaleValidation;
 
 namespace WELVOLIA.CommonA
 {
@@ -50,13 +49,6 @@ namespace WELVOLIA.CommonA
       FROM_TOTAL_AMOUNT = 0,
       FROM_AMOUNT_CONCEPT = 1
     } // BankCardUndoMode
-
-    // The last request and answer of the external payment and sale validation web service.
-    public static class ExternalWS
-    {
-      public static ExternalValidationInputParameters InputParams;
-      public static ExternalValidationOutputParameters OutputParams;
-    } // ExternalWS
 
     //------------------------------------------------------------------------------
     // PURPOSE : Reads one general param as text ("" when it is not set).

@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using WELVOLIA.Common;
-using WELVOLIA.Common.OperationUndo;
+using static WELVOLIA.Common.OperationUndo;
 
 namespace WELVOLIA.Common.ReopenSessions
 {

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using WELVOLIA.Common;
-using WELVOLIA.Common.OperationUndo;
+using static WELVOLIA.Common.OperationUndo;
 
 namespace WELVOLIA.Common.ReopenSessions
 {

@@ -214,7 +214,7 @@ namespace WELVOLIA.Common.AutoPrint
 
                 ResponseDto<OperationCode> _operation_code_response = InsertOperationFactory.GetOperationsController(Log.GetLogger()).OperationsBusinessLogic.GetOperationCode(_operation_id, _sql_trx);
 
-                _dt_vouchers = VoucherManager.GetVouchersFromId(Bralavia.Vouchers.Application.Enums.CommonDefinitions.VoucherSource.FROM_OPERATION, _operation_id, _sql_trx);
+                _dt_vouchers = VoucherManager.GetVouchersFromId(WELVOLIA.Common.VoucherSource.FROM_OPERATION, _operation_id, _sql_trx);
 
                 if (_dt_vouchers != null && _dt_vouchers.Rows.Count > 0)
                 {

@@ -8,7 +8,7 @@ using Bralavia.Enums;
 using Bralavia.Logger;
 using Constants = Bralavia.Constants;
 using SoftCountDefinitions = Bralavia.Constants.Legacy.SoftCountDefinitions;
-using MB_USER_TYPE = Bralavia.Constants.Legacy.MB_USER_TYPE;
+using MB_USER_TYPE = WELVOLIA.Common.MB_USER_TYPE;
 using MBMovementType = Bralavia.Constants.Legacy.MBMovementType;
 
 namespace WELVOLIA.Common.CollectionImport

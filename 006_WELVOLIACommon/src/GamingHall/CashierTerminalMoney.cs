@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using WELVOLIA.Common;
+using WELVOLIA.Common.MexicoRoute;
 
 
 namespace WELVOLIA.Common.GamingHall

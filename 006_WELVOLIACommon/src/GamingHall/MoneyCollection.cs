@@ -9,6 +9,7 @@ using Bralavia.Enums;
 using Bralavia.Logger.PerformanceLog;
 using WELVOLIA.Entrances.BlackList.Model;
 using static WELVOLIA.CommonA.GamingHall.GamingHallLocalCollectionBL;
+using WELVOLIA.Common.MexicoRoute;
 
 namespace WELVOLIA.Common.GamingHall
 {

@@ -23,6 +23,7 @@ using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
+using WELVOLIA.Common.MexicoRoute;
 
 namespace WELVOLIA.Common.GamingHall
 {

@@ -14,7 +14,7 @@ using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.VouchersParams;
-using Bralavia.Vouchers.Application.VoucherBusinessLogics.Voucher;
+using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.CashierVoucher;
 using Bralavia.Database;
 using Bralavia.Logger;

@@ -11,7 +11,7 @@ namespace WELVOLIA.Common.HotSeats
     /// Base for saved hot seat records. Subclasses supply the insert and update logic through
     /// DB_Insert and DB_Update.
     /// </summary>
-    public class HotSeatBase
+    public partial class HotSeatBase
     {
         public const Int32 DEFAULT_ID_VALUE = -1;
         public const Int32 DEFAULT_INT_VALUE = 0;

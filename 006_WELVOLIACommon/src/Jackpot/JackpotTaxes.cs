@@ -34,7 +34,12 @@ namespace WELVOLIA.Common.Jackpot
       FW9 = 0,
       FW8BEN = 1,
       FW2G = 2,
-      F1042 = 3
+      F1042 = 3,
+      // The tax form templates JackpotTaxForm reads (JACKPOT_TAX_TEMPLATE.JTT_ID)
+      W2G_MAIN = FW2G,
+      TAX_1042_S = F1042,
+      W2G_YEARLY = 4,
+      TAX_1042_S_YEARLY = 5
     }
     #endregion
 

@@ -9,7 +9,7 @@ using Bralavia.Logger;
 namespace WELVOLIA.Common.Jalvofen_BI
 {
         using Log = Bralavia.Logger.Log;
-        using SqlQueryType = Bralavia.Constants.Legacy.BIBase.SqlQueryType;
+        using SqlQueryType = Bralavia.Constants.Legacy.ClassBase.SqlQueryType;
 
         /// <summary>
         /// One row of BI_FILES: a file waiting to be exported for a site, mode and export type for

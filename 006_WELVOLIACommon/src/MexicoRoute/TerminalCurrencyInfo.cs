@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {

@@ -1,5 +1,6 @@
 using System;
 using Bralavia.Constants.Legacy;
+using WELVOLIA.Common.Authorizations.Constants;
 
 namespace WELVOLIA.Common.Authorizations.Entities
 {

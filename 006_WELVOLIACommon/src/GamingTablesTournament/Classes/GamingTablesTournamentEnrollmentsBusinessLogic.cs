@@ -22,7 +22,7 @@ using Bralavia.Database;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
-using Currency = Bralavia.Units.Currency;
+using Currency = WELVOLIA.Common.Currency;
 using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using Bralavia.Vouchers.Application.GamingTablesTournament.Classes;
 using Bralavia.Vouchers.Application.Interfaces.GamingTablesTournament;

@@ -1,4 +1,4 @@
-namespace Bralavia.Constants.Legacy.GamingTablesTournament
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
 {
   /// <summary>
   /// Numbers are fixed, so they are safe to store or compare as ints.

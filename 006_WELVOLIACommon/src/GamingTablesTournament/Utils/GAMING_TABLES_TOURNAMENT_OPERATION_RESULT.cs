@@ -1,4 +1,4 @@
-namespace Bralavia.Constants.Legacy.GamingTablesTournament
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
 {
   /// <summary>
   /// Values start at 1, so a default-initialized field (0) matches no member.

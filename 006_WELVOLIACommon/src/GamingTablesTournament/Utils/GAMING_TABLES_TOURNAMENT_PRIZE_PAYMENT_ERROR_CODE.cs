@@ -1,4 +1,4 @@
-namespace Bralavia.Constants.Legacy.GamingTablesTournament
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
 {
   /// <summary>
   /// Unlike the operation result, success is 0 here and the other codes follow as 1 and 2.

@@ -1,4 +1,4 @@
-namespace Bralavia.Constants.Legacy.GamingTablesTournament
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
 {
   /// <summary>
   /// NOT_AWARDED is 0, so a default value reads as not awarded.

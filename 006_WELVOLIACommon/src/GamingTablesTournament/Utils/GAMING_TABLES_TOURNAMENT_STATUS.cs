@@ -1,4 +1,4 @@
-namespace Bralavia.Constants.Legacy.GamingTablesTournament
+namespace WELVOLIA.Common.GamingTablesTournament.Utils
 {
   /// <summary>
   /// Members have implicit values 0 to 6 in declaration order, so inserting or reordering shifts

@@ -124,7 +124,7 @@ namespace WELVOLIA.Common.IFS.Abstract
             // raise alarms but do not by themselves turn the status to NOK or the return value to
             // false.
             IfsRepository.SaveActivity(reportDate: reportDate, fileType: fileType, status: errors.Count == 0 ? IFSStatus.OK : IFSStatus.NOK,
-                userId: userId, date: dateFile, path: filePath, fileName: output_file_name, generationType: generationType);
+                userId: userId, generationDate: dateFile, filePath: filePath, fileName: output_file_name, generationType: generationType);
 
             return errors.Count == 0;
         }

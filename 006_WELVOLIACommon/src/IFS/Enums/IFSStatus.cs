@@ -7,6 +7,9 @@ namespace WELVOLIA.Common.IFS.Enums
     {
         Generated = 0,
         Error = 1,
-        NoData = 2
+        NoData = 2,
+        // The names IFSFileGenerator gives the file's result
+        OK = Generated,
+        NOK = Error
     }
 }

@@ -12,7 +12,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
   /// </summary>
   public sealed class VoucherCageSessionsReportFactory : VoucherInformationFactory<VoucherCageSessionsReportDto>
   {
-    public VoucherCageSessionsReportDto Create(PrintMode mode, CageSessionReport cageSessionReport, ParametersCageSessionsReport parametersOverview, SqlTransaction sqlTransaction)
+    public VoucherCageSessionsReportDto Create(PrintMode mode, CageSessionReport cageSessionReport, VoucherCageSessionsReport.ParametersCageSessionsReport parametersOverview, SqlTransaction sqlTransaction)
     {
       base.Create(mode, sqlTransaction);
 

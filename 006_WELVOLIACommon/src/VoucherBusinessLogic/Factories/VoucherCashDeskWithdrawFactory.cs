@@ -21,14 +21,14 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
         {
             return Create(0,
                           printMode,
-                          default(SharedDefinitions.CashierVoucherType),
+                          default(CashierVoucherType),
                           cashierMovement,
                           sqlTransaction);
         }
 
         public VoucherCashDeskWithdrawDto Create(long operationId,
                                                  PrintMode printMode,
-                                                 SharedDefinitions.CashierVoucherType cashierVoucherType,
+                                                 CashierVoucherType cashierVoucherType,
                                                  CASHIER_MOVEMENT cashierMovement,
                                                  SqlTransaction sqlTransaction)
         {

@@ -20,7 +20,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
       _gamingTableMapper = new VoucherBusinessLogicMappers.GamingTableMapper();
     }
 
-    public VoucherGamingTableSessionOverviewDto Create(PrintMode mode, GamingTable gamingTable, ParametersGamingTableSessionOverview parametersOverview, SqlTransaction sqlTransaction)
+    public VoucherGamingTableSessionOverviewDto Create(PrintMode mode, GamingTable gamingTable, VoucherGamingTableSessionOverview.ParametersGamingTableSessionOverview parametersOverview, SqlTransaction sqlTransaction)
     {
       base.Create(mode, sqlTransaction);
 

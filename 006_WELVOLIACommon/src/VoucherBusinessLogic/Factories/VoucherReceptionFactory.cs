@@ -26,7 +26,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
     /// getExternalCode is stored as a delegate and not called here, so it is run only when the
     /// receipt is produced.
     /// </summary>
-    public VoucherReceptionDto Create(long operationId, Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode mode, SharedDefinitions.CashierVoucherType cashierVoucherType, string[] voucherAccountInfo, long accountId, Currency[] amount, CurrencyExchangeResult exchangeResult, TicketData ticketData, int validGamingDays, string coupon,
+    public VoucherReceptionDto Create(long operationId, Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode mode, CashierVoucherType cashierVoucherType, string[] voucherAccountInfo, long accountId, Currency[] amount, CurrencyExchangeResult exchangeResult, TicketData ticketData, int validGamingDays, string coupon,
       Bralavia.Vouchers.Application.Func3<long, string> getExternalCode, JunketsBusinessLogic junketsBusinessLogic, SqlTransaction sqlTransaction)
     {
       // Sets the shared reception fields, including amounts, exchange result, ticket and valid

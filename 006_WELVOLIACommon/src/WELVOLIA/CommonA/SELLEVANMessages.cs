@@ -391,7 +391,7 @@ namespace WELVOLIA.CommonA
             _sql_cmd.Parameters.Add("@pNow", SqlDbType.DateTime).Value = _now;
             _sql_cmd.Parameters.Add("@pElementType", SqlDbType.Int).Value = EXPLOIT_ELEMENT_TYPE.SELLEVAN_MESSAGE;
             _sql_cmd.Parameters.Add("@pSiteId", SqlDbType.Int).Value = _site_id;
-            _sql_cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = Bralavia.Enums.TerminalStatus.ACTIVE;
+            _sql_cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = WELVOLIA.Common.TerminalStatus.ACTIVE;
             _sql_cmd.Parameters.Add("@pBlocked", SqlDbType.Bit).Value = false;
 
             using (SqlDataAdapter _sql_da = new SqlDataAdapter(_sql_cmd))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using Bralavia.Constants.Legacy;
+using WELVOLIA.Common.Authorizations.Constants;
 using Bralavia.Database;
 using Bralavia.Logger;
 

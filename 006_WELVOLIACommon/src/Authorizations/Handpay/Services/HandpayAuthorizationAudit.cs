@@ -2,6 +2,7 @@ using WELVOLIA.Common.Authorizations.Entities;
 using WELVOLIA.Common.Authorizations.Handpay.DataAccess;
 using WELVOLIA.Common.Authorizations.ServiceContracts;
 using Bralavia.Constants.Legacy;
+using WELVOLIA.Common.Authorizations.Constants;
 using System;
 
 namespace WELVOLIA.Common.Authorizations.Handpay.Services

@@ -22,6 +22,8 @@ using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Core.Crypto;
 using Bralavia.Vouchers.Application;
+using CurrencyDenomination = WELVOLIA.Common.Domain.DTO.CurrencyDenomination;
+using DenominationItem = WELVOLIA.Common.Domain.General.DenominationItem;
 using Bralavia.Logger;
 using Bralavia.Database;
 using Bralavia.Constants;

@@ -1,0 +1,19 @@
+// GAMING_TABLES_TOURNAMENT_MOVEMENT: a tournament movement. The admission, rebuy, prize payout and cancellation movements keep the numbers the 006 Utils copy gives them (PLAYER_ENROLLMENT_* 200-202, PLAYER_REBUY_* 210-212, PLAYER_PRIZE_PAYOUT 230, PLAYER_CANCELLATION_* 260-261); GAIN_SEAT and RE_ENTRY follow.
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
+{
+  public enum GAMING_TABLES_TOURNAMENT_MOVEMENT
+  {
+    NONE = 0,
+    ADMISSSION = 200,
+    ADMISSSION_CHARGE = 201,
+    ADMISSSION_PRIZE_CONTRIBUTION = 202,
+    REBUY = 210,
+    REBUY_CHARGE = 211,
+    REBUY_PRIZE_CONTRIBUTION = 212,
+    PAYMENT_PRIZE = 230,
+    TOURNAMENT_UNDO_ENROLLMENT = 260,
+    TOURNAMENT_UNDO_REBUY_EIC = 261,
+    GAIN_SEAT = 262,
+    RE_ENTRY = 263,
+  } // GAMING_TABLES_TOURNAMENT_MOVEMENT
+}

@@ -1,0 +1,41 @@
+// GAMING_TABLES_TOURNAMENT_OPERATION: the tournament operation a cashier or GUI runs; the 006 Utils copy names other operations, so these follow in order.
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
+{
+  public enum GAMING_TABLES_TOURNAMENT_OPERATION
+  {
+    ENROLLMENT_UNDO = 1,
+    PAYMENT_UNDO = 2,
+    ENROLLMENT = 3,
+    UNDO_ENROLLMENT = 4,
+    REBUY = 5,
+    UNDO_LIST = 6,
+    UNDO_REBUY = 7,
+    EVENT_LIST = 8,
+    UNDO_BUY_IN = 9,
+    BUYIN = 10,
+    ENROLL = 11,
+    ENROLL_AND_REBUY = 12,
+    UNENROLL = 13,
+    REFUND = 14,
+    PRIZE_PAYMENT = 15,
+    RESERVE = 16,
+    PlayerEnroll = 17,
+    PlayerUndoEnroll = 18,
+    PlayerUndoEnrollFromEditWindow = 19,
+    PlayerRebuy = 20,
+    PrizePaymentToPlayer = 21,
+    PrizePayment = 22,
+    PlayerUndoRebuy = 23,
+    PrizeAwarded = 24,
+    ManualStart = 25,
+    ManualFinish = 26,
+    CREDIT_CANCEL = 27,
+    MANUAL_PRIZES_PAYMENT = 28,
+    CLOSE = 29,
+    EDIT = 30,
+    UPDATE_STATUS_MANUALLY = 31,
+    NEW_ENROLLMENT = 32,
+    ADD_ANOTHER_SEAT = 33,
+    GAIN_SEAT = 34,
+  } // GAMING_TABLES_TOURNAMENT_OPERATION
+}

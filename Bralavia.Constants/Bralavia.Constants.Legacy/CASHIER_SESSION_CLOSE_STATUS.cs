@@ -1,0 +1,12 @@
+// Result of closing a cashier session; joined from 005 WELVOLIA.Common.Enums.cs, whose numbers are kept.
+namespace Bralavia.Constants.Legacy
+{
+  public enum CASHIER_SESSION_CLOSE_STATUS
+  {
+    OK = 0,
+    ALREADY_CLOSED = 1,
+    ERROR = 2,
+    CLOSED = 3,
+    SESSIONS_NOT_OPEN = 4
+  } // CASHIER_SESSION_CLOSE_STATUS
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Text;
+using Bralavia.Enums;
+using Bralavia.LPS.Domain.Dto;
+
+namespace Bralavia.LPS.DataAccess.DAO
+{
+  // LiveOperationsSessionsDao: the SQL of the user and cashier session each cashier terminal of the local payment system
+  // works under (LIVE_OPERATIONS_SESSIONS, one row per cashier terminal), and the lookups that find a
+  // terminal's cashier terminal.
+  public class LiveOperationsSessionsDao
+  {
+    //------------------------------------------------------------------------------
+    // PURPOSE: The session row of the cashier terminal, null when it has none.
+    //
+    public LiveOperationSessionDto GetByTerminalId(int CashierTerminalId, IDbTransaction DbTransaction)
+    {
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine("SELECT   LOS_CASHIER_TERMINAL_ID, LOS_USER_ID, LOS_CASHIER_SESSION_ID, LOS_VENUE_ID ");
+      _sb.AppendLine("  FROM   LIVE_OPERATIONS_SESSIONS                                               ");
+      _sb.AppendLine(" WHERE   LOS_CASHIER_TERMINAL_ID = @pCashierTerminalId                           ");
+
+      using (SqlCommand _cmd = NewCommand(_sb.ToString(), DbTransaction))
+      {
+        _cmd.Parameters.Add("@pCashierTerminalId", SqlDbType.Int).Value = CashierTerminalId;
+
+        using (SqlDataReader _reader = _cmd.ExecuteReader())
+        {
+          if (!_reader.Read())
+          {
+            return null;
+          }
+
+          return new LiveOperationSessionDto
+          {
+            CashierTerminalId = Convert.ToInt32(_reader[0]),
+            UserId = _reader.IsDBNull(1) ? 0 : Convert.ToInt32(_reader[1]),
+            CashierSessionId = _reader.IsDBNull(2) ? 0 : Convert.ToInt64(_reader[2]),
+            VenueId = _reader.IsDBNull(3) ? 0 : Convert.ToInt32(_reader[3])
+          };
+        }
+      }
+    } // GetByTerminalId
+
+    public bool Add(LiveOperationSessionDto Session, IDbTransaction DbTransaction)
+    {
+      return Execute("INSERT INTO LIVE_OPERATIONS_SESSIONS (LOS_CASHIER_TERMINAL_ID, LOS_USER_ID, LOS_CASHIER_SESSION_ID, LOS_VENUE_ID) "
+                   + "VALUES (@pCashierTerminalId, @pUserId, @pCashierSessionId, @pVenueId)", Session, DbTransaction);
+    } // Add
+
+    public bool Update(LiveOperationSessionDto Session, IDbTransaction DbTransaction)
+    {
+      return Execute("UPDATE LIVE_OPERATIONS_SESSIONS SET LOS_USER_ID = @pUserId, LOS_CASHIER_SESSION_ID = @pCashierSessionId, LOS_VENUE_ID = @pVenueId "
+                   + "WHERE LOS_CASHIER_TERMINAL_ID = @pCashierTerminalId", Session, DbTransaction);
+    } // Update
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: The cashier terminal (CASHIER_TERMINALS.CT_CASHIER_ID) of a terminal, 0 when it has none.
+    //
+    public int GetCashierTerminalIdFromTerminalId(int TerminalId, IDbTransaction DbTransaction)
+    {
+      return ReadInt32("SELECT TOP 1 CT_CASHIER_ID FROM CASHIER_TERMINALS WHERE CT_TERMINAL_ID = @pId", TerminalId, DbTransaction);
+    } // GetCashierTerminalIdFromTerminalId
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: The cashier terminal of a note counter (CASHIER_TERMINALS.CT_COUNTR_ID), 0 when it has none.
+    //
+    public int GetCashierTerminalIdFromCountrId(int CountrId, IDbTransaction DbTransaction)
+    {
+      return ReadInt32("SELECT TOP 1 CT_CASHIER_ID FROM CASHIER_TERMINALS WHERE CT_COUNTR_ID = @pId", CountrId, DbTransaction);
+    } // GetCashierTerminalIdFromCountrId
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: The terminal type of a terminal (TERMINALS.TE_TERMINAL_TYPE), 0 when it doesn't exist.
+    //
+    public int GetTerminalTypeByTerminalId(int TerminalId, IDbTransaction DbTransaction)
+    {
+      return ReadInt32("SELECT TE_TERMINAL_TYPE FROM TERMINALS WHERE TE_TERMINAL_ID = @pId", TerminalId, DbTransaction);
+    } // GetTerminalTypeByTerminalId
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: The open cashier session of a cashier terminal, the newest one; 0 when none is open.
+    //
+    public long GetOpenCashierSessionIdByCashierTerminalId(int CashierTerminalId, IDbTransaction DbTransaction)
+    {
+      Object _obj;
+
+      using (SqlCommand _cmd = NewCommand("SELECT TOP 1 CS_SESSION_ID FROM CASHIER_SESSIONS WHERE CS_CASHIER_ID = @pId AND CS_STATUS = @pStatusOpen ORDER BY CS_SESSION_ID DESC", DbTransaction))
+      {
+        _cmd.Parameters.Add("@pId", SqlDbType.Int).Value = CashierTerminalId;
+        _cmd.Parameters.Add("@pStatusOpen", SqlDbType.Int).Value = (Int32)CASHIER_SESSION_STATUS.OPEN;
+        _obj = _cmd.ExecuteScalar();
+      }
+
+      return (_obj == null || _obj == DBNull.Value) ? 0 : Convert.ToInt64(_obj);
+    } // GetOpenCashierSessionIdByCashierTerminalId
+
+    private static bool Execute(string Sql, LiveOperationSessionDto Session, IDbTransaction DbTransaction)
+    {
+      using (SqlCommand _cmd = NewCommand(Sql, DbTransaction))
+      {
+        _cmd.Parameters.Add("@pCashierTerminalId", SqlDbType.Int).Value = Session.CashierTerminalId;
+        _cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = Session.UserId;
+        _cmd.Parameters.Add("@pCashierSessionId", SqlDbType.BigInt).Value = Session.CashierSessionId;
+        _cmd.Parameters.Add("@pVenueId", SqlDbType.Int).Value = Session.VenueId;
+
+        return _cmd.ExecuteNonQuery() == 1;
+      }
+    } // Execute
+
+    private static int ReadInt32(string Sql, int Id, IDbTransaction DbTransaction)
+    {
+      Object _obj;
+
+      using (SqlCommand _cmd = NewCommand(Sql, DbTransaction))
+      {
+        _cmd.Parameters.Add("@pId", SqlDbType.Int).Value = Id;
+        _obj = _cmd.ExecuteScalar();
+      }
+
+      return (_obj == null || _obj == DBNull.Value) ? 0 : Convert.ToInt32(_obj);
+    } // ReadInt32
+
+    private static SqlCommand NewCommand(string Sql, IDbTransaction DbTransaction)
+    {
+      SqlTransaction _trx;
+
+      _trx = (SqlTransaction)DbTransaction;
+
+      return new SqlCommand(Sql, _trx.Connection, _trx);
+    } // NewCommand
+  } // LiveOperationsSessionsDao
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Data.SqlClient;
+
+namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
+{
+  // A voucher of the voucher library: the cashier's HTML voucher (template, placeholders, save and
+  // print) built from a voucher information object.
+  public class Voucher : WELVOLIA.CommonA.Voucher
+  {
+    public Voucher()
+      : base()
+    {
+    }
+
+    public Voucher(Int64 OperationId, PrintMode Mode, WELVOLIA.Common.OperationCode OperationCode, SqlTransaction SQLTransaction)
+      : base(OperationId, Mode, OperationCode, SQLTransaction)
+    {
+    }
+
+    // Template, header/footer of the voucher type, and the common data (header, date, cashier, footer).
+    protected void LoadVoucherTemplate(String TemplateName)
+    {
+      LoadVoucher(TemplateName);
+      LoadVoucherGeneralData(true, false);
+    } // LoadVoucherTemplate
+  } // Voucher
+}

@@ -1,0 +1,4 @@
+namespace WELVOLIA.Common.CashDeskDraws.TITA
+{
+  // A namespace that first-commit files name in using lines (TypeValidator.cs, CurrencyDenomination.cs, ...).
+}

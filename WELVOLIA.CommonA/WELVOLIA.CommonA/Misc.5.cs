@@ -1,0 +1,24 @@
+using System;
+using WELVOLIA.Common;
+using WELVOLIA.Common.ExternalPaymentAndSaleValidation;
+
+namespace WELVOLIA.CommonA
+{
+  // Misc, part 5: the helpers that take types of other parts of the library (the cash desk overview
+  // voucher, the external payment and sale validation), kept apart so the rest of Misc builds without them.
+  public static partial class Misc
+  {
+    // The last request and answer of the external payment and sale validation web service.
+    public static class ExternalWS
+    {
+      public static ExternalValidationInputParameters InputParams;
+      public static ExternalValidationOutputParameters OutputParams;
+    } // ExternalWS
+
+    // The overview's parameters don't change the answer: it depends on the pin pad settings only.
+    public static Boolean HasToHideShortOrOverOnBankCardWithPinpadAndConciliation(VoucherCashDeskOverview.ParametersCashDeskOverview ParametersOverview)
+    {
+      return HasToHideShortOrOverOnBankCardWithPinpadAndConciliation();
+    } // HasToHideShortOrOverOnBankCardWithPinpadAndConciliation
+  } // Misc
+}

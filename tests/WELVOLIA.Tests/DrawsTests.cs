@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Drawings.Application.BusinessLayer.Dtos;
+using Bralavia.Drawings.Application.BusinessLayer.Enums;
+using Bralavia.Drawings.Application.BusinessLayer.Mappers;
+using Bralavia.Drawings.Application.BusinessLayer.Metadata;
+using Bralavia.Drawings.Application.BusinessLayer.Utils;
+using Bralavia.Drawings.Application.CoreFramework;
+using Bralavia.Drawings.Application.Extensors;
+using WELVOLIA.Common;
+using Xunit;
+
+namespace WELVOLIA.Tests
+{
+  // Draws (issue 8): the certified random number generator of the cash desk draw, the ticket codes of the
+  // terminal draws, and the account flag filter of a draw (the draw engine's rules).
+  [Collection("Core")]
+  public class DrawsTests
+  {
+    // CERTIFIED_RNG reads its range from the general params, which wait until they are loaded.
+    private static void LoadGeneralParams()
+    {
+      GeneralParamDictionary _params = new GeneralParamDictionary();
+      foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+      {
+        _params[_pair.Key] = _pair.Value;
+      }
+      GeneralParam.ReloadGPFromPromobox(_params);
+      GeneralParam.SetDataAvaiable();
+    }
+
+    [Fact]
+    public void CertifiedRng_DrawsEveryNumberOfTheRangeAndNothingOutsideIt()
+    {
+      Boolean[] _seen;
+
+      LoadGeneralParams();
+      _seen = new Boolean[6];
+
+      for (Int32 _i = 0; _i < 3000; _i++)
+      {
+        UInt64 _n = CERTIFIED_RNG.GetRandomNumber((UInt64)6);
+        Assert.True(_n < 6);
+        _seen[_n] = true;
+      }
+
+      Assert.All(_seen, _s => Assert.True(_s));
+    }
+
+    [Fact]
+    public void CertifiedRng_HitIsSureWithRangeOneAndFalseWithRangeZero()
+    {
+      LoadGeneralParams();
+
+      // Range 1 always draws 0, which is 1 / 2; range 0 throws inside and reports no hit.
+      Assert.True(CERTIFIED_RNG.Hit(1));
+      Assert.False(CERTIFIED_RNG.Hit(0));
+    }
+
+    [Fact]
+    public void GeneratorCodeBuilder_MakesNumericCodesByDefaultAndAlphanumericOnRequest()
+    {
+      String _default;
+      String _alpha;
+
+      _default = new GeneratorCodeBuilder().Generate();
+      _alpha = new GeneratorCodeBuilder().SetLen(40).SetOnlyNumber(false).Generate();
+
+      Assert.Equal(7, _default.Length);
+      Assert.Matches("^[0-9]{7}$", _default);
+      Assert.Matches("^[0-9A-Z]{40}$", _alpha);
+      Assert.Equal(String.Empty, new GeneratorCodeBuilder().SetLen(0).Generate());
+    }
+
+    private static DrawingFlagsDto Required(Int64 FlagId, Int32 Count)
+    {
+      return new DrawingFlagsDto { FlagId = FlagId, FlagCount = Count, FlagPurposeType = (Int32)FlagPurposeType.Filter };
+    }
+
+    private static DrawingFlagsDto Excluded(Int64 FlagId, Int32 Count)
+    {
+      return new DrawingFlagsDto { FlagId = FlagId, FlagCountExcluded = Count, FlagPurposeType = (Int32)FlagPurposeType.Filter };
+    }
+
+    private static AccountFlagsDto Held(Int64 FlagId, Int32 Count)
+    {
+      return new AccountFlagsDto { FlagId = FlagId, FlagCount = Count };
+    }
+
+    [Fact]
+    public void DrawFlags_AllModeNeedsEveryFlagAnyModeOneOfThem()
+    {
+      List<DrawingFlagsDto> _draw;
+      List<AccountFlagsDto> _account;
+
+      // The draw asks A x2 and B x1; the account holds A x1 and B x3.
+      _draw = new List<DrawingFlagsDto> { Required(1, 2), Required(2, 1) };
+      _account = new List<AccountFlagsDto> { Held(1, 1), Held(2, 3) };
+
+      Assert.False(DrawingFlagsFilter.IsAccountAllowed(_draw, _account, false));
+      Assert.True(DrawingFlagsFilter.IsAccountAllowed(_draw, _account, true));
+      // Requirements and no active flags fail; no requirements pass.
+      Assert.False(DrawingFlagsFilter.IsAccountAllowed(_draw, new List<AccountFlagsDto>(), true));
+      Assert.True(DrawingFlagsFilter.IsAccountAllowed(new List<DrawingFlagsDto>(), new List<AccountFlagsDto>(), false));
+    }
+
+    [Fact]
+    public void DrawFlags_ExcludedFlagRejectsFromItsCountAndAssignFlagsDontFilter()
+    {
+      List<DrawingFlagsDto> _draw;
+
+      // C is excluded from 2 on; flag 9 is one the draw gives (purpose Assign), not one it asks.
+      _draw = new List<DrawingFlagsDto>
+      {
+        Excluded(3, 2),
+        new DrawingFlagsDto { FlagId = 9, FlagCount = 5, FlagPurposeType = (Int32)FlagPurposeType.Assign }
+      };
+
+      Assert.False(DrawingFlagsFilter.IsAccountAllowed(_draw, new List<AccountFlagsDto> { Held(3, 2) }, false));
+      Assert.True(DrawingFlagsFilter.IsAccountAllowed(_draw, new List<AccountFlagsDto> { Held(3, 1) }, false));
+    }
+
+    [Fact]
+    public void DrawFlags_MapperKeepsNullCountsAsNull()
+    {
+      DataTable _table;
+      DrawingFlagsDto _flag;
+
+      _table = new DataTable();
+      _table.Columns.Add(DrawingFlagsColumns.FlagId, typeof(Int64));
+      _table.Columns.Add(DrawingFlagsColumns.FlagCount, typeof(Int32));
+      _table.Columns.Add(DrawingFlagsColumns.FlagCountExcluded, typeof(Int32));
+      _table.Columns.Add(DrawingFlagsColumns.FlagCountSpend, typeof(Int32));
+      _table.Columns.Add(DrawingFlagsColumns.FlagCountAssign, typeof(Int32));
+      _table.Columns.Add(DrawingFlagsColumns.FlagPurposeType, typeof(Int32));
+      _table.Rows.Add(7L, DBNull.Value, 4, 1, DBNull.Value, 0);
+
+      using (DataTableReader _reader = _table.CreateDataReader())
+      {
+        _reader.Read();
+        _flag = new DrawingFlagsMapper().Map(_reader);
+      }
+
+      Assert.Equal(7L, _flag.FlagId);
+      Assert.Null(_flag.FlagCount);
+      Assert.Equal(4, _flag.FlagCountExcluded);
+      Assert.Null(_flag.FlagCountAssign);
+      // A row with no required count is an exclusion.
+      Assert.False(DrawingFlagsFilter.IsAccountAllowed(new List<DrawingFlagsDto> { _flag }, new List<AccountFlagsDto> { Held(7, 4) }, false));
+    }
+
+    [Fact]
+    public void DrawEngineResponse_FailKeepsTheMessageOkTheData()
+    {
+      ResponseDto<Int32> _response;
+
+      _response = new ResponseDto<Int32>().Fail("no draw");
+      Assert.False(_response.Success);
+      Assert.Equal("no draw", _response.Message);
+
+      _response.Ok(5);
+      Assert.True(_response.Success);
+      Assert.Equal(5, _response.DataOut);
+      Assert.Null(_response.Message);
+    }
+  }
+}

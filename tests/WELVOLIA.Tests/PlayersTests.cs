@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bralavia.Constants.Legacy;
+using Bralavia.Constants.Legacy.CustomerNotices;
+using WELVOLIA.Common;
+using WELVOLIA.Common.CustomerNotices;
+using WELVOLIA.Common.IFS;
+using WELVOLIA.Common.IFS.Entities;
+using WELVOLIA.Common.OCL;
+using WELVOLIA.Common.OCL.BussinesLogic;
+using WELVOLIA.Common.SmibRemoteControl;
+using WELVOLIA.Common.TITO;
+using Xunit;
+
+namespace WELVOLIA.Tests
+{
+  // Players (issue 13): handpay states, TITO validation numbers, customer notices by priority, the
+  // terminal's remote control requests, ELP01 rows, and the OCL, IFS and SCLM messages.
+  [Collection("Core")]
+  public class PlayersTests
+  {
+    // Adds the given "Group.Subject" values to the general params (keeping the others) and opens their gate.
+    private static void SetGeneralParams(IDictionary<String, String> Values)
+    {
+      GeneralParamDictionary _params = new GeneralParamDictionary();
+      foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+      {
+        _params[_pair.Key] = _pair.Value;
+      }
+      foreach (KeyValuePair<String, String> _pair in Values)
+      {
+        _params[_pair.Key] = _pair.Value;
+      }
+      GeneralParam.ReloadGPFromPromobox(_params);
+      GeneralParam.SetDataAvaiable();
+    }
+
+    [Fact]
+    public void HandpayStatusChangesKeepTheOtherGroupsOfBits()
+    {
+      Int32 _status = (Int32)HANDPAY_STATUS.PENDING;
+
+      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.PENDING));
+
+      // Authorized and then paid: the authorization bit stays, the handpay is no longer pending.
+      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.AUTHORIZED);
+      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.PAID);
+      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.AUTHORIZED));
+      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.PAID));
+      Assert.False(Handpays.StatusActivated(_status, HANDPAY_STATUS.PENDING));
+
+      // Voided replaces paid (same group) and back to pending clears the status bits only.
+      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.VOIDED);
+      Assert.False(Handpays.StatusActivated(_status, HANDPAY_STATUS.PAID));
+      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.VOIDED));
+      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.PENDING);
+      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.PENDING));
+      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.AUTHORIZED));
+
+      // A status with both marks tests true for the pair and for each one.
+      Int32 _denied = (Int32)(HANDPAY_STATUS.MANUAL | HANDPAY_STATUS.DENIED_AML);
+      Assert.True(Handpays.StatusActivated(_denied, HANDPAY_STATUS.MANUAL | HANDPAY_STATUS.DENIED_AML));
+      Assert.True(Handpays.StatusActivated(_denied, HANDPAY_STATUS.DENIED_AML));
+      Assert.False(Handpays.StatusActivated((Int32)HANDPAY_STATUS.DENIED_AML, HANDPAY_STATUS.MANUAL | HANDPAY_STATUS.DENIED_AML));
+    }
+
+    [Fact]
+    public void TitoValidationNumberCarriesTheSystemIdAndChangesWithTheSequence()
+    {
+      SetGeneralParams(new Dictionary<String, String> { { "Site.Identifier", "12" }, { "TITO.Tickets.SystemIdFormat", "42" } });
+
+      Int64 _first = SystemValidationNumber.ValidationNumber(true, 1);
+      Int64 _second = SystemValidationNumber.ValidationNumber(true, 2);
+
+      // System id (2 digits) and four groups of 4 digits, each between 0001 and 9999.
+      String _text = _first.ToString();
+      Assert.Equal(SystemValidationNumber.MINIMUN_VALIDATION_NUMBER_SIZE, _text.Length);
+      Assert.StartsWith("42", _text);
+      for (Int32 _group = 0; _group < 4; _group++)
+      {
+        Int32 _value = Int32.Parse(_text.Substring(2 + 4 * _group, 4));
+        Assert.InRange(_value, 1, 9999);
+      }
+
+      // The last two groups come from the sequence number only.
+      Assert.NotEqual(_first.ToString().Substring(10), _second.ToString().Substring(10));
+    }
+
+    [Fact]
+    public void CustomerNoticeOptionsAreKeptByPriority()
+    {
+      CustomerNoticesOptionsDict _options = new CustomerNoticesOptionsDict();
+
+      // An option never set reads as off.
+      Assert.False(_options.GetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY));
+
+      _options.SetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY, true);
+      _options.SetOption(CustomerNoticesPriorityOptions.LOW_PRIORITY, false);
+      Assert.True(_options.GetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY));
+      Assert.False(_options.GetOption(CustomerNoticesPriorityOptions.LOW_PRIORITY));
+
+      // Setting again replaces the value, the key is not added twice.
+      _options.SetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY, false);
+      Assert.False(_options.GetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY));
+      Assert.Equal(2, _options.Dict.Count);
+    }
+
+    [Fact]
+    public void RemoteControlTransferMoneyRequestIsBuiltAndParsed()
+    {
+      RemoteControlSessionTransferMoney _request = new RemoteControlSessionTransferMoney(77, 901, new WalletApp_Balance(500, 200, 100));
+      String _xml = _request.ToXml();
+
+      Assert.StartsWith("<CMD Code=\"2\">", _xml);
+
+      RemoteControlSessionTransferMoney _parsed = RemoteControlSessionCommandFactory.BuildFromXml(_xml) as RemoteControlSessionTransferMoney;
+      Assert.NotNull(_parsed);
+      Assert.Equal(77, _parsed.PlaySessionId);
+      Assert.Equal(901, _parsed.TransactionId);
+      Assert.Equal(800, _parsed.Balance.TotalCents);
+
+      // A message of another command is refused by the command that reads it; an unknown code gives nothing.
+      Assert.Throws<InvalidCommandCodeException>(() => new RemoteControlSessionInsertCard().LoadXml(_xml));
+      Assert.Null(RemoteControlSessionCommandFactory.BuildFromXml("<CMD Code=\"9\"></CMD>"));
+    }
+
+    [Fact]
+    public void Elp01RowIsWrittenAsXmlWithItsError()
+    {
+      DataTable _table = new DataTable("REQUESTS");
+      _table.Columns.Add("ACCOUNT_ID", typeof(Int64));
+      _table.Columns.Add("POINTS", typeof(Decimal));
+      DataRow _row = _table.Rows.Add(1001L, 25.5m);
+      _row.RowError = "not found";
+
+      String _xml;
+      Assert.True(Elp01Requests.ConvertRowToXml(_row, true, out _xml));
+      Assert.StartsWith("<Error>", _xml);
+      Assert.Contains("<ACCOUNT_ID>1001</ACCOUNT_ID>", _xml);
+      Assert.Contains("<RowError>not found</RowError>", _xml);
+
+      Assert.True(Elp01Requests.ConvertRowToXml(_row, false, out _xml));
+      Assert.StartsWith("<SPACE>", _xml);
+    }
+
+    [Fact]
+    public void OclCodesOfCountriesAndOccupations()
+    {
+      // Three-digit country codes; an unknown country is reported as Mexico.
+      Assert.Equal(((Int32)OCLCommon.Enum.ENUM_COUNTRIES.MEXICO).ToString("000"), OCLBussinessLogic.GetOCLCountryEq("MX"));
+      Assert.Equal(OCLBussinessLogic.GetOCLCountryEq("MX"), OCLBussinessLogic.GetOCLCountryEq("??"));
+      Assert.Equal(3, OCLBussinessLogic.GetOCLCountryEq("CA").Length);
+      Assert.NotEqual(OCLBussinessLogic.GetOCLCountryEq("MX"), OCLBussinessLogic.GetOCLCountryEq("CA"));
+
+      // Two-character occupation codes; an unknown occupation is "others".
+      Assert.Equal("46", OCLBussinessLogic.GetOCLOcupationCode(OCLCommon.Enum.ENUM_OCCUPATIONS.TECNICO));
+      Assert.Equal("00", OCLBussinessLogic.GetOCLOcupationCode(OCLCommon.Enum.ENUM_OCCUPATIONS.SIN_DEFINIR));
+      Assert.Equal("OR", OCLBussinessLogic.GetOCLOcupationEq(0));
+      Assert.Equal("OR", OCLBussinessLogic.GetOCLOcupationEq(-5));
+    }
+
+    [Fact]
+    public void IfsEntrancesAreGroupedByPaymentMethodUpTo3000()
+    {
+      DataTable _entrances = new DataTable();
+      _entrances.Columns.Add("cue_payment_method", typeof(Int32));
+      _entrances.Columns.Add("cue_invoice_number", typeof(Int32));
+      _entrances.Columns.Add("cue_ticket_entry_price_paid", typeof(Decimal));
+      _entrances.Columns.Add("cue_accounting_price", typeof(Decimal));
+      _entrances.Columns.Add("cue_cancellation_datetime", typeof(DateTime));
+      _entrances.Columns.Add("cue_cancellation_invoice_number", typeof(Int64));
+
+      // Two cash receipts of 1000 share a group; the third would pass 3000 with a 1500 one, so it
+      // opens a second group; a card payment (method 2) opens a third, cancelled later.
+      _entrances.Rows.Add(0, 1, 1000m, 0m, DBNull.Value, DBNull.Value);
+      _entrances.Rows.Add(0, 2, 1000m, 0m, DBNull.Value, DBNull.Value);
+      _entrances.Rows.Add(0, 3, 1500m, 0m, DBNull.Value, DBNull.Value);
+      _entrances.Rows.Add(2, 4, 0m, 80m, DateTime.Today, 17L);
+
+      IList<String> _errors = new List<String>();
+      IFSGroupResult _result = new IFSGroupData().GroupData(DateTime.Today, _entrances, ref _errors);
+
+      Assert.NotNull(_result);
+      Assert.Empty(_errors);
+      // Three groups and one cancellation: 2 charge records and 3 invoice records each.
+      Assert.Equal(8, _result.Charges.Count);
+      Assert.Equal(12, _result.Invoices.Count);
+
+      // A row that can't be read gives no result and its error.
+      DataTable _bad = _entrances.Clone();
+      _bad.Columns["cue_payment_method"].DataType = typeof(String);
+      _bad.Rows.Add("x", 1, 1m, 1m, DBNull.Value, DBNull.Value);
+      Assert.Null(new IFSGroupData().GroupData(DateTime.Today, _bad, ref _errors));
+      Assert.Single(_errors);
+      Assert.Null(new IFSGroupData().GroupData(DateTime.Today, null, ref _errors));
+    }
+
+    [Fact]
+    public void SclmReportGoesToJsonAndBack()
+    {
+      WELVOLIA.Common.SCLM.SCLM _report = new WELVOLIA.Common.SCLM.SCLM();
+      _report.numeroContrato = "C-0042";
+      _report.codigoSHA = new[] { new WELVOLIA.Common.SCLM.Entities.CodSHA { codigoSHA = "ab12" } };
+      _report.f18Data = new WELVOLIA.Common.SCLM.Entities.F18Data { ri = new WELVOLIA.Common.SCLM.Entities.RI { nit = "900123", formato = "F18" } };
+
+      String _json = _report.Serialize();
+      Assert.Contains("\"numeroContrato\":\"C-0042\"", _json);
+
+      WELVOLIA.Common.SCLM.SCLM _back = WELVOLIA.Common.SCLM.SCLM.Deserialize(_json);
+      Assert.Equal("C-0042", _back.numeroContrato);
+      Assert.Equal("ab12", _back.codigoSHA[0].codigoSHA);
+      Assert.Equal("900123", _back.f18Data.ri.nit);
+
+      // The bytes are ASCII: a non-ASCII letter becomes '?'.
+      _report.numeroContrato = "Ñ";
+      Assert.Contains("\"numeroContrato\":\"?\"", System.Text.Encoding.ASCII.GetString(_report.GetBytes()));
+    }
+  }
+}

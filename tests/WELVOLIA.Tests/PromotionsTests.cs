@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
+using Bralavia.Buckets.Application.BusinessLayer.Mappers;
+using Bralavia.Constants.Legacy.Buckets;
+using WELVOLIA.Common.MultiPromos;
+using Xunit;
+
+namespace WELVOLIA.Tests
+{
+  // Promotions, points and buckets (issue 5): the account balance a promotion moves (redeemable,
+  // promotional redeemable and not redeemable) and the movements won buckets create.
+  public class PromotionsTests
+  {
+    // Totals and arithmetic of the balance a promotion credits or takes.
+    [Fact]
+    public void AccountBalance_TotalsAndArithmetic()
+    {
+      AccountBalance _balance;
+      AccountBalance _sum;
+      AccountBalance _diff;
+
+      _balance = new AccountBalance(100, 20, 5);
+      Assert.Equal(120m, _balance.TotalRedeemable);
+      Assert.Equal(5m, _balance.TotalNotRedeemable);
+      Assert.Equal(125m, _balance.TotalBalance);
+
+      _sum = _balance + new AccountBalance(-30, 0, 10);
+      Assert.Equal(70m, _sum.Redeemable);
+      Assert.Equal(15m, _sum.PromoNotRedeemable);
+      Assert.Equal(new AccountBalance(100, 20, 5), _balance);
+
+      _diff = _balance - _balance;
+      Assert.Equal(AccountBalance.Zero, _diff);
+    }
+
+    // Zero is a new balance each time, so a caller that changes it does not change the next one.
+    [Fact]
+    public void AccountBalance_ZeroIsNeverShared()
+    {
+      AccountBalance _zero;
+
+      _zero = AccountBalance.Zero;
+      _zero.Redeemable = 50;
+
+      Assert.Equal(0m, AccountBalance.Zero.Redeemable);
+    }
+
+    // Negating the playable balance also releases its reserved part, never more than the redeemable.
+    [Fact]
+    public void AccountBalance_NegateReleasesTheReservedPart()
+    {
+      AccountBalance _playable;
+      AccountBalance _to_add;
+
+      _playable = new AccountBalance(30, 10, 0, 80, true, 0, 0, 0, 0, false);
+      Assert.Equal(40m, _playable.GetOnlyReserved);
+
+      _to_add = AccountBalance.Negate(_playable, _playable.GetOnlyReserved);
+      Assert.Equal(-30m, _to_add.Redeemable);
+      Assert.Equal(-10m, _to_add.PromoRedeemable);
+      Assert.Equal(-40m, _to_add.Reserved);
+    }
+
+    // The reserved mode counts as changed only when a caller sets it after the balance was read.
+    [Fact]
+    public void AccountBalance_ModeReservedChangedOnlyWhenSet()
+    {
+      AccountBalance _read;
+      AccountBalance _copy;
+
+      _read = new AccountBalance(10, 0, 0, 0, true, 0, 0, 0, 0, false);
+      Assert.True(_read.ModeReserved);
+      Assert.False(_read.ModeReservedChanged);
+
+      _copy = new AccountBalance(_read);
+      _copy.ModeReserved = false;
+      Assert.True(_copy.ModeReservedChanged);
+      Assert.False(_read.ModeReservedChanged);
+    }
+
+    // A promotion's balance with its points: a copy of the account balance, summed part by part.
+    [Fact]
+    public void PromoBalance_CopiesTheBalanceAndSumsWithPoints()
+    {
+      AccountBalance _balance;
+      PromoBalance _promo;
+      PromoBalance _total;
+
+      _balance = new AccountBalance(0, 20, 5);
+      _promo = new PromoBalance(_balance, 100);
+      _balance.PromoRedeemable = 999;
+      Assert.Equal(20m, _promo.Balance.PromoRedeemable);
+
+      _total = PromoBalance.Zero;
+      _total += _promo;
+      _total += new PromoBalance(new AccountBalance(0, 0, 5), 50) { FunCredits = 3 };
+      Assert.Equal(150m, _total.Points);
+      Assert.Equal(10m, _total.Balance.PromoNotRedeemable);
+      Assert.Equal(3m, _total.FunCredits);
+    }
+
+    // The buckets won in a gaming day become movements: value before, value won and value after.
+    [Fact]
+    public void BucketsMapper_WonBucketsBecomeMovements()
+    {
+      IList<CreateMovementsItemDto> _movements;
+
+      _movements = new BucketsMapper().Map(new List<BucketItemDto>
+      {
+        new BucketItemDto { AccountId = 7, BucketId = BucketId.RedemptionPoints, WonValue = 25, InitialBalance = 100, PpsSessionId = 3, PpsTerminalId = 12, TerminalName = "T12" },
+      });
+
+      Assert.Single(_movements);
+      Assert.Equal(7, _movements[0].AccountId);
+      Assert.Equal(BucketId.RedemptionPoints, _movements[0].BucketId);
+      Assert.Equal(100m, _movements[0].InitialBalance);
+      Assert.Equal(25m, _movements[0].AddAmount);
+      Assert.Equal(125m, _movements[0].FinalBalance);
+      Assert.Equal(12, _movements[0].TerminalId);
+
+      Assert.Empty(new BucketsMapper().Map(null));
+    }
+  }
+}

@@ -1,0 +1,142 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using WELVOLIA.Common;
+using WELVOLIA.Common.ReservedTerminal;
+using Xunit;
+
+namespace WELVOLIA.Tests
+{
+  // Gaming tables and terminals (issue 12): the colour combo of the table design drawn on screen (under
+  // Xvfb), the colours of a table design written to and read from its XML, and a terminal reservation taken.
+  public class TablesTests
+  {
+    // A design element as GamingTableProperties writes its colours: a Color serialized through XmlColor.
+    public class ColoredElement
+    {
+      [XmlElement(ElementName = "BorderOuterColor", Type = typeof(XmlColor))]
+      public Color BorderOuterColor { get; set; }
+    }
+
+    private static ColoredElement RoundTrip(ColoredElement Element, out String Xml)
+    {
+      XmlSerializer _serializer;
+
+      _serializer = new XmlSerializer(typeof(ColoredElement));
+      using (StringWriter _writer = new StringWriter())
+      {
+        _serializer.Serialize(_writer, Element);
+        Xml = _writer.ToString();
+      }
+
+      using (StringReader _reader = new StringReader(Xml))
+      {
+        return (ColoredElement)_serializer.Deserialize(_reader);
+      }
+    }
+
+    [Fact]
+    public void TableDesignColor_IsWrittenAsHtmlAndReadBack()
+    {
+      String _xml;
+      ColoredElement _read;
+
+      _read = RoundTrip(new ColoredElement { BorderOuterColor = Color.FromArgb(255, 0, 128, 64) }, out _xml);
+
+      Assert.Contains("Web=\"#008040\"", _xml);
+      Assert.DoesNotContain("Alpha", _xml);
+      Assert.Equal(Color.FromArgb(255, 0, 128, 64).ToArgb(), _read.BorderOuterColor.ToArgb());
+    }
+
+    [Fact]
+    public void TableDesignColor_KeepsItsAlphaWhenNotOpaque()
+    {
+      String _xml;
+      ColoredElement _read;
+
+      _read = RoundTrip(new ColoredElement { BorderOuterColor = Color.FromArgb(100, 255, 0, 0) }, out _xml);
+
+      Assert.Contains("Alpha=\"100\"", _xml);
+      Assert.Equal(100, _read.BorderOuterColor.A);
+      Assert.Equal(255, _read.BorderOuterColor.R);
+    }
+
+    [Fact]
+    public void TerminalReservation_IsTakenAsReservedFromNow()
+    {
+      ReservedTerminalTransaction _reservation;
+      DateTime _before;
+
+      _before = DateTime.Now;
+      _reservation = ReservedTerminalTransactionFactory.Create(new ReservedTerminalReservedRequest { AccountID = 42, TerminalID = 7 }, 30);
+
+      Assert.Equal(ReservedStatusType.Reserved, _reservation.Status);
+      Assert.Equal(30, _reservation.MaxMinutes);
+      Assert.Equal(7, _reservation.Keys.TerminalID);
+      Assert.True(_reservation.StartReserved >= _before && _reservation.StartReserved <= DateTime.Now);
+      Assert.Equal(_reservation.StartReserved.ToUniversalTime(), _reservation.StartUtc);
+    }
+
+    // Exposes the combo's own item drawing.
+    private class ColorCombo : uc_auto_combobox
+    {
+      public void Draw(Graphics Graphics, Int32 Index, Rectangle Bounds)
+      {
+        OnDrawItem(new DrawItemEventArgs(Graphics, this.Font, Bounds, Index, DrawItemState.None));
+      }
+    }
+
+    private static DataTable Names(params String[] Values)
+    {
+      DataTable _table;
+
+      _table = new DataTable();
+      _table.Columns.Add("Name", typeof(String));
+      foreach (String _value in Values)
+      {
+        _table.Rows.Add(_value);
+      }
+
+      return _table;
+    }
+
+    [Fact]
+    public void ColorCombo_DrawsAnHtmlColourAsASwatch()
+    {
+      using (ColorCombo _combo = new ColorCombo())
+      using (Bitmap _bitmap = new Bitmap(40, 20))
+      using (Graphics _graphics = Graphics.FromImage(_bitmap))
+      {
+        DataTable _table = Names("#FF0000");
+
+        _combo.SetDrawMode(DrawMode.OwnerDrawFixed);
+        _combo.Items.Add(_table.DefaultView[0]);
+        _combo.Draw(_graphics, 0, new Rectangle(0, 0, 40, 20));
+
+        // The swatch fills the item inset by 2 pixels.
+        Assert.Equal(Color.Red.ToArgb(), _bitmap.GetPixel(20, 10).ToArgb());
+        Assert.Equal(DrawMode.OwnerDrawFixed, _combo.DrawMode);
+      }
+    }
+
+    [Fact]
+    public void ColorCombo_GoesBackToNormalDrawingForANameThatIsNotAColour()
+    {
+      using (ColorCombo _combo = new ColorCombo())
+      using (Bitmap _bitmap = new Bitmap(40, 20))
+      using (Graphics _graphics = Graphics.FromImage(_bitmap))
+      {
+        DataTable _table = Names("Blackjack");
+
+        _combo.SetDrawMode(DrawMode.OwnerDrawFixed);
+        _combo.Items.Add(_table.DefaultView[0]);
+        _combo.Draw(_graphics, 0, new Rectangle(0, 0, 40, 20));
+
+        Assert.Equal(DrawMode.Normal, _combo.DrawMode);
+      }
+    }
+  }
+}
