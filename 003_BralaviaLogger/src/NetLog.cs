@@ -24,7 +24,12 @@ namespace Bralavia.Logger
     ListenerError,
     MessageReceived,
     MessageFormatError,
-    MessageSent
+    MessageSent,
+
+    // The names SecureTcpServer logs its listener with.
+    Started = ListenerStarted,
+    Stopped = ListenerStopped,
+    StartFailed = ListenerError,
   }
 
   public interface INetLogger

@@ -84,6 +84,31 @@ namespace Bralavia.Utilities
       return PendingTasks == 0 && m_stop;
     }
 
+    /// <summary>
+    /// One line per pool: name, workers, tasks running, tasks queued and jobs done (the counters are
+    /// read without locks, so they are approximate).
+    /// </summary>
+    public static String GetStatusString()
+    {
+      System.Text.StringBuilder _sb;
+
+      _sb = new System.Text.StringBuilder();
+      _sb.Append("WorkerPools: " + m_num_pools.ToString());
+
+      lock (m_pools)
+      {
+        foreach (WorkerPool _pool in m_pools)
+        {
+          _sb.AppendLine();
+          _sb.AppendFormat("  {0}: Workers={1}, Running={2}, Queued={3}, Jobs={4}, Tasks={5}",
+                           _pool.m_name, _pool.m_num_workers, _pool.m_num_working, _pool.m_tasks.Count,
+                           _pool.m_num_jobs, _pool.m_sum_tasks);
+        }
+      }
+
+      return _sb.ToString();
+    } // GetStatusString
+
     public Int32 AvailableWorkers
     {
       // This can go below zero; DequeueAll treats that value as 1.

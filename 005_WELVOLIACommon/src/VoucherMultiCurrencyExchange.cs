@@ -7,7 +7,7 @@ namespace WELVOLIA.Common
   /// Receipt for a currency exchange: the rate applied, the amount received, the commission, the
   /// equivalent and the amount delivered.
   /// </summary>
-  public class VoucherMultiCurrencyExchange : Voucher
+  public class VoucherMultiCurrencyExchange : WELVOLIA.CommonA.Voucher
   {
     #region Constructors
 

@@ -12,7 +12,7 @@ namespace WELVOLIA.Common {
   /// Receipt for promotions a player lost or was awarded: one detail row per promotion with a
   /// positive balance, grouped by credit type, then a total per group and a signature block.
   /// </summary>
-  public class VoucherPromoLost : Voucher {
+  public class VoucherPromoLost : WELVOLIA.CommonA.Voucher {
 
     #region " Constructor "
 

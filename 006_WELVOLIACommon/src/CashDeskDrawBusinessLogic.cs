@@ -513,7 +513,7 @@ namespace WELVOLIA.Common
     //
     //   NOTES:
     //
-    public static Boolean GenerateMovementsUNR(Int64 OperationId, Int64 AccountId, PrizeType PrizeType
+    public static Boolean GenerateMovementsUNR(Int64 OperationId, Int64 AccountId, Bralavia.Constants.Legacy.Promotions.PrizeType PrizeType
                                                 , Decimal Gross, Decimal Tax1, Decimal Tax2, Decimal Tax3
                                                 , AccountMovementsTable AccountMovements
                                                 , CashierMovementsTable CashierMovements
@@ -625,7 +625,7 @@ namespace WELVOLIA.Common
       return false;
     } //GenerateMovementsUNR
 
-    public static Boolean GenerateMovementsReInKind(Int64 OperationId, Int64 AccountId, PrizeType PrizeType
+    public static Boolean GenerateMovementsReInKind(Int64 OperationId, Int64 AccountId, Bralavia.Constants.Legacy.Promotions.PrizeType PrizeType
       , Decimal Gross, Decimal Tax1, Decimal Tax2, Decimal Tax3
       , AccountMovementsTable AccountMovements
       , CashierMovementsTable CashierMovements

@@ -576,7 +576,7 @@ namespace WELVOLIA.Common
     /// except that column 45 (flag assignment) is neither selected nor read. The nine type
     /// parameters are added but the query does not use them.
     /// </summary>
-    public static List<DrawTicket> LockApplicableDrawsNoDate(Int32 AccountLevel, Int64 DrawId, Boolean IsAutoPrintDraw, SqlTransaction SqlTrx, Boolean IsPromoBox)
+    public static List<DrawTicket> LockApplicableDrawsNoDate(Int32 AccountLevel, Int64 DrawId, Boolean IsAutoPrintDraw, SqlTransaction SqlTrx, Boolean IsPromoBox = false)
     {
       SqlTransaction _sql_trx;
       SqlConnection _sql_conn;
@@ -1613,7 +1613,7 @@ namespace WELVOLIA.Common
     /// <param name="AccountId"></param>
     /// <param name="AwardedNumbers"></param>
     /// <returns></returns>
-    public static Boolean GetAccountDrawNumbers(Int64 AccountId, ref DrawNumberList AwardedNumbers, Boolean OnlyToday, SqlTransaction SqlTrx, Boolean IsPromoBox)
+    public static Boolean GetAccountDrawNumbers(Int64 AccountId, ref DrawNumberList AwardedNumbers, Boolean OnlyToday, SqlTransaction SqlTrx, Boolean IsPromoBox = false)
     {
       AwardedNumbers.Clear();
 

@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Windows.Forms;
 using WELVOLIA.Common;
-using Bralavia.Constants.Legacy.Gifts;
+using static Bralavia.Constants.Legacy.Gifts;
 using Bralavia.Database;
 using Bralavia.Logger;
 

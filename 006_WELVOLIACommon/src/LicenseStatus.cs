@@ -10,6 +10,15 @@ namespace WELVOLIA.Common
     VALID = 2,
     NOT_AUTHORIZED = 3,
     EXPIRED = 4,
-    VALID_EXPIRES_SOON = 5
+    VALID_EXPIRES_SOON = 5,
+
+    // The names License.CheckLicense reports with: each gate passed raises the status.
+    NotValid = INVALID,
+    NotAuthorized = NOT_AUTHORIZED,
+    Authorized = 6,
+    Valid = VALID,
+    ExpiresSoon = VALID_EXPIRES_SOON,
+    // A database timeout: the status is not known.
+    Error = 7,
   }
 }

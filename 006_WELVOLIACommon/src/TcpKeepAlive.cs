@@ -3,7 +3,7 @@ namespace WELVOLIA.Common
   using System;
   using System.Runtime.InteropServices;
 
-  internal class TcpKeepAlive
+  internal partial class TcpKeepAlive
   {
 
     /// <summary>

@@ -6,7 +6,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Voucher showing a bucket's initial, increment and final values with account info and details.
   /// </summary>
-  public class VoucherBucketChange : Voucher
+  public class VoucherBucketChange : WELVOLIA.CommonA.Voucher
   {
     public VoucherBucketChange(BucketVoucher BucketVoucher, 
                                PrintMode Mode, 

@@ -3,7 +3,7 @@ namespace WELVOLIA.Common
   using System;
   using System.Collections.Generic;
   using Bralavia.Enums;
-  using WELVOLIA.Common.CageDenominationsItems;
+  using static WELVOLIA.Common.CageDenominationsItems;
   using System.Data;
   using System.Text;
 
@@ -11,7 +11,7 @@ namespace WELVOLIA.Common
   /// Builds the HTML body of a cage fill-in or fill-out voucher, with one table section per
   /// currency or chip group that has a nonzero total.
   /// </summary>
-  public class VoucherCageFillInFillOutBody : Voucher
+  public class VoucherCageFillInFillOutBody : WELVOLIA.CommonA.Voucher
   {
 
     public VoucherCageFillInFillOutBody(CASHIER_MOVEMENT MovementType,
@@ -389,7 +389,7 @@ namespace WELVOLIA.Common
 
   } // VoucherCageFillInFillOutBody
 
-  public class VoucherCageNewOperation : Voucher
+  public class VoucherCageNewOperation : WELVOLIA.CommonA.Voucher
   {
     public VoucherCageNewOperation(PrintMode Mode, String[] VcInfo,
                     System.Data.SqlClient.SqlTransaction SQLTransaction)

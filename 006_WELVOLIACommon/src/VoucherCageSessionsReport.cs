@@ -11,7 +11,7 @@ using Bralavia.Constants.Legacy;
 
 namespace WELVOLIA.Common
 {
-  public class VoucherCageSessionsReport : Voucher
+  public class VoucherCageSessionsReport : WELVOLIA.CommonA.Voucher
   {
     public class ParametersCageSessionsReport
     {

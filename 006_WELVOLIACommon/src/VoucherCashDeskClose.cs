@@ -16,7 +16,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Cash desk closing-specific class to provide a voucher report from the Cash Desk.
   /// </summary>
-  public class VoucherCashDeskClose : Voucher
+  public class VoucherCashDeskClose : WELVOLIA.CommonA.Voucher
   {
     #region Constructor
 

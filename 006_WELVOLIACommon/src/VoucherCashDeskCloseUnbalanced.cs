@@ -20,7 +20,7 @@ namespace WELVOLIA.Common
   /// Voucher printed when a cash desk closes with differences; its body holds one block per
   /// currency or chip type whose difference is not zero.
   /// </summary>
-  public class VoucherCashDeskCloseUnbalanced : Voucher
+  public class VoucherCashDeskCloseUnbalanced : WELVOLIA.CommonA.Voucher
   {
 
     //------------------------------------------------------------------------------
@@ -119,7 +119,7 @@ namespace WELVOLIA.Common
   /// Builds the HTML of the differences table, one block per currency or chip type, and keeps the
   /// joined result in VoucherHTML.
   /// </summary>
-  public class VoucherCashDeskCloseUnbalancedBody : Voucher
+  public class VoucherCashDeskCloseUnbalancedBody : WELVOLIA.CommonA.Voucher
   {
     public VoucherCashDeskCloseUnbalancedBody(Cashier.TYPE_CASHIER_SESSION_STATS CashierSessionStats)
     {

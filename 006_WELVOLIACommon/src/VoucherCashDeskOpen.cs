@@ -19,7 +19,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Header voucher for opening a cash desk or for a fill-in; the movement type picks the title.
   /// </summary>
-  public class VoucherCashDeskOpen : Voucher
+  public class VoucherCashDeskOpen : WELVOLIA.CommonA.Voucher
   {
     public VoucherCashDeskOpen(CASHIER_MOVEMENT MovementType, PrintMode Mode, SqlTransaction SQLTransaction)
       : this(0, MovementType, Mode, SQLTransaction)

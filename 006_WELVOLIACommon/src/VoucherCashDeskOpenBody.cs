@@ -18,7 +18,7 @@ namespace WELVOLIA.Common
   /// Per-currency block of the opening or fill-in voucher, showing initial, amount and final
   /// balance.
   /// </summary>
-  public class VoucherCashDeskOpenBody : Voucher
+  public class VoucherCashDeskOpenBody : WELVOLIA.CommonA.Voucher
   {
     /// <summary>
     /// Constructor

@@ -9,7 +9,7 @@ using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {
-  public class VoucherCashDeskWithdrawCard : Voucher
+  public class VoucherCashDeskWithdrawCard : WELVOLIA.CommonA.Voucher
   {
     #region Constructor
 

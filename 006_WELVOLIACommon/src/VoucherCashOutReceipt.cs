@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using WELVOLIA.Common.Cashier;
+using static WELVOLIA.Common.Cashier;
 using WELVOLIA.Common.AutoPrint.Entities;
 
 namespace WELVOLIA.Common

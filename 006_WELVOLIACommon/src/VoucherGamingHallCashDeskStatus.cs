@@ -8,7 +8,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Cash desk status voucher that prints the session totals from a cashier session stats snapshot.
   /// </summary>
-  public class VoucherGamingHallCashDeskStatus : Voucher
+  public class VoucherGamingHallCashDeskStatus : WELVOLIA.CommonA.Voucher
   {
     #region Public Methods
 

@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 
 namespace WELVOLIA.Common
 {
-  public class VoucherGamingTableSessionOverview : Voucher
+  public class VoucherGamingTableSessionOverview : WELVOLIA.CommonA.Voucher
   {
     #region Public Methods
     /// <summary>

@@ -5,7 +5,7 @@ using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common
 {
-  public class VoucherGeneratePIN: Voucher
+  public class VoucherGeneratePIN: WELVOLIA.CommonA.Voucher
   {
     public VoucherGeneratePIN
       (String[] VoucherAccountInfo,

@@ -5,7 +5,7 @@ using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common
 {
-  public class VoucherGiftCancellation: Voucher
+  public class VoucherGiftCancellation: WELVOLIA.CommonA.Voucher
   {
 
     public VoucherGiftCancellation

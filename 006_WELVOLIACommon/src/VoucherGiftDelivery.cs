@@ -5,7 +5,7 @@ using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common
 {
-  public class VoucherGiftDelivery : Voucher
+  public class VoucherGiftDelivery : WELVOLIA.CommonA.Voucher
   {
     public VoucherGiftDelivery
       ( String[] VoucherAccountInfo,

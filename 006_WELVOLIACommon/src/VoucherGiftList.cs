@@ -5,7 +5,7 @@ using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common
 {
-  public class VoucherGiftList : Voucher
+  public class VoucherGiftList : WELVOLIA.CommonA.Voucher
   {
     public VoucherGiftList
       ( String[] VoucherAccountInfo,

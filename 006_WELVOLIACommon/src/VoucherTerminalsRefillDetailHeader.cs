@@ -7,7 +7,7 @@ namespace WELVOLIA.Common
   /// Header row for the per-terminal refill list. It reuses the STR_VOUCHER_TERMINAL_ID placeholder
   /// but fills it with the EGM label.
   /// </summary>
-  public class VoucherTerminalsRefillDetailHeader : Voucher
+  public class VoucherTerminalsRefillDetailHeader : WELVOLIA.CommonA.Voucher
   {
     public VoucherTerminalsRefillDetailHeader()
     {

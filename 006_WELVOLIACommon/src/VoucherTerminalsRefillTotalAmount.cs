@@ -6,7 +6,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Closing line of the refill list, showing the summed amount passed in by the caller.
   /// </summary>
-  public class VoucherTerminalsRefillTotalAmount : Voucher
+  public class VoucherTerminalsRefillTotalAmount : WELVOLIA.CommonA.Voucher
   {
     public VoucherTerminalsRefillTotalAmount(decimal totalAmount)
     {

@@ -7,7 +7,7 @@ using WELVOLIA.CommonA;
 namespace WELVOLIA.Common
 {
   [System.Runtime.InteropServices.ComVisible(false)]
-  public class VoucherTournamentPlayerEnroll : Voucher
+  public class VoucherTournamentPlayerEnroll : WELVOLIA.CommonA.Voucher
   {
     #region Fields
     private eGamingTablesTournament m_tournament;

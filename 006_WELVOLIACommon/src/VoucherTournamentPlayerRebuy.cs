@@ -7,7 +7,7 @@ using WELVOLIA.CommonA;
 namespace WELVOLIA.Common
 {
   [System.Runtime.InteropServices.ComVisible(false)]
-  public class VoucherTournamentPlayerRebuy : Voucher
+  public class VoucherTournamentPlayerRebuy : WELVOLIA.CommonA.Voucher
   {
     #region Fields
 

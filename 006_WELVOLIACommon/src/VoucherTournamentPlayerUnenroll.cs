@@ -11,7 +11,7 @@ namespace WELVOLIA.Common
   /// and changes only the title and the amounts.
   /// </summary>
   [System.Runtime.InteropServices.ComVisible(false)]
-  class VoucherTournamentPlayerUnenroll : Voucher
+  class VoucherTournamentPlayerUnenroll : WELVOLIA.CommonA.Voucher
   {
     #region Fields
 

@@ -11,7 +11,7 @@ namespace WELVOLIA.Common
   /// and it carries no start date.
   /// </summary>
   [System.Runtime.InteropServices.ComVisible(false)]
-  public class VoucherTournamentPrizePayment : Voucher
+  public class VoucherTournamentPrizePayment : WELVOLIA.CommonA.Voucher
   {
     #region Fields
     private eGamingTablesTournament m_tournament;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using WELVOLIA.Common.Cashier;
+using static WELVOLIA.Common.Cashier;
 
 namespace WELVOLIA.Common
 {

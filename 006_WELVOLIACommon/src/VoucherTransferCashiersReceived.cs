@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using WELVOLIA.Common.Cage;
+using static WELVOLIA.Common.Cage;
 
 namespace WELVOLIA.Common
 {

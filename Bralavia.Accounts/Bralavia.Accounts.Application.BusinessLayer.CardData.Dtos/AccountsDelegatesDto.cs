@@ -3,8 +3,6 @@ using System;
 using Bralavia.Domain.BusinessLayer.Dtos;
 using System.Collections.Generic;
 using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
 using WELVOLIA.Common;
 using Bralavia.Accounts.Application.BusinessLayer.Dtos;
 

@@ -1,10 +1,5 @@
 // CardTrackDataDto: a card's track data in its external and internal forms.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Accounts.Application.BusinessLayer.CardNumber.Dtos
 {

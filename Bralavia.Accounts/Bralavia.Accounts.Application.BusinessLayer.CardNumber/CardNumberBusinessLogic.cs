@@ -1,5 +1,4 @@
 // CardNumberBusinessLogic: the work on card numbers and their track data, through WGDB and DB_TRX.
-using System;
 using Bralavia.Logger;
 using Bralavia.Accounts.Application.BusinessLayer.CardNumber.Interfaces;
 

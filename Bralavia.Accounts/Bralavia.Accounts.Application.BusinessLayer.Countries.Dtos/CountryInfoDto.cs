@@ -1,10 +1,5 @@
 // CountryInfoDto: a country with its codes.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Accounts.Application.BusinessLayer.Countries.Dtos
 {

@@ -1,9 +1,5 @@
 // CustomerPreferencesDto: one customer preference of the catalog (CUSTOMER_PREFERENCES_CATALOG).
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
 using WELVOLIA.Common;
 
 namespace Bralavia.Accounts.Application.BusinessLayer.CustomerPreferences.Dtos

@@ -1,11 +1,6 @@
 // BatchUpdateBucketsRequestDto: the bucket values of a gaming day to add together.
 using System;
 using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

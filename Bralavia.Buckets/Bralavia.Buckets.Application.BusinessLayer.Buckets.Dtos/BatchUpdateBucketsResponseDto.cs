@@ -1,6 +1,5 @@
 // BatchUpdateBucketsResponseDto: the bucket values a batch added, each with the value the customer
 // bucket had before (read back by the update).
-using System;
 using System.Collections.Generic;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos

@@ -1,11 +1,6 @@
 // BucketItemDto: one bucket value won in a play session, to add to the customer's bucket.
 using System;
-using System.Collections.Generic;
-using System.Data;
 using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

@@ -1,14 +1,6 @@
 // BucketsByAccountDto: one bucket that applies to an account (by its level), with its factors (BU_BUCKET_ID, BUL_A_FACTOR, BUL_B_FACTOR, BU_K_FACTOR, VALUE).
 using System;
-using System.Collections;
-using System.Data;
-using Bralavia.Constants.Legacy;
 using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Constants.Legacy.Promotions;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
-using WELVOLIA.Common.MultiPromos;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

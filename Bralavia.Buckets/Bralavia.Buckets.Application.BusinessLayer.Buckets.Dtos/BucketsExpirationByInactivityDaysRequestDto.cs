@@ -1,11 +1,7 @@
 // BucketsExpirationByInactivityDaysRequestDto: which accounts' buckets expire after days of inactivity, with the movement writers to use.
 using System;
-using System.Collections.Generic;
 using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
 using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

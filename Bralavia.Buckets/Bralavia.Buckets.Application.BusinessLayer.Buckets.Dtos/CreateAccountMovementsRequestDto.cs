@@ -1,9 +1,6 @@
 // CreateAccountMovementsRequestDto: the account movements to create for bucket changes, with the writer to use.
 using System;
-using System.Collections.Generic;
 using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
 using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
 using WELVOLIA.Common;
 

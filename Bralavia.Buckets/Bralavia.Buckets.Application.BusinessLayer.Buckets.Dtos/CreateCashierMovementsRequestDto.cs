@@ -1,11 +1,8 @@
 // CreateCashierMovementsRequestDto: the cashier movement to create for a bucket change, with the writer to use.
 using System;
-using System.Collections.Generic;
 using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
 using Bralavia.Enums;
 using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

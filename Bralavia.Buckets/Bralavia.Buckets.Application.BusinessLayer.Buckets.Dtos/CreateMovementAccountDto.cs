@@ -1,9 +1,5 @@
 // CreateMovementAccountDto: the account movement a bucket change creates.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
 using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
 using WELVOLIA.Common;
 

@@ -1,14 +1,6 @@
 // CreateMovementsItemDto: one customer bucket changed by a batch: the account, the bucket, its value before and the value added, with the play session and terminal it was won in.
 using System;
-using System.Collections;
-using System.Data;
-using Bralavia.Constants.Legacy;
 using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Constants.Legacy.Promotions;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
-using WELVOLIA.Common.MultiPromos;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
 using Bralavia.Enums;
 using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
 using WELVOLIA.Common;

@@ -1,11 +1,5 @@
 // CreatePaymentCancellationVoucherRequestDto: the voucher of a cancelled payment with points.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

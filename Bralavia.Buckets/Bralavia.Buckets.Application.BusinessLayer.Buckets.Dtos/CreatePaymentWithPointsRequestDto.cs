@@ -1,11 +1,7 @@
 // CreatePaymentWithPointsRequestDto: a payment with points to make, with the voucher writer to use.
 using System;
-using System.Collections.Generic;
 using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
 using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

@@ -1,11 +1,6 @@
 // GetBucketMultiplierRequestDto: the bucket, level and terminal whose points multiplier is asked for.
 using System;
-using System.Collections.Generic;
-using System.Data;
 using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

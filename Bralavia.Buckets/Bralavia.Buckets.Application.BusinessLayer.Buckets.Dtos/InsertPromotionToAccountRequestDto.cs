@@ -1,9 +1,7 @@
 // InsertPromotionToAccountRequestDto: a bucket credit to give to an account as a promotion, with the readers and writer to use.
 using System;
 using Bralavia.Domain.BusinessLayer.Dtos;
-using System.Collections;
 using System.Data;
-using Bralavia.Constants.Legacy;
 using Bralavia.Constants.Legacy.Buckets;
 using Bralavia.Constants.Legacy.Promotions;
 using Bralavia.Enums;

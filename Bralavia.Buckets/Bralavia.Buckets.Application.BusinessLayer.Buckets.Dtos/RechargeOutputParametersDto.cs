@@ -1,12 +1,7 @@
 // RechargeOutputParametersDto: what crediting a promotion from a bucket gives back (as RechargeOutputParameters).
 using System;
 using System.Collections;
-using System.Data;
 using Bralavia.Constants.Legacy;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Constants.Legacy.Promotions;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
 using WELVOLIA.Common;
 using WELVOLIA.Common.MultiPromos;
 

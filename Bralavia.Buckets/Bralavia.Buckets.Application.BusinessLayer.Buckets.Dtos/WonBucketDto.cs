@@ -1,11 +1,5 @@
 // WonBucketDto: one bucket won in a play session.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Enums;
-using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;
-using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos
 {

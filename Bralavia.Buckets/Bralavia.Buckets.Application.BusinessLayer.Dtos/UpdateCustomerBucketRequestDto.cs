@@ -1,8 +1,6 @@
 // UpdateCustomerBucketRequestDto: a change of one customer bucket (CUSTOMER_BUCKET) to apply.
 using System;
-using System.Collections.Generic;
 using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Dtos
 {

@@ -1,8 +1,5 @@
 // UpdateCustomerBucketResponseDto: the result of changing a customer bucket.
 using System;
-using System.Collections.Generic;
-using Bralavia.Constants.Legacy.Buckets;
-using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Dtos
 {

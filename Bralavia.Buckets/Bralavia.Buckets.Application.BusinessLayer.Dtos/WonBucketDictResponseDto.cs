@@ -1,5 +1,4 @@
 // WonBucketDictResponseDto: the buckets won in a play session, by bucket, as the buckets business logic returns them.
-using System;
 using System.Collections.Generic;
 using Bralavia.Constants.Legacy.Buckets;
 using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;

@@ -1,5 +1,5 @@
 // PROMOTION_AWARD_TARGET: the kind of machines a promotion is awarded on; numbered in order.
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy
 {
   public enum PROMOTION_AWARD_TARGET
   {

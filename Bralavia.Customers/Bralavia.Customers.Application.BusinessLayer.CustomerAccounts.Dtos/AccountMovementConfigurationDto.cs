@@ -1,10 +1,5 @@
 // AccountMovementConfigurationDto: the configuration of the account movements of a customer.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos
 {

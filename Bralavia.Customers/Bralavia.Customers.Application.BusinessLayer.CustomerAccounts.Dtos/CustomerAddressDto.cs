@@ -1,10 +1,6 @@
 // CustomerAddressDto: an address of a customer.
 using System;
-using System.Collections.Generic;
-using System.Data;
 using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos
 {

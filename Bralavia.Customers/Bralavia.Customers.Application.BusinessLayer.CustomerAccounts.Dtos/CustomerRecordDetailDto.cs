@@ -1,10 +1,6 @@
 // CustomerRecordDetailDto: the detail of a customer record.
 using System;
-using System.Collections.Generic;
-using System.Data;
 using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos
 {

@@ -2,10 +2,7 @@
 using System;
 using Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos;
 using System.Collections.Generic;
-using System.Data;
 using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Customers.Application.BusinessLayer.Customers.Dtos
 {

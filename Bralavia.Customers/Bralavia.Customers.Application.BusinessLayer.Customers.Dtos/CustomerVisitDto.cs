@@ -1,10 +1,5 @@
 // CustomerVisitDto: a visit of a customer.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Customers.Application.BusinessLayer.Customers.Dtos
 {

@@ -12,7 +12,6 @@ using Bralavia.Customers.Application.BusinessLayer.Customers.Dtos;
 using Bralavia.Customers.Application.BusinessLayer.Customers.Interfaces;
 using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Logger;
-using WELVOLIA.Common;
 
 namespace Bralavia.Customers.Application.BusinessLayer.Customers
 {

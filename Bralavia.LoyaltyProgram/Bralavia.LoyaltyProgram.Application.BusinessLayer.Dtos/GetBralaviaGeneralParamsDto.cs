@@ -1,10 +1,5 @@
 // GetBralaviaGeneralParamsDto: the general parameters of the loyalty program.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.LoyaltyProgram.Application.BusinessLayer.Dtos
 {

@@ -1,10 +1,5 @@
 // TierLevelDto: a level (tier) of the loyalty program.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 using System.Drawing;
 
 namespace Bralavia.LoyaltyProgram.Application.BusinessLayer.Dtos

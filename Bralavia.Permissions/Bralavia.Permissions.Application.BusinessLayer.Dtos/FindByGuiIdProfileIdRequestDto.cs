@@ -1,10 +1,6 @@
 // FindByGuiIdProfileIdRequestDto: the GUI and profile whose forms are looked for.
 using System;
-using System.Collections.Generic;
-using System.Data;
 using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.Dtos
 {

@@ -1,10 +1,5 @@
 // ProfileFormDto: a form of a user profile with its permissions.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.Dtos
 {

@@ -1,10 +1,5 @@
 // UserInfoDto: a user as the login reads it.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.Dtos
 {

@@ -3,9 +3,6 @@ using System;
 using Bralavia.Permissions.Application.BusinessLayer.Dtos;
 using System.Collections.Generic;
 using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.Manager.Dtos
 {

@@ -1,7 +1,6 @@
 // UpdateBucketByProfileRequestDto: the buckets of a user profile to write.
 using System;
 using System.Collections.Generic;
-using Bralavia.Permissions.Application.BusinessLayer.Dtos;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.Manager.Dtos
 {

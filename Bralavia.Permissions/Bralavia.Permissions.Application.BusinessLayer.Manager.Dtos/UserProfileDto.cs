@@ -1,6 +1,4 @@
 // UserProfileDto: a user profile.
-using System;
-using Bralavia.Permissions.Application.BusinessLayer.Dtos;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.Manager.Dtos
 {

@@ -1,5 +1,4 @@
 // IProfileFormBusinessLogic: the forms of the user profiles and their permissions (GUI_PROFILE_FORMS).
-using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Bralavia.Permissions.Application.BusinessLayer.Dtos;

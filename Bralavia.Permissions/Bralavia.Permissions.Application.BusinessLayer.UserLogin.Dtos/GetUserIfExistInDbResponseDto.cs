@@ -1,10 +1,5 @@
 // GetUserIfExistInDbResponseDto: whether a user exists, with its data.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using Bralavia.Constants.Legacy;
-using Bralavia.Enums;
-using WELVOLIA.Common;
 using Bralavia.Permissions.Application.BusinessLayer.Dtos;
 
 namespace Bralavia.Permissions.Application.BusinessLayer.UserLogin.Dtos

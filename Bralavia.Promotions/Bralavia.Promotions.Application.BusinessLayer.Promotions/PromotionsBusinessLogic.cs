@@ -1,5 +1,4 @@
 // PromotionsBusinessLogic: the work on the promotions (PROMOTIONS), through WGDB and DB_TRX.
-using System;
 using Bralavia.Logger;
 using Bralavia.Promotions.Application.BusinessLayer.Promotions.Interfaces;
 

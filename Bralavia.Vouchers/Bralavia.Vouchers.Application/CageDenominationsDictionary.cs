@@ -1,10 +1,10 @@
+using System.Collections.Generic;
+using Bralavia.Vouchers.Application.Structs;
+
 namespace Bralavia.Vouchers.Application
 {
-  // Voucher model: cage denominations dictionary, as the voucher code fills and reads it.
-  public class CageDenominationsDictionary
+  // Cage amounts of a voucher by currency and kind (key), with the denominations of each.
+  public class CageDenominationsDictionary : Dictionary<CommonDefinitions.CageDenominationKey, CommonDefinitions.CageDenominationsItem>
   {
-    public object ResetClosingStock { get; set; }
-    public object Rows { get; set; }
-    public object UpdateClosingStock { get; set; }
   } // CageDenominationsDictionary
 }

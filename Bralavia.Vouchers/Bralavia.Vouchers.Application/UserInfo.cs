@@ -13,5 +13,7 @@ namespace Bralavia.Vouchers.Application
     public string Name { get; set; }
     public string FullName { get; set; }
     public bool IsUserGamingTable { get; set; }
+    public Bralavia.Enums.GU_USER_TYPE Type { get; set; }
+    public bool IsCollectorUser { get; set; }
   } // UserInfo
 }

@@ -1,7 +1,9 @@
 namespace Bralavia.Vouchers.Application
 {
-  // Voucher model: voucher information base, as the voucher code fills and reads it.
-  public class VoucherInformationBase
+  // The voucher id and how it is produced (printed now, reprinted, in a thread), as an integer mode.
+  public class VoucherInformationBase : VoucherPrinter
   {
+    public long VoucherId { get; set; }
+    public int WorkMode { get; set; }
   } // VoucherInformationBase
 }

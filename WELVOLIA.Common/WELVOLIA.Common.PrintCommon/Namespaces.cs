@@ -16,3 +16,6 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Dtos
 namespace WELVOLIA.CommonA.Vouchers.VoucherSpecificLogic
 {
 }
+namespace WELVOLIA.Common.CT
+{
+}

@@ -80,6 +80,26 @@ namespace WELVOLIA.Tests
       Assert.Equal(_reservation.StartReserved.ToUniversalTime(), _reservation.StartUtc);
     }
 
+    [Fact]
+    public void TerminalSasFlags_AreTestedBitByBit()
+    {
+      Int32 _flags;
+
+      _flags = (Int32)(SAS_FLAGS.USE_EXTENDED_METERS | SAS_FLAGS.USE_HANDPAY_INFORMATION);
+
+      Assert.True(Terminal.SASFlagActived(_flags, SAS_FLAGS.USE_HANDPAY_INFORMATION));
+      Assert.False(Terminal.SASFlagActived(_flags, SAS_FLAGS.CREDITS_PLAY_MODE_SAS_MACHINE));
+      // A mask is set only when all its bits are.
+      Assert.False(Terminal.SASFlagActived((Int32)SAS_FLAGS.USE_EXTENDED_METERS, SAS_FLAGS.USE_EXTENDED_METERS | SAS_FLAGS.USE_HANDPAY_INFORMATION));
+    }
+
+    [Fact]
+    public void TerminalGroupKey_IsTheGroupItselfWithoutVenue()
+    {
+      Assert.Equal("TITO", Terminal.GetGroupKey(0, "TITO"));
+      Assert.Equal("TITO.Venue3", Terminal.GetGroupKey(3, "TITO"));
+    }
+
     // Exposes the combo's own item drawing.
     private class ColorCombo : uc_auto_combobox
     {

@@ -271,7 +271,7 @@ namespace WELVOLIA.Common.Jackpot
     public static Boolean UseJackpotTaxes(int handpayType, int handpayStatus)
     {
       // Cancelled handpays never use jackpot taxes, whatever the type.
-      if (handpayStatus == (Int32)HANDPAY_STATUS2.CANCELED)
+      if (handpayStatus == (Int32)HANDPAY_STATUS.CANCELED)
       {
         return false;
       }

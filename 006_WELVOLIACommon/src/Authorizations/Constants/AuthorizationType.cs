@@ -5,5 +5,7 @@ namespace WELVOLIA.Common.Authorizations.Constants
   {
         /// <summary>Constants handpay</summary>
         HANDPAY = 1,
+        /// <summary>The name the handpay authorization code gives HANDPAY</summary>
+        Handpay = HANDPAY,
   }
 }

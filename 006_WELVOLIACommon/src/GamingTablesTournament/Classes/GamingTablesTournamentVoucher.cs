@@ -7,7 +7,7 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
   /// Builds tournament receipts (enroll, unenroll, rebuy, prize payment) for one account, reading
   /// the account's card data and optionally saving the voucher under an operation id.
   /// </summary>
-  public class GamingTablesTournamentVoucher : Voucher
+  public class GamingTablesTournamentVoucher : WELVOLIA.CommonA.Voucher
   {
     // THE ORDER SHOULD NOT CHANGE
     public enum GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE

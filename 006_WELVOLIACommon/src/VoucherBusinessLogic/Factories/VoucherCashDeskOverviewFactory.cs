@@ -1,4 +1,4 @@
-using Cashier;
+using static WELVOLIA.Common.Cashier;
 using System.Data.SqlClient;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 using Bralavia.Logger;
@@ -14,7 +14,7 @@ using WELVOLIA.CommonA.GamingHall;
 
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
-using static WELVOLIA.Common.IRS.TaxCustody;
+using static WELVOLIA.Common.TaxCustody;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -1,4 +1,4 @@
-using Cashier;
+using static WELVOLIA.Common.Cashier;
 using System.Data.SqlClient;
 using Bralavia.Logger;
 using Bralavia.Taxes.Application.Controllers;

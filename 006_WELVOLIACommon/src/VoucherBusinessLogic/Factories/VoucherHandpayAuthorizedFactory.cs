@@ -4,7 +4,7 @@ using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using System;
-using WELVOLIA.Common.Handpays;
+using static WELVOLIA.Common.Handpays;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {
