@@ -9,7 +9,7 @@ namespace Bralavia.Database
 {
   // Alarm: writes an alarm row into ALARMS (source, code, description, severity, date and report time).
   // The short forms open their own transaction; a date of DateTime.MinValue means "now" (the database clock).
-  public static class Alarm
+  public class Alarm
   {
     #region Public Methods
 

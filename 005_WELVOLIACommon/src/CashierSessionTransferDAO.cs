@@ -3,6 +3,7 @@ using System.Data;
 using System.Text;
 using System.Data.SqlClient;
 using System.Collections.Generic;
+using WELVOLIA.Common.Domain;
 
 namespace WELVOLIA.Common
 {

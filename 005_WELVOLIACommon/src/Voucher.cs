@@ -97,6 +97,10 @@ namespace WELVOLIA.Common
       C2GOCashOutExternal = 29,
       DropBoxMovement = 30,
       TipsCount = 31,
+      CashOutTicket = 32,
+      CashDeskDraw = 33,
+      CashDeskDrawComplementary = 34,
+      SummaryCreditsTicket = 35,
     }
 
     public Voucher()

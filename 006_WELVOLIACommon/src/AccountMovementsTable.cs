@@ -844,7 +844,7 @@ namespace WELVOLIA.Common
       try
       {
         // Gets the value of the general parameter "Junkets.Enable" to determine whether or not to insert a record
-        _junkets_enabled = MultiPromos.ReadGeneralParams("Junkets", "Enabled", SqlTrx);
+        _junkets_enabled = WELVOLIA.CommonA.MultiPromos.ReadGeneralParams("Junkets", "Enabled", SqlTrx);
 
         // Any value other than "1", including a missing parameter, skips the insert and counts as
         // success.

@@ -760,13 +760,13 @@ namespace WELVOLIA.Common
       Int64 _current_seq_id;
 
       // Init amounts
-      if (!MultiPromos.Trx_UpdateAccountBalance(accountId, MultiPromos.AccountBalance.Zero, out _initial_balance, out _current_seq_id, sqlTransaction))
+      if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountBalance(accountId, MultiPromos.AccountBalance.Zero, out _initial_balance, out _current_seq_id, sqlTransaction))
       {
         return false;
       }
 
       List<MultiPromos.AccountBalance> _promo_won_locks_balance;
-      if (!MultiPromos.Trx_AccountPromotionsAction(AccountPromotionsAction.ACTIVATE_PROMOTIONS_BY_TYPE,
+      if (!WELVOLIA.CommonA.MultiPromos.Trx_AccountPromotionsAction(AccountPromotionsAction.ACTIVATE_PROMOTIONS_BY_TYPE,
                                                    accountId,
                                                    out _promo_won_locks_balance,
                                                    out _promo_won_locks_count,
@@ -820,7 +820,7 @@ namespace WELVOLIA.Common
         // not-redeemable part.
         _promo_won_lock_balance.PromoNotRedeemable = -_account_info.Balance;
 
-        if (!MultiPromos.Trx_UpdateAccountBalance(accountId, _promo_won_lock_balance, out FinalBalance, sqlTransaction))
+        if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountBalance(accountId, _promo_won_lock_balance, out FinalBalance, sqlTransaction))
         {
           return false;
         }
@@ -830,7 +830,7 @@ namespace WELVOLIA.Common
         _promo_won_lock_balance.PromoNotRedeemable = -_promo_won_lock_balance.PromoNotRedeemable;
 
         // Activity
-        if (!MultiPromos.Trx_SetActivity(accountId, sqlTransaction))
+        if (!WELVOLIA.CommonA.MultiPromos.Trx_SetActivity(accountId, sqlTransaction))
         {
           return false;
         }
@@ -844,7 +844,7 @@ namespace WELVOLIA.Common
           return false;
         }
 
-        if (!MultiPromos.Trx_UpdateAccountPromotionConverted(_promo_won_lock_balance.PromoRedeemable, _account_info.UniqueId, sqlTransaction))
+        if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountPromotionConverted(_promo_won_lock_balance.PromoRedeemable, _account_info.UniqueId, sqlTransaction))
         {
           return false;
         }

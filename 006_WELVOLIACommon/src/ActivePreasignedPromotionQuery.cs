@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Text;
 using Bralavia.Constants.Legacy;
+using Promotions = Bralavia.Constants.Legacy.Promotions;
 
 namespace WELVOLIA.Common
 {

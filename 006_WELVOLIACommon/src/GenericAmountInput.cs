@@ -29,7 +29,11 @@ namespace WELVOLIA.Common.CollectionImport
   {
     FORMAT_CD3 = 1,
     FORMAT_CD8 = 2,
-    FORMAT_CD11 = 3 
+    FORMAT_CD11 = 3,
+    // Short names Cummins.cs uses.
+    CD3 = FORMAT_CD3,
+    CD8 = FORMAT_CD8,
+    CD11 = FORMAT_CD11
   } //Currency Denomination
   
   public enum ImportedType 

@@ -11,6 +11,7 @@ namespace WELVOLIA.Common
     ERROR = 3,
     ACCOUNT_NO_PIN = 4,
     BLOCKED = ACCOUNT_BLOCKED,
-    EMPTY = ACCOUNT_NO_PIN
+    EMPTY = ACCOUNT_NO_PIN,
+    GeneralError = ERROR
   }
 }

@@ -1,5 +1,5 @@
 using System;
-using WELVOLIA.Common.Tax.SpecialTaxes;
+using static WELVOLIA.Common.Tax.SpecialTaxes;
 
 
 namespace WELVOLIA.Common

@@ -193,7 +193,17 @@ namespace WELVOLIA.Common
     {
         Unknown = 0,
         PerUser = 1,
-        PerTerminal = 2
+        PerTerminal = 2,
+        // Names the callers use: NONE/UNKNOWN (not read), PER_USER, PER_CASHIER and PerTable (the GP
+        // value "PerTerminal"), PerProvider, BANK and VISITORS_RECEPTION.
+        NONE = Unknown,
+        UNKNOWN = Unknown,
+        PER_USER = PerUser,
+        PER_CASHIER = PerTerminal,
+        PerTable = PerTerminal,
+        PerProvider = 3,
+        BANK = 4,
+        VISITORS_RECEPTION = 5
     }
 
     public enum CashlessMode
@@ -263,6 +273,21 @@ namespace WELVOLIA.Common
         SYSTEM_LEVEL_DOWNGRADE = 7,
         INTRUSION = 8,
         EMAIL_VALIDATION = 9,
+        // The sources the account and blacklist code also names, numbered in order.
+        BLOCK_FROM_CASHDESK_BLACKLIST = 10,
+        BLOCK_FROM_CASINO_BLACKLIST = 11,
+        BLOCK_FROM_CASINO_INTEGRATION = 12,
+        BLOCK_FROM_GENERAL_BLACKLIST = 13,
+        BLOCK_FROM_PROMOBOX = 14,
+        BLOCK_FROM_WITHHOLD = 15,
+        FROM_ACCOUNT_BLOCKUNBLOCK = 16,
+        FROM_ACCOUNT_DOWNGRADE = 17,
+        FROM_ACCOUNT_UPGRADE = 18,
+        INTERNAL = 19,
+        LevelDowngrade = 20,
+        LevelUpgrade = 21,
+        ON_ACCOUNT_SAVED_DUE_EMAIL_VALIDATION = 22,
+        UNBLOCK_FROM_GENERAL_BLACKLIST = 23,
 
     }
 

@@ -1,9 +1,8 @@
 namespace Bralavia.Vouchers.Application.Common.VoucherBusinessLogic
 {
-  // Voucher model: parameters cash desk overview, as the voucher code fills and reads it.
-  public class ParametersCashDeskOverview
+  // Options of the cash desk overview voucher as the voucher factories take them: the same options as
+  // VoucherCashDeskOverview.ParametersCashDeskOverview, which the overview voucher reads.
+  public class ParametersCashDeskOverview : WELVOLIA.Common.VoucherCashDeskOverview.ParametersCashDeskOverview
   {
-    public object CashDeskView { get; set; }
-    public object ModeSummary { get; set; }
   } // ParametersCashDeskOverview
 }

@@ -9,6 +9,6 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherChipsControlStockDto : VoucherInformation
   {
     public SortedDictionary<CurrencyExchangeType, SortedDictionary<long, ChipItem>> Chips { get; set; }
-    public List<CurrencyExchange> CurrenciesStock { get; set; }
+    public List<WELVOLIA.Common.CurrencyExchange> CurrenciesStock { get; set; }
   } // VoucherChipsControlStockDto
 }

@@ -85,8 +85,31 @@ namespace AxCOMMPOINTLib
 
     public AxCommPoint()
     {
-      this.DepositStatus = NO_STATUS;
+      // Like the control, the text properties read as empty, never null.
+      this.BarCodeLength = String.Empty;
+      this.BatchStackerNumber = String.Empty;
+      this.Baud = String.Empty;
+      this.CurrencyCashList = String.Empty;
+      this.CurrencyCode = String.Empty;
+      this.CurrencyCodeList = String.Empty;
+      this.DataBit = String.Empty;
       this.DepositCounts = String.Empty;
+      this.DepositCountsATM = String.Empty;
+      this.DepositCountsTLR = String.Empty;
+      this.DepositCountsUNFIT = String.Empty;
+      this.FileAddress = String.Empty;
+      this.FlowControl = String.Empty;
+      this.FullStackerNumber = String.Empty;
+      this.Parity = String.Empty;
+      this.RemainStackerNumber = String.Empty;
+      this.StackerStatusNumber = String.Empty;
+      this.StopBit = String.Empty;
+      this.SubBaud = String.Empty;
+      this.SubDataBit = String.Empty;
+      this.SubFlowControl = String.Empty;
+      this.SubParity = String.Empty;
+      this.SubStopBit = String.Empty;
+      this.DepositStatus = NO_STATUS;
     } // AxCommPoint
 
     protected override void OnDoubleClick(EventArgs e)

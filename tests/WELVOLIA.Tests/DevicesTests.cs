@@ -5,11 +5,40 @@ using WELVOLIA.Common;
 using WELVOLIA.Common.NoteScanner;
 using WELVOLIA.Common.NoteScanner.Scanners.Glory.Services;
 using Xunit;
+using KisanCommand = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Commands.Command;
+using KisanContext = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.CommPointContext;
+using KisanLogger = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Services.LoggerService;
+using KisanError = WELVOLIA.Common.NoteScanner.ENUM_RETURN_ERROR;
+using KisanConst = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Constants.CONST_KISAN;
 
 namespace WELVOLIA.Tests
 {
   public class DevicesTests
   {
+    [Fact]
+    public void KisanCommandIsFramedWithItsCodeAndChecksum()
+    {
+      byte[] _frame = KisanCommand.BuildFrame(KisanConst.COMMANDS.SEND_BATCH_CODE, "0100".ToCharArray());
+
+      Assert.Equal(KisanConst.FRAME.STX, _frame[0]);
+      Assert.Equal(KisanConst.COMMANDS.SEND_BATCH_CODE, _frame[1]);
+      Assert.Equal(new byte[] { (byte)'0', (byte)'1', (byte)'0', (byte)'0' }, new[] { _frame[2], _frame[3], _frame[4], _frame[5] });
+      Assert.Equal(KisanConst.FRAME.ETX, _frame[6]);
+      byte _bcc = 0;
+      for (int _i = 1; _i < 7; _i++) { _bcc ^= _frame[_i]; }
+      Assert.Equal(_bcc, _frame[7]);
+      // A command without parameters is code and marks only.
+      Assert.Equal(4, KisanCommand.BuildFrame(KisanConst.COMMANDS.RESET_CODE, null).Length);
+    }
+
+    [Fact]
+    public void KisanAnswerOtherThanAckIsAnError()
+    {
+      KisanCommand.CheckAnswer(KisanConst.FRAME.ACK);
+      Assert.Throws<InvalidOperationException>(() => KisanCommand.CheckAnswer(KisanConst.FRAME.NAK));
+      Assert.Throws<InvalidOperationException>(() => KisanCommand.CheckAnswer(-1));
+    }
+
     [Fact]
     public void GloryCountsGiveOnlyTheNotesAddedSinceTheLastRead()
     {
@@ -26,6 +55,26 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void GloryDeviceIsOpenedThroughItsStandIn()
+    {
+      StringBuilder _log = new StringBuilder();
+      CommPointContext _context = new CommPointContext(new LoggerService(_log));
+      _context.ComPort = "COM3";
+
+      new MethodInvoker(_context).Invoke(new OpenDeviceCommand(_context));
+
+      Assert.Equal(ENUM_RETURN_ERROR.NO_ERROR, _context.ErrorCode);
+      Assert.True(_context.HandleDevice > 0);
+      Assert.Equal((int)ENUM_DEPOSIT_STATUS.DEVICE_ONLINE_WAITING_TRANS, _context.DepositStatus);
+      Assert.Contains("NameMethod:'OpenDevice'", _log.ToString());
+
+      // Without a port the device answers 0: the open fails.
+      CommPointContext _no_port = new CommPointContext(new LoggerService(new StringBuilder()));
+      new MethodInvoker(_no_port).Invoke(new OpenDeviceCommand(_no_port));
+      Assert.Equal(ENUM_RETURN_ERROR.FAIL_OPEN_DEVICE, _no_port.ErrorCode);
+    }
+
+    [Fact]
     public void CardSwipeTypedAsKeysIsSplitIntoTracksAndFields()
     {
       String _swipe = "%B4111111111111111^DOE/JOHN^2512101?;4111111111111111=2512101?";
@@ -38,6 +87,43 @@ namespace WELVOLIA.Tests
       Assert.Equal(new[] { "B4111111111111111", "DOE/JOHN", "2512101" }, MagneticStripe.SplitFields(_tracks[0]));
       Assert.Equal(new[] { "4111111111111111", "2512101" }, MagneticStripe.SplitFields(_tracks[1]));
       Assert.Empty(MagneticStripe.SplitTracks(null));
+    }
+
+    [Fact]
+    public void KisanCounterOnAPortThatIsNotThereFailsToOpen()
+    {
+      KisanContext _context = new KisanContext(new KisanLogger(new StringBuilder()));
+      _context.SetPortConfiguration("/dev/ttyDEVENT_NONE", 9600, 8, System.IO.Ports.Parity.None);
+
+      Assert.False(_context.Manager.OpenConnection(1));
+
+      // The port named in the settings is the one tried; the failure is logged and no reset is sent.
+      Assert.Equal("/dev/ttyDEVENT_NONE", _context.SerialPort.PortName);
+      Assert.Equal(KisanError.FAIL_OPEN_DEVICE, _context.ErrorCode);
+      String _log = _context.LoggerService.StringBuilder.ToString();
+      Assert.Contains("Command:'OpenSerialPort'", _log);
+      Assert.DoesNotContain("ResetCommand", _log);
+    }
+
+    [Fact]
+    public void GloryCounterIsResetIntoATransactionAndEndedThroughItsStandIn()
+    {
+      CommPointContext _context = new CommPointContext(new LoggerService(new StringBuilder()));
+      _context.ComPort = "COM3";
+      Boolean _stackers_not_empty = true;
+
+      // Reset opens the device and starts a transaction: the deposit is then online.
+      Assert.True(_context.Manager.Reset(ref _stackers_not_empty, 1, null));
+      Assert.False(_stackers_not_empty);
+      Assert.Equal((int)ENUM_DEPOSIT_STATUS.DEVICE_ONLINE_TRANS_ONLINE, _context.DepositStatus);
+
+      // Ending the online transaction reads the counts and leaves the transaction ended.
+      Assert.True(_context.Manager.End());
+      Assert.Equal((int)ENUM_DEPOSIT_STATUS.DEVICE_TRANS_ENDED, _context.DepositStatus);
+      Assert.Equal(96, ((int[])_context.DenomiCount).Length);
+      String _log = _context.LoggerService.StringBuilder.ToString();
+      Assert.Contains("NameMethod:'StartTransaction'", _log);
+      Assert.Contains("NameMethod:'EndTransaction'", _log);
     }
   }
 }

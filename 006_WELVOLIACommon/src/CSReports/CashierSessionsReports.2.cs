@@ -9,7 +9,7 @@ using Bralavia.Database;
 
 namespace WELVOLIA.Common.CSReports
 {
-    public static class CashierSessionsReports
+    public static partial class CashierSessionsReports
     {
         /// <summary>
         /// Get the total of all actions in GH.

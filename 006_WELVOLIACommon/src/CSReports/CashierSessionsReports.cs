@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Data;
-using WELVOLIA.Common.Cashier;
+using static WELVOLIA.Common.Cashier;
 using WELVOLIA.Common;
 
 namespace WELVOLIA.Common.CSReports

@@ -8,6 +8,8 @@ using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Constants;
 using Bralavia.Constants.Legacy;
+using WELVOLIA.CommonA;
+using Promotions = Bralavia.Constants.Legacy.Promotions;
 
 namespace WELVOLIA.Common.InTouch
 {
@@ -402,7 +404,7 @@ namespace WELVOLIA.Common.InTouch
               _item = ListItemMappFromSqlReader(_reader, SqlTrx);
               if (_item != null)
               {
-                _item.PromoGameType = (int)WELVOLIA.Common.PromoGame.GameType.PlayPoints;
+                _item.PromoGameType = (int)WELVOLIA.Common.PromoGame.GameType.PlayPoint;
                 _list.Add(_item);
               }
             }

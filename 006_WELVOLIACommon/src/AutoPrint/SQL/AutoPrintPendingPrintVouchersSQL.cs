@@ -2,6 +2,7 @@ namespace WELVOLIA.Common.AutoPrint.SQL
 {
     using System.Text;
     using WELVOLIA.Common.AutoPrint.BusinessLogic;
+    using Bralavia.Constants.Legacy;
 
     /// <summary>
     /// SQL text for the queue of cashier vouchers waiting to be printed.

@@ -10,6 +10,7 @@ using Bralavia.Operations.Application.BusinessLayer.Operations;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Domain.BusinessLayer.Dtos;
 using WELVOLIA.Common.OperationsBusiness;
+using Bralavia.Logger;
 
 namespace WELVOLIA.Common.GamingTablesTournament.Classes
 {

@@ -38,7 +38,7 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
 
         if (m_tournament == null)
         {
-          if (m_tournaments_business_logic.ReadTournament(TournamentId, out m_tournament) != Utils.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OK)
+          if (m_tournaments_business_logic.ReadTournament(TournamentId, out m_tournament) != Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OK)
           {
             return null;
           }

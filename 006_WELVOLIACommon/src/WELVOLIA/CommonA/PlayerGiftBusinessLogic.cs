@@ -14,7 +14,7 @@ using Bralavia.Constants;
 namespace WELVOLIA.CommonA
 {
 
-  public static class PlayerGiftBusinessLogic
+  public static partial class PlayerGiftBusinessLogic
   {
     #region Constants
 

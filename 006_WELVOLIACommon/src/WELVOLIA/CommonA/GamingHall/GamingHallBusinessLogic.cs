@@ -6,6 +6,8 @@ using System.Text;
 using WELVOLIA.Common;
 using System.Data.SqlClient;
 using WELVOLIA.Common.GamingHall;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 namespace WELVOLIA.CommonA.GamingHall
 {

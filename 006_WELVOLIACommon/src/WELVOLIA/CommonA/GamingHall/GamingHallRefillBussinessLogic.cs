@@ -7,6 +7,8 @@ using System.Text;
 using WELVOLIA.Common;
 using WELVOLIA.Common.GamingHall;
 using Bralavia.Enums;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 namespace WELVOLIA.CommonA.GamingHall
 {

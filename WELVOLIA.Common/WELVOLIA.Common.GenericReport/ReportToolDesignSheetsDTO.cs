@@ -1,0 +1,18 @@
+// One sheet of a report tool report: its name in the GUI language and its columns (from 005
+// GenericReport/ReportTool.cs).
+namespace WELVOLIA.Common.GenericReport
+{
+  public class ReportToolDesignSheetsDTO
+  {
+    public string SheetName
+    {
+      get
+      {
+        return this.LanguageResources.GetLabel();
+      }
+    }
+
+    public LanguageResources LanguageResources { get; set; }
+    public ReportToolDesignColumn[] Columns { get; set; }
+  } // ReportToolDesignSheetsDTO
+}
