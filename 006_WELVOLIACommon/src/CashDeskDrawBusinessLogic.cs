@@ -538,7 +538,7 @@ namespace WELVOLIA.Common
 
         switch (PrizeType)
         {
-          case PrizeType.Money:
+          case Bralavia.Constants.Legacy.Promotions.PrizeType.Money:
             // Account Movements
 
             // Get balance final
@@ -592,7 +592,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case PrizeType.Discount:
+          case Bralavia.Constants.Legacy.Promotions.PrizeType.Discount:
             // Cashier Movements
             CashierMovements.Add(OperationId, CASHIER_MOVEMENT.PRIZE_COUPON_TO_COLLECT, Gross, AccountId);
             if (_has_tax1)
@@ -646,7 +646,7 @@ namespace WELVOLIA.Common
 
         switch (PrizeType)
         {
-          case PrizeType.Money:
+          case Bralavia.Constants.Legacy.Promotions.PrizeType.Money:
             // Account Movements
             // Get balance final
             if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountBalance(AccountId, MultiPromos.AccountBalance.Zero, 0, out _account_balance, out _points_balance, SqlTrx))
@@ -697,7 +697,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case PrizeType.Discount:
+          case Bralavia.Constants.Legacy.Promotions.PrizeType.Discount:
             // Cashier Movements
             CashierMovements.Add(OperationId, CASHIER_MOVEMENT.RE_PRIZE_DRAW_COUPON, Gross, AccountId);
             if (_has_tax1)

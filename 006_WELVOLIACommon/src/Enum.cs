@@ -15,6 +15,13 @@ namespace WELVOLIA.Common
     GAMINGHALL = 20,
     CEMETERY = 21,
     VENUE_GROUP = 22,
+    GAMING_TABLES = 23,
+    GAMING_TABLES_DETAIL = 24,
+    TERMINAL_GROUP = 25,
+    PROVIDER = PROV,
+    TERMINAL = TERM,
+    WAREHOUSE = WARE,
+    GAMING_HALL = GAMINGHALL,
   }
 
   public enum DrawStatus

@@ -33,7 +33,8 @@ namespace WELVOLIA.Common
         Prize_2 = 2,
         Prize_3 = 3,
         Prize_4 = 4,
-        Prize_5 = 5
+        Prize_5 = 5,
+        NON_WINNER_PRIZE_ID = Prize_5
     }
 
     public enum ModeCashSummary
@@ -144,7 +145,8 @@ namespace WELVOLIA.Common
     {
         Default = 0,      /* Use ST */
         Yes     = 1,      /* Force partipate in cashdesk draw */
-        No      = 2       /* Force NO Participate in cashdesk draw */
+        No      = 2,      /* Force NO Participate in cashdesk draw */
+        NotParticipate = No
     }
 
     public enum GTPlaySessionPlayerSkill
@@ -384,6 +386,8 @@ namespace WELVOLIA.Common
         /// 1 &lt;&lt; 31 is the sign bit, so a value holding this flag is negative, -2147483648.
         /// </summary>
         SAS_FLAGS_SESSION_END_ONLY_WITH_ZERO_CREDITS = (1 << 31),   // Bit 31   'SAS_FLAGS_SESSION_END_ONLY_WITH_ZERO_CREDITS'
+        RESERVED_TERMINAL = SAS_FLAGS_RESERVE_TERMINAL,
+        HANDPAY_NO_EIGHT_MASK_PAYMENT = SAS_FLAGS_AUTOMATIC_HANDPAY_PAYMENT,
     }
 
     [Flags]

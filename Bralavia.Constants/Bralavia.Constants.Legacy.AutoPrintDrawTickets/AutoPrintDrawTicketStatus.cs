@@ -4,6 +4,9 @@ namespace Bralavia.Constants.Legacy.AutoPrintDrawTickets
 {
   public enum AutoPrintDrawTicketStatus
   {
+    None = 0,
     Pending = 1,
+    Printing = 2,
+    Printed = 3,
   } // AutoPrintDrawTicketStatus
 }

@@ -10,5 +10,7 @@ namespace Bralavia.Constants.Legacy.Promotions
     Cash = 4,
     Coverage = 5,
     Tax = 6,
+    Money = Gross,
+    Discount = Net,
   } // PrizeType
 }

@@ -15,6 +15,7 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers.Interfaces
     ResponseDto<RecordDto> GetRecordByCustomer(Int64 CustomerId, SqlTransaction Trx);
     ResponseDto<IList<CustomerRecordDetailDto>> GetActiveRecordDetails(Int64 RecordId, SqlTransaction Trx);
     ResponseDto<IList<CustomerScannedDocumentDto>> GetScannedDocuments(Int64 CustomerId, SqlTransaction Trx);
+    ResponseDto<AccountsReceptionDto> GetCustomerData(Int64 CustomerId, SqlTransaction Trx);
     CustomerVisitDto GetVisitByDate(AccountsReceptionDto Customer, SqlTransaction Trx);
   } // ICustomersBusinessLogic
 }

@@ -239,6 +239,49 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       return _response;
     } // GetScannedDocuments
 
+    // The customer with the documents of its active record: document type (CURD_TYPE) and number.
+    public ResponseDto<AccountsReceptionDto> GetCustomerData(Int64 CustomerId, SqlTransaction Trx)
+    {
+      ResponseDto<AccountsReceptionDto> _response;
+      AccountsReceptionDto _customer;
+      StringBuilder _sb;
+
+      _response = new ResponseDto<AccountsReceptionDto>();
+      _customer = new AccountsReceptionDto { AccountId = CustomerId, DocumentTypes = new Dictionary<Int32, String>() };
+      _sb = new StringBuilder();
+      _sb.AppendLine("SELECT   CURD_TYPE, CURD_DOCUMENT_NUMBER                                ");
+      _sb.AppendLine("  FROM   CUSTOMER_RECORDS                                               ");
+      _sb.AppendLine(" INNER JOIN CUSTOMER_RECORD_DETAILS ON CURD_RECORD_ID = CUR_RECORD_ID   ");
+      _sb.AppendLine(" WHERE   CUR_CUSTOMER_ID = @pCustomerId                                 ");
+      _sb.AppendLine("   AND   CUR_DELETED     = 0                                            ");
+      _sb.AppendLine("   AND   CURD_DELETED    = 0                                            ");
+      _sb.AppendLine("   AND   CURD_DOCUMENT_NUMBER IS NOT NULL                               ");
+
+      try
+      {
+        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
+        {
+          _cmd.Parameters.Add("@pCustomerId", SqlDbType.BigInt).Value = CustomerId;
+          using (SqlDataReader _reader = _cmd.ExecuteReader())
+          {
+            while (_reader.Read())
+            {
+              _customer.DocumentTypes[Convert.ToInt32(_reader[0])] = Convert.ToString(_reader[1]);
+            }
+          }
+        }
+        _response.Success = true;
+        _response.DataOut = _customer;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+        _response.Message = _ex.Message;
+      }
+
+      return _response;
+    } // GetCustomerData
+
     // The customer's visit of today's gaming day (CUSTOMER_VISITS), or a visit with id 0 when none.
     public CustomerVisitDto GetVisitByDate(AccountsReceptionDto Customer, SqlTransaction Trx)
     {

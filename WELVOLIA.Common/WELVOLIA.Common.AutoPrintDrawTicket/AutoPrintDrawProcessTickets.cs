@@ -15,7 +15,8 @@ using Bralavia.Logger;
 namespace WELVOLIA.Common.AutoPrintDrawTicket
 {
   // Moved into the build from 005 AutoPrintDrawTicket/AutoPrintDrawTickets.cs (that file stays out: its other
-  // classes are older copies); fitted to the 006 queue (m_queue_draw_tickets) and ticket entry.
+  // classes are older copies); fitted to the 006 queue (m_queue_draw_tickets), ticket entry, status
+  // names and Draws.CommonGenerateTickets overload (not a PromoBox generation).
   /// <summary>
   /// Background producer. It finds recently active accounts, generates their draw tickets and puts
   /// pending-print tickets on the shared queue that the printer threads read from.
@@ -254,7 +255,8 @@ namespace WELVOLIA.Common.AutoPrintDrawTicket
                                                _db_trx.SqlTransaction,
                                                out _draw_number_list,
                                                out _draws_tickets,
-                                               out _result_id))
+                                               out _result_id,
+                                               false))
             {
               Log.Error(String.Format("AutoPrintDraw Error: Error in CommonGenerateTickets(). AccountId: {0}", _card_data.AccountId));
             }

@@ -1,4 +1,5 @@
-// AccountPromotion.Table: the in-memory table of account promotions (the ACCOUNT_PROMOTIONS columns)
+// AccountPromotion.Table: the in-memory table of account promotions (the ACCOUNT_PROMOTIONS columns,
+// the PromoGame id as PM_PROMOGAME_ID, the name Accounts filters it by)
 // that AddPromotionToAccount fills and the inserts read, with the names of its columns. The first
 // nine columns stand in the order AddPromotionToAccount fills them by position (unique id, operation,
 // account, promotion, status, balance, account level, promotion type, promotion name).
@@ -25,7 +26,7 @@ namespace WELVOLIA.Common
     public const String SQL_COLUMN_ACP_TOTAL_PRIZE = "ACP_TOTAL_PRIZE";
     public const String SQL_COLUMN_ACP_DRAW_PRICE = "ACP_DRAW_PRICE";
     public const String SQL_COLUMN_ACP_PROMOGAME_RETURN_PRICE_PCT = "ACP_PROMOGAME_RETURN_PRICE_PCT";
-    public const String SQL_COLUMN_ACP_PROMOGAME_ID = "ACP_PROMOGAME_ID";
+    public const String SQL_COLUMN_ACP_PROMOGAME_ID = "PM_PROMOGAME_ID";
     public const String SQL_COLUMN_ACP_PYRAMIDAL_DIST = "ACP_PYRAMIDAL_DIST";
     public const String SQL_COLUMN_ACP_IMPORT_FILE = "ACP_IMPORT_FILE";
     public const String SQL_COLUMN_ACP_SPENT_REQUIRED_FLAG = "ACP_SPENT_REQUIRED_FLAG";
@@ -72,5 +73,20 @@ namespace WELVOLIA.Common
 
       return _table;
     } // CreateAccountPromotionTable
+
+    // A promotion row is of a PromoGame when its PromoGame id is above 1 (as Accounts splits
+    // promotions with and without PromoGame: PM_PROMOGAME_ID > 1).
+    public static Boolean ContainsPromoGamePromotion(DataRow Promotion)
+    {
+      Object _promogame_id;
+
+      if (Promotion == null || !Promotion.Table.Columns.Contains(SQL_COLUMN_ACP_PROMOGAME_ID))
+      {
+        return false;
+      }
+      _promogame_id = Promotion[SQL_COLUMN_ACP_PROMOGAME_ID];
+
+      return _promogame_id != DBNull.Value && Convert.ToInt64(_promogame_id) > 1;
+    } // ContainsPromoGamePromotion
   } // AccountPromotion
 }

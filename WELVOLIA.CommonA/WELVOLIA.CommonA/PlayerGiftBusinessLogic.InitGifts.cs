@@ -47,6 +47,6 @@ namespace WELVOLIA.CommonA
       }
 
       return _gifts;
-    }
+    } // InitGifts
   } // PlayerGiftBusinessLogic
 }

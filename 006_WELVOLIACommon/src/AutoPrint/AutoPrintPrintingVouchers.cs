@@ -253,7 +253,7 @@ namespace WELVOLIA.Common.AutoPrint
         /// Renders the HTML to an image between 300x200 and 350x1000 pixels, sizes a custom paper
         /// to that image with zero margins, and prints it.
         /// </summary>
-        private static void PrintHtml(Thread T_thread, String Printer, String Html)
+        internal static void PrintHtml(Thread T_thread, String Printer, String Html)
         {
             try
             {

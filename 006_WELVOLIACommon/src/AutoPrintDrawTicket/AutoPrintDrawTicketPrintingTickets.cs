@@ -3,7 +3,7 @@ namespace WELVOLIA.Common.AutoPrintDrawTicket
     /// <summary>
     /// Empty type with no members.
     /// </summary>
-    public class AutoPrintDrawTicketPrintingTickets
+    public partial class AutoPrintDrawTicketPrintingTickets
     {
     }
 }
