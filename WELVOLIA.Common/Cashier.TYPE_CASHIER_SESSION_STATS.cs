@@ -267,6 +267,7 @@ namespace WELVOLIA.Common
       public Int32 vouchers_delivered;
       public Currency vouchers_delivered_amount;
       public Int32 vouchers_no_delivered;
+      public Currency vouchers_no_delivered_amount;
       public Currency withdraws;
     } // TYPE_CASHIER_SESSION_STATS
   } // Cashier

@@ -185,6 +185,7 @@ namespace WELVOLIA.Common
     TripleHandpayChips = 179,
     WinLossStatementRequest = 180,
     WinningsNoTax = 181,
-    WithholdingTax5 = 182
+    WithholdingTax5 = 182,
+    StartCardSession = 183
   } // MovementType
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using WELVOLIA.Common;
+using WELVOLIA.Common.PinPad;
 
 using Bralavia.Enums;
 using System.Data.SqlClient;

@@ -10,5 +10,11 @@ namespace Bralavia.CommonExtended
     Download_Update = 1,
     Download_UpdatePriorityMultisite = 2,
     Download_UpdatePrioritySite = 3,
+    // The names the tier levels, card price levels and bonus spin use: a local parameter is not
+    // downloaded, a multisite or site one is downloaded with that side's priority, ALL is downloaded.
+    Local = NotDownload,
+    Multisite = Download_UpdatePriorityMultisite,
+    Site = Download_UpdatePrioritySite,
+    ALL = Download_Update,
   }
 }

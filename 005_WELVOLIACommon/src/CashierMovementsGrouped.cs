@@ -3,6 +3,10 @@ using System.Data;
 using System.Data.SqlClient; 
 using System.Collections.Generic; 
 using System.Text; 
+using Bralavia.CommonExtended;
+using Bralavia.Database;
+using Bralavia.Enums;
+using Bralavia.Logger;
  
 namespace WELVOLIA.Common 
 { 

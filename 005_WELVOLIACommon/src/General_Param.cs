@@ -21,7 +21,16 @@ namespace WELVOLIA.Common
     {
       Group = 0,
       Subject = 1, 
-      Value = 2
+      Value = 2,
+      // Names the 006 callers use for the same three columns (GENERAL_PARAMS.GP_GROUP_KEY, GP_SUBJECT_KEY,
+      // GP_KEY_VALUE) of an AddToList entry.
+      GROUP_KEY = Group,
+      SUBJECT_KEY = Subject,
+      KEY_VALUE = Value,
+      VALUE = Value,
+      GP_GROUP_KEY = Group,
+      GP_SUBJECT_KEY = Subject,
+      GP_KEY_VALUE = Value
     }
 
     public static ManualResetEvent m_ev_data_available = new ManualResetEvent(false);

@@ -3,6 +3,8 @@ using System.Data.SqlClient;
 using System.Data; 
 using System.Text; 
 using System.Threading; 
+using Bralavia.Database;
+using Bralavia.Logger;
  
 namespace WELVOLIA.Common 
 { 

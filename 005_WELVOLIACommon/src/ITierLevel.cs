@@ -16,6 +16,7 @@ namespace WELVOLIA.Common
     int PointsToEnter { get; set; }
     int PointsToKeep { get; set; }
     int Icon { get; set; }
+    decimal FunPlaysLimit { get; set; } // 006 TierLevel's fun plays limit, which SaveLevel writes
 
     ITierLevel Clone();
 

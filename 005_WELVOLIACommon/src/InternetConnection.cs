@@ -2,6 +2,8 @@ using System;
 using System.Text;
 using System.Data.SqlClient;
 using System.Data;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {

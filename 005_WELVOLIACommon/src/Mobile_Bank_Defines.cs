@@ -64,5 +64,11 @@ namespace WELVOLIA.Common
     /// </summary>
     MobileBankCard = 0,  // Obsolete, now in use MobileBankLinkDeviceMode
     UserDevice = 1,      // Mobile Devide with TOUCH Pinpad
+    // The names the 006 vouchers use (numbered after the known ones): a mobile bank linked to a device prints
+    // as a generic user of the mobile bank site (ANONYMOUS), otherwise by the user named on the voucher (PERSONAL).
+    GenericForMovileBankSite = 2,
+    GenericByVoucher = 3,
+    ANONYMOUS = GenericForMovileBankSite,
+    PERSONAL = GenericByVoucher,
   }
 }

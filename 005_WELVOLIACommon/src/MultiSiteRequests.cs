@@ -1,5 +1,7 @@
 using System.Data;
 using System.Data.SqlClient;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {

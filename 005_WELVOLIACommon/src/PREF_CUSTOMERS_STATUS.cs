@@ -9,7 +9,8 @@ namespace WELVOLIA.Common
     NONE = 0,
     CASHIER = 1,
     TABLET = 2,
-    BOTH = 3
+    BOTH = 3,
+    SiteAndGcm = BOTH // the name the preference list uses: available everywhere
   }
 
   public enum PREF_CUSTOMERS_STATUS

@@ -6,6 +6,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
 using WELVOLIA.Common;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 
 namespace WELVOLIA.Common

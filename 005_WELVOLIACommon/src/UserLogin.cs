@@ -3,6 +3,8 @@ using System.Data;
 using System.Text;
 using System.Data.SqlClient;
 using Bralavia.Constants.Legacy;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {

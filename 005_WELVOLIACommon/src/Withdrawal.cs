@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using WELVOLIA.Common.PinPad;
 using WELVOLIA.Common;
 using Bralavia.Enums;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 
 namespace WELVOLIA.Common

@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy
 {
   /// <summary> Account holder identification type </summary>
   public enum ACCOUNT_HOLDER_ID_TYPE
@@ -25,6 +25,34 @@ namespace WELVOLIA.Common
     REENTRY_PERMIT = 211,
     CERTIFICATE_OF_NATURALIZATION = 212,
     US_SOCIAL_SECURITY_BZ = 190,
+    NONE = UNKNOWN,
+    MEXICO_RFC = RFC,
+    MEXICO_CURP = CURP,
+    DRIVER_LICENSE = DRIVE_LICENSE,
+    SSN = US_SOCIAL_SECURITY,
+    NationalId = 213,
+    CpfOrCnpj = 214,
+    RFC_HOMOCLAVE = 215,
+    NIE = 216,
+    OFFICIAL_ID1 = 217,
+    OFFICIAL_ID2 = 218,
+    DOCUMENT_ID1 = 219,
+    DOCUMENT_ID2 = 220,
+    ORDINARY_TAX_IDENTIFIER = 221,
+    LIQUIDATION_AGENT_TAX_IDENTIFIER__COMMERCIAL_REGISTER_SHEET = 222,
+    FOREIGN_STUDENT_NUMBER = 223,
+    PC1 = 224,
+    PC2 = 225,
+    PC3 = 226,
+    PC4 = 227,
+    PC5 = 228,
+    PC6 = 229,
+    PC7 = 230,
+    PC8 = 231,
+    PC9 = 232,
+    PC10 = 233,
+    PC11 = 234,
+    PC12 = 235,
   }
 
   /// <summary>

@@ -8,6 +8,11 @@ namespace WELVOLIA.Common
     /// </summary>
     REDEEM_ALLOWED = 0, // 0. Application allows that points can be exchanged.
     REDEEM_NOT_ALLOWED = 1, // 1  Application does not allow that points can be exchanged.
+    // The names CardData and the gifts use: a null status reads as INI, any other as END.
+    INI = REDEEM_ALLOWED,
+    END = REDEEM_NOT_ALLOWED,
+    OK = REDEEM_ALLOWED,
+    ALLOWED = REDEEM_ALLOWED,
   };
 
 

@@ -26,7 +26,25 @@ namespace WELVOLIA.Common
         GRANTED_EXPIRED = 17,
         NOT_GRANTED_EXPIRED_RECALCULATE = 18,
         GRANTED_EXPIRED_RECALCULATE = 19,
-        ACTIVE_ON_OTHERSITE = 20
+        ACTIVE_ON_OTHERSITE = 20,
+        // The names the newer code also uses for the same states (CANCELED for CANCELLED, ACP_ prefixed);
+        // an awarded promotion cancelled is one never added to the balance; PENDING is new, next in order.
+        CANCELED_NOT_ADDED = CANCELLED_NOT_ADDED,
+        CANCELED = CANCELLED,
+        CANCELED_BY_PLAYER = CANCELLED_BY_PLAYER,
+        PRE_ASSIGNED = PREASSIGNED,
+        ACP_ACTIVE = ACTIVE,
+        ACP_AWARDED = AWARDED,
+        ACP_EXPIRED = EXPIRED,
+        ACP_REDEEMED = REDEEMED,
+        ACP_CANCELED = CANCELLED,
+        ACP_AWARDED_CANCELED = CANCELLED_NOT_ADDED,
+        ACP_CANCELED_BY_PLAYER = CANCELLED_BY_PLAYER,
+        ACP_PREASSIGNED = PREASSIGNED,
+        ACP_PENDING_PLAYER = PENDING_PLAYER,
+        ACP_PENDING_DRAW = PENDING_DRAW,
+        ACP_BOUGHT = BOUGHT,
+        PENDING = 21,
 
     } // ACCOUNT_PROMO_STATUS
 

@@ -13,7 +13,7 @@ namespace WELVOLIA.Common
   /// caller's transaction; Save writes the buffer only once, since later calls return early once
   /// the rows hold server ids.
   /// </summary>
-  public class AccountMovementsTable
+  public partial class AccountMovementsTable
   {
     #region Members
     DataTable m_table;
@@ -490,7 +490,7 @@ namespace WELVOLIA.Common
         {
 
           _sql_cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
-          _sql_cmd.Parameters.Add("@pLinkedType", SqlDbType.Int).Value = (Int32)LinkType.Account;
+          _sql_cmd.Parameters.Add("@pLinkedType", SqlDbType.Int).Value = (Int32)WCP_CardTypes.CARD_TYPE_PLAYER;
 
           _obj = _sql_cmd.ExecuteScalar();
 

@@ -551,7 +551,7 @@ namespace WELVOLIA.Common
         {
           // The value is stored for all sites and committed first, then mirrored into the
           // in-memory dictionary. Later reads in this process then see today without reloading.
-          GeneralParamService.GenerateGeneralParam("BonusSpin", "LastRun", _str_today, _db_trx.SqlTransaction, ParametersTypeForSite.ALL);
+          Bralavia.CommonExtended.GeneralParamService.GenerateGeneralParam("BonusSpin", "LastRun", _str_today, _db_trx.SqlTransaction, ParametersTypeForSite.ALL);
           _db_trx.Commit();
           GeneralParamService.UpdateParameterInDictionary(@"BonusSpin.LastRun", _str_today);
         }

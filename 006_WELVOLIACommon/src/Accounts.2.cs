@@ -25,6 +25,7 @@ using Bralavia.Alarms.Application.Controllers.Interfaces;
 using WELVOLIA.Common.OperationsBusiness;
 using WELVOLIA.Common.ExternalPaymentAndSaleValidation;
 using WELVOLIA.Common.Junkets;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

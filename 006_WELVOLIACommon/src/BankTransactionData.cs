@@ -6,7 +6,7 @@ namespace WELVOLIA.Common
   /// Holds card, check or transfer details for one bank transaction. The fields are plain storage
   /// with no validation.
   /// </summary>
-  public class BankTransactionData
+  public partial class BankTransactionData
   {
     // Members
     private Int64 m_operation_id;

@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using WELVOLIA.Common;
 using Bralavia.Utilities;
 using Bralavia.Logger;
+using Bralavia.Database;
 
 namespace WELVOLIA.Common
 {

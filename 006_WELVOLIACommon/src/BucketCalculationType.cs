@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy.Buckets
  {
   public enum BucketCalculationType
   {
@@ -7,6 +7,8 @@ namespace WELVOLIA.Common
      /// </summary>
      PlaySession  = 1,
      GamingDay    = 2,
+     ByTransaction = 1,
+     Daily = 3,
   }
 
 

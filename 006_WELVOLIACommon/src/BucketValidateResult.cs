@@ -12,5 +12,7 @@ namespace WELVOLIA.Common
     public Bralavia.Constants.Legacy.Buckets.BucketValidateType ValidateType { get; set; }
 
     public Int32 Position { get; set; }
+
+    public const Int32 OK = 0; // the Position of a result whose levels all passed
   }
 }

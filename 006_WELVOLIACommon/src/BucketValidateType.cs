@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common
+namespace Bralavia.Constants.Legacy.Buckets
 {
   /// <summary>
   /// Numbering starts at 1, so a default zero matches no member.
@@ -12,5 +12,13 @@ namespace WELVOLIA.Common
     FromToRange         = 5,
     Undefined           = 6,
     WithZeros           = 7,
+    // The names the bucket gaming day validation uses for the same results; Levels is new, next in order.
+    IsValid               = OK,
+    FromToOverlaped       = OverlapSequence,
+    FromToGap             = GapSequence,
+    PercentageDescendency = PercentageAscendent,
+    FromToRangeError      = FromToRange,
+    ZerosFound            = WithZeros,
+    Levels                = 8,
   };
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using WELVOLIA.Common;
 using Bralavia.Enums;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

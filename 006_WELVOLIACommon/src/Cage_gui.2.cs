@@ -13,6 +13,7 @@ namespace WELVOLIA.Common
     using Bralavia.Database;
     using Bralavia.Enums;
     using Bralavia.Logger;
+    using Bralavia.CommonExtended;
 
     public partial class Cage_gui
     {

@@ -13,6 +13,7 @@ namespace WELVOLIA.Common
     using Bralavia.Enums;
     using Bralavia.Logger;
     using CageOperationType = Bralavia.Constants.Legacy.Cages.CageOperationType;
+    using CountRBusinessLogic = WELVOLIA.Common.CountR.CountRBusinessLogic;
     using CageStatus = Bralavia.Constants.Legacy.Cages.CageStatus;
     using CageSourceTargetType = Bralavia.Constants.Legacy.CageMeters.CageSourceTargetType;
     using CageSystemSourceTarget = Bralavia.Constants.Legacy.CageMeters.CageSystemSourceTarget;

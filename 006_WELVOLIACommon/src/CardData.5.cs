@@ -71,8 +71,8 @@ namespace WELVOLIA.Common
           // The bucket ids are integer enum values written into the SQL text, while the account id
           // stays a parameter. A missing bucket value reads as 0, so the Decimal casts below never
           // see DBNull.
-          _sb.AppendLine("      , ISNULL(dbo.GetBucketValue(" + (Int32)Buckets.BucketId.UnRedeemable + ", @accountId), 0) as BU_Credit_NR");
-          _sb.AppendLine("      , ISNULL(dbo.GetBucketValue(" + (Int32)Buckets.BucketId.RedeemableAsCredit + ", @accountId), 0) as BU_Credit_RE");
+          _sb.AppendLine("      , ISNULL(dbo.GetBucketValue(" + (Int32)Bralavia.Constants.Legacy.Buckets.BucketId.UnRedeemable + ", @accountId), 0) as BU_Credit_NR");
+          _sb.AppendLine("      , ISNULL(dbo.GetBucketValue(" + (Int32)Bralavia.Constants.Legacy.Buckets.BucketId.RedeemableAsCredit + ", @accountId), 0) as BU_Credit_RE");
           _sb.AppendLine("      , AC_PROVISION");
           _sb.AppendLine("      , AC_SALES_CHIPS_ROUNDING_AMOUNT");
           // PS_LOCKED is null when the account has no current play session, because of the outer

@@ -13,6 +13,7 @@ namespace WELVOLIA.Common
   using Bralavia.Logger;
   using Bralavia.Logger.PerformanceLog;
   using Bralavia.Logger.PerformanceLog.Attributes;
+  using Bralavia.CommonExtended;
 
   public partial class CardData : ICloneable
   {
@@ -136,8 +137,8 @@ namespace WELVOLIA.Common
             _sb.AppendLine("       , ISNULL(AC_CARD_REPLACEMENT_COUNT,0) as AC_CARD_REPLACEMENT_COUNT ");
             // Bucket values are read separately so that they can be subtracted from the
             // promotional balances further down.
-            _sb.AppendLine("       , ISNULL (dbo.GetBucketValue(" + (Int32)Buckets.BucketId.GiftRedeemable + ", @p1), 0) as BU_Credit_NR");
-            _sb.AppendLine("       , ISNULL (dbo.GetBucketValue(" + (Int32)Buckets.BucketId.RedemptionAvailable + ", @p1), 0) as BU_Credit_RE");
+            _sb.AppendLine("       , ISNULL (dbo.GetBucketValue(" + (Int32)Bralavia.Constants.Legacy.Buckets.BucketId.GiftRedeemable + ", @p1), 0) as BU_Credit_NR");
+            _sb.AppendLine("       , ISNULL (dbo.GetBucketValue(" + (Int32)Bralavia.Constants.Legacy.Buckets.BucketId.RedemptionAvailable + ", @p1), 0) as BU_Credit_RE");
             if (_isCenter)
             {
               _sb.AppendLine("     , CAST(0 AS DECIMAL) as AC_RE_RESERVED ");

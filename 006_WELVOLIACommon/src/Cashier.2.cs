@@ -15,6 +15,7 @@ using Bralavia.Logger;
 using Bralavia.Database;
 using Bralavia.CommonExtended;
 using Bralavia.Enums;
+using Bralavia.Vouchers.Application.Structs;
 
 namespace WELVOLIA.Common
 {

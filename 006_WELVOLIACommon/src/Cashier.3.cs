@@ -8,6 +8,7 @@ namespace WELVOLIA.Common
     using WELVOLIA.Common.ExtentionMethods;
     using Bralavia.Enums;
     using Bralavia.Logger;
+    using Bralavia.CommonExtended;
 
     public partial class Cashier
     {

@@ -59,10 +59,10 @@ namespace WELVOLIA.Common
 
       _html_start += "</table>";
 
-      _html_to_print = VoucherManager.FontSetupPreview(_html_start);
+      _html_to_print = WELVOLIA.CommonA.VoucherManager.FontSetupPreview(_html_start);
 
       // The combined preview is written to a file and its path is returned to the caller.
-      return VoucherManager.SaveHTMLVoucherOnFile("REPRINT", _html_to_print);
+      return WELVOLIA.CommonA.VoucherManager.SaveHTMLVoucherOnFile("REPRINT", _html_to_print);
     }
 
     /// <summary>
@@ -252,7 +252,7 @@ namespace WELVOLIA.Common
           }
         }      
 
-        VoucherInstance.VoucherHTML = VoucherManager.FontSetup(VoucherInstance.VoucherHTML);
+        VoucherInstance.VoucherHTML = WELVOLIA.CommonA.VoucherManager.FontSetup(VoucherInstance.VoucherHTML);
 
         HtmlPrinter.AddHtml(VoucherInstance.VoucherHTML);
 
@@ -374,7 +374,7 @@ namespace WELVOLIA.Common
      
         using (DB_TRX _db_trx = new DB_TRX())
         {
-          _voucher_instance = VoucherManager.GetVoucherObject(VoucherId, operationCode, _db_trx.SqlTransaction);
+          _voucher_instance = WELVOLIA.CommonA.VoucherManager.GetVoucherObject(VoucherId, operationCode, _db_trx.SqlTransaction);
         }
 
         if (_voucher_instance != null)

@@ -69,7 +69,7 @@ namespace WELVOLIA.Common
       _business_logic = new VoucherCardDrawFactory();
       _voucher_card_draw_dto = _business_logic.Create(OperationId, Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode.Preview, SqlTrx);
 
-      DrawTicket.Voucher = new VoucherCardDraw(_voucher_card_draw_dto, SqlTrx);
+      DrawTicket.Voucher = new Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherCardDraw(_voucher_card_draw_dto, SqlTrx);
 
       _hide_border = GeneralParam.GetBoolean("Cashier.DrawTicket", "BingoFormat.HideBorders", false);
       // When borders are hidden the style field gets an empty string, so the template emits no

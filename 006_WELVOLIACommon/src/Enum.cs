@@ -22,13 +22,21 @@ namespace WELVOLIA.Common
     TERMINAL = TERM,
     WAREHOUSE = WARE,
     GAMING_HALL = GAMINGHALL,
+    TABLE = GAMING_TABLES,
+    GAMING_TABLE = GAMING_TABLES_DETAIL,
+    MESSAGE = 26,
+    ABSTRACT = 27,
+    ROOT_EGM = 28,
+    ROOT_GAMING_TABLES = 29,
   }
 
   public enum DrawStatus
   {
     OPEN = 0,
     CLOSED = 1,
-    DISABLED = 2
+    DISABLED = 2,
+    NotLaunched = OPEN,
+    NOT_EXECUTED = OPEN,
   }
 
   public enum DrawEntryType

@@ -43,7 +43,13 @@ namespace Bralavia.Constants.Legacy
   {
     DEFAULT = 0,
     CHIPS_PURCHASE_WITH_CASHOUT = 1,
-    PAY_HANDPAY = 2
+    PAY_HANDPAY = 2,
+    // A withdrawal of an OCL credit line.
+    CreditLines = 3,
+    // The names the redeem uses: a plain redeem, a chips sale (chips bought with the cash out); a cash desk draw prize is new, next in order.
+    REDEEM = DEFAULT,
+    CHIPS_SALE = CHIPS_PURCHASE_WITH_CASHOUT,
+    CASH_DESK_DRAW = 4
   } // CreditRedeemSourceOperationType
 
   public enum DOCUMENT_TYPE
@@ -64,7 +70,9 @@ namespace Bralavia.Constants.Legacy
     DELIVERED = 1,
     EXPIRED = 2,
     CANCELED = 3,
-    EARNED = 4
+    EARNED = 4,
+    DELIVERY = DELIVERED,
+    REMOVED = 5
   } // GIFT_REQUEST_STATUS
 
   public enum GROUP_CONTENT_TYPE
@@ -151,7 +159,14 @@ namespace Bralavia.Constants.Legacy
     /// Levels are ordered by value, so comparisons such as level &gt;= Identification depend on
     /// this numbering.
     /// </summary>
-    MaxAllowed = 5
+    MaxAllowed = 5,
+    // The names the redeem uses (the log texts name Identification, Report and MaxAllowed; the two warnings let the payout go on).
+    NONE = None,
+    INFORMATION = IdentificationWarning,
+    REQUEST = ReportWarning,
+    IDENTIFY = Identification,
+    REPORT = Report,
+    MAX_REACHED = MaxAllowed
   }
 
   #region JackpotEnum
@@ -188,7 +203,11 @@ namespace Bralavia.Constants.Legacy
     /// not be combined as flags.
     /// </summary>
     INCLUDE_AGE = 0x000003,
-    EXCLUDE_AGE = 0x000004
+    EXCLUDE_AGE = 0x000004,
+    // The names the hot seats use: no filter, an age interval included or excluded.
+    ALL = NOT_SET,
+    INCLUDE_INTERVAL = INCLUDE_AGE,
+    EXCLUDE_INTERVAL = EXCLUDE_AGE
   }
 
   // New Account inside medal Filters

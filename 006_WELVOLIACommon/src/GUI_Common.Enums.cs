@@ -12,14 +12,21 @@ namespace Bralavia.Constants.Legacy
   {
     MANUAL_ENTRY = 0,
     VALIDATED = 1,
-    VALIDATION_SKIPPED = 2
+    VALIDATION_SKIPPED = 2,
+    // The names CardData uses: a manual entry, a validated (automatic) address, a skipped (optional) validation.
+    VALIDATION_MANUAL = MANUAL_ENTRY,
+    VALIDATION_AUTOMATIC = VALIDATED,
+    VALIDATION_OPTIONAL = VALIDATION_SKIPPED
   }
 
   public enum GENDER
   {
     UNKNOWN = 0,
     MALE = 1,
-    FEMALE = 2
+    FEMALE = 2,
+    // The names the hot seats use for "no gender filter".
+    ALL = UNKNOWN,
+    None = UNKNOWN
   } //gender
 
   public enum CONTACT_METHODS
@@ -27,7 +34,13 @@ namespace Bralavia.Constants.Legacy
     NO_PREFERENCE = 0,
     EMAIL = 1,
     MAILING_ADDRESS = 2,
-    TEXTING = 3
+    TEXTING = 3,
+    // The names CardData uses; a call is new, next in order.
+    CM_NONE = NO_PREFERENCE,
+    CM_EMAIL = EMAIL,
+    CM_MAILING_ADDRESS = MAILING_ADDRESS,
+    CM_SMS_TEXT = TEXTING,
+    CM_CALL = 4
   }
 
   public enum HOT_SEAT_FLAG_TYPE
@@ -53,7 +66,9 @@ namespace Bralavia.Constants.Legacy
     G24_HOUR = 2,
     DAILY = 3,
     WEEKLY = 4,
-    MONTHLY = 5
+    MONTHLY = 5,
+    // Grouping by day of the week (SqlStatistics.cs).
+    BY_WEEK_DAY = 6
   }
 
   public enum ENUM_CREDITS_DIRECTION
@@ -82,7 +97,9 @@ namespace Bralavia.Constants.Legacy
   {
     A4 = 0,
     A5 = 1,
-    Letter = 2
+    Letter = 2,
+    // Name WinLossStatement.cs gives the letter size (Spanish "carta").
+    CARTA = Letter
   }
 
   #region Enums

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Bralavia.Logger;
 using Bralavia.Constants.Legacy;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

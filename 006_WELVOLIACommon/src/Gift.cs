@@ -28,6 +28,7 @@ namespace WELVOLIA.Common
             NOT_ENOUGH_STOCK_FOR_ENTIRE_REQUEST = 8,
             BLOQUED_BY_EMAIL_VALIDATION = 9,
             RECHARGE_OUT_GAMING_DAY = 10,
+            OK = UNKNOWN, // no message: the request has no error
         }
 
         /// <summary>

@@ -99,7 +99,8 @@ namespace WELVOLIA.Common
       PRINTER_IS_NOT_READY                   = 21,
       TITO_TICKET_NOT_VALID                  = 22,
       RECHARGE_LIMIT_EXCEEDED                = 23,
-      RECHARGE_OUT_GAMING_DAY                = 24
+      RECHARGE_OUT_GAMING_DAY                = 24,
+      OK                                     = UNKNOWN // no message: the request has no error
     }
 
     #endregion
@@ -3293,7 +3294,7 @@ namespace WELVOLIA.Common
                                + "_num_rows_updated == " + _num_rows_updated
                                + "@PointsAmount == " + _aux_currency1.ToString()
                                + "@AccountId == " + m_card.AccountId
-                               + "@pBucketId == " + Convert.ToInt32(Buckets.BucketId.RedemptionPoints);
+                               + "@pBucketId == " + Convert.ToInt32(Bralavia.Constants.Legacy.Buckets.BucketId.RedemptionPoints);
         Log.Error(_msge);
 
         throw new Exception(_msge);
@@ -3358,7 +3359,7 @@ namespace WELVOLIA.Common
         {
           _sql_command_acc.Parameters.Add("@PointsAmount", SqlDbType.Money).Value = _aux_currency1.SqlMoney;          
           _sql_command_acc.Parameters.Add("@AccountId", SqlDbType.BigInt).Value = m_card.AccountId;
-          _sql_command_acc.Parameters.Add("@pBucketId", SqlDbType.Int).Value = Convert.ToInt32(Buckets.BucketId.RedemptionPoints);
+          _sql_command_acc.Parameters.Add("@pBucketId", SqlDbType.Int).Value = Convert.ToInt32(Bralavia.Constants.Legacy.Buckets.BucketId.RedemptionPoints);
           _num_rows_updated = _sql_command_acc.ExecuteNonQuery();
         }
       }

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Bralavia.Constants.Legacy;
 using Bralavia.Enums;
 using Bralavia.Logger;
+using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common
 {

@@ -9,6 +9,7 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Constants.Legacy.Draws;
 using Bralavia.Database;
 using Bralavia.Logger;
+using Bralavia.CommonExtended;
 
 
 namespace WELVOLIA.Common

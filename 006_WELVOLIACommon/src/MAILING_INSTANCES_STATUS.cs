@@ -11,6 +11,12 @@ namespace WELVOLIA.Common
     ERROR_SENDING      = 3,
     ERROR_PROCESSING   = 4,
     ERROR_CONVERSION   = 5,
-    PROCESSED          = 6
+    PROCESSED          = 6,
+    // Names Mailing.cs and MailingInstance.cs use: a sent (notified) instance, a final send failure,
+    // a failed report build, and an SMTP failure that is retried for a day.
+    NOTIFIED           = SENT,
+    FAIL_NOT_SENT      = ERROR_SENDING,
+    READY_ERROR        = ERROR_PROCESSING,
+    FAIL_UNABLE_TO_SEND_EMAIL = 7
   }
 }

@@ -16,6 +16,7 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Database;
 using Bralavia.Logger;
 using Bralavia.Utilities;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

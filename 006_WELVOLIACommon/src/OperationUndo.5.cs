@@ -46,6 +46,9 @@ namespace WELVOLIA.Common
       TicketChipsDealerCopyNotValid = 10,
       InsuficientPromoRE = 11,
       InsuficientPromoNR = 12,
+      // Named by the tournament undo callers.
+      NotEnoughCardBalance = 13,
+      NotEnoughTaxProvidersBalance = 14,
     }
 
     #endregion // Enums

@@ -6,6 +6,7 @@ using WELVOLIA.CommonA;
 using Bralavia.Constants;
 using Bralavia.Enums;
 using Bralavia.Database;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

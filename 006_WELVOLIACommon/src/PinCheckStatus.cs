@@ -12,6 +12,13 @@ namespace WELVOLIA.Common
     ACCOUNT_NO_PIN = 4,
     BLOCKED = ACCOUNT_BLOCKED,
     EMPTY = ACCOUNT_NO_PIN,
-    GeneralError = ERROR
+    GeneralError = ERROR,
+    // The names the user card PIN check uses.
+    EmptyPin = ACCOUNT_NO_PIN,
+    Match = OK,
+    NotMatch = WRONG_PIN,
+    BlockedUser = ACCOUNT_BLOCKED,
+    // A PIN not made of the digits asked for (WCP answers WCP_RC_INVALID_FORMAT_PIN).
+    INVALID_FORMAT = 5
   }
 }

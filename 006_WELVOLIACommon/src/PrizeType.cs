@@ -11,6 +11,11 @@ namespace WELVOLIA.Common
     Redeemable = 3,
     UNR = 4,
     ReInKind = 5,
-    Points = 6
+    Points = 6,
+    // ACP_PRIZE_TYPE of a prize in kind whose taxes go to the account (1) or to the site (2), as 005 numbers them.
+    CustomerPrizeTaxes = 1,
+    TaxReturningOnRedeem = 1,
+    CountRPrize = 2,
+    TaxWithholdingOnRedeem = 2,
   }
 }

@@ -53,7 +53,7 @@ namespace WELVOLIA.Common
 
       num = (decimal)((BitConverter.ToUInt64(randomBytes, 0) >> 11) / (double)(1UL << 53) * 100);
 
-      bigest = new SinglePrizeCategory(new Currency(0), 0, 0, 0, 0, false);
+      bigest = new SinglePrizeCategory(new Currency(0), 0, 0, 0, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Nothing, false);
 
       accum = 0;
       foreach (SinglePrizeCategory prize in m_prizes)

@@ -332,7 +332,7 @@ namespace WELVOLIA.Common
       }
 
       // Save the binary into the DB
-      Extension = WELVOLIA.CommonA.ImageFormatFileExtensionProvider.GetFileExtensionForImageFormat(ResourceImage);
+      Extension = WELVOLIA.Common.ImageFormatFileExtensionProvider.GetFileExtensionForImageFormat(ResourceImage);
 
       // The extension is derived from the image format, so it always matches the bytes being
       // stored.

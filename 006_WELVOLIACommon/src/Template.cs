@@ -23,7 +23,9 @@ namespace WELVOLIA.Common
     public enum ACTION_IMG
     {
       NONE = 0,
-      SCALE_TO_FIT = 1
+      SCALE_TO_FIT = 1,
+      // Name TemplateExcel.cs gives an image placed as it is (NONE).
+      ADD = NONE
     }
 
     public String m_template_ext;

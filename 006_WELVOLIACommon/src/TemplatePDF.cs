@@ -400,14 +400,14 @@ namespace WELVOLIA.Common
         // Last version works for only 1 Page PDF Documents
         PdfDictionary _page_dic = _pdf_readed.GetPageN(1);
         _intDeg = 90;
-        PdfNumber _a_number = _page_dic.GetAsNumber(PdfName.ROTATE);
+        PdfNumber _a_number = _page_dic.GetAsNumber(PdfName.Rotate);
         if (_a_number != null)//If page already has a rotation, then add that value to your increment
         {
           _intDeg += _a_number.IntValue;
           // Keeps the rotation inside 0 to 270, for example 270 + 90 gives 0.
           _intDeg %= 360; //You cannot increment more than 360 degrees.
         }
-        _page_dic.Put(PdfName.ROTATE, new PdfNumber(_intDeg));
+        _page_dic.Put(PdfName.Rotate, new PdfNumber(_intDeg));
         _pdf_modified.FormFlattening = true;
         _pdf_modified.Writer.CloseStream = false;
         _pdf_modified.Close();

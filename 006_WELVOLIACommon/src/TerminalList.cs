@@ -27,6 +27,8 @@ namespace WELVOLIA.Common
       NotListed = 2,
       OnlyEGMs = 3,
       OnlyGTs = 4,
+      // The name the hot seat executions use.
+      ALL_TERMINALS = All,
      } ;
 
     #endregion // Enums

@@ -129,7 +129,7 @@ namespace WELVOLIA.Common
                     // false before Commit, so nothing from this call is committed.
                     foreach (String[] _item in _general_params)
                     {
-                        if (!GeneralParamService.GenerateGeneralParam(_item[(Int32)GeneralParam.COLUMN_NAME.GROUP_KEY],
+                        if (!Bralavia.CommonExtended.GeneralParamService.GenerateGeneralParam(_item[(Int32)GeneralParam.COLUMN_NAME.GROUP_KEY],
                                                                   _item[(Int32)GeneralParam.COLUMN_NAME.SUBJECT_KEY],
                                                                   _item[(Int32)GeneralParam.COLUMN_NAME.VALUE], _db_trx.SqlTransaction, ParametersTypeForSite.Local))
                         {
@@ -144,7 +144,7 @@ namespace WELVOLIA.Common
 
                     foreach (String[] _item in _general_params_player_tracking)
                     {
-                        if (!GeneralParamService.GenerateGeneralParam(_item[(Int32)GeneralParam.COLUMN_NAME.GROUP_KEY],
+                        if (!Bralavia.CommonExtended.GeneralParamService.GenerateGeneralParam(_item[(Int32)GeneralParam.COLUMN_NAME.GROUP_KEY],
                                                                   _item[(Int32)GeneralParam.COLUMN_NAME.SUBJECT_KEY],
                                                                   _item[(Int32)GeneralParam.COLUMN_NAME.VALUE], _db_trx.SqlTransaction, ParametersTypeForSite.Multisite))
                         {

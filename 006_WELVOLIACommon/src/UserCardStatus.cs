@@ -11,5 +11,6 @@ namespace WELVOLIA.Common
     InvalidPin = 3,
     GeneralError = 4,
     Ok = 10,
+    PinUndefined = NoPin,
   }
 }

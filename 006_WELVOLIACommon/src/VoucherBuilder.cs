@@ -21,6 +21,7 @@ using Bralavia.Database;
 using WELVOLIA.Common.CT;
 using FeatureChips.Chips;
 using FeatureChips.Common;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

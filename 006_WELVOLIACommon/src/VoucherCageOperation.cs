@@ -6,6 +6,7 @@ namespace WELVOLIA.Common
   using static WELVOLIA.Common.CageDenominationsItems;
   using System.Data;
   using System.Text;
+  using Bralavia.CommonExtended;
 
   /// <summary>
   /// Builds the HTML body of a cage fill-in or fill-out voucher, with one table section per

@@ -8,6 +8,7 @@ using WELVOLIA.CommonA;
 using System.Data.SqlClient;
 using Bralavia.Enums;
 using Bralavia.Constants.Legacy;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

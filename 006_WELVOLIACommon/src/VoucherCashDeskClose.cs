@@ -10,6 +10,7 @@ using System;
 using System.Data.SqlClient;
 using WELVOLIA.Common;
 using WELVOLIA.CommonA;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using WELVOLIA.Common;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

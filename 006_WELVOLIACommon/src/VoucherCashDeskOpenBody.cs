@@ -11,6 +11,7 @@ using System;
 using System.Data.SqlClient;
 using WELVOLIA.Common;
 using Bralavia.Enums;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

@@ -8,6 +8,7 @@ namespace WELVOLIA.Common
   using ThoughtWorks.QRCode.Codec;
   using WELVOLIA.Common.Entrances;
   using System.Drawing;
+  using Bralavia.Enums;
 
   /// <summary>
   /// Builds the cash desk overview voucher for one cashier session by filling the HTML template's @

@@ -7,6 +7,7 @@ namespace WELVOLIA.Common
 
   using Bralavia.Enums;
   using WELVOLIA.Common.TITO;
+  using Bralavia.CommonExtended;
 
   /// <summary>
   /// Withdrawal or session-close slip header. The per-currency lines come from

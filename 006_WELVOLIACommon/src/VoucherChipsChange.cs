@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using WELVOLIA.Common;
 using System;
 using System.Text;
+using Bralavia.CommonExtended;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

@@ -4,6 +4,8 @@ using System.Data.SqlClient;
 using System.Web;
 using FeatureChips.Chips;
 using WELVOLIA.CommonA;
+using Bralavia.CommonExtended;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

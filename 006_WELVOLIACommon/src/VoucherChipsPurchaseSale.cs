@@ -4,6 +4,8 @@ using WELVOLIA.Common;
 using System.Data;
 using System;
 using System.Text;
+using Bralavia.CommonExtended;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

@@ -4,6 +4,7 @@ using System.Data;
 using System;
 using System.Globalization;
 using System.Text;
+using Bralavia.CommonExtended;
 
 
   /// <summary>

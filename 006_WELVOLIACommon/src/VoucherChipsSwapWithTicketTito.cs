@@ -3,6 +3,7 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using WELVOLIA.Common;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

@@ -3,6 +3,8 @@ using System.Text;
 using WELVOLIA.Common;
 using Bralavia.Database;
 using System;
+using Bralavia.CommonExtended;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

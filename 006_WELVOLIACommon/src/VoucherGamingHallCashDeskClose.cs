@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlClient;
 using WELVOLIA.Common;
 using WELVOLIA.Common.PrintCommon;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

@@ -4,6 +4,8 @@ using System.Data;
 using WELVOLIA.Common;
 using WELVOLIA.CommonA;
 using System.Data.SqlClient;
+using Bralavia.CommonExtended;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Web;
 using WELVOLIA.Common.TITO;
 using Bralavia.Constants.Legacy;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

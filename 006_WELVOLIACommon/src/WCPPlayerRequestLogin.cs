@@ -10,7 +10,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {
-    public class WCPPlayerRequestLogin
+    public partial class WCPPlayerRequestLogin
     {
         private static IAccountsController _accountsController
         {

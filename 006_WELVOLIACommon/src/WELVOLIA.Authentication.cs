@@ -27,6 +27,10 @@ namespace WELVOLIA.Common
     UNKNOWN = 0,
     OK      = 1,
     ERROR   = 2,
+    // The names the software validations use.
+    AUTHENTICATION_STATUS_NOT_AVAILABLE = UNKNOWN,
+    AUTHENTICATION_STATUS_OK = OK,
+    AUTHENTICATION_STATUS_ERROR = ERROR,
   }
 
 }

@@ -17,7 +17,8 @@ namespace WELVOLIA.Common
         EMAIL = 1,
         MAILING = 2,
         SMS = 4,
-        CALL = 8
+        CALL = 8,
+        PHONE = CALL
     }
 
     public enum HolderHappyBirthDayNotification
@@ -84,6 +85,12 @@ namespace WELVOLIA.Common
         SuperSite = 3,
         Warehouse = 4,
         CementeryWareHouse = 5,
+        // Names TerminalReport.extensions.cs uses for the same venues.
+        SITE = Site,
+        GAMING_HALL = GamingHall,
+        SUPER_SITE = SuperSite,
+        WAREHOUSE = Warehouse,
+        CEMENTERY_WHS = CementeryWareHouse,
     }
 
     public enum TAX_APPLY_TYPE
@@ -118,14 +125,20 @@ namespace WELVOLIA.Common
         None = 0,
         Sent = 1,
         Received = 2,
-        Cancelled = 3
+        Cancelled = 3,
+        // The transfer waits for its target to receive it (the code's pending queries use 1).
+        PENDING = Sent
     }
 
     public enum BankCardCancelMethod
     {
         NONE = 0,
         CASH = 1,
-        ACCOUNT= 2
+        ACCOUNT= 2,
+        // Named by the undo of a bank card operation (OperationUndo): numbered in order.
+        STANDARD = 3,
+        BANK_RESIDUE_AMOUNT = 4,
+        WITHDRAWAL_RECORD = 5
     }
 
     public enum PinPadType
@@ -146,7 +159,9 @@ namespace WELVOLIA.Common
         Default = 0,      /* Use ST */
         Yes     = 1,      /* Force partipate in cashdesk draw */
         No      = 2,      /* Force NO Participate in cashdesk draw */
-        NotParticipate = No
+        NotParticipate = No,
+        // The name the OCL requests use for "not forced": the configured setting decides.
+        NOT_SET = Default
     }
 
     public enum GTPlaySessionPlayerSkill
@@ -154,14 +169,17 @@ namespace WELVOLIA.Common
         Unknown = 0,
         Soft = 1,
         Average = 2,
-        Hard = 3
+        Hard = 3,
+        Medium = Average,
+        NotSelected = Unknown
     }
 
     public enum GTPlaySessionStatus
     {
         Opened = 0,
         Closed = 1,
-        Away = 2
+        Away = 2,
+        Playing = Opened
     }
 
     public enum GTPlayerTrackingSpeed
@@ -169,7 +187,10 @@ namespace WELVOLIA.Common
         Unknown = 0,
         Slow = 1,
         Medium = 2,
-        Fast = 3
+        Fast = 3,
+        Normal = Medium,
+        Disabled = Unknown,
+        NotSelected = Unknown
     }
 
     /// <summary>
@@ -181,6 +202,8 @@ namespace WELVOLIA.Common
         AnonymousWithCard = 0,
         Customized = 1,
         AnonymousWithoutCard = 2,
+        Registered = Customized,
+        Provisional = AnonymousWithoutCard,
     }
     
     public enum TerminalBoxType
@@ -189,6 +212,12 @@ namespace WELVOLIA.Common
         Box = 1,
         Hopper = 2,
         Dispute = 3,
+        COLLECT = Box,
+        DropBox = Box,
+        CashIn = Box,
+        REFILL = Hopper,
+        CashOut = Hopper,
+        DISPUTE = Dispute,
     }
 
     public enum BankMode
@@ -479,7 +508,11 @@ namespace WELVOLIA.Common
     {
         Both = 0,
         In = 1,
-        Out = 2
+        Out = 2,
+        CashIn = In,
+        INPUT = In,
+        Bill_In = In,
+        CashOut = Out,
     }
 
     public enum TerminalDrawGame

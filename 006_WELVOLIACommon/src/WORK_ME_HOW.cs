@@ -6,6 +6,9 @@ namespace WELVOLIA.Common
   public enum WORK_ME_HOW
   {
     Cashless = 1,
-    TiTo     = 2
+    TiTo     = 2,
+    // The names the handpays use: TITO mode, else the cashless (TITA) mode.
+    TITO     = TiTo,
+    TITA     = Cashless
   }
 }

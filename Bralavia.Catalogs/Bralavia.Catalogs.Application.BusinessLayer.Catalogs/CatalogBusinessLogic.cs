@@ -22,7 +22,7 @@ namespace Bralavia.Catalogs.Application.BusinessLayer.Catalogs
 
     // The items of the catalogs of a system type; FilterByCatalog keeps the one catalog CatalogId,
     // OnlyEnabled keeps the enabled items.
-    public ResponseDto<IList<CatalogItemDto>> GetCatalogItems(CatalogSystemType SystemType, Int32 CatalogId, Boolean FilterByCatalog, Boolean OnlyEnabled, SqlTransaction Trx)
+    public ResponseDto<IList<CatalogItemDto>> GetCatalogItems(CatalogSystemType SystemType, Int64 CatalogId, Boolean FilterByCatalog, Boolean OnlyEnabled, SqlTransaction Trx)
     {
       ResponseDto<IList<CatalogItemDto>> _response;
       List<CatalogItemDto> _items;

@@ -1,18 +1,23 @@
 // Partial collection of a soft count (SC_PARTIAL_TYPE / MC_PARTIAL_TYPE): the whole count, only
-// the tickets kept (bills collected) or only the bills kept (tickets collected), both parts
-// collected separately, or everything collected. NONE is the full collection (no partial type);
-// NoPartialCloseCashDesk is SetCollectedStatus's default when the cash desk closes without a part.
+// the first file's part (bills) or only the second file's part (tickets) collected and the other
+// kept, both parts collected separately, or everything collected. The two families of names the
+// code uses (SofCountData: FullCollection/KeepImporte.../Both, ImportedSoftCounts:
+// NoPartialCloseCashDesk/PartialCloseCashDesk_File1/...) share their numbers; NONE is the full
+// collection.
 namespace Bralavia.Constants.Legacy.FileCollection
 {
   public enum PartialCollectionType
   {
     FullCollection = 0,
     NONE = FullCollection,
+    NoPartialCloseCashDesk = FullCollection,
     KeepImporteTicketOnlyBills = 1,
+    PartialCloseCashDesk_File1 = KeepImporteTicketOnlyBills,
     KeepImporteBillOnlyTickets = 2,
+    PartialCloseCashDesk_File2 = KeepImporteBillOnlyTickets,
     Both = 3,
     BOTH = Both,
-    AllCollected = 4,
-    NoPartialCloseCashDesk = 5
+    PartialCloseCashDesk_Both_File = Both,
+    AllCollected = 4
   } // PartialCollectionType
 }

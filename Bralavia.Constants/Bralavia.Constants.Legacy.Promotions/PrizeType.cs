@@ -1,15 +1,17 @@
-// PrizeType: the parts of a promotion prize; numbered in order.
+// PrizeType: the prize type of an account promotion (ACP_PRIZE_TYPE). The 005 copy (AccountPromotion.PrizeType)
+// gives None 0, the taxes of a prize in kind from the account 1 and from the site 2: Gross (Money) is 1, Net
+// (Discount) is 2, as WELVOLIA.Common.PrizeType's names for the same taxes are; Null is None; the others in order.
 namespace Bralavia.Constants.Legacy.Promotions
 {
   public enum PrizeType
   {
     None = 0,
     Gross = 1,
-    Null = 2,
-    Net = 3,
-    Cash = 4,
-    Coverage = 5,
-    Tax = 6,
+    Net = 2,
+    Cash = 3,
+    Coverage = 4,
+    Tax = 5,
+    Null = None,
     Money = Gross,
     Discount = Net,
   } // PrizeType

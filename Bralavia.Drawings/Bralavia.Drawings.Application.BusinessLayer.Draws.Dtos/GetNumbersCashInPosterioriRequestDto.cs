@@ -8,7 +8,7 @@ namespace Bralavia.Drawings.Application.BusinessLayer.Draws.Dtos
   // GetNumbersCashInPosterioriRequestDto: the request the draw engine takes (get numbers cash in posteriori request), with the values and callbacks its factory sets.
   public class GetNumbersCashInPosterioriRequestDto
   {
-    public CardDataDto Card { get; set; }
+    public GenerateTicketsAccountInfoDto Card { get; set; }
     public DrawTicketDto Draw { get; set; }
     public Func<int, int, bool> MiscIsLevelAllowed { get; set; }
     public Func<DateTime, DateTime> MiscOpening { get; set; }

@@ -19,5 +19,26 @@ namespace Bralavia.Drawings.Application.BusinessLayer.Dtos
     public string TypeDocument { get; set; }
     public bool FirstDocument { get; set; }
     public Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherCardDraw Voucher { get; set; }
+
+    // DrawTicketLogic hands the cashier's ticket to CardData.VoucherAccountInfo, which takes the dto.
+    public static implicit operator DrawTicketDto(WELVOLIA.Common.DrawTicket Ticket)
+    {
+      if (Ticket == null)
+      {
+        return null;
+      }
+
+      return new DrawTicketDto
+      {
+        AccountId = Ticket.AccountId,
+        TrackData = Ticket.TrackData,
+        HolderName = Ticket.HolderName,
+        TicketNumber = Ticket.TicketNumber,
+        FirstDrawNum = Ticket.FirstDrawNum,
+        LastDrawNum = Ticket.LastDrawNum,
+        TypeDocument = Ticket.TypeDocument,
+        FirstDocument = Ticket.FirstDocument,
+      };
+    } // DrawTicketDto
   } // DrawTicketDto
 }

@@ -196,7 +196,7 @@ namespace Bralavia.Drawings.Application.BusinessLogics
         Detail3 = Ticket.Detail3,
         TypeDocument = Ticket.TypeDocument,
         FirstDocument = Ticket.FirstDocument,
-        Voucher = Ticket.Voucher
+        Voucher = Ticket.Voucher as Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherCardDraw
       };
     } // Map
 

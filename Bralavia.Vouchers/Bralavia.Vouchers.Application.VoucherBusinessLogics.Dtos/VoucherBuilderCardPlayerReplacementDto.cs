@@ -6,7 +6,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherBuilderCardPlayerReplacementDto : VoucherInformation
   {
     public bool CardPaid { get; set; }
-    public bool EnabledCashDeskDraws { get; set; }
+    public System.Func<System.Int16, System.Boolean> EnabledCashDeskDraws { get; set; }
     public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeCardReplacement ParamsReplacement { get; set; }
     public bool ShowPromotionalCouponLine { get; set; }
   } // VoucherBuilderCardPlayerReplacementDto

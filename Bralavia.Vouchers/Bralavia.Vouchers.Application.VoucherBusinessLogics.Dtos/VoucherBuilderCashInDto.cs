@@ -11,9 +11,9 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public Bralavia.Vouchers.Application.CashdeskDrawResult CashDeskDrawResult { get; set; }
     public ENUM_DRAW_CONFIGURATION CashDeskId { get; set; }
     public InputDetails Details { get; set; }
-    public bool EnabledCashDeskDraws { get; set; }
+    public System.Func<System.Int16, System.Boolean> EnabledCashDeskDraws { get; set; }
     public object GetPrizeMode { get; set; }
-    public bool IsCashPrizeCashDeskDraw { get; set; }
+    public System.Func<ENUM_DRAW_CONFIGURATION, System.Boolean> IsCashPrizeCashDeskDraw { get; set; }
     public JunketInformation JunketInfo { get; set; }
     public decimal ParticipationPrice { get; set; }
     public PrizeMode PrizeMode { get; set; }

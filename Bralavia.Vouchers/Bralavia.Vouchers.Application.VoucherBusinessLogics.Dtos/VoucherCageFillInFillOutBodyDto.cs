@@ -9,7 +9,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherCageFillInFillOutBodyDto : VoucherInformation
   {
     public Bralavia.Vouchers.Application.CageDenominationsDictionary CageAmounts { get; set; }
-    public object CreateCurrencyExchange { get; set; }
+    public System.Func<Bralavia.Enums.CurrencyExchangeType, System.String, System.Boolean, Bralavia.Vouchers.Application.CurrencyExchange> CreateCurrencyExchange { get; set; }
     public Dictionary<CommonDefinitions.CageDenominationKey, CommonDefinitions.CageDenominationsItem> ItemsSorted { get; set; }
     public CASHIER_MOVEMENT MovementType { get; set; }
   } // VoucherCageFillInFillOutBodyDto

@@ -3,6 +3,6 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   // Voucher data for chips purchase sale: what its factory fills in and its voucher reads.
   public class VoucherChipsPurchaseSaleDto : VoucherChipsDto
   {
-    public object CreateCurrencyExchange { get; set; }
+    public System.Func<Bralavia.Enums.CurrencyExchangeType, System.String, System.Boolean, Bralavia.Vouchers.Application.CurrencyExchange> CreateCurrencyExchange { get; set; }
   } // VoucherChipsPurchaseSaleDto
 }

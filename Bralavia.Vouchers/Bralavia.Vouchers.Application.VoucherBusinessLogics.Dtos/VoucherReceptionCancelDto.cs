@@ -5,6 +5,6 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   {
     public string BarCodeExternalCode { get; set; }
     public string ChangeRateFormat { get; set; }
-    public object ExpirationDateValidationGamingDays { get; set; }
+    public System.DateTime ExpirationDateValidationGamingDays { get; set; }
   } // VoucherReceptionCancelDto
 }

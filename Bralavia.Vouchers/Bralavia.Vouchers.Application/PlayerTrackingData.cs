@@ -55,7 +55,7 @@ namespace Bralavia.Vouchers.Application
     public int AuthorizedMethodContact { get; set; }
     public int PreferredMethod { get; set; }
     public DateTime HolderCreationDate { get; set; }
-    public DateTime HolderCreationDateText { get; set; }
+    public string HolderCreationDateText { get; set; }
     public int HolderMaritalStatus { get; set; }
     public int? HolderHotelId { get; set; }
     public string HolderHotelStreet { get; set; }
@@ -69,5 +69,11 @@ namespace Bralavia.Vouchers.Application
     public string HolderCountryName { get; set; }
     public string HolderAddressCountryAltName { get; set; }
     public string HolderThirdAddressCountryName { get; set; }
+    public long HolderAddressCountryAlt { get; set; }
+    public long HolderThirdAddressCountry { get; set; }
+    public string HolderGenderText { get; set; }
+    public string AuthorizedMethodContactText { get; set; }
+    public string PreferredMethodText { get; set; }
+    public string HolderMaritalStatusText { get; set; }
   } // PlayerTrackingData
 }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Xml.Serialization;
 using Bralavia.Constants.Legacy;
-using Bralavia.Constants.Legacy.FileCollection;
 
 namespace WELVOLIA.Common.CollectionImport
 {
@@ -15,7 +14,7 @@ namespace WELVOLIA.Common.CollectionImport
   public class SoftCount
   {
     public String m_soft_count_machine_id;
-    public ImportId m_soft_sount_machine_id_type;
+    public Bralavia.Constants.Legacy.FileCollection.ImportId m_soft_sount_machine_id_type;
 
     public Int64 m_target_collection_id;
     public Int64 m_target_terminal_id;

@@ -3,9 +3,9 @@ using System;
 namespace WELVOLIA.Common.TITO
 {
   // Utils: the TITO mode checks that the code names as WELVOLIA.Common.TITO.Utils. IsTitoMode, IsMico2
-  // and IsMico3 come from 005_WELVOLIACommon/src/TITO/Utils.cs; the ticket address hands on to
-  // WELVOLIA.CommonA.TITO.Utils (006).
-  public class Utils
+  // and IsMico3 come from 005_WELVOLIACommon/src/TITO/Utils.cs; the ticket address (Utils.2.cs) hands
+  // on to WELVOLIA.CommonA.TITO.Utils (006).
+  public partial class Utils
   {
     // True if the system is working in TITO mode: TITO, GamingHall or MICO2
     public static Boolean IsTitoMode()
@@ -28,11 +28,5 @@ namespace WELVOLIA.Common.TITO
     {
       return GeneralParam.GetBoolean("MICO3", "Enabled", false) && Misc.SystemMode() == SYSTEM_MODE.MICO2;
     } // IsMico3
-
-    // Address line 1 or 2 printed on a ticket the terminal itself issues (no cashier session)
-    public static String GetValueAddres(Terminal.TerminalInfo TerminalInfo, Int32 IndexAddres)
-    {
-      return WELVOLIA.CommonA.TITO.Utils.GetValueAddres(TerminalInfo, 0, IndexAddres);
-    } // GetValueAddres
   } // Utils
 }

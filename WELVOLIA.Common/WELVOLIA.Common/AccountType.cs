@@ -14,5 +14,6 @@ namespace WELVOLIA.Common
     ACCOUNT_VIRTUAL_CASHLESS = 10,
     ACCOUNT_DELETED = 11,
     ACCOUNT_MERGED = 12,
+    ACCOUNT_JACKPOT = 13,
   } // AccountType
 }

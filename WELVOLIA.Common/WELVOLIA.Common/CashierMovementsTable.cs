@@ -146,6 +146,22 @@ namespace WELVOLIA.Common
       Row["CM_FINAL_BALANCE"] = (Decimal)Row["CM_INITIAL_BALANCE"] + (Decimal)Row["CM_ADD_AMOUNT"] - (Decimal)Row["CM_SUB_AMOUNT"];
     } // UpdateFinalBalance
 
+    // The date of the last movement (CM_DATE, written by Save instead of the current date).
+    public void SetDateInLastMov(DateTime Date)
+    {
+      if (!m_table.Columns.Contains("CM_DATE"))
+      {
+        m_table.Columns.Add("CM_DATE", typeof(DateTime));
+      }
+
+      LastRow()["CM_DATE"] = Date;
+    } // SetDateInLastMov
+
+    public Int32 RowsCount()
+    {
+      return m_table.Rows.Count;
+    } // RowsCount
+
     public void AddRelatedIdInLastMov(Int64 RelatedId)
     {
       LastRow()["CM_RELATED_ID"] = RelatedId;

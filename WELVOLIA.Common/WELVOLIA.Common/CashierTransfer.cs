@@ -115,15 +115,12 @@ namespace WELVOLIA.Common
     //
     public static Boolean SetTransferWithStatusCancelled(CashierSessionTransferInfo Transfer, SqlTransaction SqlTrx)
     {
-      CashierSessionTransferDAO _dao;
-
       if (Transfer == null || Transfer.Status == CashierSessionTransferStatus.Received)
       {
         return false;
       }
 
-      _dao = new CashierSessionTransferDAO();
-      if (!_dao.DB_SetCashierSessionTransferStatus(Transfer.Id, CashierSessionTransferStatus.Cancelled, SqlTrx))
+      if (!DB_SetTransferStatus(Transfer.Id, CashierSessionTransferStatus.Cancelled, SqlTrx))
       {
         return false;
       }
@@ -210,7 +207,6 @@ namespace WELVOLIA.Common
                                                     CASHIER_MOVEMENT KioskCashierMovement, Boolean IsCollector)
     {
       CashierSessionTransferInfo _transfer;
-      CashierSessionTransferDAO _dao;
       CASHIER_MOVEMENT _movement;
       Int64 _operation_id;
       Int64 _transfer_id;
@@ -247,8 +243,7 @@ namespace WELVOLIA.Common
         _transfer.DenominationDetail = FillAmounts;
         _transfer.DenominationDetailXML = XMLList.ListToXML(FillAmounts);
 
-        _dao = new CashierSessionTransferDAO();
-        if (!_dao.DB_InsertCashierSessionTransfer(_transfer, out _transfer_id, SqlTrx))
+        if (!DB_InsertTransfer(_transfer, out _transfer_id, SqlTrx))
         {
           Log.Message("TransferCreditToCashierSession(): Failed to insert the transfer.");
           return false;
@@ -285,7 +280,6 @@ namespace WELVOLIA.Common
     internal Boolean ReceiveCreditFromCashierSession(CashierSessionInfo TargetSession, CashierSessionTransferInfo Transfer, Int32? GamingTableId, SqlTransaction SqlTrx,
                                                      Boolean IsKioskTransfer, OperationCode KioskOperationCode, CASHIER_MOVEMENT KioskCashierMovement, Boolean IsCollector)
     {
-      CashierSessionTransferDAO _dao;
       CASHIER_MOVEMENT _movement;
       Int64 _operation_id;
 
@@ -319,8 +313,7 @@ namespace WELVOLIA.Common
         Transfer.Status = CashierSessionTransferStatus.Received;
         Transfer.OperationTargetId = _operation_id;
 
-        _dao = new CashierSessionTransferDAO();
-        if (!_dao.DB_UpdateCashierSessionTransfer(Transfer, SqlTrx))
+        if (!DB_SetTransferReceived(Transfer, SqlTrx))
         {
           Log.Message("ReceiveCreditFromCashierSession(): Failed to update the transfer.");
           return false;
@@ -351,8 +344,6 @@ namespace WELVOLIA.Common
     //
     internal Boolean CancelTransferFromCashierSession(CashierSessionInfo SessionInfo, CashierSessionTransferInfo Transfer, Int32? GamingTableId, SqlTransaction SqlTrx)
     {
-      CashierSessionTransferDAO _dao;
-
       try
       {
         if (SessionInfo == null || Transfer == null)
@@ -366,8 +357,7 @@ namespace WELVOLIA.Common
           return false;
         }
 
-        _dao = new CashierSessionTransferDAO();
-        if (!_dao.DB_SetCashierSessionTransferStatus(Transfer.Id, CashierSessionTransferStatus.Cancelled, SqlTrx))
+        if (!DB_SetTransferStatus(Transfer.Id, CashierSessionTransferStatus.Cancelled, SqlTrx))
         {
           return false;
         }
@@ -577,6 +567,110 @@ namespace WELVOLIA.Common
     #endregion
 
     #region Private Methods
+
+    // Inserts the transfer row (CASHIER_SESSION_TRANSFER); its id is the new CST_TRANSFER_ID.
+    private static Boolean DB_InsertTransfer(CashierSessionTransferInfo Transfer, out Int64 TransferId, SqlTransaction SqlTrx)
+    {
+      StringBuilder _sb;
+      SqlParameter _param_id;
+
+      TransferId = 0;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" INSERT INTO   CASHIER_SESSION_TRANSFER    ");
+      _sb.AppendLine("             ( CST_SESSION_SOURCE_ID       ");
+      _sb.AppendLine("             , CST_SESSION_TARGET_ID       ");
+      _sb.AppendLine("             , CST_STATUS                  ");
+      _sb.AppendLine("             , CST_OPERATION_SOURCE_ID     ");
+      _sb.AppendLine("             , CST_OPERATION_TARGET_ID     ");
+      _sb.AppendLine("             , CST_DATE                    ");
+      _sb.AppendLine("             , CST_AMOUNT                  ");
+      _sb.AppendLine("             , CST_DENOMINATION_DETAIL )   ");
+      _sb.AppendLine("      VALUES ( @pSourceId                  ");
+      _sb.AppendLine("             , @pTargetId                  ");
+      _sb.AppendLine("             , @pStatus                    ");
+      _sb.AppendLine("             , @pSourceOperationId         ");
+      _sb.AppendLine("             , NULL                        ");
+      _sb.AppendLine("             , @pDate                      ");
+      _sb.AppendLine("             , @pAmount                    ");
+      _sb.AppendLine("             , @pDetail )                  ");
+      _sb.AppendLine("         SET   @pTransferId = SCOPE_IDENTITY() ");
+
+      using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
+      {
+        _cmd.Parameters.Add("@pSourceId", SqlDbType.BigInt).Value = Transfer.SessionSourceId;
+        _cmd.Parameters.Add("@pTargetId", SqlDbType.BigInt).Value = Transfer.SessionTargetId;
+        _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = (Int32)Transfer.Status;
+        _cmd.Parameters.Add("@pSourceOperationId", SqlDbType.BigInt).Value = Transfer.OperationSourceId;
+        _cmd.Parameters.Add("@pDate", SqlDbType.DateTime).Value = Transfer.DateTime;
+        _cmd.Parameters.Add("@pAmount", SqlDbType.Money).Value = Transfer.Amount;
+        _cmd.Parameters.Add("@pDetail", SqlDbType.NVarChar).Value = Transfer.DenominationDetailXML ?? String.Empty;
+        _param_id = _cmd.Parameters.Add("@pTransferId", SqlDbType.BigInt);
+        _param_id.Direction = ParameterDirection.Output;
+
+        if (_cmd.ExecuteNonQuery() != 1)
+        {
+          return false;
+        }
+
+        TransferId = Convert.ToInt64(_param_id.Value);
+      }
+
+      return TransferId > 0;
+    } // DB_InsertTransfer
+
+    // A sent transfer becomes received, with the operation of the target session.
+    private static Boolean DB_SetTransferReceived(CashierSessionTransferInfo Transfer, SqlTransaction SqlTrx)
+    {
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" UPDATE   CASHIER_SESSION_TRANSFER                   ");
+      _sb.AppendLine("    SET   CST_STATUS              = @pReceived       ");
+      _sb.AppendLine("        , CST_OPERATION_TARGET_ID = @pTargetOperationId ");
+      _sb.AppendLine("  WHERE   CST_TRANSFER_ID         = @pTransferId     ");
+      _sb.AppendLine("    AND   CST_STATUS              = @pSent           ");
+
+      using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
+      {
+        _cmd.Parameters.Add("@pReceived", SqlDbType.Int).Value = (Int32)CashierSessionTransferStatus.Received;
+        _cmd.Parameters.Add("@pSent", SqlDbType.Int).Value = (Int32)CashierSessionTransferStatus.Sent;
+        _cmd.Parameters.Add("@pTargetOperationId", SqlDbType.BigInt).Value = Transfer.OperationTargetId.HasValue ? (Object)Transfer.OperationTargetId.Value : DBNull.Value;
+        _cmd.Parameters.Add("@pTransferId", SqlDbType.BigInt).Value = Transfer.Id;
+
+        return _cmd.ExecuteNonQuery() == 1;
+      }
+    } // DB_SetTransferReceived
+
+    // Only a transfer not yet received changes its status.
+    private static Boolean DB_SetTransferStatus(Int64 TransferId, CashierSessionTransferStatus Status, SqlTransaction SqlTrx)
+    {
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" UPDATE   CASHIER_SESSION_TRANSFER       ");
+      _sb.AppendLine("    SET   CST_STATUS      = @pStatus     ");
+      _sb.AppendLine("  WHERE   CST_TRANSFER_ID = @pTransferId ");
+      _sb.AppendLine("    AND   CST_STATUS     <> @pReceived   ");
+
+      try
+      {
+        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
+        {
+          _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = (Int32)Status;
+          _cmd.Parameters.Add("@pReceived", SqlDbType.Int).Value = (Int32)CashierSessionTransferStatus.Received;
+          _cmd.Parameters.Add("@pTransferId", SqlDbType.BigInt).Value = TransferId;
+
+          return _cmd.ExecuteNonQuery() == 1;
+        }
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    } // DB_SetTransferStatus
 
     private static Decimal TotalAmount(List<CurrencyDenomination> Denominations)
     {

@@ -108,5 +108,36 @@ namespace WELVOLIA.Common
 
       return false;
     } // ISO2ToCountryId
+
+    // The ISO2 code of an ISO3 country code (USA -> US), from the framework's region list; empty
+    // when the code is unknown. (Added by players2: Handpays and the blacklist delegates call it.)
+    public static String ISO3toISO2(String Iso3)
+    {
+      if (String.IsNullOrEmpty(Iso3))
+      {
+        return String.Empty;
+      }
+
+      foreach (System.Globalization.CultureInfo _culture in System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures))
+      {
+        System.Globalization.RegionInfo _region;
+
+        try
+        {
+          _region = new System.Globalization.RegionInfo(_culture.Name);
+        }
+        catch (ArgumentException)
+        {
+          continue;
+        }
+
+        if (String.Equals(_region.ThreeLetterISORegionName, Iso3.Trim(), StringComparison.OrdinalIgnoreCase))
+        {
+          return _region.TwoLetterISORegionName;
+        }
+      }
+
+      return String.Empty;
+    } // ISO3toISO2
   } // Countries
 }

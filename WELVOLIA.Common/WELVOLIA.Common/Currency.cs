@@ -98,6 +98,13 @@ namespace WELVOLIA.Common
       return new Currency { m_value = cur.m_value * (Decimal)integer };
     }
 
+    // new Currency(Amount): ProbabilityDraws, CardData.2, Promotion.2 build amounts this way.
+    public Currency(Decimal Value)
+    {
+      m_value = Value;
+      m_currency_iso_code = null;
+    }
+
     public static implicit operator Currency(SqlMoney rhs)
     {
       Currency _currency = new Currency();

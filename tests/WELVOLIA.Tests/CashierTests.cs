@@ -124,5 +124,26 @@ namespace WELVOLIA.Tests
       Assert.True((Int32)CASHIER_MOVEMENT.CONCEPT_INI < (Int32)CASHIER_MOVEMENT.CONCEPT_CLOSING_INI);
       Assert.True((Int32)CASHIER_MOVEMENT.CONCEPT_CLOSING_INI < (Int32)CASHIER_MOVEMENT.CONCEPT_END);
     }
+
+    [Fact]
+    public void PerTerminalCashierModeIsTheModeSessionsOpenPerCashier()
+    {
+      // CashierMode maps the GP value "PerTerminal" to PerTable, and Sessions opens a session by cashier
+      // terminal for PER_CASHIER: both must be the one mode; an unread mode (NONE) is UNKNOWN.
+      Assert.Equal(BankMode.PerTerminal, BankMode.PerTable);
+      Assert.Equal(BankMode.PER_CASHIER, BankMode.PerTable);
+      Assert.Equal(BankMode.PerUser, BankMode.PER_USER);
+      Assert.NotEqual(BankMode.PerUser, BankMode.PerTable);
+      Assert.Equal(BankMode.UNKNOWN, BankMode.NONE);
+    }
+
+    [Fact]
+    public void PendingTransfersAreTheSentOnes()
+    {
+      // The pending-transfer queries of CashierTransferReceive and CollectorTransferReceive filter CST_STATUS on
+      // PENDING and on 1: a transfer waits to be received while it is Sent.
+      Assert.Equal(1, (Int32)CashierSessionTransferStatus.PENDING);
+      Assert.Equal(CashierSessionTransferStatus.Sent, CashierSessionTransferStatus.PENDING);
+    }
   }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
 using Bralavia.Buckets.Application.BusinessLayer.Mappers;
 using Bralavia.Constants.Legacy.Buckets;
+using WELVOLIA.Common;
 using WELVOLIA.Common.MultiPromos;
 using Xunit;
 
@@ -120,6 +121,64 @@ namespace WELVOLIA.Tests
       Assert.Equal(12, _movements[0].TerminalId);
 
       Assert.Empty(new BucketsMapper().Map(null));
+    }
+
+    private static BucketGamingDayLevel Level(Decimal Percentage, Decimal FromRange, Decimal ToRange)
+    {
+      return new BucketGamingDayLevel { Percentage = Percentage, FromRange = FromRange, ToRange = ToRange };
+    }
+
+    // The levels of a gaming day bucket: an ascending ladder, each level starting one cent after the
+    // previous one ends, passes every check of the validation.
+    [Fact]
+    public void BucketGamingDayLevels_AscendingLadderPassesEveryCheck()
+    {
+      BucketGamingDayValidation _validation;
+      IList<BucketGamingDayLevel> _levels;
+
+      _validation = new BucketGamingDayValidation();
+      _levels = new List<BucketGamingDayLevel> { Level(10, 0, 100), Level(20, 100.01m, 200), Level(20, 200.01m, 300) };
+
+      Assert.True(_validation.IsValid(_validation.CheckZeros(_levels)));
+      Assert.True(_validation.IsValid(_validation.CheckFromToRange(_levels)));
+      Assert.True(_validation.IsValid(_validation.CheckOverlapSequence(_levels)));
+      Assert.True(_validation.IsValid(_validation.CheckGapSequence(_levels)));
+      Assert.True(_validation.IsValid(_validation.CheckPercentageAscendent(_levels)));
+      Assert.Equal(0, _validation.CheckGapSequence(_levels).Position);
+    }
+
+    // Each broken rule is reported with the level where it is found.
+    [Fact]
+    public void BucketGamingDayLevels_EachBrokenRuleNamesItsLevel()
+    {
+      BucketGamingDayValidation _validation;
+      BucketValidateResult _result;
+
+      _validation = new BucketGamingDayValidation();
+
+      _result = _validation.CheckZeros(new List<BucketGamingDayLevel> { Level(10, 0, 100), Level(0, 0, 0) });
+      Assert.Equal(BucketValidateType.ZerosFound, _result.ValidateType);
+      Assert.Equal(1, _result.Position);
+      Assert.False(_validation.IsValid(_result));
+
+      _result = _validation.CheckFromToRange(new List<BucketGamingDayLevel> { Level(10, 0, 100), Level(20, 150, 150) });
+      Assert.Equal(BucketValidateType.FromToRangeError, _result.ValidateType);
+      Assert.Equal(1, _result.Position);
+
+      // Touching bounds overlap; the earlier level of the pair is named.
+      _result = _validation.CheckOverlapSequence(new List<BucketGamingDayLevel> { Level(10, 0, 100), Level(20, 100, 200) });
+      Assert.Equal(BucketValidateType.FromToOverlaped, _result.ValidateType);
+      Assert.Equal(0, _result.Position);
+
+      // A step of more than 0.10 between levels is a gap; the later level is named.
+      _result = _validation.CheckGapSequence(new List<BucketGamingDayLevel> { Level(10, 0, 100), Level(20, 100.5m, 200) });
+      Assert.Equal(BucketValidateType.FromToGap, _result.ValidateType);
+      Assert.Equal(1, _result.Position);
+
+      // A lower percentage on a higher level fails; equal percentages pass.
+      _result = _validation.CheckPercentageAscendent(new List<BucketGamingDayLevel> { Level(20, 0, 100), Level(20, 100.01m, 200), Level(10, 200.01m, 300) });
+      Assert.Equal(BucketValidateType.PercentageDescendency, _result.ValidateType);
+      Assert.Equal(2, _result.Position);
     }
   }
 }

@@ -19,7 +19,14 @@ namespace WELVOLIA.Common.BonusingGames
       WIN = 1,
       OK = 2, // For bet amounts
       NOT_ENOUGHT_POINTS_FOR_BET = 3, // Only for points bets amount
-      LIMIT_REACHED = 4
+      LIMIT_REACHED = 4,
+      // The names WELVOLIA.CommonA.BonusingGames uses
+      ErrorInProcess = GENERIC_ERROR,
+      NotWinnerPlay = LOSE,
+      WinnerPlay = WIN,
+      TransationCommited = OK,
+      NotEnoughPoints = NOT_ENOUGHT_POINTS_FOR_BET,
+      CreditLimitReached = LIMIT_REACHED
     }
 
     public enum ResponseMessageGetAmounts
@@ -30,7 +37,14 @@ namespace WELVOLIA.Common.BonusingGames
       MINIMUM_POINTS_NEEDED_FOR_PLAYING = 2,
       TERMINAL_NOT_ALLOWED = 3,
       GENDER_TIER_LEVEL_NOT_ALLOWED = 4,
-      LIMIT_REACHED = 5
+      LIMIT_REACHED = 5,
+      // The names WELVOLIA.CommonA.BonusingGames uses
+      ErrorInProcess = GENERIC_ERROR,
+      Play = OK,
+      MinPointsRequired = MINIMUM_POINTS_NEEDED_FOR_PLAYING,
+      GameDeactivated = TERMINAL_NOT_ALLOWED,
+      InvalidGenderLevel = GENDER_TIER_LEVEL_NOT_ALLOWED,
+      BetLimitReached = LIMIT_REACHED
     }
 
     // Columns for sp_BONUSING_GAMES_GetBonusingLimitsByAccount

@@ -9,6 +9,7 @@ using System.Reflection;
 
 using System.Net.Sockets;
 using WELVOLIA.Common;
+using Bralavia.Logger;
 
 namespace WELVOLIA.Common.NoteScanner
 {

@@ -6,6 +6,8 @@ using System.Data;
 using System.Data.SqlClient;
 using WELVOLIA.Common.Synchronization;
 using WELVOLIA.Common;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 #endregion 
 

@@ -7,6 +7,8 @@ using System.Data.SqlClient;
 using WELVOLIA.Common.Synchronization;
 using System.Collections.Generic;
 using WELVOLIA.Common;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 #endregion 
 

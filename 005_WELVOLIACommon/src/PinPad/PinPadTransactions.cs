@@ -12,6 +12,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using WELVOLIA.Common;
+using Bralavia.Database;
+using Bralavia.Logger;
 using static WELVOLIA.Common.CommonGeneralParams.PinPad_Configuration;
 using static WELVOLIA.Common.PinPad.PinPadCommon;
 
@@ -356,7 +358,7 @@ namespace WELVOLIA.Common.PinPad
               this.CardIsoCode = _sql_dr.IsDBNull(6) ? String.Empty : (String)_sql_dr[6];
               // Card scope is derived by comparing the stored ISO code with the national currency;
               // an empty code is always treated as foreign.
-              this.CardType.Initialize((CARD_TYPE)_sql_dr[7], this.CardIsoCode == CurrencyExchange.GetNationalCurrency() ? CARD_SCOPE.CARD_SCOPE_NATIONAL : CARD_SCOPE.CARD_SCOPE_FOREIGN);
+              this.CardType.Initialize((CARD_TYPE)_sql_dr[7], this.CardIsoCode == CurrencyExchange.GetNationalCurrency() ? CARD_SCOPE.NATIONAL : CARD_SCOPE.INTERNATIONAL);
               this.CardHolder = _sql_dr.IsDBNull(8) ? String.Empty : (String)_sql_dr[8];
               this.TransactionAmount = (Currency)((Decimal)_sql_dr[9]);
               this.CommissionAmount = (Currency)((Decimal)_sql_dr[10]);

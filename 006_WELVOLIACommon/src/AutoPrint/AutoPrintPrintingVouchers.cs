@@ -214,7 +214,7 @@ namespace WELVOLIA.Common.AutoPrint
 
                 ResponseDto<OperationCode> _operation_code_response = InsertOperationFactory.GetOperationsController(Log.GetLogger()).OperationsBusinessLogic.GetOperationCode(_operation_id, _sql_trx);
 
-                _dt_vouchers = VoucherManager.GetVouchersFromId(WELVOLIA.Common.VoucherSource.FROM_OPERATION, _operation_id, _sql_trx);
+                _dt_vouchers = WELVOLIA.CommonA.VoucherManager.GetVouchersFromId(WELVOLIA.Common.VoucherSource.FROM_OPERATION, _operation_id, _sql_trx);
 
                 if (_dt_vouchers != null && _dt_vouchers.Rows.Count > 0)
                 {
@@ -222,7 +222,7 @@ namespace WELVOLIA.Common.AutoPrint
 
                     foreach (DataRow _row in _dt_vouchers.Rows)
                     {
-                        Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.Voucher _voucher;
+                        Bralavia.Vouchers.Application.VoucherBusinessLogics.Voucher _voucher;
 
                         _voucher = new Bralavia.Vouchers.Application.VoucherBusinessLogics.Voucher();
                         _voucher.VoucherHTML = (String)_row["CV_HTML"];

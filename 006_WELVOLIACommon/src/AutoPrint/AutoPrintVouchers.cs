@@ -8,6 +8,7 @@ using WELVOLIA.Common.AutoPrint.Entities;
 using Bralavia.Utilities;
 using Bralavia.Constants.Legacy;
 using Bralavia.Database;
+using WELVOLIA.Common.AutoPrint.BusinessLogic;
 using Bralavia.Logger;
 
 namespace WELVOLIA.Common.AutoPrint

@@ -24,7 +24,7 @@ namespace WELVOLIA.Common.BucketsFactory
             decimal subAmount,
             decimal finalBalance,
             long accountId,
-            string reason)
+            string reason = "")
         {
             return new CreateAccountMovementsRequestDto
             {
@@ -77,7 +77,7 @@ namespace WELVOLIA.Common.BucketsFactory
             decimal subAmount,
             decimal finalBalance,
             long accountId,
-            string reason)
+            string reason = "")
         {
             return new CreateAccountMovementsRequestDto
             {
@@ -134,7 +134,7 @@ namespace WELVOLIA.Common.BucketsFactory
             decimal amount,
             long accountId,
             string trackData,
-            string reason)
+            string reason = "")
         {
             return new CreateCashierMovementsRequestDto
             {

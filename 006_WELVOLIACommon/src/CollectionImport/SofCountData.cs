@@ -2834,7 +2834,7 @@ namespace WELVOLIA.Common.CollectionImport
 
       // The status is captured before SetCollectedStatus runs, so every later step judges tickets
       // against the status the soft count had on entry.
-      Constants.Legacy.FileCollection.SoftCountStatus _soft_count_status = SoftCountObject.m_status;
+      Constants.Legacy.FileCollection.SoftCountStatus _soft_count_status = (Constants.Legacy.FileCollection.SoftCountStatus)SoftCountObject.m_status;
 
       // Update Soft_Count_Class
       if (!this.UpdateSoftCountClass(MoneyCollections))

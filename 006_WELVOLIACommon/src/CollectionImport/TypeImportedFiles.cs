@@ -5,6 +5,8 @@ namespace WELVOLIA.Common.CollectionImport
     /// <summary>
     /// Numbering starts at 1, so a default zero matches no member.
     /// </summary>
-    SoftCount = 1
+    SoftCount = 1,
+    // Name ImportedSoftCounts.cs gives the file type it stores.
+    MetersAndSoftCounts = 2
   }
 }

@@ -5,6 +5,8 @@ namespace WELVOLIA.Common.CollectionImport
     /// <summary>
     /// Numbering starts at 1, so a default zero matches no member.
     /// </summary>
-    ImportedFiles = 1
+    ImportedFiles = 1,
+    // Name ImportedSoftCounts.cs gives the soft count type it stores.
+    Concepts = 2
   }
 }

@@ -257,7 +257,7 @@ namespace WELVOLIA.Common.ExtentionMethods
     /// scope, it uses CurrentConnection, which must be set and open for the enlistment to work;
     /// with neither, the command has no connection or text.
     /// </summary>
-    public static IDbCommand CreateIDbCommand(SqlTransaction Trx, String _sql_query)
+    public static IDbCommand CreateIDbCommand(this SqlTransaction Trx, String _sql_query)
     {
       if (Trx != null)
       {

@@ -26,7 +26,7 @@ namespace WELVOLIA.Common.GenericReport
 
       _sb = new StringBuilder();
 
-      using (Document _document = new Document(PageSize.LETTER))
+      using (Document _document = new Document(PageSize.Letter))
       {
         // FileMode.Create overwrites any existing file at FileName.
         PdfWriter _write_pdf = PdfWriter.GetInstance(_document, new FileStream(requestPDF.FileName, FileMode.Create));

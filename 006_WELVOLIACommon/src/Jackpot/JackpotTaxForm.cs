@@ -12,6 +12,9 @@ using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common.Jackpot
 {
+  // DocumentList here is the WELVOLIA.CommonA one (ConvertToBinary), not its WELVOLIA.Common base.
+  using DocumentList = WELVOLIA.CommonA.DocumentList;
+
   public class JackpotTaxForm
   {
     #region Attributes
@@ -354,9 +357,9 @@ namespace WELVOLIA.Common.Jackpot
                 _stamp.FormFlattening = false;
 
                 //Disable Print menu item from acrobat reader
-                _stamp.AddViewerPreference(PdfName.HIDETOOLBAR, new PdfBoolean(true));
-                _stamp.AddViewerPreference(PdfName.HIDEMENUBAR, new PdfBoolean(true));
-                _stamp.AddViewerPreference(PdfName.HIDEWINDOWUI, new PdfBoolean(true));
+                _stamp.AddViewerPreference(PdfName.Hidetoolbar, new PdfBoolean(true));
+                _stamp.AddViewerPreference(PdfName.Hidemenubar, new PdfBoolean(true));
+                _stamp.AddViewerPreference(PdfName.Hidewindowui, new PdfBoolean(true));
                 _stamp.Close();
 
                 _reader.Close();

@@ -1,6 +1,8 @@
 using System;
 using System.Net.Mail;
 using WELVOLIA.Common.CardEncode;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 
 namespace WELVOLIA.Common.Mail

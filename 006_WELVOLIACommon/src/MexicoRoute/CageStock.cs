@@ -7,6 +7,7 @@ using Bralavia.Enums;
 using Bralavia.Logger;
 using Bralavia.Constants.Legacy;
 using WELVOLIA.Common.GamingHall;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.MexicoRoute
 {

@@ -3,6 +3,8 @@ using System.Text;
 using WELVOLIA.Common;
 using System.Data;
 using System.Data.SqlClient;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 namespace WELVOLIA.Common.ReportTemplates
 {

@@ -21,6 +21,9 @@ namespace WELVOLIA.Common.ReservedTerminal
     /// </summary>
     CanceledFromGUIUser = 129,
     CanceledFromSystem = 130,
-    CanceledFromPlayer = 132
+    CanceledFromPlayer = 132,
+    // Further cancellation bits (128 | 8, 128 | 16), the ones PlaySafe checks.
+    CanceledLogoutPlayer = 136,
+    CanceledFromSalesFloor = 144
   }
 }

@@ -228,7 +228,7 @@ namespace WELVOLIA.Common.AutoPrint.BusinessLogic
 
                             VoucherCashOutReceiptDto _voucher_dto = new VoucherBuilderGetVoucherCashOutReceiptFactory().Create(_operation_id, PrintMode.Print, _cash_data, _trx.SqlTransaction);
 
-                            if (!VoucherBuilder.GetVoucherCashOutReceipt(new ArrayList(), _voucher_dto, _trx.SqlTransaction, ref _operation_voucher_id))
+                            if (!Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherBuilder.GetVoucherCashOutReceipt(new ArrayList(), _voucher_dto, _trx.SqlTransaction, ref _operation_voucher_id))
                             {
                                 Log.Error(String.Format("Cannot generate voucher for SessionId: {0}", _cash_data.SessionId));
                                 continue;

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common.GamingTablesTournament.Classes
 {

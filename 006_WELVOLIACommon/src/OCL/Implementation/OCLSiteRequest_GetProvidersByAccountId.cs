@@ -9,7 +9,7 @@ namespace WELVOLIA.Common.OCL.Implementation
   /// Request that asks for the providers linked to one account. It is queued with HIGH priority, so
   /// it is handled ahead of the LOW-priority account updates.
   /// </summary>
-  public class OCLSiteRequest_GetProvidersByAccountId : OCLSiteRequests
+  public partial class OCLSiteRequest_GetProvidersByAccountId : OCLSiteRequests
   {
     #region " CONSTRUCTORS "
 

@@ -14,6 +14,7 @@ using WELVOLIA.CommonA.GamingHall;
 
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
+using Bralavia.CommonExtended;
 using static WELVOLIA.Common.TaxCustody;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories

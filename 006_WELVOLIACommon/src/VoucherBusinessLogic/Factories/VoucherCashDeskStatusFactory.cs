@@ -9,6 +9,7 @@ using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 using static WELVOLIA.CommonA.Misc;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.CommonExtended;
 
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories

@@ -6,6 +6,7 @@ using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -7,6 +7,7 @@ using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Models.Shared.Models;
 using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -2,6 +2,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {
   using System.Data.SqlClient;
   using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
+  using Bralavia.CommonExtended;
   using _Taxes = Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
   using _Application = Bralavia.Vouchers.Application;
 

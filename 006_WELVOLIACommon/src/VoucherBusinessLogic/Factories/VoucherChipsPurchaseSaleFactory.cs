@@ -3,6 +3,7 @@ using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Vouchers.Application.CommonExtended.VouchersFactories.Identity.Currency;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

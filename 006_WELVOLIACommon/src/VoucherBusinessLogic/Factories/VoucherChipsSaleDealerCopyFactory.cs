@@ -4,6 +4,7 @@ using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

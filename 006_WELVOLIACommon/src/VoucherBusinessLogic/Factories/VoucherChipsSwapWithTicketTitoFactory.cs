@@ -5,6 +5,7 @@ using Bralavia.Vouchers.Application;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
+using Bralavia.CommonExtended;
 using VoucherBusinessLogicMappers = WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories

@@ -1,6 +1,7 @@
 using System.Data.SqlClient;
 using Bralavia.Enums;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -4,6 +4,7 @@ using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
 using WELVOLIA.CommonA;
 using System.Data.SqlClient;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

@@ -1,5 +1,6 @@
 using FeatureChips.Chips;
 using Bralavia.Vouchers.Application;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Mappers
 {

@@ -3,6 +3,7 @@ using FeatureChips.Chips;
 using Bralavia.Enums;
 using FeatureChips;
 using Bralavia.Vouchers.Application;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Mappers
 {

@@ -4,6 +4,7 @@ namespace WELVOLIA.CommonA
   using System.Collections.Generic;
   using Bralavia.Database;
   using WELVOLIA.Common;
+  using Bralavia.Enums;
 
   public class Format
   {

@@ -14,6 +14,7 @@ using WELVOLIA.Common;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Database;
 using Bralavia.Logger;
+using Bralavia.Enums;
 
 namespace WELVOLIA.CommonA
 {
@@ -549,7 +550,7 @@ namespace WELVOLIA.CommonA
           }
         }
 
-        if (PaymentTicket.GetPaymentTicketMode() != PaymentTicket.PAYMENT_TICKET_MODE.ONLY_GIFTCARD )
+        if (PaymentTicket.GetPaymentTicketMode() != PaymentTicket.PaymentTicketMode.PrintOnlyVoucher )
         {
           if (ShowTerminalName)
           {
@@ -783,7 +784,7 @@ namespace WELVOLIA.CommonA
         key.GetValue("margin_left");
         // Margins are written in database number format, so the decimal separator does not depend
         // on the local culture.
-        key.SetValue("margin_left", Format.LocalNumberToDBNumber(_margin_left.ToString()));
+        key.SetValue("margin_left", WELVOLIA.Common.Format.LocalNumberToDBNumber(_margin_left.ToString()));
       } catch (Exception _ex){
         Log.Error("PageSetup. Error updating margin_left key on registry PageSetup. " + _ex.Message);
         return false;
@@ -792,7 +793,7 @@ namespace WELVOLIA.CommonA
       // Right
       try {
         key.GetValue("margin_right");
-        key.SetValue("margin_right", Format.LocalNumberToDBNumber(_margin_right.ToString()));
+        key.SetValue("margin_right", WELVOLIA.Common.Format.LocalNumberToDBNumber(_margin_right.ToString()));
       } catch (Exception _ex){
         Log.Error("PageSetup. Error updating margin_right key on registry PageSetup. " + _ex.Message);
         return false;
@@ -1360,7 +1361,7 @@ namespace WELVOLIA.CommonA
       Boolean _visible;
       String _tag;
 
-      if (VoucherType == typeof(VoucherCardHandpay))
+      if (VoucherType == typeof(Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherCardHandpay))
       {
         _visible = GeneralParam.GetBoolean("Cashier.Voucher", "Handpay.SignaturesRoom");
         _tag = "@VOUCHER_CARD_HANDPAY_SIGNATURES_ROOM";

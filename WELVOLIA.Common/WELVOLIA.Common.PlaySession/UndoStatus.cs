@@ -1,0 +1,8 @@
+// UndoStatus: undo state of the operations a draw counts (the draw factories ask for None, the 005 UndoStatus number).
+namespace WELVOLIA.Common.PlaySession
+{
+  public enum UndoStatus
+  {
+    None = 0,
+  } // UndoStatus
+}
