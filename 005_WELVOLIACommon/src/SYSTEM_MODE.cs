@@ -10,5 +10,6 @@ namespace WELVOLIA.Common
     , WASS = 2         // Wide Area Site System (multiple machines (currently this means everything that doesn't meet any of the other modes).
     , GAMINGHALL = 3   // GAMING Hall (Gaming Halls implementation).
     , MICO2 = 4        // MICO2 (Mico2).
+    , WIN = 5          // WIN (named by MultiPromos.ReadPlayableBalance with WASS; next in order).
   }; // WELVOLIA_Common.SYSTEM_MODE
 }

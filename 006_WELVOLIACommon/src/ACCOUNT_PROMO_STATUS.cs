@@ -45,6 +45,9 @@ namespace WELVOLIA.Common
         ACP_PENDING_DRAW = PENDING_DRAW,
         ACP_BOUGHT = BOUGHT,
         PENDING = 21,
+        // The states MultiPromos.Trx_AccountPromotionsAction sets (activation request, account redeem), next in order.
+        PENDING_ACTIVATION = 22,
+        USED = 23,
 
     } // ACCOUNT_PROMO_STATUS
 

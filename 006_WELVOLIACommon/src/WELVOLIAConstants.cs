@@ -279,6 +279,8 @@ namespace WELVOLIA.Common
         EXTERNAL_AML = 262144,
         INTRUSION = 524288,
         INACTIVE_PLAY_SESSION = 1048576,
+        // The name Trx_ReleaseInactivePlaySession blocks with: the inactive play session reason.
+        INACTIVE = INACTIVE_PLAY_SESSION,
         C2GO_INTERNAL = 2097152,
         C2GO_EXTERNAL_USER = 4194304,
         BLACKLIST = 8388608,
@@ -558,7 +560,14 @@ namespace WELVOLIA.Common
         RE = 8,
         Comp1Canje = 16,
         Comp2NR = 32,
-        Comp3RE = 64
+        Comp3RE = 64,
+        // Names the MultiPromos parts use: the same NR/RE bits, then the further selectors numbered in order.
+        None = NONE,
+        FlagBucketNR = NR,
+        FlagBucketRE = RE,
+        NRCredit = 128,
+        ReadPlayableBalance = 256,
+        FilterEvents = 512
     }
 
     public enum TITOTaxWaiverMode

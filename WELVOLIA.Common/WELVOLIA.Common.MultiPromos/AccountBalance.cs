@@ -30,6 +30,21 @@ namespace WELVOLIA.Common.MultiPromos
       this.PromoNotRedeemable = PromoNotRedeemable;
     } // AccountBalance
 
+    // The cancellable balance of an account (MultiPromos.Trx_UpdateAccountBalance): no buckets, no provision.
+    public AccountBalance(Decimal Redeemable, Decimal PromoRedeemable, Decimal PromoNotRedeemable,
+                          Decimal Reserved, Boolean ModeReserved)
+      : this(Redeemable, PromoRedeemable, PromoNotRedeemable, Reserved, ModeReserved, 0, 0, 0, 0, false)
+    {
+    } // AccountBalance
+
+    // A balance rounded to the currency (MultiPromos.Trx_GetExchange): no chips sales amount.
+    public AccountBalance(Decimal Redeemable, Decimal PromoRedeemable, Decimal PromoNotRedeemable,
+                          Decimal Reserved, Boolean ModeReserved, Decimal BucketNRCredit, Decimal BucketRECredit,
+                          Decimal CustodyProvision)
+      : this(Redeemable, PromoRedeemable, PromoNotRedeemable, Reserved, ModeReserved, BucketNRCredit, BucketRECredit, CustodyProvision, 0, false)
+    {
+    } // AccountBalance
+
     public AccountBalance(Decimal Redeemable, Decimal PromoRedeemable, Decimal PromoNotRedeemable,
                           Decimal Reserved, Boolean ModeReserved, Decimal BucketNRCredit, Decimal BucketRECredit,
                           Decimal CustodyProvision, Decimal Operation_ChipsSalesRemainingAmount, Boolean ChipsRoundingEnabled)

@@ -37,6 +37,13 @@ namespace WELVOLIA.Common
       public Boolean PvSiteJackpot;
     } // TerminalInfo
 
+    // CreditsPlayMode: the order in which a play spends the account's credits (MultiPromos.Trx_UpdatePlayedAndWon).
+    public enum CreditsPlayMode
+    {
+      NotRedeemableLast = 0,
+      PromotionalsFirst = 1
+    } // CreditsPlayMode
+
     private const String SQL_SELECT_TERMINAL_INFO =
         "   SELECT   TE_TERMINAL_ID                                         "
       + "          , TE_NAME                                                "

@@ -11,6 +11,7 @@ namespace WELVOLIA.Common
     WCP_CommandSetJackpot = 4,
     WCP_CmdMobiBankRechargeNotification = 5,
     WCP_CmdMobiBankCancelRequest = 6,
+    GetLogger = 7,
 
     WCP_CMD_TERMINAL_CHANGE_STACKER = RequestChangeStacker,
     SmibChangeStacker = RequestChangeStacker,

@@ -7,6 +7,7 @@ using WELVOLIA.Common;
 using WELVOLIA.Common.CustomerNotices;
 using WELVOLIA.Common.IFS;
 using WELVOLIA.Common.IFS.Entities;
+using WELVOLIA.Common.Jackpot;
 using WELVOLIA.Common.OCL;
 using WELVOLIA.Common.OCL.BussinesLogic;
 using WELVOLIA.Common.SmibRemoteControl;
@@ -215,6 +216,90 @@ namespace WELVOLIA.Tests
       // The bytes are ASCII: a non-ASCII letter becomes '?'.
       _report.numeroContrato = "Ñ";
       Assert.Contains("\"numeroContrato\":\"?\"", System.Text.Encoding.ASCII.GetString(_report.GetBytes()));
+    }
+
+    [Fact]
+    public void JackpotContributionIsTheFixedOrTodaysWeeklyPercentage()
+    {
+      SetGeneralParams(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "0" }, { "BralaviaGUI.ClosingTimeMinutes", "0" } });
+
+      JackpotContribution _contribution = new JackpotContribution();
+      _contribution.FixedContribution = 1.5m;
+      _contribution.Monday = 1m;
+      _contribution.Tuesday = 2m;
+      _contribution.Wednesday = 3m;
+      _contribution.Thursday = 4m;
+      _contribution.Friday = 5m;
+      _contribution.Saturday = 6m;
+      _contribution.Sunday = 7m;
+
+      // Fixed: the fixed value, whatever the day.
+      Assert.Equal(ContributionType.Fixed, _contribution.Type);
+      Assert.Equal(1.5m, _contribution.GetContributionPercentatge());
+
+      // Weekly: the value of the weekday of today's opening (midnight here); Monday is 1 ... Sunday 7.
+      _contribution.Type = ContributionType.Weekly;
+      DayOfWeek _today = WELVOLIA.CommonA.Misc.TodayOpening().DayOfWeek;
+      Decimal _expected = _today == DayOfWeek.Sunday ? 7m : (Decimal)(Int32)_today;
+      Assert.Equal(_expected, _contribution.GetContributionPercentatge());
+
+      // A type that is neither gives no contribution.
+      _contribution.Type = (ContributionType)9;
+      Assert.Equal(0m, _contribution.GetContributionPercentatge());
+    }
+
+    [Fact]
+    public void SiteJackpotHandpaysArePaidByBonusingAutomaticallyOrByHand()
+    {
+      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
+      Assert.Equal(HANDPAY_PAYMENT_MODE.MANUAL, Handpays.SiteJackpotPaymentMode);
+
+      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.PaymentMode", "1" } });
+      Assert.Equal(HANDPAY_PAYMENT_MODE.AUTOMATIC, Handpays.SiteJackpotPaymentMode);
+
+      // Bonusing wins over the payment mode.
+      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "1" } });
+      Assert.Equal(HANDPAY_PAYMENT_MODE.BONUSING, Handpays.SiteJackpotPaymentMode);
+
+      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
+    }
+
+    [Fact]
+    public void TitoValidationNumberKeepsTheSystemIdAboveSixteenDigits()
+    {
+      // Only the last two digits of the system id are kept.
+      Int64 _number = WELVOLIA.CommonA.TITO.ValidationNumberManager.GetCalculatedValidationNumber(112, 345);
+      Assert.Equal(120000000000000345L, _number);
+      Assert.Equal(345L, WELVOLIA.CommonA.TITO.ValidationNumberManager.GetValidationNumber16(_number));
+
+      // A standard number is at most 8 digits and the same ticket gives the same number.
+      Int64 _standard;
+      Int64 _again;
+      DateTime _time = new DateTime(2026, 5, 4, 13, 45, 30);
+      Assert.True(WELVOLIA.CommonA.TITO.ValidationNumberManager.EncryptStandard(new Currency(12.34m), _time, out _standard));
+      Assert.InRange(_standard, 0L, 99999999L);
+      Assert.True(WELVOLIA.CommonA.TITO.ValidationNumberManager.EncryptStandard(new Currency(12.34m), _time, out _again));
+      Assert.Equal(_standard, _again);
+
+      // A number of more than 16 digits can't be decrypted.
+      Int32 _machine;
+      Int32 _sequence;
+      Assert.False(WELVOLIA.CommonA.TITO.ValidationNumberManager.Decrypt(_number, out _machine, out _sequence));
+      Assert.Equal(-1, _machine);
+      Assert.Equal(-1, _sequence);
+    }
+
+    [Fact]
+    public void SoftwareValidationSeedIsFourHexDigits()
+    {
+      for (Int32 _idx = 0; _idx < 200; _idx++)
+      {
+        String _seed = SoftwareValidations.GenerateRandomSeed();
+
+        Assert.Equal(4, _seed.Length);
+        Int32 _value = Int32.Parse(_seed, System.Globalization.NumberStyles.HexNumber);
+        Assert.InRange(_value, 0, 0xFFFE);
+      }
     }
   }
 }

@@ -35,6 +35,7 @@ using Bralavia.Database;
 using Bralavia.Constants;
 using Bralavia.Constants.Legacy;
 using Bralavia.Utilities;
+using XmlSerializationHelper = WELVOLIA.Common.Utilities.XmlSerializationHelper;
 using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Customers.Application.BusinessLayer.Customers.Dtos;
 using Bralavia.Customers.Application.Common.Dto;

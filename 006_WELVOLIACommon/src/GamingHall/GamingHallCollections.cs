@@ -559,7 +559,7 @@ namespace WELVOLIA.Common.GamingHall
       LoadMoneyCollectionInfoForItem(_terminal_collect);
       // A null collection type defaults to bills and coins. The column is read as a 16-bit integer
       // before the enum cast.
-      _terminal_collect.CollectionType = (dataRow.IsNull(11)) ? TerminalConfiguration.Entities.CollectionType.COLLECT_BILLS_AND_COINS : (TerminalConfiguration.Entities.CollectionType)(Int16)dataRow[11];
+      _terminal_collect.CollectionType = (dataRow.IsNull(11)) ? Bralavia.Enums.TerminalConfiguration.Entities.CollectionType.COLLECT_BILLS_AND_COINS : (Bralavia.Enums.TerminalConfiguration.Entities.CollectionType)(Int16)dataRow[11];
 
       _denominations_collect.LoadDenominationsCollected(_terminal_collect.MoneyCollectionId, Trx);
       _terminal_collect.DenominationsCollect = _denominations_collect;
@@ -608,7 +608,7 @@ namespace WELVOLIA.Common.GamingHall
         CashierSessionId = (Int64)dataRow[8],
       };
       LoadMoneyCollectionInfoForItem(_terminal_refill);
-      _terminal_refill.CollectionType = (dataRow.IsNull(11)) ? TerminalConfiguration.Entities.CollectionType.COLLECT_BILLS_AND_COINS : (TerminalConfiguration.Entities.CollectionType)(Int16)dataRow[11];
+      _terminal_refill.CollectionType = (dataRow.IsNull(11)) ? Bralavia.Enums.TerminalConfiguration.Entities.CollectionType.COLLECT_BILLS_AND_COINS : (Bralavia.Enums.TerminalConfiguration.Entities.CollectionType)(Int16)dataRow[11];
 
       _denominations_collect.LoadDenominationsCollected(_terminal_refill.MoneyCollectionId, Trx);
       _terminal_refill.DenominationsCollect = _denominations_collect;
