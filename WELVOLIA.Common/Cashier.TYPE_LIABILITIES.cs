@@ -21,8 +21,8 @@ namespace WELVOLIA.Common
       public Currency re_buckets;
       public Currency nr_balance;
       public Currency nr_buckets;
-      public Points ex_points;
-      public Points tier_points;
+      public Currency ex_points;
+      public Currency tier_points;
     } // TYPE_LIABILITIES
   } // Cashier
 }

@@ -16,5 +16,8 @@ namespace Bralavia.CommonExtended
     Multisite = Download_UpdatePriorityMultisite,
     Site = Download_UpdatePrioritySite,
     ALL = Download_Update,
+    // Mail settings are the center's (multisite priority); the BI mode is downloaded either way.
+    Center = Download_UpdatePriorityMultisite,
+    Both = Download_Update,
   }
 }

@@ -290,6 +290,14 @@ namespace Bralavia.Logger
       return new ListenersLogger();
     }
 
+    /// <summary>
+    /// The same logger; the name tells whose controllers ask for it and is not written.
+    /// </summary>
+    public static ILogger GetLogger(String Name)
+    {
+      return GetLogger();
+    }
+
     private class ListenersLogger : ILogger
     {
       public void WriteLine(string LogMsg)

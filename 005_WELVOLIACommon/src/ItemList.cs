@@ -36,7 +36,11 @@ namespace WELVOLIA.Common
     {
       All = 0,
       Listed = 1,
-      NotListed = 2
+      NotListed = 2,
+      // The names the draw and promotion filters use for a list that filters nothing (every item allowed).
+      NotUsed = All,
+      NOT_EVALUATE = All,
+      FREE = All,
     }
 
     /// <summary>

@@ -35,12 +35,19 @@ namespace WELVOLIA.Common
     Void = 3,
     Finished = 4,
     FinishedInEgm = 5,
+    // Names 006 MobileBank uses: a new request waits (PENDING), is taken (ACTIVE), voided (CANCELED), finished (TERMINATED).
+    PENDING = New,
+    ACTIVE = InProgress,
+    CANCELED = Void,
+    TERMINATED = Finished,
   }
   public enum MobileBankRechargeintoEGMStatus
   {
     None = 0,
     RechargeInEgmOK = 1,
     RechargeInEgmERROR = 2,
+    // Name 006 MobileBank uses.
+    OK = RechargeInEgmOK,
   }
   public enum MobileBankStatusExpiredReason
   {

@@ -15,7 +15,7 @@ namespace WELVOLIA.Common
   /// Culture-aware access to the embedded strings, images and byte resources. Init must run before
   /// any lookup, because m_resource_manager is null until then.
   /// </summary>
-  public static class Resource
+  public static partial class Resource
   {
     static CultureInfo m_culture_info_en = new CultureInfo("en");
     private static ResourceManager m_resource_manager;

@@ -602,6 +602,19 @@ namespace WELVOLIA.Common
       GAMING_TABLE = 2,
       CARD = 3,
       RECEPTION = 4,
+      VOUCHER_AMOUNT = 5,
+      // Older names of OTHERS that callers still use
+      OTHER = OTHERS,
+      GENERAL = OTHERS,
+    }
+
+    // OVP_QUESTION of OPERATION_VOUCHER_PARAMETERS: whether a voucher prints always or on request, and the question
+    public enum VOUCHER_QUESTION_MODE
+    {
+      ALWAYS_PRINT_NO_QUESTION = 0,
+      ALWAYS_PRINT_1_QUESTION = 1,
+      PRINT_ON_REQUEST = 2,
+      ALWAS_PRINT_ON_REQUEST = 3,
     }
 
     public enum VOUCHER_QUESTION_TYPE

@@ -23,7 +23,7 @@ using LegacyWebGameDraws = Bralavia.Constants.Legacy.CashierWebGameDraws;
 
 namespace WELVOLIA.Common
 {
-  public class CashDeskDrawBusinessLogic
+  public partial class CashDeskDrawBusinessLogic
   {
     #region Class Atributes
 

@@ -10,6 +10,7 @@ using WELVOLIA.CommonA;
 using WELVOLIA.CommonA.GamingHall;
 using WELVOLIA.Common.OperationsBusiness;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
+using Bralavia.Operations.Application.BusinessLayer.Operations.Interfaces;
 using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using WELVOLIA.Common.TelephonyBusinessLogic.Common.Dtos;
 using WELVOLIA.Common.TITO;

@@ -21,7 +21,9 @@ namespace WELVOLIA.Common
     // Operation realized
     Realized = 0,
     // Operation canceled
-    Canceled = 1
+    Canceled = 1,
+    // Name TPVRechargesCancel uses (Spanish for cancelled)
+    Anulado = Canceled
   }
 
   /// <summary>

@@ -15,6 +15,7 @@ using DrawType = Bralavia.Constants.Legacy.Draws.DrawType;
 using DrawEntryType = Bralavia.Constants.Legacy.Draws.DrawEntryType;
 using DRAW_OFFER_SOURCE = Bralavia.Constants.Legacy.Draws.DRAW_OFFER_SOURCE;
 using AutoPrintDrawTicketStatus = Bralavia.Constants.Legacy.AutoPrintDrawTickets.AutoPrintDrawTicketStatus;
+using VoucherBusinessLogics = Bralavia.Vouchers.Application.VoucherBusinessLogics;
 
 namespace WELVOLIA.Common
 {
@@ -4763,7 +4764,7 @@ namespace WELVOLIA.Common
           _sql_cmd.Parameters.Add("@PLAYSESSIONOPENED", SqlDbType.Int).Value = (int)PlaySessionStatus.Opened;
           _sql_cmd.Parameters.Add("@TYPE_RECHARGE", SqlDbType.NVarChar).Value = "R";
           _sql_cmd.Parameters.Add("@TYPE_PLAYS", SqlDbType.NVarChar).Value = "P";
-          _sql_cmd.Parameters.Add("@pOperationUndoNone", SqlDbType.Int).Value = (Int32)OperationUndoStatus.NotUndone;
+          _sql_cmd.Parameters.Add("@pOperationUndoNone", SqlDbType.Int).Value = (Int32)UndoStatus.None;
 
           using (SqlDataAdapter _sql_data_adp = new SqlDataAdapter(_sql_cmd))
           {

@@ -39,12 +39,22 @@ namespace WELVOLIA.Common
     NOT_EXECUTED = OPEN,
   }
 
+}
+
+// DrawEntryType and DrawType: their callers name them Bralavia.Constants.Legacy.Draws.X, so they stand there
+namespace Bralavia.Constants.Legacy.Draws
+{
   public enum DrawEntryType
   {
     PAPER_MANUAL_PRINT = 0,
     PAPER_AUTO_PRINT = 1,
     ELECTRONIC_NO_PRINT = 2,
     ELECTRONIC_PRINTED = 3,
+    DrawTicket = PAPER_MANUAL_PRINT,
+    AutoPrint = PAPER_AUTO_PRINT,
+    Electronic = ELECTRONIC_NO_PRINT,
+    ELECTRONIC = ELECTRONIC_NO_PRINT,
+    PosDraw = 4,
   }
 
   public enum DrawType
@@ -59,8 +69,32 @@ namespace WELVOLIA.Common
     BY_TITO_TOTAL_COIN = 7,
     BY_TITO_REDEEMABLE = 8,
     BY_TITO_NON_REDEEMABLE = 9,
-    BY_TITO_POINTS = 10
+    BY_TITO_POINTS = 10,
+    CashIn = BY_CASH_IN,
+    CashInPosteriori = BY_CASH_IN_POSTERIORI,
+    PlayPosterioriChips = 11,
+    SpentPosterioriChips = 12,
+    RedeemableSpentPosterioriChips = 13,
+    NonRedeemableSpentPosterioriChips = 14,
+    SpentPosteriori = 15,
+    TotalSpentPosterioriChips = 16,
+    PointsWonPosteriori = 17,
+    Counter = 18,
+    Opened = 19,
+    Shots = 20,
+    Round_Weekly = 21,
+    Round_Monthly = 22,
+    Ball_Bingo = 23,
+    Dripping = 24,
+    Counter_Shots = 25,
+    StudyControl = 26,
+    ANDROID = 27,
+    Undefined = 28,
   }
+}
+
+namespace WELVOLIA.Common
+{
   public enum DrawAccountType
   {
     ALL = 0,

@@ -1659,7 +1659,7 @@ namespace WELVOLIA.Common
               _period_from = new DateTime(_last_week_from.AddDays(-(_last_week_from.Day - 1)).Ticks);
               _period_from = _period_from.AddMonths(-1);
               _period_to = _period_from.AddMonths(1);
-              if (FeatureChips.IsGamingTablesEnabled)
+              if (FeatureChips.IsGamingTablesEnabled())
               {
                 _filename = GetAttachmentFilename("CONNECTED_TERMINALS_TABLES", _period_from, _period_to.AddMonths(1).AddDays(-1));
               }

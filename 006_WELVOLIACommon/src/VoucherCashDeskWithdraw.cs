@@ -88,7 +88,7 @@ namespace WELVOLIA.Common
       string user_name;
       // If the gaming-table system user cannot be read, its id is taken as 0. The check then holds
       // only when the current user id is also 0.
-      if (!Cashier.GetSystemUser(WELVOLIA.Common.GU_USER_TYPE.SYS_GAMING_TABLE, this.SqlTrx, out w_gaming, out user_name))
+      if (!Cashier.GetSystemUser(Bralavia.Enums.GU_USER_TYPE.SYS_GAMING_TABLE, this.SqlTrx, out w_gaming, out user_name))
       {
         w_gaming = 0;
         user_name = string.Empty;

@@ -24,7 +24,7 @@ namespace WELVOLIA.Common
     public string[] VoucherAccountInfo { get; set; }
     public long AccountId { get; set; }
     public Currency BalanceBeforeCashOut { get; set; }
-    public TypeSplitsDto SplitInformation { get; set; }
+    public TYPE_SPLITS SplitInformation { get; set; }
     public TYPE_CASH_REDEEM CompanyA { get; set; }
     public TYPE_CASH_REDEEM CompanyB { get; set; }
     public CASHIER_MOVEMENT MovementType { get; set; }

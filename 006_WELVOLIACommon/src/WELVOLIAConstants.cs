@@ -279,8 +279,7 @@ namespace WELVOLIA.Common
         EXTERNAL_AML = 262144,
         INTRUSION = 524288,
         INACTIVE_PLAY_SESSION = 1048576,
-        // The name Trx_ReleaseInactivePlaySession blocks with: the inactive play session reason.
-        INACTIVE = INACTIVE_PLAY_SESSION,
+
         C2GO_INTERNAL = 2097152,
         C2GO_EXTERNAL_USER = 4194304,
         BLACKLIST = 8388608,
@@ -291,7 +290,26 @@ namespace WELVOLIA.Common
         /// signed int.
         /// </summary>
         READ_ONLY = 134217728,
-        RESERVED = 1073741824
+        RESERVED = 1073741824,
+        // AC_BLOCK_REASON is an INT column (read by unboxing), and bits 0-7 hold the old reasons, so only
+        // bits 26, 28 and 29 are free: the new reasons the block/unblock code names take them; the other
+        // names the callers use are the reasons above under the callers' names.
+        WITHHOLD_BLOCK = 67108864,
+        SPECIAL_BONUS = 268435456,
+        CREDIT_LIMIT = 536870912,
+        CREDIT_LIMIT_WAIT_FOR_XML = CREDIT_LIMIT,
+        INACTIVE = INACTIVE_PLAY_SESSION,
+        ACCOUNT_UPGRADE = HOLDER_LEVEL_UPGRADE,
+        ACCOUNT_DOWNGRADE = HOLDER_LEVEL_DOWNGRADE,
+        GENERAL_BLACKLIST = BLACKLIST,
+        CASHDESK_BLACKLIST = BLACKLIST,
+        CASINO_BLACKLIST = BLACKLIST,
+        WRONG_TITO_PIN = MAX_PIN_FAILURES,
+        DUPLICATED_READ_ONLY = READ_ONLY,
+        GAMINGHALL_CHANGES = READ_ONLY,
+        CASINO_INTEGRATION_ERROR = EXTERNAL_SYSTEM,
+        REQUESTED_CUSTOMER = FROM_CASHIER,
+        REQUESTED_REVIEW = FROM_GUI
     }
 
     public enum AccountBlockUnblockSource

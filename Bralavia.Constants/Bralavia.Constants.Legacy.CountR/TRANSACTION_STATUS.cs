@@ -1,4 +1,4 @@
-// Status of a kiosk (CountR) transaction (COUNTR_TRANSACTIONS.CRT_STATUS): a ticket payment is
+// Status of a kiosk (CountR) ticket-payment transaction, as CountRBusinessLogic names it: a payment is
 // PENDING between StartPayment and EndPayment.
 namespace Bralavia.Constants.Legacy.CountR
 {

@@ -118,6 +118,24 @@ namespace Bralavia.Operations.Application.BusinessLayer.Operations
       return false;
     } // SetOperationBalance
 
+    // The code of an operation (ACCOUNT_OPERATIONS.AO_CODE); Success is false when it can't be read.
+    public ResponseDto<OperationCode> GetOperationCode(Int64 OperationId, SqlTransaction Trx)
+    {
+      ResponseDto<OperationCode> _response;
+      OperationCode _operation_code;
+
+      _response = new ResponseDto<OperationCode>();
+      _response.Success = WELVOLIA.Common.Operations.DB_GetOperationCode(OperationId, out _operation_code, Trx);
+      _response.DataOut = _operation_code;
+
+      if (!_response.Success)
+      {
+        _response.Message = String.Format("GetOperationCode: operation {0} not read", OperationId);
+      }
+
+      return _response;
+    } // GetOperationCode
+
     // The operation part of a folio: the operation code, three digits.
     public String GetOperationTypeForFolio(OperationCode OpCode)
     {

@@ -49,7 +49,7 @@ namespace Bralavia.Vouchers.Application.Structs
       public decimal Devolution { get; set; }
       public Currency DevolutionCustody { get; set; }
       public bool IsDeposit { get; set; }
-      public decimal LostBalance { get; set; }
+      public WELVOLIA.Common.MultiPromos.PromoBalance LostBalance { get; set; }
       public decimal Prize { get; set; }
       public decimal ServiceCharge { get; set; }
       public decimal ServiceChargeOnPrize { get; set; }

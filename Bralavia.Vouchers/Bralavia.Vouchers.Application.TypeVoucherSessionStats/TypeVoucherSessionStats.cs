@@ -44,14 +44,14 @@ namespace Bralavia.Vouchers.Application.TypeVoucherSessionStats
     public decimal CashOutHandpay { get; set; }
     public decimal CheckAmountOnlyA { get; set; }
     public decimal CheckAmountOnlyB { get; set; }
-    public decimal ChipsPurchase { get; set; }
-    public decimal ChipsSale { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> ChipsPurchase { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> ChipsSale { get; set; }
     public decimal ChipsSaleRegisterTotal { get; set; }
     public Bralavia.Vouchers.Application.ClosingStocks ClosingStock { get; set; }
     public decimal CollectAmountToCage { get; set; }
     public decimal CollectAmountToCashier { get; set; }
-    public decimal Collected { get; set; }
-    public decimal CollectedDiff { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> Collected { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CollectedDiff { get; set; }
     public decimal CommissionsBankCard { get; set; }
     public decimal CommissionsCheck { get; set; }
     public decimal CommissionsCurrencyExchange { get; set; }
@@ -65,30 +65,30 @@ namespace Bralavia.Vouchers.Application.TypeVoucherSessionStats
     public decimal CompanyBCommissionsCreditCard { get; set; }
     public decimal CompanyBCommissionsCurrencyExchange { get; set; }
     public decimal CompanyBCommissionsDebitCard { get; set; }
-    public decimal ConceptsCurrencyInput { get; set; }
-    public decimal ConceptsCurrencyOutput { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> ConceptsCurrencyInput { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> ConceptsCurrencyOutput { get; set; }
     public decimal ConceptsInput { get; set; }
     public decimal ConceptsOutput { get; set; }
-    public decimal CurrenciesBalance { get; set; }
-    public decimal CurrencyCashIn { get; set; }
-    public decimal CurrencyCashInCardDeposit { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrenciesBalance { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrencyCashIn { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrencyCashInCardDeposit { get; set; }
     public decimal CurrencyCashInCardDepositSplit1 { get; set; }
     public decimal CurrencyCashInCardDepositSplit2 { get; set; }
-    public decimal CurrencyCashInCommissions { get; set; }
-    public decimal CurrencyCashInExchange { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrencyCashInCommissions { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrencyCashInExchange { get; set; }
     public decimal CurrencyExchangeAmountOnlyA { get; set; }
     public decimal CurrencyExchangeAmountOnlyB { get; set; }
-    public decimal CurrencyExchangeCashIn { get; set; }
-    public decimal CurrencyExchangeCashOut { get; set; }
-    public decimal CurrencyGameProfit { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrencyExchangeCashIn { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrencyExchangeCashOut { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> CurrencyGameProfit { get; set; }
     public decimal CurrentCardWithdrawalTotal { get; set; }
     public decimal DecimalRounding { get; set; }
     public decimal Deposits { get; set; }
-    public decimal EntrancesCurrencyInput { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> EntrancesCurrencyInput { get; set; }
     public decimal EntrancesInput { get; set; }
     public decimal ExternalKioskTotal { get; set; }
-    public decimal FillInBalance { get; set; }
-    public decimal FillOutBalance { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> FillInBalance { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> FillOutBalance { get; set; }
     public decimal FinalBalance { get; set; }
     public decimal FinalBalanceOnlyA { get; set; }
     public decimal FinalBalanceOnlyB { get; set; }
@@ -106,14 +106,14 @@ namespace Bralavia.Vouchers.Application.TypeVoucherSessionStats
     public decimal KioskWithdrawal { get; set; }
     public TYPE_LIABILITIES LiabilitiesFrom { get; set; }
     public TYPE_LIABILITIES LiabilitiesTo { get; set; }
-    public decimal MCashierSessionHasPinpadOperations { get; set; }
+    public bool MCashierSessionHasPinpadOperations { get; set; }
     public decimal MbDepositAmount { get; set; }
     public decimal MbPending { get; set; }
     public decimal MbTotalBalanceLost { get; set; }
     public decimal NationalGameProfit { get; set; }
     public decimal NotRedeemableExpired { get; set; }
     public decimal OperationalDeposits { get; set; }
-    public decimal OverCurrency { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> OverCurrency { get; set; }
     public decimal ParticipationInDraw { get; set; }
     public decimal PaymentOrders { get; set; }
     public decimal PointsAsCashin { get; set; }
@@ -150,14 +150,14 @@ namespace Bralavia.Vouchers.Application.TypeVoucherSessionStats
     public decimal SessionTransfersOutput { get; set; }
     public decimal SettlementNewtin { get; set; }
     public decimal SettlementVenueNewtin { get; set; }
-    public decimal ShortCurrency { get; set; }
+    public System.Collections.Generic.SortedDictionary<WELVOLIA.Common.CurrencyIsoType, decimal> ShortCurrency { get; set; }
     public bool ShowShortOver { get; set; }
     public string SplitACompanyName { get; set; }
     public string SplitAName { get; set; }
     public string SplitBCompanyName { get; set; }
     public string SplitBName { get; set; }
     public decimal SplitConceptA { get; set; }
-    public decimal SplitEnabledB { get; set; }
+    public bool SplitEnabledB { get; set; }
     public decimal TaxBillIn { get; set; }
     public decimal TaxCustody { get; set; }
     public decimal TaxCustodyReturn { get; set; }

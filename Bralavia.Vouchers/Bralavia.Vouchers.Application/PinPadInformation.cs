@@ -12,7 +12,7 @@ namespace Bralavia.Vouchers.Application
     public object CardType { get; set; }
     public string EncodedEMV { get; set; }
     public string EntryMode { get; set; }
-    public DateTime ExpirationDate { get; set; }
+    public String ExpirationDate { get; set; }
     public string ProductType { get; set; }
     public bool SignatureNeeded { get; set; }
     public string TSI { get; set; }

@@ -4,12 +4,12 @@ namespace Bralavia.Vouchers.Application
   public class PinPadTransaction
   {
     public int AccountLevel { get; set; }
-    public long AuthCode { get; set; }
+    public string AuthCode { get; set; }
     public string BankName { get; set; }
     public string CardHolder { get; set; }
     public string CardNumber { get; set; }
     public string ControlNumber { get; set; }
-    public long MerchantId { get; set; }
+    public long? MerchantId { get; set; }
     public long PinPadId { get; set; }
     public object PinPadType { get; set; }
     public string Reference { get; set; }

@@ -1,5 +1,7 @@
-// CountR: a redemption kiosk (COUNTR row) and the cashier terminal it is bound to
-// (CASHIER_TERMINALS.CT_COUNTR_ID).
+// CountR: a redemption kiosk (COUNTR row: CR_COUNTR_ID, CR_NAME, CR_ENABLED, CR_BANK_ID, CR_AREA_ID,
+// the columns GamingHallKiosksBL/CountRBusinessLogic name) and the cashier terminal it is bound to
+// (CASHIER_TERMINALS.CT_COUNTR_ID); its currency is the one of the terminal of that cashier terminal
+// (TERMINALS.TE_ISO_CODE), the national currency when it has none, as Cashier does for terminals.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -13,34 +15,23 @@ namespace WELVOLIA.Common.CountR
     #region Properties
 
     public Int32 Id { get; set; }
-    public Int32 Code { get; set; }
     public String Name { get; set; }
     public Boolean Enabled { get; set; }
     public Int32? BankId { get; set; }
     public Int32 AreaId { get; set; }
     public String IsoCode { get; set; }
-    public Boolean CreateTicket { get; set; }
-    public Decimal MinPayment { get; set; }
-    public Decimal MaxPayment { get; set; }
 
     #endregion
 
     #region Public Methods
 
     //------------------------------------------------------------------------------
-    // PURPOSE: The kiosk of a code; false when there is none.
+    // PURPOSE: The kiosk of an id (Cage_gui passes TerminalCashierID - COUNTR_ID_OFFSET);
+    //          false when there is none.
     //
-    public static Boolean DB_GetCountRByCode(Int32 CountRCode, out CountR CountR, SqlTransaction SqlTrx)
+    public static Boolean DB_GetCountR(Int32 CountRId, out CountR CountR, SqlTransaction SqlTrx)
     {
-      return DB_Read(" WHERE   CR_CODE = @pId ", CountRCode, out CountR, SqlTrx);
-    } // DB_GetCountRByCode
-
-    //------------------------------------------------------------------------------
-    // PURPOSE: The kiosk bound to a cashier terminal; false when there is none.
-    //
-    public static Boolean DB_GetCountR(Int32 TerminalId, out CountR CountR, SqlTransaction SqlTrx)
-    {
-      return DB_Read(" WHERE   CR_COUNTR_ID = (SELECT CT_COUNTR_ID FROM CASHIER_TERMINALS WHERE CT_CASHIER_ID = @pId) ", TerminalId, out CountR, SqlTrx);
+      return DB_Read(" WHERE   CR_COUNTR_ID = @pId ", CountRId, out CountR, SqlTrx);
     } // DB_GetCountR
 
     //------------------------------------------------------------------------------
@@ -83,15 +74,14 @@ namespace WELVOLIA.Common.CountR
 
       _sb = new StringBuilder();
       _sb.AppendLine(" SELECT   CR_COUNTR_ID                        ");
-      _sb.AppendLine("        , CR_CODE                             ");
       _sb.AppendLine("        , CR_NAME                             ");
       _sb.AppendLine("        , CR_ENABLED                          ");
       _sb.AppendLine("        , CR_BANK_ID                          ");
       _sb.AppendLine("        , ISNULL(CR_AREA_ID, 0)               ");
-      _sb.AppendLine("        , CR_ISO_CODE                         ");
-      _sb.AppendLine("        , ISNULL(CR_CREATE_TICKET, 0)         ");
-      _sb.AppendLine("        , ISNULL(CR_MIN_PAYMENT, 0)           ");
-      _sb.AppendLine("        , ISNULL(CR_MAX_PAYMENT, 0)           ");
+      _sb.AppendLine("        , (SELECT   TOP 1 TE_ISO_CODE                                    ");
+      _sb.AppendLine("             FROM   CASHIER_TERMINALS                                    ");
+      _sb.AppendLine("       INNER JOIN   TERMINALS ON TE_TERMINAL_ID = CT_TERMINAL_ID         ");
+      _sb.AppendLine("            WHERE   CT_COUNTR_ID = CR_COUNTR_ID)                         ");
       _sb.AppendLine("   FROM   COUNTR                              ");
       _sb.AppendLine(Where);
 
@@ -110,15 +100,11 @@ namespace WELVOLIA.Common.CountR
 
             CountR = new CountR();
             CountR.Id = Convert.ToInt32(_reader[0]);
-            CountR.Code = _reader.IsDBNull(1) ? 0 : Convert.ToInt32(_reader[1]);
-            CountR.Name = _reader.IsDBNull(2) ? String.Empty : _reader.GetString(2);
-            CountR.Enabled = !_reader.IsDBNull(3) && Convert.ToBoolean(_reader[3]);
-            CountR.BankId = _reader.IsDBNull(4) ? (Int32?)null : Convert.ToInt32(_reader[4]);
-            CountR.AreaId = Convert.ToInt32(_reader[5]);
-            CountR.IsoCode = _reader.IsDBNull(6) ? CurrencyExchange.GetNationalCurrency() : _reader.GetString(6);
-            CountR.CreateTicket = Convert.ToBoolean(_reader[7]);
-            CountR.MinPayment = Convert.ToDecimal(_reader[8]);
-            CountR.MaxPayment = Convert.ToDecimal(_reader[9]);
+            CountR.Name = _reader.IsDBNull(1) ? String.Empty : _reader.GetString(1);
+            CountR.Enabled = !_reader.IsDBNull(2) && Convert.ToBoolean(_reader[2]);
+            CountR.BankId = _reader.IsDBNull(3) ? (Int32?)null : Convert.ToInt32(_reader[3]);
+            CountR.AreaId = Convert.ToInt32(_reader[4]);
+            CountR.IsoCode = _reader.IsDBNull(5) ? CurrencyExchange.GetNationalCurrency() : _reader.GetString(5);
 
             return true;
           }

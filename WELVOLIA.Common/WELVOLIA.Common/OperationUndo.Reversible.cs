@@ -1,6 +1,5 @@
 // OperationUndo (part): whether an operation can be undone (the IsXReversible checks), reading it
-// (ACCOUNT_OPERATIONS), recording its undo operation and marking it undone, and the shorter
-// UndoOperation overloads the callers use.
+// (ACCOUNT_OPERATIONS), recording its undo operation and marking it undone.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,27 +28,6 @@ namespace WELVOLIA.Common
     #endregion
 
     #region Public Methods
-
-    //------------------------------------------------------------------------------
-    // PURPOSE: Undo of an operation, reporting only whether it was done.
-    //
-    public static Boolean UndoOperation(InputUndoOperation Input, Boolean UndoFromGUI, out ArrayList VoucherList, SqlTransaction Trx, Int64 VoucherIdLps = 0)
-    {
-      UndoError _error;
-      Int64 _undo_operation_id;
-
-      return UndoOperation(Input, UndoFromGUI, out VoucherList, out _error, out _undo_operation_id, Trx, VoucherIdLps: VoucherIdLps);
-    } // UndoOperation
-
-    //------------------------------------------------------------------------------
-    // PURPOSE: Undo of an operation, with the reason when it can't be done.
-    //
-    public static Boolean UndoOperation(InputUndoOperation Input, Boolean UndoFromGUI, out ArrayList VoucherList, out UndoError Error, SqlTransaction Trx)
-    {
-      Int64 _undo_operation_id;
-
-      return UndoOperation(Input, UndoFromGUI, out VoucherList, out Error, out _undo_operation_id, Trx);
-    } // UndoOperation
 
     //------------------------------------------------------------------------------
     // PURPOSE: Whether the close of a cashier session (Input.OperationIdForUndo) can be undone,
@@ -628,40 +606,6 @@ namespace WELVOLIA.Common
 
       return false;
     } // DB_UpdateMaxDevolution
-
-    //------------------------------------------------------------------------------
-    // PURPOSE: The threshold movements of the operation (THRESHOLD_OPERATIONS) go to its undo
-    //          operation with the opposite amount, so the thresholds balance goes back.
-    //
-    private static Boolean UndoThresholdOperation(Int64 OperationId, Int64 UndoOperationId, SqlTransaction Trx)
-    {
-      StringBuilder _sb;
-
-      _sb = new StringBuilder();
-      _sb.AppendLine(" IF OBJECT_ID('THRESHOLD_OPERATIONS') IS NOT NULL                               ");
-      _sb.AppendLine("   INSERT INTO   THRESHOLD_OPERATIONS ( TO_OPERATION_ID, TO_ACCOUNT_ID, TO_AMOUNT ) ");
-      _sb.AppendLine("        SELECT   @pUndoOperationId, TO_ACCOUNT_ID, -TO_AMOUNT                    ");
-      _sb.AppendLine("          FROM   THRESHOLD_OPERATIONS                                           ");
-      _sb.AppendLine("         WHERE   TO_OPERATION_ID = @pOperationId                                ");
-
-      try
-      {
-        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
-        {
-          _cmd.Parameters.Add("@pOperationId", SqlDbType.BigInt).Value = OperationId;
-          _cmd.Parameters.Add("@pUndoOperationId", SqlDbType.BigInt).Value = UndoOperationId;
-          _cmd.ExecuteNonQuery();
-
-          return true;
-        }
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
-
-      return false;
-    } // UndoThresholdOperation
 
     // Joined from 005 OperationUndo.cs: whether the operation has a start or end card session
     // account movement.

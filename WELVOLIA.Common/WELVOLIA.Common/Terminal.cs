@@ -16,7 +16,7 @@ namespace WELVOLIA.Common
       public String Name;
       public String ExternalId;
       public TerminalTypes TerminalType;
-      public Int32 Status;
+      public TerminalStatus Status;
       public Boolean Blocked;
       public Int32 ProviderId;
       public String ProviderName;
@@ -351,7 +351,7 @@ namespace WELVOLIA.Common
             Info.Name = _reader["TE_NAME"] as String;
             Info.ExternalId = _reader["TE_EXTERNAL_ID"] as String;
             Info.TerminalType = (TerminalTypes)Convert.ToInt32(_reader["TE_TERMINAL_TYPE"]);
-            Info.Status = _reader["TE_STATUS"] == DBNull.Value ? 0 : Convert.ToInt32(_reader["TE_STATUS"]);
+            Info.Status = _reader["TE_STATUS"] == DBNull.Value ? TerminalStatus.ACTIVE : (TerminalStatus)Convert.ToInt32(_reader["TE_STATUS"]);
             Info.Blocked = Convert.ToBoolean(_reader["TE_BLOCKED"]);
             Info.ProviderId = Convert.ToInt32(_reader["TE_PROV_ID"]);
             Info.ProviderName = _reader["TE_PROVIDER_ID"] as String;

@@ -13,11 +13,8 @@ namespace WELVOLIA.Common
     {
       LoadVoucher("VoucherCashOut");
 
-      if (VoucherCashoutEntity.SplitInformation != null && VoucherCashoutEntity.SplitInformation.CompanyA != null)
-      {
-        LoadHeader(VoucherCashoutEntity.SplitInformation.CompanyA.Header);
-        LoadFooter(VoucherCashoutEntity.SplitInformation.CompanyA.Footer, VoucherCashoutEntity.SplitInformation.CompanyA.FooterDev ?? "");
-      }
+      LoadHeader(VoucherCashoutEntity.SplitInformation.company_a.header);
+      LoadFooter(VoucherCashoutEntity.SplitInformation.company_a.footer, VoucherCashoutEntity.SplitInformation.company_a.footer_dev ?? "");
       LoadVoucherGeneralData(true, false);
 
       LoadVoucherResources(VoucherCashoutEntity);
@@ -31,10 +28,9 @@ namespace WELVOLIA.Common
       AddMultipleLineString("VOUCHER_ACCOUNT_INFO", VoucherCashoutEntity.VoucherAccountInfo ?? new String[] { "" });
 
       _title = Resource.String("STR_VOUCHER_CARD_REDEEM_TOTAL_TITLE");
-      if (VoucherCashoutEntity.SplitInformation != null && VoucherCashoutEntity.SplitInformation.CompanyA != null
-          && !String.IsNullOrEmpty(VoucherCashoutEntity.SplitInformation.CompanyA.CashOutVoucherTitle))
+      if (!String.IsNullOrEmpty(VoucherCashoutEntity.SplitInformation.company_a.cash_out_voucher_title))
       {
-        _title = VoucherCashoutEntity.SplitInformation.CompanyA.CashOutVoucherTitle;
+        _title = VoucherCashoutEntity.SplitInformation.company_a.cash_out_voucher_title;
       }
       AddString("VOUCHER_CASH_OUT_TITLE", _title);
 

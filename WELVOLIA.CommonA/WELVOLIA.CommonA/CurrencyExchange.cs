@@ -188,6 +188,20 @@ namespace WELVOLIA.CommonA
       return Math.Round(_national, DEFAULT_FORMATTED_DECIMALS, MidpointRounding.AwayFromZero);
     } // GetExchange
 
+    // A balance in ToIsoCode: each of its amounts exchanged as above (MultiPromos.ReadPlayableBalance).
+    public static WELVOLIA.Common.MultiPromos.AccountBalance GetExchange(WELVOLIA.Common.MultiPromos.AccountBalance Amount, String FromIsoCode, String ToIsoCode, SqlTransaction Trx)
+    {
+      WELVOLIA.Common.MultiPromos.AccountBalance _exchanged;
+
+      _exchanged = new WELVOLIA.Common.MultiPromos.AccountBalance(Amount);
+      _exchanged.Redeemable = GetExchange(Amount.Redeemable, FromIsoCode, ToIsoCode, Trx);
+      _exchanged.PromoRedeemable = GetExchange(Amount.PromoRedeemable, FromIsoCode, ToIsoCode, Trx);
+      _exchanged.PromoNotRedeemable = GetExchange(Amount.PromoNotRedeemable, FromIsoCode, ToIsoCode, Trx);
+      _exchanged.Reserved = GetExchange(Amount.Reserved, FromIsoCode, ToIsoCode, Trx);
+
+      return _exchanged;
+    } // GetExchange
+
     public static Boolean GetAllowedCurrencies(Boolean OnlyEnabled, List<CurrencyExchangeType> Type, Boolean RefreshParams, out CurrencyExchange NationalCurrency, out List<CurrencyExchange> AllowedCurrencies)
     {
       return GetAllowedCurrencies(OnlyEnabled, Type, RefreshParams, false, false, false, out NationalCurrency, out AllowedCurrencies);

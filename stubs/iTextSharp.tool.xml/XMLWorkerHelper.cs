@@ -114,6 +114,13 @@ namespace iTextSharp.tool.xml
             {
               continue;
             }
+            // HtmlWorker reads "border" as the table attribute, a plain width: the CSS shorthand
+            // ("1px solid #ddd", "none") is given as its width only.
+            if (_key == "border")
+            {
+              Match _width = Regex.Match(_value, @"^\d+(\.\d+)?");
+              _value = _width.Success ? _width.Value : "0";
+            }
             if (_selector.StartsWith("."))
             {
               Styles.LoadStyle(_selector.Substring(1), _key, _value);

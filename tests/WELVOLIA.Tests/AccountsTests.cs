@@ -34,6 +34,34 @@ namespace WELVOLIA.Tests
       Assert.Equal(6, _failures);
     }
 
+    // Account block: AC_BLOCK_REASON is an INT whose low eight bits hold the old reasons, so every reason
+    // the block/unblock code stores is one bit from bit 8 up and below bit 31; several combine in one
+    // mask and each is found again in it (the C2GO unblock removes CREDIT_LIMIT and its XML wait at once).
+    [Fact]
+    public void BlockReasons_AreSingleBitsAboveTheOldReasons_AndCombine()
+    {
+      AccountBlockReason _mask;
+      Int64 _value;
+
+      foreach (AccountBlockReason _reason in Enum.GetValues(typeof(AccountBlockReason)))
+      {
+        if (_reason == AccountBlockReason.NONE)
+        {
+          continue;
+        }
+
+        _value = (Int64)_reason;
+        Assert.True(_value >= 256 && _value < 2147483648L, _reason.ToString());
+        Assert.Equal(0L, _value & (_value - 1));
+      }
+
+      _mask = AccountBlockReason.WITHHOLD_BLOCK | AccountBlockReason.CREDIT_LIMIT | AccountBlockReason.GENERAL_BLACKLIST;
+      Assert.Equal(AccountBlockReason.CREDIT_LIMIT_WAIT_FOR_XML, _mask & AccountBlockReason.CREDIT_LIMIT_WAIT_FOR_XML);
+      Assert.Equal(AccountBlockReason.BLACKLIST, _mask & AccountBlockReason.CASINO_BLACKLIST);
+      Assert.Equal(AccountBlockReason.NONE, _mask & AccountBlockReason.SPECIAL_BONUS);
+      Assert.Equal(AccountBlockReason.WITHHOLD_BLOCK | AccountBlockReason.BLACKLIST, _mask & ~AccountBlockReason.CREDIT_LIMIT);
+    }
+
     // No PIN stored gives EMPTY; a PIN that is not a number is an ERROR and counts no failure.
     [Fact]
     public void PinRules_NoStoredPinIsEmpty_NonNumericPinIsError()

@@ -145,5 +145,39 @@ namespace WELVOLIA.Tests
       Assert.Equal(1, (Int32)CashierSessionTransferStatus.PENDING);
       Assert.Equal(CashierSessionTransferStatus.Sent, CashierSessionTransferStatus.PENDING);
     }
+
+    [Fact]
+    public void BankCardIsReadFromTheFirstTrackOfItsStripe()
+    {
+      // The TPV/bank card payments read the card from its stripe: the first track must be a bank track ('B'),
+      // its fields are number, holder (separators become ", ") and expiry (YYMM).
+      MagneticStripeBankCard _card;
+
+      Assert.True(MagneticStripeBankCard.TryParse("%b4111111111111111^DOE/JOHN^25121010000?;4111111111111111=2512?", out _card));
+      Assert.Equal("4111111111111111", _card.CardNumber);
+      Assert.Equal("DOE, JOHN", _card.HolderName);
+      Assert.Equal("2512", _card.ExpirationYYMM);
+
+      // A track that is not a bank track, or a bank track without a number, is refused.
+      Assert.False(MagneticStripeBankCard.TryParse("%A4111111111111111^DOE/JOHN^2512?", out _card));
+      Assert.False(MagneticStripeBankCard.TryParse("%B?", out _card));
+      Assert.NotNull(_card);
+    }
+
+    [Fact]
+    public void BankCardNumbersAreGroupedByTheFormatsParam()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "BankCard.Formats", "16:4-4-4-4, 15:4-6-5" },
+      });
+
+      Assert.Equal("4111111111111111", MagneticStripeBankCard.UndecorateCardNumber("4111-1111 1111.1111"));
+      Assert.Equal("4111-1111-1111-1111", MagneticStripeBankCard.DecorateCardNumber("4111 1111 1111 1111"));
+      Assert.Equal("3782-822463-10005", MagneticStripeBankCard.DecorateCardNumber("378282246310005"));
+      // No format for 13 digits: the number is returned as given.
+      Assert.Equal("4222 2222 22222", MagneticStripeBankCard.DecorateCardNumber("4222 2222 22222"));
+      Assert.Equal(String.Empty, MagneticStripeBankCard.DecorateCardNumber(null));
+    }
   }
 }

@@ -224,5 +224,255 @@ namespace WELVOLIA.Tests
       Assert.Equal((UInt16)0xFFFF, new Crc16Ccitt(Bralavia.Database.InitialCrcValue.NonZero1).ComputeChecksum(new Byte[0]));
       Assert.Equal(new Byte[] { 0xB1, 0x29 }, new Crc16Ccitt(Bralavia.Database.InitialCrcValue.NonZero1).ComputeChecksumBytes(_data));
     }
+
+    // Collects what Log writes.
+    private class ListLogger : Bralavia.Logger.ILogger
+    {
+      public readonly List<String> Lines = new List<String>();
+      public void WriteLine(String LogMsg) { lock (Lines) { Lines.Add(LogMsg); } }
+      public void Close() { }
+      public void Close(String CloseMsg) { }
+      public Boolean Contains(String Text) { lock (Lines) { return Lines.Exists(_l => _l.Contains(Text)); } }
+    }
+
+    [Fact]
+    public void ResourceTextsAreFoundByNameWithTheirParameters()
+    {
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+
+      Boolean _found;
+      Assert.Equal("twenty-one", Resource.StringNoVoucherMode("STR_NUMBERTOLETTER_TWENTY-ONE", out _found));
+      Assert.True(_found);
+      Assert.Equal("Ac import points account: 1234", Resource.String("STR_AC_IMPORT_POINTS_ACCOUNT", 1234L));
+      Assert.Equal("Account points: a, b, @p2, @p3, @p4, @p5", Resource.String("STR_FRM_ACCOUNT_POINTS_031", "a", "b"));
+      Assert.Equal("String 'STR_CORE_TESTS_NOTHING' not found.", Resource.String("STR_CORE_TESTS_NOTHING", out _found));
+      Assert.False(_found);
+      Assert.Equal(" thousand", Resource.String_En("STR_NUMBERTOLETTER_THOUSAND"));
+
+      // With the database up and a voucher mode, a "Mnn-" text would win; without one the plain text stays.
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.Voucher.Mode", "2" } });
+      Resource.WGDBInitialized = true;
+      try
+      {
+        Assert.Equal("twenty-one", Resource.String("STR_NUMBERTOLETTER_TWENTY-ONE"));
+      }
+      finally
+      {
+        Resource.WGDBInitialized = false;
+      }
+    }
+
+    [Fact]
+    public void WgdbInitWithNoSqlServerFailsCleanly()
+    {
+      ListLogger _log = new ListLogger();
+      Bralavia.Logger.Log.AddListener(_log);
+      String _file = TempFile("Database.cfg");
+
+      Assert.True(Bralavia.CommonExtended.ConfigurationFile.SaveConfigFile(_file, "<Configuration><DBPrincipal>localhost</DBPrincipal><DBMirror></DBMirror><DBId>0</DBId></Configuration>"));
+      Int32 _id = Int32.Parse(Bralavia.CommonExtended.ConfigurationFile.GetSetting("DBId"));
+
+      WGDB.Init(_id, Bralavia.CommonExtended.ConfigurationFile.GetSetting("DBPrincipal"), Bralavia.CommonExtended.ConfigurationFile.GetSetting("DBMirror"));
+
+      Assert.False(WGDB.Initialized);
+      Assert.False(WGDB.IsMainDatabaseConnected);
+      Assert.Null(WGDB.ConnectionString());
+
+      // No connection: the transaction is empty and nothing is committed.
+      using (DB_TRX _trx = new DB_TRX("CheckIsPrincipal"))
+      {
+        Assert.Null(_trx.SqlTransaction);
+        Assert.False(_trx.Commit());
+      }
+      using (DB_TRX _trx = new DB_TRX(WGDB.DbConnection.LPS))
+      {
+        Assert.Null(_trx.SqlTransaction);
+      }
+      Assert.False(WGDB.TestConnection(WGDB.DbConnection.LPS));
+      Assert.True(_log.Contains("--> no connection string."));
+    }
+
+    [Fact]
+    public void LicenceFilesWithoutTheProductSignatureAreRefused()
+    {
+      String _licence = "<License><SiteLicense SiteId=\"1\" LicenseNotValidAfter=\"2099-12-31\"><Servers><Server Name=\"SITE\" VolumeSerialNumber=\"ANY\" MacAddress=\"ANY\" /></Servers></SiteLicense></License>";
+      String _unsigned = TempFile("unsigned.xml");
+      String _signed = TempFile("signed.xml");
+      String _text;
+      DateTime _not_after;
+
+      File.WriteAllText(_unsigned, _licence);
+      Assert.False(Bralavia.CommonExtended.License.CheckLicenseFromFile(_unsigned, out _text, out _not_after));
+      Assert.Equal("", _text);
+
+      // Signed with a key of our own: a good signature, but not by the product key.
+      using (System.Security.Cryptography.RSACryptoServiceProvider _key = new System.Security.Cryptography.RSACryptoServiceProvider(1024))
+      {
+        System.Xml.XmlDocument _doc = new System.Xml.XmlDocument();
+        _doc.PreserveWhitespace = true;
+        _doc.LoadXml(_licence);
+        System.Security.Cryptography.Xml.SignedXml _signer = new System.Security.Cryptography.Xml.SignedXml(_doc);
+        _signer.SigningKey = _key;
+        System.Security.Cryptography.Xml.Reference _ref = new System.Security.Cryptography.Xml.Reference("");
+        _ref.AddTransform(new System.Security.Cryptography.Xml.XmlDsigEnvelopedSignatureTransform());
+        _signer.AddReference(_ref);
+        _signer.ComputeSignature();
+        _doc.DocumentElement.AppendChild(_doc.ImportNode(_signer.GetXml(), true));
+        _doc.Save(_signed);
+
+        Assert.True(Bralavia.CommonExtended.License.VerifyXmlDoc(_doc, _key));
+      }
+
+      Assert.False(Bralavia.CommonExtended.License.CheckLicenseFromFile(_signed, out _text, out _not_after));
+      Assert.False(Bralavia.CommonExtended.License.CheckLicenseFromFile(TempFile("missing.xml"), out _text, out _not_after));
+    }
+
+    [Fact]
+    public void ServicePrincipalRoleWithTheDatabaseClosed()
+    {
+      // The checker's constructor starts its polling thread; the check itself runs here.
+      Bralavia.CommonExtended.ServicePricipal _service = (Bralavia.CommonExtended.ServicePricipal)
+        System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Bralavia.CommonExtended.ServicePricipal));
+      typeof(Bralavia.CommonExtended.ServicePricipal).GetField("m_protocol", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_service, "CORETESTS");
+      System.Reflection.MethodInfo _read = typeof(Bralavia.CommonExtended.ServicePricipal).GetMethod("ReadIsPrincipal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+      Object[] _args;
+
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "IsPrincipal.Secondary", "100" },
+        { "IsPrincipal.Principal", "0" },
+        { "ForcedPrincipal.Service.CORETESTS.ServerName", "" },
+      });
+
+      // Not forced and no database: secondary, read from the database ("-").
+      _args = new Object[] { null };
+      Assert.False((Boolean)_read.Invoke(_service, _args));
+      Assert.Equal("-", _args[0]);
+
+      // Forced to this machine: principal.
+      SetGeneralParams(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", Environment.MachineName } });
+      _args = new Object[] { null };
+      Assert.True((Boolean)_read.Invoke(_service, _args));
+      Assert.Equal("F", _args[0]);
+
+      // Forced to another machine: secondary.
+      SetGeneralParams(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", "OTHER-" + Environment.MachineName } });
+      _args = new Object[] { null };
+      Assert.False((Boolean)_read.Invoke(_service, _args));
+      Assert.Equal("f", _args[0]);
+    }
+
+    // A plain (no SSL) XML server: messages run from <WCP> to </WCP>; each one is answered.
+    private class EchoServer : SecureTcpServer
+    {
+      public readonly List<String> Messages = new List<String>();
+      public readonly ManualResetEvent Received = new ManualResetEvent(false);
+
+      public EchoServer() : base(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0), false)
+      {
+        SetXmlServerParameters("<WCP>", "</WCP>", 64 * 1024, Encoding.UTF8);
+      }
+
+      public override void XmlMesageReceived(SecureTcpClient SecureClient, String XmlMessage)
+      {
+        lock (Messages)
+        {
+          Messages.Add(XmlMessage);
+        }
+        SecureClient.Send("<WCP>ack " + Messages.Count + "</WCP>");
+        Received.Set();
+      }
+    }
+
+    [Fact]
+    public void SecureTcpServerAndClientTalkOverLoopback()
+    {
+      EchoServer _server = new EchoServer();
+      _server.Start();
+      try
+      {
+        using (System.Net.Sockets.TcpClient _client = new System.Net.Sockets.TcpClient())
+        {
+          _client.Connect(System.Net.IPAddress.Loopback, _server.LocalEndpoint.Port);
+          System.Net.Sockets.NetworkStream _stream = _client.GetStream();
+          _stream.ReadTimeout = 15000;
+          Byte[] _out = Encoding.UTF8.GetBytes("noise<WCP>hello</WCP><WCP>par");
+          _stream.Write(_out, 0, _out.Length);
+
+          Assert.True(_server.Received.WaitOne(15000));
+          Byte[] _in = new Byte[256];
+          Int32 _read = _stream.Read(_in, 0, _in.Length);
+          Assert.Equal("<WCP>ack 1</WCP>", Encoding.UTF8.GetString(_in, 0, _read));
+
+          // The rest of a split message comes in the next packet.
+          _server.Received.Reset();
+          _out = Encoding.UTF8.GetBytes("t two</WCP>");
+          _stream.Write(_out, 0, _out.Length);
+          Assert.True(_server.Received.WaitOne(15000));
+          lock (_server.Messages)
+          {
+            Assert.Equal(new[] { "<WCP>hello</WCP>", "<WCP>part two</WCP>" }, _server.Messages.ToArray());
+          }
+          Assert.Equal(1, _server.Clients.Count);
+        }
+      }
+      finally
+      {
+        // Not stopped: SecureTcpServer.Stop leaves its pending accept to fail on a pool thread.
+      }
+    }
+
+    [Fact]
+    public void CurrencyExchangeAllowedCurrenciesAndDescriptions()
+    {
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+
+      Assert.Equal("US Dollar", Bralavia.CommonExtended.CurrencyExchange.GetDescription(Bralavia.Enums.CurrencyExchangeType.CURRENCY, "USD", "Dollar"));
+      Assert.Equal("Mexican Peso", Bralavia.CommonExtended.CurrencyExchange.GetDescription(Bralavia.Enums.CurrencyExchangeType.CURRENCY, "MXN", "Peso"));
+      // An ISO code without a text of its own keeps the stored description.
+      Assert.Equal("Zorkmid", Bralavia.CommonExtended.CurrencyExchange.GetDescription(Bralavia.Enums.CurrencyExchangeType.CURRENCY, "ZRK", "Zorkmid"));
+
+      Bralavia.CommonExtended.CurrencyExchange _national;
+      List<Bralavia.CommonExtended.CurrencyExchange> _allowed;
+
+      // No accepted currencies: nothing is allowed and the database is not asked.
+      SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "USD" }, { "RegionalOptions.CurrenciesAccepted", ";" } });
+      Assert.False(Bralavia.CommonExtended.CurrencyExchange.GetAllowedCurrencies(true, null, false, false, false, false, out _national, out _allowed, null));
+      Assert.Null(_allowed);
+      Assert.Null(_national);
+
+      // Accepted currencies but no database: refused with an empty list.
+      SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CurrenciesAccepted", "USD;;EUR;" } });
+      Assert.False(Bralavia.CommonExtended.CurrencyExchange.GetAllowedCurrencies(true, null, false, false, false, false, out _national, out _allowed, null));
+      Assert.Empty(_allowed);
+    }
+
+    [Fact]
+    public void NumberToLetterSpellsAmounts()
+    {
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+      WELVOLIA.Common.CurrencyExchange _currency = WELVOLIA.Common.CurrencyExchange.Create();
+      _currency.LanguageResource = new LanguageResources { PluralCurrency = "dollars", SingularCurrency = "dollar", PluralCents = "cents", SingularCents = "cent" };
+      LanguageResource.NationalCurrencyData = _currency;
+      try
+      {
+        SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CountryISOCode2", "US" } });
+        Assert.Equal("One thousand two hundred thirty-four dollars and fifty-six cents", NumberToLetter.CurrencyString(1234.56m));
+        Assert.Equal("One dollar", NumberToLetter.CurrencyString(1m));
+        Assert.Equal("Minus two million of dollars and one cent", NumberToLetter.CurrencyString(-2000000.01m));
+        Assert.Equal("THIRTY-ONE DOLLARS 05/100 M.N.", NumberToLetter.PaymentOrderCurrencyString(31.05m));
+
+        // Mexico writes the cents as "NN/100 M.N.".
+        SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CountryISOCode2", "MX" } });
+        Assert.Equal("One hundred dollars 50/100 M.N.", NumberToLetter.CurrencyString(100.5m));
+      }
+      finally
+      {
+        LanguageResource.NationalCurrencyData = null;
+      }
+    }
   }
 }

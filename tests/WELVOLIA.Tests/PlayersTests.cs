@@ -164,6 +164,9 @@ namespace WELVOLIA.Tests
     [Fact]
     public void IfsEntrancesAreGroupedByPaymentMethodUpTo3000()
     {
+      // The records read their account codes from the general params: open the gate (the defaults apply).
+      SetGeneralParams(new Dictionary<String, String>());
+
       DataTable _entrances = new DataTable();
       _entrances.Columns.Add("cue_payment_method", typeof(Int32));
       _entrances.Columns.Add("cue_invoice_number", typeof(Int32));

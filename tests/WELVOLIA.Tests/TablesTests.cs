@@ -5,6 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using WELVOLIA.Common;
+using WELVOLIA.Common.EGMMeterAdjustment;
 using WELVOLIA.Common.ReservedTerminal;
 using Xunit;
 
@@ -157,6 +158,83 @@ namespace WELVOLIA.Tests
 
         Assert.Equal(DrawMode.Normal, _combo.DrawMode);
       }
+    }
+  
+
+    // EGM meter adjustment by period: a period row counts as changed only when one of the compared meter
+    // columns really moved; the record type (10) is not compared, and added rows always count.
+    private static DataTable PeriodTable()
+    {
+      DataTable _table;
+      DataRow _row;
+
+      _table = new DataTable();
+      for (Int32 _i = 0; _i < 27; _i++)
+      {
+        _table.Columns.Add("C" + _i, _i == 11 ? typeof(Byte) : typeof(Decimal));
+      }
+      _row = _table.NewRow();
+      for (Int32 _i = 0; _i < 27; _i++)
+      {
+        _row[_i] = _i == 11 ? (Object)(Byte)0 : (Object)100m;
+      }
+      _table.Rows.Add(_row);
+      _table.AcceptChanges();
+
+      return _table;
+    }
+
+    [Fact]
+    public void EgmMeterAdjustmentByPeriod_SeesOnlyRealMeterChanges()
+    {
+      DataTable _table;
+
+      using (EGMMeterAdjustmentByPeriod _period = new EGMMeterAdjustmentByPeriod(1, 20260101, 7))
+      {
+        _table = PeriodTable();
+        _table.Rows[0][7] = 100.0m;
+        _table.Rows[0][10] = 3m;
+        Assert.False(_period.IsDataTableModified(_table));
+
+        _table.Rows[0][7] = 150m;
+        Assert.True(_period.IsDataTableModified(_table));
+
+        _table = PeriodTable();
+        _table.Rows[0][11] = (Byte)1;
+        Assert.True(_period.IsDataTableModified(_table));
+
+        _table = PeriodTable();
+        _table.Rows.Add(_table.NewRow());
+        Assert.True(_period.IsDataTableModified(_table));
+      }
+    }
+
+    [Fact]
+    public void EgmMeterAdjustment_FlagsGiveTheAdjustmentOfHighestPriority()
+    {
+      Int32 _flags;
+
+      _flags = 0;
+      EGMMeterAdjustmentCommon.SetMaskFlagBit(ref _flags, (Int32)EGMSasMetersHistoryAdjustment.ROLLOVER, true);
+      Assert.Equal(EGMSasMetersHistoryAdjustment.ROLLOVER, EGMMeterAdjustmentCommon.GetEGMAdjustmentFromFlagsByPriority(_flags));
+
+      // A denomination change outranks the rollover; clearing it gives the rollover back.
+      EGMMeterAdjustmentCommon.SetMaskFlagBit(ref _flags, (Int32)EGMSasMetersHistoryAdjustment.DENOM_CHANGE, true);
+      Assert.Equal(EGMSasMetersHistoryAdjustment.DENOM_CHANGE, EGMMeterAdjustmentCommon.GetEGMAdjustmentFromFlagsByPriority(_flags));
+      EGMMeterAdjustmentCommon.SetMaskFlagBit(ref _flags, (Int32)EGMSasMetersHistoryAdjustment.DENOM_CHANGE, false);
+      Assert.Equal((Int32)EGMSasMetersHistoryAdjustment.ROLLOVER, _flags);
+
+      Assert.Equal(EGMSasMetersHistoryAdjustment.NONE, EGMMeterAdjustmentCommon.GetEGMAdjustmentFromFlagsByPriority((Int32)EGMSasMetersHistoryAdjustment.MACHINE_CONNECTED));
+    }
+
+    // Terminal meters as the WCP sends them: a meter without value goes as -1, a REMOVE action empties it.
+    [Fact]
+    public void TerminalMeterXml_MarksUnreadMetersAndRemovals()
+    {
+      Assert.Equal("<Meter Code=\"5\" Value=\"1200\" />", TerminalMetersInfo.GetMeterXml(5, 1200L, null));
+      Assert.Equal("<Meter Code=\"5\" Value=\"-1\" />", TerminalMetersInfo.GetMeterXml(5, null, null));
+      Assert.Equal("<Meter Code=\"5\" Value=\"\" Action=\"" + (Byte)WCP_ActionMeter.REMOVE + "\" />",
+                   TerminalMetersInfo.GetMeterXml(5, 1200L, (Byte)WCP_ActionMeter.REMOVE));
     }
   }
 }

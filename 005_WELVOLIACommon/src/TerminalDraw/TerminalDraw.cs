@@ -19,6 +19,10 @@ namespace WELVOLIA.Common.TerminalDraw
       PENDING = 0,
       PROCESSING = 1,
       DRAWN = 2,
+      // The states the 006 terminal draw code names: a recharge whose game the player has chosen, and one whose
+      // draw numbers went into the account (the redeem deletes those); numbered in order.
+      SELECTED = 3,
+      AddDrawNumbersInAccount = 4,
     }
   }
 }

@@ -6,7 +6,7 @@ using Bralavia.Enums;
 
 namespace WELVOLIA.Common.GamingHall
 {
-  public class TerminalDenominations : ICloneable
+  public partial class TerminalDenominations : ICloneable
   {
     #region Members
 

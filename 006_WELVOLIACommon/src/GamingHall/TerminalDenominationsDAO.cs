@@ -7,10 +7,11 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;
+using Cages = Bralavia.Constants.Legacy.Cages;
 
 namespace WELVOLIA.Common.GamingHall
 {
-  class TerminalDenominationsDAO
+  partial class TerminalDenominationsDAO
   {
     /// <summary>
     /// Opens a separate transaction just for this read.

@@ -178,12 +178,12 @@ namespace WELVOLIA.Common.Jalvofen_BI
         {
             // Booleans are stored as "1" or "0"; a failure on Enabled skips the OutputFolder
             // write.
-            if (!GeneralParamService.GenerateGeneralParam("LorraNex", this.MakeSubKey("Enabled"), this.Enabled ? "1" : "0" , SqlTrx, ParametersTypeForSite.Both))
+            if (!Bralavia.CommonExtended.GeneralParamService.GenerateGeneralParam("LorraNex", this.MakeSubKey("Enabled"), this.Enabled ? "1" : "0" , SqlTrx, ParametersTypeForSite.Both))
             {
                 return false;
             }
 
-            if (!GeneralParamService.GenerateGeneralParam("LorraNex", this.MakeSubKey("OutputFolder"), this.OutputFolder, SqlTrx, ParametersTypeForSite.Both))
+            if (!Bralavia.CommonExtended.GeneralParamService.GenerateGeneralParam("LorraNex", this.MakeSubKey("OutputFolder"), this.OutputFolder, SqlTrx, ParametersTypeForSite.Both))
             {
                 return false;
             }

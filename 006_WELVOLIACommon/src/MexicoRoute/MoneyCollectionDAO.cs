@@ -11,6 +11,7 @@ using Bralavia.Enums;
 using Bralavia.Logger;
 using WELVOLIA.Common.TableUtilities;
 using WELVOLIA.Common.GamingHall;
+using FileCollection = Bralavia.Constants.Legacy.FileCollection;
 
 namespace WELVOLIA.Common.MexicoRoute
 {
@@ -18,7 +19,7 @@ namespace WELVOLIA.Common.MexicoRoute
   /// Every method runs on the caller's transaction and never commits or rolls back. Most methods
   /// turn database errors into a false result instead of throwing.
   /// </summary>
-  internal class MoneyCollectionDAO
+  internal partial class MoneyCollectionDAO
   {
     /// <summary>
     /// SqlException number -2 is the client timeout. Timeouts are not logged as warnings, but the
@@ -401,7 +402,7 @@ namespace WELVOLIA.Common.MexicoRoute
       try
       {
 
-        foreach (WELVOLIA.Common.TerminalCurrencyItem _item in DenominationsCollect.Denominations)
+        foreach (WELVOLIA.Common.GamingHall.TerminalCurrencyItem _item in DenominationsCollect.Denominations)
         {
 
           // A denomination gets a detail row when something was counted for it or when the cashier

@@ -6,6 +6,7 @@ using System.Text;
 using Bralavia.Constants.Legacy;
 using Bralavia.Database;
 using Bralavia.Logger;
+using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {

@@ -85,7 +85,7 @@ namespace WELVOLIA.Common.TheoWinHistorify
         {
           // Stops without marking the day done when this service is not principal, so another
           // service or a later call can run it.
-          if (!Services.IsPrincipalNoWait("WCP"))
+          if (!Bralavia.CommonExtended.Services.IsPrincipalNoWait("WCP"))
           {
             return;
           }

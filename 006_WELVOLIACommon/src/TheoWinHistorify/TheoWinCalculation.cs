@@ -123,7 +123,7 @@ namespace WELVOLIA.Common.TheoWinHistorify
             Thread.Sleep(1000);
           }
 
-          if (!Services.IsPrincipalNoWait("WCP"))
+          if (!Bralavia.CommonExtended.Services.IsPrincipalNoWait("WCP"))
           {
             return;
           }

@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common.GamingTablesTournament.Utils
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
 {
   /// <summary>
   /// Values start at 1, so a default-initialized field (0) matches no member.
@@ -7,6 +7,9 @@ namespace WELVOLIA.Common.GamingTablesTournament.Utils
   {
     OK = 1,
     NOT_FOUND = 2,
-    ERROR = 999
+    ERROR = 999,
+    DB_OK = 3,
+    OPERATION_OK = 4,
+    OPERATION_ERROR = 5
   }
 }

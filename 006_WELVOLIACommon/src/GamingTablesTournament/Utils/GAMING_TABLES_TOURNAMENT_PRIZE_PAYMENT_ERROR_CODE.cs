@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common.GamingTablesTournament.Utils
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
 {
   /// <summary>
   /// Unlike the operation result, success is 0 here and the other codes follow as 1 and 2.
@@ -7,6 +7,8 @@ namespace WELVOLIA.Common.GamingTablesTournament.Utils
   {
     OK = 0,
     ERROR_GENERIC,
-    TOURNAMENT_NOT_FOUND
+    TOURNAMENT_NOT_FOUND,
+    ERROR = ERROR_GENERIC,
+    TOURNAMENT_ERROR_PRIZE_NONE = 3
   }
 }

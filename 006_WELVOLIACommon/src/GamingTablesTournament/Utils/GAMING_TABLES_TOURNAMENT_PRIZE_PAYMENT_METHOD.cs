@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common.GamingTablesTournament.Utils
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
 {
   /// <summary>
   /// Implicit values run 0 to 10 with UNKNOWN as 0, so reordering changes stored numbers.

@@ -1,4 +1,4 @@
-namespace WELVOLIA.Common.GamingTablesTournament.Utils
+namespace Bralavia.Constants.Legacy.GamingTablesTournament
 {
   /// <summary>
   /// NOT_AWARDED is 0, so a default value reads as not awarded.
@@ -9,6 +9,15 @@ namespace WELVOLIA.Common.GamingTablesTournament.Utils
     AWARDED,
     PAID,
     EXPIRED,
-    CANCELLED
+    CANCELLED,
+    NotAwarded = NOT_AWARDED,
+    Awarded = AWARDED,
+    Paid = PAID,
+    Expired = EXPIRED,
+    Cancelled = CANCELLED,
+    CLOSED = 5,
+    PAYMENT_DONE = 6,
+    PENDING = 7,
+    PENDING_PAID = 8
   }
 }

@@ -26,6 +26,14 @@ namespace WELVOLIA.CommonA
 
     #endregion // Class Attributes
 
+    // Voucher modes (general param Cashier.Voucher.Mode) that VoucherBuilder compares by name. The known numbers
+    // (Misc: 3 Jalvofen, 8 TV, 16 Melnolor new series; 0 the default) don't name these two, so they follow them.
+    public enum VoucherModeId
+    {
+      RETENTION = 17,
+      INDUSTRIAL = 18,
+    }
+
     #region Constructors & Destructors
 
     /// <summary>
