@@ -3,9 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using System.Collections.Generic;
-using Bralavia.Logger;
-using WELVOLIA.Common.GamingHall;
-using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using System.Collections.Generic;
-using Bralavia.Logger;
-using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common
 {

@@ -53,7 +53,7 @@ namespace WELVOLIA.Common
 
           bool _isEnableVenue = GeneralParam.GetInt32("Site", "Venue.Enabled") == 1;
 
-          bool _isLKTSystemMode = GeneralParam.GetInt32("Site", "SystemMode") == (int)WELVOLIA.Common.SiteSystemMode.WIN;
+          bool _isLKTSystemMode = GeneralParam.GetInt32("Site", "SystemMode") == (int)WELVOLIA.Common.SYSTEM_MODE.WIN;
           bool _isUserCollector = true;
 
           if (_isEnableVenue && _isLKTSystemMode)

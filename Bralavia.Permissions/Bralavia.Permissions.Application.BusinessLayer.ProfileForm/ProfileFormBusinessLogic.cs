@@ -15,6 +15,10 @@ namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm
   {
     private readonly ILogger m_logger;
 
+    // The collector form and its GUI, as GamingHallBL.isCollector asks them (GAMINGHALLCOLLECTOR_PROFILE, GUI 15)
+    private const Int32 COLLECTOR_FORM_ID = 201;
+    private const Int32 COLLECTOR_GUI_ID = 15;
+
     public ProfileFormBusinessLogic(ILogger Logger)
     {
       m_logger = Logger;
@@ -89,5 +93,32 @@ namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm
 
       return _list;
     } // FindUsersCollectors
+
+    // True when the profile of the user may read the collector form
+    public Boolean IsUsersCollector(Int32 UserId, SqlTransaction Trx)
+    {
+      StringBuilder _sb;
+      Object _obj;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" SELECT   COUNT(*)                                               ");
+      _sb.AppendLine("   FROM   GUI_USERS                                              ");
+      _sb.AppendLine("  INNER JOIN GUI_PROFILE_FORMS ON GPF_PROFILE_ID = GU_PROFILE_ID   ");
+      _sb.AppendLine("  WHERE   GU_USER_ID    = @pUserId                               ");
+      _sb.AppendLine("    AND   GPF_GUI_ID    = @pGuiId                                ");
+      _sb.AppendLine("    AND   GPF_FORM_ID   = @pFormId                               ");
+      _sb.AppendLine("    AND   GPF_READ_PERM = 1                                      ");
+
+      using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
+      {
+        _cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = UserId;
+        _cmd.Parameters.Add("@pGuiId", SqlDbType.Int).Value = COLLECTOR_GUI_ID;
+        _cmd.Parameters.Add("@pFormId", SqlDbType.Int).Value = COLLECTOR_FORM_ID;
+
+        _obj = _cmd.ExecuteScalar();
+      }
+
+      return _obj != null && _obj != DBNull.Value && Convert.ToInt32(_obj) > 0;
+    } // IsUsersCollector
   } // ProfileFormBusinessLogic
 }

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
+using Bralavia.Enums;
 using Bralavia.Logger;
+using WELVOLIA.Common.GamingHall;
 
 // MoneyCollectionDAO, part for the gaming hall: the gaming hall's MoneyCollection (GamingHall/MoneyCollection.cs)
 // works on the same MONEY_COLLECTIONS rows through this DAO (CONVENTIONS rule 5: one DAO, the fullest, for both
@@ -171,6 +173,109 @@ namespace WELVOLIA.Common.MexicoRoute
 
       return false;
     } // DB_UpdateMoneyCollectionUserId
+
+    //------------------------------------------------------------------------------
+    // PURPOSE : Set the gaming hall terminal's extracted collection as closed (the counted bills and coins match
+    //           what was expected) or collected, with the counted amounts, the user and the time of the collection
+    //
+    // RETURNS :
+    //  True: OK.
+    //      False: the collection was not extracted, or error (Database error).
+
+    public Boolean DB_UpdatePendingMoneyCollectionToClose(Int32 UserId, GamingHallTerminalCollect TerminalCollect, DateTime CollectionDateTime, SqlTransaction Trx)
+    {
+      StringBuilder _sb_SQL;
+      Boolean _denominations;
+      WELVOLIA.Common.GamingHall.MoneyCollectionInfo _info;
+      TerminalDenominations _collect;
+
+      try
+      {
+        _info = TerminalCollect.MoneyCollectionInfoCollect;
+        _collect = TerminalCollect.DenominationsCollect;
+
+        _denominations = _info.ExpectedBillAmount == _collect.GetTotalByType(CageCurrencyType.Bill) &&
+                          CompareDenominationsExpectedAndCollected(_collect, _info.CollectionId, Trx) &&
+                          _info.ExpectedCoinAmount == _collect.GetTotalByType(CageCurrencyType.Coin) &&
+                          _info.ExpectedCoinCount == _collect.GetCountByType(CageCurrencyType.Coin);
+
+        _sb_SQL = new StringBuilder();
+        _sb_SQL.AppendLine("  UPDATE   MONEY_COLLECTIONS                                           ");
+        _sb_SQL.AppendLine("     SET   MC_USER_ID = @pUserId                                       ");
+        _sb_SQL.AppendLine("         , MC_COLLECTION_DATETIME = @pCollectionDateTime               ");
+        _sb_SQL.AppendLine("         , MC_STATUS = @pNewStatus                                     ");
+        _sb_SQL.AppendLine("         , MC_COLLECTED_BILL_AMOUNT = @pBillAmount                     ");
+        _sb_SQL.AppendLine("         , MC_COLLECTED_BILL_COUNT = @pBillCount                       ");
+        _sb_SQL.AppendLine("         , MC_COLLECTED_COIN_AMOUNT  =  @pCoinCollectionAmount         ");
+        _sb_SQL.AppendLine("   WHERE   MC_COLLECTION_ID = @pCollectionId                           ");
+        _sb_SQL.AppendLine("     AND   MC_STATUS = @pOldStatus                                     ");
+
+        using (SqlCommand _db_cmd = new SqlCommand(_sb_SQL.ToString(), Trx.Connection, Trx))
+        {
+          _db_cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = UserId;
+          _db_cmd.Parameters.Add("@pCollectionDateTime", SqlDbType.DateTime).Value = CollectionDateTime;
+          _db_cmd.Parameters.Add("@pNewStatus", SqlDbType.Int).Value = _denominations ? TITO_MONEY_COLLECTION_STATUS.CLOSED : TITO_MONEY_COLLECTION_STATUS.COLLECTED;
+          _db_cmd.Parameters.Add("@pBillAmount", SqlDbType.Decimal).Value = _collect.GetTotalByType(CageCurrencyType.Bill);
+          _db_cmd.Parameters.Add("@pBillCount", SqlDbType.Int).Value = _collect.GetCountByType(CageCurrencyType.Bill);
+          _db_cmd.Parameters.Add("@pCoinCollectionAmount", SqlDbType.Decimal).Value = _collect.GetTotalByType(CageCurrencyType.Coin);
+          _db_cmd.Parameters.Add("@pCollectionId", SqlDbType.BigInt).Value = _info.CollectionId;
+          _db_cmd.Parameters.Add("@pOldStatus", SqlDbType.Int).Value = TITO_MONEY_COLLECTION_STATUS.EXTRACTED;
+
+          if (_db_cmd.ExecuteNonQuery() > 0)
+          {
+            return true;
+          }
+        }
+      }
+      catch (SqlException _ex)
+      {
+        if (_ex.Number != CONNECTION_EXCEPTION_TIME_OUT)
+        {
+          Log.Warning(" *** Sql Exception: Number: " + _ex.Number + ". " + _ex.Message + " *** Details: \r\n" + _ex.StackTrace + "\r\n");
+        }
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    } // DB_UpdatePendingMoneyCollectionToClose
+
+    //------------------------------------------------------------------------------
+    // PURPOSE : Insert the detail rows (counted and expected per denomination) of the gaming hall terminal's
+    //           collection, as the route does, and hand them back as the gaming hall's detail infos
+    //
+    // RETURNS :
+    //  True: OK.
+    //      False: Error (Database error); the list holds the rows inserted before it.
+
+    public Boolean DB_InsertMoneyCollectionDetails(GamingHallTerminalCollect TerminalCollect, List<CashierTerminalMoneyInfo> CashierTerminalMoneyList, out List<WELVOLIA.Common.GamingHall.MoneyCollectionDetailsInfo> TerminalMoneyCollectionDetailsInfoList, SqlTransaction Trx)
+    {
+      WELVOLIA.Common.MexicoRoute.MoneyCollectionInfo _info;
+      List<WELVOLIA.Common.MexicoRoute.MoneyCollectionDetailsInfo> _details;
+      Boolean _result;
+
+      _info = new WELVOLIA.Common.MexicoRoute.MoneyCollectionInfo();
+      _info.CollectionId = TerminalCollect.MoneyCollectionInfoCollect.CollectionId;
+
+      _result = DB_InsertMoneyCollectionDetails(_info, TerminalCollect.DenominationsCollect, CashierTerminalMoneyList, out _details, Trx);
+
+      TerminalMoneyCollectionDetailsInfoList = new List<WELVOLIA.Common.GamingHall.MoneyCollectionDetailsInfo>();
+      foreach (WELVOLIA.Common.MexicoRoute.MoneyCollectionDetailsInfo _detail in _details)
+      {
+        TerminalMoneyCollectionDetailsInfoList.Add(new WELVOLIA.Common.GamingHall.MoneyCollectionDetailsInfo
+        {
+          CollectionId = _detail.CollectionId,
+          Face = _detail.Face,
+          Collected = _detail.Collected,
+          Expected = _detail.Expected,
+          CageCurrencyType = _detail.CageCurrencyType
+        });
+      }
+
+      return _result;
+    } // DB_InsertMoneyCollectionDetails
 
     //------------------------------------------------------------------------------
     // PURPOSE : Cancel a gaming hall collection: its details deleted, the collection back to EXTRACTED with its

@@ -5,6 +5,8 @@ namespace WELVOLIA.Common
 {
   public enum AccountType
   {
+    // the kind of an account not typed yet (MobileBankConfig: new mobile bank accounts)
+    ACCOUNT_UNKNOWN = 0,
     ACCOUNT_WIN = 2,
     ACCOUNT_VIRTUAL_CASHIER = 6,
     VIRTUAL_CASHIER = ACCOUNT_VIRTUAL_CASHIER,

@@ -3,11 +3,10 @@ using System.IO;
 using Bralavia.Logger;
 
 // Email: an HTML report sent by mail, built like a voucher (joined from 005 Draw.cs, which stays out as an
-// older copy of DrawOffer, DrawOfferList and CoinInReport). It derives from the newer voucher of CommonA, whose
-// LoadVoucher(Name) the mail reports call to read their template.
+// older copy of DrawOffer, DrawOfferList and CoinInReport).
 namespace WELVOLIA.Common
 {
-  public class Email : WELVOLIA.CommonA.Voucher
+  public class Email : Voucher
   {
     public Email()
     {

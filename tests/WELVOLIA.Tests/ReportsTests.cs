@@ -300,5 +300,6 @@ namespace WELVOLIA.Tests
       Assert.False(ExcelConversion.GameStatisticsToExcel(null, DateTime.Today, DateTime.Today, ref _none, null));
       Assert.False(File.Exists(_none));
     }
+
   }
 }

@@ -1515,7 +1515,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
             if (!CreateTerminalDrawVouchers(_input_values.VoucherAccountInfo,
                                             _output_values.OperationId, _input_values,
                                             _output_values,
-                                            VoucherBusinessLogic.PrintMode.Preview,
+                                            PrintMode.Preview,
                                             _is_winner,
                                             _output_values.CashDeskDrawResult.m_prize_category.m_prize_type != Prize.PrizeType.NO_PRIZE,
                                             SqlTrx))
@@ -1573,7 +1573,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
                                                       Int64 OperationId,
                                                       RechargeInputParameters InputParameters,
                                                       RechargeOutputParameters OutputParameters,
-                                                      VoucherBusinessLogic.PrintMode PrintMode,
+                                                      PrintMode PrintMode,
                                                       Boolean IsWinner,
                                                       Boolean PrintLoserVoucher,
                                                       SqlTransaction SqlTrx)
