@@ -9,7 +9,7 @@ using Bralavia.Database;
 
 namespace Bralavia.CommonExtended
 {
-  public static class FeatureChips
+  public static partial class FeatureChips
   {
 
     /// <summary>

@@ -140,7 +140,7 @@ namespace Bralavia.Logger
   {
     private static ArrayList listeners = new ArrayList();
 
-    public enum Type : int { Error = 0, Exception = 1, Message = 2, Warning = 3 };
+    public enum Type : int { Error = 0, Exception = 1, Message = 2, Warning = 3, DEBUG = 4 };
 
     private static void WriteLine(String Log)
     {

@@ -54,7 +54,7 @@ namespace WELVOLIA.Common
       DataTable _dt_limits;
 
       _dt_limits = new DataTable();
-      _dt_limits = WELVOLIA.Common.FeatureChips.ChipsSets.GetCurrenciesAccepted(GamingTableId, SqlTrx);
+      _dt_limits = Bralavia.CommonExtended.FeatureChips.ChipsSets.GetCurrenciesAccepted(GamingTableId, SqlTrx);
 
       foreach (DataRow _dr_limits in _dt_limits.Rows)
       {

@@ -8,6 +8,8 @@ namespace WELVOLIA.Common
     /// </summary>
     NONE         = 0,
     HOLDER       = 1,
-    BENEFICIARY  = 2  
+    BENEFICIARY  = 2, 
+    // the name CardData.cs uses
+    Holder       = HOLDER
   }
 }

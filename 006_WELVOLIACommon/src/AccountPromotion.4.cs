@@ -11,7 +11,7 @@ using Bralavia.Logger;
 using Bralavia.Operations;
 using Bralavia.Taxes;
 using WELVOLIA.CommonA;
-// using WELVOLIA.CommonA.Entities;
+using WELVOLIA.CommonA.Entities;
 using PROMOTION_TYPE = Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE;
 using PrizeType = Bralavia.Constants.Legacy.Promotions.PrizeType;
 

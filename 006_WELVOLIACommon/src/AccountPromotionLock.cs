@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
-// using WELVOLIA.Common.AccountPromotionLockData.Persistence;
+using WELVOLIA.Common.AccountPromotionLockData.Persistence;
 using WELVOLIA.CommonA;
 using Bralavia.Database;
 using Bralavia.Enums;

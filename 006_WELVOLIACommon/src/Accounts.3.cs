@@ -1,7 +1,7 @@
 namespace WELVOLIA.Common
 {
   using Bralavia.Logger;
-  // using Bralavia.Constants.Localization;
+  using Bralavia.Constants.Localization;
   using System;
   using System.Data;
   using System.Text;
@@ -9,7 +9,7 @@ namespace WELVOLIA.Common
   using Bralavia.Constants.Legacy;
   using Bralavia.Database;
   using Bralavia.Enums;
-  // using Bralavia.Localization.Data.Types;
+  using Bralavia.Localization.Data.Types;
 
   public static class PlayerDataFields
   {

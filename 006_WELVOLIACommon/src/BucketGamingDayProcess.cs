@@ -16,7 +16,7 @@ using Bralavia.Operations.Application.Controllers.Interfaces;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Factory.Interface;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Factory;
 
-// using Bralavia.CommonExtended.Buckets;
+using Bralavia.CommonExtended.Buckets;
 
 using Bralavia.Database;
 using Bralavia.Logger;

@@ -15,7 +15,7 @@ using Bralavia.Enums;
 using Bralavia.Constants.Legacy.Cages;
 using Bralavia.Constants.Legacy.FileCollection;
 using Bralavia.Constants.Legacy.CageMeters;
-// using Bralavia.Constants.Legacy.SASMeters;
+using Bralavia.Constants.Legacy.SASMeters;
 using WELVOLIA.CommonA;
 using Bralavia.Database;
 using System.Globalization;

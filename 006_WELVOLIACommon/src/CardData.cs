@@ -16,7 +16,7 @@ using Bralavia.Constants;
 using Bralavia.Customers.Application.Models;
 using Bralavia.Customers.Application.DataAccessLayer.Customers;
 using Bralavia.Customers.Application.BusinessLayer.Customers.Dtos;
-// using Bralavia.CommonExtended.Alarms;
+using Bralavia.CommonExtended.Alarms;
 using Bralavia.Customers.Application.Controllers;
 using Bralavia.Customers.Application.Controllers.Interfaces;
 using Bralavia.Accounts.Application.Controllers;

@@ -62,6 +62,12 @@ namespace Bralavia.Constants.Legacy
     STATEMENT_LOGO = 6,
     STATEMENT_PDF = 7,
     JACKPOT_KIOSK = 8,
+    // Names Witholding.cs and PaymentOrder.cs use: the withholding document and its signature, the payment
+    // order PDF and its logo
+    RETENCIONES = WITHOLDING,
+    CERTIFICADO_RETENCIONES = SIGNATURE,
+    PDF_CASH_REDEEM = PAYMENT_ORDER,
+    PDF_CASH_REDEEM_ORDER = PAYMENT_ORDER_LOGO,
   }
 
   public enum GIFT_REQUEST_STATUS
@@ -254,7 +260,9 @@ namespace Bralavia.Constants.Legacy
     DISABLED = 1,
     WRONG_PASSWORD = 2,
     INACTIVITY = 4,
-    UNSUBSCRIBED = 8
+    UNSUBSCRIBED = 8,
+    // The name Users.cs uses for INACTIVITY (blocked for days without activity)
+    USER_INACTIVE_DAYS = INACTIVITY
   }
 
   #region WWP Enums

@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using WELVOLIA.CommonA;
 using Bralavia.Logger;
 using Bralavia.Database;
+using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Text;
 using System.Data.SqlClient;
-// using Bralavia.Basic;
+using Bralavia.Basic;
 using WELVOLIA.Common.PlayerTracking;
 using static WELVOLIA.Common.Cashier;
 using Bralavia.Vouchers.Application.Common;

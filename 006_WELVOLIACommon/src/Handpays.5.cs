@@ -4,7 +4,7 @@ using System.Data;
 using System.Text;
 using WELVOLIA.Common.TITO;
 using Bralavia.Domain.BusinessLayer.Dtos;
-// using Bralavia.Domain.BusinessLayer.Mappers.Dto.Payment;
+using Bralavia.Domain.BusinessLayer.Mappers.Dto.Payment;
 using Bralavia.CommonExtended;
 using Bralavia.Enums;
 using Bralavia.Constants;

@@ -12,7 +12,7 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Operations.Application.Interfaces;
 using Bralavia.Buckets.Application.Interfaces;
 using Bralavia.Promotions.Application.Interfaces;
-// using Bralavia.Logger.Enums;
+using Bralavia.Logger.Enums;
 using Bralavia.Drawings.Application;
 using Bralavia.CommonExtended;
 using Bralavia.Drawings.Application.BusinessLogics;

@@ -11,6 +11,7 @@ using WELVOLIA.Common.JunketsShared.Comments;
 using WELVOLIA.Common.KioskSessions;
 using WELVOLIA.Common.Refill;
 using WELVOLIA.CommonA;
+using Bralavia.Vouchers.Application.Structs;
 using Constants = Bralavia.Constants;
 
 namespace WELVOLIA.Common

@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using Bralavia.Enums;
 using Bralavia.Database;
-// using Bralavia.Domain.Dtos;
+using Bralavia.Domain.Dtos;
 using Bralavia.Utilities;
 using Bralavia.Logger;
 using Bralavia.CommonExtended;

@@ -9,14 +9,14 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Promotions.Application.Controllers.Interfaces;
 using Bralavia.Buckets.Application.BusinessLogic;
 using Bralavia.Buckets.Application.Controllers;
-// using Bralavia.Input.Dto;
+using Bralavia.Input.Dto;
 using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Logger;
 using Bralavia.Database;
 using Bralavia.Promotions.Application.BusinessLayer.Promotions.Dto;
 using Bralavia.Buckets.Application.BusinessLogic.Account;
 using Bralavia.Buckets.Domain.Bucket;
-// using Bralavia.Domain.Dtos.CashDesk.Draw;
+using Bralavia.Domain.Dtos.CashDesk.Draw;
 
 namespace WELVOLIA.Common
 {

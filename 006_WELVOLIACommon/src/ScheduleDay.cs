@@ -2,6 +2,7 @@ namespace WELVOLIA.Common
 {
   using System;
   using Bralavia.Constants.Legacy;
+  using Promotions = Bralavia.Constants.Legacy.Promotions;
   using Bralavia.Logger;
 
   public static class ScheduleDay

@@ -14,13 +14,14 @@ using WELVOLIA.Common.Junkets;
 using WELVOLIA.Common.CreditLines;
 using WELVOLIA.Common.AutoPrint.Entities;
 using Bralavia.Utilities;
-// using Bralavia.Utilities.Input;
-// using Bralavia.Enums.WinUp;
+using Bralavia.Utilities.Input;
+using Bralavia.Enums.WinUp;
 using Bralavia.Database;
-// using Bralavia.Utilities.Input.ChipsIntegration;
+using Bralavia.Utilities.Input.ChipsIntegration;
 using WELVOLIA.Common.CT;
-using FeatureChips.Chips;
-using FeatureChips.Common;
+// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
+using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
+// using FeatureChips.Common; (names no namespace)
 using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-// using WELVOLIA.CommonA.CommonConstants;
+using WELVOLIA.CommonA.CommonConstants;
 using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common

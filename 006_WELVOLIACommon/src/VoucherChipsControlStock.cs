@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Web;
-using FeatureChips.Chips;
+// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
+using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
 using WELVOLIA.CommonA;
 using Bralavia.CommonExtended;
 using Bralavia.Enums;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-// using Bralavia.Constants.Enums;
+using Bralavia.Constants.Enums;
 using Bralavia.Database;
 using WELVOLIA.Common.Enums;
 

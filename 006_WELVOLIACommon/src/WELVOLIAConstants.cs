@@ -103,7 +103,14 @@ namespace WELVOLIA.Common
     public enum FULL_NAME_TYPE
     {
         ACCOUNT = 0,
-        WITHHOLDING = 1
+        WITHHOLDING = 1,
+        // The formats SharedFunctions.FormatFullName builds, and further kinds callers name
+        ONE_FIELD = 2,
+        THREE_BLOCK_COMMA = 3,
+        BRALAVIA = 4,
+        NAME_1ST_SURNAME_2ND_SURNAME = 5,
+        WITHHOLD = WITHHOLDING,
+        ACCOUNT_HOLDER = ACCOUNT
     }
 
     public enum NodeStatus

@@ -7,55 +7,28 @@ using Bralavia.LPS.Domain.Dto;
 
 namespace Bralavia.LPS.DataAccess.DAO
 {
-  // LiveOperationsSessionsDao: the SQL of the user and cashier session each cashier terminal of the local payment system
-  // works under (LIVE_OPERATIONS_SESSIONS, one row per cashier terminal), and the lookups that find a
-  // terminal's cashier terminal.
+  // LiveOperationsSessionsDao: the user and cashier session each cashier terminal of the local payment system
+  // works under (one row per cashier terminal; no table for it in the first commit's SQL), and the lookups
+  // that find a terminal's cashier terminal.
   public class LiveOperationsSessionsDao
   {
     //------------------------------------------------------------------------------
-    // PURPOSE: The session row of the cashier terminal, null when it has none.
+    // PURPOSE: The session row of the cashier terminal, and its writes. The first commit's SQL names no table
+    //          for these rows: they throw NotSupportedException (no row can be read or written).
     //
     public LiveOperationSessionDto GetByTerminalId(int CashierTerminalId, IDbTransaction DbTransaction)
     {
-      StringBuilder _sb;
-
-      _sb = new StringBuilder();
-      _sb.AppendLine("SELECT   LOS_CASHIER_TERMINAL_ID, LOS_USER_ID, LOS_CASHIER_SESSION_ID, LOS_VENUE_ID ");
-      _sb.AppendLine("  FROM   LIVE_OPERATIONS_SESSIONS                                               ");
-      _sb.AppendLine(" WHERE   LOS_CASHIER_TERMINAL_ID = @pCashierTerminalId                           ");
-
-      using (SqlCommand _cmd = NewCommand(_sb.ToString(), DbTransaction))
-      {
-        _cmd.Parameters.Add("@pCashierTerminalId", SqlDbType.Int).Value = CashierTerminalId;
-
-        using (SqlDataReader _reader = _cmd.ExecuteReader())
-        {
-          if (!_reader.Read())
-          {
-            return null;
-          }
-
-          return new LiveOperationSessionDto
-          {
-            CashierTerminalId = Convert.ToInt32(_reader[0]),
-            UserId = _reader.IsDBNull(1) ? 0 : Convert.ToInt32(_reader[1]),
-            CashierSessionId = _reader.IsDBNull(2) ? 0 : Convert.ToInt64(_reader[2]),
-            VenueId = _reader.IsDBNull(3) ? 0 : Convert.ToInt32(_reader[3])
-          };
-        }
-      }
+      throw TableUnknown("GetByTerminalId");
     } // GetByTerminalId
 
     public bool Add(LiveOperationSessionDto Session, IDbTransaction DbTransaction)
     {
-      return Execute("INSERT INTO LIVE_OPERATIONS_SESSIONS (LOS_CASHIER_TERMINAL_ID, LOS_USER_ID, LOS_CASHIER_SESSION_ID, LOS_VENUE_ID) "
-                   + "VALUES (@pCashierTerminalId, @pUserId, @pCashierSessionId, @pVenueId)", Session, DbTransaction);
+      throw TableUnknown("Add");
     } // Add
 
     public bool Update(LiveOperationSessionDto Session, IDbTransaction DbTransaction)
     {
-      return Execute("UPDATE LIVE_OPERATIONS_SESSIONS SET LOS_USER_ID = @pUserId, LOS_CASHIER_SESSION_ID = @pCashierSessionId, LOS_VENUE_ID = @pVenueId "
-                   + "WHERE LOS_CASHIER_TERMINAL_ID = @pCashierTerminalId", Session, DbTransaction);
+      throw TableUnknown("Update");
     } // Update
 
     //------------------------------------------------------------------------------
@@ -99,18 +72,10 @@ namespace Bralavia.LPS.DataAccess.DAO
       return (_obj == null || _obj == DBNull.Value) ? 0 : Convert.ToInt64(_obj);
     } // GetOpenCashierSessionIdByCashierTerminalId
 
-    private static bool Execute(string Sql, LiveOperationSessionDto Session, IDbTransaction DbTransaction)
+    private static NotSupportedException TableUnknown(string Member)
     {
-      using (SqlCommand _cmd = NewCommand(Sql, DbTransaction))
-      {
-        _cmd.Parameters.Add("@pCashierTerminalId", SqlDbType.Int).Value = Session.CashierTerminalId;
-        _cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = Session.UserId;
-        _cmd.Parameters.Add("@pCashierSessionId", SqlDbType.BigInt).Value = Session.CashierSessionId;
-        _cmd.Parameters.Add("@pVenueId", SqlDbType.Int).Value = Session.VenueId;
-
-        return _cmd.ExecuteNonQuery() == 1;
-      }
-    } // Execute
+      return new NotSupportedException("LiveOperationsSessionsDao." + Member + ": no table of the live operation sessions is known to the first commit's SQL.");
+    } // TableUnknown
 
     private static int ReadInt32(string Sql, int Id, IDbTransaction DbTransaction)
     {

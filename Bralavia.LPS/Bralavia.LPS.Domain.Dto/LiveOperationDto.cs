@@ -2,7 +2,7 @@ using System;
 
 namespace Bralavia.LPS.Domain.Dto
 {
-  // LiveOperationDto: a live operation of the local payment system (a row of LIVE_OPERATIONS).
+  // LiveOperationDto: a live operation of the local payment system.
   public class LiveOperationDto
   {
     public long OperationSeqid { get; set; }

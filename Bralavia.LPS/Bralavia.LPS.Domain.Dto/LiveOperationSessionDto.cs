@@ -1,6 +1,6 @@
 namespace Bralavia.LPS.Domain.Dto
 {
-  // LiveOperationSessionDto: the user and cashier session a cashier terminal works under (LIVE_OPERATIONS_SESSIONS).
+  // LiveOperationSessionDto: the user and cashier session a cashier terminal works under.
   public class LiveOperationSessionDto
   {
     public int CashierTerminalId { get; set; }

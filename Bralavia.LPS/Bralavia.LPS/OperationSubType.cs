@@ -1,6 +1,6 @@
 namespace Bralavia.LPS
 {
-  // OperationSubType: the step of a live operation (LIVE_OPERATIONS.LO_OPERATION_SUBTYPE, stored by name).
+  // OperationSubType: the step of a live operation (lo_operation_subtype, stored by name).
   public enum OperationSubType
   {
     NONE = 0,

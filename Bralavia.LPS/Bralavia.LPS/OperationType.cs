@@ -1,6 +1,6 @@
 namespace Bralavia.LPS
 {
-  // OperationType: the kind of a live operation (LIVE_OPERATIONS.LO_OPERATION_TYPE, stored by name).
+  // OperationType: the kind of a live operation (lo_operation_type, stored by name).
   public enum OperationType
   {
     TITO = 0,

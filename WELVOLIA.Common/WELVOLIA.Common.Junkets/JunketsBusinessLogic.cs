@@ -55,101 +55,18 @@ namespace WELVOLIA.Common.Junkets
     } // IsJunketsEnabled
 
     // Reads the flyer of FlyerCode and checks it can be given to AccountId. On false, ErrorFlyer says why.
+    // The first commit's SQL names only JF_ID and JF_JUNKET_ID of JUNKETS_FLYERS: no column holds the flyer's
+    // code, dates, texts or flag, so no flyer can be read by its code: it logs and fails (DATABASE_ERROR).
     public Boolean GetJunketData(SqlTransaction SqlTrx)
     {
-      StringBuilder _sb;
-      DateTime _now;
-      DateTime _date_from;
-      DateTime _date_to;
-
-      try
-      {
-        _sb = new StringBuilder();
-        _sb.AppendLine("SELECT   JF_ID                                   ");
-        _sb.AppendLine("       , JF_JUNKET_ID                            ");
-        _sb.AppendLine("       , ISNULL(JF_DATE_FROM, GETDATE())         ");
-        _sb.AppendLine("       , ISNULL(JF_DATE_TO, GETDATE())           ");
-        _sb.AppendLine("       , JF_TEXT_POPUP                           ");
-        _sb.AppendLine("       , ISNULL(JF_PRINT_VOUCHER, 0)             ");
-        _sb.AppendLine("       , JF_TITLE_VOUCHER                        ");
-        _sb.AppendLine("       , JF_TEXT_VOUCHER                         ");
-        _sb.AppendLine("       , ISNULL(JF_PRINT_TEXT_PROMOTION, 0)      ");
-        _sb.AppendLine("       , JF_TEXT_PROMOTION                       ");
-        _sb.AppendLine("       , ISNULL(JF_PROMOTION_ID, 0)              ");
-        _sb.AppendLine("       , ISNULL(JF_FLAG_ID, 0)                   ");
-        _sb.AppendLine("       , ISNULL(JF_FLAG_COUNT, 0)                ");
-        _sb.AppendLine("       , CASE WHEN JF_DATE_TO IS NULL THEN 0 ELSE 1 END ");
-        _sb.AppendLine("  FROM   JUNKETS_FLYERS                          ");
-        _sb.AppendLine(" WHERE   JF_CODE = @pFlyerCode                   ");
-
-        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
-        {
-          _cmd.Parameters.Add("@pFlyerCode", SqlDbType.NVarChar).Value = this.FlyerCode ?? String.Empty;
-
-          using (SqlDataReader _reader = _cmd.ExecuteReader())
-          {
-            if (!_reader.Read())
-            {
-              this.ErrorFlyer = JunketErrorCode.FLYER_NOT_EXIST;
-
-              return false;
-            }
-
-            this.FlyerId = _reader.GetInt64(0);
-            this.JunketId = _reader.GetInt64(1);
-            _date_from = _reader.GetDateTime(2);
-            _date_to = _reader.GetDateTime(3);
-            this.TextPopUp = _reader.IsDBNull(4) ? String.Empty : _reader.GetString(4);
-            this.PrintVoucher = _reader.GetBoolean(5);
-            this.TitleVoucher = _reader.IsDBNull(6) ? String.Empty : _reader.GetString(6);
-            this.TextVoucher = _reader.IsDBNull(7) ? String.Empty : _reader.GetString(7);
-            this.PrintTextPromotion = _reader.GetBoolean(8);
-            this.TextPromotion = _reader.IsDBNull(9) ? String.Empty : _reader.GetString(9);
-            this.PromotionID = _reader.GetInt64(10);
-            this.FlagId = _reader.GetInt64(11);
-            this.FlagCount = _reader.GetInt32(12);
-
-            // A flyer without an end date never expires
-            if (_reader.GetInt32(13) == 0)
-            {
-              _date_to = DateTime.MaxValue;
-            }
-          }
-        }
-
-        _now = WGDB.Now;
-
-        if (_now < _date_from || _now > _date_to)
-        {
-          this.ErrorFlyer = JunketErrorCode.FLYER_EXIST_BUT_EXPIRED;
-
-          return false;
-        }
-
-        // An anonymous customer can take any valid flyer
-        if (this.AccountId.HasValue)
-        {
-          if (!CheckAccountFlyers(SqlTrx))
-          {
-            return false;
-          }
-        }
-
-        this.ErrorFlyer = JunketErrorCode.NONE;
-
-        return true;
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
+      Log.Error(String.Format("GetJunketData: flyer code '{0}': JUNKETS_FLYERS has no known code column; the flyer can't be read.", this.FlyerCode));
 
       this.ErrorFlyer = JunketErrorCode.DATABASE_ERROR;
 
       return false;
     } // GetJunketData
 
-    // Gives the account the flyer's flags, marked with OperationId so UndoInsertedFlags can take them back
+    // Gives the account the flyer's flags (ACCOUNT_FLAGS has no operation column in the first commit's SQL)
     public Boolean AddFlagsToAccount(SqlTransaction SqlTrx)
     {
       StringBuilder _sb;
@@ -167,21 +84,18 @@ namespace WELVOLIA.Common.Junkets
         _sb.AppendLine("            , AF_FLAG_ID            ");
         _sb.AppendLine("            , AF_STATUS             ");
         _sb.AppendLine("            , AF_VALID_FROM         ");
-        _sb.AppendLine("            , AF_VALID_TO           ");
-        _sb.AppendLine("            , AF_OPERATION_ID )     ");
+        _sb.AppendLine("            , AF_VALID_TO )         ");
         _sb.AppendLine("     VALUES ( @pAccountId           ");
         _sb.AppendLine("            , @pFlagId              ");
         _sb.AppendLine("            , @pStatus              ");
         _sb.AppendLine("            , GETDATE()             ");
-        _sb.AppendLine("            , NULL                  ");
-        _sb.AppendLine("            , @pOperationId )       ");
+        _sb.AppendLine("            , NULL )                ");
 
         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
         {
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = this.AccountId.Value;
           _cmd.Parameters.Add("@pFlagId", SqlDbType.BigInt).Value = this.FlagId;
           _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.ACTIVE;
-          _cmd.Parameters.Add("@pOperationId", SqlDbType.BigInt).Value = this.OperationId;
 
           // One row per flag unit
           for (Int32 _idx = 0; _idx < this.FlagCount; _idx++)
@@ -268,34 +182,11 @@ namespace WELVOLIA.Common.Junkets
       return false;
     } // SpendFlags
 
-    // Cancels the still active flags that the operation gave
+    // Cancels the still active flags that the operation gave. ACCOUNT_FLAGS has no operation column in the
+    // first commit's SQL, so the flags of an operation can't be found: it logs and fails.
     public static Boolean UndoInsertedFlags(Int64 OperationId, SqlTransaction SqlTrx)
     {
-      StringBuilder _sb;
-
-      try
-      {
-        _sb = new StringBuilder();
-        _sb.AppendLine("UPDATE   ACCOUNT_FLAGS                       ");
-        _sb.AppendLine("   SET   AF_STATUS       = @pStatusCancelled ");
-        _sb.AppendLine(" WHERE   AF_OPERATION_ID = @pOperationId     ");
-        _sb.AppendLine("   AND   AF_STATUS       = @pStatusActive    ");
-
-        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
-        {
-          _cmd.Parameters.Add("@pStatusCancelled", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.CANCELLED;
-          _cmd.Parameters.Add("@pOperationId", SqlDbType.BigInt).Value = OperationId;
-          _cmd.Parameters.Add("@pStatusActive", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.ACTIVE;
-
-          _cmd.ExecuteNonQuery();
-        }
-
-        return true;
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
+      Log.Error(String.Format("UndoInsertedFlags: operation {0}: ACCOUNT_FLAGS has no known operation column; the flags can't be found.", OperationId));
 
       return false;
     } // UndoInsertedFlags
@@ -370,39 +261,6 @@ namespace WELVOLIA.Common.Junkets
     #endregion
 
     #region Private Methods
-
-    // The flyer is refused when this account already used it, or already has another flyer of the same junket
-    private Boolean CheckAccountFlyers(SqlTransaction SqlTrx)
-    {
-      StringBuilder _sb;
-
-      _sb = new StringBuilder();
-      _sb.AppendLine("SELECT   TOP 1 JCM_FLYER_ID                  ");
-      _sb.AppendLine("  FROM   JUNKETS_COMMISSIONS_MOVEMENTS       ");
-      _sb.AppendLine(" INNER   JOIN JUNKETS_FLYERS ON JF_ID = JCM_FLYER_ID ");
-      _sb.AppendLine(" WHERE   JCM_ACCOUNT_ID = @pAccountId        ");
-      _sb.AppendLine("   AND   JF_JUNKET_ID   = @pJunketId         ");
-      _sb.AppendLine(" ORDER   BY CASE WHEN JCM_FLYER_ID = @pFlyerId THEN 0 ELSE 1 END ");
-
-      using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
-      {
-        _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = this.AccountId.Value;
-        _cmd.Parameters.Add("@pJunketId", SqlDbType.BigInt).Value = this.JunketId;
-        _cmd.Parameters.Add("@pFlyerId", SqlDbType.BigInt).Value = this.FlyerId;
-
-        Object _obj = _cmd.ExecuteScalar();
-
-        if (_obj == null || _obj == DBNull.Value)
-        {
-          return true;
-        }
-
-        this.ErrorFlyer = ((Int64)_obj == this.FlyerId) ? JunketErrorCode.FLYER_EXIST_BUT_USED
-                                                         : JunketErrorCode.FLYER_EXIST_BUT_CUSTOMER_HAVE_FLYER;
-      }
-
-      return false;
-    } // CheckAccountFlyers
 
     // The flyer the account took last (0 when none)
     private static Boolean GetAccountFlyerId(Int64 AccountId, out Int64 FlyerId, SqlTransaction SqlTrx)

@@ -1,5 +1,6 @@
 // AccountMovementsTable (part): the Add that the bucket movement factories call with named arguments
-// (operation_id, account_id, ..., m_reason); it adds the row through the full Add of 006.
+// (operation_id, account_id, ..., m_reason); it adds the row through the full Add of 006 (play
+// session 0; DataBefore given so that the call reaches that Add and not this one).
 using System;
 using System.Data;
 using Bralavia.Enums;
@@ -39,7 +40,8 @@ namespace WELVOLIA.Common
              , sys_terminal_name
              , other_description
              , 0
-             , m_reason))
+             , m_reason
+             , null))
       {
         return false;
       }

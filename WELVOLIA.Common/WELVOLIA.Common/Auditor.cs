@@ -1,5 +1,6 @@
 // Auditor: one audit entry of a GUI (a name and its detail fields, each a text id with up to five
-// parameters) written to GUI_AUDIT under an audit code, one row per item, all with the same date.
+// parameters) written to GUI_AUDIT as one row with its audit code and date (the only GUI_AUDIT columns
+// the first commit's SQL names besides the id).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,8 +20,6 @@ namespace WELVOLIA.Common
       public Int32 NlsId;
       public String[] Params;
     } // AuditItem
-
-    private const Int32 MAX_PARAM_LENGTH = 200;
 
     private Int32 m_audit_code;
     private AuditItem m_name;
@@ -127,18 +126,15 @@ namespace WELVOLIA.Common
       return _item;
     } // NewItem
 
-    // The name goes in item order 0, the fields follow in order 1..n
+    // GUI_AUDIT: the first commit's SQL names only GA_AUDIT_ID, GA_AUDIT_CODE and GA_DATETIME (OperationsScheduleService
+    // reads whether a login or a GUI operation was audited in a time window), so one row with the audit code and
+    // the date is written. The GUI, the user, the computer and the name and field texts have no column there and
+    // are not stored.
     private Boolean DB_Insert(ENUM_GUI GuiId, Int32 UserId, String UserName, String ComputerName,
                               Nullable<DateTime> AuditDateTime, SqlTransaction Trx)
     {
       StringBuilder _sb;
-      List<AuditItem> _items;
       DateTime _date_time;
-      String _param;
-
-      _items = new List<AuditItem>();
-      _items.Add(m_name);
-      _items.AddRange(m_fields);
 
       _date_time = AuditDateTime.HasValue ? AuditDateTime.Value : WGDB.Now;
 
@@ -147,59 +143,20 @@ namespace WELVOLIA.Common
         _sb = new StringBuilder();
         _sb.AppendLine(" INSERT INTO   GUI_AUDIT            ");
         _sb.AppendLine("             ( GA_AUDIT_CODE        ");
-        _sb.AppendLine("             , GA_DATETIME          ");
-        _sb.AppendLine("             , GA_GUI_ID            ");
-        _sb.AppendLine("             , GA_GUI_USER_ID       ");
-        _sb.AppendLine("             , GA_GUI_USERNAME      ");
-        _sb.AppendLine("             , GA_COMPUTER_NAME     ");
-        _sb.AppendLine("             , GA_ITEM_ORDER        ");
-        _sb.AppendLine("             , GA_NLS_ID            ");
-        _sb.AppendLine("             , GA_NLS_PARAM01       ");
-        _sb.AppendLine("             , GA_NLS_PARAM02       ");
-        _sb.AppendLine("             , GA_NLS_PARAM03       ");
-        _sb.AppendLine("             , GA_NLS_PARAM04       ");
-        _sb.AppendLine("             , GA_NLS_PARAM05 )     ");
+        _sb.AppendLine("             , GA_DATETIME )        ");
         _sb.AppendLine("      VALUES ( @pAuditCode          ");
-        _sb.AppendLine("             , @pDateTime           ");
-        _sb.AppendLine("             , @pGuiId              ");
-        _sb.AppendLine("             , @pUserId             ");
-        _sb.AppendLine("             , @pUserName           ");
-        _sb.AppendLine("             , @pComputerName       ");
-        _sb.AppendLine("             , @pItemOrder          ");
-        _sb.AppendLine("             , @pNlsId              ");
-        _sb.AppendLine("             , @pParam1             ");
-        _sb.AppendLine("             , @pParam2             ");
-        _sb.AppendLine("             , @pParam3             ");
-        _sb.AppendLine("             , @pParam4             ");
-        _sb.AppendLine("             , @pParam5 )           ");
+        _sb.AppendLine("             , @pDateTime )         ");
 
-        for (Int32 _idx_item = 0; _idx_item < _items.Count; _idx_item++)
+        using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
-          using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
+          _sql_cmd.Parameters.Add("@pAuditCode", SqlDbType.Int).Value = m_audit_code;
+          _sql_cmd.Parameters.Add("@pDateTime", SqlDbType.DateTime).Value = _date_time;
+
+          if (_sql_cmd.ExecuteNonQuery() != 1)
           {
-            _sql_cmd.Parameters.Add("@pAuditCode", SqlDbType.Int).Value = m_audit_code;
-            _sql_cmd.Parameters.Add("@pDateTime", SqlDbType.DateTime).Value = _date_time;
-            _sql_cmd.Parameters.Add("@pGuiId", SqlDbType.Int).Value = (Int32)GuiId;
-            _sql_cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = UserId;
-            _sql_cmd.Parameters.Add("@pUserName", SqlDbType.NVarChar).Value = (Object)UserName ?? DBNull.Value;
-            _sql_cmd.Parameters.Add("@pComputerName", SqlDbType.NVarChar).Value = (Object)ComputerName ?? DBNull.Value;
-            _sql_cmd.Parameters.Add("@pItemOrder", SqlDbType.Int).Value = _idx_item;
-            _sql_cmd.Parameters.Add("@pNlsId", SqlDbType.Int).Value = _items[_idx_item].NlsId;
+            Log.Error(String.Format("Auditor.DB_Insert: audit code {0}, GUI {1}, user {2}: row not written.", m_audit_code, GuiId, UserId));
 
-            for (Int32 _idx_param = 0; _idx_param < 5; _idx_param++)
-            {
-              _param = _items[_idx_item].Params[_idx_param] ?? "";
-              if (_param.Length > MAX_PARAM_LENGTH)
-              {
-                _param = _param.Substring(0, MAX_PARAM_LENGTH);
-              }
-              _sql_cmd.Parameters.Add("@pParam" + (_idx_param + 1), SqlDbType.NVarChar, MAX_PARAM_LENGTH).Value = _param;
-            }
-
-            if (_sql_cmd.ExecuteNonQuery() != 1)
-            {
-              return false;
-            }
+            return false;
           }
         }
 

@@ -86,6 +86,9 @@ namespace WELVOLIA.Common
     //------------------------------------------------------------------------------
     // PURPOSE: Reads a seat of a table with its player and the play session not yet closed on it.
     //          The seat is always given back initialized, even when the read fails.
+    //          GT_SEATS has no seat id column in the first commit's SQL (GTS_GAMING_TABLE_ID, GTS_TERMINAL_ID,
+    //          GTS_ACCOUNT_ID): the seat is found by its play session (GTPS_SEAT_ID), and its GT_SEATS row
+    //          (virtual terminal) by the table and the player's account. No open play session: false.
     //
     public static Boolean ReadSeat(Int32 GamingTableId, Int64 SeatId, Int64 GamingTableSessionId, SqlTransaction Trx, out Seat Seat)
     {
@@ -116,14 +119,14 @@ namespace WELVOLIA.Common
       _sb.AppendLine("       , GTPS_COUNTER_UPDATE_BET                          ");
       _sb.AppendLine("       , AC_HOLDER_NAME                                   ");
       _sb.AppendLine("       , AC_HOLDER_LEVEL                                  ");
-      _sb.AppendLine("  FROM   GT_SEATS                                         ");
-      _sb.AppendLine("  LEFT   JOIN GT_PLAY_SESSIONS ON GTPS_GAMING_TABLE_ID = GTS_GAMING_TABLE_ID ");
-      _sb.AppendLine("                            AND GTPS_SEAT_ID         = GTS_SEAT_ID         ");
-      _sb.AppendLine("                            AND GTPS_STATUS         <> @pStatusClosed      ");
-      _sb.AppendLine("                            AND (@pGamingTableSessionId = 0 OR GTPS_GAMING_TABLE_SESSION_ID = @pGamingTableSessionId) ");
+      _sb.AppendLine("  FROM   GT_PLAY_SESSIONS                                 ");
+      _sb.AppendLine("  LEFT   JOIN GT_SEATS ON GTS_GAMING_TABLE_ID = GTPS_GAMING_TABLE_ID ");
+      _sb.AppendLine("                    AND GTS_ACCOUNT_ID      = GTPS_ACCOUNT_ID      ");
       _sb.AppendLine("  LEFT   JOIN ACCOUNTS ON AC_ACCOUNT_ID = GTPS_ACCOUNT_ID ");
-      _sb.AppendLine(" WHERE   GTS_GAMING_TABLE_ID = @pGamingTableId            ");
-      _sb.AppendLine("   AND   GTS_SEAT_ID         = @pSeatId                   ");
+      _sb.AppendLine(" WHERE   GTPS_GAMING_TABLE_ID = @pGamingTableId           ");
+      _sb.AppendLine("   AND   GTPS_SEAT_ID         = @pSeatId                  ");
+      _sb.AppendLine("   AND   GTPS_STATUS         <> @pStatusClosed            ");
+      _sb.AppendLine("   AND   (@pGamingTableSessionId = 0 OR GTPS_GAMING_TABLE_SESSION_ID = @pGamingTableSessionId) ");
       _sb.AppendLine(" ORDER   BY GTPS_STARTED DESC                             ");
 
       try
@@ -239,12 +242,12 @@ namespace WELVOLIA.Common
           _sb.AppendLine("UPDATE   GT_SEATS                             ");
           _sb.AppendLine("   SET   GTS_ACCOUNT_ID      = NULL           ");
           _sb.AppendLine(" WHERE   GTS_GAMING_TABLE_ID = @pGamingTableId ");
-          _sb.AppendLine("   AND   GTS_SEAT_ID         = @pSeatId        ");
+          _sb.AppendLine("   AND   GTS_ACCOUNT_ID      = @pAccountId     ");
 
           using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
           {
             _cmd.Parameters.Add("@pGamingTableId", SqlDbType.Int).Value = Seat.GamingTableId;
-            _cmd.Parameters.Add("@pSeatId", SqlDbType.BigInt).Value = Seat.SeatId;
+            _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = Seat.AccountId;
             _cmd.ExecuteNonQuery();
           }
         }

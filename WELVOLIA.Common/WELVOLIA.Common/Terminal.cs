@@ -33,8 +33,8 @@ namespace WELVOLIA.Common
       public String Position;
       public String MachineId;
       public Int32 HostId;
-      public Decimal PvPointsMultiplier;
-      public Boolean PvSiteJackpot;
+      public Decimal PvPointsMultiplier;  // not read: no provider column for it in the first commit's SQL
+      public Boolean PvSiteJackpot;  // not read: no provider column for it in the first commit's SQL
     } // TerminalInfo
 
     // CreditsPlayMode: the order in which a play spends the account's credits (MultiPromos.Trx_UpdatePlayedAndWon).
@@ -66,12 +66,9 @@ namespace WELVOLIA.Common
       + "          , TE_POSITION                                            "
       + "          , TE_MACHINE_ID                                          "
       + "          , ISNULL(TE_TITO_HOST_ID, 0)         AS TE_TITO_HOST_ID  "
-      + "          , ISNULL(PV_POINTS_MULTIPLIER, 1)    AS PV_POINTS_MULTIPLIER "
-      + "          , ISNULL(PV_SITE_JACKPOT, 0)         AS PV_SITE_JACKPOT  "
       + "     FROM   TERMINALS                                              "
       + "LEFT JOIN   BANKS     ON BK_BANK_ID = TE_BANK_ID                   "
-      + "LEFT JOIN   AREAS     ON AR_AREA_ID = BK_AREA_ID                   "
-      + "LEFT JOIN   PROVIDERS ON PV_ID      = TE_PROV_ID                   ";
+      + "LEFT JOIN   AREAS     ON AR_AREA_ID = BK_AREA_ID                   ";
 
     //------------------------------------------------------------------------------
     // PURPOSE: Reads a terminal by its id.
@@ -368,8 +365,6 @@ namespace WELVOLIA.Common
             Info.Position = _reader["TE_POSITION"] == DBNull.Value ? null : _reader["TE_POSITION"].ToString();
             Info.MachineId = _reader["TE_MACHINE_ID"] == DBNull.Value ? null : _reader["TE_MACHINE_ID"].ToString();
             Info.HostId = Convert.ToInt32(_reader["TE_TITO_HOST_ID"]);
-            Info.PvPointsMultiplier = Convert.ToDecimal(_reader["PV_POINTS_MULTIPLIER"]);
-            Info.PvSiteJackpot = Convert.ToBoolean(_reader["PV_SITE_JACKPOT"]);
           }
         }
 

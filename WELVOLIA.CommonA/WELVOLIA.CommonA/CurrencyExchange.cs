@@ -202,6 +202,12 @@ namespace WELVOLIA.CommonA
       return _exchanged;
     } // GetExchange
 
+    // Every currency type (Format.NationalCurrency and Format.GetFormattedDecimals, CommonA/Format.cs)
+    public static Boolean GetAllowedCurrencies(Boolean OnlyEnabled, out CurrencyExchange NationalCurrency, out List<CurrencyExchange> AllowedCurrencies)
+    {
+      return GetAllowedCurrencies(OnlyEnabled, null, false, out NationalCurrency, out AllowedCurrencies);
+    } // GetAllowedCurrencies
+
     public static Boolean GetAllowedCurrencies(Boolean OnlyEnabled, List<CurrencyExchangeType> Type, Boolean RefreshParams, out CurrencyExchange NationalCurrency, out List<CurrencyExchange> AllowedCurrencies)
     {
       return GetAllowedCurrencies(OnlyEnabled, Type, RefreshParams, false, false, false, out NationalCurrency, out AllowedCurrencies);

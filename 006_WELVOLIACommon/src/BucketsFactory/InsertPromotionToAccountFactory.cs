@@ -5,7 +5,7 @@ using Bralavia.Buckets.Application.BusinessLayer.Dtos;
 using Bralavia.Buckets.Application.CoreFramework;
 using Bralavia.Constants.Legacy.Promotions;
 using Bralavia.Domain.BusinessLayer.Dtos;
-// using Bralavia.Domain.Services.Application.CoreFramework;
+using Bralavia.Domain.Services.Application.CoreFramework;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using Bralavia.Operations.Application.BusinessLayer.CashierSession.Dtos;

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-// using WELVOLIA.Common.Model;
+using WELVOLIA.Common.Model;
 using WELVOLIA.Common.Enums;
 using System.IO;
 using System.Xml.Serialization;

@@ -4,7 +4,7 @@ using Bralavia.LoyaltyProgram.Application.BusinessLayer.Dtos;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-// using WELVOLIA.Common.Points;
+using static WELVOLIA.Common.Points;
 using Bralavia.LoyaltyProgram.Application.Constants.BralaviaGeneralParamsContants;
 using WELVOLIA.Common.CustomerCardPrice;
 using Bralavia.Logger;

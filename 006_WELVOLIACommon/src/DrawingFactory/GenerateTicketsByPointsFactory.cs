@@ -1,6 +1,6 @@
 using System.Data;
 using WELVOLIA.Common;
-// using Bralavia.Constants.Legacy.Card;
+using Bralavia.Constants.Legacy.Card;
 using Bralavia.Drawings.Application.BusinessLayer.Dtos;
 
 namespace WELVOLIA.Common.DrawingFactory

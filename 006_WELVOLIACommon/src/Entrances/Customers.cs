@@ -43,11 +43,11 @@ using Bralavia.Customers.Application.Controllers.Interfaces;
 using Bralavia.Domain.BusinessLayer.Dtos;
 using Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
-// using Bralavia.Domain.Dtos.BusinessLayer.Operations.AccountMovements.Dtos;
+using Bralavia.Domain.Dtos.BusinessLayer.Operations.AccountMovements.Dtos;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Operations.Application.Controllers.Interfaces;
 using WELVOLIA.Common.OperationsBusiness;
-// using WELVOLIA.CommonA.Entities;
+using WELVOLIA.CommonA.Entities;
 using Bralavia.Operations.Application.Controllers;
 
 

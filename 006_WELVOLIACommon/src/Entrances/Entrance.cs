@@ -24,7 +24,7 @@ using WELVOLIA.Common.Entrances.Entities.Persistence;
 using WELVOLIA.Common.Entrances.Enums;
 using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using WELVOLIA.CommonA;
-// using WELVOLIA.CommonA.Utilities.Constants;
+using WELVOLIA.CommonA.Utilities.Constants;
 using Voucher = Bralavia.Vouchers.Application.VoucherBusinessLogics.Voucher;
 
 #endregion

@@ -9,6 +9,8 @@ namespace WELVOLIA.Common.ExternalPaymentAndSaleValidation
     /// Cash exchange
     /// </summary>
     CASH = 0,
+    // the name PaymentOrder.cs uses
+    Cash = CASH,
     /// <summary>
     /// Check (effective) exchange
     /// </summary>

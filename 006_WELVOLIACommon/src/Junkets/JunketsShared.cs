@@ -7,7 +7,7 @@ using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Interfaces;
 using Bralavia.Vouchers.Application.Extensions;
-// using Bralavia.CommonExtended.Voucher.Application.Extensions;
+using Bralavia.CommonExtended.Voucher.Application.Extensions;
 
 namespace WELVOLIA.Common.Junkets
 {

@@ -6,6 +6,7 @@ using System.Data;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using Bralavia.Constants.Legacy;
+using Cages = Bralavia.Constants.Legacy.Cages;
 using WELVOLIA.Common.GamingHall;
 using Bralavia.CommonExtended;
 

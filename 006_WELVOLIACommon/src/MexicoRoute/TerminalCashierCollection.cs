@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
-// using Bralavia.Common.OperationsBusiness;
+using Bralavia.Common.OperationsBusiness;
 using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;

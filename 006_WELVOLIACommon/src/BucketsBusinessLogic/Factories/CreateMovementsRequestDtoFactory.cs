@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
 using Bralavia.Database;
-// using Bralavia.Domain.Services.Application.CoreFramework;
+using Bralavia.Domain.Services.Application.CoreFramework;
 using Bralavia.Enums;
 using WELVOLIA.Common.BucketsBusinessLogic;
 using WELVOLIA.Common.BucketsFactory;

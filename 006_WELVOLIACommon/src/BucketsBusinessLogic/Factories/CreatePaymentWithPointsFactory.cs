@@ -4,7 +4,7 @@ using Bralavia.Accounts.Application.BusinessLayer.Dtos;
 using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
 using Bralavia.Buckets.Application.BusinessLayer.Dtos;
 using Bralavia.Database;
-// using Bralavia.Domain.Services.Application.CoreFramework;
+using Bralavia.Domain.Services.Application.CoreFramework;
 using Bralavia.Enums;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;

@@ -1,5 +1,5 @@
 using System;
-// using Bralavia.Domain.Services.Application.BusinessLayer.Dtos;
+using Bralavia.Domain.Services.Application.BusinessLayer.Dtos;
 
 namespace WELVOLIA.Common.CardDataBusiness.Dto
 {

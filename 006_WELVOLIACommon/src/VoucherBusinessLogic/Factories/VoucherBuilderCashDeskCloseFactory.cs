@@ -9,7 +9,7 @@ using Bralavia.Taxes.Application.Controllers;
 using Bralavia.Taxes.Application.Controllers.Interfaces;
 using Bralavia.Logger;
 using Bralavia.Domain.BusinessLayer.Dtos;
-// using Bralavia.Common.Factories;
+using Bralavia.Common.Factories;
 using Bralavia.Vouchers.Application;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories

@@ -1,5 +1,5 @@
-// using Bralavia.Common.Factories;
-// using Bralavia.Common.Factories.Common;
+using Bralavia.Common.Factories;
+using Bralavia.Common.Factories.Common;
 using Bralavia.Enums;
 using Bralavia.Vouchers.Application;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;

@@ -1,6 +1,6 @@
 using Bralavia.Accounts.Application.Controllers;
 using Bralavia.Accounts.Application.Controllers.Interfaces;
-// using Bralavia.Common.Factories;
+using Bralavia.Common.Factories;
 using Bralavia.Database;
 using Bralavia.Logger;
 using Bralavia.Vouchers.Application;

@@ -1,7 +1,7 @@
 using System.Data.SqlClient;
 using Bralavia.CommonExtended;
 using Bralavia.Constants.Legacy;
-// using Bralavia.Core.Application.Globalization;
+using Bralavia.Core.Application.Globalization;
 using Bralavia.Customers.Application;
 using Bralavia.Drawings.Application;
 using Bralavia.Drawings.Application.BusinessLayer.Dtos;

@@ -1,4 +1,4 @@
-// using Bralavia.Common.Shared;
+using Bralavia.Common.Shared;
 using Bralavia.Vouchers.Application.BusinessLogics.Command;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Entrances;

@@ -1,4 +1,4 @@
-// using Bralavia.Common.Shared;
+using Bralavia.Common.Shared;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.BusinessLogics;
 using Bralavia.Vouchers.Application.BusinessLogics.Command;

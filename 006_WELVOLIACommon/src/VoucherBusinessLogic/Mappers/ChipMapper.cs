@@ -1,4 +1,5 @@
-using FeatureChips.Chips;
+// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
+using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
 using Bralavia.Vouchers.Application;
 using Bralavia.CommonExtended;
 

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
-using FeatureChips.Chips;
+// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
+using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
 using Bralavia.Enums;
-using FeatureChips;
+// using FeatureChips; (a class, Bralavia.CommonExtended.FeatureChips, not a namespace)
+using static Bralavia.CommonExtended.FeatureChips;
 using Bralavia.Vouchers.Application;
 using Bralavia.CommonExtended;
 

@@ -1,4 +1,5 @@
-using FeatureChips;
+// using FeatureChips; (a class, Bralavia.CommonExtended.FeatureChips, not a namespace)
+using static Bralavia.CommonExtended.FeatureChips;
 using Bralavia.Vouchers.Application;
 using Bralavia.CommonExtended;
 

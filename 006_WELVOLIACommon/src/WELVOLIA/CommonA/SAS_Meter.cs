@@ -6,7 +6,7 @@ using WELVOLIA.Common;
 using Bralavia.Logger;
 using Bralavia.Constants;
 using CardReader_Interface;
-// using Bralavia.Domain.Dtos;
+using Bralavia.Domain.Dtos;
 using Bralavia.CommonExtended;
 using Bralavia.Enums;
 using Bralavia.Database;

@@ -18,6 +18,7 @@ using Bralavia.Drawings.Application;
 using Bralavia.Operations.Application.BusinessLayer.Dtos;
 using Bralavia.Permissions.Application.BusinessLayer.Dtos;
 using Bralavia.Constants.Legacy;
+using Cages = Bralavia.Constants.Legacy.Cages;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Core.Crypto;

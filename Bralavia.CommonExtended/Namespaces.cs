@@ -1,0 +1,34 @@
+// The namespaces that first-commit files name in a using line and that hold no type, so those
+// directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
+
+namespace Bralavia.CommonExtended.Constants
+{
+}
+
+namespace Bralavia.CommonExtended.Dtos
+{
+}
+
+namespace Bralavia.CommonExtended.Encryption.Interfaces
+{
+}
+
+namespace Bralavia.CommonExtended.Extensions
+{
+}
+
+namespace Bralavia.CommonExtended.Extensions.Common
+{
+}
+
+namespace Bralavia.CommonExtended.Buckets
+{
+}
+
+namespace Bralavia.CommonExtended.Dtos.GamingTable
+{
+}
+
+namespace Bralavia.CommonExtended.Alarms
+{
+}

@@ -1,0 +1,62 @@
+// The namespaces that first-commit files name in a using line and that hold no type, so those
+// directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
+
+namespace Bralavia.Domain.BusinessLayer.Mappers.Dto.Payment
+{
+}
+
+namespace Bralavia.Domain.Dtos
+{
+}
+
+namespace Bralavia.Domain.Dtos.BusinessLayer.Operations.AccountMovements.Dtos
+{
+}
+
+namespace Bralavia.Domain.Dtos.CashDesk.Draw
+{
+}
+
+namespace Bralavia.Domain.Dtos.QueryResult
+{
+}
+
+namespace Bralavia.Domain.Exceptions.Base.Interfaces
+{
+}
+
+namespace Bralavia.Domain.Extensions
+{
+}
+
+namespace Bralavia.Domain.Extensions.Service
+{
+}
+
+namespace Bralavia.Domain.Services.Application.BusinessLayer.Dtos
+{
+}
+
+namespace Bralavia.Domain.Services.Application.CoreFramework
+{
+}
+
+namespace Bralavia.Domain.Services.CurrencyDetailsTranslator
+{
+}
+
+namespace Bralavia.Domain.Services.MultiCurrencyChip
+{
+}
+
+namespace Bralavia.Domain.Services.MultiSiteMultiCurrency.Interfaces
+{
+}
+
+namespace Bralavia.Domain.Extensions.Currency
+{
+}
+
+namespace Bralavia.Domain.Enums.Accounts
+{
+}

@@ -1,0 +1,22 @@
+// The namespaces that first-commit files name in a using line and that hold no type, so those
+// directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
+
+namespace WELVOLIA.CommonA.CommonConstants
+{
+}
+
+namespace WELVOLIA.CommonA.DataDesign
+{
+}
+
+namespace WELVOLIA.CommonA.Entities
+{
+}
+
+namespace WELVOLIA.CommonA.TITA_Service
+{
+}
+
+namespace WELVOLIA.CommonA.Utilities.Constants
+{
+}
