@@ -10,7 +10,7 @@ using Bralavia.Constants.Legacy;
 namespace WELVOLIA.Common
 {
 
-  public class Tax
+  public partial class Tax
   {
     public class SpecialTaxes
     {

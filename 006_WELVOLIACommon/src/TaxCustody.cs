@@ -7,7 +7,7 @@ namespace WELVOLIA.Common
   /// Reads every setting once in the constructor, so a changed general parameter only takes effect
   /// on a new instance.
   /// </summary>
-  public class TaxCustody
+  public partial class TaxCustody
   {
     private readonly Int32 m_tax_custody_mode;                        // Mode
     private readonly Boolean m_is_tax_custody_enabled;                // Mode != 0

@@ -1249,6 +1249,24 @@ namespace WELVOLIA.Common
       return _voucherList;
     } // GeneratePIN
 
+    // The PIN change voucher from the data its factory fills (VoucherBuilderGeneratePinFactory), with the
+    // split parameters read as its caller reads them.
+    public static ArrayList GeneratePIN(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherGeneratePINDto VoucherInformation,
+                                        SqlTransaction SQLTransaction)
+    {
+      TYPE_SPLITS _splits;
+
+      _splits = new Bralavia.Taxes.Application.Controllers.SplitController(Log.GetLogger()).SplitBusinessLogic.ReadSplitParameters().DataOut;
+
+      return GeneratePIN(VoucherInformation.VoucherAccountInfo,
+                         VoucherInformation.AccountId,
+                         _splits,
+                         VoucherInformation.OperationId,
+                         VoucherInformation.NewPin,
+                         VoucherInformation.Mode,
+                         SQLTransaction);
+    } // GeneratePIN
+
     //------------------------------------------------------------------------------
     // PURPOSE: Get all voucher to print from Recharges Summary
     //        

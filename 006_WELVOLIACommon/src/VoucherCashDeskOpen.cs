@@ -132,7 +132,7 @@ namespace WELVOLIA.Common
       }
 
       // Is system user
-      return (this.CommonCashierInformation.UserId == _user_id);
+      return (CommonCashierInformation.UserId == _user_id);
     } // IsUserGamingTable
  
  

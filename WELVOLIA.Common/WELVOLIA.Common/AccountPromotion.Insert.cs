@@ -84,7 +84,7 @@ namespace WELVOLIA.Common
           return true;
         }
 
-        _rows = WithPromoGame && AccountPromotions.Columns.Contains(SQL_COLUMN_ACP_PROMOGAME_ID)
+        _rows = WithPromoGame && AccountPromotions.Columns.Contains("PM_PROMOGAME_ID")
               ? SetNextStatus_PromoGamePromotions(AccountPromotions)
               : AccountPromotions.Select();
 
@@ -164,7 +164,7 @@ namespace WELVOLIA.Common
         {
           using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
           {
-            AddRowParameter(_sql_cmd, "@Created", SqlDbType.DateTime, _row, SQL_COLUMN_ACP_CREATED);
+            AddRowParameter(_sql_cmd, "@Created", SqlDbType.DateTime, _row, "ACP_CREATED");
             AddRowParameter(_sql_cmd, "@AccountId", SqlDbType.BigInt, _row, "ACP_ACCOUNT_ID");
             AddRowParameter(_sql_cmd, "@AccountLevel", SqlDbType.Int, _row, "ACP_ACCOUNT_LEVEL");
             AddRowParameter(_sql_cmd, "@PromoType", SqlDbType.Int, _row, "ACP_PROMO_TYPE");
@@ -172,25 +172,25 @@ namespace WELVOLIA.Common
             AddRowParameter(_sql_cmd, "@PromoName", SqlDbType.NVarChar, _row, "ACP_PROMO_NAME");
             AddRowParameter(_sql_cmd, "@OperationId", SqlDbType.BigInt, _row, "ACP_OPERATION_ID");
             AddRowParameter(_sql_cmd, "@CreditType", SqlDbType.Int, _row, "ACP_CREDIT_TYPE");
-            AddRowParameter(_sql_cmd, "@Expiration", SqlDbType.DateTime, _row, SQL_COLUMN_ACP_EXPIRATION);
+            AddRowParameter(_sql_cmd, "@Expiration", SqlDbType.DateTime, _row, "ACP_EXPIRATION");
             AddRowParameter(_sql_cmd, "@Balance", SqlDbType.Money, _row, "ACP_BALANCE");
-            AddRowParameter(_sql_cmd, "@Withhold", SqlDbType.Money, _row, SQL_COLUMN_ACP_WITHHOLD);
-            AddRowParameter(_sql_cmd, "@Wonlock", SqlDbType.Money, _row, SQL_COLUMN_ACP_WONLOCK);
-            AddRowParameter(_sql_cmd, "@Status", SqlDbType.Int, _row, SQL_COLUMN_ACP_STATUS);
+            AddRowParameter(_sql_cmd, "@Withhold", SqlDbType.Money, _row, "ACP_WITHHOLD");
+            AddRowParameter(_sql_cmd, "@Wonlock", SqlDbType.Money, _row, "ACP_WONLOCK");
+            AddRowParameter(_sql_cmd, "@Status", SqlDbType.Int, _row, "ACP_STATUS");
             AddRowParameter(_sql_cmd, "@RecommendedAccountId", SqlDbType.BigInt, _row, "ACP_RECOMMENDED_ACCOUNT_ID");
             AddRowParameter(_sql_cmd, "@Details", SqlDbType.NVarChar, _row, "ACP_DETAILS");
             AddRowParameter(_sql_cmd, "@Date", SqlDbType.DateTime, _row, "ACP_PROMO_DATE");
-            AddRowParameter(_sql_cmd, "@CashIn", SqlDbType.Money, _row, SQL_COLUMN_ACP_CASH_IN);
-            AddRowParameter(_sql_cmd, "@Points", SqlDbType.Money, _row, SQL_COLUMN_ACP_POINTS);
-            AddRowParameter(_sql_cmd, "@PrizeType", SqlDbType.Int, _row, SQL_COLUMN_ACP_PRIZE_TYPE);
-            AddRowParameter(_sql_cmd, "@PrizeGross", SqlDbType.Money, _row, SQL_COLUMN_ACP_PRIZE_GROSS);
-            AddRowParameter(_sql_cmd, "@PrizeTax1", SqlDbType.Money, _row, SQL_COLUMN_ACP_PRIZE_TAX1);
-            AddRowParameter(_sql_cmd, "@PrizeTax2", SqlDbType.Money, _row, SQL_COLUMN_ACP_PRIZE_TAX2);
-            AddRowParameter(_sql_cmd, "@PrizeTax3", SqlDbType.Money, _row, SQL_COLUMN_ACP_PRIZE_TAX3);
-            AddRowParameter(_sql_cmd, "@PyramidPrice", SqlDbType.Money, _row, SQL_COLUMN_ACP_PYRAMID_PRIZE);
-            AddRowParameter(_sql_cmd, "@TotalPrice", SqlDbType.Money, _row, SQL_COLUMN_ACP_TOTAL_PRIZE);
-            AddRowParameter(_sql_cmd, "@DrawPrice", SqlDbType.Money, _row, SQL_COLUMN_ACP_DRAW_PRICE);
-            AddRowParameter(_sql_cmd, "@PromoGameReturnPricePct", SqlDbType.Decimal, _row, SQL_COLUMN_ACP_PROMOGAME_RETURN_PRICE_PCT);
+            AddRowParameter(_sql_cmd, "@CashIn", SqlDbType.Money, _row, "ACP_CASH_IN");
+            AddRowParameter(_sql_cmd, "@Points", SqlDbType.Money, _row, "ACP_POINTS");
+            AddRowParameter(_sql_cmd, "@PrizeType", SqlDbType.Int, _row, "ACP_PRIZE_TYPE");
+            AddRowParameter(_sql_cmd, "@PrizeGross", SqlDbType.Money, _row, "ACP_PRIZE_GROSS");
+            AddRowParameter(_sql_cmd, "@PrizeTax1", SqlDbType.Money, _row, "ACP_PRIZE_TAX1");
+            AddRowParameter(_sql_cmd, "@PrizeTax2", SqlDbType.Money, _row, "ACP_PRIZE_TAX2");
+            AddRowParameter(_sql_cmd, "@PrizeTax3", SqlDbType.Money, _row, "ACP_PRIZE_TAX3");
+            AddRowParameter(_sql_cmd, "@PyramidPrice", SqlDbType.Money, _row, "ACP_PYRAMID_PRIZE");
+            AddRowParameter(_sql_cmd, "@TotalPrice", SqlDbType.Money, _row, "ACP_TOTAL_PRIZE");
+            AddRowParameter(_sql_cmd, "@DrawPrice", SqlDbType.Money, _row, "ACP_DRAW_PRICE");
+            AddRowParameter(_sql_cmd, "@PromoGameReturnPricePct", SqlDbType.Decimal, _row, "ACP_PROMOGAME_RETURN_PRICE_PCT");
             _sql_cmd.Parameters.Add("@NumTokens", SqlDbType.Int).Value = NumTokens;
 
             SqlParameter _param_unique_id = _sql_cmd.Parameters.Add("@pUniqueId", SqlDbType.BigInt);

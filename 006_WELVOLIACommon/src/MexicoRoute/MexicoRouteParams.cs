@@ -46,7 +46,7 @@ namespace WELVOLIA.Common.MexicoRoute
 
     public Boolean CashInTaxEnabled { get; set; }
     public String CashInTaxName { get; set; }
-    public byte CashInTaxMode { get; set; }
+    public CashInTaxSplitMode CashInTaxMode { get; set; }
     public Int32 CashInTaxPct { get; set; }
 
     #endregion

@@ -50,6 +50,20 @@ namespace WELVOLIA.Common.OperationsBusiness
             => Create(operationCode, accountId, 0, 0, promotionId, amount, nonRedeemable, -1, 0, string.Empty);
 
         /// <summary>
+        /// An operation with no amounts and no session context (as the account creation), through the
+        /// overload above with no promotion and zero amounts.
+        /// </summary>
+        public InsertOperationRequestDto Create(OperationCode operationCode, long accountId)
+            => Create(operationCode, accountId, (long)0, (Currency)0, (Currency)0);
+
+        /// <summary>
+        /// An operation with no amounts in a cashier session (as the PIN change): no MB account, no
+        /// promotion, zero amounts, no operation data, reason or comment.
+        /// </summary>
+        public InsertOperationRequestDto Create(OperationCode operationCode, long accountId, long cashierSessionId)
+            => Create(operationCode, accountId, cashierSessionId, (long)0, (long)0, (Currency)0, (Currency)0, (long)0, (long)0, string.Empty);
+
+        /// <summary>
         /// This overload is for hand-pay operations. The two extra non-redeemable amounts are zero,
         /// it is never a chips sale, and it has no external validation data and no holder name.
         /// </summary>

@@ -15,6 +15,8 @@ namespace WELVOLIA.Common.OperationsBusiness.Interfaces
     public interface IOperationsFactory
     {
         InsertOperationRequestDto Create(OperationCode operationCode, Int64 accountId, Int64 promotionId, Currency amount, Currency nonRedeemable);
+        InsertOperationRequestDto Create(OperationCode operationCode, Int64 accountId);
+        InsertOperationRequestDto Create(OperationCode operationCode, Int64 accountId, Int64 cashierSessionId);
         /// <summary>
         /// Every parameter after accountOperationCommentHandPay is optional. An unset TerminalId
         /// stays null, and userId defaults to 0.
