@@ -50,9 +50,9 @@ namespace WELVOLIA.Common
 
     private DateTime m_creation_date;
     private long m_draw_id;
-    private Bralavia.Constants.Legacy.Draws.DrawType m_draw_type;
+    private DrawType m_draw_type;
     private bool m_draw_is_auto_print;
-    private Bralavia.Constants.Legacy.Draws.DrawEntryType m_draw_entry_type;
+    private DrawEntryType m_draw_entry_type;
     private long m_account_id;
     private long m_first_draw_num;
     private long m_last_draw_num;
@@ -175,7 +175,7 @@ namespace WELVOLIA.Common
       get { return m_draw_id; }
     }//DrawId
 
-    public Bralavia.Constants.Legacy.Draws.DrawType DrawType
+    public DrawType DrawType
     {
       set { m_draw_type = value; }
       get { return m_draw_type; }
@@ -187,7 +187,7 @@ namespace WELVOLIA.Common
       get { return m_draw_is_auto_print; }
     }//DrawIsAutoPrint
 
-    public Bralavia.Constants.Legacy.Draws.DrawEntryType DrawEntryType
+    public DrawEntryType DrawEntryType
     {
       set { m_draw_entry_type = value; }
       get { return m_draw_entry_type; }

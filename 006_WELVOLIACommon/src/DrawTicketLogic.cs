@@ -377,15 +377,15 @@ namespace WELVOLIA.Common
         {
           // All nine type parameters are added even when the query text has no IN list, because
           // unused parameters are harmless.
-          _sql_cmd.Parameters.Add("@pDrawType1", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Counter;
-          _sql_cmd.Parameters.Add("@pDrawType2", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Opened;
-          _sql_cmd.Parameters.Add("@pDrawType3", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Shots;
-          _sql_cmd.Parameters.Add("@pDrawType4", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Round_Weekly;
-          _sql_cmd.Parameters.Add("@pDrawType5", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Round_Monthly;
-          _sql_cmd.Parameters.Add("@pDrawType6", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Ball_Bingo;
-          _sql_cmd.Parameters.Add("@pDrawType7", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Dripping;
-          _sql_cmd.Parameters.Add("@pDrawType8", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Counter_Shots;
-          _sql_cmd.Parameters.Add("@pDrawType9", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.StudyControl;
+          _sql_cmd.Parameters.Add("@pDrawType1", SqlDbType.Int).Value = DrawType.Counter;
+          _sql_cmd.Parameters.Add("@pDrawType2", SqlDbType.Int).Value = DrawType.Opened;
+          _sql_cmd.Parameters.Add("@pDrawType3", SqlDbType.Int).Value = DrawType.Shots;
+          _sql_cmd.Parameters.Add("@pDrawType4", SqlDbType.Int).Value = DrawType.Round_Weekly;
+          _sql_cmd.Parameters.Add("@pDrawType5", SqlDbType.Int).Value = DrawType.Round_Monthly;
+          _sql_cmd.Parameters.Add("@pDrawType6", SqlDbType.Int).Value = DrawType.Ball_Bingo;
+          _sql_cmd.Parameters.Add("@pDrawType7", SqlDbType.Int).Value = DrawType.Dripping;
+          _sql_cmd.Parameters.Add("@pDrawType8", SqlDbType.Int).Value = DrawType.Counter_Shots;
+          _sql_cmd.Parameters.Add("@pDrawType9", SqlDbType.Int).Value = DrawType.StudyControl;
 
           // With auto-print and no explicit draw, @pDrawId carries the draw chosen by the overlap
           // lookup, which is -1 when there is none. Otherwise it carries the caller's draw id.
@@ -406,7 +406,7 @@ namespace WELVOLIA.Common
               // CreationDate is the time the draw was read, not when the draw was set up.
               _draw_t.CreationDate = WGDB.Now;
               _draw_t.DrawId = _reader.GetInt64(0);
-              _draw_t.DrawType = (Bralavia.Constants.Legacy.Draws.DrawType)_reader.GetInt32(1);
+              _draw_t.DrawType = (DrawType)_reader.GetInt32(1);
               _draw_t.NumberPrice = (Decimal)_reader.GetSqlMoney(2);
               _draw_t.NumberPoints = (Decimal)_reader.GetSqlMoney(20);
               Boolean _lim_value = _reader.GetBoolean(3);
@@ -508,7 +508,7 @@ namespace WELVOLIA.Common
               // Column 27 is read twice: as a yes/no for auto-print (any value above 0) and as the
               // entry type itself.
               _draw_t.DrawIsAutoPrint = _reader.GetInt32(27) > 0;
-              _draw_t.DrawEntryType = (Bralavia.Constants.Legacy.Draws.DrawEntryType)_reader.GetInt32(27);
+              _draw_t.DrawEntryType = (DrawEntryType)_reader.GetInt32(27);
               _draw_t.UseFirstNumberPrice = _reader.GetBoolean(30);
               // The column is already wrapped in ISNULL in the query, so the DBNull branch does
               // not come into play in practice.
@@ -683,15 +683,15 @@ namespace WELVOLIA.Common
 
         using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), _sql_trx.Connection, _sql_trx))
         {
-          _sql_cmd.Parameters.Add("@pDrawType1", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Counter;
-          _sql_cmd.Parameters.Add("@pDrawType2", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Opened;
-          _sql_cmd.Parameters.Add("@pDrawType3", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Shots;
-          _sql_cmd.Parameters.Add("@pDrawType4", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Round_Weekly;
-          _sql_cmd.Parameters.Add("@pDrawType5", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Round_Monthly;
-          _sql_cmd.Parameters.Add("@pDrawType6", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Ball_Bingo;
-          _sql_cmd.Parameters.Add("@pDrawType7", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Dripping;
-          _sql_cmd.Parameters.Add("@pDrawType8", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Counter_Shots;
-          _sql_cmd.Parameters.Add("@pDrawType9", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.StudyControl;
+          _sql_cmd.Parameters.Add("@pDrawType1", SqlDbType.Int).Value = DrawType.Counter;
+          _sql_cmd.Parameters.Add("@pDrawType2", SqlDbType.Int).Value = DrawType.Opened;
+          _sql_cmd.Parameters.Add("@pDrawType3", SqlDbType.Int).Value = DrawType.Shots;
+          _sql_cmd.Parameters.Add("@pDrawType4", SqlDbType.Int).Value = DrawType.Round_Weekly;
+          _sql_cmd.Parameters.Add("@pDrawType5", SqlDbType.Int).Value = DrawType.Round_Monthly;
+          _sql_cmd.Parameters.Add("@pDrawType6", SqlDbType.Int).Value = DrawType.Ball_Bingo;
+          _sql_cmd.Parameters.Add("@pDrawType7", SqlDbType.Int).Value = DrawType.Dripping;
+          _sql_cmd.Parameters.Add("@pDrawType8", SqlDbType.Int).Value = DrawType.Counter_Shots;
+          _sql_cmd.Parameters.Add("@pDrawType9", SqlDbType.Int).Value = DrawType.StudyControl;
 
           if (IsAutoPrintDraw && DrawId == 0)
           {
@@ -709,7 +709,7 @@ namespace WELVOLIA.Common
               _draw_t = new DrawTicket();
               _draw_t.CreationDate = WGDB.Now;
               _draw_t.DrawId = _reader.GetInt64(0);
-              _draw_t.DrawType = (Bralavia.Constants.Legacy.Draws.DrawType)_reader.GetInt32(1);
+              _draw_t.DrawType = (DrawType)_reader.GetInt32(1);
               _draw_t.NumberPrice = (Decimal)_reader.GetSqlMoney(2);
               _draw_t.NumberPoints = (Decimal)_reader.GetSqlMoney(20);
               Boolean _lim_value = _reader.GetBoolean(3);
@@ -788,7 +788,7 @@ namespace WELVOLIA.Common
               _draw_t.HasBingoFormat = _reader.GetBoolean(25);
               _draw_t.IsVIP = _reader.GetBoolean(26);
               _draw_t.DrawIsAutoPrint = _reader.GetInt32(27) > 0;
-              _draw_t.DrawEntryType = (Bralavia.Constants.Legacy.Draws.DrawEntryType)_reader.GetInt32(27);
+              _draw_t.DrawEntryType = (DrawEntryType)_reader.GetInt32(27);
               _draw_t.UseFirstNumberPrice = _reader.GetBoolean(30);
               _draw_t.FirstNumberPrice = _reader.IsDBNull(31) ? 0.0m : _reader.GetDecimal(31);
 
@@ -951,7 +951,7 @@ namespace WELVOLIA.Common
               _draw_t = new DrawTicket();
               _draw_t.CreationDate = WGDB.Now;
               _draw_t.DrawId = _reader.GetInt64(0);
-              _draw_t.DrawType = (Bralavia.Constants.Legacy.Draws.DrawType)_reader.GetInt32(1);
+              _draw_t.DrawType = (DrawType)_reader.GetInt32(1);
               _draw_t.NumberPrice = (Decimal)_reader.GetSqlMoney(2);
               _draw_t.NumberPoints = (Decimal)_reader.GetSqlMoney(20);
               Boolean _lim_value = _reader.GetBoolean(3);
@@ -1029,7 +1029,7 @@ namespace WELVOLIA.Common
               _draw_t.HasBingoFormat = _reader.GetBoolean(25);
               _draw_t.IsVIP = _reader.GetBoolean(26);
               _draw_t.DrawIsAutoPrint = _reader.GetInt32(27) > 0;
-              _draw_t.DrawEntryType = (Bralavia.Constants.Legacy.Draws.DrawEntryType)_reader.GetInt32(27);
+              _draw_t.DrawEntryType = (DrawEntryType)_reader.GetInt32(27);
               _draw_t.UseFirstNumberPrice = _reader.GetBoolean(30);
               _draw_t.FirstNumberPrice = _reader.IsDBNull(31) ? 0.0m : _reader.GetDecimal(31);
 
@@ -1190,7 +1190,7 @@ namespace WELVOLIA.Common
         {
           // The query has no @pDrawType1 placeholder, so this parameter has no effect on the
           // result.
-          _sql_cmd.Parameters.Add("@pDrawType1", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawType.Counter;
+          _sql_cmd.Parameters.Add("@pDrawType1", SqlDbType.Int).Value = DrawType.Counter;
           using (SqlDataAdapter sql_da = new SqlDataAdapter(_sql_cmd))
           {
             sql_da.Fill(_drawing_ticket);
@@ -1657,10 +1657,10 @@ namespace WELVOLIA.Common
               {
                 DrawId = _reader.GetInt64(0),
                 DrawName = _reader.GetString(1),
-                DrawType = (Bralavia.Constants.Legacy.Draws.DrawType)_reader.GetInt32(3),
+                DrawType = (DrawType)_reader.GetInt32(3),
                 IsVIP = _reader.GetBoolean(7),
                 DrawIsAutoPrint = _reader.GetInt32(8) > 0,
-                DrawEntryType = (Bralavia.Constants.Legacy.Draws.DrawEntryType)_reader.GetInt32(10),
+                DrawEntryType = (DrawEntryType)_reader.GetInt32(10),
                 HasPeriodOfStudy = _reader.GetBoolean(11)
               }, _reader.GetDateTime(2), 0, 0, _reader.GetInt64(4), _reader.GetInt64(6), 0, _reader.GetInt64(5));
 
@@ -1805,10 +1805,10 @@ namespace WELVOLIA.Common
               DrawTicket _draw_ticket = new DrawTicket();
               _draw_ticket.DrawId = _reader.GetInt64(0);
               _draw_ticket.DrawName = _reader.GetString(1);
-              _draw_ticket.DrawType = (Bralavia.Constants.Legacy.Draws.DrawType)_reader.GetInt32(3);
+              _draw_ticket.DrawType = (DrawType)_reader.GetInt32(3);
               _draw_ticket.IsVIP = _reader.GetBoolean(7);
               _draw_ticket.DrawIsAutoPrint = _reader.GetInt32(8) > 0;
-              _draw_ticket.DrawEntryType = (Bralavia.Constants.Legacy.Draws.DrawEntryType)_reader.GetInt32(10);
+              _draw_ticket.DrawEntryType = (DrawEntryType)_reader.GetInt32(10);
               // Column 11 is DR_HAS_SCHEDULE in this query; it is stored in HasPeriodOfStudy.
               _draw_ticket.HasPeriodOfStudy = _reader.GetBoolean(11);
               AwardedNumbers.Add(new DrawNumbers(_draw_ticket, _reader.GetDateTime(2), 0, 0, _reader.GetInt64(4), _reader.GetInt64(6), 0, _reader.GetInt64(5)));

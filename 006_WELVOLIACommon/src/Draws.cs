@@ -993,7 +993,7 @@ namespace WELVOLIA.Common
         Dictionary<DateTime, NumbersPerDay> _dic_numbers_per_day = new Dictionary<DateTime, NumbersPerDay>();
         NumbersPerDay _numbers_per_day = new NumbersPerDay();
 
-        if (drawingInfo.DrawType == Bralavia.Constants.Legacy.Draws.DrawType.CashIn)
+        if (drawingInfo.DrawType == DrawType.CashIn)
         {
           GetDrawParametersByCashIn(accountInfo.HolderGender
                                    , accountInfo.CardLevel
@@ -1004,7 +1004,7 @@ namespace WELVOLIA.Common
                                    , drawingInfo
                                    , out _dic_numbers_per_day);
         }
-        else if (drawingInfo.DrawType != Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori)
+        else if (drawingInfo.DrawType != DrawType.CashInPosteriori)
         {
           GetDrawParameters(accountInfo.HolderGender
                            , accountInfo.CardLevel
@@ -1020,7 +1020,7 @@ namespace WELVOLIA.Common
 
         switch (drawingInfo.DrawType)
         {
-          case Bralavia.Constants.Legacy.Draws.DrawType.CashIn:
+          case DrawType.CashIn:
             _spent_ant = 0;
 
             DateTime _dt_day;
@@ -1121,21 +1121,21 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori:
+          case DrawType.CashInPosteriori:
             DataTable _dt_tracking;
             _dt_tracking = GetGroupByOperations(accountInfo.AccountId, drawingInfo);
 
             _dic_numbers_per_day = GetNumbersCashInPosteriori(drawingInfo, accountInfo, _dt_tracking);
             break;
 
-          case Bralavia.Constants.Legacy.Draws.DrawType.PlayPosterioriChips:
+          case DrawType.PlayPosterioriChips:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalPlayed / drawingInfo.NumberPrice);
             }
             break;
 
-          case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosterioriChips:
+          case DrawType.SpentPosterioriChips:
 
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
@@ -1144,7 +1144,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case Bralavia.Constants.Legacy.Draws.DrawType.RedeemableSpentPosterioriChips:
+          case DrawType.RedeemableSpentPosterioriChips:
 
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
@@ -1169,7 +1169,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case Bralavia.Constants.Legacy.Draws.DrawType.NonRedeemableSpentPosterioriChips:
+          case DrawType.NonRedeemableSpentPosterioriChips:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
 
@@ -1188,14 +1188,14 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosteriori:
+          case DrawType.SpentPosteriori:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalSpent / drawingInfo.NumberPrice);
             }
 
             break;
-          case Bralavia.Constants.Legacy.Draws.DrawType.TotalSpentPosterioriChips:
+          case DrawType.TotalSpentPosterioriChips:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               Currency _total_spent = _numbers_pd_day.Value.TotalSpent;
@@ -1213,7 +1213,7 @@ namespace WELVOLIA.Common
             }
             break;
 
-          case Bralavia.Constants.Legacy.Draws.DrawType.PointsWonPosteriori:
+          case DrawType.PointsWonPosteriori:
             foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
             {
               Currency _points = _numbers_pd_day.Value.AwardedPoints;
@@ -2496,7 +2496,7 @@ namespace WELVOLIA.Common
         {
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
           _cmd.Parameters.Add("@pDrawId", SqlDbType.BigInt).Value = DrawId;
-          _cmd.Parameters.Add("@pDrawEntryType", SqlDbType.Int).Value = (Int32)Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw;
+          _cmd.Parameters.Add("@pDrawEntryType", SqlDbType.Int).Value = (Int32)DrawEntryType.PosDraw;
 
           using (SqlDataReader _sql_reader = _cmd.ExecuteReader())
           {
@@ -2563,7 +2563,7 @@ namespace WELVOLIA.Common
       return _pending_draws;
     }
 
-    public static PendingDrawList GetDrawsForActivation(DateTime Date, Int64 AccountId, int EntryType = (Int32)Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw)
+    public static PendingDrawList GetDrawsForActivation(DateTime Date, Int64 AccountId, int EntryType = (Int32)DrawEntryType.PosDraw)
     {
       PendingDrawList _pending_draws;
       StringBuilder _sb;
@@ -3020,7 +3020,7 @@ namespace WELVOLIA.Common
           if (WELVOLIA.CommonA.Misc.TodayOpening().Ticks != _drawn_numbers.AwardedDay.Ticks)
           {
             if (draw_ticket.HasPeriodOfStudy &&
-              (draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.DrawTicket || draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint))
+              (draw_ticket.DrawEntryType == DrawEntryType.DrawTicket || draw_ticket.DrawEntryType == DrawEntryType.AutoPrint))
             {
               if (_dsl.IsSchedule(WGDB.Now, ENUM_PERIOD_OF_STUDY.Activation, out _id))
               {
@@ -3046,7 +3046,7 @@ namespace WELVOLIA.Common
                   // Activation tickets are queued only outside check mode: always from the
                   // cashier, and for auto-print draws otherwise.
                   if ((!only_check & from_cashier)  ||
-                    (!only_check & !from_cashier && draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint))
+                    (!only_check & !from_cashier && draw_ticket.DrawEntryType == DrawEntryType.AutoPrint))
                   {
                     ticket_draw_numbers_activation.Add(new DrawNumbers(draw_ticket, _drawn_numbers.AwardedDay, _draw_num, _draw_num, _last_number, 0));
                     _pend_activation += _draw_num;
@@ -3068,8 +3068,8 @@ namespace WELVOLIA.Common
           
             if (draw_ticket.HasPeriodOfStudy)
             {
-              if (draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.DrawTicket ||
-                draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint)
+              if (draw_ticket.DrawEntryType == DrawEntryType.DrawTicket ||
+                draw_ticket.DrawEntryType == DrawEntryType.AutoPrint)
               {
                 if (_dsl.IsSchedule(WGDB.Now, ENUM_PERIOD_OF_STUDY.Activation, out _id))
                 {
@@ -3079,7 +3079,7 @@ namespace WELVOLIA.Common
 
                   // Outside the cashier, today's POS-pending numbers are already counted elsewhere
                   // for DrawTicket draws, so they are taken off here.
-                  if (draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.DrawTicket && !from_cashier)
+                  if (draw_ticket.DrawEntryType == DrawEntryType.DrawTicket && !from_cashier)
                   {
                     _numbers -= _drawn_numbers.PosPendingNumbers;
                   }
@@ -3108,7 +3108,7 @@ namespace WELVOLIA.Common
                     _draw_num = _numbers / numbers_tickets;
 
                     if ((!only_check & from_cashier) ||
-                      (!only_check & !from_cashier && draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.AutoPrint))
+                      (!only_check & !from_cashier && draw_ticket.DrawEntryType == DrawEntryType.AutoPrint))
                     {
                       ticket_draw_numbers_activation.Add(new DrawNumbers(draw_ticket, _drawn_numbers.AwardedDay, _draw_num, _draw_num, _last_number, 0));
                       _pend_activation += _draw_num;
@@ -3371,7 +3371,7 @@ namespace WELVOLIA.Common
     {
       Dictionary<DateTime, NumbersPerDay> _dic_numbers_per_day = new Dictionary<DateTime, NumbersPerDay>();
 
-      if (_draw_ticket.DrawType == Bralavia.Constants.Legacy.Draws.DrawType.CashIn)
+      if (_draw_ticket.DrawType == DrawType.CashIn)
       {
         GetDrawParametersByCashIn(ShortAccountInfo.HolderGender,
                                   ShortAccountInfo.CardLevel,
@@ -3382,7 +3382,7 @@ namespace WELVOLIA.Common
                                   _draw_ticket,
                                   out _dic_numbers_per_day);
 
-      } else if (_draw_ticket.DrawType != Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori)
+      } else if (_draw_ticket.DrawType != DrawType.CashInPosteriori)
       {
         GetDrawParameters(ShortAccountInfo.HolderGender,
                               ShortAccountInfo.CardLevel,
@@ -3397,7 +3397,7 @@ namespace WELVOLIA.Common
       Currency _spent_ant;
       switch (_draw_ticket.DrawType)
       {
-        case Bralavia.Constants.Legacy.Draws.DrawType.CashIn:
+        case DrawType.CashIn:
           _spent_ant = 0;
 
           foreach (DataRow _row in _cash_in.Rows)
@@ -3483,21 +3483,21 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case Bralavia.Constants.Legacy.Draws.DrawType.CashInPosteriori:
+        case DrawType.CashInPosteriori:
           DataTable _dt_tracking;
           _dt_tracking = GetGroupByOperations(ShortAccountInfo.AccountId, _draw_ticket);
 
           _dic_numbers_per_day = GetNumbersCashInPosteriori(_draw_ticket, ShortAccountInfo, _dt_tracking);
           break;
 
-        case Bralavia.Constants.Legacy.Draws.DrawType.PlayPosterioriChips:
+        case DrawType.PlayPosterioriChips:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalPlayed / _draw_ticket.NumberPrice);
           }
           break;
 
-        case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosterioriChips:
+        case DrawType.SpentPosterioriChips:
 
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
@@ -3506,7 +3506,7 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case Bralavia.Constants.Legacy.Draws.DrawType.RedeemableSpentPosterioriChips:
+        case DrawType.RedeemableSpentPosterioriChips:
 
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
@@ -3527,7 +3527,7 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case Bralavia.Constants.Legacy.Draws.DrawType.NonRedeemableSpentPosterioriChips:
+        case DrawType.NonRedeemableSpentPosterioriChips:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
 
@@ -3546,14 +3546,14 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case Bralavia.Constants.Legacy.Draws.DrawType.SpentPosteriori:
+        case DrawType.SpentPosteriori:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             _numbers_pd_day.Value.NumNumbers = (Int64)(_numbers_pd_day.Value.TotalSpent / _draw_ticket.NumberPrice);
           }
 
           break;
-        case Bralavia.Constants.Legacy.Draws.DrawType.TotalSpentPosterioriChips:
+        case DrawType.TotalSpentPosterioriChips:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             Currency _total_spent = _numbers_pd_day.Value.TotalSpent;
@@ -3571,7 +3571,7 @@ namespace WELVOLIA.Common
           }
           break;
 
-        case Bralavia.Constants.Legacy.Draws.DrawType.PointsWonPosteriori:
+        case DrawType.PointsWonPosteriori:
           foreach (KeyValuePair<DateTime, NumbersPerDay> _numbers_pd_day in _dic_numbers_per_day)
           {
             Currency _points = _numbers_pd_day.Value.AwardedPoints;
@@ -3669,7 +3669,7 @@ namespace WELVOLIA.Common
               _numbers_pd_day.Value.NumNumbers -= _draw_num;
             }
           }
-          if (_draw_ticket.HasPeriodOfStudy && _draw_ticket.DrawEntryType == Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw)
+          if (_draw_ticket.HasPeriodOfStudy && _draw_ticket.DrawEntryType == DrawEntryType.PosDraw)
           {
             Int64 _activation_num_entries;
             Int64 _earning_num_entries;
@@ -4334,7 +4334,7 @@ namespace WELVOLIA.Common
       StringBuilder _sb;
       SqlParameter _out_num_ticket;
       Int64 _ticket_number_max;
-      Bralavia.Constants.Legacy.Draws.DrawEntryType _draw_type;
+      DrawEntryType _draw_type;
 
       _draw_type = Draw.DrawEntryType;
 
@@ -4411,7 +4411,7 @@ namespace WELVOLIA.Common
                 DrawTicket.FirstDrawNum = DrawTicket.LastDrawNum - NumNumbers + 1;
                 // The entry type is re-read from DRAWS here. It replaces the value from the
                 // in-memory Draw, and that is what decides whether a voucher is built.
-                _draw_type = (Bralavia.Constants.Legacy.Draws.DrawEntryType)_sql_reader.GetInt32(2);
+                _draw_type = (DrawEntryType)_sql_reader.GetInt32(2);
               }
             } // Using SqlDataReader
           } // Using SqlCommand
@@ -4523,7 +4523,7 @@ namespace WELVOLIA.Common
 
         // PosDraw entries get a DRAW_TICKETS row but no ticket number or voucher. Every other
         // entry type gets a voucher generated and saved in the same transaction.
-        if (_draw_type != Bralavia.Constants.Legacy.Draws.DrawEntryType.PosDraw)
+        if (_draw_type != DrawEntryType.PosDraw)
         {
           DrawTicket.TicketNumber = (Int64)_out_num_ticket.Value;
 

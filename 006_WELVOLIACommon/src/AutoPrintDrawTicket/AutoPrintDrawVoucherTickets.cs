@@ -1,4 +1,5 @@
 using Bralavia.Constants.Legacy;
+using Bralavia.Constants.Legacy.Draws;
 
 namespace WELVOLIA.Common.AutoPrintDrawTicket
 {
@@ -11,14 +12,14 @@ namespace WELVOLIA.Common.AutoPrintDrawTicket
         private long m_draw_ticket_id;
         private long m_account_id;
         private Bralavia.Constants.Legacy.AutoPrintDrawTickets.AutoPrintDrawTicketStatus m_draw_ticket_status;
-        private Bralavia.Constants.Legacy.Draws.DrawEntryType m_draw_entry_type;
+        private DrawEntryType m_draw_entry_type;
 
         public long DrawTicketId
         {
             set { this.m_draw_ticket_id = value; }
             get { return this.m_draw_ticket_id; }
         }
-        public Bralavia.Constants.Legacy.Draws.DrawEntryType DrawEntryType
+        public DrawEntryType DrawEntryType
         {
             set { this.m_draw_entry_type = value; }
             get { return this.m_draw_entry_type; }
@@ -36,7 +37,7 @@ namespace WELVOLIA.Common.AutoPrintDrawTicket
             get { return this.m_draw_ticket_status; }
         }
 
-        public AutoPrintDrawVoucherTickets(long DrawTicketId, long AccountId, Bralavia.Constants.Legacy.AutoPrintDrawTickets.AutoPrintDrawTicketStatus DrawTicketStatus, Bralavia.Constants.Legacy.Draws.DrawEntryType DrawEntryType)
+        public AutoPrintDrawVoucherTickets(long DrawTicketId, long AccountId, Bralavia.Constants.Legacy.AutoPrintDrawTickets.AutoPrintDrawTicketStatus DrawTicketStatus, DrawEntryType DrawEntryType)
         {
             this.m_draw_ticket_id = DrawTicketId;
             this.m_account_id = AccountId;

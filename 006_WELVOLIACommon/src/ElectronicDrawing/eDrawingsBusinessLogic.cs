@@ -36,7 +36,7 @@ namespace WELVOLIA.Common.ElectronicDrawing
         {
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
           _cmd.Parameters.Add("@pStatus"   , SqlDbType.Int   ).Value = DrawStatus.NotLaunched;
-          _cmd.Parameters.Add("@pEntryType", SqlDbType.Int   ).Value = Bralavia.Constants.Legacy.Draws.DrawEntryType.Electronic;
+          _cmd.Parameters.Add("@pEntryType", SqlDbType.Int   ).Value = DrawEntryType.Electronic;
 
           using (SqlDataAdapter _sql_adap = new SqlDataAdapter(_cmd))
           {

@@ -235,7 +235,7 @@ namespace WELVOLIA.Common.ElectronicDrawing.DB
                 using (SqlCommand _cmd = new SqlCommand(_query, _db_trx.SqlTransaction.Connection, _db_trx.SqlTransaction))
                 {
                     _cmd.Parameters.Add("@pDateNow", SqlDbType.DateTime).Value = DateTime.Now;
-                    _cmd.Parameters.Add("@pEntryType", SqlDbType.Int).Value = Bralavia.Constants.Legacy.Draws.DrawEntryType.ELECTRONIC;
+                    _cmd.Parameters.Add("@pEntryType", SqlDbType.Int).Value = DrawEntryType.ELECTRONIC;
 
                     return ((int)_cmd.ExecuteScalar()) > 0;
                 }

@@ -34,6 +34,7 @@ using Bralavia.Promotions.Application.Interfaces;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Interfaces;
 using Bralavia.Enums;
+using Bralavia.Constants.Legacy.Draws;
 
 namespace WELVOLIA.CommonA.TerminalDraw
 {
@@ -439,7 +440,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
               _cmd.Parameters.Add("@pNumberOfDraws", SqlDbType.Int).Value = GetCashierDrawGroups();
             }
           }
-          _cmd.Parameters.Add("@pDrawType", SqlDbType.Int).Value = (Int32)Bralavia.Constants.Legacy.Draws.DrawType.ANDROID;
+          _cmd.Parameters.Add("@pDrawType", SqlDbType.Int).Value = (Int32)DrawType.ANDROID;
 
           using (SqlDataAdapter _da = new SqlDataAdapter(_cmd))
           {
@@ -816,7 +817,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
 
       RechargeData.Buffet = new Buffet();
       RechargeData.Buffet.Apply = true;
-      RechargeData.Buffet.DrawType = (Int32)Bralavia.Constants.Legacy.Draws.DrawType.ANDROID;
+      RechargeData.Buffet.DrawType = (Int32)DrawType.ANDROID;
 
 
       // Buffet Data
