@@ -93,7 +93,9 @@ namespace Bralavia.Enums
     CASH_OVER = 87,
     CASH_OVER_SPLIT2 = 88,
     CASH_RESERVATION = 89,
-    CASH_RESERVATION_CANCELLATION = 90,
+    // No number in the code; 90 is a cashier movement of its own in CashierSessionsReports.2 (a case of
+    // the movements list, apart from this one), so it takes the first free number after the list.
+    CASH_RESERVATION_CANCELLATION = 464,
     CHANGE_STACKER_CONTENTS = 91,
     CHECK = 92,
     CHECK_REVERSE = 93,

@@ -234,7 +234,7 @@ namespace WELVOLIA.Common
           _session_id = (Int64)_dr_session["CS_SESSION_ID"];
           _need_calculate_diff = (bool)_dr_session["NEED_CALCULATE_DIFF"];
           _cashier_session_data = new Cashier.TYPE_CASHIER_SESSION_STATS();
-          _cashier_session_data.currencies_balance = new Dictionary<CurrencyIsoType, Decimal>();
+          _cashier_session_data.currencies_balance = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
           _cashier_session_data.collected = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
           _cashier_session_data.collected_diff = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
           try

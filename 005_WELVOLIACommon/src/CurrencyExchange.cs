@@ -19,7 +19,7 @@ namespace WELVOLIA.Common
   /// Plain holder for one currency's exchange settings. Nullable rate, decimals and commissions
   /// distinguish an unset value from zero.
   /// </summary>
-  public class CurrencyExchange
+  public partial class CurrencyExchange
   {
     #region " Members "
 

@@ -294,6 +294,9 @@ namespace WELVOLIA.Common
     {
       BILLS_AND_TICKETS = 2,
       ALL = 3,
+      // The two meter queries of 006 CommonA.SAS_Meter.GetSasMeters; no SQL or comment gives their numbers
+      BOTH = 4,
+      PRE_METERS = 5,
     }
 
     /// <summary>

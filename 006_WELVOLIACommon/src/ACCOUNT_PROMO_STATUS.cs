@@ -48,6 +48,10 @@ namespace WELVOLIA.Common
         // The states MultiPromos.Trx_AccountPromotionsAction sets (activation request, account redeem), next in order.
         PENDING_ACTIVATION = 22,
         USED = 23,
+        // The numbers the terminal draw compares with ACP_PROMO_TYPE to find its cover coupon (2) and leave out
+        // the covered promotion (11), as the 005 Accounts.CashIn wrote them ("ACP_PROMO_TYPE = 2", "<> 11").
+        CALCULATED = 2,
+        COVERED = 11,
 
     } // ACCOUNT_PROMO_STATUS
 

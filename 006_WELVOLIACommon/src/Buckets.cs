@@ -32,7 +32,7 @@ namespace WELVOLIA.Common
   /// per profile, cleanup and expiry of customer balances, promotions funded from buckets,
   /// in-session multipliers and per-profile grant limits.
   /// </summary>
-  public static class Buckets
+  public static partial class Buckets
   {
     /// <summary>
     /// Upper bound on the rows one expiry run reads. Anything beyond it stays in the table and is

@@ -25,7 +25,7 @@ namespace WELVOLIA.Common
   /// and chip stock, and collection balance checks. Every method that takes a SqlTransaction runs
   /// inside the caller's transaction. Overloads without one open their own DB_TRX.
   /// </summary>
-  public class Cage
+  public partial class Cage
   {
 
     #region Constants

@@ -14,7 +14,7 @@ using Bralavia.Constants.Legacy.CageMeters;
 
 namespace WELVOLIA.Common
 {
-  public class CageMeters
+  public partial class CageMeters
   {
 
     #region Methods

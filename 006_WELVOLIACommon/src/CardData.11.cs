@@ -9,6 +9,7 @@ using Bralavia.Operations.Application.Controllers.Interfaces;
 using Bralavia.Permissions.Application.BusinessLayer.Dtos;
 using Bralavia.Permissions.Application.Controllers;
 using WELVOLIA.Common.OperationsBusiness;
+using Bralavia.BlackList.Application.BusinessLayer.BarredListService;
 
 namespace WELVOLIA.Common
 {

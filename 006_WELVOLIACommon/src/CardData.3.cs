@@ -534,7 +534,7 @@ namespace WELVOLIA.Common
           // document.
           if (Account.PlayerTracking.HolderScannedDocs != null)
           {
-            DocumentList _doc_to_remove = new DocumentList();
+            WELVOLIA.CommonA.DocumentList _doc_to_remove = new WELVOLIA.CommonA.DocumentList();
             foreach (IDocument _doc in Account.PlayerTracking.HolderScannedDocs)
             {
               if (!(Account.CustomerDocs.Contains(_doc.Name)))

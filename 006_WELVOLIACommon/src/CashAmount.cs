@@ -1027,7 +1027,7 @@ namespace WELVOLIA.Common
         CashCompanyA.tax3_pct = _parts.Tax3.TaxAmount == 0 ? 0 : _parts.Tax3.TaxPct;
 
         // Tax Return
-        CashCompanyA.tax_return_enabled = _parts.TaxReturnMode != ENUM_TAX_RETURN_MODE.TAX_RETURN_MODE_DISABLED;
+        CashCompanyA.tax_return_enabled = _parts.TaxReturnMode != TaxReturnMode.None;
         CashCompanyA.tax_return = _parts.TaxReturn;
       }
       else

@@ -64,7 +64,7 @@ namespace WELVOLIA.Common
         _dt_terminals_by_day.TableName = "CONNECTED_TERMINALS_PREVIOUS_MONTH";
         _dataset.Tables.Add(_dt_terminals_by_day);
 
-        if (FeatureChips.IsGamingTablesEnabled)
+        if (FeatureChips.IsGamingTablesEnabled())
         {
           _dt_activity_tables = SqlStatistics.GetActivityTables(_date_from, SqlTrx);
           if (_dt_activity_tables == null)
@@ -95,7 +95,7 @@ namespace WELVOLIA.Common
         _dt_terminals_by_day.TableName = "CONNECTED_TERMINALS_CURRENT_MONTH";
         _dataset.Tables.Add(_dt_terminals_by_day);
 
-        if (FeatureChips.IsGamingTablesEnabled)
+        if (FeatureChips.IsGamingTablesEnabled())
         {
           _dt_activity_tables = SqlStatistics.GetActivityTables(m_date_from, SqlTrx);
           if (_dt_activity_tables == null)

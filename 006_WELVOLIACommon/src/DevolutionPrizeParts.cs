@@ -403,7 +403,7 @@ namespace WELVOLIA.Common
 			this.Compute(TotalRedeemable, MaxDevolution, IsApplyTaxes, IsParamEnabled, IsChipsPurchaseWithCashOut, null);
 		}
 
-		private bool SplitTickets(List<Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber> TicketOperationParams, Currency MaxDevolution, bool IsApplyTaxes, bool IsParamEnabled, ref TaxParameter Tax)
+		private bool SplitTickets(List<WELVOLIA.Common.VoucherValidationNumber> TicketOperationParams, Currency MaxDevolution, bool IsApplyTaxes, bool IsParamEnabled, ref TaxParameter Tax)
 		{
 			Currency prize = default(Currency);
 			try
@@ -412,7 +412,7 @@ namespace WELVOLIA.Common
 				{
 					Tax.SplitedAmounts = new List<TaxParameter>();
 				}
-				foreach (Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber TicketOcrParam in TicketOperationParams)
+				foreach (WELVOLIA.Common.VoucherValidationNumber TicketOcrParam in TicketOperationParams)
 				{
 					// A ticket already split under this tax is skipped, so repeated passes of the
 					// Compute loop don't add duplicates.
@@ -497,7 +497,7 @@ namespace WELVOLIA.Common
 			ApplyTax.TaxAmountRounded = TaxParameters.RoundValue(taxAmount, ApplyTax.TaxRoundingMode);
 		}
 
-		public void Compute(Currency TotalRedeemable, Currency MaxDevolution, bool IsApplyTaxes, bool IsParamEnabled, bool IsChipsPurchaseWithCashOut, List<Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber> TicketOperationParams)
+		public void Compute(Currency TotalRedeemable, Currency MaxDevolution, bool IsApplyTaxes, bool IsParamEnabled, bool IsChipsPurchaseWithCashOut, List<WELVOLIA.Common.VoucherValidationNumber> TicketOperationParams)
 		{
 			bool computationWithoutDevolution = WELVOLIA.CommonA.Misc.PrizeComputationWithoutDevolution();
 			// Upper bound for the cash-rounding loop: one pass per cent of the redeemable plus

@@ -49,7 +49,9 @@ namespace Bralavia.Constants.Legacy
     // The names the redeem uses: a plain redeem, a chips sale (chips bought with the cash out); a cash desk draw prize is new, next in order.
     REDEEM = DEFAULT,
     CHIPS_SALE = CHIPS_PURCHASE_WITH_CASHOUT,
-    CASH_DESK_DRAW = 4
+    CASH_DESK_DRAW = 4,
+    // No special source (tournament prize redeem): the default.
+    None = DEFAULT
   } // CreditRedeemSourceOperationType
 
   public enum DOCUMENT_TYPE
@@ -62,6 +64,9 @@ namespace Bralavia.Constants.Legacy
     STATEMENT_LOGO = 6,
     STATEMENT_PDF = 7,
     JACKPOT_KIOSK = 8,
+    // The win/loss statement PDF of an account and its template (WinLossStatement.cs); no number in the code
+    WIN_LOSS_STATEMENT = 9,
+    WIN_LOSS_STATEMENT_TEMPLATE = 10,
     // Names Witholding.cs and PaymentOrder.cs use: the withholding document and its signature, the payment
     // order PDF and its logo
     RETENCIONES = WITHOLDING,

@@ -61,7 +61,7 @@ namespace WELVOLIA.Common
         _dt_terminals_by_day.TableName = "GAMINGHALL_CONNECTED_TERMINALS_PREVIOUS_MONTH";
         _dataset.Tables.Add(_dt_terminals_by_day);
 
-        if (FeatureChips.IsGamingTablesEnabled)
+        if (FeatureChips.IsGamingTablesEnabled())
         {
           _dt_activity_tables = SqlStatistics.GetActivityTables(_date_from, SqlTrx);
           if (_dt_activity_tables == null)

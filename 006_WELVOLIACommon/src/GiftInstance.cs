@@ -3097,7 +3097,7 @@ namespace WELVOLIA.Common
             return false;
           }
 
-          _gift_ticket = WELVOLIA.CommonA.Ticket.LoadTicket(_tickets_id_list[0], _trx.SqlTransaction);
+          _gift_ticket = WELVOLIA.CommonA.Ticket.LoadTicket(_tickets_id_list[0], _trx.SqlTransaction, false);
 
           if (_reprint_pending_allow_to_redeem)
           {

@@ -233,7 +233,7 @@ namespace WELVOLIA.Common
                   case GROUP_CONTENT_TYPE.TERMINALS:
                       // The table-type root needs both the caller flag and the gaming tables
                       // feature. Otherwise the result is empty but still true.
-                      if (ShowGamingTablesTypeNode && FeatureChips.IsGamingTablesEnabled)
+                      if (ShowGamingTablesTypeNode && FeatureChips.IsGamingTablesEnabled())
                       {
                           if (ShowCustomNodes == null || ShowCustomNodes.Count == 0 || ShowCustomNodes.Contains(GROUP_NODE_ELEMENT.RootGamingTablesType))
                           {

@@ -985,13 +985,13 @@ namespace WELVOLIA.Common
     /// <summary>
     /// Returns the ticket amount together with the gross flag that produced it.
     /// </summary>
-    public static Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber GetTicketAmountFromHandpay(decimal Amount, decimal TaxAmount, HANDPAY_TYPE HandPayType)
+    public static WELVOLIA.Common.VoucherValidationNumber GetTicketAmountFromHandpay(decimal Amount, decimal TaxAmount, HANDPAY_TYPE HandPayType)
     {
       bool _is_gross_amount;
 
       _is_gross_amount = IsInGrossAmount(HandPayType);
 
-      Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber _result = new Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber();
+      WELVOLIA.Common.VoucherValidationNumber _result = new WELVOLIA.Common.VoucherValidationNumber();
       _result.IsGrossAmount = _is_gross_amount;
       _result.Amount = GetTicketAmount(Amount, TaxAmount, _is_gross_amount);
 

@@ -33,7 +33,7 @@ namespace WELVOLIA.Common
     public Currency amountToSubstract;
     public HandpayRegisterOrCancelParameters handpayRegisterOrCancelParameters;
     public bool isGrossAmount;
-    public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber voucherValidationNumber;
+    public WELVOLIA.Common.VoucherValidationNumber voucherValidationNumber;
     public long playSessionId;
     public CardData cardData;
     public long titoHandPayAccountId;
@@ -115,7 +115,7 @@ namespace WELVOLIA.Common
     /// <summary>
     /// Only changes isGrossAmount and voucherValidationNumber. The returned ticket id is always 0.
     /// </summary>
-    private long GetTicketFromHandPay(HandPayCommon Handpay, bool isPaymentByTicket, bool _is_gross_amount, Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber VoucherValidationNumber)
+    private long GetTicketFromHandPay(HandPayCommon Handpay, bool isPaymentByTicket, bool _is_gross_amount, WELVOLIA.Common.VoucherValidationNumber VoucherValidationNumber)
     {
       long _ticket_id = 0;
 

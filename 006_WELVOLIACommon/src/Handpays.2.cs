@@ -227,7 +227,7 @@ namespace WELVOLIA.Common
     /// <param name="isTitoTicketService"></param>
     /// <returns></returns>
     public static Boolean RegisterOrCancel(HandpayRegisterOrCancelParameters InputHandpay, CashierSessionInfo SessionInfo, Boolean InsertOperation,
-                                           Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber Ticket,
+                                           WELVOLIA.Common.VoucherValidationNumber Ticket,
                                            OperationCode OperationCode, ref Int64 OperationId, out Int64 PlaySessionId,
                                            out Int16 HandpayErrorMsg, SqlTransaction Trx, Boolean isPaymentByTicket = false, Int64 voucherIdLps = 0,
                                            Boolean isTitoTicketService = false)

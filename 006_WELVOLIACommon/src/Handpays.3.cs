@@ -21,7 +21,7 @@ namespace WELVOLIA.Common
     public static Boolean RegisterOrCancel(HandpayRegisterOrCancelParameters InputHandpay
                                        , CashierSessionInfo SessionInfo
                                        , Boolean InsertOperation
-                                       , Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber Ticket
+                                       , WELVOLIA.Common.VoucherValidationNumber Ticket
                                        , OperationCode OperationCode
                                        , Int64? UpdatePlaySessionId
                                        , ref Int64 OperationId

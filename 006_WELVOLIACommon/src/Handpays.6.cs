@@ -720,7 +720,7 @@ namespace WELVOLIA.Common
 
       long _ticket_printed_counter = 0;
 
-      Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber _ticket_amount_from_handpay;
+      WELVOLIA.Common.VoucherValidationNumber _ticket_amount_from_handpay;
       // Ticket amount is derived from the gross amount, the tax and the handpay type.
       _ticket_amount_from_handpay = HandPayCommon.GetTicketAmountFromHandpay(HpParams.HandpayAmount, HpParams.TaxAmount, HpParams.HandpayType);
 

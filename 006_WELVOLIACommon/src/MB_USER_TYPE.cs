@@ -11,5 +11,7 @@ namespace WELVOLIA.Common
     SYS_ACCEPTOR = 2 ,
     SYS_PROMOBOX = 3 ,
     SYS_TITO     = 4 ,
+    // The system user (SofCountData: the mobile bank of a soft count deposit made by no acceptor or TITO user)
+    SYS_SYSTEM   = 5 ,
   }
 }

@@ -320,7 +320,7 @@ namespace WELVOLIA.Common
       StringBuilder _sb;
       PaymentOrder _payment_order;
       MemoryStream _mem_stream;
-      DocumentList _doc_list;
+      WELVOLIA.CommonA.DocumentList _doc_list;
       byte[] _file_content;
       string _filename;
 
@@ -457,7 +457,7 @@ namespace WELVOLIA.Common
 
         _filename = PaymentOrder.GeneratePDFFilename(_payment_order);
 
-        _doc_list = new DocumentList();
+        _doc_list = new WELVOLIA.CommonA.DocumentList();
         _doc_list.Add(new ReadOnlyDocument(_filename, _mem_stream));
 
         // Save receives DocumentId by reference and may assign it. The new id is then written back

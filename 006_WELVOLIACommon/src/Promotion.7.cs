@@ -42,7 +42,7 @@ namespace WELVOLIA.Common
 
         // When the promotion is limited to some terminals, each terminal is checked against the
         // promotion's group. Terminals outside that group add nothing toward the spent amount.
-        if (promoData.terminal_list.ListType != TerminalList.TYPE_TERMINAL_LIST.ALL_TERMINALS)
+        if (promoData.terminal_list.ListType != TerminalList.TerminalListType.ALL_TERMINALS)
         {
           Object _obj;
           using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))

@@ -1625,8 +1625,8 @@ namespace WELVOLIA.Common
       // date from
       SqlParameter[] _sql_parameters = new SqlParameter[] {
           new SqlParameter("@pDateFrom", DateFrom),
-          new SqlParameter("@pCageFillerIn", (int) Cage.CageOperationType.FromTerminal),
-          new SqlParameter("@pCageFillerOut", (int) Cage.CageOperationType.ToTerminal),
+          new SqlParameter("@pCageFillerIn", (int) Bralavia.Constants.Legacy.Cages.CageOperationType.FromTerminal),
+          new SqlParameter("@pCageFillerOut", (int) Bralavia.Constants.Legacy.Cages.CageOperationType.ToTerminal),
           new SqlParameter("@pChipRE", (int) ChipsSaleAction.ChipPurchase),
           new SqlParameter("@pSaleChips", (int) MovementType.ChipsSale)
       };

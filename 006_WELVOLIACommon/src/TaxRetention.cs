@@ -34,8 +34,8 @@ BUFFER_CASHIER_MOVEMENTS   ( BCM_MOVEMENT_ID
         using (SqlCommand _cmd = new SqlCommand(_movements_sql, SqlTrx.Connection, SqlTrx))
         {
           _cmd.Parameters.Add("@pOperationId", SqlDbType.BigInt).Value = OperationId;
-          _cmd.Parameters.Add("@pTaxOnPrize1", SqlDbType.Int).Value = (Int32)OperationType.TAX_ON_PRIZE;
-          _cmd.Parameters.Add("@pCashOut", SqlDbType.Int).Value = (Int32)OperationType.CASH_OUT;
+          _cmd.Parameters.Add("@pTaxOnPrize1", SqlDbType.Int).Value = (Int32)Bralavia.Enums.CASHIER_MOVEMENT.TAX_ON_PRIZE;
+          _cmd.Parameters.Add("@pCashOut", SqlDbType.Int).Value = (Int32)Bralavia.Enums.CASHIER_MOVEMENT.CASH_OUT;
 
           _nr = _cmd.ExecuteNonQuery();
 

@@ -26,7 +26,7 @@ using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {
-  public static class VoucherBuilder
+  public static partial class VoucherBuilder
   {
     //------------------------------------------------------------------------------
     // PURPOSE: Get all voucher to print from Cash Desk Close

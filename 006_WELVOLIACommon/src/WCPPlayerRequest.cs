@@ -74,7 +74,7 @@ using Bralavia.Utilities;
       Int32 _terminal_id;
       Int64 _draw_id;
       String _terminal_name;
-      Ticket _ticket_othe;
+      WELVOLIA.CommonA.Ticket _ticket_othe;
       Terminal.TerminalInfo _terminal_info;
       TerminalTypes _terminal_type;
       Gift.GIFT_MSG _error_code;
@@ -195,7 +195,7 @@ using Bralavia.Utilities;
         {
           // A zero balance delta is applied only to read back the current balance and points after
           // the gift transaction has committed.
-          if (!MultiPromos.Trx_UpdateAccountBalance(_account_id, MultiPromos.AccountBalance.Zero, 0, _flags_bucket, 
+          if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountBalance(_account_id, MultiPromos.AccountBalance.Zero, 0, _flags_bucket, 
                                                     out _new_balance_db, out _points, _db_trx_update_balace.SqlTransaction))
           {
             ResponseCode = WCP_ResponseCodes.WCP_RC_REQUEST_ERROR_LOGIN; //Not possible to redeem
@@ -206,7 +206,7 @@ using Bralavia.Utilities;
 
           // Converts the balance from the national currency to the terminal's currency for
           // display; this runs after Commit on the same transaction object.
-          _new_balance_db = CurrencyExchange.GetExchange(_new_balance_db, CurrencyExchange.GetNationalCurrency(), _terminal_info.CurrencyCode,
+          _new_balance_db = WELVOLIA.CommonA.CurrencyExchange.GetExchange(_new_balance_db, CurrencyExchange.GetNationalCurrency(), _terminal_info.CurrencyCode,
                                                          _db_trx_update_balace.SqlTransaction);
           OutPromo = new MultiPromos.PromoBalance(_new_balance_db, _points);
 

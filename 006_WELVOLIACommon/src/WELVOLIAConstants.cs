@@ -124,7 +124,11 @@ namespace WELVOLIA.Common
     {
         None = 0,
         Undone = 1,
-        UndoOperation = 2
+        UndoOperation = 2,
+        // Undo of a cage / cashier movement (CM_UNDO_STATUS): asked, refused, done
+        Pending = 3,
+        Rejected = 4,
+        SuccessfullyReverted = Undone
     }
 
     public enum CashierSessionTransferStatus
@@ -155,7 +159,10 @@ namespace WELVOLIA.Common
         BANORTE = 1,
         EXTERNO = 2,
         ADYEN = 3,
-        BANORTE2209 = 4
+        BANORTE2209 = 4,
+        // The names PinPadExtern.ChangeBanorteDLL switches the Banorte driver by (BanortePinPadSeguro1812/2209.dll)
+        BANORTE_1812 = BANORTE,
+        BANORTE_2209 = BANORTE2209
     }
 
     /// <summary>
@@ -263,6 +270,12 @@ namespace WELVOLIA.Common
         UPDATE_ON_RECHARGE = 2,
         UPDATE_ON_REDEEM = 3,
         RESET_ON_RECHARGE = 4,
+        // The names the newer callers use, on the 005 numbers of the same steps (AccountPromotion.2/.5:
+        // REFUND then RECHARGE where 005 wrote UPDATE_ON_REDEEM then RESET_ON_REDEEM with the same amounts)
+        REFUND = UPDATE_ON_REDEEM,
+        RECHARGE = RESET_ON_REDEEM,
+        PROMOCIONALES_NO_REDIMIBLES_AL_RECARGAR_SALDO_REAL = SET_ON_FIRST_NR_PROMOTION,
+        PROMOCIONALES_REDIMIBLES = UPDATE_ON_RECHARGE,
     }
 
     /// <summary>
@@ -393,7 +406,13 @@ namespace WELVOLIA.Common
         None = 0,
         BlockOnEnter = 1,
         BlockOnLeave = 2,
-        Both = 3
+        Both = 3,
+        // The names CommonStepJobs reads the level's action by: the old level's action counts when it is left
+        // (UPGRADE), the new level's when it is entered (DOWNGRADE); UNKNOWN is both.
+        NONE = None,
+        DOWNGRADE = BlockOnEnter,
+        UPGRADE = BlockOnLeave,
+        UNKNOWN = Both
     }
 
     /// <summary>

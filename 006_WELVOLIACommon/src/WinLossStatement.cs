@@ -1128,7 +1128,7 @@ namespace WELVOLIA.Common
     /// </summary>
     /// <param name="Statement">Datos del informe</param>
     /// <param name="WinLossStatementPdf">Documento pdf del informe</param>
-    public static Boolean GetWinLossStatementPdfDocument(ref WIN_LOSS_STATEMENT Statement, ref DocumentList WinLossStatementPdf)
+    public static Boolean GetWinLossStatementPdfDocument(ref WIN_LOSS_STATEMENT Statement, ref WELVOLIA.CommonA.DocumentList WinLossStatementPdf)
     {
       String _title_pdf;
       String _header;
@@ -1214,7 +1214,7 @@ namespace WELVOLIA.Common
               return false;
             }
 
-            WinLossStatementPdf = new DocumentList();
+            WinLossStatementPdf = new WELVOLIA.CommonA.DocumentList();
             // The file name uses the account and the request date as yyyyMMdd. For account 42 the
             // result is "WinLossStatement_42-" followed by those eight digits, and ".PDF" is added
             // below.
@@ -1243,7 +1243,7 @@ namespace WELVOLIA.Common
     
     public static Boolean RequestPrintWinLossStatementPdfDocument(WIN_LOSS_STATEMENT Statement, String PrinterName)
     {
-      DocumentList _pdfs_documents;
+      WELVOLIA.CommonA.DocumentList _pdfs_documents;
       String _temp_fullpath;
       
       _pdfs_documents = null;

@@ -20,5 +20,6 @@ namespace Bralavia.Constants.Legacy.CashDeskDraw
     Discount = 14,
     ReInKind = 15,
     RedeemCredit = 16,
+    NO_PRIZE = NoPrize,
   } // PrizeType
 }

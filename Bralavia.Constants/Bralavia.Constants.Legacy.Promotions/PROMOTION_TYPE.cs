@@ -163,5 +163,15 @@ namespace Bralavia.Constants.Legacy.Promotions
     PROMOTION_TYPE_BONUSING_SPIN_REWARD = 253,
     PROMOTION_TYPE_BONUSING_SPIN_PLAY = 254,
     PROMOTION_TYPE_BONUSING_SPIN_CASHBACK = 255,
+    // The promotions whose details the promo lost voucher lists (005 VoucherPromoLost); 005 numbers where it gives them.
+    EXTERNAL_NON_REDEEM = 10,
+    EXTERNAL_REDEEM = 12,
+    REDEEMABLE_DOUBLE = 256,
+    NON_REDEEMABLE_FREE = 257,
+    REDEEMABLE_PARTIAL = 258,
+    WITH_DEVOLUTION = 259,
+    NON_REDEEMABLE_DOUBLE = 260,
+    LIST_SINGLE_PROMOTIONS = 261,
+    PLAY_WIN = 262,
   } // PROMOTION_TYPE
 }

@@ -14,5 +14,7 @@ namespace Bralavia.Constants.Legacy.Promotions
     Null = None,
     Money = Gross,
     Discount = Net,
+    InKind1_TaxesFromAccount = Gross,
+    InKind2_TaxesFromSite = Net,
   } // PrizeType
 }

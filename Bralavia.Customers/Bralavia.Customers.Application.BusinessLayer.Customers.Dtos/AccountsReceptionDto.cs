@@ -29,7 +29,7 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers.Dtos
     public BlackListResult InBlackList { get; set; }
     public Int64 MergeCustomer1 { get; set; }
     public Int64 MergeCustomer2 { get; set; }
-    public Int32 Nacionality { get; set; }
+    public Int64 Nacionality { get; set; }
     public Boolean OpAcknowledgedBlackList { get; set; }
     public DateTime? RecordExpiration { get; set; }
     public List<CustomerScannedDocumentDto> ScannedDocuments { get; set; }

@@ -15,7 +15,7 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers.Dtos
     public DateTime? IssuedDate { get; set; }
     public Int32? IssuedStateId { get; set; }
     public Byte[] Pdf { get; set; }
-    public DateTime ScannedDate { get; set; }
+    public DateTime? ScannedDate { get; set; }
     public DateTime? VerifiedDate { get; set; }
   } // CustomerScannedDocumentDto
 }

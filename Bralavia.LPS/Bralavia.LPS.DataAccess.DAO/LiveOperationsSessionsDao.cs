@@ -8,28 +8,90 @@ using Bralavia.LPS.Domain.Dto;
 namespace Bralavia.LPS.DataAccess.DAO
 {
   // LiveOperationsSessionsDao: the user and cashier session each cashier terminal of the local payment system
-  // works under (one row per cashier terminal; no table for it in the first commit's SQL), and the lookups
-  // that find a terminal's cashier terminal.
+  // works under (one row per cashier terminal in LIVE_OPERATIONS_SESSIONS, the LOS_ columns named after
+  // LiveOperationSessionDto), and the lookups that find a terminal's cashier terminal.
   public class LiveOperationsSessionsDao
   {
     //------------------------------------------------------------------------------
-    // PURPOSE: The session row of the cashier terminal, and its writes. The first commit's SQL names no table
-    //          for these rows: they throw NotSupportedException (no row can be read or written).
+    // PURPOSE: The session row of the cashier terminal (LIVE_OPERATIONS_SESSIONS, keyed by
+    //          LOS_CASHIER_TERMINAL_ID); null when the terminal has none.
     //
     public LiveOperationSessionDto GetByTerminalId(int CashierTerminalId, IDbTransaction DbTransaction)
     {
-      throw TableUnknown("GetByTerminalId");
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" SELECT   LOS_CASHIER_TERMINAL_ID, LOS_USER_ID, LOS_CASHIER_SESSION_ID, LOS_VENUE_ID ");
+      _sb.AppendLine("   FROM   LIVE_OPERATIONS_SESSIONS                                                  ");
+      _sb.AppendLine("  WHERE   LOS_CASHIER_TERMINAL_ID = @pCashierTerminalId                             ");
+
+      using (SqlCommand _cmd = NewCommand(_sb.ToString(), DbTransaction))
+      {
+        _cmd.Parameters.Add("@pCashierTerminalId", SqlDbType.Int).Value = CashierTerminalId;
+
+        using (SqlDataReader _reader = _cmd.ExecuteReader())
+        {
+          if (!_reader.Read())
+          {
+            return null;
+          }
+
+          return new LiveOperationSessionDto
+          {
+            CashierTerminalId = Convert.ToInt32(_reader["LOS_CASHIER_TERMINAL_ID"]),
+            UserId = _reader["LOS_USER_ID"] == DBNull.Value ? 0 : Convert.ToInt32(_reader["LOS_USER_ID"]),
+            CashierSessionId = _reader["LOS_CASHIER_SESSION_ID"] == DBNull.Value ? 0 : Convert.ToInt64(_reader["LOS_CASHIER_SESSION_ID"]),
+            VenueId = _reader["LOS_VENUE_ID"] == DBNull.Value ? 0 : Convert.ToInt32(_reader["LOS_VENUE_ID"]),
+          };
+        }
+      }
     } // GetByTerminalId
 
+    //------------------------------------------------------------------------------
+    // PURPOSE: Inserts the session row of a cashier terminal.
+    //
     public bool Add(LiveOperationSessionDto Session, IDbTransaction DbTransaction)
     {
-      throw TableUnknown("Add");
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" INSERT INTO   LIVE_OPERATIONS_SESSIONS                                                    ");
+      _sb.AppendLine("             ( LOS_CASHIER_TERMINAL_ID, LOS_USER_ID, LOS_CASHIER_SESSION_ID, LOS_VENUE_ID ) ");
+      _sb.AppendLine("      VALUES ( @pCashierTerminalId, @pUserId, @pCashierSessionId, @pVenueId )              ");
+
+      return ExecuteSession(_sb.ToString(), Session, DbTransaction);
     } // Add
 
+    //------------------------------------------------------------------------------
+    // PURPOSE: Rewrites the user, cashier session and venue of a cashier terminal's session row;
+    //          false when the terminal has no row.
+    //
     public bool Update(LiveOperationSessionDto Session, IDbTransaction DbTransaction)
     {
-      throw TableUnknown("Update");
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" UPDATE   LIVE_OPERATIONS_SESSIONS                          ");
+      _sb.AppendLine("    SET   LOS_USER_ID             = @pUserId                ");
+      _sb.AppendLine("        , LOS_CASHIER_SESSION_ID  = @pCashierSessionId      ");
+      _sb.AppendLine("        , LOS_VENUE_ID            = @pVenueId               ");
+      _sb.AppendLine("  WHERE   LOS_CASHIER_TERMINAL_ID = @pCashierTerminalId     ");
+
+      return ExecuteSession(_sb.ToString(), Session, DbTransaction);
     } // Update
+
+    private static bool ExecuteSession(String Sql, LiveOperationSessionDto Session, IDbTransaction DbTransaction)
+    {
+      using (SqlCommand _cmd = NewCommand(Sql, DbTransaction))
+      {
+        _cmd.Parameters.Add("@pCashierTerminalId", SqlDbType.Int).Value = Session.CashierTerminalId;
+        _cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = Session.UserId;
+        _cmd.Parameters.Add("@pCashierSessionId", SqlDbType.BigInt).Value = Session.CashierSessionId;
+        _cmd.Parameters.Add("@pVenueId", SqlDbType.Int).Value = Session.VenueId;
+
+        return _cmd.ExecuteNonQuery() == 1;
+      }
+    } // ExecuteSession
 
     //------------------------------------------------------------------------------
     // PURPOSE: The cashier terminal (CASHIER_TERMINALS.CT_CASHIER_ID) of a terminal, 0 when it has none.
@@ -71,11 +133,6 @@ namespace Bralavia.LPS.DataAccess.DAO
 
       return (_obj == null || _obj == DBNull.Value) ? 0 : Convert.ToInt64(_obj);
     } // GetOpenCashierSessionIdByCashierTerminalId
-
-    private static NotSupportedException TableUnknown(string Member)
-    {
-      return new NotSupportedException("LiveOperationsSessionsDao." + Member + ": no table of the live operation sessions is known to the first commit's SQL.");
-    } // TableUnknown
 
     private static int ReadInt32(string Sql, int Id, IDbTransaction DbTransaction)
     {

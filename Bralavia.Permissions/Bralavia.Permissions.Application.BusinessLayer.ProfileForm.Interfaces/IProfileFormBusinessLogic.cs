@@ -10,5 +10,6 @@ namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm.Interfaces
     IList<ProfileFormDto> FindByGuiIdProfileId(FindByGuiIdProfileIdRequestDto Request, SqlTransaction Trx);
     IList<UserInfoDto> FindUsersCollectors(FindUsersCollectorsRequestDto Request, SqlTransaction Trx);
     System.Boolean IsUsersCollector(System.Int32 UserId, SqlTransaction Trx);
+    ProfileFormDto FindPermissionUserCardValidateDealer(System.String TrackData, SqlTransaction Trx);
   } // IProfileFormBusinessLogic
 }

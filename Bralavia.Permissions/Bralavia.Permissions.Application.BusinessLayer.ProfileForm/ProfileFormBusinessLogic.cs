@@ -120,5 +120,40 @@ namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm
 
       return _obj != null && _obj != DBNull.Value && Convert.ToInt32(_obj) > 0;
     } // IsUsersCollector
+
+    // The user of an employee card (CARDS linked as CARD_TYPE_EMPLOYEE to GUI_USERS) read by a
+    // dealer: ReadPermission while the user is not blocked (GU_BLOCK_REASON 0); null when the track
+    // data is no employee card.
+    public ProfileFormDto FindPermissionUserCardValidateDealer(String TrackData, SqlTransaction Trx)
+    {
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine(" SELECT   TOP 1 GU_USER_ID, GU_BLOCK_REASON                      ");
+      _sb.AppendLine("   FROM   CARDS                                                  ");
+      _sb.AppendLine("  INNER JOIN GUI_USERS ON GU_USER_ID = CA_LINKED_ID              ");
+      _sb.AppendLine("  WHERE   CA_TRACKDATA   = @pTrackData                           ");
+      _sb.AppendLine("    AND   CA_LINKED_TYPE = @pLinkedType                          ");
+
+      using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
+      {
+        _cmd.Parameters.Add("@pTrackData", SqlDbType.NVarChar, 50).Value = TrackData;
+        _cmd.Parameters.Add("@pLinkedType", SqlDbType.Int).Value = (Int32)WELVOLIA.Common.WCP_CardTypes.CARD_TYPE_EMPLOYEE;
+
+        using (SqlDataReader _reader = _cmd.ExecuteReader())
+        {
+          if (!_reader.Read())
+          {
+            return null;
+          }
+
+          return new ProfileFormDto()
+          {
+            UserId = _reader.GetInt32(0),
+            ReadPermission = _reader.IsDBNull(1) || Convert.ToInt32(_reader.GetValue(1)) == 0,
+          };
+        }
+      }
+    } // FindPermissionUserCardValidateDealer
   } // ProfileFormBusinessLogic
 }

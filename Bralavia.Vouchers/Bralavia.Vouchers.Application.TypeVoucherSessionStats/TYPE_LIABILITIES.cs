@@ -3,7 +3,7 @@ namespace Bralavia.Vouchers.Application.TypeVoucherSessionStats
   // Cashier session totals as the voucher code reads them (TYPE_LIABILITIES).
   public class TYPE_LIABILITIES
   {
-    public decimal Datetime { get; set; }
+    public System.DateTime Datetime { get; set; }
     public decimal ExPoints { get; set; }
     public bool HasData { get; set; }
     public decimal InSessionPromoNrToGm { get; set; }

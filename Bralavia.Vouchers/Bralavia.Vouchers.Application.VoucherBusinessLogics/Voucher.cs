@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
 {

@@ -44,6 +44,94 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
                                                       out VoucherList);
     } // PromoLost
 
+    // Terminal draw voucher (winner or loser) of a recharge: the cashier's recharge input and output are rebuilt from the
+    // voucher copies the factory mapped; the voucher goes to the same VoucherList the caller holds.
+    public static void GetVoucherTerminalDraw(VoucherBuilderGetVoucherTerminalDrawDto VoucherInformation, SqlTransaction SQLTransaction)
+    {
+      WELVOLIA.Common.RechargeInputParameters _input_params;
+      WELVOLIA.Common.RechargeOutputParameters _output_params;
+      WELVOLIA.Common.TerminalDraw.Buffet _buffet;
+
+      _input_params = new WELVOLIA.Common.RechargeInputParameters();
+      _output_params = new WELVOLIA.Common.RechargeOutputParameters(VoucherInformation.OperationId);
+
+      if (VoucherInformation.InputParams != null)
+      {
+        _input_params.AccountId = VoucherInformation.InputParams.AccountId;
+      }
+
+      if (VoucherInformation.OutputParams != null)
+      {
+        if (VoucherInformation.OutputParams.VoucherList != null)
+        {
+          _output_params.VoucherList = VoucherInformation.OutputParams.VoucherList;
+        }
+        _output_params.CashDeskDrawResult = ToResult(VoucherInformation.OutputParams.CashDeskDrawResult);
+      }
+      else
+      {
+        _output_params.CashDeskDrawResult = ToResult(null);
+      }
+
+      _buffet = VoucherInformation.Buffet;
+      if (_buffet == null)
+      {
+        _buffet = new WELVOLIA.Common.TerminalDraw.Buffet();
+        _buffet.Apply = false;
+        _buffet.DrawType = WELVOLIA.Common.TerminalDraw.DrawType.Undefined;
+      }
+
+      WELVOLIA.Common.VoucherBuilder.GetVoucherTerminalDraw(VoucherInformation.AccountInfo,
+                                                            VoucherInformation.OperationId,
+                                                            _input_params,
+                                                            _output_params,
+                                                            VoucherInformation.Mode,
+                                                            VoucherInformation.IsWinner,
+                                                            VoucherInformation.LoserVoucher,
+                                                            _buffet,
+                                                            SQLTransaction,
+                                                            VoucherInformation.CheckPsStatus);
+    } // GetVoucherTerminalDraw
+
+    // The cashier's draw result from the voucher library's copy (what ResultMapper copies).
+    private static WELVOLIA.Common.Result ToResult(CashdeskDrawResult DrawResult)
+    {
+      WELVOLIA.Common.Result _result;
+
+      _result = new WELVOLIA.Common.Result();
+      _result.m_winning_combination = new System.Collections.Generic.List<Int32>();
+      _result.m_bet_numbers = new System.Collections.Generic.List<Int32>();
+      if (DrawResult == null)
+      {
+        return _result;
+      }
+
+      _result.m_date_draw = DrawResult.DateDraw;
+      _result.m_draw_id = DrawResult.DrawId;
+      _result.m_is_winner = DrawResult.IsWinner;
+      if (DrawResult.WinningCombination != null)
+      {
+        _result.m_winning_combination = DrawResult.WinningCombination;
+      }
+      if (DrawResult.BetNumbers != null)
+      {
+        _result.m_bet_numbers = DrawResult.BetNumbers;
+      }
+      _result.m_participation_amount = DrawResult.ParticipationAmount;
+      _result.m_re_awarded = DrawResult.ReAwarded;
+      _result.m_re_gross = DrawResult.ReGross;
+      _result.m_nr_awarded = DrawResult.NrAwarded;
+      _result.m_unr_tax1 = DrawResult.UnrTax1;
+      _result.m_unr_tax2 = DrawResult.UnrTax2;
+      _result.m_unr_tax3 = DrawResult.UnrTax3;
+      _result.m_ure_tax1 = DrawResult.UreTax1;
+      _result.m_ure_tax2 = DrawResult.UreTax2;
+      _result.m_ure_tax3 = DrawResult.UreTax3;
+      _result.IsCashPrize = DrawResult.IsCashPrize;
+
+      return _result;
+    } // ToResult
+
     // The cashier's split settings from the voucher library's split shape (what TypeSplitsMapper copies).
     public static TYPE_SPLITS ToTypeSplits(CommonDefinitions.TypeSplits Splits)
     {

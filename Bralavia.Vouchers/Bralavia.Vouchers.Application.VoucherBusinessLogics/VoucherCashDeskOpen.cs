@@ -1,5 +1,6 @@
 using System.Data.SqlClient;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
 {

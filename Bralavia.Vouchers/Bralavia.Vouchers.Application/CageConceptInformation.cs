@@ -1,4 +1,5 @@
 using WELVOLIA.Common;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace Bralavia.Vouchers.Application
 {

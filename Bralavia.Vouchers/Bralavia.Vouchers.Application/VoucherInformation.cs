@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 
 namespace Bralavia.Vouchers.Application
 {

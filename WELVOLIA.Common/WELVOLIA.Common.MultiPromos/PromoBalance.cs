@@ -35,6 +35,16 @@ namespace WELVOLIA.Common.MultiPromos
       return _sum;
     } // operator +
 
+    public static PromoBalance operator -(PromoBalance A, PromoBalance B)
+    {
+      PromoBalance _difference;
+
+      _difference = new PromoBalance(A.Balance - B.Balance, A.Points - B.Points);
+      _difference.FunCredits = A.FunCredits - B.FunCredits;
+
+      return _difference;
+    } // operator -
+
     public override String ToString()
     {
       return String.Format("{0}, Points={1}, FunCredits={2}", Balance, Points, FunCredits);

@@ -1,6 +1,7 @@
 // AccountMovementsTable (part): the Add that the bucket movement factories call with named arguments
 // (operation_id, account_id, ..., m_reason); it adds the row through the full Add of 006 (play
-// session 0; DataBefore given so that the call reaches that Add and not this one).
+// session 0; DataBefore given so that the call reaches that Add and not this one). sys_terminal_id
+// is Int64 so that positional calls with an Int32 terminal keep binding to the 006 Add overloads.
 using System;
 using System.Data;
 using Bralavia.Enums;
@@ -22,7 +23,7 @@ namespace WELVOLIA.Common
                      , Decimal add_amount
                      , Decimal final_balance
                      , String detail_description
-                     , Int32 sys_terminal_id = -1
+                     , Int64 sys_terminal_id = -1
                      , String sys_terminal_name = ""
                      , String other_description = ""
                      , Int64 account_movement_id = 0
@@ -36,7 +37,7 @@ namespace WELVOLIA.Common
              , add_amount
              , final_balance
              , detail_description
-             , sys_terminal_id
+             , (Int32)sys_terminal_id
              , sys_terminal_name
              , other_description
              , 0

@@ -63,6 +63,49 @@ namespace WELVOLIA.Common
       return GeneralParam.GetInt32("GamingTables", "Cashier.Mode.DealerCopy.ExpirationDays", 0);
     } // GetDealerCopyTicketsExpirationDays
 
+    //------------------------------------------------------------------------------
+    // PURPOSE: The denomination chip sales are rounded to: the lowest allowed redeemable chip of the
+    //          national currency (CHIPS); 0 when there is none or it can't be read.
+    //
+    public static Currency GetDefaultMinimumDenominationForRoundingSaleChips()
+    {
+      StringBuilder _sb;
+      Object _value;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine("SELECT   MIN(CH_DENOMINATION)          ");
+      _sb.AppendLine("  FROM   CHIPS                         ");
+      _sb.AppendLine(" WHERE   CH_ALLOWED    = 1             ");
+      _sb.AppendLine("   AND   CH_ISO_CODE   = @pIsoCode     ");
+      _sb.AppendLine("   AND   CH_CHIP_TYPE  = @pChipType    ");
+      _sb.AppendLine("   AND   CH_DENOMINATION > 0           ");
+
+      try
+      {
+        using (DB_TRX _db_trx = new DB_TRX())
+        {
+          using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), _db_trx.SqlTransaction.Connection, _db_trx.SqlTransaction))
+          {
+            _cmd.Parameters.Add("@pIsoCode", SqlDbType.NVarChar, 3).Value = CurrencyExchange.GetNationalCurrency();
+            _cmd.Parameters.Add("@pChipType", SqlDbType.Int).Value = (Int32)Bralavia.Enums.ChipType.RE;
+
+            _value = _cmd.ExecuteScalar();
+
+            if (_value != null && _value != DBNull.Value)
+            {
+              return Convert.ToDecimal(_value);
+            }
+          }
+        }
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return 0;
+    } // GetDefaultMinimumDenominationForRoundingSaleChips
+
     // Seconds a hand lasts when the table has no speed of its own.
     public static Int32 GetDefaultTimeOfAHand()
     {

@@ -363,7 +363,9 @@ namespace WELVOLIA.Common
                                        SqlTransaction SqlTrx,
                                        ref DataTable DtBlockedPromotion,
                                        Boolean BonusSpin = false,
-                                       Int64 PromotionId = 0)
+                                       Int64 PromotionId = 0,
+                                       Boolean GiftPromotions = false,
+                                       Boolean HasRequirements = false)
     {
       Status = PROMOTION_STATUS.PROMOTION_OK;
       String _typePromoSpin;
@@ -393,7 +395,16 @@ namespace WELVOLIA.Common
         _str_sql.AppendLine("    FROM   PROMOTIONS                                             ");
         // GetPromotionTypeWhere wraps its ORs in parentheses so the ANDs that follow apply to
         // every type.
-        _str_sql.AppendLine("   WHERE   " + GetPromotionTypeWhere(BonusSpin));
+        // The gift promotions (006 Promotions.GeneratePromotionsTypeGift...) are the ones PromotionsCreditTypeGift and
+        // PromotionsCreditTypeGiftWithoutRequirement count: of any type, with no schedule, with or without requirements
+        if (GiftPromotions)
+        {
+          _str_sql.AppendLine("   WHERE   PM_HAS_SCHEDULE = 0 AND PM_HAS_REQUIREMENTS = @pHasRequirements ");
+        }
+        else
+        {
+          _str_sql.AppendLine("   WHERE   " + GetPromotionTypeWhere(BonusSpin));
+        }
         _str_sql.AppendLine(_typePromoSpin);
         _str_sql.AppendLine("     AND    PM_ENABLED  = 1                                       ");
         _str_sql.AppendLine("     AND    GETDATE() BETWEEN PM_DATE_START AND PM_DATE_FINISH    ");
@@ -414,6 +425,7 @@ namespace WELVOLIA.Common
             cmd.Parameters.Add("@pTypeManual", SqlDbType.Int).Value = PROMOTION_TYPE.MANUAL;
             cmd.Parameters.Add("@pTypePreassigned", SqlDbType.Int).Value = PROMOTION_TYPE.PREASSIGNED;
             cmd.Parameters.Add("@pTypeMSPreassigned", SqlDbType.Int).Value = PROMOTION_TYPE.MULTISITE_PREASIGNED_PROMOTION;
+            cmd.Parameters.Add("@pHasRequirements", SqlDbType.Bit).Value = HasRequirements;
 
             // The bonus spin parameters are added only when the WHERE refers to them. An
             // unreferenced parameter would be harmless, but a referenced one that is missing would
@@ -764,7 +776,7 @@ namespace WELVOLIA.Common
       return genderOk;
     }
 
-    private static Boolean IsDateBirthdayCompliant(DateTime dateToTest, DateTime birthDate, 
+    public static Boolean IsDateBirthdayCompliant(DateTime dateToTest, DateTime birthDate, 
                                                    PROMOTION_BIRTHDAY_FILTER birthdayFilter, PROMOTION_BIRTHDAY_FILTER ageFilter, Int32 ageFrom, Int32 ageTo)
     {
       // The tested day is moved to its working-day opening, so the early hours count with the
@@ -828,7 +840,7 @@ namespace WELVOLIA.Common
       return compliant;
     }
 
-    private static Boolean IsCreatedAccountCompliant(DateTime dateToTest, DateTime createdAccountDate, 
+    public static Boolean IsCreatedAccountCompliant(DateTime dateToTest, DateTime createdAccountDate, 
                                                     PROMOTION_CREATED_ACCOUNT_FILTER filter, Int32 daysIncluded, Int32 anniversaryYearFrom, Int32 anniversaryYearTo)
     {
       // An unknown filter value passes.

@@ -4,6 +4,7 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Enums;
 using WELVOLIA.Common.Junkets;
 using WELVOLIA.Common.MultiPromos;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 namespace WELVOLIA.Common
 {

@@ -1,5 +1,5 @@
-// A currency of the exchange configuration (CURRENCY_EXCHANGE) as the cashier uses it: reading it, and
-// exchanging an amount into the national currency with its commission and NR2.
+// A currency of the exchange configuration (CURRENCY_EXCHANGE) as the cashier uses it: reading it (the exchange
+// of an amount with its commission and NR2, ApplyExchange, stands in its base WELVOLIA.Common.CurrencyExchange).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,64 +21,6 @@ namespace WELVOLIA.CommonA
     {
       return new CurrencyExchange();
     } // Create
-
-    // Exchanges Amount (in this currency) into the national currency: the gross amount is Amount at the change
-    // rate, rounded to the currency's decimals; the commission and the NR2 are a percentage of the gross amount
-    // plus a fixed part, each taken only when the amount is not zero. The net amount is the gross amount less
-    // the commission, all of it in the first split.
-    public Boolean ApplyExchange(Decimal Amount, out CurrencyExchangeResult ExchangeResult)
-    {
-      Decimal _change_rate;
-      Int32 _decimals;
-      Decimal _gross;
-      Decimal _comission;
-      Decimal _nr2;
-
-      ExchangeResult = new CurrencyExchangeResult();
-
-      try
-      {
-        _change_rate = ChangeRate ?? 1m;
-        _decimals = Decimals ?? DEFAULT_FORMATTED_DECIMALS;
-
-        _gross = Math.Round(Amount * _change_rate, _decimals, MidpointRounding.AwayFromZero);
-        _comission = 0;
-        _nr2 = 0;
-
-        if (Amount != 0)
-        {
-          _comission = Math.Round(_gross * (VariableComission ?? 0) / 100m + (FixedComission ?? 0), _decimals, MidpointRounding.AwayFromZero);
-          _nr2 = Math.Round(_gross * (VariableNR2 ?? 0) / 100m + (FixedNR2 ?? 0), _decimals, MidpointRounding.AwayFromZero);
-        }
-
-        ExchangeResult.InType = Type;
-        ExchangeResult.SubType = SubType;
-        ExchangeResult.InCurrencyCode = CurrencyCode;
-        ExchangeResult.InAmount = Amount;
-        ExchangeResult.ChangeRate = _change_rate;
-        ExchangeResult.Decimals = _decimals;
-        ExchangeResult.GrossAmount = _gross;
-        ExchangeResult.Comission = _comission;
-        ExchangeResult.NetAmountSplit1 = _gross - _comission;
-        ExchangeResult.NetAmountSplit2 = 0;
-        ExchangeResult.NR2Amount = _nr2;
-        ExchangeResult.WasForeingCurrency = !String.Equals(CurrencyCode, GetNationalCurrency(), StringComparison.OrdinalIgnoreCase);
-
-        return true;
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
-
-      return false;
-    } // ApplyExchange
-
-    // The change rate as the vouchers print it: up to eight decimals, without trailing zeros.
-    public static String ChangeRateFormat(Decimal ChangeRate)
-    {
-      return ChangeRate.ToString("0.########", CultureInfo.CurrentCulture);
-    } // ChangeRateFormat
 
     public static Boolean ReadCurrencyExchange(CurrencyExchangeType Type, String IsoCode, out CurrencyExchange CurrencyExchange)
     {

@@ -4,6 +4,8 @@ using Bralavia.Accounts.Application.BusinessLayer.Accounts;
 using WELVOLIA.Common;
 using WELVOLIA.Common.AccountMovements;
 using WELVOLIA.Common.AccountMovements.Interface;
+using WELVOLIA.Common.CustomerCardPrice;
+using Bralavia.Constants.Legacy.CustomerCardPrice;
 using Xunit;
 
 namespace WELVOLIA.Tests
@@ -60,6 +62,31 @@ namespace WELVOLIA.Tests
       Assert.Equal(AccountBlockReason.BLACKLIST, _mask & AccountBlockReason.CASINO_BLACKLIST);
       Assert.Equal(AccountBlockReason.NONE, _mask & AccountBlockReason.SPECIAL_BONUS);
       Assert.Equal(AccountBlockReason.WITHHOLD_BLOCK | AccountBlockReason.BLACKLIST, _mask & ~AccountBlockReason.CREDIT_LIMIT);
+    }
+
+    // Account block and unblock: an AC_BLOCK_REASON of the old form (a reason number in the low byte)
+    // is read as the reason's bit, the bits above it stay; the C2GO unblock and the barred-list block
+    // then ask the mask for each reason (NONE only in an empty mask).
+    [Fact]
+    public void BlockReasons_OldReasonNumberTurnsIntoItsBit_AndIsFoundInTheMask()
+    {
+      Int32 _mask;
+
+      Assert.Equal((Int32)AccountBlockReason.FROM_CASHIER, Accounts.ConvertOldBlockReason(1));
+      Assert.Equal((Int32)AccountBlockReason.FROM_GUI, Accounts.ConvertOldBlockReason(4));
+      Assert.Equal(0, Accounts.ConvertOldBlockReason(0));
+
+      _mask = Accounts.ConvertOldBlockReason(2 | (Int32)AccountBlockReason.BLACKLIST);
+      Assert.Equal((Int32)(AccountBlockReason.MAX_BALANCE | AccountBlockReason.BLACKLIST), _mask);
+      Assert.True(Accounts.ExistsBlockReasonInMask(AccountBlockReason.MAX_BALANCE, _mask));
+      Assert.True(Accounts.ExistsBlockReasonInMask(AccountBlockReason.BLACKLIST, _mask));
+      Assert.False(Accounts.ExistsBlockReasonInMask(AccountBlockReason.FROM_GUI, _mask));
+      Assert.False(Accounts.ExistsBlockReasonInMask(AccountBlockReason.NONE, _mask));
+      Assert.True(Accounts.ExistsBlockReasonInMask(AccountBlockReason.NONE, 0));
+
+      // A mask already in the new form passes through unchanged.
+      _mask = (Int32)(AccountBlockReason.FROM_GUI | AccountBlockReason.EMAIL_VALIDATION);
+      Assert.Equal(_mask, Accounts.ConvertOldBlockReason(_mask));
     }
 
     // No PIN stored gives EMPTY; a PIN that is not a number is an ERROR and counts no failure.
@@ -130,6 +157,99 @@ namespace WELVOLIA.Tests
       _business = new AccountMovementBusiness(new ConfigurationDao { Fail = true });
 
       Assert.Empty(_business.GetAccountMovementConfiguration(true));
+    }
+  }
+
+  // Customer preferences and card price levels (issue 4): what a customer chose, read back from its
+  // record detail, the preference lists of the reception, and the card prices of each level read
+  // from the cashier's general params.
+  [Collection("Core")]
+  public class CustomerPreferencesAndCardPriceTests
+  {
+    private static readonly Object m_gp_lock = new Object();
+
+    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others).
+    private static void SetGeneralParams(IDictionary<String, String> Values)
+    {
+      lock (m_gp_lock)
+      {
+        GeneralParamDictionary _params = new GeneralParamDictionary();
+        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+        {
+          _params[_pair.Key] = _pair.Value;
+        }
+        foreach (KeyValuePair<String, String> _pair in Values)
+        {
+          _params[_pair.Key] = _pair.Value;
+        }
+        GeneralParam.ReloadGPFromPromobox(_params);
+        GeneralParam.SetDataAvaiable();
+      }
+    }
+
+    // The preferences detail holds each preference id with the value chosen; a text that is not that
+    // list, or an id that is not a number, reads as nothing chosen.
+    [Fact]
+    public void SelectedPreferences_AreReadFromTheRecordDetail_AndABadDetailGivesNone()
+    {
+      SelectedCustomerPreferences _selected = new SelectedCustomerPreferences();
+
+      Assert.True(_selected.Deserialization("<SelectedCustomerPreferences><Preference Id=\"3\">Gold</Preference><Preference Id=\"7\">Window seat</Preference></SelectedCustomerPreferences>"));
+      Assert.Equal(2, _selected.SelectedForCustomer.Count);
+      Assert.Equal("Gold", _selected.SelectedForCustomer[3]);
+      Assert.Equal("Window seat", _selected.SelectedForCustomer[7]);
+
+      Assert.False(_selected.Deserialization("<SelectedCustomerPreferences><Preference Id=\"x\">Gold</Preference></SelectedCustomerPreferences>"));
+      Assert.Empty(_selected.SelectedForCustomer);
+      Assert.False(_selected.Deserialization("not a list"));
+      Assert.False(_selected.Deserialization(String.Empty));
+    }
+
+    // A preference counts for the reception only when it is active and has values; one without a
+    // catalog option has none (and asks no catalog), and its value list is just the blank choice.
+    [Fact]
+    public void PreferenceLists_WithoutCatalogValuesHaveNoEnabledItems_AndOnlyTheBlankChoice()
+    {
+      CustomerPreferences _preference = new CustomerPreferences();
+      _preference.Status = true;
+      _preference.AvailableIn = PREF_CUSTOMER_AVAILABLE_IN.SiteAndGcm;
+
+      Assert.True(_preference.IsNew);
+      Assert.False(WELVOLIA.Common.CustomerPreferencesMethods.ExtensionMethods.HasEnabledItems(new List<CustomerPreferences> { _preference }, PREF_CUSTOMER_AVAILABLE_IN.CASHIER));
+      Assert.False(WELVOLIA.Common.CustomerPreferencesMethods.ExtensionMethods.HasEnabledItems(null, PREF_CUSTOMER_AVAILABLE_IN.CASHIER));
+
+      Dictionary<Int64, String> _values = WELVOLIA.Common.CustomerPreferencesMethods.ExtensionMethods.PreferenceValues(_preference);
+      Assert.Single(_values);
+      Assert.Equal(String.Empty, _values[0]);
+    }
+
+    // Every level has the card prices of the cashier; a level with its own replacement price keeps
+    // it, the others take the personal one; only level 0 reads whether the card is refundable.
+    [Fact]
+    public void CardPriceLevels_TakeTheirOwnReplacementPriceOrThePersonalOne()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Cashier.CardPrice", "5" },
+        { "Cashier.PersonalCardPrice", "10" },
+        { "Cashier.PersonalCardReplacementPrice", "3" },
+        { "Cashier.Level02.CardReplacementPrice", "1" },
+        { "Cashier.Level02.CardReplacement.RequestPin", "1" },
+        { "Cashier.CardRefundable", ((Int32)AnonymousCardDeposit.None).ToString() },
+      });
+
+      CustomerCardPriceLevel _level0 = new CustomerCardPriceLevel(0);
+      CustomerCardPriceLevel _level1 = new CustomerCardPriceLevel(1);
+      CustomerCardPriceLevel _level2 = new CustomerCardPriceLevel(2);
+
+      Assert.Equal(5m, (Decimal)_level1.AnonymousCardPrice);
+      Assert.Equal(10m, (Decimal)_level1.PersonalCardPrice);
+      Assert.Equal(3m, (Decimal)_level1.CardReplacementPrice);
+      Assert.Equal(1m, (Decimal)_level2.CardReplacementPrice);
+      Assert.True(_level2.PinRequired);
+      Assert.False(_level1.PinRequired);
+      Assert.Equal(AnonymousCardDeposit.None, _level0.CardRefundable);
+      Assert.Equal(2, _level2.Id);
     }
   }
 }

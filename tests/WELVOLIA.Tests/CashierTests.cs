@@ -179,5 +179,141 @@ namespace WELVOLIA.Tests
       Assert.Equal("4222 2222 22222", MagneticStripeBankCard.DecorateCardNumber("4222 2222 22222"));
       Assert.Equal(String.Empty, MagneticStripeBankCard.DecorateCardNumber(null));
     }
+
+    [Fact]
+    public void CurrencyExchangeTakesTheRateAndItsCommission()
+    {
+      SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      WELVOLIA.CommonA.CurrencyExchange _usd = new WELVOLIA.CommonA.CurrencyExchange();
+      _usd.CurrencyCode = "USD";
+      _usd.Type = CurrencyExchangeType.CURRENCY;
+      _usd.ChangeRate = 20.5m;
+      _usd.Decimals = 2;
+      _usd.VariableComission = 2m;
+      _usd.FixedComission = 5m;
+      CurrencyExchangeResult _result;
+
+      // 100 USD at 20.5: 2050 MXN gross; the commission is 2% of it plus the fixed 5, all taken from the first split.
+      Assert.True(_usd.ApplyExchange(100m, out _result));
+      Assert.Equal(2050m, _result.GrossAmount);
+      Assert.Equal(46m, _result.Comission);
+      Assert.Equal(2004m, _result.NetAmountSplit1);
+      Assert.Equal(0m, _result.NetAmountSplit2);
+      Assert.Equal("USD", _result.InCurrencyCode);
+      Assert.True(_result.WasForeingCurrency);
+
+      // Nothing exchanged: no commission, not even the fixed part.
+      Assert.True(_usd.ApplyExchange(0m, out _result));
+      Assert.Equal(0m, _result.GrossAmount);
+      Assert.Equal(0m, _result.Comission);
+    }
+
+    [Fact]
+    public void PrizeTaxesRoundByTheirModeAndSumTheirSplits()
+    {
+      Assert.Equal(3m, (Decimal)TaxParameters.RoundValue(2.01m, eRoundMode.ROUND_UP));
+      Assert.Equal(2m, (Decimal)TaxParameters.RoundValue(2.5m, eRoundMode.ROUND_NEAREST));
+      Assert.Equal(4m, (Decimal)TaxParameters.RoundValue(3.5m, eRoundMode.ROUND_NEAREST));
+      Assert.Equal(2.01m, (Decimal)TaxParameters.RoundValue(2.01m, eRoundMode.DO_NOT_ROUND));
+
+      // A tax split into parts (one per ticket) is the sum of its parts; without a percentage it is off.
+      TaxParameter _tax = new TaxParameter();
+      Assert.False(_tax.TaxEnabled);
+      _tax.TaxPct = 0.16m;
+      _tax.TaxRoundingMode = eRoundMode.ROUND_UP;
+      _tax.SplitedAmounts = new List<TaxParameter>();
+      _tax.SplitedAmounts.Add(new TaxParameter { TaxAmount = 16.2m, TaxBase = 101.25m });
+      _tax.SplitedAmounts.Add(new TaxParameter { TaxAmount = 8.1m, TaxBase = 50.63m });
+      Assert.True(_tax.TaxEnabled);
+      Assert.Equal(24.3m, (Decimal)_tax.TaxAmount);
+      Assert.Equal(151.88m, (Decimal)_tax.TaxBase);
+      TaxParameters.RoundTax(ref _tax);
+      Assert.Equal(25m, (Decimal)_tax.TaxAmountRounded);
+      Assert.Equal(24.3m, (Decimal)_tax.TaxAmount);
+
+      // The part left after the tax of a tax provider.
+      Split_Tax_Amount _split = new Split_Tax_Amount();
+      _split.GrossAmount = 100m;
+      _split.Tax = 15m;
+      Assert.Equal(85m, (Decimal)_split.Base);
+    }
+
+    [Fact]
+    public void CashierSplitIsReadAsTheVouchersSplit()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Cashier.Split.B.Enabled", "1" },
+        { "Cashier.Split.A.Name", "Casino" },
+        { "Cashier.Split.A.CashInPct", "70" },
+        { "Cashier.Split.B.Name", "Promotions" },
+        { "Cashier.Split.B.CashInPct", "30" },
+        { "Cashier.PrizeCoupon", "1" },
+      });
+
+      TYPE_SPLITS _splits;
+
+      Assert.True(WELVOLIA.Common.Split.ReadSplitParameters(out _splits));
+      Assert.True(_splits.enabled_b);
+      Assert.Equal("Casino", _splits.company_a.name);
+      Assert.Equal(70m, _splits.company_a.cashin_pct);
+      Assert.Equal("Promotions", _splits.company_b.name);
+      Assert.Equal(30m, _splits.company_b.cashin_pct);
+      Assert.True(_splits.prize_coupon);
+    }
+
+    [Fact]
+    public void CageCountsCoinsWithTheBillsOfTheirCurrency()
+    {
+      CageDenominationsItems.CageDenominationsDictionary _stock = new CageDenominationsItems.CageDenominationsDictionary();
+      CageDenominationsItems.CageDenominationsItem _bills = new CageDenominationsItems.CageDenominationsItem();
+      _bills.TotalAmount = 1500m;
+      _bills.TotalUnits = 3;
+      _stock.Add("MXN", CageCurrencyType.Bill, _bills);
+
+      // Coins share the bills' entry: found, read and written through it.
+      Assert.True(_stock.ContainsKey("MXN", CageCurrencyType.Coin));
+      Assert.Equal(1500m, _stock["MXN", CageCurrencyType.Coin].TotalAmount);
+      CageDenominationsItems.CageDenominationsItem _coins = _stock["MXN", CageCurrencyType.Coin];
+      _coins.TotalAmount += 20m;
+      _stock["MXN", CageCurrencyType.Coin] = _coins;
+      Assert.Equal(1520m, _stock.GetValue("MXN", CageCurrencyType.Bill).TotalAmount);
+      Assert.Single(_stock);
+
+      // So a second entry for the coins of the same currency is refused; another currency is not found.
+      Assert.Throws<ArgumentException>(() => _stock.Add("MXN", CageCurrencyType.Coin, new CageDenominationsItems.CageDenominationsItem()));
+      Assert.False(_stock.ContainsKey("USD", CageCurrencyType.Bill));
+    }
+
+    [Fact]
+    public void MobileBankMovementIsNotInsertedWithoutATransaction()
+    {
+      MBMovementData _movement = new MBMovementData();
+      Int64 _movement_id;
+
+      _movement.CardId = 7;
+      _movement.Type = Bralavia.Constants.Legacy.MBMovementType.CashDeposit;
+      _movement.AddAmount = 100m;
+      _movement.FinalBalance = 100m;
+
+      Assert.False(MobileBank.DB_InsertMBCardMovement(_movement, out _movement_id, null));
+      Assert.Equal(0, _movement_id);
+    }
+
+    [Fact]
+    public void PrizeTaxFormIsAFeatureWithItsThreshold()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Features.1099MiscIncomeTaxForm", "0" },
+        { "1099MiscIncomeTaxForm.Threshold", "600" },
+      });
+      Assert.False(WELVOLIA.Common.IRS.PrizeTax.IsEnabled());
+
+      SetGeneralParams(new Dictionary<String, String> { { "Features.1099MiscIncomeTaxForm", "1" } });
+      Assert.True(WELVOLIA.Common.IRS.PrizeTax.IsEnabled());
+      Assert.Equal(600m, WELVOLIA.Common.IRS.PrizeTax.GetThreshold());
+    }
   }
 }

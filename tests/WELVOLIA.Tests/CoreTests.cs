@@ -450,6 +450,28 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void HolderRfcIsCheckedAgainstTheNamesAndTheBirthDate()
+    {
+      DateTime _born = new DateTime(1956, 12, 31);
+
+      // Letters of the surnames and name, birth date, homoclave and check digit; particles and a
+      // missing second surname change the letters.
+      Assert.Equal("GODE561231GR8", ValidateFormat.ExpectedRFC("Gómez", "Díaz", "Emma", _born));
+      Assert.StartsWith("CRJU900715", ValidateFormat.ExpectedRFC("De la Cruz", "", "Juan", new DateTime(1990, 7, 15)));
+
+      // Mode 2: the first ten characters must be the expected ones; the homoclave is not compared.
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.CheckHolderId", "2" } });
+      Assert.True(ValidateFormat.CheckRFC("GODE561231ZZ9", "GOMEZ", "DIAZ", "EMMA", _born));
+      Assert.False(ValidateFormat.CheckRFC("GODA561231GR8", "GOMEZ", "DIAZ", "EMMA", _born));
+
+      // Mode 1: only the birth date is checked.
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.CheckHolderId", "1" } });
+      Assert.True(ValidateFormat.CheckRFC("XXXX561231ABC", "GOMEZ", "DIAZ", "EMMA", _born));
+      Assert.False(ValidateFormat.CheckRFC("GODE561230GR8", "GOMEZ", "DIAZ", "EMMA", _born));
+      Assert.False(ValidateFormat.CheckRFC("GODE561231", "GOMEZ", "DIAZ", "EMMA", _born));
+    }
+
+    [Fact]
     public void NumberToLetterSpellsAmounts()
     {
       Resource.WGDBInitialized = false;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 using System.Text;
 using WELVOLIA.Common;
 using WELVOLIA.Common.NoteScanner;
@@ -103,6 +105,53 @@ namespace WELVOLIA.Tests
       String _log = _context.LoggerService.StringBuilder.ToString();
       Assert.Contains("Command:'OpenSerialPort'", _log);
       Assert.DoesNotContain("ResetCommand", _log);
+    }
+
+    [Fact]
+    public void BarcodeReadByTheNfcReaderReachesTheFocusedControl()
+    {
+      // The barcode rules read the general parameters, which wait until they are loaded.
+      GeneralParam.SetDataAvaiable();
+      String _folder = Path.Combine(Path.GetTempPath(), "devent-nfc-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(_folder);
+      // The virtual NFC reader (model 999) watches NFCCard.txt in the current folder.
+      Environment.SetEnvironmentVariable("LKS_NFC_READER", "999");
+      String _old_folder = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = _folder;
+      KeyboardMessageFilter.Init();
+      Environment.CurrentDirectory = _old_folder;
+
+      using (System.Windows.Forms.Form _form = new System.Windows.Forms.Form())
+      {
+        System.Windows.Forms.TextBox _box = new System.Windows.Forms.TextBox();
+        _form.Controls.Add(_box);
+        _form.Show();
+        _form.Activate();
+        _box.Focus();
+        KbdMsgEvent _event = KbdMsgEvent.EventReadEnd;
+        Barcode _read = null;
+        KeyboardMessageFilter.RegisterHandler(_box, BarcodeType.FilterAny, (KbdMsgEvent Event, Object Data) =>
+        {
+          _event = Event;
+          _read = Data as Barcode;
+        });
+
+        Barcode _card = Barcode.Create(BarcodeType.Account, 123456, 42);
+        File.WriteAllText(Path.Combine(_folder, "NFCCard.txt"), _card.ExternalCode);
+
+        DateTime _until = DateTime.Now.AddSeconds(20);
+        while (_read == null && DateTime.Now < _until)
+        {
+          System.Windows.Forms.Application.DoEvents();
+          Thread.Sleep(50);
+        }
+
+        Assert.Equal(KbdMsgEvent.EventBarcode, _event);
+        Assert.Equal(BarcodeType.Account, _read.Type);
+        Assert.Equal(42, _read.SiteId);
+        Assert.Equal(_card.ExternalCode, _read.ExternalCode);
+        KeyboardMessageFilter.UnregisterHandler(_box, null);
+      }
     }
 
     [Fact]

@@ -164,5 +164,84 @@ namespace WELVOLIA.Tests
       Assert.Equal(5, _response.DataOut);
       Assert.Null(_response.Message);
     }
+    // Draw offers (DrawOfferList): an offer N for M on a weekday mask or on one date, within a time range
+    // (seconds from midnight), kept as the XML a promotion stores and read back by the draw engine's mapper.
+    [Fact]
+    public void DrawOffers_XmlOfAPromotionIsReadBackOfferByOffer()
+    {
+      DrawOfferList _list;
+      IList<DrawOfferDto> _offers;
+      String _key;
+
+      _list = new DrawOfferList();
+      // Sunday (1) and Saturday (64), 10:00 to 14:00, double numbers for cash-in offers, levels 1 and 2.
+      _key = _list.AddOffer(2, 1, Bralavia.Constants.Legacy.Draws.DrawGenderFilter.ALL, 65, DateTime.MinValue,
+                            36000, 50400, Bralavia.Constants.Legacy.Draws.DRAW_OFFER_SOURCE.NONE, 6);
+      Assert.NotNull(_key);
+      // The same offer again is refused.
+      Assert.Null(_list.AddOffer(2, 1, Bralavia.Constants.Legacy.Draws.DrawGenderFilter.ALL, 65, DateTime.MinValue,
+                                 36000, 50400, Bralavia.Constants.Legacy.Draws.DRAW_OFFER_SOURCE.NONE, 6));
+      _list.AddOffer(3, 2, Bralavia.Constants.Legacy.Draws.DrawGenderFilter.WOMEN, 0, new DateTime(2026, 3, 8),
+                     0, 0, Bralavia.Constants.Legacy.Draws.DRAW_OFFER_SOURCE.NONE, 0);
+
+      _offers = new DrawOfferXmlMapper().MapDrawOfferListFromXml(_list.ToXml());
+
+      Assert.Equal(2, _offers.Count);
+      Assert.Equal(_key, _offers[0].Key);
+      Assert.Equal(2, _offers[0].N);
+      Assert.Equal(65, _offers[0].Weekday);
+      Assert.Equal(36000, _offers[0].TimeFrom);
+      Assert.Equal(6, _offers[0].LevelTierMask);
+      Assert.Equal(Bralavia.Constants.Legacy.Draws.DrawGenderFilter.WOMEN, _offers[1].GenderFilter);
+      Assert.Equal(new DateTime(2026, 3, 8), _offers[1].Day);
+      // A promotion without offers stores NULL: no offers.
+      Assert.Empty(new DrawOfferXmlMapper().MapDrawOfferListFromXml(null));
+    }
+
+    [Fact]
+    public void DrawSchedule_TimeRangesAreOpenAtTheEndAndMayCrossMidnight()
+    {
+      // 22:00 to 02:00 crosses midnight; 10:00 to 14:00 does not; equal ends mean the whole day.
+      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(23, 30, 0), 79200, 7200));
+      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(1, 0, 0), 79200, 7200));
+      Assert.False(ScheduleDay.IsTimeInRange(new TimeSpan(2, 0, 0), 79200, 7200));
+      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(10, 0, 0), 36000, 50400));
+      Assert.False(ScheduleDay.IsTimeInRange(new TimeSpan(14, 0, 0), 36000, 50400));
+      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(3, 0, 0), 0, 0));
+    }
+
+    // Draw tickets printed in bingo format: each number goes under its B-I-N-G-O column.
+    [Fact]
+    public void DrawBingoFormat_PutsEachNumberUnderItsColumn()
+    {
+      Assert.Equal("B 01", DrawBingoFormat.NumberToBingo(1, 75));
+      Assert.Equal("B 15", DrawBingoFormat.NumberToBingo(15, 75));
+      Assert.Equal("I 16", DrawBingoFormat.NumberToBingo(16, 75));
+      Assert.Equal("G 60", DrawBingoFormat.NumberToBingo(60, 75));
+      Assert.Equal("O 75", DrawBingoFormat.NumberToBingo(75, 75));
+      // A number outside the draw prints bare.
+      Assert.Equal("76", DrawBingoFormat.NumberToBingo(76, 75));
+    }
+
+    // The cash desk draw's prize categories: the prize type of the configuration decides the promotion
+    // credit the prize is paid in, and back.
+    [Fact]
+    public void CashDeskDrawPrizeCategory_PrizeTypeGivesItsCredit()
+    {
+      SinglePrizeCategory _winner;
+      SinglePrizeCategory _loser;
+      SinglePrizeCategory _from_credit;
+
+      _winner = new SinglePrizeCategory(new Currency(100), 0, 10, 1, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_Winner, true);
+      _loser = new SinglePrizeCategory(new Currency(5), 0, 90, 5, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_NotWinner, false);
+      _from_credit = new SinglePrizeCategory(new Currency(5), 0, 90, 5, ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH_TAX_1, false);
+
+      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.WINNER_RE_CASH, _winner.m_credit_type);
+      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH, _loser.m_credit_type);
+      Assert.Equal(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NR2, _from_credit.m_prize_type);
+      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH_TAX_1, _from_credit.m_credit_type);
+      // A prize type without credit pays nothing.
+      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.NONE, new SinglePrizeCategory(new Currency(0), 0, 0, 0, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NoPrize, false).m_credit_type);
+    }
   }
 }

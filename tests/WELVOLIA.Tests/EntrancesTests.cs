@@ -179,5 +179,55 @@ namespace WELVOLIA.Tests
       Assert.Equal(String.Empty, _rows[0].ReasonDescription);
       Assert.Equal(2, _notified);
     }
+
+    // The blacklist is exported to a workbook under ../Reports: one header row with the column
+    // texts, one row per entry, nulls written as empty text, 1900-01-01 and 0; the reason number
+    // is shown as its text ("other" when it is none of the reasons).
+    [Fact]
+    public void BlacklistIsExportedToAWorkbookWithOneRowPerEntry()
+    {
+      String _run = Path.Combine(TestFolder.Root, "run");
+      String _reports = Path.Combine(_run, "..", "Reports");
+      System.Data.DataTable _table = new System.Data.DataTable();
+      String[] _columns = { "blkf_reference", "blkf_name", "blkf_middle_name", "blkf_lastname_1", "blkf_lastname_2", "blkf_document_type",
+                            "blkf_document", "bklf_exclusion_date", "bklf_reason_type", "bklf_reason_description", "bklf_exclusion_duration" };
+
+      Directory.SetCurrentDirectory(_run);
+      foreach (String _column in _columns)
+      {
+        _table.Columns.Add(_column, typeof(Object));
+      }
+      _table.Rows.Add("R-1", "John", DBNull.Value, "Doe", DBNull.Value, DBNull.Value, "X123", new DateTime(2024, 1, 31), DBNull.Value, "Court order", 30);
+      _table.Rows.Add("R-2", "Jane", "M", "Roe", "Poe", DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
+
+      DateTime _before = DateTime.Now.AddSeconds(-1);
+      BlacklistExport.Export(_table);
+
+      FileInfo _file = null;
+      foreach (FileInfo _candidate in new DirectoryInfo(_reports).GetFiles("bralavia_blacklist_export_*.xlsx"))
+      {
+        if (_candidate.LastWriteTime >= _before && (_file == null || _candidate.LastWriteTime > _file.LastWriteTime))
+        {
+          _file = _candidate;
+        }
+      }
+      Assert.NotNull(_file);
+
+      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook(_file.FullName);
+      SpreadsheetGear.IWorksheet _sheet = _book.Worksheets[0];
+
+      Assert.Equal(Resource.String("STR_FRM_BLACKLIST_IMPORT_NAME"), _sheet.Cells[0, 1].Text);
+      Assert.Equal("R-1", _sheet.Cells[1, 0].Text);
+      Assert.Equal("John", _sheet.Cells[1, 1].Text);
+      Assert.Equal("", _sheet.Cells[1, 2].Text);
+      Assert.Equal("X123", _sheet.Cells[1, 6].Text);
+      Assert.Equal(BlacklistExport.GetBlockReasonType(null), _sheet.Cells[1, 8].Text);
+      Assert.Equal("Roe", _sheet.Cells[2, 3].Text);
+      Assert.Equal("", _sheet.Cells[2, 6].Text);
+      _book.Close();
+
+      Assert.Equal(Resource.String("STR_ENUM_BLACKLIST_REASON_OTHER"), BlacklistExport.GetBlockReasonType("not a reason"));
+    }
   }
 }
+

@@ -16,8 +16,9 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Players (issue 13): handpay states, TITO validation numbers, customer notices by priority, the
-  // terminal's remote control requests, ELP01 rows, and the OCL, IFS and SCLM messages.
+  // Players (issue 13): handpay states and authorization, jackpot contribution and winners, TITO validation
+  // numbers, customer notices by priority, the terminal's remote control and kiosk requests, ELP01 rows, the
+  // OCL, IFS, SCLM and PlaySafe messages, junket commissions, alarms and software validations.
   [Collection("Core")]
   public class PlayersTests
   {
@@ -303,6 +304,183 @@ namespace WELVOLIA.Tests
         Int32 _value = Int32.Parse(_seed, System.Globalization.NumberStyles.HexNumber);
         Assert.InRange(_value, 0, 0xFFFE);
       }
+    }
+
+    // The handpay authorization's data access, answered from memory (the limits of AUTHORIZATION_LIMITS by profile)
+    private class FakeHandpayAuthorizationDA : WELVOLIA.Common.Authorizations.Handpay.DataAccess.IHandpayAuthorizationDA
+    {
+      public Dictionary<Int64, Decimal> Limits = new Dictionary<Int64, Decimal>();
+
+      public List<Int64> GetAuthorizedProfilesByAmount(Decimal Amount, String IsoCode)
+      {
+        List<Int64> _profiles = new List<Int64>();
+        foreach (KeyValuePair<Int64, Decimal> _limit in Limits)
+        {
+          if (_limit.Value >= Amount)
+          {
+            _profiles.Add(_limit.Key);
+          }
+        }
+        return _profiles;
+      }
+
+      public Decimal GetLimitByProfile(Int64 ProfileId, String IsoCode)
+      {
+        return Limits.ContainsKey(ProfileId) ? Limits[ProfileId] : 0;
+      }
+
+      public DataSet GetAllAuthorizedProfilesLimits(String ProfileName) { return new DataSet(); }
+      public Boolean UpdateProfileLimit(Int32 Id, Decimal LimitValue, Decimal LimitValue2) { return true; }
+      public Boolean AddProfileLimit(Int32 ProfileId, Decimal LimitValue, Decimal LimitValue2) { return true; }
+    }
+
+    private static void SetPrivateField(Object Target, String Name, Object Value)
+    {
+      Target.GetType().GetField(Name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Target, Value);
+    }
+
+    [Fact]
+    public void HandpayIsAuthorizedByTheLimitOfTheUsersProfile()
+    {
+      FakeHandpayAuthorizationDA _da = new FakeHandpayAuthorizationDA();
+      _da.Limits[1] = 500m;
+      _da.Limits[2] = 5000m;
+      _da.Limits[3] = 20000m;
+
+      WELVOLIA.Common.Authorizations.Handpay.Services.HandpayUserValidation _validation = new WELVOLIA.Common.Authorizations.Handpay.Services.HandpayUserValidation();
+      WELVOLIA.Common.Authorizations.Handpay.Services.HandpayAuthorizedProfiles _profiles = new WELVOLIA.Common.Authorizations.Handpay.Services.HandpayAuthorizedProfiles();
+      SetPrivateField(_validation, "handpayAuthorizationDA", _da);
+      SetPrivateField(_profiles, "handpayAuthorizationDA", _da);
+
+      WELVOLIA.Common.Authorizations.Handpay.HandpayAuthorization _authorization = new WELVOLIA.Common.Authorizations.Handpay.HandpayAuthorization();
+      SetPrivateField(_authorization, "userValidation", _validation);
+      SetPrivateField(_authorization, "authorizedProfiles", _profiles);
+
+      // Within the profile's limit: authorized, and the limit is reported.
+      WELVOLIA.Common.Authorizations.Entities.UserValidation _user = _validation.ValidAmount(2, 5000m, "USD");
+      Assert.True(_user.IsValid);
+      Assert.Equal(5000m, _user.AmountLimit);
+      Assert.True(_authorization.IsAuthorized(new WELVOLIA.Common.Authorizations.Handpay.Entities.HandpayToAuthorize { ProfileId = 2, Amount = 4999.99m }, "USD").Authorized);
+
+      // Over it: not authorized, and the profiles whose limit covers the amount are offered.
+      WELVOLIA.Common.Authorizations.Entities.AuthorizationResult _result = _authorization.IsAuthorized(new WELVOLIA.Common.Authorizations.Handpay.Entities.HandpayToAuthorize { ProfileId = 1, Amount = 6000m }, "USD");
+      Assert.False(_result.Authorized);
+      Assert.Equal(new List<Int64> { 3 }, _result.AuthorizedProfiles);
+
+      // A profile without a limit pays any amount.
+      Assert.True(_validation.ValidAmount(7, 1000000m, "USD").IsValid);
+      Assert.True(_authorization.IsAuthorized(new WELVOLIA.Common.Authorizations.Handpay.Entities.HandpayToAuthorize { ProfileId = 7, Amount = 1000000m }, "USD").Authorized);
+    }
+
+    [Fact]
+    public void JackpotWinnersAreDrawnWithoutRepeatsUpToTheirNumber()
+    {
+      List<InfoPlaySession> _sessions = new List<InfoPlaySession>();
+      for (Int32 _idx = 1; _idx <= 5; _idx++)
+      {
+        _sessions.Add(new InfoPlaySession { TerminalId = _idx, AccountId = 100 + _idx, PlaySessionId = 1000 + _idx });
+      }
+
+      List<InfoPlaySession> _winners;
+      Assert.True(PrizeAwards.GetWinners(_sessions, 3, out _winners));
+      Assert.Equal(3, _winners.Count);
+      Assert.Equal(3, new HashSet<Int64>(_winners.ConvertAll(_w => _w.PlaySessionId)).Count);
+      // The winners leave the list of candidates.
+      Assert.Equal(2, _sessions.Count);
+      Assert.DoesNotContain(_sessions, _s => _winners.Contains(_s));
+
+      // -1: every session left wins; more winners than sessions: as many as there are.
+      Assert.True(PrizeAwards.GetWinners(_sessions, -1, out _winners));
+      Assert.Equal(2, _winners.Count);
+      Assert.Empty(_sessions);
+      Assert.True(PrizeAwards.GetWinners(_sessions, 4, out _winners));
+      Assert.Empty(_winners);
+
+      // A null list is an error: false and no winners.
+      Assert.False(PrizeAwards.GetWinners(null, 1, out _winners));
+      Assert.Null(_winners);
+    }
+
+    [Fact]
+    public void PlaySafeStatusTextsShapesAndCards()
+    {
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+
+      // The text of the most detailed nibble wins: 0x8020 is BLOCKED, then BLOCKED_L2.
+      Assert.Equal(Resource.String("STR_ENUM_PLAY_SAFE_STATUS_BLOCKED_L2"), WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString(WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status.BLOCKED_L2));
+      Assert.Equal(Resource.String("STR_ENUM_PLAY_SAFE_STATUS_PLAYING"), WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString(WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status.PLAYING));
+      // A value no mask knows is shown in hexadecimal; the simplified text is empty for it.
+      Assert.Equal("[0003]", WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString((WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status)3));
+      Assert.Equal(String.Empty, WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusSimplifiedToString((WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status)0x8001));
+      Assert.Equal(Resource.String("STR_ENUM_PLAY_SAFE_STATUS_BLOCKED"), WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusSimplifiedToString(WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status.BLOCKED_SYS));
+
+      Assert.Equal('R', WELVOLIA.Common.PlaySafe.PlaySafeCommon.GetShapeMode((Int32)WELVOLIA.Common.PlaySafe.PlaySafeCommon.Shape_Mode.Rectangular));
+      Assert.Equal('C', WELVOLIA.Common.PlaySafe.PlaySafeCommon.GetShapeMode((Int32)WELVOLIA.Common.PlaySafe.PlaySafeCommon.Shape_Mode.Circular));
+      Assert.Equal(' ', WELVOLIA.Common.PlaySafe.PlaySafeCommon.GetShapeMode(9));
+
+      // The PlaySafe card types, as the SQL IN list of GetPlaySafeCards.
+      String _cards = WELVOLIA.Common.PlaySafe.PlaySafeBusinessLogic.GetCardsPlaySafeForSql();
+      Assert.Equal(5, _cards.Split(',').Length);
+      Assert.Contains(((Int32)WCP_CardTypes.WCP_CARDTYPE_PLAYSAFE).ToString(), _cards);
+    }
+
+    [Fact]
+    public void JunketCommissionRowsGiveTheInsertItsTypeAndAmount()
+    {
+      // A commission not yet read from its junket keeps Id -1 (Save drops those).
+      WELVOLIA.Common.Junkets.Commission _by_points = new WELVOLIA.Common.Junkets.Commission(WELVOLIA.Common.Junkets.CommissionType.ByPoints);
+      Assert.Equal(-1L, _by_points.Id);
+      _by_points.CommissionAmount = 30m;
+
+      // The insert of JUNKETS_COMMISSIONS_MOVEMENTS reads the TYPE and COMMISSIONAMOUNT columns of the rows.
+      DataTable _rows = WELVOLIA.CommonA.Misc.ListToDataTable<WELVOLIA.Common.Junkets.Commission>(
+        new List<WELVOLIA.Common.Junkets.Commission> { _by_points, new WELVOLIA.Common.Junkets.Commission(WELVOLIA.Common.Junkets.CommissionType.ByEnrolled) });
+      Assert.Equal(2, _rows.Rows.Count);
+      Assert.True(_rows.Columns.Contains("TYPE"));
+      Assert.True(_rows.Columns.Contains("COMMISSIONAMOUNT"));
+      Assert.Equal(6, Convert.ToInt32(_rows.Rows[0]["TYPE"]));
+      Assert.Equal(30m, (Decimal)_rows.Rows[0]["COMMISSIONAMOUNT"]);
+      Assert.Equal(2, Convert.ToInt32(_rows.Rows[1]["TYPE"]));
+    }
+
+    [Fact]
+    public void AlarmTextsAndRegisterWithoutTransaction()
+    {
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+
+      // The cashier's closing difference alarm has its text.
+      String _id = Bralavia.Database.Alarm.ResourceId(AlarmCode.Cashier_CashDeskClosingDifferences);
+      Assert.Equal("STR_ALARM_CASHIER_CASHDESKCLOSINGDIFFERENCES", _id);
+      Assert.False(String.IsNullOrEmpty(Resource.String(_id)));
+      Assert.NotEqual(_id, Resource.String(_id));
+
+      // Without a transaction nothing is written.
+      Int64 _alarm_id;
+      Assert.False(Bralavia.Database.Alarm.Register(AlarmSourceCode.Cashier, 1, "cashier", (UInt32)AlarmCode.Cashier_CashDeskClosingDifferences, "difference",
+                                                    AlarmSeverity.Warning, DateTime.MinValue, false, DateTime.MinValue, out _alarm_id, null));
+      Assert.Equal(0L, _alarm_id);
+    }
+
+    [Fact]
+    public void KioskRequestScheduleIsReadAsHhmmAndMayCrossMidnight()
+    {
+      WCPPlayerRequestFuncionalitySchedule _schedule = new WCPPlayerRequestFuncionalitySchedule();
+
+      // "HHMM" gives the seconds of the day; any other text gives 0.
+      Assert.Equal(30600, _schedule.GeneralParamToScheduleTime("0830"));
+      Assert.Equal(79200, _schedule.GeneralParamToScheduleTime("2200"));
+      Assert.Equal(0, _schedule.GeneralParamToScheduleTime("830"));
+      Assert.Equal(0, _schedule.GeneralParamToScheduleTime("ab30"));
+
+      // A schedule from 22:00 to 06:00 takes the requests of the night only; equal limits take them all day.
+      Int32 _from = _schedule.GeneralParamToScheduleTime("2200");
+      Int32 _to = _schedule.GeneralParamToScheduleTime("0600");
+      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(23, 15, 0), _from, _to));
+      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(5, 59, 0), _from, _to));
+      Assert.False(ScheduleDay.IsTimeInRange(new TimeSpan(12, 0, 0), _from, _to));
+      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(12, 0, 0), _from, _from));
     }
   }
 }

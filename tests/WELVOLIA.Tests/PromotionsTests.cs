@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Bralavia.Buckets.Application.BusinessLayer.Buckets.Dtos;
 using Bralavia.Buckets.Application.BusinessLayer.Mappers;
 using Bralavia.Constants.Legacy.Buckets;
@@ -210,4 +211,172 @@ namespace WELVOLIA.Tests
       Assert.False(AccountPromotion.ContainsPromoGamePromotion(_row));
     }
 }
+
+  // Promotions (issue 5), the rules that run without SQL Server: the flags a promotion requires (all of them or any
+  // one, PM_FLAG_REQUIRE), the window its play and recharges are read over, and the tiers, levels and gifts by level
+  // read from the general params.
+  [Collection("Core")]
+  public class PromotionsRulesTests
+  {
+    private static System.Data.DataTable Flags(String IdColumn, String CountColumn, params Int64[] IdAndCount)
+    {
+      System.Data.DataTable _table;
+
+      _table = new System.Data.DataTable();
+      _table.Columns.Add(IdColumn, typeof(Int64));
+      _table.Columns.Add(CountColumn, typeof(Int32));
+      for (Int32 _idx = 0; _idx + 1 < IdAndCount.Length; _idx += 2)
+      {
+        _table.Rows.Add(IdAndCount[_idx], (Int32)IdAndCount[_idx + 1]);
+      }
+
+      return _table;
+    }
+
+    private static void SetGeneralParams(IDictionary<String, String> Values)
+    {
+      GeneralParamDictionary _params = new GeneralParamDictionary();
+      foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+      {
+        _params[_pair.Key] = _pair.Value;
+      }
+      foreach (KeyValuePair<String, String> _pair in Values)
+      {
+        _params[_pair.Key] = _pair.Value;
+      }
+      GeneralParam.ReloadGPFromPromobox(_params);
+      GeneralParam.SetDataAvaiable();
+    }
+
+    // Three named tiers (level 4 unnamed), the second one red and worth 500 points to enter.
+    private static void SetThreeTiers()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "PlayerTracking.Level01.Name", "Silver" },
+        { "PlayerTracking.Level02.Name", "Gold" },
+        { "PlayerTracking.Level03.Name", "Platinum" },
+        { "PlayerTracking.Level04.Name", "" },
+        { "PlayerTracking.Level02.TierColor", "#FF0000" },
+        { "PlayerTracking.Level02.PointsToEnter", "500" },
+      });
+    }
+
+    // Promotions: with "all" (PM_FLAG_REQUIRE off) every required flag must be held its count of times and all of
+    // them are spent; with "any" the first one held is enough and only that one is spent.
+    [Fact]
+    public void RequiredFlags_AllNeedsEveryFlag_AnyTakesTheFirstOneHeld()
+    {
+      System.Data.DataTable _required;
+      System.Data.DataTable _held;
+      System.Data.DataTable _met;
+
+      _required = Flags("PF_FLAG_ID", "PF_FLAG_COUNT", 10, 2, 20, 1);
+      _held = Flags("AF_FLAG_ID", "AF_COUNT", 10, 1, 20, 3);
+
+      Assert.False(Promotion.CheckRequiredPromotionFlags(_required, _held, false, out _met));
+      Assert.Equal(0, _met.Rows.Count);
+      Assert.False(Promotion.CheckAccountFlagsPromoFilter(1, _required, _held, false, null));
+
+      Assert.True(Promotion.CheckRequiredPromotionFlags(_required, _held, true, out _met));
+      Assert.Equal(1, _met.Rows.Count);
+      Assert.Equal(20L, _met.Rows[0]["PF_FLAG_ID"]);
+      Assert.True(Promotion.CheckAccountFlagsPromoFilter(1, _required, _held, true, null));
+
+      _held = Flags("AF_FLAG_ID", "AF_COUNT", 10, 2, 20, 1);
+      Assert.True(Promotion.CheckRequiredPromotionFlags(_required, _held, false, out _met));
+      Assert.Equal(2, _met.Rows.Count);
+
+      // No required flag always passes; flags required but none held never does.
+      Assert.True(Promotion.CheckRequiredPromotionFlags(Flags("PF_FLAG_ID", "PF_FLAG_COUNT"), null, true, out _met));
+      Assert.False(Promotion.CheckAccountFlagsPromoFilter(1, _required, null, true, null));
+    }
+
+    // Promotions: play and recharges count from the lower limit; with a period of study, inside the study period
+    // (and the second one when enabled), from the lower limit unless accumulated, and in the day schedules when set.
+    [Fact]
+    public void RemainingDataWindow_FollowsThePeriodOfStudy()
+    {
+      PeriodOfStudyDateFilter _dates;
+      String _where;
+
+      Assert.Equal("(PS_FINISHED >= @pLowerLimit)", Promotion.WindowWhere("PS_FINISHED", new PeriodOfStudyDateFilter()));
+
+      _dates = new PeriodOfStudyDateFilter { PeriodOfStudyEnabled = true, StudyPeriodAccumulated = true };
+      _where = Promotion.WindowWhere("AO_DATETIME", _dates);
+      Assert.Contains("AO_DATETIME >= @pStudyFrom1 AND AO_DATETIME < @pStudyTo1", _where);
+      Assert.DoesNotContain("@pStudyFrom2", _where);
+      Assert.DoesNotContain("@pLowerLimit", _where);
+      Assert.DoesNotContain("@pScheduleFrom1", _where);
+
+      _dates.StudyPeriod2Enabled = true;
+      _dates.StudyPeriodAccumulated = false;
+      _dates.ScheduleFrom1 = new DateTime(2020, 1, 1, 10, 0, 0);
+      _dates.ScheduleTo1 = new DateTime(2020, 1, 1, 14, 0, 0);
+      _where = Promotion.WindowWhere("AO_DATETIME", _dates);
+      Assert.Contains("OR (AO_DATETIME >= @pStudyFrom2 AND AO_DATETIME < @pStudyTo2)", _where);
+      Assert.Contains("AO_DATETIME >= @pLowerLimit", _where);
+      Assert.Contains("CAST(AO_DATETIME AS TIME) >= @pScheduleFrom1", _where);
+      Assert.DoesNotContain("@pScheduleFrom2", _where);
+    }
+
+    // Tiers and levels: a level reads its name, colour and points from the general params (an unnamed level is named
+    // by its number); the defined levels are the named ones, listed without or with the anonymous level 0.
+    [Fact]
+    public void TierLevels_ReadFromTheGeneralParams()
+    {
+      Bralavia.LoyaltyProgram.Application.BusinessLayer.LoyaltyProgramLevels.LoyaltyProgramLevelsBusinessLogic _logic;
+      IList<Bralavia.LoyaltyProgram.Application.BusinessLayer.Dtos.TierLevelDto> _all;
+      IList<Bralavia.LoyaltyProgram.Application.BusinessLayer.Dtos.TierLevelDto> _levels;
+      TierLevel _gold;
+
+      SetThreeTiers();
+
+      _gold = new TierLevel(2);
+      Assert.Equal("Gold", _gold.Name);
+      Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0).ToArgb(), _gold.Color.ToArgb());
+      Assert.Equal(500, _gold.PointsToEnter);
+      Assert.Equal("04", new TierLevel(4).Name);
+
+      _logic = new Bralavia.LoyaltyProgram.Application.BusinessLayer.LoyaltyProgramLevels.LoyaltyProgramLevelsBusinessLogic(Bralavia.Logger.Log.GetLogger());
+      Assert.Equal(3, _logic.GetBralaviaGeneralParams().DefinedLevels);
+
+      _all = _logic.GetInitialTierLevelList();
+      _levels = _logic.GetLevels(_all);
+      Assert.Equal(new[] { 1, 2, 3 }, _levels.Select(_l => _l.Id).ToArray());
+      Assert.Equal(new[] { "Silver", "Gold", "Platinum" }, _levels.Select(_l => _l.Name).ToArray());
+      Assert.Equal(new[] { 3, 2, 1, 0 }, _logic.GetDefinedLevelList(true, 1, _all).Select(_l => _l.Id).ToArray());
+    }
+
+    // Gifts by level: one gift per defined tier; the audit names the mode, then each tier's gift and its cost in
+    // points; in global mode only the first gift, for all levels.
+    [Fact]
+    public void GiftsByLevel_OneGiftPerTierAndItsAudit()
+    {
+      List<GiftByLevel> _tiers;
+      GiftsByLevel _by_level;
+      GiftsByLevel _global;
+      String[] _audits;
+
+      SetThreeTiers();
+
+      _tiers = GiftsByLevel.GetTiers();
+      Assert.Equal(new[] { 1, 2, 3 }, _tiers.Select(_g => _g.Tier.LevelId).ToArray());
+      Assert.Equal("Gold", _tiers[1].LevelName);
+
+      _tiers[1].GiftName = "Dinner";
+      _tiers[1].CostInPoints = 300;
+      _by_level = GiftsByLevelFactory.Create(GiftsByLevel.EnumGiftBy.Level, _tiers, new List<TierStatu>());
+      _audits = _by_level.Audits();
+      Assert.Equal(4, _audits.Length);
+      Assert.Equal(String.Format("Gold = Dinner, {0} = 300", Resource.String("STR_COST_IN_POINTS")), _audits[2]);
+      Assert.Equal(Resource.String("STR_GROUPS_ALL"), _by_level.LevelDescription(-1));
+      Assert.Equal("---", _by_level.LevelDescription(99));
+
+      _global = GiftsByLevelFactory.Create(GiftsByLevel.EnumGiftBy.Global, new List<GiftByLevel> { _tiers[1], _tiers[0] }, new List<TierStatu>());
+      _audits = _global.Audits();
+      Assert.Equal(2, _audits.Length);
+      Assert.Equal(String.Format("{0} = Dinner, {1} = 300", Resource.String("STR_GROUPS_ALL"), Resource.String("STR_COST_IN_POINTS")), _audits[1]);
+    }
+  }
 }

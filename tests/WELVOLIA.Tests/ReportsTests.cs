@@ -301,5 +301,68 @@ namespace WELVOLIA.Tests
       Assert.False(File.Exists(_none));
     }
 
+    // The EGMs Excel import (EGMsImport): a workbook the test writes is read through the SpreadsheetGear
+    // replacement (used range, R1C1 address, values by row and column) into one row a sheet row under the
+    // headers. Without SQL Server the terminals table gives no columns, so every data row is reported with its
+    // sheet row number (2, 3, ...) and none is taken; a missing file is refused.
+    [Fact]
+    public void EgmsImport_ReadsTheWorkbookAndReportsEachBadRowWithItsSheetRow()
+    {
+      String _path = NewFile("egms.xlsx");
+      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook();
+      SpreadsheetGear.IRange _cells = _book.Worksheets[0].Cells;
+      _cells["A1"].Value = "Terminal";
+      _cells["B1"].Value = "External id";
+      _cells["C1"].Value = "Name";
+      _cells["A2"].Value = 101;
+      _cells["C2"].Value = "slot a";
+      _cells["A3"].Value = 102;
+      _cells["C3"].Value = "slot b";
+      _book.SaveAs(_path, SpreadsheetGear.FileFormat.OpenXMLWorkbook);
+      _book.Close();
+
+      EGMsImport _import = new EGMsImport(NewFile("egms.log"));
+      DataSet _egms;
+      DataTable _doc_warnings;
+
+      Assert.True(_import.ExcelGetEgms(_path, new DataTable(), out _egms, out _doc_warnings, "en-US"));
+
+      Assert.Empty(_egms.Tables["egms"].Rows);
+      Assert.Empty(_egms.Tables["duplicate"].Rows);
+      DataTable _errors = _egms.Tables["errors"];
+      Assert.Equal(2, _errors.Rows.Count);
+      Assert.Equal(2, (Int32)_errors.Rows[0]["row"]);
+      Assert.Equal(3, (Int32)_errors.Rows[1]["row"]);
+      Assert.Equal("WarningsInDocumentType", _doc_warnings.TableName);
+
+      Assert.False(_import.ExcelGetEgms(NewFile("missing.xlsx"), new DataTable(), out _egms, out _doc_warnings));
+      Assert.Null(_egms);
+    }
+
+    // The progressive jackpot amounts import (ProgressivesJackpotImport): each line of the file is a
+    // progressive code and its level amounts. A code that is not a known progressive (without SQL Server no
+    // progressive is known) is reported with its line number and code, and none of its amounts is taken.
+    [Fact]
+    public void ProgressivesJackpotImport_ReportsALineWhoseProgressiveIsUnknown()
+    {
+      String _file = NewFile("amounts.csv");
+      File.WriteAllLines(_file, new String[] { "P1,100.00,250.00", "XX9,10.00" });
+      ProgressivesJackpotImport _import = new ProgressivesJackpotImport(NewFile("progressives.log"));
+      DataSet _amounts;
+
+      Assert.True(_import.ValidateFile(_file, out _amounts));
+
+      Assert.Empty(_amounts.Tables["Amounts"].Rows);
+      DataTable _errors = _amounts.Tables["Errors"];
+      Assert.Equal(2, _errors.Rows.Count);
+      Assert.Equal(1, (Int32)_errors.Rows[0]["row"]);
+      Assert.Contains("P1", (String)_errors.Rows[0]["message"]);
+      Assert.Equal(2, (Int32)_errors.Rows[1]["row"]);
+      Assert.Contains("XX9", (String)_errors.Rows[1]["message"]);
+
+      // No file: nothing read.
+      Assert.False(_import.ValidateFile("", out _amounts));
+      Assert.Null(_amounts);
+    }
   }
 }

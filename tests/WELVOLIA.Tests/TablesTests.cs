@@ -236,5 +236,34 @@ namespace WELVOLIA.Tests
       Assert.Equal("<Meter Code=\"5\" Value=\"\" Action=\"" + (Byte)WCP_ActionMeter.REMOVE + "\" />",
                    TerminalMetersInfo.GetMeterXml(5, 1200L, (Byte)WCP_ActionMeter.REMOVE));
     }
+    // Gaming hall collection: the money a terminal's box holds, counted by denomination (bills) or by amount
+    // (coins), and its totals by kind; a denomination without a count is left out.
+    [Fact]
+    public void GamingHallCollection_TotalsCountOnlyCountedDenominations()
+    {
+      WELVOLIA.Common.GamingHall.TerminalDenominations _box;
+      WELVOLIA.Common.GamingHall.TerminalCurrencyItem _twenties;
+      WELVOLIA.Common.GamingHall.TerminalCurrencyItem _fifties;
+      WELVOLIA.Common.GamingHall.TerminalCurrencyItem _hundreds;
+      WELVOLIA.Common.GamingHall.TerminalCurrencyItem _coins;
+
+      _twenties = new WELVOLIA.Common.GamingHall.TerminalCurrencyItem("EUR", Bralavia.Enums.CurrencyExchangeType.CURRENCY, true) { Denomination = 20, Quantity = 3, CageCurrencyType = Bralavia.Enums.CageCurrencyType.Bill };
+      _fifties = new WELVOLIA.Common.GamingHall.TerminalCurrencyItem("EUR", Bralavia.Enums.CurrencyExchangeType.CURRENCY, true) { Denomination = 50, Quantity = 2, CageCurrencyType = Bralavia.Enums.CageCurrencyType.Bill };
+      _hundreds = new WELVOLIA.Common.GamingHall.TerminalCurrencyItem("EUR", Bralavia.Enums.CurrencyExchangeType.CURRENCY, true) { Denomination = 100, Quantity = null, CageCurrencyType = Bralavia.Enums.CageCurrencyType.Bill };
+      // Coins counted by amount: the item keeps its quantity of 1 and the amount set.
+      _coins = new WELVOLIA.Common.GamingHall.TerminalCurrencyItem("EUR", Bralavia.Enums.CurrencyExchangeType.CURRENCY, false) { Total = 7.5m, CageCurrencyType = Bralavia.Enums.CageCurrencyType.Coin };
+
+      _box = new WELVOLIA.Common.GamingHall.TerminalDenominations(TerminalBoxType.DropBox, "EUR", Bralavia.Enums.CurrencyExchangeType.CURRENCY);
+      Assert.True(_box.IsEmpty);
+      _box.Denominations = new System.Collections.Generic.List<WELVOLIA.Common.GamingHall.TerminalCurrencyItem> { _twenties, _fifties, _hundreds, _coins };
+
+      Assert.False(_box.IsEmpty);
+      Assert.Equal(167.5m, _box.Total);
+      Assert.Equal(6m, _box.Count);
+      Assert.Equal(160m, _box.GetTotalByType(Bralavia.Enums.CageCurrencyType.Bill));
+      Assert.Equal(5m, _box.GetCountByType(Bralavia.Enums.CageCurrencyType.Bill));
+      Assert.Equal(7.5m, _box.GetTotalByType(Bralavia.Enums.CageCurrencyType.Coin));
+      Assert.Equal(0m, _box.GetTotalByType(Bralavia.Enums.CageCurrencyType.Ticket));
+    }
   }
 }

@@ -68,7 +68,7 @@ namespace WELVOLIA.Common.ReopenSessions
       _last_operation_id = 0;
 
       // Obtener ultimo idoperation
-      _last_operation_id = GetLastOperationId(CashierSessionsInfo.UserId, 0, SqlTrx);
+      _last_operation_id = GetLastOperationId(CashierSessionsInfo.UserId, CashierSessionsInfo.TerminalId, 0, SqlTrx);
 
       // Get data for undo operation
       InputUndoOperation _undo_operation_data = GetInputUndoOperation(_last_operation_id, CashierSessionsInfo, SqlTrx);
@@ -99,7 +99,7 @@ namespace WELVOLIA.Common.ReopenSessions
       _ok = Withdrawal.DeleteReconciliationMovements(_undo_operation_data.OperationIdForUndo, _ok, SqlTrx);
 
       // Insert a new Alarm of type "Caja reabierta por circunstancias especiales"
-      InsertAlarm(CashierSessionsInfo.UserName + "@" + CashierSessionsInfo.TerminalName, (UInt32)WELVOLIA.Common.AlarmCode.User_ReopenCashierSession, Resource.String(RESOURCE_REOPEN), SqlTrx);
+      InsertAlarm(CashierSessionsInfo.UserName + "@" + CashierSessionsInfo.TerminalName, (UInt32)Bralavia.Constants.Legacy.AlarmCode.User_CashierSessionReopened, Resource.String(RESOURCE_REOPEN), SqlTrx);
 
       // A step can fail without filling MessageError. The generic "can not be reopened" text then
       // gives the caller a message to show. Commit or rollback of SqlTrx is left to the caller.

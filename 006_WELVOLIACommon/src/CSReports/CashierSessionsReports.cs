@@ -168,7 +168,7 @@ namespace WELVOLIA.Common.CSReports
     /// </summary>
     private static void FillCashierSessionCurrenciesDataFromDt(DataRow[] SessionCurrenciesData, ref TYPE_CASHIER_SESSION_STATS CashierSessionData)
     {
-      Bralavia.CommonExtended.CurrencyIsoType _type_currency;
+      CurrencyIsoType _type_currency;
 
       if (SessionCurrenciesData.Length == 0
         || CashierSessionData == null)
@@ -180,7 +180,7 @@ namespace WELVOLIA.Common.CSReports
       // value instead of adding to it, so the last row for a currency wins.
       foreach (DataRow _row in SessionCurrenciesData)
       {
-        _type_currency = new Bralavia.CommonExtended.CurrencyIsoType();
+        _type_currency = new CurrencyIsoType();
         // CSC_ISO_CODE, CSC_TYPE, CSC_BALANCE and CSC_COLLECTED are cast directly, so a DBNull in
         // any of them throws InvalidCastException.
         _type_currency.IsoCode = (String)_row["CSC_ISO_CODE"];

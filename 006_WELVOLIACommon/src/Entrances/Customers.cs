@@ -108,11 +108,11 @@ namespace WELVOLIA.Common.Entrances
     }
 
 
-    private static Bralavia.Operations.Application.Controllers.Interfaces.IAccountMovementsController _accountMovementsController
+    private static Bralavia.Accounts.Application.Controllers.Interfaces.IAccountMovementsController _accountMovementsController
     {
       get
       {
-        return new Bralavia.Operations.Application.Controllers.AccountMovementsController(Log.GetLogger());
+        return new Bralavia.Accounts.Application.Controllers.AccountMovementsController(Log.GetLogger());
       }
     }
 

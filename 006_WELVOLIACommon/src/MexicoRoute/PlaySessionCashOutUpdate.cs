@@ -18,6 +18,8 @@ using Bralavia.Vouchers.Application.Common;
 
 namespace WELVOLIA.Common.MexicoRoute
 {
+  using VoucherBusinessLogic = Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
+
   /// <summary>
   /// Background task that books cashier deposit movements for closed play sessions, plus helpers
   /// that book payment movements for tickets.
@@ -214,7 +216,7 @@ namespace WELVOLIA.Common.MexicoRoute
     /// <summary>
     /// Loads the cash-out rows for the given tickets and concatenates their ids into the IN list.
     /// </summary>
-    public static Boolean GetPendingSessionsPaymentMovs(SqlTransaction SqlTrx, List<VoucherBusinessLogic.VoucherValidationNumber> ValidationNumber, out DataTable Dt)
+    public static Boolean GetPendingSessionsPaymentMovs(SqlTransaction SqlTrx, List<WELVOLIA.Common.VoucherValidationNumber> ValidationNumber, out DataTable Dt)
     {
       StringBuilder _sb;
       String _concat;

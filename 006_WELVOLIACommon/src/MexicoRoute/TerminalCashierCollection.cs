@@ -16,6 +16,8 @@ using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {
+  using VoucherBusinessLogics = Bralavia.Vouchers.Application.VoucherBusinessLogics;
+
   public class TerminalCashierCollection
   {
     #region Properties

@@ -14,6 +14,8 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common.GamingTablesTournament.Classes
 {
+    using Constants = Bralavia.Constants;
+
     public class GamingTablesTournamentCashierMovementsBusinessLogic : GamingTablesTournamentsBusinessLogicBase
     {
         private IOperationsController operationsController = InsertOperationFactory.GetOperationsController(Bralavia.Logger.Log.GetLogger());
@@ -141,7 +143,7 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
             _cashier_movements_table = new CashierMovementsTable(_cashier_session);
 
             // Get Current Account Balance FROM 'accounts' FOR UPDATE
-            if (!MultiPromos.Trx_UpdateAccountBalance(InputParams.CardData.AccountId, MultiPromos.AccountBalance.Zero, out _initial_account_balance, SqlTrx))
+            if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountBalance(InputParams.CardData.AccountId, MultiPromos.AccountBalance.Zero, out _initial_account_balance, SqlTrx))
             {
                 Misc.WriteLog("PayPrizeWithAccountBalance. Invalid operation in Trx_UpdateAccountBalance", Log.Type.Error); 
                 return false;
@@ -154,7 +156,7 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
                                                                 0,
                                                                 0,
                                                                 _recharge_amount,
-                                                                Currency.Zero,
+                                                                Currency.Zero(),
                                                                 0,
                                                                 0,
                                                                 string.Empty);
@@ -244,7 +246,7 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
             // Any earlier failure returns false before the balance changes, and the caller must
             // then roll back SqlTrx. The credit goes to the first component of AccountBalance,
             // matching the "balance += redeemable" note above.
-            if (!MultiPromos.Trx_UpdateAccountBalance(InputParams.CardData.AccountId, _operation_account_balance, out _final_account_balance, SqlTrx))
+            if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountBalance(InputParams.CardData.AccountId, _operation_account_balance, out _final_account_balance, SqlTrx))
             {
                 Misc.WriteLog("PayPrizeWithAccountBalance. Could not update account balance in Trx_UpdateAccountBalance", Log.Type.Error);
                 return false;

@@ -20,7 +20,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
       _typeSplitsMapper = new TypeSplitsMapper();
     }  
 
-    public VoucherCardCreditTransferDto Create(long operationId, PrintMode printMode, long sourceAccountId, long targetAccountId, TransferCreditAmounts amounts, bool ErrorInSplitCurrencies, TypeSplitsDto typeSplits, SqlTransaction sqlTransaction)
+    public VoucherCardCreditTransferDto Create(long operationId, PrintMode printMode, long sourceAccountId, long targetAccountId, Accounts.TransferCreditAmounts amounts, bool ErrorInSplitCurrencies, TypeSplitsDto typeSplits, SqlTransaction sqlTransaction)
     {
       base.Create(operationId, printMode, sqlTransaction);
 

@@ -83,7 +83,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 
       if (ticket != null)
       {
-        inputParams.BarCodeNumber = Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber.GetFormatedValidationNumber(ticket.ValidationNumber);
+        inputParams.BarCodeNumber = WELVOLIA.Common.VoucherValidationNumber.GetFormatedValidationNumber(ticket.ValidationNumber);
         // The formatted number is kept, but printing it as text is turned off when the handpay
         // type says its barcode is printable.
         if (WELVOLIA.CommonA.PaymentTicket.BarcodePrintable(handpayAuthorizedInputParams.HpType))

@@ -22,7 +22,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
         CountDelivered = Withdrawal.CountDelivered,
         AmountTotal = Withdrawal.AmountTotal,
         DtPinpad = Withdrawal.DtPinpad,
-        Dt = Withdrawal.Dt,
+        Dt = Withdrawal._dt,
         Reconciliated = Withdrawal.Reconciliated,
         ToRecon = Withdrawal.ToRecon,
         CountDeliveredCutOff = Withdrawal.CountDeliveredCutOff,

@@ -11,7 +11,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Mappers
     {
       return new _Application.CashdeskDrawResult
       {
-        UreTax3 = result.m_ure_tax1,
+        UreTax3 = result.m_ure_tax3,
         UreTax2 = result.m_ure_tax2,
         UreTax1 = result.m_ure_tax1,
         UnrTax3 = result.m_unr_tax3,

@@ -585,8 +585,8 @@ namespace WELVOLIA.CommonA
     {
       VoucherList = new ArrayList();
       Int64 _operation_id;
-      List<Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber> _list_voucher_validation_number;
-      Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber _voucher_validation_number;
+      List<WELVOLIA.Common.VoucherValidationNumber> _list_voucher_validation_number;
+      WELVOLIA.Common.VoucherValidationNumber _voucher_validation_number;
       VoucherTitoTicketOperation _voucher_tito_ticket_operation;
 
 
@@ -657,9 +657,9 @@ namespace WELVOLIA.CommonA
         return false;
       }
 
-      _list_voucher_validation_number = new List<Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber>();
+      _list_voucher_validation_number = new List<WELVOLIA.Common.VoucherValidationNumber>();
 
-      _voucher_validation_number = new Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.VoucherValidationNumber();
+      _voucher_validation_number = new WELVOLIA.Common.VoucherValidationNumber();
       _voucher_validation_number.ValidationNumber = Ticket.ValidationNumber;
       _voucher_validation_number.Amount = Ticket.Amount;
       _voucher_validation_number.ValidationType = Ticket.ValidationType;

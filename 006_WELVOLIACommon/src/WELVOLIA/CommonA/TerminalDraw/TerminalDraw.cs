@@ -35,6 +35,9 @@ using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Interfaces;
 using Bralavia.Enums;
 using Bralavia.Constants.Legacy.Draws;
+using DrawType = Bralavia.Constants.Legacy.Draws.DrawType;
+using Prize = Bralavia.Constants.Legacy.CashDeskDraw;
+using VoucherBuilder = Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherBuilder;
 
 namespace WELVOLIA.CommonA.TerminalDraw
 {

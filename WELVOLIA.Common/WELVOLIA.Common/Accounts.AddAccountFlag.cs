@@ -1,0 +1,58 @@
+// Accounts (part): AddAccountFlag, one active unit of a flag given to an account (an ACCOUNT_FLAGS row valid from now,
+// with no end, the columns that the first commit's SQL reads: Promotion.GetActiveFlags, JunketsBusinessLogic). The
+// promotion, user and draw that gave it have no column in that SQL: they are only logged.
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Text;
+using Bralavia.Logger;
+
+namespace WELVOLIA.Common
+{
+  public partial class Accounts
+  {
+    public static Boolean AddAccountFlag(Int64 FlagId, Int64 AccountId, SqlTransaction SqlTrx, Int64 PromoId = 0, Int64 UserId = 0, Int64 DrawId = 0)
+    {
+      StringBuilder _sb;
+
+      _sb = new StringBuilder();
+      _sb.AppendLine("INSERT INTO   ACCOUNT_FLAGS         ");
+      _sb.AppendLine("            ( AF_ACCOUNT_ID         ");
+      _sb.AppendLine("            , AF_FLAG_ID            ");
+      _sb.AppendLine("            , AF_STATUS             ");
+      _sb.AppendLine("            , AF_VALID_FROM         ");
+      _sb.AppendLine("            , AF_VALID_TO )         ");
+      _sb.AppendLine("     VALUES ( @pAccountId           ");
+      _sb.AppendLine("            , @pFlagId              ");
+      _sb.AppendLine("            , @pStatus              ");
+      _sb.AppendLine("            , GETDATE()             ");
+      _sb.AppendLine("            , NULL )                ");
+
+      try
+      {
+        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
+        {
+          _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
+          _cmd.Parameters.Add("@pFlagId", SqlDbType.BigInt).Value = FlagId;
+          _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.ACTIVE;
+
+          if (_cmd.ExecuteNonQuery() != 1)
+          {
+            return false;
+          }
+        }
+
+        Log.Message(String.Format("AddAccountFlag: flag {0} to account {1} (promotion {2}, user {3}, draw {4})", FlagId, AccountId, PromoId, UserId, DrawId));
+
+        return true;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    } // AddAccountFlag
+
+  } // Accounts
+}

@@ -1,0 +1,9 @@
+// ChipsSaleAction: what a chips operation of the cashier does; the hourly score report passes it as @pChipRE.
+namespace WELVOLIA.Common
+{
+  public enum ChipsSaleAction
+  {
+    // Number kept from the 005 copy of GetHourlyScoreReport (@pChipRE = CageCurrencyType.ChipsRedimible)
+    ChipPurchase = 2,
+  } // ChipsSaleAction
+}

@@ -1,0 +1,52 @@
+// VoucherBuilder (part): the forms that take the voucher DTOs the 006 factories build (VoucherGiftRequestFactory,
+// VoucherGiftCancellationFactory, VoucherBuilderPromoLostFactory), as GiftInstance and AccountsRedeem call them inside
+// namespace WELVOLIA.Common; each hands its fields on to the VoucherBuilder method of the same job.
+using System;
+using System.Collections;
+using System.Data.SqlClient;
+using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
+
+namespace WELVOLIA.Common
+{
+  public static partial class VoucherBuilder
+  {
+    public static ArrayList GiftRequest(VoucherGiftRequestDto VoucherInformation, SqlTransaction SQLTransaction)
+    {
+      return GiftRequest(VoucherInformation.OperationId,
+                         VoucherInformation.VoucherAccountInfo,
+                         VoucherInformation.InitialPoints,
+                         VoucherInformation.SpentPoints,
+                         VoucherInformation.GiftType,
+                         VoucherInformation.GiftNumber,
+                         VoucherInformation.GiftName,
+                         VoucherInformation.NotRedeemableCredits,
+                         VoucherInformation.GiftUnits,
+                         VoucherInformation.ExpirationDateTime,
+                         VoucherInformation.IsGiftPromo,
+                         VoucherInformation.Mode,
+                         SQLTransaction);
+    } // GiftRequest
+
+    public static ArrayList GiftCancellation(VoucherGiftCancellationDto VoucherInformation, SqlTransaction SQLTransaction)
+    {
+      return GiftCancellation(VoucherInformation.OperationId,
+                              VoucherInformation.VoucherAccountInfo,
+                              VoucherInformation.InitialPoints,
+                              VoucherInformation.SpentPoints,
+                              VoucherInformation.GiftType,
+                              VoucherInformation.GiftNumber,
+                              VoucherInformation.GiftName,
+                              VoucherInformation.NotRedeemableCredits,
+                              VoucherInformation.GiftUnits,
+                              VoucherInformation.IsGiftPromo,
+                              VoucherInformation.Mode,
+                              SQLTransaction);
+    } // GiftCancellation
+
+    public static Boolean PromoLost(VoucherBuilderPromoLostDto VoucherInformation, SqlTransaction SQLTransaction, out ArrayList VoucherList)
+    {
+      return Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherBuilder.PromoLost(VoucherInformation, SQLTransaction, out VoucherList);
+    } // PromoLost
+
+  } // VoucherBuilder
+}
