@@ -8,7 +8,7 @@ dotnet build example/Example.csproj -nologo -v q -clp:NoSummary
 out=tests/WELVOLIA.Tests/bin/Debug
 rm -rf tests/results; mkdir -p tests/results
 set +e
-xvfb-run -a mono "$out/runner/xunit.console.exe" "$out/WELVOLIA.Tests.dll" -parallel none -xml tests/results/results.xml | tee tests/results/output.txt
+timeout 900 xvfb-run -a mono "$out/runner/xunit.console.exe" "$out/WELVOLIA.Tests.dll" -parallel none -xml tests/results/results.xml | tee tests/results/output.txt
 rc=${PIPESTATUS[0]}
 set -e
 # One plain closing line: "N passed, N failed".

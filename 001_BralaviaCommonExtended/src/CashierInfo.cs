@@ -4,7 +4,7 @@ namespace Bralavia.CommonExtended
   using Bralavia.Database;
   using WELVOLIA.Common;
 
-  public static class CashierInfo
+  public static partial class CashierInfo
   {
     public static Int32 CashierTerminalId { get; set; }
     public static bool IsFloorDualCurrencyEnabled()

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using Bralavia.Logger;
+using Bralavia.Enums;
 
 namespace WELVOLIA.Common
 {

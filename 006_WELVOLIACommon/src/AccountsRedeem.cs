@@ -1831,7 +1831,7 @@ namespace WELVOLIA.Common
                   // A paid handpay reuses the voucher of the committed operation. An unpaid one
                   // reuses the voucher of the cancelled cash flow with the same reference. If
                   // nothing is found, the voucher id stays as built.
-                  if (handpay.Status.Equals((int)WELVOLIA.Common.Handpays.HANDPAY_STATUS.PAID))
+                  if (handpay.Status.Equals((int)Bralavia.Constants.Legacy.HANDPAY_STATUS.PAID))
                   {
                     if (liveOperationDto != null)
                     {
@@ -1861,7 +1861,7 @@ namespace WELVOLIA.Common
                     }
                   }
                 }
-                else if (handpay.Status.Equals((int)WELVOLIA.Common.Handpays.HANDPAY_STATUS.PAID))
+                else if (handpay.Status.Equals((int)Bralavia.Constants.Legacy.HANDPAY_STATUS.PAID))
                 {
                   _LiveOperationDtoList = liveOperation.GetByCondition($"lo_voucher_id = {((VoucherInformationBase)operationVoucherCashOut).VoucherId} AND RTRIM(LTRIM(lo_operation_type)) = '{Bralavia.LPS.OperationType.CashFlow.ToString()}' AND RTRIM(LTRIM(lo_operation_subtype)) = '{Bralavia.LPS.OperationSubType.Cancelled.ToString()}'", _dbTrxLPS.SqlTransaction);
                   _LiveOperationDtoList.Reverse();

@@ -5,7 +5,7 @@ namespace WELVOLIA.Common
   using Bralavia.Enums;
 
   [Serializable()]
-  public class CurrencyIsoType
+  public partial class CurrencyIsoType
   {
     public String IsoCode;
     public CurrencyExchangeType Type;

@@ -4536,7 +4536,7 @@ namespace WELVOLIA.Common
           }
 
           // Save as vouchers
-          if (!((VoucherBusinessLogics.Voucher)DrawTicket.Voucher).Save(OperationId, SqlTrx, Operations.DB_GetAccountIdFromOperation, Operations.DB_GetOperationCode))
+          if (!DrawTicket.Voucher.Save(OperationId, SqlTrx))
           {
             Log.Error("CreateTicket()==> Voucher.Save(). OperationId:  + " + OperationId + " .");
 

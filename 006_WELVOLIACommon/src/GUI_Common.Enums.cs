@@ -78,7 +78,9 @@ namespace Bralavia.Constants.Legacy
     /// </summary>
     None,
     Recharge,
-    Redeem
+    Redeem,
+    // The name 006 AccountsRedeem gives the redeem direction (005 passes Redeem at the same call).
+    FROM_CARD_TO_EXTERNAL = Redeem
   }
 
   public enum ChipSaleType

@@ -8,6 +8,12 @@ namespace WELVOLIA.Common
     RecalculateInitialCashInEveryTime = 0,
     KeepCountingInitialCashIn = 1,
     WithoutDevolution = 2,
-    KeepCountingForever = 3
+    KeepCountingForever = 3,
+    // The names the 006 callers use (005 SumLastHoursCashIn / DB_CardCreditRedeem test the same modes under the
+    // older names; mode 4 is the account-level bucket logic of the PrizeComputationMode4_ methods).
+    DoNotAddPromoNR = KeepCountingInitialCashIn,
+    KeepDevolution = KeepCountingForever,
+    AccountLevel = 4,
+    WithBucketLogic = AccountLevel
   }
 }

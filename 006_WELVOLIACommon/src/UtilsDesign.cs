@@ -592,7 +592,8 @@ namespace WELVOLIA.Common
     {
       ReadOnlyAttribute _attr;
       _attr = (ReadOnlyAttribute)TypeDescriptor.GetProperties(Type.GetType())[Property].Attributes[typeof(ReadOnlyAttribute)];
-      _attr.GetType().GetField("isReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_attr, ReadOnly);
+      // Mono keeps the flag in the auto-property field "<IsReadOnly>k__BackingField" instead of "isReadOnly".
+      (_attr.GetType().GetField("isReadOnly", BindingFlags.Instance | BindingFlags.NonPublic) ?? _attr.GetType().GetField("<IsReadOnly>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)).SetValue(_attr, ReadOnly);
     } // SetPropertiesReadOnly
 
     public static void DrawSeatObject(Graphics Gr, GamingSeatProperties SeatProperties, Boolean IsSelected, Matrix TransformMatrix)

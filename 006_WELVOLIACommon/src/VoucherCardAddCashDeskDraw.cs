@@ -110,7 +110,7 @@ namespace WELVOLIA.Common
     {
       // The exchange object and national currency are created but not used in the output.
       CurrencyExchange _exchange;
-      Currency _national_currency;
+      String _national_currency;
 
       _exchange = new CurrencyExchange();
       _national_currency = CurrencyExchange.GetNationalCurrency();

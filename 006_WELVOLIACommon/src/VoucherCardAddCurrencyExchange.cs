@@ -133,7 +133,7 @@ namespace WELVOLIA.Common
             _documentNumber = _documentNumber.PadLeft(4, ' ');
 
           // @OPERATION_NUMBER uses the OperationId already stored by the base constructor.
-          Splits.company_a.footer = Splits.company_a.footer.Replace("@OPERATION_NUMBER", this.OperationId.ToString());
+          Splits.company_a.footer = Splits.company_a.footer.Replace("@OPERATION_NUMBER", OperationId.ToString());
 
           if (!string.IsNullOrEmpty(_documentNumber))
             Splits.company_a.footer = Splits.company_a.footer.Replace("@CARD_LAST_4_DIGITS", _documentNumber.Substring(_documentNumber.Length - 4, 4));

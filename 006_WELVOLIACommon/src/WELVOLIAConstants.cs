@@ -162,7 +162,12 @@ namespace WELVOLIA.Common
         BANORTE2209 = 4,
         // The names PinPadExtern.ChangeBanorteDLL switches the Banorte driver by (BanortePinPadSeguro1812/2209.dll)
         BANORTE_1812 = BANORTE,
-        BANORTE_2209 = BANORTE2209
+        BANORTE_2209 = BANORTE2209,
+        // The Banorte devices Cashier.ConnectedPinPad finds on USB (Verifone P400, Vx820 for PCLOUD), and what it
+        // answers when neither is attached: numbered in order.
+        BANORTE_P400 = 5,
+        BANORTE_PCLOUD = 6,
+        UNKNOWN = 7
     }
 
     /// <summary>

@@ -12,6 +12,7 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers.Interfaces
   {
     ResponseDto<Boolean> ExistCustomer(Int64 CustomerId, SqlTransaction Trx);
     ResponseDto<Int64> CreateCustomer(AccountsReceptionDto Customer, Boolean IsMerge, SqlTransaction Trx);
+    ResponseDto<Boolean> SaveCustomer(AccountsReceptionDto Customer, Boolean UpdateScannedDocuments, Boolean IsMerge, SqlTransaction Trx);
     ResponseDto<RecordDto> GetRecordByCustomer(Int64 CustomerId, SqlTransaction Trx);
     ResponseDto<IList<CustomerRecordDetailDto>> GetActiveRecordDetails(Int64 RecordId, SqlTransaction Trx);
     ResponseDto<IList<CustomerScannedDocumentDto>> GetScannedDocuments(Int64 CustomerId, SqlTransaction Trx);

@@ -25,5 +25,11 @@ namespace Bralavia.Taxes.Application.BusinessLayer.Tax
 
       return GeneralParam.GetInt32("Cashier.TITOTaxWaiver", "Mode") == (Int32)TITOTaxWaiverMode.USA;
     } // EnableTitoTaxWaiver
+
+    // The same for an operation that applies taxes (the cash out vouchers print whether the waiver is on).
+    public Boolean EnableTitoTaxWaiver()
+    {
+      return EnableTitoTaxWaiver(true);
+    } // EnableTitoTaxWaiver
   } // TaxBusinessLogic
 }

@@ -9,7 +9,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   {
     public Bralavia.Vouchers.Application.CardData Account { get; set; }
     public Bralavia.Vouchers.Application.Func<ACCOUNT_HOLDER_ID_TYPE, string> GetDocumentTypeString { get; set; }
-    public object IdentificationType { get; set; }
+    public Bralavia.Vouchers.Application.IdentificationTypes IdentificationType { get; set; }
     public VoucherC2goUpdateInfo UpdateInfoVoucher { get; set; }
   } // VoucherC2goUpdateInfoChangeDto
 }

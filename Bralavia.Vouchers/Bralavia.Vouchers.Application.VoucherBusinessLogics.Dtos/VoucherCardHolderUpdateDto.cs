@@ -6,6 +6,6 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherCardHolderUpdateDto : VoucherInformation
   {
     public Bralavia.Vouchers.Application.CardData Account { get; set; }
-    public object IdentificationTypes { get; set; }
+    public Bralavia.Vouchers.Application.IdentificationTypes IdentificationTypes { get; set; }
   } // VoucherCardHolderUpdateDto
 }

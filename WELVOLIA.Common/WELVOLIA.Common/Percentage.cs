@@ -24,6 +24,12 @@ namespace WELVOLIA.Common
     {
       return rhs.m_value;
     }
+
+    // The same value as an amount (006 AccountsRedeem multiplies a tax percentage by the prize as Currency).
+    public static explicit operator Currency(Percentage rhs)
+    {
+      return (Currency)rhs.m_value;
+    }
     
     public override String ToString()
     {

@@ -54,5 +54,8 @@ namespace WELVOLIA.Common
     VouchersSplitA = 47,
     VouchersSplitB = 48,
     VouchersStandard = 49,
+    // The cashier vouchers' own series (WELVOLIA.CommonA.CASHIER_VOUCHER.SEQUENCE): numbered in order.
+    ParticipationDraw = 50,
+    BuffetPayVoucherReport = 51,
   }
 }

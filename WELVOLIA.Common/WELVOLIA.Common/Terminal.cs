@@ -27,6 +27,8 @@ namespace WELVOLIA.Common
       public Int32 BankId;
       public String BankName;
       public Int32 AreaId;
+      // The area of the terminal's bank (BK_AREA_ID) under the name MobiBank/MobileBank.cs reads.
+      public Int32 BankAreaId { get { return AreaId; } }
       public String AreaName;
       public Int32 VenueId;
       public String FloorId;

@@ -252,4 +252,17 @@ namespace WELVOLIA.Tests
       Assert.Equal(2, _level2.Id);
     }
   }
+
+  // Redeems (issue 4): the rounding of the cashier's prize taxes on a redeem (AccountsRedeem).
+  public class AccountsRedeemTaxRoundingTests
+  {
+    // The tax of a redeemed prize is posted in cents, halves away from zero.
+    [Fact]
+    public void PrizeTaxIsRoundedToCentsHalvesAwayFromZero()
+    {
+      Assert.Equal(10.01m, AccountingUtilities.RoundCurrency(10.005m));
+      Assert.Equal(2.34m, AccountingUtilities.RoundCurrency(2.344m));
+      Assert.Equal(-10.01m, AccountingUtilities.RoundCurrency(-10.005m));
+    }
+  }
 }

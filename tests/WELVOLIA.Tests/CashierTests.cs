@@ -315,5 +315,16 @@ namespace WELVOLIA.Tests
       Assert.True(WELVOLIA.Common.IRS.PrizeTax.IsEnabled());
       Assert.Equal(600m, WELVOLIA.Common.IRS.PrizeTax.GetThreshold());
     }
+
+    [Fact]
+    public void TpvRechargesAreOffUnlessTheCashierParamTurnsThemOn()
+    {
+      // The TPV board (card recharges at the cashier) is read from Cashier / TPV.Enabled on every access.
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TPV.Enabled", "0" } });
+      Assert.False(TPVRechargesBase.Enabled);
+
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TPV.Enabled", "1" } });
+      Assert.True(TPVRechargesBase.Enabled);
+    }
   }
 }

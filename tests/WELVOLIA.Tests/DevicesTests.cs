@@ -155,6 +155,75 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void ScannerManagerPicksTheScannerFromItsSettings()
+    {
+      List<AcceptedCurrencies> _accepted = new List<AcceptedCurrencies>
+      {
+        new AcceptedCurrencies("X20", 20, 0, "MXN"),
+        new AcceptedCurrencies("X50", 50, 0, "MXN"),
+        new AcceptedCurrencies("U10", 10, 0, "USD"),
+      };
+      NoteCounterDummyScanInfo _info = new NoteCounterDummyScanInfo(null, _accepted, "MXN");
+      _info.Model = NoteCounterModel.None;
+
+      // Without the dummy scanner setting the model names the scanner class: None names none.
+      SetDummyScanner("0");
+      Assert.Throws<ArgumentNullException>(() => new ScannerManager(_info));
+
+      // With it, the dummy scanner is used whatever the model: it keeps only the configured
+      // currency and watches one file per kind of read.
+      SetDummyScanner("1");
+      ScannerManager _manager = new ScannerManager(_info);
+      Assert.True(_manager.InitializeScanner());
+      Assert.True(_manager.IsInitialized());
+      Assert.Equal(2, _accepted.Count);
+      Assert.DoesNotContain(_accepted, _a => _a.Currency != "MXN");
+      String _folder = Path.GetDirectoryName(typeof(ScannerManager).Assembly.Location);
+      foreach (ScannedType _type in Enum.GetValues(typeof(ScannedType)))
+      {
+        Assert.True(File.Exists(String.Format(@"{0}\DummyCounter\DummyCounter_{1}.txt", _folder, _type)));
+      }
+      _manager.CloseScanner();
+      SetDummyScanner("0");
+    }
+
+    [Fact]
+    public void JetScanOpensTheSerialPortNamedInItsSettings()
+    {
+      SerialConfigParams _serial = new SerialConfigParams("/dev/ttyCORE_NONE", System.IO.Ports.Parity.None, NoteCounterDatabits.DATABITS_8,
+                                                          System.IO.Ports.StopBits.One, NoteCounterBaudrate.BAUDRATE_9600);
+      List<AcceptedCurrencies> _accepted = new List<AcceptedCurrencies> { new AcceptedCurrencies("X20", 20, 0, "MXN"), new AcceptedCurrencies("U10", 10, 0, "USD") };
+      NoteCounterJetScan4091Info _info = new NoteCounterJetScan4091Info(_serial, _accepted, "MXN");
+      _info.Model = NoteCounterModel.JetScan4091;
+      _info.Communication = NoteCounterCommunication.Serial;
+
+      // The model picks the JetScan, which talks through the serial link; the port in the settings is not
+      // there, so the scanner does not start.
+      SetDummyScanner("0");
+      ScannerManager _manager = new ScannerManager(_info);
+      Assert.Single(_accepted);
+      Assert.False(_manager.InitializeScanner());
+      Assert.False(_manager.IsInitialized());
+
+      // The serial link on its own, on the same settings: the missing port is not opened.
+      SerialCom _link = new SerialCom(_serial);
+      Assert.False(_link.Initialize(new CommunicationParams()));
+      Assert.False(_link.IsInitialized());
+    }
+
+    private static void SetDummyScanner(String Value)
+    {
+      GeneralParamDictionary _params = new GeneralParamDictionary();
+      foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+      {
+        _params[_pair.Key] = _pair.Value;
+      }
+      _params["Cage.BillCounter.DummyScanner.Enabled"] = Value;
+      GeneralParam.ReloadGPFromPromobox(_params);
+      GeneralParam.SetDataAvaiable();
+    }
+
+    [Fact]
     public void GloryCounterIsResetIntoATransactionAndEndedThroughItsStandIn()
     {
       CommPointContext _context = new CommPointContext(new LoggerService(new StringBuilder()));

@@ -5,6 +5,7 @@ using System.Xml;
 using WELVOLIA.Common;
 using WELVOLIA.Common.Entrances;
 using WELVOLIA.Common.Entrances.BarredListExtended;
+using WELVOLIA.Common.Entrances.Enums;
 using Bralavia.Constants.Legacy;
 using Xunit;
 
@@ -200,6 +201,8 @@ namespace WELVOLIA.Tests
       _table.Rows.Add("R-1", "John", DBNull.Value, "Doe", DBNull.Value, DBNull.Value, "X123", new DateTime(2024, 1, 31), DBNull.Value, "Court order", 30);
       _table.Rows.Add("R-2", "Jane", "M", "Roe", "Poe", DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
 
+      // Its column titles are resource texts, whose voucher mode is a general param: no database here.
+      GeneralParam.SetDataAvaiable();
       DateTime _before = DateTime.Now.AddSeconds(-1);
       BlacklistExport.Export(_table);
 
@@ -228,6 +231,119 @@ namespace WELVOLIA.Tests
 
       Assert.Equal(Resource.String("STR_ENUM_BLACKLIST_REASON_OTHER"), BlacklistExport.GetBlockReasonType("not a reason"));
     }
+
+    // A barred list template (BlackListFileType.XmlTemplate): the file settings, then one element per
+    // BarredList property with its column, split, date format, default and value translations.
+    private static String BarredListTemplate(Boolean WithAction)
+    {
+      String _action = WithAction
+        ? "  <Action>\n    <column>I</column>\n    <default>-1</default>\n    <matchValues>\n      <value>\n        <externalValue>A</externalValue>\n        <bralaviaValue>0</bralaviaValue>\n      </value>\n    </matchValues>\n  </Action>\n"
+        : "";
+
+      return "<root>\n"
+           + "  <fileList>\n    <extension>xlsx</extension>\n    <separator>;</separator>\n    <dataPosition>1</dataPosition>\n    <barTypeConcatReason>no</barTypeConcatReason>\n    <deleteAllBeforeImport>yes</deleteAllBeforeImport>\n  </fileList>\n"
+           + "  <FirstName>\n    <column>A</column>\n    <split>yes</split>\n    <splitPosition>0</splitPosition>\n    <default>-</default>\n  </FirstName>\n"
+           + "  <MiddleInitial>\n    <column>A</column>\n    <split>yes</split>\n    <splitPosition>1</splitPosition>\n    <default></default>\n  </MiddleInitial>\n"
+           + "  <LastName>\n    <column>B</column>\n    <default>-</default>\n  </LastName>\n"
+           + "  <BirthDate>\n    <column>C</column>\n    <inputDateFormat>yyyy-MM-dd</inputDateFormat>\n    <default>1900-01-01</default>\n  </BirthDate>\n"
+           + "  <ExclusionStartDate>\n    <column>D</column>\n    <inputDateFormat>yyyy-MM-dd</inputDateFormat>\n    <default>2024-01-01</default>\n  </ExclusionStartDate>\n"
+           + "  <ExclusionEndDate>\n    <column>E</column>\n    <inputDateFormat>yyyy-MM-dd</inputDateFormat>\n    <default>2024-12-31</default>\n  </ExclusionEndDate>\n"
+           + "  <BarType>\n    <column>F</column>\n    <default>3</default>\n    <matchValues>\n      <value>\n        <externalValue>Self</externalValue>\n        <bralaviaValue>1</bralaviaValue>\n      </value>\n    </matchValues>\n  </BarType>\n"
+           + "  <ReasonDescription>\n    <column>G</column>\n    <default></default>\n  </ReasonDescription>\n"
+           + "  <DurationExclution>\n    <column>H</column>\n    <default>0</default>\n  </DurationExclution>\n"
+           + _action
+           + "</root>\n";
+    }
+
+    // The extended barred list read through an XML template: the mandatory fields are those the
+    // template declares, the column letters count from A = 0, a name cell is split into first name
+    // and the rest, unknown bar types take the default and a repeated row is a warning, not an entry.
+    [Fact]
+    public void ExtendedBarredListFromXmlTemplateReadsTheColumnsItMaps()
+    {
+      ExcelBarredListRulesFromXml _rules = new ExcelBarredListRulesFromXml(new BlackListFileType { XmlTemplate = BarredListTemplate(true) });
+      ExcelBarredListRulesFromXml _no_action = new ExcelBarredListRulesFromXml(new BlackListFileType { XmlTemplate = BarredListTemplate(false) });
+
+      Assert.True(_rules.ContainMandatoryFields(new List<String>()));
+      Assert.False(_no_action.ContainMandatoryFields(new List<String>()));
+      Assert.True(_rules.DeleteAllBeforeImport);
+      Assert.Equal(0, _rules.ExcelColumnNameToNumber("A"));
+      Assert.Equal(26, _rules.ExcelColumnNameToNumber("aa"));
+      Assert.Equal(-1, _rules.ExcelColumnNameToNumber(""));
+
+      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook();
+      SpreadsheetGear.IRange _cells = _book.Worksheets[0].Cells;
+      String[] _headers = { "Name", "Surname", "Birth", "From", "To", "Type", "Reason", "Days", "Action" };
+      for (Int32 _col = 0; _col < _headers.Length; _col++)
+      {
+        _cells[0, _col].Value = _headers[_col];
+      }
+      String[][] _rows =
+      {
+        new String[] { "Ana Maria", "Lopez", "2000-01-31", "2024-02-01", "2024-03-02", "Self", "Own request", "30", "A" },
+        new String[] { "Ana Maria", "Lopez", "2000-01-31", "2024-02-01", "2024-03-02", "Self", "Own request", "30", "A" },
+        new String[] { "Luis", "Perez", "1980-05-06", "2024-04-01", "2024-04-11", "Court", "", "10", "A" },
+      };
+      for (Int32 _row = 0; _row < _rows.Length; _row++)
+      {
+        for (Int32 _col = 0; _col < _rows[_row].Length; _col++)
+        {
+          _cells[_row + 1, _col].Value = _rows[_row][_col];
+        }
+      }
+
+      ImportEventArgs _args = new ImportEventArgs();
+      IList<BarredList> _list = _rules.GetData(_book, _args, (ImportEventArgs Args) => { });
+      _book.Close();
+
+      Assert.Equal(2, _list.Count);
+      Assert.Equal(1, _args.ProcessedWarnings);
+      Assert.Equal("Ana", _list[0].FirstName);
+      Assert.Equal("Maria", _list[0].MiddleInitial);
+      Assert.Equal("Lopez", _list[0].LastName);
+      Assert.Equal(new DateTime(2000, 1, 31), _list[0].BirthDate);
+      Assert.Equal(ENUM_BLACKLIST_REASON.COMPULSIVE_GAMBLER, _list[0].BarType);
+      Assert.Equal(30, _list[0].DurationExclution);
+      Assert.Equal("Luis", _list[1].FirstName);
+      Assert.Equal(ENUM_BLACKLIST_REASON.OTHER, _list[1].BarType);
+      Assert.Equal(new DateTime(2024, 4, 11), _list[1].ExclusionEndDate);
+    }
+  }
+
+  // Reception: the default expiration of a customer's record (Customers.UpdateRecordExpiration stores
+  // CashierInfo.GetDefaultExpirationDate of the document's date): the earlier of now + Reception
+  // "Record.ExpirationDays" (default 90) and the document's expiration.
+  [Collection("Core")]
+  public class EntrancesRecordExpirationTests
+  {
+    private static void SetExpirationDays(String Days)
+    {
+      GeneralParamDictionary _params = new GeneralParamDictionary();
+      foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+      {
+        _params[_pair.Key] = _pair.Value;
+      }
+      _params["Reception.Record.ExpirationDays"] = Days;
+      GeneralParam.ReloadGPFromPromobox(_params);
+      GeneralParam.SetDataAvaiable();
+    }
+
+    [Fact]
+    public void RecordExpiresAfterTheConfiguredDaysOrEarlierWithTheDocument()
+    {
+      SetExpirationDays("30");
+      DateTime _before = Bralavia.Database.WGDB.Now;
+
+      DateTime _no_document = Bralavia.CommonExtended.CashierInfo.GetDefaultExpirationDate(null);
+      Assert.InRange(_no_document, _before.AddDays(30), Bralavia.Database.WGDB.Now.AddDays(30));
+
+      // A document that expires sooner than the record bounds it.
+      DateTime _document = _before.AddDays(10);
+      Assert.Equal(_document, Bralavia.CommonExtended.CashierInfo.GetDefaultExpirationDate(_document));
+
+      // A document that expires later does not lengthen it.
+      DateTime _late = Bralavia.CommonExtended.CashierInfo.GetDefaultExpirationDate(_before.AddDays(400));
+      Assert.InRange(_late, _before.AddDays(30), Bralavia.Database.WGDB.Now.AddDays(30));
+    }
   }
 }
-

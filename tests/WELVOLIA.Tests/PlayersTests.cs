@@ -482,5 +482,30 @@ namespace WELVOLIA.Tests
       Assert.False(ScheduleDay.IsTimeInRange(new TimeSpan(12, 0, 0), _from, _to));
       Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(12, 0, 0), _from, _from));
     }
+
+    [Fact]
+    public void HotSeatBirthdayAndAgeFilterIsPackedInOneNumberAndBack()
+    {
+      // Byte 0 the age filter, 1 the age from, 2 the age to, 3 the birthday filter.
+      Int32 _packed = WELVOLIA.Common.HotSeats.HotSeat.EncodeBirthdayFilter(ENUM_BIRTHDAY_FILTER.WHOLE_MONTH, ENUM_BIRTHDAY_FILTER.INCLUDE_INTERVAL, 18, 65);
+      Assert.Equal(BitConverter.ToInt32(new Byte[] { 3, 18, 65, 2 }, 0), _packed);
+
+      ENUM_BIRTHDAY_FILTER _age_filter;
+      ENUM_BIRTHDAY_FILTER _birthday_filter;
+      Int32 _age_from;
+      Int32 _age_to;
+      WELVOLIA.Common.HotSeats.HotSeat.DecodeBirthdayFilter(_packed, out _age_filter, out _birthday_filter, out _age_from, out _age_to);
+      Assert.Equal(ENUM_BIRTHDAY_FILTER.INCLUDE_INTERVAL, _age_filter);
+      Assert.Equal(ENUM_BIRTHDAY_FILTER.WHOLE_MONTH, _birthday_filter);
+      Assert.Equal(18, _age_from);
+      Assert.Equal(65, _age_to);
+
+      // A single digit is a plain birthday filter of an older row: no age filter and no ages.
+      WELVOLIA.Common.HotSeats.HotSeat.DecodeBirthdayFilter(1, out _age_filter, out _birthday_filter, out _age_from, out _age_to);
+      Assert.Equal(ENUM_BIRTHDAY_FILTER.ALL, _age_filter);
+      Assert.Equal(ENUM_BIRTHDAY_FILTER.DAY_ONLY, _birthday_filter);
+      Assert.Equal(0, _age_from);
+      Assert.Equal(0, _age_to);
+    }
   }
 }

@@ -301,6 +301,30 @@ namespace WELVOLIA.Tests
       Assert.False(File.Exists(_none));
     }
 
+    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others), and the
+    // English texts of the resources (no database).
+    private static readonly Object m_gp_lock = new Object();
+
+    private static void SetGeneralParams(IDictionary<String, String> Values)
+    {
+      lock (m_gp_lock)
+      {
+        GeneralParamDictionary _params = new GeneralParamDictionary();
+        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+        {
+          _params[_pair.Key] = _pair.Value;
+        }
+        foreach (KeyValuePair<String, String> _pair in Values)
+        {
+          _params[_pair.Key] = _pair.Value;
+        }
+        GeneralParam.ReloadGPFromPromobox(_params);
+        GeneralParam.SetDataAvaiable();
+      }
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+    }
+
     // The EGMs Excel import (EGMsImport): a workbook the test writes is read through the SpreadsheetGear
     // replacement (used range, R1C1 address, values by row and column) into one row a sheet row under the
     // headers. Without SQL Server the terminals table gives no columns, so every data row is reported with its
@@ -320,6 +344,7 @@ namespace WELVOLIA.Tests
       _cells["C3"].Value = "slot b";
       _book.SaveAs(_path, SpreadsheetGear.FileFormat.OpenXMLWorkbook);
       _book.Close();
+      SetGeneralParams(new Dictionary<String, String> { { "EGM.MachineId.Name", "" } });
 
       EGMsImport _import = new EGMsImport(NewFile("egms.log"));
       DataSet _egms;
@@ -347,6 +372,7 @@ namespace WELVOLIA.Tests
     {
       String _file = NewFile("amounts.csv");
       File.WriteAllLines(_file, new String[] { "P1,100.00,250.00", "XX9,10.00" });
+      SetGeneralParams(new Dictionary<String, String>());
       ProgressivesJackpotImport _import = new ProgressivesJackpotImport(NewFile("progressives.log"));
       DataSet _amounts;
 

@@ -15,6 +15,12 @@ namespace WELVOLIA.Tests
   // Xvfb), the colours of a table design written to and read from its XML, and a terminal reservation taken.
   public class TablesTests
   {
+    // The table design reads resource texts, whose voucher mode is a general param: no database here.
+    public TablesTests()
+    {
+      GeneralParam.SetDataAvaiable();
+    }
+
     // A design element as GamingTableProperties writes its colours: a Color serialized through XmlColor.
     public class ColoredElement
     {
@@ -264,6 +270,72 @@ namespace WELVOLIA.Tests
       Assert.Equal(5m, _box.GetCountByType(Bralavia.Enums.CageCurrencyType.Bill));
       Assert.Equal(7.5m, _box.GetTotalByType(Bralavia.Enums.CageCurrencyType.Coin));
       Assert.Equal(0m, _box.GetTotalByType(Bralavia.Enums.CageCurrencyType.Ticket));
+    }
+
+    // Gaming table design (GamingTableObject, GamingTableProperties, PropertyTypeConverter, UtilsDesign): the
+    // property grid shows each setting under its localized name and category and edits the table itself; a
+    // table is kept inside the panel's bounds; a round table is drawn filled on its panel (under Xvfb).
+    [Fact]
+    public void GamingTableDesign_PropertyGridEditsTheTableUnderItsCategory()
+    {
+      GamingTableProperties _table;
+      System.ComponentModel.PropertyDescriptorCollection _props;
+      System.ComponentModel.PropertyDescriptor _width;
+
+      _table = new GamingTableProperties();
+      _props = System.ComponentModel.TypeDescriptor.GetConverter(_table).GetProperties(null, _table, null);
+      _width = _props["Width"];
+
+      Assert.Equal(Resource.String("GAMING_TABLE_PROPERTY_WIDTH"), _width.DisplayName);
+      Assert.Equal(Resource.String("GAMING_TABLE_PROPERTY_CATEGORY_SIZE"), _width.Category);
+      _width.SetValue(_table, 300);
+      Assert.Equal(300, _table.Width);
+      Assert.Equal(300, _width.GetValue(_table));
+      // A property the converter doesn't list keeps its own descriptor.
+      Assert.Equal("TableCode", _props["TableCode"].DisplayName);
+    }
+
+    [Fact]
+    public void GamingTableDesign_SizeIsKeptInsideThePanel()
+    {
+      GamingTableProperties _table;
+
+      _table = new GamingTableProperties();
+      _table.Width = 2000;
+      _table.Height = 10;
+      UtilsDesign.AdjustTableProperties(_table, 870, 400);
+
+      Assert.Equal(550, _table.Width);
+      Assert.Equal(50, _table.Height);
+    }
+
+    [Fact]
+    public void GamingTableObject_DrawsARoundTableFilledInTheMiddleOfThePanel()
+    {
+      GamingTableProperties _table;
+      GamingTableObject _object;
+
+      _table = new GamingTableProperties();
+      _table.TableType = GamingTableDesign.GT_Design_Type.Type3;
+      _table.NumSides = 0;
+      _table.Width = 300;
+      _table.Height = 200;
+      _table.GradientCenterColor = Color.Red;
+      _table.GradientOuterColor = Color.Red;
+
+      using (GamingTablePanel _panel = new GamingTablePanel())
+      using (Bitmap _bitmap = new Bitmap(870, 400))
+      using (Graphics _graphics = Graphics.FromImage(_bitmap))
+      {
+        _panel.BackColor = Color.White;
+        _graphics.Clear(Color.White);
+        _object = new GamingTableObject(_table, _panel);
+        _object.DrawObject(_graphics, new System.Drawing.Drawing2D.Matrix());
+
+        // The table is centred on the 870 x 400 panel; its corner stays background.
+        Assert.Equal(Color.Red.ToArgb(), _bitmap.GetPixel(435, 200).ToArgb());
+        Assert.Equal(Color.White.ToArgb(), _bitmap.GetPixel(5, 5).ToArgb());
+      }
     }
   }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Bralavia.Constants.Legacy;
 using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using WELVOLIA.Common;
@@ -35,6 +36,26 @@ namespace WELVOLIA.Tests
         GeneralParam.ReloadGPFromPromobox(_params);
         GeneralParam.SetDataAvaiable();
       }
+    }
+
+    [Fact]
+    public void VoucherTemplate_ShipsInTheResourceWithExactlyThePlaceholdersItsVoucherFills()
+    {
+      WELVOLIA.Common.Voucher _voucher;
+
+      // What WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetail does: its template from the embedded resource,
+      // then its two fields.
+      Resource.Init("en-US");
+      _voucher = new WELVOLIA.Common.Voucher();
+      _voucher.VoucherHTML = Resource.String("VoucherTerminalsWithdrawMoneyDetail");
+      Assert.Contains("@VOUCHER_TERMINAL_WITHDRAW_MONEY_NAME", _voucher.VoucherHTML);
+
+      Assert.True(_voucher.AddString("VOUCHER_TERMINAL_WITHDRAW_MONEY_NAME", "EGM <07>"));
+      Assert.True(_voucher.AddCurrency("VOUCHER_WITHDRAW_MONEY_AMOUNT", (Currency)250m));
+
+      Assert.Contains("EGM &lt;07&gt;", _voucher.VoucherHTML);
+      Assert.Contains("250", _voucher.VoucherHTML);
+      Assert.Empty(new Regex("@[A-Z][A-Z0-9_]*").Matches(_voucher.VoucherHTML));
     }
 
     [Fact]

@@ -17,6 +17,10 @@ namespace WELVOLIA.Common.ExternalPaymentAndSaleValidation
     /// <summary>
     /// All PaySale transactions have to be validated by the Exped
     /// </summary>
-    MODE_EXPED = 1
+    MODE_EXPED = 1,
+    /// <summary>
+    /// The name 006 AccountsRedeem tests for the enabled validation (EXPED is the only enabled mode).
+    /// </summary>
+    InEnabled = MODE_EXPED
   } 
 }

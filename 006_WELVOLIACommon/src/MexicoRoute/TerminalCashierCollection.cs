@@ -216,7 +216,7 @@ namespace WELVOLIA.Common.MexicoRoute
     /// <param name="TerminalsWithError"></param>
     /// <param name="Voucher"></param>
     /// <returns></returns>
-    public Boolean TerminalsRefillHopper(ref List<TerminalCollectRefill> TerminalsToRefill, out List<TerminalCollectRefill> TerminalsWithError, out VoucherBusinessLogics.VoucherTerminalsRefill Voucher)
+    public Boolean TerminalsRefillHopper(ref List<TerminalCollectRefill> TerminalsToRefill, out List<TerminalCollectRefill> TerminalsWithError, out VoucherTerminalsRefill Voucher)
     {
       Voucher = null;
       TerminalsWithError = new List<TerminalCollectRefill>();

@@ -7,7 +7,7 @@ namespace WELVOLIA.Common.OperationsBusiness
     /// <summary>
     /// This class can be used to get an instance of OperationsFactory where cashiers sessions data is provided.
     /// </summary>
-    public static class CommonOperationsFactory
+    public static partial class CommonOperationsFactory
     {
         /// <summary>
         /// Creates a new instance of IOperationsFactory with current CashierSession and Cashier Session info provided by cashierSessionId.

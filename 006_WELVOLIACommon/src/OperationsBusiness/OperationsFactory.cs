@@ -64,6 +64,20 @@ namespace WELVOLIA.Common.OperationsBusiness
             => Create(operationCode, accountId, cashierSessionId, (long)0, (long)0, (Currency)0, (Currency)0, (long)0, (long)0, string.Empty);
 
         /// <summary>
+        /// An operation of one amount in a cashier session (as the credit line operations): no MB account,
+        /// no promotion, no non-redeemable part, operation data, reason or comment.
+        /// </summary>
+        public InsertOperationRequestDto Create(OperationCode operationCode, long accountId, long cashierSessionId, Currency Amount)
+            => Create(operationCode, accountId, cashierSessionId, (long)0, (long)0, Amount, (Currency)0, (long)0, (long)0, string.Empty);
+
+        /// <summary>
+        /// An operation with its redeemable and non-redeemable amounts in a cashier session (as the TITO ticket
+        /// validation and the auto print promotion): no operation data, reason or comment.
+        /// </summary>
+        public InsertOperationRequestDto Create(OperationCode operationCode, long accountId, long cashierSessionId, long mbaccountId, long promotionId, Currency amount, Currency nonRedeemable)
+            => Create(operationCode, accountId, cashierSessionId, mbaccountId, promotionId, amount, nonRedeemable, (long)0, (long)0, string.Empty);
+
+        /// <summary>
         /// This overload is for hand-pay operations. The two extra non-redeemable amounts are zero,
         /// it is never a chips sale, and it has no external validation data and no holder name.
         /// </summary>

@@ -40,7 +40,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
             // passed in.
             using (DB_TRX _db_trx = new DB_TRX())
             {
-                    VoucherInformation.IdentificationType = new IdentificationTypes()
+                    VoucherInformation.IdentificationType = new Bralavia.Vouchers.Application.IdentificationTypes()
                 {
                     CURP = new IdentificationTypeItem() { 
                         Enabled = identificationTypes.IdentificationTypesBusinessLogic

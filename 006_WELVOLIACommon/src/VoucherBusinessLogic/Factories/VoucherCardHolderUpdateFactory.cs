@@ -37,7 +37,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
       // passed in, so they do not see uncommitted changes made in the caller's transaction.
       using (DB_TRX _db_trx = new DB_TRX())
       {
-        VoucherInformation.IdentificationTypes = new IdentificationTypes
+        VoucherInformation.IdentificationTypes = new Bralavia.Vouchers.Application.IdentificationTypes
         {
           CURP = new IdentificationTypeItem()
           {

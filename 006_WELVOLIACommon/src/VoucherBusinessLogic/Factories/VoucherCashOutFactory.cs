@@ -57,7 +57,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
             VoucherInformation.EnableTitoTaxWaiver = 
                                                      taxController.TaxBusinessLogic.EnableTitoTaxWaiver();
             VoucherInformation.TaxCustodyIsEnabled = 
-                                            IRS.TaxCustody.IsEnabled();
+                                            TaxCustody.IsEnabled();
             VoucherInformation.CashierTaxOnPrizeMode = 
                                             DevolutionPrizeParts.CashierTaxOnPrizeMode();
             // When jackpot tax applies to the entity's tax type, the breakdown is built from that

@@ -31,10 +31,10 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
             _voucherCashOutEntityMapper.Map(voucherEntity, VoucherInformation);
             ITaxController taxController = new TaxController(Log.GetLogger());
             VoucherInformation.EnableTitoTaxWaiver = taxController.TaxBusinessLogic.EnableTitoTaxWaiver();
-            VoucherInformation.TaxCustodyIsEnabled = IRS.TaxCustody.IsEnabled();
+            VoucherInformation.TaxCustodyIsEnabled = TaxCustody.IsEnabled();
             // Casts the tax custody type to the receipt enum, which relies on both enums using the
             // same underlying values.
-            VoucherInformation.TaxCustodyType = (global::Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.TaxCustodyType)IRS.TaxCustody.Type();
+            VoucherInformation.TaxCustodyType = (global::Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.TaxCustodyType)TaxCustody.Type();
             return VoucherInformation;
         }
     }
