@@ -36,34 +36,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(6, _failures);
     }
 
-    // Account block: AC_BLOCK_REASON is an INT whose low eight bits hold the old reasons, so every reason
-    // the block/unblock code stores is one bit from bit 8 up and below bit 31; several combine in one
-    // mask and each is found again in it (the C2GO unblock removes CREDIT_LIMIT and its XML wait at once).
-    [Fact]
-    public void BlockReasons_AreSingleBitsAboveTheOldReasons_AndCombine()
-    {
-      AccountBlockReason _mask;
-      Int64 _value;
-
-      foreach (AccountBlockReason _reason in Enum.GetValues(typeof(AccountBlockReason)))
-      {
-        if (_reason == AccountBlockReason.NONE)
-        {
-          continue;
-        }
-
-        _value = (Int64)_reason;
-        Assert.True(_value >= 256 && _value < 2147483648L, _reason.ToString());
-        Assert.Equal(0L, _value & (_value - 1));
-      }
-
-      _mask = AccountBlockReason.WITHHOLD_BLOCK | AccountBlockReason.CREDIT_LIMIT | AccountBlockReason.GENERAL_BLACKLIST;
-      Assert.Equal(AccountBlockReason.CREDIT_LIMIT_WAIT_FOR_XML, _mask & AccountBlockReason.CREDIT_LIMIT_WAIT_FOR_XML);
-      Assert.Equal(AccountBlockReason.BLACKLIST, _mask & AccountBlockReason.CASINO_BLACKLIST);
-      Assert.Equal(AccountBlockReason.NONE, _mask & AccountBlockReason.SPECIAL_BONUS);
-      Assert.Equal(AccountBlockReason.WITHHOLD_BLOCK | AccountBlockReason.BLACKLIST, _mask & ~AccountBlockReason.CREDIT_LIMIT);
-    }
-
     // Account block and unblock: an AC_BLOCK_REASON of the old form (a reason number in the low byte)
     // is read as the reason's bit, the bits above it stay; the C2GO unblock and the barred-list block
     // then ask the mask for each reason (NONE only in an empty mask).

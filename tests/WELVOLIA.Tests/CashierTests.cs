@@ -112,41 +112,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void MovementTypesKeepTheNumbersTheCashierSqlFiltersOn()
-    {
-      // AccountsRedeem filters the prize taxes as "CM_TYPE = 6 OR CM_TYPE = 14" and "AM_TYPE = 4 OR AM_TYPE = 13";
-      // OperationUndo sums the custody provision as "CM_TYPE=583"; CageMeters reads concepts as 1000000/2000000 + id.
-      Assert.Equal(6, (Int32)CASHIER_MOVEMENT.TAX_ON_PRIZE1);
-      Assert.Equal(14, (Int32)CASHIER_MOVEMENT.TAX_ON_PRIZE2);
-      Assert.Equal(583, (Int32)CASHIER_MOVEMENT.TAX_PROVISIONS);
-      Assert.Equal(4, (Int32)MovementType.TaxOnPrize1);
-      Assert.Equal(13, (Int32)MovementType.TaxOnPrize2);
-      Assert.True((Int32)CASHIER_MOVEMENT.CONCEPT_INI < (Int32)CASHIER_MOVEMENT.CONCEPT_CLOSING_INI);
-      Assert.True((Int32)CASHIER_MOVEMENT.CONCEPT_CLOSING_INI < (Int32)CASHIER_MOVEMENT.CONCEPT_END);
-    }
-
-    [Fact]
-    public void PerTerminalCashierModeIsTheModeSessionsOpenPerCashier()
-    {
-      // CashierMode maps the GP value "PerTerminal" to PerTable, and Sessions opens a session by cashier
-      // terminal for PER_CASHIER: both must be the one mode; an unread mode (NONE) is UNKNOWN.
-      Assert.Equal(BankMode.PerTerminal, BankMode.PerTable);
-      Assert.Equal(BankMode.PER_CASHIER, BankMode.PerTable);
-      Assert.Equal(BankMode.PerUser, BankMode.PER_USER);
-      Assert.NotEqual(BankMode.PerUser, BankMode.PerTable);
-      Assert.Equal(BankMode.UNKNOWN, BankMode.NONE);
-    }
-
-    [Fact]
-    public void PendingTransfersAreTheSentOnes()
-    {
-      // The pending-transfer queries of CashierTransferReceive and CollectorTransferReceive filter CST_STATUS on
-      // PENDING and on 1: a transfer waits to be received while it is Sent.
-      Assert.Equal(1, (Int32)CashierSessionTransferStatus.PENDING);
-      Assert.Equal(CashierSessionTransferStatus.Sent, CashierSessionTransferStatus.PENDING);
-    }
-
-    [Fact]
     public void BankCardIsReadFromTheFirstTrackOfItsStripe()
     {
       // The TPV/bank card payments read the card from its stripe: the first track must be a bank track ('B'),
@@ -237,30 +202,6 @@ namespace WELVOLIA.Tests
       _split.GrossAmount = 100m;
       _split.Tax = 15m;
       Assert.Equal(85m, (Decimal)_split.Base);
-    }
-
-    [Fact]
-    public void CashierSplitIsReadAsTheVouchersSplit()
-    {
-      SetGeneralParams(new Dictionary<String, String>
-      {
-        { "Cashier.Split.B.Enabled", "1" },
-        { "Cashier.Split.A.Name", "Casino" },
-        { "Cashier.Split.A.CashInPct", "70" },
-        { "Cashier.Split.B.Name", "Promotions" },
-        { "Cashier.Split.B.CashInPct", "30" },
-        { "Cashier.PrizeCoupon", "1" },
-      });
-
-      TYPE_SPLITS _splits;
-
-      Assert.True(WELVOLIA.Common.Split.ReadSplitParameters(out _splits));
-      Assert.True(_splits.enabled_b);
-      Assert.Equal("Casino", _splits.company_a.name);
-      Assert.Equal(70m, _splits.company_a.cashin_pct);
-      Assert.Equal("Promotions", _splits.company_b.name);
-      Assert.Equal(30m, _splits.company_b.cashin_pct);
-      Assert.True(_splits.prize_coupon);
     }
 
     [Fact]

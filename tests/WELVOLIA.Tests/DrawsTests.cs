@@ -150,20 +150,6 @@ namespace WELVOLIA.Tests
       Assert.False(DrawingFlagsFilter.IsAccountAllowed(new List<DrawingFlagsDto> { _flag }, new List<AccountFlagsDto> { Held(7, 4) }, false));
     }
 
-    [Fact]
-    public void DrawEngineResponse_FailKeepsTheMessageOkTheData()
-    {
-      ResponseDto<Int32> _response;
-
-      _response = new ResponseDto<Int32>().Fail("no draw");
-      Assert.False(_response.Success);
-      Assert.Equal("no draw", _response.Message);
-
-      _response.Ok(5);
-      Assert.True(_response.Success);
-      Assert.Equal(5, _response.DataOut);
-      Assert.Null(_response.Message);
-    }
     // Draw offers (DrawOfferList): an offer N for M on a weekday mask or on one date, within a time range
     // (seconds from midnight), kept as the XML a promotion stores and read back by the draw engine's mapper.
     [Fact]

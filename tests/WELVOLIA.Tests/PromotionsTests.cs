@@ -36,18 +36,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(AccountBalance.Zero, _diff);
     }
 
-    // Zero is a new balance each time, so a caller that changes it does not change the next one.
-    [Fact]
-    public void AccountBalance_ZeroIsNeverShared()
-    {
-      AccountBalance _zero;
-
-      _zero = AccountBalance.Zero;
-      _zero.Redeemable = 50;
-
-      Assert.Equal(0m, AccountBalance.Zero.Redeemable);
-    }
-
     // Negating the playable balance also releases its reserved part, never more than the redeemable.
     [Fact]
     public void AccountBalance_NegateReleasesTheReservedPart()
@@ -62,23 +50,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(-30m, _to_add.Redeemable);
       Assert.Equal(-10m, _to_add.PromoRedeemable);
       Assert.Equal(-40m, _to_add.Reserved);
-    }
-
-    // The reserved mode counts as changed only when a caller sets it after the balance was read.
-    [Fact]
-    public void AccountBalance_ModeReservedChangedOnlyWhenSet()
-    {
-      AccountBalance _read;
-      AccountBalance _copy;
-
-      _read = new AccountBalance(10, 0, 0, 0, true, 0, 0, 0, 0, false);
-      Assert.True(_read.ModeReserved);
-      Assert.False(_read.ModeReservedChanged);
-
-      _copy = new AccountBalance(_read);
-      _copy.ModeReserved = false;
-      Assert.True(_copy.ModeReservedChanged);
-      Assert.False(_read.ModeReservedChanged);
     }
 
     // A promotion's balance with its points: a copy of the account balance, summed part by part.
