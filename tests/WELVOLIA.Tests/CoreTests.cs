@@ -385,41 +385,49 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // The code's SecureTcpClient is the server's end of an accepted connection (its constructor is
+    // internal and it has no Connect), so the far end is a plain socket; the server answers through
+    // the SecureTcpClient and drops it when the far end closes.
     [Fact]
     public void SecureTcpServerAndClientTalkOverLoopback()
     {
       EchoServer _server = new EchoServer();
       _server.Start();
-      try
+      // Not stopped: SecureTcpServer.Stop leaves its pending accept to fail on a pool thread.
+      using (System.Net.Sockets.TcpClient _client = new System.Net.Sockets.TcpClient())
       {
-        using (System.Net.Sockets.TcpClient _client = new System.Net.Sockets.TcpClient())
+        _client.Connect(System.Net.IPAddress.Loopback, _server.LocalEndpoint.Port);
+        System.Net.Sockets.NetworkStream _stream = _client.GetStream();
+        _stream.ReadTimeout = 15000;
+        Byte[] _out = Encoding.UTF8.GetBytes("noise<WCP>hello</WCP><WCP>par");
+        _stream.Write(_out, 0, _out.Length);
+
+        Assert.True(_server.Received.WaitOne(15000));
+        Byte[] _in = new Byte[256];
+        Int32 _read = _stream.Read(_in, 0, _in.Length);
+        Assert.Equal("<WCP>ack 1</WCP>", Encoding.UTF8.GetString(_in, 0, _read));
+        SecureTcpClient _accepted = (SecureTcpClient)_server.Clients[0];
+        Assert.True(_server.IsConnected(_accepted));
+        Assert.Equal(_client.Client.LocalEndPoint, _accepted.RemoteEndPoint);
+
+        // The rest of a split message comes in the next packet.
+        _server.Received.Reset();
+        _out = Encoding.UTF8.GetBytes("t two</WCP>");
+        _stream.Write(_out, 0, _out.Length);
+        Assert.True(_server.Received.WaitOne(15000));
+        lock (_server.Messages)
         {
-          _client.Connect(System.Net.IPAddress.Loopback, _server.LocalEndpoint.Port);
-          System.Net.Sockets.NetworkStream _stream = _client.GetStream();
-          _stream.ReadTimeout = 15000;
-          Byte[] _out = Encoding.UTF8.GetBytes("noise<WCP>hello</WCP><WCP>par");
-          _stream.Write(_out, 0, _out.Length);
-
-          Assert.True(_server.Received.WaitOne(15000));
-          Byte[] _in = new Byte[256];
-          Int32 _read = _stream.Read(_in, 0, _in.Length);
-          Assert.Equal("<WCP>ack 1</WCP>", Encoding.UTF8.GetString(_in, 0, _read));
-
-          // The rest of a split message comes in the next packet.
-          _server.Received.Reset();
-          _out = Encoding.UTF8.GetBytes("t two</WCP>");
-          _stream.Write(_out, 0, _out.Length);
-          Assert.True(_server.Received.WaitOne(15000));
-          lock (_server.Messages)
-          {
-            Assert.Equal(new[] { "<WCP>hello</WCP>", "<WCP>part two</WCP>" }, _server.Messages.ToArray());
-          }
-          Assert.Equal(1, _server.Clients.Count);
+          Assert.Equal(new[] { "<WCP>hello</WCP>", "<WCP>part two</WCP>" }, _server.Messages.ToArray());
         }
-      }
-      finally
-      {
-        // Not stopped: SecureTcpServer.Stop leaves its pending accept to fail on a pool thread.
+
+        // The far end closes: the server drops its client.
+        _client.Close();
+        for (Int32 _i = 0; _i < 150 && _server.Clients.Count > 0; _i++)
+        {
+          Thread.Sleep(100);
+        }
+        Assert.Empty(_server.Clients);
+        Assert.False(_server.IsConnected(_accepted));
       }
     }
 

@@ -243,5 +243,89 @@ namespace WELVOLIA.Tests
       Assert.Contains("NameMethod:'StartTransaction'", _log);
       Assert.Contains("NameMethod:'EndTransaction'", _log);
     }
+
+    [Fact]
+    public void JetScanAnswersAreParsedIntoNotesTicketsErrorsAndPowerUp()
+    {
+      // The file link reads the counter's answers, one a line, from VirtualCounter.txt beside the assembly;
+      // it cuts "file:/" off the assembly's URI, which on Mono leaves a path relative to the root folder.
+      String _old_folder = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = "/";
+      String _path = Path.GetDirectoryName(typeof(FileCom).Assembly.GetName().CodeBase) + "\\VirtualCounter.txt";
+      _path = _path.Remove(0, 6);
+      File.WriteAllText(_path, "\u0002a3b2c1\u0003\n" + "__1234567890123456780000001500\n" + "H\n" + "M\n");
+      List<AcceptedCurrencies> _accepted = new List<AcceptedCurrencies> { new AcceptedCurrencies("a", 20, 0, "MXN"), new AcceptedCurrencies("b", 50, 0, "MXN") };
+      NoteCounterJetScan4091Info _info = new NoteCounterJetScan4091Info(null, _accepted, "MXN");
+      _info.Communication = NoteCounterCommunication.File;
+      JetScan4091 _scanner = new JetScan4091(_info);
+      List<IScanned> _read = new List<IScanned>();
+      _scanner.NoteCounterReceivedEvent += (IScanned _e) => { lock (_read) { _read.Add(_e); } };
+
+      Assert.True(_scanner.Initialize());
+      Environment.CurrentDirectory = _old_folder;
+      DateTime _until = DateTime.Now.AddSeconds(10);
+      while (_read.Count < 5 && DateTime.Now < _until)
+      {
+        Thread.Sleep(50);
+      }
+      _scanner.CloseConnection();
+      File.Delete("/" + _path);
+
+      // A label with no configured denomination is reported as "label-count"; the others are notes.
+      Assert.Equal(5, _read.Count);
+      InformationReceived _unknown = Assert.IsType<InformationReceived>(_read[0]);
+      Assert.Equal(InformationType.UNDEFINED_CURRENCY, _unknown.InformationType);
+      Assert.Equal("c-1", _unknown.Info);
+      NotesReceived _notes = Assert.IsType<NotesReceived>(_read[1]);
+      Assert.Equal("MXN", _notes.IsoCode);
+      Assert.Equal(new[] { "20x3", "50x2" }, _notes.Notes.ConvertAll(_n => _n.Denomination.ToString("0") + "x" + _n.Quantity).ToArray());
+      // A ticket: two marks, an 18-digit validation number and a 10-digit amount.
+      TicketReceived _ticket = Assert.IsType<TicketReceived>(_read[2]);
+      Assert.Equal(123456789012345678L, _ticket.ValidationNumber);
+      Assert.Equal(1500L, _ticket.Amount);
+      ErrorReceived _error = Assert.IsType<ErrorReceived>(_read[3]);
+      Assert.Equal(Bralavia.Constants.Legacy.AlarmCode.Reader_Jam_Detected, _error.AlarmCode);
+      Assert.Equal(InformationType.NOTECOUNTER_INITIALIZED, Assert.IsType<InformationReceived>(_read[4]).InformationType);
+    }
+
+    [Fact]
+    public void PrinterSettingsAreNotReadWithoutTheDatabase()
+    {
+      // The receipt printer name is read only from a connected main database of a site that is not a center.
+      GeneralParam.SetDataAvaiable();
+      WELVOLIA.Common.ReceiptPrinterEncode.BaseReponse<WELVOLIA.Common.ReceiptPrinter.ReceiptPrinterDTO> _receipt =
+        WELVOLIA.Common.ReceiptPrinterEncode.ReceiptPrinterSettingServiceFactory.Create().GetReceiptPrinterName(7);
+      Assert.False(_receipt.Success);
+      Assert.Equal(7, _receipt.Result.CashierID);
+      Assert.Null(_receipt.Result.ReceiptPrinterName);
+
+      // The card settings come from the general params in the database: without it the read fails.
+      Assert.False(WELVOLIA.Common.CardEncode.CardSettingServiceFactory.Create().Read().Success);
+    }
+
+    [Fact]
+    public void CardTemplateListStartsWithTheNoTemplateEntry()
+    {
+      // The list for combos always starts with the "no template" entry, even when the templates can't be read.
+      List<WELVOLIA.Common.CardPrint.DTO.CardTemlplateDTO> _templates;
+
+      Assert.False(new WELVOLIA.Common.CardPrint.CardPrintBusinessLogic().GetAllCardTemplatesForCombos(out _templates));
+      WELVOLIA.Common.CardPrint.DTO.CardTemlplateDTO _none = Assert.Single(_templates);
+      Assert.Equal(-1, _none.ID);
+      Assert.Equal(String.Empty, _none.Name);
+    }
+
+    [Fact]
+    public void JetScanChecksumIsTheTwoBytesAfterTheStartMark()
+    {
+      // The checksum holds when the two bytes after the start are "#1" each less 0x20.
+      NoteCounterJetScan4091Info _info = new NoteCounterJetScan4091Info(null, new List<AcceptedCurrencies>(), "MXN");
+      _info.Communication = NoteCounterCommunication.File;
+      JetScan4091 _scanner = new JetScan4091(_info);
+
+      Assert.True(_scanner.CheckSum("\u0002\u0003\u0011a1"));
+      Assert.False(_scanner.CheckSum("\u0002#1a1"));
+      Assert.False(_scanner.CheckSum("\u0002\u0003\u0011"));
+    }
   }
 }

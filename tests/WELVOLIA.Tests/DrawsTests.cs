@@ -184,16 +184,39 @@ namespace WELVOLIA.Tests
       Assert.Empty(new DrawOfferXmlMapper().MapDrawOfferListFromXml(null));
     }
 
+    // Draw schedules (DrawScheduleList over its DrawSchedule periods, as Draws.GetPosStudyPeriod reads them):
+    // the first period whose earning or activation window (dates, weekday mask, time range) holds the
+    // moment gives it; outside every window the period it falls between still gives its id.
     [Fact]
-    public void DrawSchedule_TimeRangesAreOpenAtTheEndAndMayCrossMidnight()
+    public void DrawSchedule_FirstPeriodHoldingTheMomentGivesItsWindow()
     {
-      // 22:00 to 02:00 crosses midnight; 10:00 to 14:00 does not; equal ends mean the whole day.
-      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(23, 30, 0), 79200, 7200));
-      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(1, 0, 0), 79200, 7200));
-      Assert.False(ScheduleDay.IsTimeInRange(new TimeSpan(2, 0, 0), 79200, 7200));
-      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(10, 0, 0), 36000, 50400));
-      Assert.False(ScheduleDay.IsTimeInRange(new TimeSpan(14, 0, 0), 36000, 50400));
-      Assert.True(ScheduleDay.IsTimeInRange(new TimeSpan(3, 0, 0), 0, 0));
+      DrawScheduleList _list;
+      Int64 _pos_id;
+
+      _list = new DrawScheduleList();
+      // 10: earning March 1 to 10, every day, 10:00 to 14:00; activation March 11 to 12, all day.
+      Assert.True(_list.AddSchedule(10, new DateTime(2026, 3, 1), new DateTime(2026, 3, 10), 36000, 50400, 0x7F,
+                                    new DateTime(2026, 3, 11), new DateTime(2026, 3, 12), 0, 0, 0x7F));
+      // 20: earning on Mondays only, activation every day, both March 5 to 20 all day.
+      Assert.True(_list.AddSchedule(20, new DateTime(2026, 3, 5), new DateTime(2026, 3, 20), 0, 0, 0x01,
+                                    new DateTime(2026, 3, 5), new DateTime(2026, 3, 20), 0, 0, 0x7F));
+      // The same id twice is refused.
+      Assert.False(_list.AddSchedule(20, new DateTime(2026, 3, 5), new DateTime(2026, 3, 20), 0, 0, 0x01,
+                                     new DateTime(2026, 3, 5), new DateTime(2026, 3, 20), 0, 0, 0x7F));
+
+      Assert.Equal(ENUM_PERIOD_OF_STUDY.Earning, _list.CheckSchedule(new DateTime(2026, 3, 3, 11, 0, 0), out _pos_id));
+      Assert.Equal(10, _pos_id);
+      // Tuesday 15:00: no window is open, but the moment lies within period 10.
+      Assert.Equal(ENUM_PERIOD_OF_STUDY.None, _list.CheckSchedule(new DateTime(2026, 3, 3, 15, 0, 0), out _pos_id));
+      Assert.Equal(10, _pos_id);
+      // Wednesday the 11th: period 10 (first in order) is active although 20 is too.
+      Assert.Equal(ENUM_PERIOD_OF_STUDY.Activation, _list.CheckSchedule(new DateTime(2026, 3, 11, 9, 0, 0), out _pos_id));
+      Assert.Equal(10, _pos_id);
+      // Monday the 16th: both windows of period 20.
+      Assert.Equal(ENUM_PERIOD_OF_STUDY.Both, _list.CheckSchedule(new DateTime(2026, 3, 16, 9, 0, 0), out _pos_id));
+      Assert.Equal(20, _pos_id);
+      Assert.Equal(ENUM_PERIOD_OF_STUDY.None, _list.CheckSchedule(new DateTime(2026, 4, 1), out _pos_id));
+      Assert.Equal(-1, _pos_id);
     }
 
     // Draw tickets printed in bingo format: each number goes under its B-I-N-G-O column.

@@ -111,15 +111,30 @@ namespace WELVOLIA.Tests
       Assert.Contains(String.Format(Resource.String("STR_FRM_BLACKLIST_IMPORT_FIELD_REQUIRED"), Resource.String("STR_FRM_BLACKLIST_IMPORT_REASON_EXCLUSION").ToUpper()), _errors);
     }
 
+    // Import stops before the database when the file can't be read: one failed row, row 1.
     [Fact]
     public void ListFileThatIsNotXmlIsReportedAsOneFailedRow()
     {
       String _path = WriteFile("bad.xml", "this is not xml");
       OnuBlackListImport _import = new OnuBlackListImport();
 
-      Assert.Null(_import.Download(_path));
+      _import.Import(_path);
+      Assert.Equal(1, _import.Response.RowCount);
       Assert.Equal(1, _import.Response.ProcessedErrors);
+      Assert.Equal(0, _import.Response.ProcessedOk);
       Assert.Equal(1, _import.Response.ErrorsDetails[0].RowNumber);
+    }
+
+    // Matching a barred list row never throws: a row it can't look up (no birth date, no
+    // transaction) is logged and matches nobody, so the import goes on with the next row.
+    [Fact]
+    public void BarredListRowThatCannotBeMatchedMatchesNobody()
+    {
+      BarredList _row = new BarredList { FirstName = "John", LastName = "Doe" };
+
+      IList<Int32> _ids = new MatchBarredList().IsFoundMatch(_row, 1, null);
+
+      Assert.Empty(_ids);
     }
 
     private static String WriteBarredListBook(Boolean WithAction)

@@ -242,6 +242,24 @@ namespace WELVOLIA.Tests
       Assert.Equal("<Meter Code=\"5\" Value=\"\" Action=\"" + (Byte)WCP_ActionMeter.REMOVE + "\" />",
                    TerminalMetersInfo.GetMeterXml(5, 1200L, (Byte)WCP_ActionMeter.REMOVE));
     }
+    // Terminal meters (TerminalMeter) as a money collection keeps them: each meter read written with its code
+    // and value, in the order read, inside one Meters element; no meters gives an empty element.
+    [Fact]
+    public void TerminalMeters_AreWrittenAsTheCollectionsMetersXml()
+    {
+      System.Collections.Generic.List<TerminalMeter> _meters;
+
+      _meters = new System.Collections.Generic.List<TerminalMeter>
+      {
+        new TerminalMeter { TerminalId = 7, MeterCode = 804, MeterValue = 514 },
+        new TerminalMeter { TerminalId = 7, MeterCode = 5, MeterValue = 0 },
+      };
+
+      Assert.Equal("<Meters><Meter Code=\"804\" Value=\"514\" /><Meter Code=\"5\" Value=\"0\" /></Meters>",
+                   TerminalMetersInfo.GetMetersXml(_meters));
+      Assert.Equal("<Meters></Meters>", TerminalMetersInfo.GetMetersXml(new System.Collections.Generic.List<TerminalMeter>()));
+    }
+
     // Gaming hall collection: the money a terminal's box holds, counted by denomination (bills) or by amount
     // (coins), and its totals by kind; a denomination without a count is left out.
     [Fact]
@@ -335,6 +353,35 @@ namespace WELVOLIA.Tests
         // The table is centred on the 870 x 400 panel; its corner stays background.
         Assert.Equal(Color.Red.ToArgb(), _bitmap.GetPixel(435, 200).ToArgb());
         Assert.Equal(Color.White.ToArgb(), _bitmap.GetPixel(5, 5).ToArgb());
+      }
+    }
+
+    // Gaming seat (GamingSeatObject): a disabled seat is drawn grey as a circle at its location on the panel
+    // (its height cut to its width), an enabled one without status red (under Xvfb).
+    [Fact]
+    public void GamingSeatObject_DrawsADisabledSeatGreyAndAnEnabledOneRed()
+    {
+      GamingSeatProperties _seat;
+      GamingSeatObject _object;
+
+      using (GamingTablePanel _panel = new GamingTablePanel())
+      using (Bitmap _bitmap = new Bitmap(300, 300))
+      using (Graphics _graphics = Graphics.FromImage(_bitmap))
+      {
+        _graphics.Clear(Color.White);
+        _seat = new GamingSeatProperties { Enabled = false, LocationX = 100, LocationY = 100, Width = 60, Height = 80 };
+        _object = new GamingSeatObject(_seat, _panel);
+        _object.DrawObject(_graphics, new System.Drawing.Drawing2D.Matrix());
+
+        Assert.Equal(SEAT_STATUS_PLAYER_TRACKING.DISABLED, _seat.SeatStatus);
+        Assert.Equal(60, _seat.Height);
+        Assert.Equal(ColorTranslator.FromHtml("#898989").ToArgb(), _bitmap.GetPixel(130, 130).ToArgb());
+        // Below the circle of 60 (where the 80 high seat would have reached) stays background.
+        Assert.Equal(Color.White.ToArgb(), _bitmap.GetPixel(130, 175).ToArgb());
+
+        _seat = new GamingSeatProperties { Enabled = true, LocationX = 200, LocationY = 200, Width = 60, Height = 60 };
+        new GamingSeatObject(_seat, _panel).DrawObject(_graphics, new System.Drawing.Drawing2D.Matrix());
+        Assert.Equal(Color.Red.ToArgb(), _bitmap.GetPixel(230, 230).ToArgb());
       }
     }
   }

@@ -670,7 +670,7 @@ namespace WELVOLIA.Common.NoteScanner
         hex_in_byte[i] = (Byte)(hex_in_byte[i]-ten_hex);        
       }
 
-      return(byte_result.Equals(hex_in_byte));
+      return (byte_result[0] == hex_in_byte[0] && byte_result[1] == hex_in_byte[1]);
     }
     #endregion
 
