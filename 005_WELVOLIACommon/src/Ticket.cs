@@ -11,7 +11,9 @@ namespace WELVOLIA.Common
     public enum ENUM_PAYMENT_TYPE
     {
       Redeem = 0,
-      Ticket = 1
+      Ticket = 1,
+      NONE = 2,
+      NON_REDEEMABLE = 3
     }
 
     //

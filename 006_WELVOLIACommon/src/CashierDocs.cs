@@ -21,6 +21,7 @@ using Bralavia.Operations.Domain.Models.Enums;
 using Bralavia.Vouchers.Domain.BusinessLogic.Enums;
 using Bralavia.Vouchers.Common.BusinessLogic.Entities;
 using WELVOLIA.Common.OperationsBusiness;
+using WELVOLIA.CommonA;
 
 namespace WELVOLIA.Common
 {
@@ -739,10 +740,10 @@ namespace WELVOLIA.Common
 
             _account_data_to_replace.Add("@APD_DOCS", _identification);
             _account_data_to_replace.Add("@APD_GENDER", _controllerAccounts.CardDataBusinessLogic.GenderString(CardData.PlayerTracking.HolderGender));
-            _account_data_to_replace.Add("@APD_NATIONALITY", CardData.NationalitiesString(CardData.PlayerTracking.HolderNationality));
+            _account_data_to_replace.Add("@APD_NATIONALITY", CardData.NationalitiesString((Int32)CardData.PlayerTracking.HolderNationality));
             _account_data_to_replace.Add("@APD_BIRTH_DATE", ((CardData.PlayerTracking.HolderBirthDate != DateTime.MinValue) ? CardData.PlayerTracking.HolderBirthDate.ToShortDateString() : String.Empty));
             _account_data_to_replace.Add("@APD_WEDDING_DATE", ((CardData.PlayerTracking.HolderWeddingDate != DateTime.MinValue) ? CardData.PlayerTracking.HolderWeddingDate.ToShortDateString() : String.Empty));
-            _account_data_to_replace.Add("@APD_BIRTH_COUNTRY", CardData.CountriesString(CardData.PlayerTracking.HolderBirthCountry));
+            _account_data_to_replace.Add("@APD_BIRTH_COUNTRY", CardData.CountriesString((Int32)CardData.PlayerTracking.HolderBirthCountry));
             _account_data_to_replace.Add("@APD_CREATION_DATE", CardData.PlayerTracking.CreationDate.ToShortDateString());
             _account_data_to_replace.Add("@APD_MARITAL_STATUS", _controllerAccounts.CardDataBusinessLogic.MaritalStatusString((ACCOUNT_MARITAL_STATUS)CardData.PlayerTracking.HolderMaritalStatus));
             _account_data_to_replace.Add("@APD_OCCUPATION", CardData.OccupationsDescriptionString(CardData.PlayerTracking.HolderOccupationId));

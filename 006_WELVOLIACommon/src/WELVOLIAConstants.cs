@@ -18,7 +18,9 @@ namespace WELVOLIA.Common
         MAILING = 2,
         SMS = 4,
         CALL = 8,
-        PHONE = CALL
+        PHONE = CALL,
+        MAIL = EMAIL,
+        BULKMAIL = MAILING
     }
 
     public enum HolderHappyBirthDayNotification

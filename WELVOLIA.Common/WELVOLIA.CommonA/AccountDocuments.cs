@@ -12,6 +12,12 @@ namespace WELVOLIA.CommonA
 {
   public static class AccountDocuments
   {
+    // Document types the cashier documents handle apart from the identification types. No number
+    // is given by the code, so they are numbered in order.
+    public enum DocumentType
+    {
+      RECEPTION_AGREEMENT_CASHIER_TEXT = 0,
+    } // DocumentType
 
     /// <summary>
     /// Create or replace specified AccountId content

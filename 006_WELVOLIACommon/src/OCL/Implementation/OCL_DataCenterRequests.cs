@@ -142,9 +142,9 @@ namespace WELVOLIA.Common.OCL.Implementation
                         AccountMovementsTable _ac_mov_table;
                         Int64 _operation_id = 0;
                         Int64 _new_operation_id;
-                        Currency _promo_re = Currency.Zero;
-                        Currency _promo_nr = Currency.Zero;
-                        Currency _deposit = Currency.Zero;
+                        Currency _promo_re = Currency.Zero();
+                        Currency _promo_nr = Currency.Zero();
+                        Currency _deposit = Currency.Zero();
                         Currency _nr2_to_add;
                         Decimal _nr2_deposit;
                         Decimal _nr2_amount;
