@@ -9,10 +9,6 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Security.Constants
 {
 }
 
-namespace Bralavia.Buckets.Application.BusinessLogic
-{
-}
-
 namespace Bralavia.Buckets.Application.BusinessLogic.Account
 {
 }
@@ -26,10 +22,6 @@ namespace Bralavia.Buckets.Application.Domain
 }
 
 namespace Bralavia.Buckets.Application.Dtos
-{
-}
-
-namespace Bralavia.Buckets.Application.Interfaces
 {
 }
 

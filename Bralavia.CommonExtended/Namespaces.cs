@@ -5,15 +5,7 @@ namespace Bralavia.CommonExtended.Constants
 {
 }
 
-namespace Bralavia.CommonExtended.Dtos
-{
-}
-
 namespace Bralavia.CommonExtended.Encryption.Interfaces
-{
-}
-
-namespace Bralavia.CommonExtended.Extensions
 {
 }
 

@@ -1,10 +1,6 @@
 // The namespaces that first-commit files name in a using line and that hold no type (yet), so those
 // directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
 
-namespace Bralavia.Customers.Application.Builders
-{
-}
-
 namespace Bralavia.Customers.Application.Builders.Customer
 {
 }
@@ -54,10 +50,6 @@ namespace Bralavia.Customers.Application.LoyaltyProgram
 }
 
 namespace Bralavia.Customers.Application.Models
-{
-}
-
-namespace Bralavia.Customers.Application.PaymentOrder
 {
 }
 

@@ -5,10 +5,6 @@ namespace Bralavia.Domain.BusinessLayer.Mappers.Dto.Payment
 {
 }
 
-namespace Bralavia.Domain.Dtos
-{
-}
-
 namespace Bralavia.Domain.Dtos.BusinessLayer.Operations.AccountMovements.Dtos
 {
 }
@@ -22,10 +18,6 @@ namespace Bralavia.Domain.Dtos.QueryResult
 }
 
 namespace Bralavia.Domain.Exceptions.Base.Interfaces
-{
-}
-
-namespace Bralavia.Domain.Extensions
 {
 }
 

@@ -33,10 +33,6 @@ namespace Bralavia.LoyaltyProgram.Application.ValueObjects
 {
 }
 
-namespace Bralavia.LoyaltyProgram.Domain
-{
-}
-
 namespace Bralavia.LoyaltyProgram.Domain.MagicNumber
 {
 }

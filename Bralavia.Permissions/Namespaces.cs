@@ -5,10 +5,6 @@ namespace Bralavia.Permissions.Application.Interfaces
 {
 }
 
-namespace Bralavia.Permissions.Infrastructure.Services
-{
-}
-
 namespace Bralavia.Permissions.Infrastructure.Services.Services
 {
 }

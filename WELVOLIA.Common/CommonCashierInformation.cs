@@ -114,26 +114,6 @@ namespace WELVOLIA.Common
       }
     } // SetUserSession
 
-    // The mobile bank the cashier works with.
-    public static void SetMobileBank(Int64 MobileBankId, String MobileBankUserName)
-    {
-      lock (m_lock)
-      {
-        m_mobile_bank_id = MobileBankId;
-        m_mobile_bank_user_name = MobileBankUserName ?? String.Empty;
-      }
-    } // SetMobileBank
-
-    // The currency the cashier works in, and whether it is the national one.
-    public static void SetCurrentIsoCode(String IsoCode, Boolean? IsNacional)
-    {
-      lock (m_lock)
-      {
-        m_current_iso_code = IsoCode;
-        m_current_iso_code_is_nacional = IsNacional;
-      }
-    } // SetCurrentIsoCode
-
     // The current session as a CashierSessionInfo (a new object on every call).
     public static CashierSessionInfo CashierSessionInfo()
     {

@@ -20,15 +20,9 @@ namespace WELVOLIA.Common
     public Currency FinalBalance;           // Used on consolidation.
     public string CashierName;
     public Int64 OperationId;
-    public Int64 TerminalId;
-    public String TerminalName;
     //                   - Recharge and deposit with check => Ammount_02 contains Check + cash amount. 
     //                   - Refund and withdraw with check => Ammount_02 contains refunds amount. 
     public Currency Amount_01;
     public Currency Amount_02;
-
-    public MBMovementData()
-    {
-    }
   } // MBMovementData
 }

@@ -2,7 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Text;
 using WELVOLIA.Common;
-// using WELVOLIA.Common.Cage; (Cage is a class, not a namespace, and nothing of it is used here)
+using static WELVOLIA.Common.Cage;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using Bralavia.Database;

@@ -88,7 +88,6 @@ namespace WELVOLIA.Common
           Int32.TryParse(Environment.GetEnvironmentVariable("LKS_WITEK_BARCODE_READER"), out _num_extra_keyups);
           if (_num_extra_keyups > 0)
           {
-            // m_reader = new BarcodeReader(); (named WELVOLIA.Common.BarcodeReader, the older serial reader, from here)
             m_reader = new DeviceAsKeyboardReaders.BarcodeReader();
             m_reader.OnDataRead += m_base.NotifyBarcodeRead;
             m_reader.StartReader();

@@ -19,10 +19,8 @@ using Bralavia.Enums.WinUp;
 using Bralavia.Database;
 using Bralavia.Utilities.Input.ChipsIntegration;
 using WELVOLIA.Common.CT;
-// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
-using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
+using static Bralavia.CommonExtended.FeatureChips.Chips;
 // using FeatureChips.Common; (names no namespace)
-using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common
 {

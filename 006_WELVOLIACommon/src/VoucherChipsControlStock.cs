@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Web;
-// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
-using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
+using static Bralavia.CommonExtended.FeatureChips.Chips;
 using WELVOLIA.CommonA;
-using Bralavia.CommonExtended;
 using Bralavia.Enums;
 
 namespace WELVOLIA.Common

@@ -4,8 +4,6 @@ namespace Bralavia.Constants.Legacy.CountR
 {
   public enum TRANSACTION_STATUS
   {
-    PENDING = 0,
-    COMPLETED = 1,
-    CANCELED = 2
+    PENDING = 0
   } // TRANSACTION_STATUS
 }

@@ -1,4 +1,6 @@
 // Which cashier movements a session read takes; joined from 005 WELVOLIA.Common.Enums.cs, whose numbers are kept (they start at 1).
+// The public reads of Cashier.cs name four filters by their older names; each is the filter of the same read that
+// Cashier.2.cs switches on, so it shares its number.
 namespace Bralavia.Constants.Legacy
 {
   public enum CashierMovementsFilter
@@ -8,14 +10,14 @@ namespace Bralavia.Constants.Legacy
     DATE_RANGE = 3,
     SESSIONS_FROM_MOVEMENTS = 4,
     GAMING_DAY_RANGE = 5,
-    CURRENT_SESSION = 6,
     CurrentSession = 7,
-    INTERVAL = 8,
-    INTERVAL_AND_SESSIONS_QUERY = 9,
+    CURRENT_SESSION = CurrentSession,
     MultipleSessionInList = 10,
-    SESSIONS_QUERY = 11,
+    SESSIONS_QUERY = MultipleSessionInList,
     TimeInterval = 12,
+    INTERVAL = TimeInterval,
     TimeIntervalGroupByOther = 13,
+    INTERVAL_AND_SESSIONS_QUERY = TimeIntervalGroupByOther,
     TimeIntervalGroupByOtherAndVendor = 14,
     TodayByLogicalDay = 15
   } // CashierMovementsFilter

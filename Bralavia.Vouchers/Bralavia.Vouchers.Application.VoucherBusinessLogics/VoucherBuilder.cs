@@ -133,7 +133,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
     } // ToResult
 
     // The cashier's split settings from the voucher library's split shape (what TypeSplitsMapper copies).
-    public static TYPE_SPLITS ToTypeSplits(CommonDefinitions.TypeSplits Splits)
+    private static TYPE_SPLITS ToTypeSplits(CommonDefinitions.TypeSplits Splits)
     {
       TYPE_SPLITS _splits;
 

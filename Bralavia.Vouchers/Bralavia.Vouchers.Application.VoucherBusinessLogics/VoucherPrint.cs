@@ -1,5 +1,3 @@
-using System;
-
 namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
 {
   // Printing of one voucher, as the voucher library names it: hands on to the cashier's VoucherPrint.
@@ -8,11 +6,6 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
     public static void Print(WELVOLIA.Common.Voucher VoucherInstance)
     {
       WELVOLIA.Common.VoucherPrint.Print(VoucherInstance);
-    } // Print
-
-    public static void Print(WELVOLIA.Common.Voucher VoucherInstance, Boolean IsCopy)
-    {
-      WELVOLIA.Common.VoucherPrint.Print(VoucherInstance, IsCopy);
     } // Print
   } // VoucherPrint
 }

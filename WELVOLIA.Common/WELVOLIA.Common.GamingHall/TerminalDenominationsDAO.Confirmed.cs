@@ -1,86 +1,19 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SqlClient;
-using System.Text;
-using Bralavia.Constants.Legacy;
-using Bralavia.Database;
-using Bralavia.Enums;
-using Bralavia.Logger;
 
 // TerminalDenominationsDAO, part read by TerminalDenominations.LoadDenominationsComfirmed: the confirmed
 // denominations of a money collection (MONEY_COLLECTION_DETAILS_TMP, the same MCD_ columns as the collected
-// ones), built like the collected ones (national currency, input direction, the display mode deciding whether
-// the stored number is a piece count or an amount).
+// ones), read like the expected ones (ReadDenominations).
 namespace WELVOLIA.Common.GamingHall
 {
   partial class TerminalDenominationsDAO
   {
     /// <summary>
-    /// Opens a separate transaction just for this read.
+    /// The confirmed denominations (MONEY_COLLECTION_DETAILS_TMP.MCD_NUM_COLLECTED), read in a transaction of its own.
     /// </summary>
     public List<TerminalCurrencyItem> GetDenominationsConfirmed(long? Money_collection_Id)
     {
-      using (DB_TRX _trx = new DB_TRX())
-      {
-        return GetDenominationsConfirmed(Money_collection_Id, _trx.SqlTransaction);
-      }
-    } // GetDenominationsConfirmed
-
-    /// <summary>
-    /// Errors are logged and swallowed, so a failure returns a partial or empty list rather than throwing.
-    /// </summary>
-    public List<TerminalCurrencyItem> GetDenominationsConfirmed(long? Money_collection_Id, SqlTransaction Trx)
-    {
-      List<TerminalCurrencyItem> _list;
-      TerminalCurrencyItem _currency;
-      StringBuilder _sql_command;
-
-      _list = new List<TerminalCurrencyItem>();
-
-      _sql_command = new StringBuilder();
-      _sql_command.AppendLine("SELECT      MCD_FACE_VALUE, MCD_NUM_COLLECTED");
-      _sql_command.AppendLine(" FROM       MONEY_COLLECTION_DETAILS_TMP");
-      _sql_command.AppendLine("WHERE       MCD_COLLECTION_ID = @pMoneyCollection");
-      try
-      {
-        string _nat_code;
-        bool _show_mode_denominations;
-        using (SqlCommand _cmd = new SqlCommand(_sql_command.ToString(), Trx.Connection, Trx))
-        {
-          _cmd.Parameters.Add("@pMoneyCollection", SqlDbType.BigInt).Value = Money_collection_Id;
-
-          using (SqlDataReader _data_reader = _cmd.ExecuteReader())
-          {
-            _nat_code = CurrencyExchange.GetNationalCurrency();
-            _show_mode_denominations = WELVOLIA.CommonA.Misc.CageDenominationsShowMode() == Bralavia.Constants.Legacy.Cages.ShowDenominationsMode.BilllsAndCoins;
-
-            while (_data_reader.Read())
-            {
-              _currency = new TerminalCurrencyItem(_nat_code, CurrencyExchangeType.CURRENCY, _show_mode_denominations);
-              _currency.Denomination = (Decimal)_data_reader[0];
-              Decimal _quantity = (Decimal)_data_reader[1];
-              if (_show_mode_denominations)
-              {
-                _currency.Quantity = (Int32)_quantity;
-              }
-              else
-              {
-                _currency.Total = _quantity;
-              }
-              _currency.TerminalCashDirection = TerminalCashDirection.INPUT;
-
-              _list.Add(_currency);
-            }
-          }
-        }
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
-
-      return _list;
+      return ReadDenominations("SELECT MCD_FACE_VALUE, MCD_NUM_COLLECTED FROM MONEY_COLLECTION_DETAILS_TMP " +
+                               "WHERE MCD_COLLECTION_ID = @pMoneyCollection", Money_collection_Id);
     } // GetDenominationsConfirmed
   } // TerminalDenominationsDAO
 }

@@ -16,37 +16,31 @@ namespace WELVOLIA.Common.GamingHall
   partial class TerminalDenominationsDAO
   {
     /// <summary>
-    /// Opens a separate transaction just for this read.
+    /// The expected denominations (MONEY_COLLECTION_DETAILS.MCD_NUM_EXPECTED), read in a transaction of its own.
     /// </summary>
     public List<TerminalCurrencyItem> GetDenominationsExpected(long? Money_collection_Id)
     {
-      using (DB_TRX _trx = new DB_TRX())
-      {
-        return GetDenominationsExpected(Money_collection_Id, _trx.SqlTransaction);
-      }
+      return ReadDenominations("SELECT MCD_FACE_VALUE, MCD_NUM_EXPECTED FROM MONEY_COLLECTION_DETAILS " +
+                               "WHERE MCD_COLLECTION_ID = @pMoneyCollection AND MCD_NUM_EXPECTED IS NOT NULL", Money_collection_Id);
     } // GetDenominationsExpected
 
     /// <summary>
+    /// The denominations a query gives (face value, number) for the collection, read in a transaction of its own.
     /// Errors are logged and swallowed, so a failure returns a partial or empty list rather than throwing.
     /// </summary>
-    public List<TerminalCurrencyItem> GetDenominationsExpected(long? Money_collection_Id, SqlTransaction Trx)
+    private static List<TerminalCurrencyItem> ReadDenominations(String Sql, long? Money_collection_Id)
     {
       List<TerminalCurrencyItem> _list;
       TerminalCurrencyItem _currency;
-      StringBuilder _sql_command;
 
       _list = new List<TerminalCurrencyItem>();
 
-      _sql_command = new StringBuilder();
-      _sql_command.AppendLine("SELECT      MCD_FACE_VALUE, MCD_NUM_EXPECTED");
-      _sql_command.AppendLine(" FROM       MONEY_COLLECTION_DETAILS");
-      _sql_command.AppendLine("WHERE       MCD_COLLECTION_ID = @pMoneyCollection");
-      _sql_command.AppendLine("  AND       MCD_NUM_EXPECTED IS NOT NULL");
       try
       {
         string _nat_code;
         bool _show_mode_denominations;
-        using (SqlCommand _cmd = new SqlCommand(_sql_command.ToString(), Trx.Connection, Trx))
+        using (DB_TRX _trx = new DB_TRX())
+        using (SqlCommand _cmd = new SqlCommand(Sql, _trx.SqlTransaction.Connection, _trx.SqlTransaction))
         {
           _cmd.Parameters.Add("@pMoneyCollection", SqlDbType.BigInt).Value = Money_collection_Id;
 
@@ -81,6 +75,6 @@ namespace WELVOLIA.Common.GamingHall
       }
 
       return _list;
-    } // GetDenominationsExpected
+    } // ReadDenominations
   } // TerminalDenominationsDAO
 }

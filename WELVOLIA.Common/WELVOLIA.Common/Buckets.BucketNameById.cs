@@ -12,7 +12,7 @@ namespace WELVOLIA.Common
       return GetBucketNameByType(ToBucketType(Id));
     } // GetBucketNameByType
 
-    public static BucketType ToBucketType(BucketId Id)
+    private static BucketType ToBucketType(BucketId Id)
     {
       switch (Id)
       {

@@ -1,4 +1,4 @@
-// MobileBank: the mobile bank's settings and texts as the cashier vouchers read them.
+// MobileBank: the mobile bank's settings and texts as the cashier vouchers read them (the card number they print).
 using System;
 
 namespace WELVOLIA.Common
@@ -13,5 +13,14 @@ namespace WELVOLIA.Common
     {
       return GeneralParam.GetBoolean("MobileBank", "RegisterShortfallOnDeposit", false);
     } // GP_GetRegisterShortfallOnDeposit
+
+    /// <summary>
+    /// The card number a voucher prints for a mobile bank card: its track data in the visible form the account
+    /// vouchers print too.
+    /// </summary>
+    public static String GetCardTrackDataForVoucher(MBCardData MbCardData)
+    {
+      return WELVOLIA.CommonA.Misc.VisibleTrackdata(MbCardData.TrackData);
+    } // GetCardTrackDataForVoucher
   } // MobileBank
 }

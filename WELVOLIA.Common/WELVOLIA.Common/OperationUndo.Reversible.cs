@@ -57,37 +57,6 @@ namespace WELVOLIA.Common
       }
     } // GetErrorMessage
 
-    //------------------------------------------------------------------------------
-    // PURPOSE: Whether undoing an operation of a code pays money out of the cashier (the
-    //          operation brought money in), so the cashier must hold enough cash for it.
-    //
-    public static Boolean UndoNeedsCash(OperationCode Code)
-    {
-      switch (Code)
-      {
-        case OperationCode.CASH_IN:
-        case OperationCode.CASH_IN_SPLIT2:
-        case OperationCode.CASH_DEPOSIT:
-        case OperationCode.CASH_DEPOSIT_COVER_COUPON:
-        case OperationCode.CASH_IN_WITH_PROMOTION:
-        case OperationCode.TERMINAL_DRAW:
-        case OperationCode.MB_CASH_IN:
-        case OperationCode.MB_CASH_DEPOSIT:
-        case OperationCode.CURRENCY_CHANGE:
-        case OperationCode.EXPED_CURRENCY_CHANGE:
-        case OperationCode.CURRENCY_EXCHANGE:
-        case OperationCode.CUSTOMER_ENTRANCE:
-        case OperationCode.CHIPS_SALE:
-        case OperationCode.CHIPS_SALE_WITHOUT_CASH_OUT:
-        case OperationCode.CASH_ADVANCE:
-        case OperationCode.TOURNAMENT_BUY_IN:
-          return true;
-
-        default:
-          return false;
-      }
-    } // UndoNeedsCash
-
     #endregion
 
     #region Reversibility checks

@@ -1,6 +1,6 @@
 // Promotion (members joined from 005 Promotion.cs): GetApplicablePromotionList (both 005 overloads),
 // GetBestApplicablePromotionPerRecharge, Get_PromotionPctRecharge, ReadAccountData, ReadPromotionFlags,
-// ReadExpirationData, the multisite name and dates, the level, gender, birthday and created-account
+// ReadExpirationData, the multisite name, the level, gender, birthday and created-account
 // filters and the helpers they use, which the 006 parts of Promotion and their callers use and lack.
 // CaculateDataByTerminal and CheckPromotionApplicable are called in their 006 form.
 using System;
@@ -62,58 +62,6 @@ namespace WELVOLIA.Common
       }
 
       return "";
-    }
-
-    /// <summary>
-    /// Reads the per-account window of a multisite promotion from its oldest live preassigned row.
-    /// It returns false when no such row exists.
-    /// </summary>
-    public static Boolean GetMultiSitePromotionDates(SqlTransaction SQLTransaction, Int64 PromotionId, Int64 AccountId, out DateTime DateFrom, out DateTime DateTo)
-    {
-      // Both dates default to the database minimum date so that the out parameters are set on
-      // every path.
-      DateFrom = WGDB.MinDate;
-      DateTo = WGDB.MinDate;
-
-      StringBuilder _sb;
-      _sb = new StringBuilder();
-
-      try
-      {
-        _sb.AppendLine("  SELECT   TOP 1 ACP_PROMO_DATE ");
-        _sb.AppendLine("                 ,ACP_EXPIRATION ");
-        _sb.AppendLine("    FROM   ACCOUNT_PROMOTIONS ");
-        _sb.AppendLine("   WHERE   ACP_PROMO_ID   = @pPromoId ");
-        _sb.AppendLine("     AND   ACP_ACCOUNT_ID = @pAccountId ");
-        _sb.AppendLine("     AND  ACP_STATUS     = @pStatusPreassigned");
-        _sb.AppendLine("     AND   GETDATE() < ISNULL(ACP_EXPIRATION,GETDATE()) ");
-        _sb.AppendLine("     AND  GETDATE() >= ISNULL(ACP_PROMO_DATE,GETDATE()) ");
-        _sb.AppendLine("ORDER BY   ACP_UNIQUE_ID ASC ");
-
-        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SQLTransaction.Connection, SQLTransaction))
-        {
-          _cmd.Parameters.Add("@pPromoId", SqlDbType.BigInt).Value = PromotionId;
-          _cmd.Parameters.Add("@pStatusPreassigned", SqlDbType.Int).Value = ACCOUNT_PROMO_STATUS.PREASSIGNED;
-          _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
-
-          using (SqlDataReader _sql_reader = _cmd.ExecuteReader())
-          {
-            if (!_sql_reader.Read())
-            {
-              return false;
-            }
-
-            DateFrom = _sql_reader.GetDateTime(0);
-            DateTo = _sql_reader.GetDateTime(1);
-          }
-        }
-      }
-      catch
-      {
-        ;
-      }
-
-      return true;
     }
 
     private static Boolean IsLevelSelected(Int32 level, Int32 levelFilter)
@@ -691,45 +639,6 @@ namespace WELVOLIA.Common
 
       return false;
     } // ReadPromotionFlags
-
-    /// <summary>
-    /// With no required flags, the check passes. Otherwise every required flag must be held at
-    /// least PF_FLAG_COUNT times.
-    /// </summary>
-    public static Boolean CheckAccountFlagsPromoFilter(Int64 accountId, DataTable required, DataTable accountFlags, SqlTransaction transaction)
-    {
-      if (required.Rows.Count == 0)
-      {
-        return true;
-      }
-
-      if (accountFlags == null || accountFlags.Rows.Count == 0)
-      {
-        return false;
-      }
-
-      foreach (DataRow reqFlag in required.Rows)
-      {
-        DataRow[] flags = accountFlags.Select("AF_FLAG_ID = " + reqFlag["PF_FLAG_ID"]);
-
-        if (flags.Length == 0)
-        {
-          return false;
-        }
-
-        // Column 1 is AF_COUNT. COUNT(*) is an INT in SQL Server, so the unboxing cast to Int32
-        // matches.
-        Int32 acFlags = (Int32)flags[0][1];
-        Int32 reqFlags = (Int32)reqFlag["PF_FLAG_COUNT"];
-
-        if (acFlags < reqFlags)
-        {
-          return false;
-        }
-      }
-
-      return true;
-    } // CheckAccountFlagsPromoFilter
 
     public static DayOfWeek GetWeekDay(DateTime thisDate, Int32 closingTime)
     {

@@ -33,8 +33,8 @@ namespace WELVOLIA.Common
     } // ACCOUNT_HOLDER_LEVEL
 
     /// <summary>
-    /// Same as the five-argument overload, also giving the name the promotion was assigned under (ACP_PROMO_NAME of the
-    /// same preassigned row; null when the row has none).
+    /// Reads the per-account window of a multisite promotion from its oldest live preassigned row, with the name the
+    /// promotion was assigned under (ACP_PROMO_NAME; null when the row has none). False when no such row exists.
     /// </summary>
     public static Boolean GetMultiSitePromotionDates(SqlTransaction SQLTransaction, Int64 PromotionId, Int64 AccountId, out DateTime DateFrom, out DateTime DateTo, out String PromoName)
     {
@@ -89,7 +89,7 @@ namespace WELVOLIA.Common
 
     /// <summary>
     /// The flag filter with its requirement: FlagRequireAny false asks every required flag at least PF_FLAG_COUNT times
-    /// (the rule of the four-argument overload joined from 005), true asks any one of them. No required flag always passes.
+    /// (the rule of 005), true asks any one of them. No required flag always passes.
     /// </summary>
     public static Boolean CheckAccountFlagsPromoFilter(Int64 accountId, DataTable required, DataTable accountFlags, Boolean FlagRequireAny, SqlTransaction transaction)
     {

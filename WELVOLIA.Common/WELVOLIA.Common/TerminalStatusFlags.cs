@@ -22,7 +22,7 @@ namespace WELVOLIA.Common
     } // MACHINE_STATUS_BIT_INDEX
 
     // The value of one bit of a bitmask
-    public static Int32 GetBitmask(Int32 BitIndex)
+    private static Int32 GetBitmask(Int32 BitIndex)
     {
       if (BitIndex < 0 || BitIndex > 30)
       {
@@ -33,7 +33,7 @@ namespace WELVOLIA.Common
     } // GetBitmask
 
     // The TERMINAL_STATUS column that holds a bitmask
-    public static String GetColumnName(BITMASK_TYPE Type)
+    private static String GetColumnName(BITMASK_TYPE Type)
     {
       switch (Type)
       {

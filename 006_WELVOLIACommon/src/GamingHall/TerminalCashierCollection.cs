@@ -24,6 +24,10 @@ using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common.MexicoRoute;
+using VoucherTerminalsWithdrawMoney = WELVOLIA.CommonA.VoucherTerminalsWithdrawMoney;
+using VoucherTerminalsWithdrawMoneyDetail = WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetail;
+using VoucherTerminalsWithdrawMoneyDetailHeader = WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetailHeader;
+using VoucherTerminalsWithdrawMoneyTotalAmount = WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyTotalAmount;
 
 namespace WELVOLIA.Common.GamingHall
 {
@@ -566,7 +570,7 @@ namespace WELVOLIA.Common.GamingHall
     /// session and an OPEN collection. The first failure returns false before commit, so nothing is
     /// written.
     /// </summary>
-    public bool TerminalsWithdrawMoneyProcess(List<GamingHallTerminalWithdrawMoney> TerminalsToProcess, CashierSessionInfo CashierSessionInfo, out WELVOLIA.CommonA.VoucherTerminalsWithdrawMoney Voucher)
+    public bool TerminalsWithdrawMoneyProcess(List<GamingHallTerminalWithdrawMoney> TerminalsToProcess, CashierSessionInfo CashierSessionInfo, out VoucherTerminalsWithdrawMoney Voucher)
     {
       Voucher = null;
       Int64 _operation_id = 0;
@@ -1640,38 +1644,38 @@ namespace WELVOLIA.Common.GamingHall
     /// <summary>
     /// Builds the money-withdrawal voucher with a detail line per terminal and the overall total.
     /// </summary>
-    private Boolean GenerateTerminalsWithdrawMoneyVoucher(List<GamingHallTerminalWithdrawMoney> TerminalsToProcess, out WELVOLIA.CommonA.VoucherTerminalsWithdrawMoney Voucher, Int64 OperationId, SqlTransaction SqlTrx)
+    private Boolean GenerateTerminalsWithdrawMoneyVoucher(List<GamingHallTerminalWithdrawMoney> TerminalsToProcess, out VoucherTerminalsWithdrawMoney Voucher, Int64 OperationId, SqlTransaction SqlTrx)
     {
       Voucher = null;
 
-      WELVOLIA.CommonA.VoucherTerminalsWithdrawMoney _voucher;
-      WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetail _voucher_detail;
-      WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetailHeader _voucher_detail_header;
-      WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyTotalAmount _voucher_total_amount;
+      VoucherTerminalsWithdrawMoney _voucher;
+      VoucherTerminalsWithdrawMoneyDetail _voucher_detail;
+      VoucherTerminalsWithdrawMoneyDetailHeader _voucher_detail_header;
+      VoucherTerminalsWithdrawMoneyTotalAmount _voucher_total_amount;
       decimal _total_amount = 0;
 
       try
       {
         VoucherTerminalsWithdrawMoneyFactory _voucher_factory = new VoucherTerminalsWithdrawMoneyFactory();
 
-        _voucher = new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoney(_voucher_factory.Create(OperationId, PrintMode.Print, OperationCode.MONEY_WITHDRAW, SharedDefinitions.CashierVoucherType.MOVE_MONEY, SqlTrx), SqlTrx);
+        _voucher = new VoucherTerminalsWithdrawMoney(_voucher_factory.Create(OperationId, PrintMode.Print, OperationCode.MONEY_WITHDRAW, SharedDefinitions.CashierVoucherType.MOVE_MONEY, SqlTrx), SqlTrx);
 
         if (TerminalsToProcess.Count > 0)
         {
-          _voucher_detail_header = new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetailHeader();
+          _voucher_detail_header = new VoucherTerminalsWithdrawMoneyDetailHeader();
           _voucher.SetParameterValue("@VOUCHER_TERMINALS_WITHDRAW_MONEY_DETAIL_HEADER", _voucher_detail_header.VoucherHTML);
         }
 
         foreach (GamingHallTerminalWithdrawMoney _terminal in TerminalsToProcess)
         {
-          _voucher_detail = new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetail(new VoucherTerminalsWithdrawMoneyDetailFactory().Create(_terminal.TerminalName, _terminal.DenominationsCollect.Total));
+          _voucher_detail = new VoucherTerminalsWithdrawMoneyDetail(new VoucherTerminalsWithdrawMoneyDetailFactory().Create(_terminal.TerminalName, _terminal.DenominationsCollect.Total));
 
           _voucher.SetParameterValue("@VOUCHER_TERMINALS_WITHDRAW_MONEY_DETAIL", _voucher_detail.VoucherHTML);
 
           _total_amount += _terminal.DenominationsCollect.Total;
         }
 
-        _voucher_total_amount = new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyTotalAmount(new VoucherTerminalsWithdrawMoneyTotalAmountFactory().Create(_total_amount));
+        _voucher_total_amount = new VoucherTerminalsWithdrawMoneyTotalAmount(new VoucherTerminalsWithdrawMoneyTotalAmountFactory().Create(_total_amount));
 
         _voucher.SetParameterValue("@VOUCHER_TERMINALS_WITHDRAW_MONEY_TOTAL_AMOUNT", _voucher_total_amount.VoucherHTML);
 

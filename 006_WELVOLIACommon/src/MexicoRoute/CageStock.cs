@@ -477,7 +477,7 @@ namespace WELVOLIA.Common.MexicoRoute
     /// <param name="OperationType"></param>
     /// <param name="IsCancellMovement"></param>
     /// <returns>The insert/update </returns>
-    public static String GetSqlCommandUpdateCageStock(Boolean FeatureChips_IsCurrencyExchangeTypeChips, Decimal CurDem, Bralavia.Constants.Legacy.Cages.CageOperationType OperationType, Boolean IsCancellMovement)
+    public static String GetSqlCommandUpdateCageStock(Boolean FeatureChips_IsCurrencyExchangeTypeChips, Decimal CurDem, Cages.CageOperationType OperationType, Boolean IsCancellMovement)
     {
       // The SQL updates the row if it exists and inserts it otherwise.
       StringBuilder _sb;

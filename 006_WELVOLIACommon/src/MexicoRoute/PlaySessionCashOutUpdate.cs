@@ -18,8 +18,6 @@ using Bralavia.Vouchers.Application.Common;
 
 namespace WELVOLIA.Common.MexicoRoute
 {
-  using VoucherBusinessLogic = Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
-
   /// <summary>
   /// Background task that books cashier deposit movements for closed play sessions, plus helpers
   /// that book payment movements for tickets.

@@ -16,8 +16,6 @@ using WELVOLIA.Common.GamingHall;
 
 namespace WELVOLIA.Common.MexicoRoute
 {
-  using VoucherBusinessLogics = Bralavia.Vouchers.Application.VoucherBusinessLogics;
-
   public class TerminalCashierCollection
   {
     #region Properties

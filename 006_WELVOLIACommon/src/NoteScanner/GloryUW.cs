@@ -64,8 +64,6 @@ namespace WELVOLIA.Common.NoteScanner
 
         _context = new CommPointContextFactory(new LoggerService(new StringBuilder())).Create(TOTAL_ATTEMPS_CREATE_CONTEXT);
 
-        // _context.ErrorCode = Scanners.Glory.Enums.ENUM_RETURN_ERROR.NO_ERROR; (the context's ErrorCode is the
-        // NoteScanner ENUM_RETURN_ERROR that the Glory commands write; both NO_ERROR are 999)
         _context.ErrorCode = (ENUM_RETURN_ERROR)Scanners.Glory.Enums.ENUM_RETURN_ERROR.NO_ERROR;
         _context.CurrencyCode = m_configured_currency;
 

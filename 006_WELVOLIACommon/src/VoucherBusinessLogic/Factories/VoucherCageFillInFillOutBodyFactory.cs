@@ -6,7 +6,7 @@ using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.Methods.Values;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
-using WELVOLIA.Common;
+using static WELVOLIA.Common.CageDenominationsItems;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using static Bralavia.Vouchers.Application.Structs.CommonDefinitions;

@@ -1,7 +1,5 @@
-// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
-using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
+using static Bralavia.CommonExtended.FeatureChips.Chips;
 using Bralavia.Vouchers.Application;
-using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Mappers
 {

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-// using FeatureChips.Chips; (nested class Bralavia.CommonExtended.FeatureChips.Chips, not a namespace)
-using Chip = Bralavia.CommonExtended.FeatureChips.Chips.Chip;
+using static Bralavia.CommonExtended.FeatureChips.Chips;
 using Bralavia.Enums;
-// using FeatureChips; (a class, Bralavia.CommonExtended.FeatureChips, not a namespace)
 using static Bralavia.CommonExtended.FeatureChips;
 using Bralavia.Vouchers.Application;
-using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Mappers
 {

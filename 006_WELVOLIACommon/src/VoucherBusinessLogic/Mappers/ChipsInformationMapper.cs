@@ -1,7 +1,5 @@
-// using FeatureChips; (a class, Bralavia.CommonExtended.FeatureChips, not a namespace)
 using static Bralavia.CommonExtended.FeatureChips;
 using Bralavia.Vouchers.Application;
-using Bralavia.CommonExtended;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Mappers
 {

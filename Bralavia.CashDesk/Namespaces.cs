@@ -1,0 +1,6 @@
+// The namespaces that first-commit files name in a using line and that hold no type, so those
+// directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
+
+namespace Bralavia.CashDesk
+{
+}

@@ -1,4 +1,0 @@
-namespace Bralavia.Database.FinancialSpace
-{
-  // A namespace that the IRS tax form files name in a using line.
-}

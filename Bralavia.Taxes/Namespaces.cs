@@ -1,0 +1,26 @@
+// The namespaces that first-commit files name in a using line and that hold no type, so those
+// directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
+
+namespace Bralavia.Taxes.Application.BusinessLayer.CountryTax.Dto
+{
+}
+
+namespace Bralavia.Taxes.Application.BusinessLayer.CountryTax.Dtos
+{
+}
+
+namespace Bralavia.Taxes.Application.Common
+{
+}
+
+namespace Bralavia.Taxes.Application.Exceptions
+{
+}
+
+namespace Bralavia.Taxes.Application.ExternalService.SplitService
+{
+}
+
+namespace Bralavia.Taxes.Operations
+{
+}

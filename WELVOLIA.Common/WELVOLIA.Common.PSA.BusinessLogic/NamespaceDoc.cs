@@ -1,7 +1,0 @@
-// Declares the namespace that Handpays imports; the code holds no type of it.
-namespace WELVOLIA.Common.PSA.BusinessLogic
-{
-  internal static class NamespaceDoc
-  {
-  } // NamespaceDoc
-}
