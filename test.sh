@@ -16,5 +16,8 @@ total=$(grep -o 'total="[0-9]*"' tests/results/results.xml | head -1 | grep -o '
 failed=$(grep -o 'failed="[0-9]*"' tests/results/results.xml | head -1 | grep -o '[0-9]*' || echo 0)
 skipped=$(grep -o 'skipped="[0-9]*"' tests/results/results.xml | head -1 | grep -o '[0-9]*' || echo 0)
 echo "$((total - failed - skipped)) passed, $failed failed"
+# The example starts the logger, configuration, resources and database connection, and must end cleanly.
+(cd example/bin/Debug && timeout 120 mono Example.exe > ../example-output.txt 2>&1) || { cat example/bin/example-output.txt; echo "example failed"; exit 1; }
+echo "example ran: $(grep -c . example/bin/example-output.txt) lines of output"
 [ "$total" -gt 0 ] || exit 1
 exit $rc

@@ -3234,7 +3234,7 @@ namespace WELVOLIA.Common
 
       foreach (DataRow row in dt.Rows)
       {
-        var strQuery = WELVOLIA.Common.GamingHall.CageStock.GetSqlCommandUpdateCageStock(((CurrencyExchangeType) row["CMD_CAGE_CURRENCY_TYPE"])
+        var strQuery = WELVOLIA.Common.MexicoRoute.CageStock.GetSqlCommandUpdateCageStock(((CurrencyExchangeType) row["CMD_CAGE_CURRENCY_TYPE"])
             .IsCurrencyExchangeTypeChips(), (decimal) row["CMD_DENOMINATION"], CageOperationType.ToGamingTable, true, 0); // this op type makes the sql statement include chips
 
         if (!ExecuteUpdateCageStock(row, strQuery, sqlTrx))

@@ -11,6 +11,7 @@ using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using WELVOLIA.Common.GamingHall;
+using CageStock = WELVOLIA.Common.MexicoRoute.CageStock;
 using WELVOLIA.Common.GamingHall.GamificationStrategies;
 
 namespace WELVOLIA.Common

@@ -28,7 +28,7 @@ namespace WELVOLIA.Common
         _tag_name = "STR_VOUCHER_BLOCK_TITLE";
         // Any action other than Unlock prints the blocked title. Passing an empty argument array
         // formats the text without substitution.
-        _tag_value = String.Format(Resource.String(BlockVoucher.Action == Bralavia.Constants.Legacy.C2GOLockAction.Unlock ? "STR_MOVEMENT_TYPE_UNBLOCKED_C2GO" : "STR_MOVEMENT_TYPE_BLOCKED_C2GO")
+        _tag_value = String.Format(Resource.String(BlockVoucher.Action == C2GOLockAction.UNLOCK ? "STR_MOVEMENT_TYPE_UNBLOCKED_C2GO" : "STR_MOVEMENT_TYPE_BLOCKED_C2GO")
           , new object[0]);
         AddString(_tag_name, _tag_value);
       }

@@ -426,7 +426,7 @@ namespace WELVOLIA.Common
       AddString("STR_VOUCHER_HANDPAYS_TITLE", _str_total_pending);
 
       // The handpay label depends on whether payment tickets are in use.
-      if (WELVOLIA.CommonA.PaymentTicket.GetPaymentTicketMode() != PAYMENT_TICKET_MODE.OFF)
+      if (WELVOLIA.CommonA.PaymentTicket.GetPaymentTicketMode() != WELVOLIA.CommonA.PaymentTicket.PaymentTicketMode.Default)
       {
         _str_total_pending = Resource.String("STR_VOUCHER_CARD_HANDPAY_017");
       }
@@ -805,11 +805,11 @@ namespace WELVOLIA.Common
 
       // Payment ticket handpays are hidden outside TITO mode, or when payment tickets are off.
       AddString("STR_HIDDEN_PAYMENT_TICKETS_VOUCHER_HANDPAYS",
-         (!Common.TITO.Utils.IsTitoMode() || WELVOLIA.CommonA.PaymentTicket.GetPaymentTicketMode() == PAYMENT_TICKET_MODE.OFF) ? "hidden" : "");
+         (!Common.TITO.Utils.IsTitoMode() || WELVOLIA.CommonA.PaymentTicket.GetPaymentTicketMode() == WELVOLIA.CommonA.PaymentTicket.PaymentTicketMode.Default) ? "hidden" : "");
 
       AddString("STR_HIDDEN_PAYMENT_TICKETS_HANDPAYS",
          Misc.IsGamingHallMode()
-         && WELVOLIA.CommonA.PaymentTicket.GetPaymentTicketMode() != PAYMENT_TICKET_MODE.OFF ? "" : "hidden");
+         && WELVOLIA.CommonA.PaymentTicket.GetPaymentTicketMode() != WELVOLIA.CommonA.PaymentTicket.PaymentTicketMode.Default ? "" : "hidden");
       //
       // Reception.
       //
@@ -842,7 +842,7 @@ namespace WELVOLIA.Common
 
       // The entrance row is kept when reception is not in entrances mode but the session still has
       // non-zero entrance income.
-      if (Entrance.GetReceptionMode() == Bralavia.Constants.Legacy.ENUM_RECEPTION_MODE.ENTRANCES || CashierSessionStats.entrances_input != 0)
+      if (Entrance.GetReceptionMode() == WELVOLIA.Common.Entrances.Enums.ENUM_RECEPTION_MODE.ENTRANCES || CashierSessionStats.entrances_input != 0)
       {
         _str_total_pending = Resource.String("STR_MOVEMENT_TYPE_CUSTOMER_ENTRANCE");
         AddString("STR_VOUCHER_ENTRANCES_IN", _str_total_pending);

@@ -23,6 +23,15 @@ namespace WELVOLIA.Common
       : this(0, VoucherAccountInfo, OperationCode, IsDiscardOperation, ValidationNumbers, Mode, SQLTransaction, Ticket) { }
 
     /// <summary>
+    /// From the data VoucherTitoTicketOperationFactory fills; the voucher ticket carries only the
+    /// created terminal name, which is all the machine void line reads.
+    /// </summary>
+    public VoucherTitoTicketOperation(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTitoTicketOperationDto VoucherInformation, SqlTransaction SQLTransaction)
+      : this(VoucherInformation.OperationId, VoucherInformation.VoucherAccountInfo, VoucherInformation.OperationCode, VoucherInformation.IsDiscardOperation,
+             VoucherInformation.ValidationNumbers, VoucherInformation.Mode, SQLTransaction,
+             VoucherInformation.Ticket == null ? null : new Ticket { CreatedTerminalName = VoucherInformation.Ticket.CreatedTerminalName }) { }
+
+    /// <summary>
     /// ValidationNumbers must hold at least one item for the cashout, reprint, promo-discard and
     /// ticket-in cases, since they read item 0 before any null check.
     /// </summary>

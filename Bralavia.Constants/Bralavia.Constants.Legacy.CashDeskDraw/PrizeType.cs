@@ -20,6 +20,7 @@ namespace Bralavia.Constants.Legacy.CashDeskDraw
     Discount = 14,
     ReInKind = 15,
     RedeemCredit = 16,
+    Prize = 17, // a bonusing game pyramid prize (CommonA BonusingGames); no number in the code, next in order
     NO_PRIZE = NoPrize,
   } // PrizeType
 }

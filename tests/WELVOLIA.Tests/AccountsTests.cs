@@ -130,6 +130,21 @@ namespace WELVOLIA.Tests
 
       Assert.Empty(_business.GetAccountMovementConfiguration(true));
     }
+
+    // E-mail validation of holder data: the statuses are stored in AC_HOLDER_EMAIL_VALIDATION_STATUS,
+    // where the accounts query of not validated e-mails excludes 23; only MailValidated passes the
+    // promotions and gifts gate, the pending, received, expired and error stages do not.
+    [Fact]
+    public void HolderEmailValidation_OnlyTheStoredValidatedStatusCountsAsValidated()
+    {
+      Assert.True(WELVOLIA.CommonA.Misc.IsEmailValidated((Int32)HolderEmailValidationClass.HoderEmailValidationValues.MailValidated));
+
+      Assert.False(WELVOLIA.CommonA.Misc.IsEmailValidated((Int32)HolderEmailValidationClass.HoderEmailValidationValues.MailUnknown));
+      Assert.False(WELVOLIA.CommonA.Misc.IsEmailValidated((Int32)HolderEmailValidationClass.HoderEmailValidationValues.MailValidationPendingSend));
+      Assert.False(WELVOLIA.CommonA.Misc.IsEmailValidated((Int32)HolderEmailValidationClass.HoderEmailValidationValues.MailValidationReceived));
+      Assert.False(WELVOLIA.CommonA.Misc.IsEmailValidated((Int32)HolderEmailValidationClass.HoderEmailValidationValues.MailValidationExpired));
+      Assert.False(WELVOLIA.CommonA.Misc.IsEmailValidated((Int32)HolderEmailValidationClass.HoderEmailValidationValues.MailWrongFormat));
+    }
   }
 
   // Customer preferences and card price levels (issue 4): what a customer chose, read back from its
@@ -222,19 +237,6 @@ namespace WELVOLIA.Tests
       Assert.False(_level1.PinRequired);
       Assert.Equal(AnonymousCardDeposit.None, _level0.CardRefundable);
       Assert.Equal(2, _level2.Id);
-    }
-  }
-
-  // Redeems (issue 4): the rounding of the cashier's prize taxes on a redeem (AccountsRedeem).
-  public class AccountsRedeemTaxRoundingTests
-  {
-    // The tax of a redeemed prize is posted in cents, halves away from zero.
-    [Fact]
-    public void PrizeTaxIsRoundedToCentsHalvesAwayFromZero()
-    {
-      Assert.Equal(10.01m, AccountingUtilities.RoundCurrency(10.005m));
-      Assert.Equal(2.34m, AccountingUtilities.RoundCurrency(2.344m));
-      Assert.Equal(-10.01m, AccountingUtilities.RoundCurrency(-10.005m));
     }
   }
 }

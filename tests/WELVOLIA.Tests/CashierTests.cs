@@ -39,6 +39,28 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // Sets one general param back to what it was before a test (null: not set at all).
+    private static void RestoreGeneralParam(String Key, String OldValue)
+    {
+      lock (m_gp_lock)
+      {
+        GeneralParamDictionary _params = new GeneralParamDictionary();
+        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
+        {
+          if (_pair.Key != Key)
+          {
+            _params[_pair.Key] = _pair.Value;
+          }
+        }
+        if (OldValue != null)
+        {
+          _params[Key] = OldValue;
+        }
+        GeneralParam.ReloadGPFromPromobox(_params);
+        GeneralParam.SetDataAvaiable();
+      }
+    }
+
     [Fact]
     public void SplitReadsBothCompaniesFromTheCashierParams()
     {
@@ -266,6 +288,108 @@ namespace WELVOLIA.Tests
 
       SetGeneralParams(new Dictionary<String, String> { { "Cashier.TPV.Enabled", "1" } });
       Assert.True(TPVRechargesBase.Enabled);
+    }
+    [Fact]
+    public void TaxCustodyOnACashInIsItsPctOfTheBaseTheModeGives()
+    {
+      // Mode 2 (tax on deposit): the custody is the Pct of the amount without the custody itself.
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Cashier.TaxCustody.Mode", "2" },
+        { "Cashier.TaxCustody.Pct", "5" },
+        { "Cashier.Split.A.Tax.Pct", "16" },
+      });
+      TaxCustody _custody = new TaxCustody(false);
+
+      Assert.Equal(TaxCustody.TaxCustodyMode.TaxOnDeposit, _custody.CustodyMode);
+      Assert.Equal(5m, _custody.ComputeForSplitA(1050m));
+
+      // The old mode 3 (tax on prize) is reported as tax on deposit, but its base still takes off the cashier
+      // tax (IEPS) too.
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "3" } });
+      _custody = new TaxCustody(false);
+
+      Assert.Equal(TaxCustody.TaxCustodyMode.TaxOnDeposit, _custody.CustodyMode);
+      Assert.Equal(5m, _custody.ComputeForSplitA(1218m));
+
+      // An unknown mode takes no custody.
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "6" } });
+      _custody = new TaxCustody(false);
+
+      Assert.Equal(TaxCustody.TaxCustodyMode.None, _custody.CustodyMode);
+      Assert.Equal(0m, _custody.ComputeForSplitA(1050m));
+    }
+
+    [Fact]
+    public void TaxCustodyIsReturnedOnADevolutionByTheReturnRuleUpToItsLimit()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Cashier.TaxCustody.Mode", "2" },
+        { "Cashier.TaxCustody.Pct", "5" },
+        { "Cashier.TaxCustody.DevolutionPct", "5" },
+        { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.ReturnOnlyWinner).ToString() },
+      });
+      TaxCustody _custody = new TaxCustody(false);
+
+      // 1045 paid back is what is left of 1050 after its custody of 5: the 5 go back to a winner.
+      Assert.Equal(5m, _custody.ComputeForDevolution(1045m, 100m, 100m, 1045m));
+      // Never more than the custody still held.
+      Assert.Equal(3m, _custody.ComputeForDevolution(1045m, 100m, 3m, 1045m));
+      // Only winners get it back.
+      Assert.Equal(0m, _custody.ComputeForDevolution(1045m, 0m, 100m, 1045m));
+
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.None).ToString() } });
+      Assert.Equal(0m, new TaxCustody(false).ComputeForDevolution(1045m, 100m, 100m, 1045m));
+    }
+
+    [Fact]
+    public void TaxCustodyAppliesOnlyToTheOperationsOfItsType()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Cashier.TaxCustody.Mode", "2" },
+        { "Cashier.TaxCustody.Type", ((Int32)TaxCustody.TaxCustodyType.OnlyMachines).ToString() },
+      });
+
+      Assert.Equal(TaxCustody.TaxCustodyMode.TaxOnDeposit, TaxCustody.ApplyCustodyConfigurationCalculateRatio(false));
+      // A chips (gaming table) operation takes none.
+      Assert.Equal(TaxCustody.TaxCustodyMode.None, TaxCustody.ApplyCustodyConfigurationCalculateRatio(true));
+
+      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "0" } });
+      Assert.Equal(TaxCustody.TaxCustodyMode.None, TaxCustody.ApplyCustodyConfigurationCalculateRatio(false));
+    }
+
+    [Fact]
+    public void JackpotTaxFormsAreUsedOnlyForTaxableHandpaysInTitoMode()
+    {
+      String _old_mode;
+
+      GeneralParam.m_params.TryGetValue("Site.SystemMode", out _old_mode);
+      try
+      {
+        // A gaming hall site runs in TITO mode.
+        SetGeneralParams(new Dictionary<String, String>
+        {
+          { "JackpotTax.Enabled", "1" },
+          { "Site.SystemMode", "3" },
+        });
+
+        Assert.True(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1));
+        // Handpay types 0, 2, 999, 1000 and 1010 never take the jackpot tax forms.
+        Assert.False(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(0));
+        Assert.False(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1010));
+        // Nor does a handpay already confirmed.
+        Assert.False(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1, (Int32)WxB.SAS_ACCOUNTING.CONFIRMED));
+        Assert.True(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1, 0));
+
+        SetGeneralParams(new Dictionary<String, String> { { "JackpotTax.Enabled", "0" } });
+        Assert.False(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1));
+      }
+      finally
+      {
+        RestoreGeneralParam("Site.SystemMode", _old_mode);
+      }
     }
   }
 }

@@ -252,5 +252,23 @@ namespace WELVOLIA.Tests
       // A prize type without credit pays nothing.
       Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.NONE, new SinglePrizeCategory(new Currency(0), 0, 0, 0, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NoPrize, false).m_credit_type);
     }
+
+    // The last moment of a draw's activation (DrawScheduleList.GetLastActivationDate over its DrawSchedule): the
+    // last selected weekday on or before the period's end, at its closing time; a weekday that never falls in the
+    // range leaves the start day, and closing time 0 means the whole day.
+    [Fact]
+    public void DrawSchedule_LastActivationIsTheLastSelectedWeekdayAtItsClosingTime()
+    {
+      DrawScheduleList _list;
+
+      _list = new DrawScheduleList();
+      // Activation March 1 to 20 2026 on Mondays (bit 1), until 22:00.
+      Assert.True(_list.AddSchedule(10, new DateTime(2026, 3, 1), new DateTime(2026, 3, 10), 0, 0, 0x7F,
+                                    new DateTime(2026, 3, 1), new DateTime(2026, 3, 20), 0, 79200, 0x02));
+
+      Assert.Equal(new DateTime(2026, 3, 16, 22, 0, 0), _list.GetLastActivationDate(0));
+      // Monday 2 to Tuesday 3 has no Sunday (bit 0).
+      Assert.Equal(new DateTime(2026, 3, 2, 23, 59, 59), _list.GetLastDate(new DateTime(2026, 3, 2), new DateTime(2026, 3, 3), 0x01, 0));
+    }
   }
 }

@@ -507,5 +507,37 @@ namespace WELVOLIA.Tests
       Assert.Equal(0, _age_from);
       Assert.Equal(0, _age_to);
     }
+
+    // WCP player requests: a function asks the PIN only when the global and its own switch are on; a login
+    // remembered after a good PIN spares asking it again, except for Save and Win, which always asks.
+    [Fact]
+    public void PlayerRequestPinIsAskedByFunctionAndSparedWhileLoggedIn()
+    {
+      WCP_ResponseCodes _code;
+      String _message;
+
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "DisplayTouch.RequestPin", "1" },
+        { "DisplayTouch.RequestPin.AccountInfo", "0" },
+        { "DisplayTouch.RequestPin.TransferCredit", "1" },
+        { "DisplayTouch.RequestPin.ValidPinTimeOut", "5" },
+      });
+
+      Assert.True(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.AccountInfo, 901, null, out _code, out _message));
+      Assert.Equal(WCP_ResponseCodes.WCP_RC_OK, _code);
+
+      Assert.False(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.TransferCredit, 901, "", out _code, out _message));
+      Assert.Equal(WCP_ResponseCodes.WCP_RC_PLAYER_REQUESTED_PIN, _code);
+
+      WCPPlayerPinRequest.InsertAccountLogged(901);
+      Assert.True(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.TransferCredit, 901, "", out _code, out _message));
+      Assert.Equal(WCP_ResponseCodes.WCP_RC_OK, _code);
+      Assert.False(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.CashierSaveAndWin, 901, "", out _code, out _message));
+      Assert.Equal(WCP_ResponseCodes.WCP_RC_PLAYER_REQUESTED_PIN, _code);
+
+      WCPPlayerPinRequest.RemoveAccountLogged(901);
+      Assert.False(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.TransferCredit, 901, "", out _code, out _message));
+    }
   }
 }

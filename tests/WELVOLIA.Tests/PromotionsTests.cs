@@ -349,5 +349,34 @@ namespace WELVOLIA.Tests
       Assert.Equal(2, _audits.Length);
       Assert.Equal(String.Format("{0} = Dinner, {1} = 300", Resource.String("STR_GROUPS_ALL"), Resource.String("STR_COST_IN_POINTS")), _audits[1]);
     }
+
+    // Tiers and levels: a levels list holds one value per defined level (level 0 first when the anonymous holder is
+    // added), goes to XML and back, reads a level's value by its number and audits each level by its tier name.
+    [Fact]
+    public void LevelsList_OneValuePerDefinedLevelThroughXmlAndAudit()
+    {
+      LevelsList _list;
+      LevelsList _copy;
+      String[] _audits;
+
+      SetThreeTiers();
+
+      Assert.Equal(new[] { 0, 1, 2, 3 }, new LevelsList(true).Values.Rows.Cast<System.Data.DataRow>().Select(_r => (Int32)_r["LevelId"]).ToArray());
+
+      _list = new LevelsList();
+      _list.Enabled = true;
+      _list.Values.Rows[1]["Value"] = 250;
+      _copy = new LevelsList(_list.ToXml());
+      Assert.True(_copy.Enabled);
+      Assert.Equal(3, _copy.Values.Rows.Count);
+      Assert.Equal(250m, _copy.Value(2));
+      Assert.Equal(0m, _copy.Value(3));
+
+      _audits = _copy.Audits();
+      Assert.Equal(4, _audits.Length);
+      Assert.Equal(Resource.String("STR_OPTIONS_BTN_OSK_ENABLE") + " = " + Resource.String("STR_FORMAT_GENERAL_BUTTONS_YES"), _audits[0]);
+      Assert.Equal("Gold = 250", _audits[2]);
+      Assert.Equal(Resource.String("STR_UC_CARD_CARD_HOLDER_ANONYMOUS"), _copy.Description(0));
+    }
   }
 }

@@ -301,6 +301,39 @@ namespace WELVOLIA.Tests
       Assert.False(File.Exists(_none));
     }
 
+    // The hourly coin in mail (MailingInstance CoinInReport): its HTML is the template of the resources with the
+    // period, the column headers and one row a site from the statistics; the summary row (site 9999) shows no last
+    // reported date, a site without a name takes the site name of the general params, the take out % is rounded.
+    [Fact]
+    public void CoinInReport_BuildsTheMailHtmlFromTheSiteStatistics()
+    {
+      SetGeneralParams(new Dictionary<String, String> { { "Site.Name", "Casino Norte" } });
+      TYPE_MAILING_COIN_IN_REPORT _site = new TYPE_MAILING_COIN_IN_REPORT();
+      _site.site_id = "12";
+      _site.site_name = "Sala Sur";
+      _site.date_from = new DateTime(2026, 3, 1, 8, 0, 0);
+      _site.date_to = new DateTime(2026, 3, 1, 14, 0, 0);
+      _site.last_reported_date = new DateTime(2026, 3, 1, 13, 55, 0);
+      _site.take_out_percentage = 12.3456m;
+      _site.head_count = 57;
+      TYPE_MAILING_COIN_IN_REPORT _total = new TYPE_MAILING_COIN_IN_REPORT();
+      _total.site_id = "9999";
+      _total.last_reported_date = new DateTime(2026, 3, 1, 13, 0, 0);
+      _total.head_count = 80;
+
+      String _html = new CoinInReport(new List<TYPE_MAILING_COIN_IN_REPORT> { _site, _total }).GetHTML();
+
+      Assert.Contains(_site.date_from.ToString("g") + " - " + _site.date_to.ToString("g"), _html);
+      Assert.Contains("<th>Take Out %</th>", _html);
+      Assert.DoesNotContain("@", _html);
+      Assert.Contains("<b>Sala Sur</b>", _html);
+      Assert.Contains("<b>" + _site.last_reported_date.ToString("g") + "</b>", _html);
+      Assert.Contains("<td style=\"text-align:right\">12.35 %</td>", _html);
+      Assert.Contains("<b>Casino Norte</b></td>" + Environment.NewLine + "<td style=\"text-align:left\"><b></b></td>", _html);
+      Assert.DoesNotContain(_total.last_reported_date.ToString("g"), _html);
+      Assert.Contains("<td style=\"text-align:right\">80</td>", _html);
+    }
+
     // Adds the given "Group.Subject" values to the process-wide general params (keeping the others), and the
     // English texts of the resources (no database).
     private static readonly Object m_gp_lock = new Object();

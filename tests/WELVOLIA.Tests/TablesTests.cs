@@ -384,5 +384,48 @@ namespace WELVOLIA.Tests
         Assert.Equal(Color.Red.ToArgb(), _bitmap.GetPixel(230, 230).ToArgb());
       }
     }
+
+    // Seats placed automatically (UtilsDesign.AutoLocationSeats over the panel's table and seat objects): with no
+    // dealer gap the seats share the ellipse around a round table evenly, the first one below it; a seat that
+    // would leave the 870 x 400 panel is kept inside it (under Xvfb).
+    [Fact]
+    public void GamingTableDesign_SeatsAreSpreadAroundTheTableAndKeptInsideThePanel()
+    {
+      GamingTableProperties _table;
+      System.Collections.Generic.List<IDrawGamingTablePanelObject> _objects;
+      GamingSeatProperties[] _seats;
+
+      using (GamingTablePanel _panel = new GamingTablePanel())
+      {
+        _table = new GamingTableProperties();
+        _table.TableType = GamingTableDesign.GT_Design_Type.Type3;
+        _table.Width = 300;
+        _table.Height = 200;
+        _table.SeatsDistance = 100;
+        _table.AutoLocationSeats = true;
+
+        _objects = new System.Collections.Generic.List<IDrawGamingTablePanelObject>();
+        _objects.Add(new GamingTableObject(_table, _panel));
+        _seats = new GamingSeatProperties[4];
+        for (Int32 _idx = 0; _idx < _seats.Length; _idx++)
+        {
+          _seats[_idx] = new GamingSeatProperties();
+          _objects.Add(new GamingSeatObject(_seats[_idx], _panel));
+        }
+
+        UtilsDesign.AutoLocationSeats(_objects, 870, 400);
+
+        // The angles are single precision and the positions truncated, so a seat on an axis may land a pixel short.
+        // Below the table: centred on x 435, its 375 pulled up to the bottom limit 400 - 3 * 25 - border 3.
+        Assert.InRange(_seats[0].LocationX, 409, 410);
+        Assert.Equal(322, _seats[0].LocationY);
+        // Left of the table: 435 - (150 + 100) - 25, on the table's middle line.
+        Assert.Equal(160, _seats[1].LocationX);
+        Assert.InRange(_seats[1].LocationY, 174, 175);
+        // Above the table it would start at -25: kept at half a seat from the top.
+        Assert.Equal(25, _seats[2].LocationY);
+        Assert.InRange(_seats[3].LocationX, 659, 660);
+      }
+    }
   }
 }

@@ -148,6 +148,52 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void VoucherBusinessLogic_PicksTheHeaderAndFooterOfTheVoucherTypeAndThePrintFlag()
+    {
+      String _header;
+      String _footer;
+      Boolean _print;
+      String _env_print;
+
+      // Card vouchers read the texts of the company the card price goes to; an empty text falls back to the
+      // plain one. A cash desk open reads the mobile bank deposit texts. The environment's print flag, when
+      // set, wins over the general param.
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Cashier.PlayerCard.AmountToCompanyB", "1" },
+        { "Cashier.Voucher.Voucher.A.Header", "Casino A" },
+        { "Cashier.Voucher.Voucher.B.Header", "Casino B" },
+        { "Cashier.Voucher.Voucher.B.Footer", "" },
+        { "Cashier.Voucher.Footer", "Thank you" },
+        { "Cashier.Voucher.MobileBank.Deposit.Header", "Deposit" },
+        { "Cashier.Voucher.Print", "1" },
+      });
+      _env_print = Environment.GetEnvironmentVariable("CASHIER_VOUCHER_PRINT");
+
+      try
+      {
+        Environment.SetEnvironmentVariable("CASHIER_VOUCHER_PRINT", null);
+        WELVOLIA.CommonA.VoucherBusinessLogic.GetVoucherInformation(null, Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions.CashierVoucherType.CardAdd, out _header, out _footer, out _print);
+
+        Assert.Equal("Casino B", _header);
+        Assert.Equal("Thank you", _footer);
+        Assert.True(_print);
+
+        Environment.SetEnvironmentVariable("CASHIER_VOUCHER_PRINT", "0");
+        WELVOLIA.CommonA.VoucherBusinessLogic.GetVoucherInformation(null, Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions.CashierVoucherType.CashDeskOpen, out _header, out _footer, out _print);
+
+        Assert.Equal("Deposit", _header);
+        Assert.Equal("Thank you", _footer);
+        Assert.False(_print);
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("CASHIER_VOUCHER_PRINT", _env_print);
+        SetGeneralParams(new Dictionary<String, String> { { "Cashier.PlayerCard.AmountToCompanyB", "0" } });
+      }
+    }
+
+    [Fact]
     public void AutoPrintOfDrawTickets_KnowsAPendingTicketByItsDrawTicketId()
     {
       List<AutoPrintVoucherTickets> _pending;

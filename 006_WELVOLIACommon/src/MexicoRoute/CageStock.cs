@@ -16,7 +16,7 @@ namespace WELVOLIA.Common.MexicoRoute
   /// Keeps CAGE_STOCK (bills and coins) and CHIPS_STOCK (chips) in step with the denominations
   /// counted at a terminal, all inside the caller's transaction.
   /// </summary>
-  public class CageStock
+  public partial class CageStock
   {
     /// <summary>
     /// Returns false and changes nothing when a FILLER_OUT asks for more than is stocked. Otherwise

@@ -78,6 +78,13 @@ namespace WELVOLIA.Common.OperationsBusiness
             => Create(operationCode, accountId, cashierSessionId, mbaccountId, promotionId, amount, nonRedeemable, (long)0, (long)0, string.Empty);
 
         /// <summary>
+        /// An operation with its amount in a cashier session and no non-redeemable part (the Mexico route
+        /// collection/refill operations).
+        /// </summary>
+        public InsertOperationRequestDto Create(OperationCode operationCode, long accountId, long cashierSessionId, long mbaccountId, long promotionId, Currency amount)
+            => Create(operationCode, accountId, cashierSessionId, mbaccountId, promotionId, amount, (Currency)0);
+
+        /// <summary>
         /// This overload is for hand-pay operations. The two extra non-redeemable amounts are zero,
         /// it is never a chips sale, and it has no external validation data and no holder name.
         /// </summary>

@@ -7,6 +7,11 @@ namespace WELVOLIA.Common.Entrances.Enums
     /// </summary>
     Lite,
     TicketOnly,
-    TicketWithPrice
+    TicketWithPrice,
+    // Modes the 006 callers name (Entrance.AllowVoucherReceptionBarcode): no number in the code, in order.
+    ALL,
+    VOLUNTARY,
+    // 006 VoucherCashDeskOverview tests ENTRANCES where the 005 copy tests TicketWithPrice.
+    ENTRANCES = TicketWithPrice
   }
 }

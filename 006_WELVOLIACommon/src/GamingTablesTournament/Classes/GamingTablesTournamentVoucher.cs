@@ -4,6 +4,9 @@ using Bralavia.Enums;
 
 namespace WELVOLIA.Common.GamingTablesTournament.Classes
 {
+  // The vouchers built here are the CommonA vouchers this class derives from (Save by operation id).
+  using Voucher = WELVOLIA.CommonA.Voucher;
+
   /// <summary>
   /// Builds tournament receipts (enroll, unenroll, rebuy, prize payment) for one account, reading
   /// the account's card data and optionally saving the voucher under an operation id.
@@ -72,6 +75,13 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
       this.PaymentType = PaymentType;
 
       this.m_tournament = Tournament;
+    }
+
+    // CONSTRUCTOR WITHOUT TOURNAMENT OBJECT (the tournaments and prizes business logic build the voucher from the
+    // account, the payment type and the prize only): the enroll constructor with no tournament.
+    public GamingTablesTournamentVoucher(Int64 AccountId, CurrencyExchangeType PaymentType, Currency? PrizeAmount = null)
+      : this(AccountId, (Entities.eGamingTablesTournament)null, PaymentType, PrizeAmount)
+    {
     }
 
     /// <summary>

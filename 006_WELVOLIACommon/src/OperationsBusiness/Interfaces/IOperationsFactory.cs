@@ -19,6 +19,7 @@ namespace WELVOLIA.Common.OperationsBusiness.Interfaces
         InsertOperationRequestDto Create(OperationCode operationCode, Int64 accountId, Int64 cashierSessionId);
         InsertOperationRequestDto Create(OperationCode operationCode, Int64 accountId, Int64 cashierSessionId, Currency Amount);
         InsertOperationRequestDto Create(OperationCode operationCode, Int64 accountId, Int64 cashierSessionId, Int64 mbaccountId, Int64 promotionId, Currency amount, Currency nonRedeemable);
+        InsertOperationRequestDto Create(OperationCode operationCode, Int64 accountId, Int64 cashierSessionId, Int64 mbaccountId, Int64 promotionId, Currency amount);
         /// <summary>
         /// Every parameter after accountOperationCommentHandPay is optional. An unset TerminalId
         /// stays null, and userId defaults to 0.

@@ -10,6 +10,8 @@ using static WELVOLIA.Common.CageDenominationsItems;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using static Bralavia.Vouchers.Application.Structs.CommonDefinitions;
+using CageDenominationKey = Bralavia.Vouchers.Application.Structs.CommonDefinitions.CageDenominationKey;
+using CageDenominationsItem = Bralavia.Vouchers.Application.Structs.CommonDefinitions.CageDenominationsItem;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

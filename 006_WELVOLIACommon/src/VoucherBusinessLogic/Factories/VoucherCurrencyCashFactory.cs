@@ -6,6 +6,7 @@ using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.TypeVoucherSessionStats;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
+using WELVOLIA.Common.Entrances.Enums;
 
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {

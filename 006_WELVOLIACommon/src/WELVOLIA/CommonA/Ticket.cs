@@ -23,6 +23,7 @@ namespace WELVOLIA.CommonA
 
 
     private List<CountRTaxes> m_ticket_countr_taxes;
+    private Boolean m_is_creation_external_source;
 
     #region properties
     public List<CountRTaxes> Taxes
@@ -34,6 +35,22 @@ namespace WELVOLIA.CommonA
       set
       {
         m_ticket_countr_taxes = value;
+      }
+    }
+
+    /// <summary>
+    /// The ticket was created at the cashier on behalf of an external source (the operation's
+    /// is_creation_external_source), so its promo movements are the "external printed" ones.
+    /// </summary>
+    public Boolean IsCreationExternalSource
+    {
+      get
+      {
+        return m_is_creation_external_source;
+      }
+      set
+      {
+        m_is_creation_external_source = value;
       }
     }
     #endregion

@@ -138,7 +138,7 @@ namespace WELVOLIA.CommonA.BonusingGames
         }
 
         // 3. Gender
-        if (!Misc.IsGenderAllowed(CardInfo.PlayerTracking.HolderGender, (WELVOLIA.Common.DrawGenderFilter)GameData.GenderFilter))
+        if (!Misc.IsGenderAllowed(CardInfo.PlayerTracking.HolderGender, (Bralavia.Constants.Legacy.Draws.DrawGenderFilter)GameData.GenderFilter))
         {
           return ResponseMessageGetAmounts.InvalidGenderLevel;
         }
@@ -731,7 +731,7 @@ namespace WELVOLIA.CommonA.BonusingGames
         IOperationsController _operations_controller = WELVOLIA.Common.OperationsBusiness.InsertOperationFactory.GetOperationsController(Bralavia.Logger.Log.GetLogger());
         IInsertOperationsFactory _operation_factory = new InsertOperationsFactory();
 
-        UpdateCustomerBucketResponseDto _updateCustomerBucket = ((IBucketsController)new BucketsController(Bralavia.Logger.Log.GetLogger(), _operations_controller, _operation_factory)).BucketsBusinessLogic.UpdateCustomerBucketLoyalty(new UpdateCustomerBucketRequestDto()
+        BucketsUpdateResponseDto _updateCustomerBucket = ((IBucketsController)new BucketsController(Bralavia.Logger.Log.GetLogger(), _operations_controller, _operation_factory)).BucketsBusinessLogic.UpdateCustomerBucketLoyalty(new UpdateCustomerBucketRequestDto()
         {
           AccountId = ProcessData.AccountId,
           BucketId = BucketId.RedemptionPoints,

@@ -12,6 +12,7 @@ using SpreadsheetGear.Formulas.Functions;
 using WELVOLIA.Common;
 using WELVOLIA.Common.GamingHall;
 using WELVOLIA.Common.TITO;
+using MoneyCollection = WELVOLIA.Common.GamingHall.MoneyCollection; // the GamingHall collections, not the TITO one
 using WELVOLIA.Common.Utilities;
 using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using Bralavia.Drawings.Application;

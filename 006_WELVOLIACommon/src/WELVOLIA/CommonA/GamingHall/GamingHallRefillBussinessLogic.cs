@@ -48,13 +48,13 @@ namespace WELVOLIA.CommonA.GamingHall
         /// Add a range of terminal refills to the terminals list
         /// </summary>
         public static bool AddTerminalRangeToList(String Provider,
-                                                  ref List<GamingHallTerminalCollectRefill> TerminalsList,
+                                                  ref List<GamingHallTerminalRefill> TerminalsList,
                                                   Int64 CashierSessionId,
                                                   Int32 userId,
                                                   string venueExternalId,
-                                                  out List<GamingHallTerminalCollectRefill> Items)
+                                                  out List<GamingHallTerminalRefill> Items)
         {
-            Items = new List<GamingHallTerminalCollectRefill>();
+            Items = new List<GamingHallTerminalRefill>();
     
             try
             {
