@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Text;
 using System.Reflection;
 using System.Collections.Generic;
+using System.Data;
 
 namespace Bralavia.Utilities
 {
@@ -216,5 +217,44 @@ namespace Bralavia.Utilities
       return _sb_message.ToString();
     }
 
+    //------------------------------------------------------------------------------
+    // PURPOSE : A table with one column per public property of the items and one row per item
+    //           (null values as DBNull), so a query's result reads as a DataTable.
+    //
+    // RETURNS : Null for no result.
+    //
+    public static DataTable ConvertLinqResultToDatatable<T>(IEnumerable<T> Result)
+    {
+      DataTable _table;
+      PropertyInfo[] _properties;
+      DataRow _row;
+
+      if (Result == null)
+      {
+        return null;
+      }
+
+      _table = new DataTable(typeof(T).Name);
+      _properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+
+      foreach (PropertyInfo _property in _properties)
+      {
+        _table.Columns.Add(_property.Name, Nullable.GetUnderlyingType(_property.PropertyType) ?? _property.PropertyType);
+      }
+
+      foreach (T _item in Result)
+      {
+        _row = _table.NewRow();
+
+        foreach (PropertyInfo _property in _properties)
+        {
+          _row[_property.Name] = _property.GetValue(_item, null) ?? DBNull.Value;
+        }
+
+        _table.Rows.Add(_row);
+      }
+
+      return _table;
+    } // ConvertLinqResultToDatatable
   }
 }

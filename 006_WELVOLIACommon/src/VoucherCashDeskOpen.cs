@@ -47,6 +47,14 @@ namespace WELVOLIA.Common
       InitializeVoucher(MovementType);
     }
 
+    /// <summary>
+    /// From the data VoucherCashDeskOpenFactory fills: operation, movement, voucher type and mode.
+    /// </summary>
+    public VoucherCashDeskOpen(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherCashDeskOpenDto VoucherInformation, SqlTransaction SQLTransaction)
+      : this(VoucherInformation.OperationId, VoucherInformation.MovementType, VoucherInformation.CashierVoucherType, VoucherInformation.Mode, SQLTransaction)
+    {
+    }
+
     //Initialize Voucher
     private void InitializeVoucher(CASHIER_MOVEMENT MovementType)
     {

@@ -47,6 +47,16 @@ namespace WELVOLIA.Common
       LoadVoucherResources(MovementType, IsoType, Initial, Amount, true);
     }
 
+    /// <summary>
+    /// From the data VoucherCashDeskOpenBodyFactory fills: the movement, the currency (its ISO code and
+    /// type), the initial and moved amounts and whether the balance shows.
+    /// </summary>
+    public VoucherCashDeskOpenBody(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherCashDeskOpenBodyDto VoucherInformation)
+      : this(VoucherInformation.CashierMovement, new CurrencyIsoType(VoucherInformation.CurrencyExchange.IsoCode, VoucherInformation.CurrencyExchange.Type),
+             VoucherInformation.Initial, VoucherInformation.Amount, VoucherInformation.ShowBalance)
+    {
+    }
+
     private void LoadVoucherResources(CASHIER_MOVEMENT MovementType, CurrencyIsoType IsoType, Decimal Initial, Decimal Amount, Boolean ShowBalance)
     {
       String _from_string;

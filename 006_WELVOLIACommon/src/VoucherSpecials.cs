@@ -53,12 +53,12 @@ namespace WELVOLIA.Common
  
       // If a concept footer is configured for the cash direction, it replaces the general footer;
       // LoadVoucherGeneralData(false) is called first in that case.
-      if (CageConcept.CashierAction == CageMeters.CageSourceTargetCashierAction.CashIn && !String.IsNullOrEmpty(GeneralParam.Value("Cashier.Voucher", "Concept.In.Footer")))
+      if (CageConcept.CashierAction == Bralavia.Constants.Legacy.CageMeters.CageSourceTargetCashierAction.CashIn && !String.IsNullOrEmpty(GeneralParam.Value("Cashier.Voucher", "Concept.In.Footer")))
       {
         this.LoadVoucherGeneralData(false);
         SetParameterValue("@VOUCHER_FOOTER", GeneralParam.Value("Cashier.Voucher", "Concept.In.Footer"));
       }
-      else if (CageConcept.CashierAction == CageMeters.CageSourceTargetCashierAction.CashOut && !String.IsNullOrEmpty(GeneralParam.Value("Cashier.Voucher", "Concept.Out.Footer")))
+      else if (CageConcept.CashierAction == Bralavia.Constants.Legacy.CageMeters.CageSourceTargetCashierAction.CashOut && !String.IsNullOrEmpty(GeneralParam.Value("Cashier.Voucher", "Concept.Out.Footer")))
       {
         this.LoadVoucherGeneralData(false);
         SetParameterValue("@VOUCHER_FOOTER", GeneralParam.Value("Cashier.Voucher", "Concept.Out.Footer"));
@@ -69,7 +69,7 @@ namespace WELVOLIA.Common
       }
 
       String _concepts_a;
-      if (CageConcept.CashierAction == CageMeters.CageSourceTargetCashierAction.CashIn)
+      if (CageConcept.CashierAction == Bralavia.Constants.Legacy.CageMeters.CageSourceTargetCashierAction.CashIn)
       {
         _concepts_a = Resource.String("STR_VOUCHER_CONCEPTS_IN");
       }

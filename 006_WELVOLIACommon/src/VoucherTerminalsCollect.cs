@@ -32,6 +32,15 @@ namespace WELVOLIA.Common
       this.InitializeVoucher(TerminalsToCollectAndRefill);
     }
 
+    /// <summary>
+    /// From the data VoucherTerminalsCollectFactory fills; the terminals' rows come from the detail
+    /// vouchers the caller adds, so no terminal list is handed on.
+    /// </summary>
+    public VoucherTerminalsCollect(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsCollectDto VoucherInformation, SqlTransaction SQLTransaction)
+      : this(VoucherInformation.OperationId, VoucherInformation.CashierVoucherType, new List<GamingHallTerminalCollect>(), VoucherInformation.Mode, SQLTransaction)
+    {
+    }
+
     private void InitializeVoucher(List<GamingHallTerminalCollect> TerminalsToCollectAndRefill)
     {
       this.LoadVoucher("VoucherTerminalsCollect");

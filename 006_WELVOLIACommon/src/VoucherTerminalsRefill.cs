@@ -23,6 +23,15 @@ namespace WELVOLIA.Common
       this.InitializeVoucher(TerminalsToRefill);
     }
 
+    /// <summary>
+    /// From the data VoucherTerminalsRefillFactory fills; the terminals' rows come from the detail
+    /// vouchers the caller adds, so no terminal list is handed on.
+    /// </summary>
+    public VoucherTerminalsRefill(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsRefillDto VoucherInformation, SqlTransaction SQLTransaction)
+      : this(VoucherInformation.OperationId, VoucherInformation.CashierVoucherType, VoucherInformation.OperationCode, new List<GamingHallTerminalRefill>(), VoucherInformation.Mode, SQLTransaction)
+    {
+    }
+
     private void InitializeVoucher(List<GamingHallTerminalRefill> TerminalsToRefill)
     {
       this.LoadVoucher("VoucherTerminalsRefill");

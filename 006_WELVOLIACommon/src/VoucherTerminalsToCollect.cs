@@ -17,6 +17,18 @@ namespace WELVOLIA.Common
       LoadVoucherResources(TerminalName, ExpectedAmount, DepositAmount);
     }
 
+    /// <summary>
+    /// The template with its two labels filled; TerminalsToCollect fills the terminal name and the
+    /// two amounts of each terminal on a copy of this HTML.
+    /// </summary>
+    public VoucherTerminalsToCollectDetail()
+    {
+      LoadVoucher("VoucherTerminalsToCollectDetail");
+
+      this.AddString("VOUCHER_TITLE_COLLECT_EXPECTED_AMOUNT", Resource.String("STR_VOUCHER_CASHDESK_CLOSE_DIFFERENCE_EXPECTED") + ":");
+      this.AddString("VOUCHER_TITLE_COLLECT_DEPOSIT_AMOUNT", Resource.String("STR_UC_GAMINGHALL_COLLECTION_GRID_COLLECTIONS_DEPOSIT") + ":");
+    }
+
     private void LoadVoucherResources(String TerminalName, Decimal ExpectedAmount, Decimal DepositAmount)
     {
       this.AddString("VOUCHER_TERMINAL_COLLECT_NAME", TerminalName);
@@ -44,6 +56,14 @@ namespace WELVOLIA.Common
       LoadVoucherResources(TerminalCount);
     }
 
+    /// <summary>
+    /// From the data VoucherTerminalsToCollectDetailHeaderFactory fills: the terminal count.
+    /// </summary>
+    public VoucherTerminalsToCollectDetailHeader(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsToCollectDetailHeaderDto VoucherInformation)
+      : this(VoucherInformation.TerminalCount)
+    {
+    }
+
     private void LoadVoucherResources(Int32 TerminalCount)
     {
       // Example: a count of 4 produces the label followed by " (4)".
@@ -63,6 +83,14 @@ namespace WELVOLIA.Common
       LoadVoucher("VoucherTerminalsToCollectTotalAmount");
 
       LoadVoucherResources(TotalAmount, TotalToExpectedAmount, TotalToDepositAmount);
+    }
+
+    /// <summary>
+    /// From the data VoucherTerminalsToCollectTotalAmountFactory fills: the three totals.
+    /// </summary>
+    public VoucherTerminalsToCollectTotalAmount(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsToCollectTotalAmountDto VoucherInformation)
+      : this(VoucherInformation.TotalAmount, VoucherInformation.TotalToExpectedAmount, VoucherInformation.TotalToDepositAmount)
+    {
     }
 
     private void LoadVoucherResources(Decimal TotalAmount, Decimal TotalToExpectedAmount, Decimal TotalToDepositAmount)
@@ -99,6 +127,14 @@ namespace WELVOLIA.Common
       // VoucherType and Mode are accepted but not passed on; the parameterless base constructor is
       // used.
       InitializeVoucher(UserName, VenueName);
+    }
+
+    /// <summary>
+    /// From the data VoucherTerminalsToCollectFactory fills: voucher type, user, venue and mode.
+    /// </summary>
+    public VoucherTerminalsToCollect(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsToCollectDto VoucherInformation)
+      : this(VoucherInformation.CashierVoucherType, VoucherInformation.UserName, VoucherInformation.VenueName, VoucherInformation.Mode)
+    {
     }
 
     #endregion //CONSTRUCTOR

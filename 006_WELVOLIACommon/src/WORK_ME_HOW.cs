@@ -9,6 +9,10 @@ namespace WELVOLIA.Common
     TiTo     = 2,
     // The names the handpays use: TITO mode, else the cashless (TITA) mode.
     TITO     = TiTo,
-    TITA     = Cashless
+    TITA     = Cashless,
+    // The names Sessions (Jackpot Xpress handpay) uses: TITO mode, else the special permissions mode
+    // (no number in the code: in order).
+    ME_TITO  = TiTo,
+    SPECIAL_PERMISSIONS = 3
   }
 }

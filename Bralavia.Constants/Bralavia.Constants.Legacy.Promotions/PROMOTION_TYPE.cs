@@ -165,6 +165,7 @@ namespace Bralavia.Constants.Legacy.Promotions
     PROMOTION_TYPE_BONUSING_SPIN_CASHBACK = 255,
     // The promotions whose details the promo lost voucher lists (005 VoucherPromoLost); 005 numbers where it gives them.
     EXTERNAL_NON_REDEEM = 10,
+    AUTOMATIC_PER_RECHARGE_WITH_CURRENCY_EXCHANGE = 11,
     EXTERNAL_REDEEM = 12,
     REDEEMABLE_DOUBLE = 256,
     NON_REDEEMABLE_FREE = 257,

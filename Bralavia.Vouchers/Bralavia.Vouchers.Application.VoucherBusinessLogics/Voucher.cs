@@ -18,6 +18,12 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
     {
     }
 
+    // A plain voucher of the type and mode VoucherFactory sets (e.g. the entrance voucher read back by id).
+    public Voucher(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherDto VoucherInformation, SqlTransaction SQLTransaction)
+      : base(VoucherInformation.OperationId, VoucherInformation.Mode, VoucherInformation.CashierVoucherType, SQLTransaction)
+    {
+    }
+
     // Template, header/footer of the voucher type, and the common data (header, date, cashier, footer).
     protected void LoadVoucherTemplate(String TemplateName)
     {

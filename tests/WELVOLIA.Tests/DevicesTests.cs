@@ -327,5 +327,54 @@ namespace WELVOLIA.Tests
       Assert.False(_scanner.CheckSum("\u0002#1a1"));
       Assert.False(_scanner.CheckSum("\u0002\u0003\u0011"));
     }
+
+    [Fact]
+    public void PinPadExternSwitchesTheBanorteDriverInTheCurrentFolder()
+    {
+      // The active driver BanortePinPadSeguro.dll is first kept as the 1812 version, then replaced by the
+      // version asked for; a version that isn't there is refused and leaves the active driver as it was.
+      String _folder = Path.Combine(TestFolder.Root, "pinpad-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(_folder);
+      File.WriteAllText(Path.Combine(_folder, "BanortePinPadSeguro.dll"), "driver 1812");
+      File.WriteAllText(Path.Combine(_folder, "BanortePinPadSeguro2209.dll"), "driver 2209");
+      String _old_folder = Environment.CurrentDirectory;
+      Boolean _to_2209;
+      Boolean _to_1812;
+      Boolean _missing;
+      try
+      {
+        Environment.CurrentDirectory = _folder;
+        _to_2209 = WELVOLIA.Common.PinPad.PinPadExtern.ChangeBanorteDLL(PinPadType.BANORTE_2209);
+        String _after_2209 = File.ReadAllText(Path.Combine(_folder, "BanortePinPadSeguro.dll"));
+        _to_1812 = WELVOLIA.Common.PinPad.PinPadExtern.ChangeBanorteDLL(PinPadType.BANORTE_1812);
+        File.Delete(Path.Combine(_folder, "BanortePinPadSeguro2209.dll"));
+        _missing = WELVOLIA.Common.PinPad.PinPadExtern.ChangeBanorteDLL(PinPadType.BANORTE_2209);
+
+        Assert.True(_to_2209);
+        Assert.Equal("driver 2209", _after_2209);
+        Assert.Equal("driver 1812", File.ReadAllText(Path.Combine(_folder, "BanortePinPadSeguro1812.dll")));
+      }
+      finally
+      {
+        Environment.CurrentDirectory = _old_folder;
+      }
+      Assert.True(_to_1812);
+      Assert.False(_missing);
+      Assert.Equal("driver 1812", File.ReadAllText(Path.Combine(_folder, "BanortePinPadSeguro.dll")));
+    }
+
+    [Fact]
+    public void PinPadExternRechargeWithoutCardDataIsNotSaved()
+    {
+      // Only a recharge with an account and a card's last number is saved (with its operation id); without
+      // them nothing is written and the answer is still true.
+      CurrencyExchangeResult _result = new CurrencyExchangeResult();
+      _result.TPVRechargeData.AccountId = 5;
+      _result.TPVRechargeData.CreditCardLastNumber = 0;
+
+      Assert.True(WELVOLIA.Common.PinPad.PinPadExtern.SaveTPVRechargePinPadExtern(_result, 77, null));
+      Assert.Equal(0, _result.TPVRechargeData.OperationId);
+      Assert.True(WELVOLIA.Common.PinPad.PinPadExtern.SaveTPVRechargePinPadExtern(null, 77, null));
+    }
   }
 }

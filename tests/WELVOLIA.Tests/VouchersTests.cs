@@ -11,8 +11,8 @@ using Xunit;
 namespace WELVOLIA.Tests
 {
   // Vouchers and printing (issue 7), the parts that run without SQL Server: the voucher business logic's mappers
-  // (what the factories hand the vouchers), and the auto print settings and pending draw-ticket list of the
-  // auto print threads. The cashier vouchers themselves wait in their constructor for the per-operation voucher
+  // (what the factories hand the vouchers) and the header, footer and print flag it gives a voucher type, and the
+  // auto print settings and pending draw-ticket list of the auto print threads. The cashier vouchers themselves wait in their constructor for the per-operation voucher
   // parameters that only the database gives (OperationVoucherParams), so their HTML is not built here.
   [Collection("Core")]
   public class VouchersTests

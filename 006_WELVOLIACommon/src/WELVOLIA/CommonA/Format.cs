@@ -6,7 +6,7 @@ namespace WELVOLIA.CommonA
   using WELVOLIA.Common;
   using Bralavia.Enums;
 
-  public class Format
+  public partial class Format
   {
     private static CurrencyExchange m_national_currency;
     private static List<CurrencyExchange> m_currencies;

@@ -37,6 +37,15 @@ namespace WELVOLIA.CommonA
       InitializeVoucher(TerminalsToWithdrawMoney);
     }
 
+    /// <summary>
+    /// From the data VoucherTerminalsWithdrawMoneyFactory fills; the terminals' rows come from the
+    /// detail vouchers the caller adds, so no terminal list is handed on.
+    /// </summary>
+    public VoucherTerminalsWithdrawMoney(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsWithdrawMoneyDto VoucherInformation, SqlTransaction SQLTransaction)
+      : this(VoucherInformation.OperationId, VoucherInformation.CashierVoucherType, VoucherInformation.OperationCode, new List<GamingHallTerminalWithdrawMoney>(), VoucherInformation.Mode, SQLTransaction)
+    {
+    }
+
     private void InitializeVoucher(List<GamingHallTerminalWithdrawMoney> TerminalsToWithdrawMoney)
     {
       // The template has to be loaded first; the strings added afterwards fill the placeholders
