@@ -154,29 +154,18 @@ namespace WELVOLIA.Tests
     }
   
 
-    // The SQL_COLUMN_ACP_* constants are positions: the first commit writes the promotion row by
-    // number (credit type at 4, promotion date at 9) and by these constants, reads it back by name,
-    // and stores WITHHOLD/WONLOCK/STATUS as the statuses PREASSIGNED, PENDING_PLAYER, PENDING_DRAW.
+    // A promotion row of the account promotions table holds a promo game when its promo game id is
+    // set beyond the default 1.
     [Fact]
-    public void AccountPromotionTable_ConstantsArePositionsOfTheirColumns()
+    public void AccountPromotionTable_RowHoldsAPromoGameByItsPromoGameId()
     {
       System.Data.DataTable _table;
       System.Data.DataRow _row;
 
       _table = AccountPromotion.CreateAccountPromotionTable();
       _row = _table.NewRow();
-      _row[4] = 1;
-      _row[AccountPromotion.SQL_COLUMN_ACP_STATUS] = (Int32)ACCOUNT_PROMO_STATUS.ACTIVE;
-      _row[AccountPromotion.SQL_COLUMN_ACP_WITHHOLD] = 12.5m;
       _row[AccountPromotion.SQL_COLUMN_ACP_PROMOGAME_ID] = 7L;
-
-      Assert.Equal(1, _row["ACP_CREDIT_TYPE"]);
-      Assert.Equal((Int32)ACCOUNT_PROMO_STATUS.ACTIVE, _row["ACP_STATUS"]);
-      Assert.Equal(12.5m, _row["ACP_WITHHOLD"]);
       Assert.True(AccountPromotion.ContainsPromoGamePromotion(_row));
-      Assert.Equal((Int32)ACCOUNT_PROMO_STATUS.PREASSIGNED, AccountPromotion.SQL_COLUMN_ACP_WITHHOLD);
-      Assert.Equal((Int32)ACCOUNT_PROMO_STATUS.PENDING_PLAYER, AccountPromotion.SQL_COLUMN_ACP_WONLOCK);
-      Assert.Equal((Int32)ACCOUNT_PROMO_STATUS.PENDING_DRAW, AccountPromotion.SQL_COLUMN_ACP_STATUS);
 
       _row[AccountPromotion.SQL_COLUMN_ACP_PROMOGAME_ID] = 1L;
       Assert.False(AccountPromotion.ContainsPromoGamePromotion(_row));

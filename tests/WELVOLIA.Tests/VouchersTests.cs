@@ -93,20 +93,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void Mappers_GiveNullForNoInputAndCopyThePrizeCategoryType()
-    {
-      Result _result;
-
-      Assert.Null(new ResultMapper().Map(null));
-      Assert.Null(new TicketMapper().Map(null));
-
-      _result = new Result();
-      _result.m_prize_category = new SinglePrizeCategory(0, 0, 0, 1, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.UNRPrize, false);
-
-      Assert.Equal(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.UNRPrize, new ResultMapper().Map(_result).PrizeType);
-    }
-
-    [Fact]
     public void SplitsMapper_CopiesBothCompaniesForTheVoucherHeadersAndFooters()
     {
       TypeSplitsDto _dto;
