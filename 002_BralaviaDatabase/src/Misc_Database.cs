@@ -66,7 +66,7 @@ namespace Bralavia.Database
     //      
     public static Boolean IsMultiSiteMember()
     {
-      return GeneralParam.GetBoolean("MultiSite", "MultiSiteMember", false);
+      return GeneralParam.GetBoolean("Site", "MultiSiteMember", false);
     } // IsMultiSiteMember
 
     //------------------------------------------------------------------------------

@@ -263,8 +263,7 @@ namespace WELVOLIA.Common
 
       try
       {
-        // Reads forward in ToXml order; the points tag is written before line1 and is skipped
-        // here, so Points keeps its previous value after loading.
+        // Reads forward in ToXml order.
         _xml_reader = System.Xml.XmlReader.Create(new System.IO.StringReader(XmlData));
 
         this.RequestType = (ELP01_Requests)Enum.Parse(typeof(ELP01_Requests), XML.ReadTagValue(_xml_reader, "elp01_request_type"), true);
@@ -273,6 +272,7 @@ namespace WELVOLIA.Common
           // Request arming
           case ELP01_Requests.ELP01_REQUEST_QUERY_POINTS:
             this.ResponseCodes = (ELP01_ResponseCodes)Enum.Parse(typeof(ELP01_ResponseCodes), XML.ReadTagValue(_xml_reader, "elp01_response_status_code"), true);
+            this.Points = Int64.Parse(XML.ReadTagValue(_xml_reader, "points"));
             this.Line1 = XML.ReadTagValue(_xml_reader, "line1");
             this.Line2 = XML.ReadTagValue(_xml_reader, "line2");
             // Parsed with invariant culture to match ToXml; a comma-separated value such as "2,5"

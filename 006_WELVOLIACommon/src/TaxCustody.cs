@@ -249,7 +249,7 @@ namespace WELVOLIA.Common
       // Also apply limit to devolution set by max_redeem
       _maxRE = MaxDevolution / _factor;
       _maxDevolutionBaseTax = ComputeForSplitA(_maxRE);
-      _maxDevolutionBaseTax = _maxDevolutionBaseTax * m_tax_custody_pct / m_tax_custody_pct;
+      _maxDevolutionBaseTax = _maxDevolutionBaseTax * m_tax_custody_devolution_pct / m_tax_custody_pct;
 
       // Do not exceed max devolution per session / games.
       _cashier_tax = Math.Min(_cashier_tax, _maxDevolutionBaseTax);

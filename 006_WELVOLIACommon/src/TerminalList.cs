@@ -712,10 +712,8 @@ namespace WELVOLIA.Common
         return null;
       }
 
-      // Only the venue-enabled tables have a second column, but every primary key is Id alone. A
-      // two-value key therefore does not match a one-column key, and DataRowCollection.Find throws
-      // ArgumentException.
-      Object[] key = { ElementId, ParentElementId };
+      // Every primary key is Id alone.
+      Object[] key = { ElementId };
 
       return dt.Rows.Find(key);
     }//SeekByType

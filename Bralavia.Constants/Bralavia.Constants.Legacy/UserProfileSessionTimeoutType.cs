@@ -1,10 +1,11 @@
-// Which application a user profile session timeout applies to (GUST_ID_TYPE).
+// Which application a user profile session timeout applies to (GUST_ID_TYPE: the timeouts' SQL reads
+// 1 and 2 as the GUI ones, 3 as the cashier's).
 namespace Bralavia.Constants.Legacy
 {
   public enum UserProfileSessionTimeoutType
   {
-    CASHIER = 0,
     GUI = 1,
-    MULTISITE_GUI = 2
+    MULTISITE_GUI = 2,
+    CASHIER = 3
   } // UserProfileSessionTimeoutType
 }

@@ -118,7 +118,7 @@ namespace WELVOLIA.CommonA
 
     public static String GetCardPlayerConceptName()
     {
-      return GeneralParam.GetString("Cashier", "CardPlayerConcept.Name", String.Empty);
+      return GeneralParam.GetString("Cashier.PlayerCard", "ConceptName", String.Empty);
     } // GetCardPlayerConceptName
 
     // The player card price goes to company B (Cashier.PlayerCard.AmountToCompanyB).

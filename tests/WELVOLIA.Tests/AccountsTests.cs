@@ -238,5 +238,19 @@ namespace WELVOLIA.Tests
       Assert.Equal(AnonymousCardDeposit.None, _level0.CardRefundable);
       Assert.Equal(2, _level2.Id);
     }
+
+    // The card concept name a level shows is the one its save writes (Cashier.PlayerCard.ConceptName).
+    [Fact]
+    public void CardPriceLevels_ReadTheConceptNameTheySave()
+    {
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Cashier.PlayerCard.ConceptName", "Player card" },
+      });
+
+      CustomerCardPriceLevel _level1 = new CustomerCardPriceLevel(1);
+
+      Assert.Equal("Player card", _level1.CardConceptName);
+    }
   }
 }

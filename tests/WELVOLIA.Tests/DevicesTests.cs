@@ -108,6 +108,17 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void KisanCounterClosedIsMarkedClosed()
+    {
+      // Closing the counter's port leaves the connection marked closed, not open.
+      KisanContext _context = new KisanContext(new KisanLogger(new StringBuilder()));
+      _context.SetPortConfiguration("/dev/ttyDEVENT_NONE", 9600, 8, System.IO.Ports.Parity.None);
+
+      Assert.True(_context.Manager.CloseConnection());
+      Assert.Equal(WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Enums.ENUM_STATUS_CONNECTION.CLOSED, _context.StatusConnection);
+    }
+
+    [Fact]
     public void BarcodeReadByTheNfcReaderReachesTheFocusedControl()
     {
       // The barcode rules read the general parameters, which wait until they are loaded.

@@ -10,6 +10,8 @@ using WELVOLIA.Common.IFS.Entities;
 using WELVOLIA.Common.Jackpot;
 using WELVOLIA.Common.OCL;
 using WELVOLIA.Common.OCL.BussinesLogic;
+using WELVOLIA.Common.OCL.Definitions;
+using WELVOLIA.Common.OCL.Implementation;
 using WELVOLIA.Common.SmibRemoteControl;
 using WELVOLIA.Common.TITO;
 using Xunit;
@@ -146,6 +148,30 @@ namespace WELVOLIA.Tests
       Assert.StartsWith("<SPACE>", _xml);
     }
 
+    // ELP01 query points reply: the points, status, lines and display time written by ToXml are read back.
+    [Fact]
+    public void Elp01QueryPointsReplyKeepsItsPoints()
+    {
+      Elp01OutputData _reply;
+      Elp01OutputData _read;
+
+      _reply = new Elp01OutputData();
+      _reply.RequestType = ELP01_Requests.ELP01_REQUEST_QUERY_POINTS;
+      _reply.ResponseCodes = ELP01_ResponseCodes.ELP01_RESPONSE_CODE_OK;
+      _reply.Points = 1250;
+      _reply.Line1 = "Hello";
+      _reply.Line2 = "Player";
+      _reply.TimeDisplay = 2.5m;
+
+      _read = new Elp01OutputData();
+      _read.LoadXml(_reply.ToXml());
+
+      Assert.Equal(ELP01_ResponseCodes.ELP01_RESPONSE_CODE_OK, _read.ResponseCodes);
+      Assert.Equal(1250L, _read.Points);
+      Assert.Equal("Player", _read.Line2);
+      Assert.Equal(2.5m, _read.TimeDisplay);
+    }
+
     [Fact]
     public void OclCodesOfCountriesAndOccupations()
     {
@@ -160,6 +186,29 @@ namespace WELVOLIA.Tests
       Assert.Equal("00", OCLBussinessLogic.GetOCLOcupationCode(OCLCommon.Enum.ENUM_OCCUPATIONS.SIN_DEFINIR));
       Assert.Equal("OR", OCLBussinessLogic.GetOCLOcupationEq(0));
       Assert.Equal("OR", OCLBussinessLogic.GetOCLOcupationEq(-5));
+    }
+
+    // OCL site requests read from DATACENTER_SITE_REQUESTS: a PIN update row keeps its account id and its
+    // transaction sequence id apart, as the activation row does.
+    [Fact]
+    public void OclPinUpdateRequestKeepsItsAccountAndSequence()
+    {
+      DataTable _table;
+      IOCLSiteRequests _request;
+
+      _table = new DataTable();
+      foreach (String _column in new String[] { "ID", "SEQ", "ACCOUNT", "CREATED", "UPDATED", "TYPE", "STATUS", "DETAILS", "PRIORITY", "TRIES" })
+      {
+        _table.Columns.Add(_column);
+      }
+      _table.Rows.Add(1, 500, 77, DateTime.Now, DateTime.Now, (Int32)OCLSiteRequest_Type.ACCOUNT_UPDATE_PIN,
+                      (Int32)OCLSiteRequest_Status.PENDING, "", (Int32)OCLSiteRequest_Priority.HIGH, 3);
+
+      _request = OCLSiteRequestsFactory.CreateRequestFromDataRow(_table.Rows[0], null);
+
+      Assert.IsType<OCLSiteRequest_UpdatePin>(_request);
+      Assert.Equal(77L, _request.RequestAccountId);
+      Assert.Equal(500L, _request.RequestTransactionSequenceId);
     }
 
     [Fact]

@@ -427,5 +427,22 @@ namespace WELVOLIA.Tests
         Assert.InRange(_seats[3].LocationX, 659, 660);
       }
     }
+
+    // A terminal list in Listed mode contains the terminals added to it and no others; one excluding them, the others.
+    [Fact]
+    public void TerminalList_ContainsTheListedTerminalsOnly()
+    {
+      TerminalList _list;
+
+      _list = new TerminalList();
+      _list.ListType = TerminalList.TerminalListType.Listed;
+      _list.AddElement("T5", 5, 0, 0, GROUP_ELEMENT_TYPE.TERMINAL);
+
+      Assert.True(_list.Contains(5, 0, GROUP_ELEMENT_TYPE.TERMINAL));
+      Assert.False(_list.Contains(6, 0, GROUP_ELEMENT_TYPE.TERMINAL));
+
+      _list.SetListType((Int32)TerminalList.TerminalListType.NotListed);
+      Assert.False(_list.Contains(5, 0, GROUP_ELEMENT_TYPE.TERMINAL));
+    }
   }
 }

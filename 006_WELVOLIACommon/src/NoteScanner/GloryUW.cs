@@ -69,10 +69,8 @@ namespace WELVOLIA.Common.NoteScanner
 
         m_serialConfigGloryMapper.Map(_context, m_serial_config, false);
 
-        // When a sub configuration is present, this maps m_serial_config again, not
-        // m_serial_config_sub.
         if (m_serial_config_sub != null)
-          m_serialConfigGloryMapper.Map(_context, m_serial_config, false);
+          m_serialConfigGloryMapper.Map(_context, m_serial_config_sub, true);
 
         // Saved counts start empty on every Initialize, and the mapper updates them by reference.
         saved_denominations = new Dictionary<String, Int32>();

@@ -73,9 +73,7 @@ namespace WELVOLIA.Common.NoteScanner
         #endregion
 
         #region "Thread Creation"
-        // The first call sees the constructor's unstarted thread and starts nothing new;
-        // ResetScanner or a later init makes a fresh thread.
-        if (m_thread == null || m_thread.ThreadState != System.Threading.ThreadState.Unstarted)
+        if (m_thread == null || m_thread.ThreadState != System.Threading.ThreadState.Running)
         {
           ev_shutdown.Reset();
 

@@ -56,8 +56,8 @@ namespace WELVOLIA.Common.OCL.Implementation
 
           case OCLSiteRequest_Type.ACCOUNT_UPDATE_PIN:
             _request = ((IOCLSiteRequests)new OCLSiteRequest_UpdatePin(Convert.ToInt64(RequestDr[SQL_COLUMN_REQUEST_ID]),
-                                                                                  Convert.ToInt64(RequestDr[SQL_COLUMN_TRANSACTION_SEQUENCE]),
                                                                                   Convert.ToInt64(RequestDr[SQL_COLUMN_ACCOUNT_ID]),
+                                                                                  Convert.ToInt64(RequestDr[SQL_COLUMN_TRANSACTION_SEQUENCE]),
                                                                                   (OCLSiteRequest_Type)Convert.ToInt16(RequestDr[SQL_COLUMN_OCR_TYPE]),
                                                                                   (OCLSiteRequest_Status)Convert.ToInt16(RequestDr[SQL_COLUMN_OCR_STATUS]),
                                                                                   Convert.ToDateTime(RequestDr[SQL_COLUMN_CREATED]),

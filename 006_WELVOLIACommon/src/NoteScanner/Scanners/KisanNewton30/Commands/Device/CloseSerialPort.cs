@@ -24,7 +24,7 @@ namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Commands.Device
 
         _context.ErrorCode = ENUM_RETURN_ERROR.NO_ERROR;
         _context.Error = string.Empty;
-        _context.StatusConnection = ENUM_STATUS_CONNECTION.OPENED;
+        _context.StatusConnection = ENUM_STATUS_CONNECTION.CLOSED;
         _context.ResponseValue = 0;
 
       }
