@@ -1,4 +1,7 @@
 // CurrencyExchangeType: the kind of a currency exchange entry (CURRENCY_EXCHANGE.CE_TYPE: 0 is the currency itself), also the kind of a currency/iso pair.
+// The chip kinds are 1001 RE, 1002 NR (NRE, the name Cashier.6.cs pairs with ChipsNoRedimible), 1003 COLOR, the numbers of
+// CageCurrencyType's chips: 005 VoucherGamingTableSessionOverview casts a summary header's type ("U.S.D 1001") to this enum
+// for FeatureChips.GetChipTypeDescription and counts the 1003 (color chips) column in units.
 namespace Bralavia.Enums
 {
   public enum CurrencyExchangeType
@@ -19,11 +22,11 @@ namespace Bralavia.Enums
     CASINOCHIP_NR = 13,
     CASINOCHIP_RE = 14,
     CASINO_CHIP = 15,
-    CASINO_CHIP_COLOR = 16,
+    CASINO_CHIP_COLOR = 1003,
     CASINO_CHIP_NATIONAL_CURRENCY = 17,
-    CASINO_CHIP_NR = 18,
-    CASINO_CHIP_NRE = 19,
-    CASINO_CHIP_RE = 20,
+    CASINO_CHIP_NR = 1002,
+    CASINO_CHIP_NRE = CASINO_CHIP_NR,
+    CASINO_CHIP_RE = 1001,
     CASINO_CHIP_RE_GAMINGTABLE = 21,
     CASINO_CHIP_SALE = 22,
     CASINO_CHIP_SYSTEM = 23,
@@ -37,7 +40,7 @@ namespace Bralavia.Enums
     CLIENT2CLIENT = 31,
     COUPON = 32,
     CREDITCARD = 33,
-    CREDITLINE = 34,
+    CREDITLINE = CREDIT_LINE, // the credit line entry 001 CurrencyExchange names CREDIT_LINE (CE_TYPE filter, description)
     CREDIT_CARD = 35,
     CREDIT_LINE = 36,
     ELECTRONIC_TRANSFER = 37,

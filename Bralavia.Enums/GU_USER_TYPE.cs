@@ -33,7 +33,7 @@ namespace Bralavia.Enums
     SYS_WIN = 27,
     SYS_WXP = 28,
     SYS_vendor = 29,
-    TITO = 30,
+    TITO = SYS_TITO, // the system user MexicoRoute/TerminalCashierCollection asks GetSystemUser for, logging it as SYS_TITO
     UNKNOWN = 31
   } // GU_USER_TYPE
 }

@@ -1,21 +1,23 @@
-// Status of a cage movement (CGM_STATUS); Sent is the 0 the pending-movement SQL reads.
+// Status of a cage movement (CGM_STATUS); Sent is the 0 the pending-movement SQL reads. The names the code gives one status
+// share its number: Cage_gui.6.cs writes CANCELED where Cage.cs writes and reads Canceled; NEW_COLLECTION_GUI reads
+// OK_WITH_*_IMBALANCE, which 005 SofCountData writes as Ok*Imbalance and 006 as ClosedWith(Denomination)Differences.
 namespace Bralavia.Constants.Legacy.Cages
 {
   public enum CageStatus
   {
     Sent = 0,
     CANCELED = 1,
-    Canceled = 2,
+    Canceled = CANCELED,
     CashierDifferences = 3,
     CashierOK = 4,
-    ClosedWithDenominationDifferences = 5,
-    ClosedWithDifferences = 6,
+    ClosedWithDenominationDifferences = OK_WITH_DENOMINATION_IMBALANCE,
+    ClosedWithDifferences = OK_WITH_AMOUNT_IMBALANCE,
     FinishedOpenCloseCage = 7,
     OK = 8,
     OK_WITH_AMOUNT_IMBALANCE = 9,
     OK_WITH_DENOMINATION_IMBALANCE = 10,
-    OkAmountImbalance = 11,
-    OkDenominationImbalance = 12,
+    OkAmountImbalance = OK_WITH_AMOUNT_IMBALANCE,
+    OkDenominationImbalance = OK_WITH_DENOMINATION_IMBALANCE,
     Pending = 13,
     UnDone = 14
   } // CageStatus

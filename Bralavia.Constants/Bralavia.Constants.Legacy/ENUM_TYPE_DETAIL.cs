@@ -1,5 +1,6 @@
 // Kind of a customer record detail (a row of the customer record's details). PHONE1 and PHONE2 are the
-// names CardData gives the two phone details.
+// names CardData gives the two phone details. The scanned documents are CURD_TYPE 501, as the SQL of
+// CustomerAccount and BarredListBlock reads them.
 namespace Bralavia.Constants.Legacy
 {
   public enum ENUM_TYPE_DETAIL
@@ -14,7 +15,7 @@ namespace Bralavia.Constants.Legacy
     ENUM_TYPE_DETAIL_COUNTRY = 7,
     ENUM_TYPE_DETAIL_DOCUMENT_TYPE = 8,
     ENUM_TYPE_DETAIL_DOCUMENT = 9,
-    ENUM_TYPE_DETAIL_SCANNED_DOCUMENT = 10,
+    ENUM_TYPE_DETAIL_SCANNED_DOCUMENT = 501,
     ENUM_TYPE_DETAIL_ADDRESS = 11,
     ENUM_TYPE_DETAIL_PHONE_1 = 12,
     ENUM_TYPE_DETAIL_PHONE_2 = 13,

@@ -113,11 +113,8 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
             }
           }
         }
-        _response.Success = _response.DataOut != null;
-        if (!_response.Success)
-        {
-          _response.Message = String.Format("Customer {0} has no record.", CustomerId);
-        }
+        // No record is not a failure: DataOut stays null (the 006 callers check it, as 005 returned null).
+        _response.Success = true;
       }
       catch (Exception _ex)
       {
@@ -137,10 +134,15 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       _response = new ResponseDto<IList<CustomerRecordDetailDto>>();
       _list = new List<CustomerRecordDetailDto>();
       _sb = new StringBuilder();
-      _sb.AppendLine("SELECT   CURD_TYPE, CURD_DATA, CURD_DOCUMENT_NUMBER, CURD_IMAGE, CURD_CREATED          ");
+      // The document number decrypted as the 005 DB_GetActiveRecordDetails read it (holder's id type as the key).
+      _sb.AppendLine("SELECT   CURD_TYPE, CURD_DATA                                                         ");
+      _sb.AppendLine("       , dbo.DecryptDocumentNumber(CUR_CUSTOMER_ID, AC_HOLDER_ID_TYPE, CURD_DOCUMENT_NUMBER) AS CURD_DOCUMENT_NUMBER ");
+      _sb.AppendLine("       , CURD_IMAGE, CURD_CREATED                                                       ");
       _sb.AppendLine("       , CURD_EXPIRATION, CURD_ISSUED_DATE, CURD_ISSUED_COUNTRY_ID, CURD_ISSUED_STATE_ID ");
       _sb.AppendLine("       , CURD_VERIFIED, CURD_DELETED                                                    ");
       _sb.AppendLine("  FROM   CUSTOMER_RECORD_DETAILS                                                      ");
+      _sb.AppendLine(" INNER JOIN CUSTOMER_RECORDS ON CUR_RECORD_ID = CURD_RECORD_ID                      ");
+      _sb.AppendLine("  LEFT JOIN ACCOUNTS ON AC_ACCOUNT_ID = CUR_CUSTOMER_ID                             ");
       _sb.AppendLine(" WHERE   CURD_RECORD_ID = @pRecordId                                                  ");
       _sb.AppendLine("   AND   CURD_DELETED   = 0                                                           ");
 
@@ -182,48 +184,55 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       return _response;
     } // GetActiveRecordDetails
 
-    // The customer's documents that carry a scanned image (CURD_IMAGE) in its active record.
+    // The customer's scanned documents (details ENUM_TYPE_DETAIL_SCANNED_DOCUMENT of its active record), as the
+    // 005 Customers.GetScannedDocuments read them: the document (its type id among them) from the detail's XML,
+    // expiration, image and issue data from the columns, the number decrypted, ScannedDate = VerifiedDate.
     public ResponseDto<IList<CustomerScannedDocumentDto>> GetScannedDocuments(Int64 CustomerId, SqlTransaction Trx)
     {
       ResponseDto<IList<CustomerScannedDocumentDto>> _response;
       List<CustomerScannedDocumentDto> _list;
+      CustomerScannedDocumentDto _doc;
       StringBuilder _sb;
 
       _response = new ResponseDto<IList<CustomerScannedDocumentDto>>();
       _list = new List<CustomerScannedDocumentDto>();
       _sb = new StringBuilder();
-      _sb.AppendLine("SELECT   CURD_TYPE, CURD_DOCUMENT_NUMBER, CURD_IMAGE, CURD_CREATED, CURD_EXPIRATION      ");
-      _sb.AppendLine("       , CURD_ISSUED_DATE, CURD_ISSUED_COUNTRY_ID, CURD_ISSUED_STATE_ID, CURD_VERIFIED    ");
+      _sb.AppendLine("SELECT   CURD_DATA, CURD_IMAGE, CURD_EXPIRATION, CURD_ISSUED_DATE, CURD_ISSUED_COUNTRY_ID ");
+      _sb.AppendLine("       , CURD_ISSUED_STATE_ID, CURD_VERIFIED                                              ");
+      _sb.AppendLine("       , dbo.DecryptDocumentNumber(CUR_CUSTOMER_ID, AC_HOLDER_ID_TYPE, CURD_DOCUMENT_NUMBER) ");
       _sb.AppendLine("  FROM   CUSTOMER_RECORDS                                                              ");
       _sb.AppendLine(" INNER JOIN CUSTOMER_RECORD_DETAILS ON CURD_RECORD_ID = CUR_RECORD_ID                  ");
+      _sb.AppendLine(" INNER JOIN ACCOUNTS ON AC_ACCOUNT_ID = CUR_CUSTOMER_ID                                ");
       _sb.AppendLine(" WHERE   CUR_CUSTOMER_ID = @pCustomerId                                                ");
       _sb.AppendLine("   AND   CUR_DELETED     = 0                                                           ");
       _sb.AppendLine("   AND   CURD_DELETED    = 0                                                           ");
-      _sb.AppendLine("   AND   CURD_IMAGE IS NOT NULL                                                        ");
+      _sb.AppendLine("   AND   CURD_TYPE       = @pScannedType                                               ");
 
       try
       {
         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
           _cmd.Parameters.Add("@pCustomerId", SqlDbType.BigInt).Value = CustomerId;
+          _cmd.Parameters.Add("@pScannedType", SqlDbType.Int).Value = (Int32)ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_SCANNED_DOCUMENT;
           using (SqlDataReader _reader = _cmd.ExecuteReader())
           {
             while (_reader.Read())
             {
-              _list.Add(new CustomerScannedDocumentDto
+              if (_reader.IsDBNull(0))
               {
-                CustomerId = CustomerId,
-                DocumentTypeId = Convert.ToInt32(_reader["CURD_TYPE"]),
-                DocumentTypeDescription = WELVOLIA.Common.IdentificationTypes.DocIdTypeString(Convert.ToInt32(_reader["CURD_TYPE"])),
-                DocumentNumber = _reader.IsDBNull(1) ? null : Convert.ToString(_reader["CURD_DOCUMENT_NUMBER"]),
-                Image = (Byte[])_reader["CURD_IMAGE"],
-                ScannedDate = _reader.IsDBNull(3) ? DateTime.MinValue : Convert.ToDateTime(_reader["CURD_CREATED"]),
-                Expiration = _reader.IsDBNull(4) ? (DateTime?)null : Convert.ToDateTime(_reader["CURD_EXPIRATION"]),
-                IssuedDate = _reader.IsDBNull(5) ? (DateTime?)null : Convert.ToDateTime(_reader["CURD_ISSUED_DATE"]),
-                IssuedCountryId = _reader.IsDBNull(6) ? (Int32?)null : Convert.ToInt32(_reader["CURD_ISSUED_COUNTRY_ID"]),
-                IssuedStateId = _reader.IsDBNull(7) ? (Int32?)null : Convert.ToInt32(_reader["CURD_ISSUED_STATE_ID"]),
-                VerifiedDate = _reader.IsDBNull(8) ? (DateTime?)null : Convert.ToDateTime(_reader["CURD_VERIFIED"]),
-              });
+                continue;
+              }
+              _doc = WELVOLIA.Common.Utilities.XmlSerializationHelper.Deserialize<CustomerScannedDocumentDto>(_reader.GetString(0));
+              _doc.CustomerId = CustomerId;
+              _doc.Image = _reader.IsDBNull(1) ? null : (Byte[])_reader[1];
+              _doc.Expiration = _reader.IsDBNull(2) ? (DateTime?)null : _reader.GetDateTime(2);
+              _doc.IssuedDate = _reader.IsDBNull(3) ? (DateTime?)null : _reader.GetDateTime(3);
+              _doc.IssuedCountryId = _reader.IsDBNull(4) ? 0 : Convert.ToInt32(_reader[4]);
+              _doc.IssuedStateId = _reader.IsDBNull(5) ? 0 : Convert.ToInt32(_reader[5]);
+              _doc.VerifiedDate = _reader.IsDBNull(6) ? (DateTime?)null : _reader.GetDateTime(6);
+              _doc.ScannedDate = _doc.VerifiedDate;
+              _doc.DocumentNumber = _reader.IsDBNull(7) ? null : Convert.ToString(_reader[7]);
+              _list.Add(_doc);
             }
           }
         }
@@ -239,7 +248,7 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       return _response;
     } // GetScannedDocuments
 
-    // The customer with the documents of its active record: document type (CURD_TYPE) and number.
+    // The customer with the other documents of its active record: document type and number.
     public ResponseDto<AccountsReceptionDto> GetCustomerData(Int64 CustomerId, SqlTransaction Trx)
     {
       ResponseDto<AccountsReceptionDto> _response;
@@ -249,13 +258,16 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       _response = new ResponseDto<AccountsReceptionDto>();
       _customer = new AccountsReceptionDto { AccountId = CustomerId, DocumentTypes = new Dictionary<Int32, String>() };
       _sb = new StringBuilder();
-      _sb.AppendLine("SELECT   CURD_TYPE, CURD_DOCUMENT_NUMBER                                ");
+      // The other document types are details 6000 + the document type holding the number in CURD_DATA
+      // (BuildRecordDetails; the 005/006 BuildAccountsReception reads them back the same way).
+      _sb.AppendLine("SELECT   CURD_TYPE - 6000, CURD_DATA                                    ");
       _sb.AppendLine("  FROM   CUSTOMER_RECORDS                                               ");
       _sb.AppendLine(" INNER JOIN CUSTOMER_RECORD_DETAILS ON CURD_RECORD_ID = CUR_RECORD_ID   ");
       _sb.AppendLine(" WHERE   CUR_CUSTOMER_ID = @pCustomerId                                 ");
       _sb.AppendLine("   AND   CUR_DELETED     = 0                                            ");
       _sb.AppendLine("   AND   CURD_DELETED    = 0                                            ");
-      _sb.AppendLine("   AND   CURD_DOCUMENT_NUMBER IS NOT NULL                               ");
+      _sb.AppendLine("   AND   CURD_TYPE BETWEEN 6000 AND 6999                                ");
+      _sb.AppendLine("   AND   CURD_DATA IS NOT NULL                                          ");
 
       try
       {

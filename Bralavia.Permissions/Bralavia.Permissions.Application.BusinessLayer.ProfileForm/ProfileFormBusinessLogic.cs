@@ -65,7 +65,7 @@ namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm
 
       _list = new List<UserInfoDto>();
       _sb = new StringBuilder();
-      _sb.AppendLine(" SELECT   GU_USER_ID, GU_USERNAME, GU_FULL_NAME                  ");
+      _sb.AppendLine(" SELECT   GU_USER_ID, GU_USERNAME, GU_FULL_NAME, GU_PROFILE_ID    ");
       _sb.AppendLine("   FROM   GUI_USERS                                              ");
       _sb.AppendLine("  INNER JOIN GUI_PROFILE_FORMS ON GPF_PROFILE_ID = GU_PROFILE_ID   ");
       _sb.AppendLine("  WHERE   GPF_GUI_ID    = @pGuiId                                ");
@@ -86,6 +86,7 @@ namespace Bralavia.Permissions.Application.BusinessLayer.ProfileForm
               UserId = Convert.ToInt32(_reader[0]),
               UserName = _reader.IsDBNull(1) ? String.Empty : _reader.GetString(1),
               FullName = _reader.IsDBNull(2) ? String.Empty : _reader.GetString(2),
+              ProfileId = _reader.IsDBNull(3) ? 0 : Convert.ToInt32(_reader[3]),
             });
           }
         }

@@ -11,7 +11,7 @@ namespace Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions
     VoucherCardHolderSignCard = 5,
     CardReplacement = 6,
     C2goCardReplacement = 7,
-    CardReplacementCompanyB = 8,
+    BANK_MOVEMENTS = 8, // the voucher mode (Cashier.Voucher Mode) VoucherCurrencyCashSummary compares it with: 8 in its 005 copy
     MobileBankCardChangeBalance = 9,
     JackpotAmpliationMarker = 10,
     CorrectionConstanciaJackpotMarker = 11,
@@ -35,7 +35,7 @@ namespace Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions
     CardDeposit = 29,
     CardAdd = 30,
     CashOutReceipt = 31,
-    BANK_MOVEMENTS = 32,
+    CardReplacementCompanyB = 32,
     MBCardChange = 33,
     NOT_SET = 34,
     NONE = 35,

@@ -3,7 +3,7 @@ namespace WELVOLIA.Common
 {
   public enum ChipsSaleAction
   {
-    // Number kept from the 005 copy of GetHourlyScoreReport (@pChipRE = CageCurrencyType.ChipsRedimible)
-    ChipPurchase = 2,
+    // Number kept from the 005 copy of GetHourlyScoreReport (@pChipRE = CageCurrencyType.ChipsRedimible, 1001)
+    ChipPurchase = 1001,
   } // ChipsSaleAction
 }

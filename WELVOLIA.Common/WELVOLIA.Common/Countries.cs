@@ -65,9 +65,18 @@ namespace WELVOLIA.Common
       }
     } // Table
 
+    // Callers (CardData.GetNationalitiesList) rename CO_NAME to CO_ADJECTIVE on the copy, so it has no CO_ADJECTIVE.
     public static DataTable CloneTable()
     {
-      return Table().Copy();
+      DataTable _copy;
+
+      _copy = Table().Copy();
+      if (_copy.Columns.Contains("CO_ADJECTIVE"))
+      {
+        _copy.Columns.Remove("CO_ADJECTIVE");
+      }
+
+      return _copy;
     } // CloneTable
 
     public static Boolean GetCountryInfo(Int32 CountryId, out String Name, out String Adjective, out String Iso2)

@@ -162,10 +162,15 @@ namespace WELVOLIA.CommonA
       return GeneralParam.GetBoolean("JackpotTax", "Enabled", false);
     } // GetJackpotTaxEnabled
 
-    // Cashier.TaxCustody.Mode; 0 when it is not set.
+    // Cashier.TaxCustody.Mode as TaxCustody.CustodyMode maps it: 3 (the old tax on prize) is the tax on deposit, above 5 none.
     public static TaxCustodyMode GetCustodyMode()
     {
-      return (TaxCustodyMode)GeneralParam.GetInt32("Cashier.TaxCustody", "Mode", (Int32)TaxCustodyMode.TaxOnDeposit, (Int32)TaxCustodyMode.TaxOnDeposit, (Int32)TaxCustodyMode.TaxOnSplit1);
+      Int32 _mode;
+
+      _mode = GeneralParam.GetInt32("Cashier.TaxCustody", "Mode", (Int32)TaxCustodyMode.None);
+      _mode = (_mode == 3) ? (Int32)TaxCustodyMode.TaxOnDeposit : _mode;
+
+      return (TaxCustodyMode)((_mode > 5) ? (Int32)TaxCustodyMode.None : _mode);
     } // GetCustodyMode
 
     public static Decimal TaxCustodyPct()
@@ -180,17 +185,17 @@ namespace WELVOLIA.CommonA
 
     public static String TaxCustodyName()
     {
-      return GeneralParam.GetString("Cashier.TaxCustody", "Voucher.Name", String.Empty);
+      return GeneralParam.GetString("Cashier.TaxCustody", "Voucher.Name", Resource.String("STR_CUSTODY_TAX_NAME"));
     } // TaxCustodyName
 
     public static String TaxCustodyRefundName()
     {
-      return GeneralParam.GetString("Cashier.TaxCustody", "Voucher.RefundName", String.Empty);
+      return GeneralParam.GetString("Cashier.TaxCustody", "Voucher.RefundName", Resource.String("STR_VOUCHER_TAX_DEV_CUSTODY_TITLE"));
     } // TaxCustodyRefundName
 
     public static String TaxCustodyConcept()
     {
-      return GeneralParam.GetString("Cashier.TaxCustody", "Concept", String.Empty);
+      return GeneralParam.GetString("Cashier.TaxCustody", "Voucher.Title", Resource.String("STR_VOUCHER_TAX_CUSTODY_CONCEPT"));
     } // TaxCustodyConcept
 
     // The custody is charged when there is a custody percentage, except on a chips sale with recharge
@@ -442,7 +447,7 @@ namespace WELVOLIA.CommonA
 
     public static Boolean IsEnabledMethodContact()
     {
-      return GeneralParam.GetBoolean("Account.VisibleField", "MethodContact", false);
+      return GeneralParam.GetBoolean("Account.Visible", "MethodContact", true);
     } // IsEnabledMethodContact
 
     public static Boolean IsEnabledAuthorizedMethodContact()
@@ -508,7 +513,7 @@ namespace WELVOLIA.CommonA
 
     public static Int32 GetWcpSasMeterValidInterval()
     {
-      return GeneralParam.GetInt32("WCP", "SASMetersInterval", 0);
+      return GeneralParam.GetInt32("WCP", "SASMetersInterval", 30);
     } // GetWcpSasMeterValidInterval
 
     public static Int32 GetWcpProcessSasMeterPreMeterGetNumTerminals()

@@ -36,11 +36,12 @@ namespace WELVOLIA.CommonA
       WSP = 6
     } // RechargeTerminalType
 
-    // Where the tax custody is charged (general param Cashier.TaxCustody.Mode).
+    // Where the tax custody is charged (general param Cashier.TaxCustody.Mode, numbered as TaxCustody.TaxCustodyMode).
     public enum TaxCustodyMode
     {
-      TaxOnDeposit = 0,
-      TaxOnSplit1 = 1
+      None = 0,
+      TaxOnSplit1 = 1,
+      TaxOnDeposit = 2
     } // TaxCustodyMode
 
     // How a bank card operation is undone (general param Cashier.PaymentMethod.BankCard.UndoMode).

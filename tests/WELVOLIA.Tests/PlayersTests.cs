@@ -588,5 +588,54 @@ namespace WELVOLIA.Tests
       WCPPlayerPinRequest.RemoveAccountLogged(901);
       Assert.False(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.TransferCredit, 901, "", out _code, out _message));
     }
+
+    // Reception: a scanned document's XML (CURD_DATA) has the first commit's shape, <document> with <type> (the
+    // SQL of CustomerAccount and BarredListBlock read the type there) and <scanned_date> as yyyyMMdd; the DTO the
+    // reception reads it back into keeps type, description and date.
+    [Fact]
+    public void ScannedDocumentXmlKeepsTheTypeElementTheSqlReads()
+    {
+      WELVOLIA.Common.Entrances.Entities.CustomerScannedDocument _legacy = new WELVOLIA.Common.Entrances.Entities.CustomerScannedDocument
+      {
+        DocumentTypeId = 12,
+        DocumentTypeDescription = "Passport",
+        ScannedDate = new DateTime(2021, 3, 5),
+      };
+
+      Bralavia.Customers.Application.BusinessLayer.Customers.Dtos.CustomerScannedDocumentDto _dto =
+        WELVOLIA.Common.Utilities.XmlSerializationHelper.Deserialize<Bralavia.Customers.Application.BusinessLayer.Customers.Dtos.CustomerScannedDocumentDto>(_legacy.ToXML());
+      Assert.Equal(12, _dto.DocumentTypeId);
+      Assert.Equal("Passport", _dto.DocumentTypeDescription);
+      Assert.Equal(new DateTime(2021, 3, 5), _dto.ScannedDate);
+
+      _dto.DocumentNumber = "X123";
+      String _xml = WELVOLIA.Common.Utilities.XmlSerializationHelper.Serialize(_dto);
+      Assert.Contains("<type>12</type>", _xml);
+      Assert.DoesNotContain("X123", _xml);
+    }
+
+    // Reception: an address detail's XML is read both as the first commit's CustomerAddress and as the DTO the
+    // reception keeps; one shape (<address>, <type> as a number, <street>, <cp>, ...) serves both.
+    [Fact]
+    public void AddressXmlIsTheSameForTheDtoAndTheFirstCommitAddress()
+    {
+      WELVOLIA.Common.Entrances.Entities.CustomerAddress _legacy = new WELVOLIA.Common.Entrances.Entities.CustomerAddress
+      {
+        AddressType = (ENUM_ADDRESS)1,
+        Street = "Main",
+        Cp = "08001",
+        CountryAddress = 34,
+      };
+
+      Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos.CustomerAddressDto _dto =
+        WELVOLIA.Common.Utilities.XmlSerializationHelper.Deserialize<Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos.CustomerAddressDto>(_legacy.ToXML());
+      Assert.Equal((ENUM_ADDRESS)1, _dto.AddressType);
+      Assert.Equal("Main", _dto.Street);
+      Assert.Equal("08001", _dto.Cp);
+      Assert.Equal(34, _dto.CountryAddress);
+
+      _dto.Street = "Second";
+      Assert.Equal("Second", WELVOLIA.Common.Utilities.XmlSerializationHelper.Deserialize<WELVOLIA.Common.Entrances.Entities.CustomerAddress>(WELVOLIA.Common.Utilities.XmlSerializationHelper.Serialize(_dto)).Street);
+    }
   }
 }
