@@ -1,8 +1,5 @@
 using System;
-using System.Data;
 using System.Data.SqlClient;
-using System.Text;
-using Bralavia.Logger;
 using Cages = Bralavia.Constants.Legacy.Cages;
 
 // CageStock, part for the multicage callers (Cage.cs, NEW_COLLECTION_GUI.cage.cs): the stock statement with the
@@ -28,38 +25,7 @@ namespace WELVOLIA.Common.MexicoRoute
     //
     public static Int32 GetCurrentVaultId(Int32 CageVaultId, SqlTransaction SqlTrx)
     {
-      StringBuilder _sb;
-      Object _obj;
-
-      if (CageVaultId > 0)
-      {
-        return CageVaultId;
-      }
-
-      try
-      {
-        _sb = new StringBuilder();
-        _sb.AppendLine("SELECT   TOP 1 ISNULL(CGVA_ID, 0) AS CGVA_ID ");
-        _sb.AppendLine("  FROM   CAGE_VAULT                          ");
-        _sb.AppendLine(" WHERE   CGVA_DEFAULT = @pDefault            ");
-
-        using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
-        {
-          _sql_cmd.Parameters.Add("@pDefault", SqlDbType.Bit).Value = true;
-          _obj = _sql_cmd.ExecuteScalar();
-
-          if (_obj != null && _obj != DBNull.Value)
-          {
-            return Convert.ToInt32(_obj);
-          }
-        }
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
-
-      return 0;
+      return CageVaultId > 0 ? CageVaultId : Cage.GetDefaultVaultId(SqlTrx);
     } // GetCurrentVaultId
   } // CageStock
 }
