@@ -209,21 +209,21 @@ namespace WELVOLIA.Common {
                 _row.Table.Columns.Contains("ACP_DETAILS") &&
                 _row["ACP_PROMO_TYPE"] != DBNull.Value &&
                 _row["ACP_DETAILS"] != DBNull.Value) {
-              Promotion.PROMOTION_TYPE _type;
-              _type = (Promotion.PROMOTION_TYPE) _row["ACP_PROMO_TYPE"];
+              Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE _type;
+              _type = (Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE) _row["ACP_PROMO_TYPE"];
 
               Boolean _add_row; 
               _add_row = false;
               switch (_type) {
-                case Promotion.PROMOTION_TYPE.EXTERNAL_NON_REDEEM:
-                case Promotion.PROMOTION_TYPE.REDEEMABLE_DOUBLE:
-                case Promotion.PROMOTION_TYPE.NON_REDEEMABLE_FREE:
-                case Promotion.PROMOTION_TYPE.REDEEMABLE_PARTIAL:
-                case Promotion.PROMOTION_TYPE.WITH_DEVOLUTION:
-                case Promotion.PROMOTION_TYPE.NON_REDEEMABLE_DOUBLE:
-                case Promotion.PROMOTION_TYPE.LIST_SINGLE_PROMOTIONS:
-                case Promotion.PROMOTION_TYPE.PLAY_WIN:
-                case Promotion.PROMOTION_TYPE.EXTERNAL_REDEEM:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.EXTERNAL_NON_REDEEM:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.REDEEMABLE_DOUBLE:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.NON_REDEEMABLE_FREE:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.REDEEMABLE_PARTIAL:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.WITH_DEVOLUTION:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.NON_REDEEMABLE_DOUBLE:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.LIST_SINGLE_PROMOTIONS:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.PLAY_WIN:
+                case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.EXTERNAL_REDEEM:
                   if (_row["ACP_DETAILS"].ToString().Trim() != "") {
                     _add_row = true;
                   }
@@ -242,8 +242,8 @@ namespace WELVOLIA.Common {
             if (_row.Table.Columns.Contains("ACP_PRIZE_TYPE") &&
               _row["ACP_PRIZE_TYPE"] != DBNull.Value)
             {
-              if ((AccountPromotion.PrizeType)_row["ACP_PRIZE_TYPE"] == AccountPromotion.PrizeType.InKind1_TaxesFromAccount
-                  || (AccountPromotion.PrizeType)_row["ACP_PRIZE_TYPE"] == AccountPromotion.PrizeType.InKind2_TaxesFromSite)
+              if ((Bralavia.Constants.Legacy.Promotions.PrizeType)_row["ACP_PRIZE_TYPE"] == Bralavia.Constants.Legacy.Promotions.PrizeType.InKind1_TaxesFromAccount
+                  || (Bralavia.Constants.Legacy.Promotions.PrizeType)_row["ACP_PRIZE_TYPE"] == Bralavia.Constants.Legacy.Promotions.PrizeType.InKind2_TaxesFromSite)
               {
                 _total_unr += _balance_row;
                 _unr_detail = _unr_detail + "@VOUCHER_PROMO_UNR_DETAIL";
@@ -272,7 +272,7 @@ namespace WELVOLIA.Common {
                 _row["ACP_DETAILS"] != DBNull.Value) {
               // For redeemable credit, the detail text is shown only for external redeemable
               // promotions.
-              if ( (Promotion.PROMOTION_TYPE) _row["ACP_PROMO_TYPE"] == Promotion.PROMOTION_TYPE.EXTERNAL_REDEEM
+              if ( (Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE) _row["ACP_PROMO_TYPE"] == Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.EXTERNAL_REDEEM
                    && _row["ACP_DETAILS"].ToString().Trim() != "") {
                 _unr_detail = _unr_detail + NewPromoDetailRow (_row["ACP_DETAILS"].ToString().Trim());
               }
@@ -310,8 +310,8 @@ namespace WELVOLIA.Common {
                   _row["ACP_PROMO_TYPE"] != DBNull.Value &&
                   _row["ACP_DETAILS"] != DBNull.Value) 
               {
-                  Promotion.PROMOTION_TYPE _type;
-                  _type = (Promotion.PROMOTION_TYPE)_row["ACP_PROMO_TYPE"];
+                  Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE _type;
+                  _type = (Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE)_row["ACP_PROMO_TYPE"];
                 
                   _unr_detail = _unr_detail + NewPromoDetailRow(_row["ACP_DETAILS"].ToString().Trim());
               }
@@ -319,8 +319,8 @@ namespace WELVOLIA.Common {
               if (_row.Table.Columns.Contains("ACP_PRIZE_TYPE") &&
                   _row["ACP_PRIZE_TYPE"] != DBNull.Value)
               {
-                  if ((AccountPromotion.PrizeType)_row["ACP_PRIZE_TYPE"] == AccountPromotion.PrizeType.InKind1_TaxesFromAccount
-                      || (AccountPromotion.PrizeType)_row["ACP_PRIZE_TYPE"] == AccountPromotion.PrizeType.InKind2_TaxesFromSite)
+                  if ((Bralavia.Constants.Legacy.Promotions.PrizeType)_row["ACP_PRIZE_TYPE"] == Bralavia.Constants.Legacy.Promotions.PrizeType.InKind1_TaxesFromAccount
+                      || (Bralavia.Constants.Legacy.Promotions.PrizeType)_row["ACP_PRIZE_TYPE"] == Bralavia.Constants.Legacy.Promotions.PrizeType.InKind2_TaxesFromSite)
                   {
                       _total_ure += _balance_row;
                       _unr_detail = _unr_detail + "@VOUCHER_PROMO_URE_DETAIL";
