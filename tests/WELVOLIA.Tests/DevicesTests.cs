@@ -340,6 +340,49 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void JetScanAnswerToACommandIsAcceptedOnlyWhenItIsAck()
+    {
+      // After a command the counter answers ACK (accepted), NACK (refused) or something else (refused);
+      // an empty answer or no answer at all is refused too.
+      String _old_folder = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = "/";
+      String _path = Path.GetDirectoryName(typeof(FileCom).Assembly.GetName().CodeBase) + "\\VirtualCounter.txt";
+      _path = _path.Remove(0, 6);
+      File.WriteAllText(_path, "M\n" + "\u0006\n" + "\u0015\n" + "?\n" + "\n");
+      NoteCounterJetScan4091Info _info = new NoteCounterJetScan4091Info(null, new List<AcceptedCurrencies>(), "MXN");
+      _info.Communication = NoteCounterCommunication.File;
+      JetScan4091 _scanner = new JetScan4091(_info);
+      ManualResetEvent _powered_up = new ManualResetEvent(false);
+      // The poller reads the power-up line, then is paused so the answers are left for the command.
+      _scanner.NoteCounterReceivedEvent += (IScanned _e) => { _scanner.PauseRead(); _powered_up.Set(); };
+
+      Boolean _started;
+      try
+      {
+        _started = _scanner.Initialize();
+      }
+      finally
+      {
+        Environment.CurrentDirectory = _old_folder;
+      }
+      Assert.True(_started);
+      Assert.True(_powered_up.WaitOne(10000));
+      Boolean _ack = _scanner.ReceiveACKCommand();
+      Boolean _nack = _scanner.ReceiveACKCommand();
+      Boolean _other = _scanner.ReceiveACKCommand();
+      Boolean _empty = _scanner.ReceiveACKCommand();
+      Boolean _none = _scanner.ReceiveACKCommand();
+      _scanner.CloseConnection();
+      File.Delete("/" + _path);
+
+      Assert.True(_ack);
+      Assert.False(_nack);
+      Assert.False(_other);
+      Assert.False(_empty);
+      Assert.False(_none);
+    }
+
+    [Fact]
     public void PinPadExternSwitchesTheBanorteDriverInTheCurrentFolder()
     {
       // The active driver BanortePinPadSeguro.dll is first kept as the 1812 version, then replaced by the

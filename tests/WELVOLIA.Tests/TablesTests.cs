@@ -385,6 +385,46 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // Hit-testing on the design panel: drawing a table and a seat leaves each its outline (Path) moved by the
+    // panel's zoom matrix, and a click is tested against it; a seat is hit on its circle and on its name box
+    // above it, and a point outside the outline, or not zoomed, is a miss (under Xvfb).
+    [Fact]
+    public void GamingTableDesign_TableAndSeatAreHitWhereDrawnOnTheZoomedPanel()
+    {
+      GamingTableProperties _table;
+      GamingSeatProperties _seat;
+      IDrawGamingTablePanelObject[] _objects;
+
+      _table = new GamingTableProperties();
+      _table.TableType = GamingTableDesign.GT_Design_Type.Type3;
+      _table.Width = 300;
+      _table.Height = 200;
+      _seat = new GamingSeatProperties { Enabled = true, LocationX = 100, LocationY = 100, Width = 60, Height = 60 };
+
+      using (GamingTablePanel _panel = new GamingTablePanel())
+      using (Bitmap _bitmap = new Bitmap(870, 400))
+      using (Graphics _graphics = Graphics.FromImage(_bitmap))
+      using (System.Drawing.Drawing2D.Matrix _zoom = new System.Drawing.Drawing2D.Matrix())
+      {
+        _zoom.Scale(0.5f, 0.5f);
+        _objects = new IDrawGamingTablePanelObject[] { new GamingTableObject(_table, _panel), new GamingSeatObject(_seat, _panel) };
+        foreach (IDrawGamingTablePanelObject _object in _objects)
+        {
+          _object.DrawObject(_graphics, _zoom);
+        }
+
+        // The 300 x 200 ellipse centred on (435, 200) is at half size: its centre is hit, its bounding box corner not.
+        Assert.True(_table.Path.IsVisible(217, 100));
+        Assert.False(_table.Path.IsVisible(145, 52));
+        Assert.False(_table.Path.IsVisible(435, 200));
+        // The seat circle centred on (130, 130), and its 120 x 12 name box from (70, 86), at half size.
+        Assert.True(_seat.Path.IsVisible(65, 65));
+        Assert.True(_seat.Path.IsVisible(90, 46));
+        Assert.False(_seat.Path.IsVisible(130, 130));
+        Assert.False(_table.Path.IsVisible(65, 65));
+      }
+    }
+
     // Seats placed automatically (UtilsDesign.AutoLocationSeats over the panel's table and seat objects): with no
     // dealer gap the seats share the ellipse around a round table evenly, the first one below it; a seat that
     // would leave the 870 x 400 panel is kept inside it (under Xvfb).
