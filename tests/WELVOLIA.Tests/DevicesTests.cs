@@ -255,16 +255,24 @@ namespace WELVOLIA.Tests
       Assert.Contains("NameMethod:'EndTransaction'", _log);
     }
 
+    // The JetScan file link reads the counter's answers, one a line, from VirtualCounter.txt beside the assembly;
+    // it cuts "file:/" off the assembly's URI, which on Mono leaves a path relative to the root folder, so the
+    // tests run it from "/". Writes the answers there and gives that relative path.
+    private static String WriteVirtualCounter(String Answers)
+    {
+      String _path = Path.GetDirectoryName(typeof(FileCom).Assembly.GetName().CodeBase) + "\\VirtualCounter.txt";
+      _path = _path.Remove(0, 6);
+      File.WriteAllText("/" + _path, Answers);
+
+      return _path;
+    }
+
     [Fact]
     public void JetScanAnswersAreParsedIntoNotesTicketsErrorsAndPowerUp()
     {
-      // The file link reads the counter's answers, one a line, from VirtualCounter.txt beside the assembly;
-      // it cuts "file:/" off the assembly's URI, which on Mono leaves a path relative to the root folder.
       String _old_folder = Environment.CurrentDirectory;
       Environment.CurrentDirectory = "/";
-      String _path = Path.GetDirectoryName(typeof(FileCom).Assembly.GetName().CodeBase) + "\\VirtualCounter.txt";
-      _path = _path.Remove(0, 6);
-      File.WriteAllText(_path, "\u0002a3b2c1\u0003\n" + "__1234567890123456780000001500\n" + "H\n" + "M\n");
+      String _path = WriteVirtualCounter("\u0002a3b2c1\u0003\n" + "__1234567890123456780000001500\n" + "H\n" + "M\n");
       List<AcceptedCurrencies> _accepted = new List<AcceptedCurrencies> { new AcceptedCurrencies("a", 20, 0, "MXN"), new AcceptedCurrencies("b", 50, 0, "MXN") };
       NoteCounterJetScan4091Info _info = new NoteCounterJetScan4091Info(null, _accepted, "MXN");
       _info.Communication = NoteCounterCommunication.File;
@@ -346,9 +354,7 @@ namespace WELVOLIA.Tests
       // an empty answer or no answer at all is refused too.
       String _old_folder = Environment.CurrentDirectory;
       Environment.CurrentDirectory = "/";
-      String _path = Path.GetDirectoryName(typeof(FileCom).Assembly.GetName().CodeBase) + "\\VirtualCounter.txt";
-      _path = _path.Remove(0, 6);
-      File.WriteAllText(_path, "M\n" + "\u0006\n" + "\u0015\n" + "?\n" + "\n");
+      String _path = WriteVirtualCounter("M\n" + "\u0006\n" + "\u0015\n" + "?\n" + "\n");
       NoteCounterJetScan4091Info _info = new NoteCounterJetScan4091Info(null, new List<AcceptedCurrencies>(), "MXN");
       _info.Communication = NoteCounterCommunication.File;
       JetScan4091 _scanner = new JetScan4091(_info);
