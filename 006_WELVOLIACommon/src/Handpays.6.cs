@@ -577,11 +577,11 @@ namespace WELVOLIA.Common
       }
       VoucherBuilderUndoOperationDto voucherBuilderUndoOperationDto = 
               new VoucherBuilderUndoOperationFactory()
-              .Create(OperationId : OperationIdForUndo,
-                      PrintMode : Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode.Preview,
-                      CodeOperation : OperationCode.HANDPAY_CANCELLATION,
-                      OperationIdForUndo : OperationIdForUndo,
-                      CodeOperationForUndo : OperationCode.HANDPAY,
+              .Create(operationId : OperationIdForUndo,
+                      mode : Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode.Preview,
+                      codeOperation : OperationCode.HANDPAY_CANCELLATION,
+                      operationIdToUndo : OperationIdForUndo,
+                      codeOperationToUndo : OperationCode.HANDPAY,
                       Trx); 
 
       // Vouchers are built in preview mode and switched to LPS work mode when the local payment

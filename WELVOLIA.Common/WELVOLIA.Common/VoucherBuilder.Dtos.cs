@@ -1,5 +1,6 @@
 // VoucherBuilder (part): the forms that take the voucher DTOs the 006 factories build (VoucherGiftRequestFactory,
-// VoucherGiftCancellationFactory, VoucherBuilderPromoLostFactory), as GiftInstance and AccountsRedeem call them inside
+// VoucherGiftCancellationFactory, VoucherBuilderPromoLostFactory, VoucherBuilderUndoOperationFactory), as GiftInstance,
+// AccountsRedeem, the operation undo, handpays and tournament prizes call them inside
 // namespace WELVOLIA.Common; each hands its fields on to the VoucherBuilder method of the same job.
 using System;
 using System.Collections;
@@ -47,6 +48,16 @@ namespace WELVOLIA.Common
     {
       return Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherBuilder.PromoLost(VoucherInformation, SQLTransaction, out VoucherList);
     } // PromoLost
+
+    public static ArrayList UndoOperation(VoucherBuilderUndoOperationDto VoucherInformation, SqlTransaction SQLTransaction)
+    {
+      return UndoOperation(VoucherInformation.OperationIdToUndo,
+                           VoucherInformation.CodeOperationToUndo,
+                           VoucherInformation.OperationId,
+                           VoucherInformation.OperationCode,
+                           VoucherInformation.Mode,
+                           SQLTransaction);
+    } // UndoOperation
 
   } // VoucherBuilder
 }

@@ -84,6 +84,13 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
     {
     }
 
+    // The form the prizes business logic calls with the DTO of VoucherGamingTableTournamentFactory: its type,
+    // print mode, operation and free flag handed on.
+    public Voucher Get(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.GamingTablesTournamentVoucherGetDto VoucherInformation, SqlTransaction SqlTrx)
+    {
+      return Get((GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE)VoucherInformation.VoucherType, VoucherInformation.Mode, VoucherInformation.OperationId, VoucherInformation.Free, SqlTrx);
+    }
+
     /// <summary>
     /// When the account's card data cannot be read, an empty Voucher is returned and nothing is
     /// saved. A voucher is saved under OperationId only in Print mode, inside the caller's
