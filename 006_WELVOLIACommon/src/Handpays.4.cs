@@ -495,7 +495,7 @@ namespace WELVOLIA.Common
       {
         TITO_TICKET_STATUS _tick_status;
 
-        _is_ok = Ticket.UndoTicket(TicketId, out _tick_status, Trx);
+        _is_ok = WELVOLIA.CommonA.Ticket.UndoTicket(TicketId, out _tick_status, Trx);
       }
       catch (Exception _ex)
       {
@@ -525,7 +525,7 @@ namespace WELVOLIA.Common
           {
             // Each result overwrites the last. Only the final ticket's outcome is returned, and an
             // earlier failure is lost unless an exception is thrown.
-            _is_ok = Ticket.UndoTicket(item, out tick_status, Trx);
+            _is_ok = WELVOLIA.CommonA.Ticket.UndoTicket(item, out tick_status, Trx);
           }
         }
         else
