@@ -1,5 +1,5 @@
 #!/bin/bash
-# Builds everything and runs every test under Mono; exits non-zero on any failure.
+# Builds everything, runs every test under Mono, then runs the example; exits non-zero on any failure.
 set -eu
 cd "$(dirname "$0")"
 export MONO_IOMAP=all

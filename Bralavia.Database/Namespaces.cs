@@ -8,3 +8,7 @@ namespace Bralavia.Database.FinancialSpace
 namespace Bralavia.Database.SecuritySpace
 {
 }
+
+namespace Bralavia.Database.GeneralParamSpace
+{
+}

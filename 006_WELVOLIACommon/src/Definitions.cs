@@ -20,9 +20,6 @@ namespace WELVOLIA.Common
   public enum VoucherSource
   {
     FROM_OPERATION = 1,
-    FROM_VOUCHER = 2,
-    // A cashier voucher read by its own id (006 Entrance.GetLastEntranceVoucher reads back id, HTML,
-    // sequence: the FROM_VOUCHER query).
-    FROM_CASHIER = FROM_VOUCHER
+    FROM_VOUCHER = 2
   }
 }

@@ -202,7 +202,7 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       _sb.AppendLine("       , dbo.DecryptDocumentNumber(CUR_CUSTOMER_ID, AC_HOLDER_ID_TYPE, CURD_DOCUMENT_NUMBER) ");
       _sb.AppendLine("  FROM   CUSTOMER_RECORDS                                                              ");
       _sb.AppendLine(" INNER JOIN CUSTOMER_RECORD_DETAILS ON CURD_RECORD_ID = CUR_RECORD_ID                  ");
-      _sb.AppendLine(" INNER JOIN ACCOUNTS ON AC_ACCOUNT_ID = CUR_CUSTOMER_ID                                ");
+      _sb.AppendLine(" LEFT  JOIN ACCOUNTS ON AC_ACCOUNT_ID = CUR_CUSTOMER_ID                                ");
       _sb.AppendLine(" WHERE   CUR_CUSTOMER_ID = @pCustomerId                                                ");
       _sb.AppendLine("   AND   CUR_DELETED     = 0                                                           ");
       _sb.AppendLine("   AND   CURD_DELETED    = 0                                                           ");
@@ -258,9 +258,10 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       _response = new ResponseDto<AccountsReceptionDto>();
       _customer = new AccountsReceptionDto { AccountId = CustomerId, DocumentTypes = new Dictionary<Int32, String>() };
       _sb = new StringBuilder();
-      // The other document types are details 6000 + the document type holding the number in CURD_DATA
-      // (BuildRecordDetails; the 005/006 BuildAccountsReception reads them back the same way).
-      _sb.AppendLine("SELECT   CURD_TYPE - 6000, CURD_DATA                                    ");
+      // The other document types are details 6000 + the document type holding the number in CURD_DATA,
+      // encrypted with the detail type as DB_InsertRecordDetail writes it (BuildRecordDetails; the 005/006
+      // BuildAccountsReception reads them back the same way).
+      _sb.AppendLine("SELECT   CURD_TYPE - 6000, dbo.DecryptDocumentNumber(CUR_CUSTOMER_ID, CURD_TYPE, CURD_DATA) ");
       _sb.AppendLine("  FROM   CUSTOMER_RECORDS                                               ");
       _sb.AppendLine(" INNER JOIN CUSTOMER_RECORD_DETAILS ON CURD_RECORD_ID = CUR_RECORD_ID   ");
       _sb.AppendLine(" WHERE   CUR_CUSTOMER_ID = @pCustomerId                                 ");
@@ -438,23 +439,11 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       {
         foreach (CustomerScannedDocumentDto _doc in Customer.ScannedDocuments)
         {
-          // The XML holds the document without its image, which goes to its own column.
+          // The image and the columns' data are XmlIgnore, so the XML holds the document alone.
           _details.Add(new CustomerRecordDetailDto
           {
             Type = ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_SCANNED_DOCUMENT,
-            Data = WELVOLIA.Common.Utilities.XmlSerializationHelper.Serialize<CustomerScannedDocumentDto>(new CustomerScannedDocumentDto
-            {
-              CustomerId = _doc.CustomerId,
-              DocumentTypeId = _doc.DocumentTypeId,
-              DocumentTypeDescription = _doc.DocumentTypeDescription,
-              DocumentNumber = _doc.DocumentNumber,
-              Expiration = _doc.Expiration,
-              IssuedCountryId = _doc.IssuedCountryId,
-              IssuedStateId = _doc.IssuedStateId,
-              IssuedDate = _doc.IssuedDate,
-              VerifiedDate = _doc.VerifiedDate,
-              ScannedDate = _doc.ScannedDate,
-            }),
+            Data = WELVOLIA.Common.Utilities.XmlSerializationHelper.Serialize<CustomerScannedDocumentDto>(_doc),
             DocumentNumber = _doc.DocumentNumber,
             Image = _doc.Image,
             Expiration = _doc.Expiration,

@@ -4,6 +4,6 @@ namespace WELVOLIA.Common
   public enum ChipsSaleAction
   {
     // Number kept from the 005 copy of GetHourlyScoreReport (@pChipRE = CageCurrencyType.ChipsRedimible, 1001)
-    ChipPurchase = 1001,
+    ChipPurchase = (System.Int32)Bralavia.Enums.CageCurrencyType.ChipsRedimible,
   } // ChipsSaleAction
 }

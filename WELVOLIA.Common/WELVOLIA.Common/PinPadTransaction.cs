@@ -6,7 +6,7 @@ namespace WELVOLIA.Common
   {
     public enum LocalStatus
     {
-      Approved = 1
+      Approved = (System.Int32)PinPad.MetaTransaction.STATUS.APPROVED
     } // LocalStatus
   } // PinPadTransaction
 }

@@ -162,15 +162,10 @@ namespace WELVOLIA.CommonA
       return GeneralParam.GetBoolean("JackpotTax", "Enabled", false);
     } // GetJackpotTaxEnabled
 
-    // Cashier.TaxCustody.Mode as TaxCustody.CustodyMode maps it: 3 (the old tax on prize) is the tax on deposit, above 5 none.
+    // Cashier.TaxCustody.Mode as TaxCustody.CustodyMode maps it.
     public static TaxCustodyMode GetCustodyMode()
     {
-      Int32 _mode;
-
-      _mode = GeneralParam.GetInt32("Cashier.TaxCustody", "Mode", (Int32)TaxCustodyMode.None);
-      _mode = (_mode == 3) ? (Int32)TaxCustodyMode.TaxOnDeposit : _mode;
-
-      return (TaxCustodyMode)((_mode > 5) ? (Int32)TaxCustodyMode.None : _mode);
+      return (TaxCustodyMode)new WELVOLIA.Common.TaxCustody(false).CustodyMode;
     } // GetCustodyMode
 
     public static Decimal TaxCustodyPct()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -228,35 +227,7 @@ namespace WELVOLIA.CommonA
     // A table with one column per public property of T and one row per item.
     public static DataTable ListToDataTable<T>(List<T> Items)
     {
-      DataTable _table;
-      PropertyInfo[] _properties;
-      DataRow _row;
-      Type _type;
-
-      _table = new DataTable(typeof(T).Name);
-      _properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
-      foreach (PropertyInfo _property in _properties)
-      {
-        _type = Nullable.GetUnderlyingType(_property.PropertyType) ?? _property.PropertyType;
-        _table.Columns.Add(_property.Name, _type);
-      }
-
-      if (Items == null)
-      {
-        return _table;
-      }
-
-      foreach (T _item in Items)
-      {
-        _row = _table.NewRow();
-        foreach (PropertyInfo _property in _properties)
-        {
-          _row[_property.Name] = _property.GetValue(_item, null) ?? DBNull.Value;
-        }
-        _table.Rows.Add(_row);
-      }
-
-      return _table;
+      return Bralavia.Utilities.Tools.ConvertLinqResultToDatatable(Items ?? new List<T>());
     } // ListToDataTable
 
     // A date typed in a report filter ("" or a bad date gives DBNull for the SQL parameter).

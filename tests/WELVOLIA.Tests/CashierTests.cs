@@ -20,7 +20,8 @@ namespace WELVOLIA.Tests
   {
     private static readonly Object m_gp_lock = new Object();
 
-    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others).
+    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others); a null
+    // value takes the param out.
     private static void SetGeneralParams(IDictionary<String, String> Values)
     {
       lock (m_gp_lock)
@@ -32,29 +33,14 @@ namespace WELVOLIA.Tests
         }
         foreach (KeyValuePair<String, String> _pair in Values)
         {
-          _params[_pair.Key] = _pair.Value;
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
-    }
-
-    // Sets one general param back to what it was before a test (null: not set at all).
-    private static void RestoreGeneralParam(String Key, String OldValue)
-    {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          if (_pair.Key != Key)
+          if (_pair.Value == null)
+          {
+            _params.Remove(_pair.Key);
+          }
+          else
           {
             _params[_pair.Key] = _pair.Value;
           }
-        }
-        if (OldValue != null)
-        {
-          _params[Key] = OldValue;
         }
         GeneralParam.ReloadGPFromPromobox(_params);
         GeneralParam.SetDataAvaiable();
@@ -407,7 +393,7 @@ namespace WELVOLIA.Tests
       }
       finally
       {
-        RestoreGeneralParam("Site.SystemMode", _old_mode);
+        SetGeneralParams(new Dictionary<String, String> { { "Site.SystemMode", _old_mode } });
       }
     }
   }

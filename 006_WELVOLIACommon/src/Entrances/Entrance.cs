@@ -1002,7 +1002,7 @@ namespace WELVOLIA.Common.Entrances
           // returned Voucher.
           Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.Voucher _voucher_data = Voucher;
 
-          _dt = WELVOLIA.CommonA.VoucherManager.GetVouchersFromId(VoucherSource.FROM_CASHIER, VoucherId, _db_trx.SqlTransaction);
+          _dt = WELVOLIA.CommonA.VoucherManager.GetVouchersFromId(VoucherSource.FROM_VOUCHER, VoucherId, _db_trx.SqlTransaction);
           if (_dt != null)
           {
             // Columns are read by position: id, HTML, sequence. When several rows come back, the

@@ -73,7 +73,7 @@ namespace WELVOLIA.Common.NoteScanner
         #endregion
 
         #region "Thread Creation"
-        if (m_thread == null || m_thread.ThreadState != System.Threading.ThreadState.Running)
+        if (m_thread == null || !m_thread.IsAlive)
         {
           ev_shutdown.Reset();
 

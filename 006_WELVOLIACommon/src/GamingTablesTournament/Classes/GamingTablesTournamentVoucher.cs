@@ -85,9 +85,21 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
     }
 
     // The form the prizes business logic calls with the DTO of VoucherGamingTableTournamentFactory: its type,
-    // print mode, operation and free flag handed on.
+    // print mode, operation and free flag handed on; a voucher made without a tournament takes the tournament
+    // the DTO's config describes, which the vouchers print.
     public Voucher Get(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.GamingTablesTournamentVoucherGetDto VoucherInformation, SqlTransaction SqlTrx)
     {
+      if (m_tournament == null)
+      {
+        m_tournament = new Entities.eGamingTablesTournament
+        {
+          Name = VoucherInformation.GamingTablesTournamentsConfig.TournamentName,
+          EventStartDate = VoucherInformation.GamingTablesTournamentsConfig.TournamentStartDate,
+          AdmissionAmount = VoucherInformation.GamingTablesTournamentsConfig.AdmissionAmount,
+          RebuyAmount = VoucherInformation.GamingTablesTournamentsConfig.RebuyAmount
+        };
+      }
+
       return Get((GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE)VoucherInformation.VoucherType, VoucherInformation.Mode, VoucherInformation.OperationId, VoucherInformation.Free, SqlTrx);
     }
 

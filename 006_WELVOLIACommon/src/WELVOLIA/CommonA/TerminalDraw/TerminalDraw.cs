@@ -34,6 +34,7 @@ using Bralavia.Promotions.Application.Interfaces;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Operations.Application.BusinessLayer.Operations.Interfaces;
 using Bralavia.Enums;
+using DrawType = Bralavia.Constants.Legacy.Draws.DrawType;
 using Prize = Bralavia.Constants.Legacy.CashDeskDraw;
 using VoucherBuilder = Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherBuilder;
 
@@ -441,7 +442,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
               _cmd.Parameters.Add("@pNumberOfDraws", SqlDbType.Int).Value = GetCashierDrawGroups();
             }
           }
-          _cmd.Parameters.Add("@pDrawType", SqlDbType.Int).Value = (Int32)Bralavia.Constants.Legacy.Draws.DrawType.ANDROID;
+          _cmd.Parameters.Add("@pDrawType", SqlDbType.Int).Value = (Int32)DrawType.ANDROID;
 
           using (SqlDataAdapter _da = new SqlDataAdapter(_cmd))
           {
@@ -818,7 +819,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
 
       RechargeData.Buffet = new Buffet();
       RechargeData.Buffet.Apply = true;
-      RechargeData.Buffet.DrawType = (Int32)Bralavia.Constants.Legacy.Draws.DrawType.ANDROID;
+      RechargeData.Buffet.DrawType = (Int32)DrawType.ANDROID;
 
 
       // Buffet Data
