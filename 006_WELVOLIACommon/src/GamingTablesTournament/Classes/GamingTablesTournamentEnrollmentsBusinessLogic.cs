@@ -162,7 +162,7 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
         }
 
         GamingTablesTournamentVoucherGetDto voucherGetDto = new VoucherGamingTableTournamentFactory()
-          .Create(MovsOutputParams.OperationId, PrintMode.Print, VoucherType, TournamentInfo, IsCopyOwner, TournamentPlayer.AccountId, DB_Trx.SqlTransaction, MovsInputParams.CurrencyExchangeType);
+          .Create(MovsOutputParams.OperationId, PrintMode.Print, (GamingTablesTournamentVoucherType)VoucherType, TournamentInfo, IsCopyOwner, TournamentPlayer.AccountId, DB_Trx.SqlTransaction, MovsInputParams.CurrencyExchangeType);
 
         //Cashier Vouchers List
         MovsOutputParams.VoucherList.Add(Voucher.Get(voucherGetDto,DB_Trx.SqlTransaction));
