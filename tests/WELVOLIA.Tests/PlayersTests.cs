@@ -92,6 +92,24 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void TitoTicketNumberIsEncryptedOnlyWhenItsParamIsOn_AndShownInGroups()
+    {
+      SetGeneralParams(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "0" } });
+      Assert.Equal(123456789L, ValidationNumberManager.Encrypt(123456789L));
+
+      SetGeneralParams(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "1" } });
+      Int64 _private = ValidationNumberManager.Encrypt(123456789L);
+
+      // The private number carries the encrypted flag (bit 60) and decrypts back to the public one.
+      Assert.True(_private >= (1L << 60));
+      Assert.Equal(123456789L, ValidationNumberManager.Decrypt(_private));
+      Assert.Equal("00-0000-0001-2345-6789", ValidationNumberManager.FormatTicketNumber(_private, (Int32)TITO_TICKET_STATUS.VALID));
+
+      // A voucher (a status below VALID) shows only the last six digits.
+      Assert.Equal("  -    -    -  45-6789", ValidationNumberManager.FormatTicketNumber(_private, -1));
+    }
+
+    [Fact]
     public void CustomerNoticeOptionsAreKeptByPriority()
     {
       CustomerNoticesOptionsDict _options = new CustomerNoticesOptionsDict();
