@@ -227,7 +227,7 @@ namespace WELVOLIA.Common
         // stock untouched.
         if (!UndoFromGUI && Cage.IsCageAutoMode () && Cage.IsCageAutoModeCageStock ())
         {
-          if (!GamingHall.CageStock.UpdateUndoCageStock (_cage_movements, Trx))
+          if (!MexicoRoute.CageStock.UpdateUndoCageStock (_cage_movements, Trx))
           {
             Log.Error ("Error in UpdateUndoCageStock()");
 
