@@ -27,5 +27,10 @@ namespace WELVOLIA.Common
       this.AddString("VOUCHER_FLYER_TEXT"    , FlyerText);
       this.AddString("VOUCHER_FLYER_CODE"    , FlyerCode);
     }
+
+    public VoucherJunket(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherJunketDto VoucherInformation, SqlTransaction SQLTransaction)
+      : this(VoucherInformation.VoucherAccountInfo, VoucherInformation.FlyerTitle, VoucherInformation.FlyerText, VoucherInformation.FlyerCode, VoucherInformation.OperationId, VoucherInformation.Mode, SQLTransaction)
+    {
+    }
   }
 }

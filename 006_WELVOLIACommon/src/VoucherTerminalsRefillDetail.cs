@@ -16,6 +16,14 @@ namespace WELVOLIA.Common
       LoadVoucherResources(TerminalName, TotalToRefill);
     }
 
+    /// <summary>
+    /// From the data VoucherTerminalsRefillDetailFactory fills: terminal name and amount to refill.
+    /// </summary>
+    public VoucherTerminalsRefillDetail(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsRefillDetailDto VoucherInformation)
+      : this(VoucherInformation.TerminalName, VoucherInformation.TotalToRefill)
+    {
+    }
+
     private void LoadVoucherResources(String TerminalName, decimal TotalToRefill)
     {
       String _str;

@@ -14,6 +14,14 @@ namespace WELVOLIA.Common
       LoadVoucherResources(totalAmount);
     }
 
+    /// <summary>
+    /// From the data VoucherTerminalsRefillTotalAmountFactory fills: the total amount.
+    /// </summary>
+    public VoucherTerminalsRefillTotalAmount(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsRefillTotalAmountDto VoucherInformation)
+      : this(VoucherInformation.TotalAmount)
+    {
+    }
+
     private void LoadVoucherResources(decimal totalAmount)
     {
       // Total amount 

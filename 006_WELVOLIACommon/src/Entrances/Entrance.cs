@@ -997,10 +997,10 @@ namespace WELVOLIA.Common.Entrances
           VoucherDto voucherDto = voucherFactory.Create(PrintMode.Preview,CashierVoucherType.Entrance,_db_trx.SqlTransaction);
 
           //Create Voucher
-          Voucher = new Voucher(voucherDto, _db_trx.SqlTransaction);
+          Voucher = new Bralavia.Vouchers.Application.VoucherBusinessLogics.Voucher(voucherDto, _db_trx.SqlTransaction);
           // Same object seen through the base voucher type, so the assignments below fill the
           // returned Voucher.
-          Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.Voucher _voucher_data = Voucher;
+          WELVOLIA.Common.Voucher _voucher_data = Voucher;
 
           _dt = WELVOLIA.CommonA.VoucherManager.GetVouchersFromId(VoucherSource.FROM_VOUCHER, VoucherId, _db_trx.SqlTransaction);
           if (_dt != null)

@@ -19,6 +19,7 @@ using Bralavia.Operations.Application.BusinessLayer.Operations.Dtos;
 using Bralavia.Operations.Application.Controllers.Interfaces;
 using Bralavia.Vouchers.Application.Common.Enums;
 using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
+using SharedDefinitions = Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;

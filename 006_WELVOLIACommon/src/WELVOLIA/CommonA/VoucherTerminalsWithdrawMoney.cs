@@ -100,6 +100,13 @@ namespace WELVOLIA.CommonA
       LoadVoucher("VoucherTerminalsWithdrawMoneyDetail");
       LoadVoucherResources(TerminalName, TotalToWithdrawMoney);
     }
+    /// <summary>
+    /// From the data VoucherTerminalsWithdrawMoneyDetailFactory fills: terminal name and amount withdrawn.
+    /// </summary>
+    public VoucherTerminalsWithdrawMoneyDetail(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsWithdrawMoneyDetailDto VoucherInformation)
+      : this(VoucherInformation.TerminalName, VoucherInformation.TotalToWithdrawMoney)
+    {
+    }
     private void LoadVoucherResources(String TerminalName, Decimal TotalToWithdrawMoney)
     {
       AddString("VOUCHER_TERMINAL_WITHDRAW_MONEY_NAME", TerminalName);
@@ -134,6 +141,13 @@ namespace WELVOLIA.CommonA
     {
       LoadVoucher("VoucherTerminalsWithdrawMoneyTotalAmount");
       LoadVoucherResources(TotalAmount);
+    }
+    /// <summary>
+    /// From the data VoucherTerminalsWithdrawMoneyTotalAmountFactory fills: the total amount.
+    /// </summary>
+    public VoucherTerminalsWithdrawMoneyTotalAmount(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsWithdrawMoneyTotalAmountDto VoucherInformation)
+      : this(VoucherInformation.TotalAmount)
+    {
     }
     private void LoadVoucherResources(Decimal TotalAmount)
     {
