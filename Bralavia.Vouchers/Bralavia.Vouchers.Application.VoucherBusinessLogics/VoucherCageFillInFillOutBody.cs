@@ -21,7 +21,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
       CageDenominationsItems.CageDenominationsDictionary _amounts;
 
       _amounts = new CageDenominationsItems.CageDenominationsDictionary();
-      foreach (KeyValuePair<CommonDefinitions.CageDenominationKey, CommonDefinitions.CageDenominationsItem> _item in Amounts ?? new CageDenominationsDictionary())
+      foreach (KeyValuePair<CommonDefinitions.CageDenominationKey, CommonDefinitions.CageDenominationsItem> _item in Amounts)
       {
         _amounts.Add(new CageDenominationsItems.CageDenominationKey(_item.Key.ISOCode, (Bralavia.Enums.CageCurrencyType)_item.Key.Type),
                      new CageDenominationsItems.CageDenominationsItem
