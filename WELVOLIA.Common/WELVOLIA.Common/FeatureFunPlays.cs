@@ -1,5 +1,5 @@
 // FeatureFunPlays: whether the fun plays feature is on, the general parameter Features / FunPlays.Enabled
-// that MultiPromos also reads ("1" = on).
+// that MultiPromos also reads ("1" = on), and whether fun plays are switched on for operation.
 using System;
 
 namespace WELVOLIA.Common
@@ -10,6 +10,12 @@ namespace WELVOLIA.Common
     {
       return GeneralParam.GetBoolean("Features", "FunPlays.Enabled", false);
     } // IsFeatureFunPlaysEnabled
+
+    // The operating switch beside the feature flag (as FeatureChips has both): the general parameter FunPlays / Enabled.
+    public static Boolean IsFunPlaysEnabled()
+    {
+      return GeneralParam.GetBoolean("FunPlays", "Enabled", false);
+    } // IsFunPlaysEnabled
 
   } // FeatureFunPlays
 }

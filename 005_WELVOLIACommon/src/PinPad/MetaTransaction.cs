@@ -6,7 +6,7 @@ namespace WELVOLIA.Common.PinPad
   /// Records one card transaction from start to final status. No property checks its value or its
   /// relation to another.
   /// </summary>
-  public class MetaTransaction
+  public partial class MetaTransaction
   {
     public enum STATUS
     {

@@ -10,6 +10,9 @@ using Bralavia.Drawings.Application.Controllers.Interfaces;
 using Bralavia.Logger;
 using Bralavia.Database;
 using Bralavia.Constants;
+using Bralavia.Constants.Legacy.Draws;
+using Bralavia.Drawings.Application.CoreFramework;
+using DrawingFactory = WELVOLIA.Common.DrawingFactory;
 
 namespace WELVOLIA.CommonA
 {
@@ -1580,7 +1583,7 @@ namespace WELVOLIA.CommonA
           // gift.
           _gift[8] = 0;
 
-          if (_card.PointsStatus == Legacy.ACCOUNT_POINTS_STATUS.Ok)
+          if (_card.PointsStatus == ACCOUNT_POINTS_STATUS.OK)
           {
             switch ((GIFT_TYPE) _gift[6])
             {
