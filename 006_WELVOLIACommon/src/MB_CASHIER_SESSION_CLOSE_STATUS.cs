@@ -7,6 +7,10 @@ namespace Bralavia.Constants.Legacy
     /// </summary>
     OK = 0,
     NO_SESSION_ASSIGNED = 1,
-    ERROR = 2
+    ERROR = 2,
+    // The outcomes of putting a terminal's cashier session in pending closing (Cashier.WCPCashierSessionPendingClosing)
+    PENDING_CLOSE = 3,
+    NOT_CLOSED = 4,
+    ErrorCloseSessionPendingClosing = 5
   }     
 }

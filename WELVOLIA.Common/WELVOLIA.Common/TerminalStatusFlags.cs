@@ -7,7 +7,7 @@ using Bralavia.Logger;
 namespace WELVOLIA.Common
 {
   // TerminalStatusFlags: sets and clears the status bits a terminal keeps in its TERMINAL_STATUS row.
-  public static class TerminalStatusFlags
+  public static partial class TerminalStatusFlags
   {
     // The bitmask columns of TERMINAL_STATUS
     public enum BITMASK_TYPE
