@@ -32,7 +32,7 @@ using VoucherTerminalsWithdrawMoneyTotalAmount = WELVOLIA.CommonA.VoucherTermina
 
 namespace WELVOLIA.Common.GamingHall
 {
-  public class TerminalCashierCollection
+  public partial class TerminalCashierCollection
   {
     #region Members
 
