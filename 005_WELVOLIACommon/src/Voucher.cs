@@ -44,6 +44,13 @@ namespace WELVOLIA.Common
 
     public OperationVoucherParams.VoucherParameters m_voucher_params;
 
+    // The voucher's parameters (generate, print, reprint, category), as a caller sets them
+    public OperationVoucherParams.VoucherParameters VoucherParams
+    {
+      get { return m_voucher_params; }
+      set { m_voucher_params = value; }
+    }
+
     private Int32 m_num_pending_copies;
     public Int32 NumPendingCopies
     {
@@ -617,6 +624,12 @@ namespace WELVOLIA.Common
       ALWAS_PRINT_ON_REQUEST = 3,
     }
 
+    // The width of the voucher printer's paper
+    public enum PrinterWidthType
+    {
+      TYPE_80MM = 0,
+    }
+
     public enum VOUCHER_QUESTION_TYPE
       {
           NO_QUESTION         = 0,
@@ -635,6 +648,7 @@ namespace WELVOLIA.Common
       public bool QuestionEnabled;
       public string Description;
       public VOUCHER_CATEGORY Category;
+      public PrinterWidthType PrinterWidth;
 
       public VoucherParameters(bool Generate, bool Reprint, int PrintCopy, bool Question, bool QuestionEnabled, string Description)
       {
@@ -660,6 +674,13 @@ namespace WELVOLIA.Common
         this.QuestionEnabled = QuestionEnabled;
         this.Description = Description;
         this.Category = Category;
+      }
+
+      // The printer's width where the copy count stands: one copy, the caller sets its pending copies itself
+      public VoucherParameters(bool Generate, bool Reprint, PrinterWidthType PrinterWidth, bool Question, bool QuestionEnabled, string Description, VOUCHER_CATEGORY Category)
+        : this(Generate, Reprint, 1, Question, QuestionEnabled, Description, Category)
+      {
+        this.PrinterWidth = PrinterWidth;
       }
     }
   }

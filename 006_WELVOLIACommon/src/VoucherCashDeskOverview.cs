@@ -17,6 +17,13 @@ namespace WELVOLIA.Common
   /// </summary>
   public class VoucherCashDeskOverview : WELVOLIA.CommonA.Voucher
   {
+    // The views of the overview by what they group, as the cash summary voucher compares them with CashDeskView
+    public static class CASH_DESK_VIEW_TYPE
+    {
+      // The whole cash desk (its net cash, companies A and B together): the default view
+      public const VoucherCashDeskView GROUPED_BY_CASH_DESK = VoucherCashDeskView.ShowDefault;
+    } // CASH_DESK_VIEW_TYPE
+
     /// <summary>
     /// Options for building the overview. The constructor sets defaults: no liabilities, no
     /// filtering, session 0, the national currency, and the default view and summary mode.

@@ -44,6 +44,17 @@ namespace WELVOLIA.Common
       return fileName;
     } // GetFileName
 
+    // The report's HTML template, by its resource name (as WELVOLIA.CommonA.Voucher.LoadVoucher loads a voucher's)
+    public void LoadVoucher(String VoucherName)
+    {
+      VoucherHTML = Resource.String(VoucherName);
+
+      if (String.IsNullOrEmpty(VoucherHTML))
+      {
+        Log.Error("Email.LoadVoucher. Template is empty. Voucher: " + VoucherName);
+      }
+    } // LoadVoucher
+
     public string GetHTML()
     {
        return VoucherHTML;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using WELVOLIA.Common;
 using WELVOLIA.CommonA.GamingHall;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
-// using OperationVoucherParams;
+using static WELVOLIA.Common.OperationVoucherParams;
 using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using Bralavia.Vouchers.Application.Common.Enums;
