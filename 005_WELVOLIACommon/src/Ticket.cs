@@ -6,7 +6,7 @@ namespace WELVOLIA.Common
   /// Holds the data for a ticket-in/ticket-out voucher. The derived properties at the end decide
   /// whether the voucher can be redeemed.
   /// </summary>
-  public class Ticket
+  public partial class Ticket
   {
     public enum ENUM_PAYMENT_TYPE
     {

@@ -417,7 +417,7 @@ namespace WELVOLIA.Common
 
         // In dual-currency mode a gaming-hall deposit is recorded in the terminal's currency, or
         // the national currency if the terminal has none.
-        if (CommonExtended.CashierInfo.IsFloorDualCurrencyEnabled() && UserType == GU_USER_TYPE.GAMING_HALL)
+        if (Bralavia.CommonExtended.CashierInfo.IsFloorDualCurrencyEnabled() && UserType == GU_USER_TYPE.GAMING_HALL)
         {
           Terminal.Trx_GetTerminalInfo(Convert.ToInt32(TerminalId), out _terminal_info, Trx);
           if (String.IsNullOrEmpty(_terminal_info.CurrencyCode))
@@ -514,7 +514,7 @@ namespace WELVOLIA.Common
             {
               _mov_table = new CashierMovementsTable(_cashier_session_info);
             }
-            if (CommonExtended.CashierInfo.IsFloorDualCurrencyEnabled() && _cashier_session_info.UserType == GU_USER_TYPE.GAMING_HALL)
+            if (Bralavia.CommonExtended.CashierInfo.IsFloorDualCurrencyEnabled() && _cashier_session_info.UserType == GU_USER_TYPE.GAMING_HALL)
             {
               // An empty TerminalIsoCode is replaced with the national currency, and the field
               // keeps that value for later calls.
@@ -721,7 +721,7 @@ namespace WELVOLIA.Common
       _v_bill_amount = 0;
       _v_bill_count = 0;
 
-      if (CommonExtended.CashierInfo.IsFloorDualCurrencyEnabled() && this.OperationType == CageOperationType.FromMoneyCollection2Cage)
+      if (Bralavia.CommonExtended.CashierInfo.IsFloorDualCurrencyEnabled() && this.OperationType == CageOperationType.FromMoneyCollection2Cage)
       {
         _national_currency_code = this.TerminalIsoCode;
       }
@@ -832,7 +832,7 @@ namespace WELVOLIA.Common
           // When the operation type matches neither branch and TITO mode is off, the batch holds
           // only declarations, so ExecuteNonQuery returns no affected rows and the method returns
           // false.
-          Log.WriteLog(String.Format("CancelMoneyCollection MC_COLLECTED_BILL_AMOUNT: {0}, Collection id: {1}", _v_bill_amount, m_type_new_collection.money_collection_id));
+          Log.Message(String.Format("CancelMoneyCollection MC_COLLECTED_BILL_AMOUNT: {0}, Collection id: {1}", _v_bill_amount, m_type_new_collection.money_collection_id));
 
           // A nonzero count from any statement is accepted. Only a money-collection cancel goes on
           // to roll back the cashier session.

@@ -12,6 +12,7 @@ using Bralavia.Taxes.Application.Controllers;
 using Bralavia.Taxes.Application.Controllers.Interfaces;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
+using VoucherWorkMode = Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.WorkMode;
 
 namespace WELVOLIA.Common
 {

@@ -266,7 +266,7 @@ namespace WELVOLIA.Common
 
           //Cancellamos los promocionales asociados a la operacion
           CardData.GetPromotionsToBeCancelledDueToRedeem(AccountOperation.AccountId,
-                                                           (Int64)ACCOUNT_PROMO_STATUS.ACTIVE,
+                                                           (Int32)ACCOUNT_PROMO_STATUS.ACTIVE,
                                                             _list_operations,
                                                             false,
                                                             true,

@@ -1,7 +1,9 @@
 // CountR: a redemption kiosk (COUNTR row: CR_COUNTR_ID, CR_NAME, CR_ENABLED, CR_BANK_ID, CR_AREA_ID,
 // the columns GamingHallKiosksBL/CountRBusinessLogic name) and the cashier terminal it is bound to
 // (CASHIER_TERMINALS.CT_COUNTR_ID); its currency is the one of the terminal of that cashier terminal
-// (TERMINALS.TE_ISO_CODE), the national currency when it has none, as Cashier does for terminals.
+// (TERMINALS.TE_ISO_CODE), the national currency when it has none, as Cashier does for terminals; the code
+// the kiosk protocol names it by, whether it may create tickets and its payment range (CR_CODE,
+// CR_CREATE_TICKET, CR_MIN_PAYMENT, CR_MAX_PAYMENT: a maximum of 0 is no maximum).
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -20,6 +22,10 @@ namespace WELVOLIA.Common.CountR
     public Int32? BankId { get; set; }
     public Int32 AreaId { get; set; }
     public String IsoCode { get; set; }
+    public Int32 Code { get; set; }
+    public Boolean CreateTicket { get; set; }
+    public Decimal MinPayment { get; set; }
+    public Decimal MaxPayment { get; set; }
 
     #endregion
 
@@ -33,6 +39,14 @@ namespace WELVOLIA.Common.CountR
     {
       return DB_Read(" WHERE   CR_COUNTR_ID = @pId ", CountRId, out CountR, SqlTrx);
     } // DB_GetCountR
+
+    //------------------------------------------------------------------------------
+    // PURPOSE: The kiosk of the code the kiosk sends; false when there is none.
+    //
+    public static Boolean DB_GetCountRByCode(Int32 CountRCode, out CountR CountR, SqlTransaction SqlTrx)
+    {
+      return DB_Read(" WHERE   CR_CODE = @pId ", CountRCode, out CountR, SqlTrx);
+    } // DB_GetCountRByCode
 
     //------------------------------------------------------------------------------
     // PURPOSE: The cashier terminal bound to a kiosk; null when there is none.
@@ -82,6 +96,10 @@ namespace WELVOLIA.Common.CountR
       _sb.AppendLine("             FROM   CASHIER_TERMINALS                                    ");
       _sb.AppendLine("       INNER JOIN   TERMINALS ON TE_TERMINAL_ID = CT_TERMINAL_ID         ");
       _sb.AppendLine("            WHERE   CT_COUNTR_ID = CR_COUNTR_ID)                         ");
+      _sb.AppendLine("        , ISNULL(CR_CODE, 0)                  ");
+      _sb.AppendLine("        , ISNULL(CR_CREATE_TICKET, 0)         ");
+      _sb.AppendLine("        , ISNULL(CR_MIN_PAYMENT, 0)           ");
+      _sb.AppendLine("        , ISNULL(CR_MAX_PAYMENT, 0)           ");
       _sb.AppendLine("   FROM   COUNTR                              ");
       _sb.AppendLine(Where);
 
@@ -105,6 +123,10 @@ namespace WELVOLIA.Common.CountR
             CountR.BankId = _reader.IsDBNull(3) ? (Int32?)null : Convert.ToInt32(_reader[3]);
             CountR.AreaId = Convert.ToInt32(_reader[4]);
             CountR.IsoCode = _reader.IsDBNull(5) ? CurrencyExchange.GetNationalCurrency() : _reader.GetString(5);
+            CountR.Code = Convert.ToInt32(_reader[6]);
+            CountR.CreateTicket = Convert.ToBoolean(_reader[7]);
+            CountR.MinPayment = Convert.ToDecimal(_reader[8]);
+            CountR.MaxPayment = Convert.ToDecimal(_reader[9]);
 
             return true;
           }

@@ -8,7 +8,7 @@ namespace WELVOLIA.Common.TITO
 {
   // HandPay: a handpay amount on a floor with two currencies (FloorDualCurrency). The amount comes in the
   // terminal's currency (TERMINALS.TE_ISO_CODE) and is changed to the national one with dbo.ApplyExchange2.
-  public static class HandPay
+  public static partial class HandPay
   {
     // FloorAmount: Amount in the national currency; TerminalAmount and TerminalCurrency: Amount and the
     // terminal's currency. Without a dual currency floor, or with a terminal in the national currency, the

@@ -8,7 +8,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common.TITO
 {
-  public class MoneyCollection
+  public partial class MoneyCollection
   {
     //------------------------------------------------------------------------------
     // PURPOSE : The id of the OPEN money collection of a terminal in a cashier session; when there is

@@ -1163,7 +1163,7 @@ namespace WELVOLIA.Common.CountR
                                        0,
                                        0,
                                        null,
-                                       ParticipateInCashDeskDraw.DEFAULT,
+                                       ParticipateInCashDeskDraw.Default,
                                        OperationCode.CASH_IN,
                                        SqlTrx,
                                        null,
@@ -2256,7 +2256,7 @@ namespace WELVOLIA.Common.CountR
         _input_params.CardPrice = Accounts.CardDepositToPay(CardData);
         _input_params.ExternalTrackData = CardData.TrackData;
         _input_params.VoucherAccountInfo = CardData.VoucherAccountInfo();
-        _input_params.ParticipateInCashDeskDraw = ParticipateInCashDeskDraw.NO;
+        _input_params.ParticipateInCashDeskDraw = ParticipateInCashDeskDraw.No;
         _input_params.ChipSaleRegister = false;
         _input_params.GenerateVouchers = false;
       }

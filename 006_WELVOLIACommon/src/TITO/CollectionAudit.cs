@@ -20,7 +20,7 @@ using System.Data;
 
 namespace WELVOLIA.Common.TITO
 {
-  public class CollectionAudit
+  public partial class CollectionAudit
   {
     #region ENUM
 

@@ -1,0 +1,52 @@
+// MobileBank (part): the undo of a mobile bank deposit gives the card back the over cash or shortfall it
+// registered (MOBILE_BANKS.MB_OVER_CASH / MB_SHORTFALL_CASH).
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using Bralavia.Constants.Legacy;
+using Bralavia.Logger;
+
+namespace WELVOLIA.Common
+{
+  public static partial class MobileBank
+  {
+    /// <summary>
+    /// Amount (already of the opposite sign, from the reversed movements) is added to the card's over cash or
+    /// shortfall, as MovementType says; any other type registered neither, so there is nothing to give back. The
+    /// totals are the card's own, whatever cashier session (Session) takes the deposit back.
+    /// </summary>
+    public static Boolean DB_MBUndoDeposit(MBCardData CardData, CashierSessionInfo Session, Decimal Amount, MBMovementType MovementType, SqlTransaction Trx)
+    {
+      String _column;
+
+      switch (MovementType)
+      {
+        case MBMovementType.OverCash:
+          _column = "MB_OVER_CASH";
+          break;
+        case MBMovementType.ShortFallCash:
+          _column = "MB_SHORTFALL_CASH";
+          break;
+        default:
+          return true;
+      }
+
+      try
+      {
+        using (SqlCommand _cmd = new SqlCommand("UPDATE MOBILE_BANKS SET " + _column + " = ISNULL(" + _column + ", 0) + @pAmount WHERE MB_ACCOUNT_ID = @pCardId", Trx.Connection, Trx))
+        {
+          _cmd.Parameters.Add("@pAmount", SqlDbType.Money).Value = Amount;
+          _cmd.Parameters.Add("@pCardId", SqlDbType.BigInt).Value = CardData.CardId;
+
+          return _cmd.ExecuteNonQuery() == 1;
+        }
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    } // DB_MBUndoDeposit
+  } // MobileBank
+}
