@@ -6,7 +6,7 @@ namespace WELVOLIA.Common
   public partial class Cashier
   {
     // Totals of one or more cashier sessions, as ReadCashierSessionData and the session reports fill them.
-    public class TYPE_CASHIER_SESSION_STATS
+    public partial class TYPE_CASHIER_SESSION_STATS
     {
       public ClosingStocks ClosingStock;
       public Currency a_total_dev;

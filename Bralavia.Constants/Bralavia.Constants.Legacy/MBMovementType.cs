@@ -11,7 +11,20 @@ namespace Bralavia.Constants.Legacy
     MBDeposit = 5,
     OverCash = 6,
     ShortFallCash = 7,
-    // The name the 005 SofCountData gives the cash deposit
-    DepositCash = CashDeposit
+    // The names the 005 CashierSessionsReports and SofCountData use: the same movements as above get aliases,
+    // the others are numbered in order (no number in the code)
+    CashExcess = OverCash,
+    CashShortFall = ShortFallCash,
+    DepositCash = CashDeposit,
+    CloseSession = Close,
+    AutomaticChangeLimit = 8,
+    CloseSessionWithCashLost = 9,
+    CloseSessionWithExcess = 10,
+    CreditCoverCoupon = 11,
+    CreditNonRedeemable = 12,
+    CreditNonRedeemable2 = 13,
+    ExternalKioskDepositCash = 14,
+    ManualChangeLimit = 15,
+    TransferCredit = 16
   } // MBMovementType
 }
