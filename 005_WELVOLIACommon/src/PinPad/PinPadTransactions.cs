@@ -24,7 +24,7 @@ namespace WELVOLIA.Common.PinPad
   /// count, plus the undo queue, the cashier-session flag and the payment vouchers. Every method
   /// runs inside the caller's transaction and never commits or rolls back.
   /// </summary>
-  public class PinPadTransactions : MetaTransaction
+  public partial class PinPadTransactions : MetaTransaction
   {
     #region " Constructor "
 
