@@ -20,5 +20,16 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public string SplitDataTextPromo { get; set; }
     public Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.Withdrawal Withdrawal { get; set; }
     public object WorkMode { get; set; }
+
+    // Online when the voucher is made in the local payment system's data thread (as the handpay voucher's), else Offline.
+    public Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.VoucherWorkModes GetVoucherWorkMode()
+    {
+      if (Bralavia.CommonExtended.LocalPaymentSystem.Installed && Bralavia.CommonExtended.LocalPaymentSystem.IsExploitDataThread)
+      {
+        return Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.VoucherWorkModes.Online;
+      }
+
+      return Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.VoucherWorkModes.Offline;
+    } // GetVoucherWorkMode
   } // VoucherBuilderCashDeskCloseDto
 }

@@ -9,7 +9,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
 {
   // Builds vouchers from the voucher information the factories fill, through the cashier's
   // WELVOLIA.Common.VoucherBuilder.
-  public static class VoucherBuilder
+  public static partial class VoucherBuilder
   {
     // Cash out receipt of a play session; VoucherId is the saved voucher's id (-1 in preview or on failure).
     public static Boolean GetVoucherCashOutReceipt(ArrayList VoucherList,
