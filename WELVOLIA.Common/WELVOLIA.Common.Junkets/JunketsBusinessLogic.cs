@@ -54,19 +54,108 @@ namespace WELVOLIA.Common.Junkets
       return GeneralParam.GetBoolean("Junkets", "Enabled", false);
     } // IsJunketsEnabled
 
-    // Reads the flyer of FlyerCode and checks it can be given to AccountId. On false, ErrorFlyer says why.
-    // The first commit's SQL names only JF_ID and JF_JUNKET_ID of JUNKETS_FLYERS: no column holds the flyer's
-    // code, dates, texts or flag, so no flyer can be read by its code: it logs and fails (DATABASE_ERROR).
+    // Reads the flyer of FlyerCode (JUNKETS_FLYERS by JF_CODE: its junket, dates, texts, promotion and flag) and
+    // checks it can be given to AccountId. On false, ErrorFlyer says why: no flyer of that code, out of its dates,
+    // already taken by the account, or the account holds another flyer (the last one of its junket commissions).
     public Boolean GetJunketData(SqlTransaction SqlTrx)
     {
-      Log.Error(String.Format("GetJunketData: flyer code '{0}': JUNKETS_FLYERS has no known code column; the flyer can't be read.", this.FlyerCode));
+      StringBuilder _sb;
+      DateTime _now;
+      Int64 _account_flyer_id;
 
       this.ErrorFlyer = JunketErrorCode.DATABASE_ERROR;
+
+      try
+      {
+        _sb = new StringBuilder();
+        _sb.AppendLine("SELECT   JF_ID                    ");
+        _sb.AppendLine("       , JF_JUNKET_ID             ");
+        _sb.AppendLine("       , JF_DATE_FROM             ");
+        _sb.AppendLine("       , JF_DATE_TO               ");
+        _sb.AppendLine("       , JF_TEXT_POPUP            ");
+        _sb.AppendLine("       , JF_PRINT_VOUCHER         ");
+        _sb.AppendLine("       , JF_TITLE_VOUCHER         ");
+        _sb.AppendLine("       , JF_TEXT_VOUCHER          ");
+        _sb.AppendLine("       , JF_PRINT_TEXT_PROMOTION  ");
+        _sb.AppendLine("       , JF_TEXT_PROMOTION        ");
+        _sb.AppendLine("       , JF_PROMOTION_ID          ");
+        _sb.AppendLine("       , JF_FLAG_ID               ");
+        _sb.AppendLine("       , JF_FLAG_COUNT            ");
+        _sb.AppendLine("  FROM   JUNKETS_FLYERS           ");
+        _sb.AppendLine(" WHERE   JF_CODE = @pFlyerCode    ");
+
+        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
+        {
+          _cmd.Parameters.Add("@pFlyerCode", SqlDbType.NVarChar).Value = this.FlyerCode;
+
+          using (SqlDataReader _reader = _cmd.ExecuteReader())
+          {
+            if (!_reader.Read())
+            {
+              this.ErrorFlyer = JunketErrorCode.FLYER_NOT_EXIST;
+
+              return false;
+            }
+
+            this.FlyerId = _reader.GetInt64(0);
+            this.JunketId = _reader.GetInt64(1);
+            _now = WGDB.Now;
+
+            if ((!_reader.IsDBNull(2) && _now < _reader.GetDateTime(2))
+                || (!_reader.IsDBNull(3) && _now >= _reader.GetDateTime(3)))
+            {
+              this.ErrorFlyer = JunketErrorCode.FLYER_EXIST_BUT_EXPIRED;
+
+              return false;
+            }
+
+            this.TextPopUp = _reader.IsDBNull(4) ? String.Empty : _reader.GetString(4);
+            this.PrintVoucher = !_reader.IsDBNull(5) && _reader.GetBoolean(5);
+            this.TitleVoucher = _reader.IsDBNull(6) ? String.Empty : _reader.GetString(6);
+            this.TextVoucher = _reader.IsDBNull(7) ? String.Empty : _reader.GetString(7);
+            this.PrintTextPromotion = !_reader.IsDBNull(8) && _reader.GetBoolean(8);
+            this.TextPromotion = _reader.IsDBNull(9) ? String.Empty : _reader.GetString(9);
+            this.PromotionID = _reader.IsDBNull(10) ? 0 : _reader.GetInt64(10);
+            this.FlagId = _reader.IsDBNull(11) ? 0 : _reader.GetInt64(11);
+            this.FlagCount = _reader.IsDBNull(12) ? 0 : _reader.GetInt32(12);
+          }
+        }
+
+        if (this.AccountId.HasValue)
+        {
+          if (!GetAccountFlyerId(this.AccountId.Value, out _account_flyer_id, SqlTrx))
+          {
+            return false;
+          }
+
+          if (_account_flyer_id == this.FlyerId)
+          {
+            this.ErrorFlyer = JunketErrorCode.FLYER_EXIST_BUT_USED;
+
+            return false;
+          }
+
+          if (_account_flyer_id > 0)
+          {
+            this.ErrorFlyer = JunketErrorCode.FLYER_EXIST_BUT_CUSTOMER_HAVE_FLYER;
+
+            return false;
+          }
+        }
+
+        this.ErrorFlyer = JunketErrorCode.NONE;
+
+        return true;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
 
       return false;
     } // GetJunketData
 
-    // Gives the account the flyer's flags (ACCOUNT_FLAGS has no operation column in the first commit's SQL)
+    // Gives the account the flyer's flags, each row marked with the operation that gives them (AF_OPERATION_ID)
     public Boolean AddFlagsToAccount(SqlTransaction SqlTrx)
     {
       StringBuilder _sb;
@@ -84,18 +173,21 @@ namespace WELVOLIA.Common.Junkets
         _sb.AppendLine("            , AF_FLAG_ID            ");
         _sb.AppendLine("            , AF_STATUS             ");
         _sb.AppendLine("            , AF_VALID_FROM         ");
-        _sb.AppendLine("            , AF_VALID_TO )         ");
+        _sb.AppendLine("            , AF_VALID_TO           ");
+        _sb.AppendLine("            , AF_OPERATION_ID )     ");
         _sb.AppendLine("     VALUES ( @pAccountId           ");
         _sb.AppendLine("            , @pFlagId              ");
         _sb.AppendLine("            , @pStatus              ");
         _sb.AppendLine("            , GETDATE()             ");
-        _sb.AppendLine("            , NULL )                ");
+        _sb.AppendLine("            , NULL                  ");
+        _sb.AppendLine("            , @pOperationId )       ");
 
         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
         {
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = this.AccountId.Value;
           _cmd.Parameters.Add("@pFlagId", SqlDbType.BigInt).Value = this.FlagId;
           _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.ACTIVE;
+          _cmd.Parameters.Add("@pOperationId", SqlDbType.BigInt).Value = this.OperationId;
 
           // One row per flag unit
           for (Int32 _idx = 0; _idx < this.FlagCount; _idx++)
@@ -182,11 +274,35 @@ namespace WELVOLIA.Common.Junkets
       return false;
     } // SpendFlags
 
-    // Cancels the still active flags that the operation gave. ACCOUNT_FLAGS has no operation column in the
-    // first commit's SQL, so the flags of an operation can't be found: it logs and fails.
+    // Cancels the still active flags that the operation gave (AF_OPERATION_ID); an operation that gave none
+    // has nothing to cancel
     public static Boolean UndoInsertedFlags(Int64 OperationId, SqlTransaction SqlTrx)
     {
-      Log.Error(String.Format("UndoInsertedFlags: operation {0}: ACCOUNT_FLAGS has no known operation column; the flags can't be found.", OperationId));
+      StringBuilder _sb;
+
+      try
+      {
+        _sb = new StringBuilder();
+        _sb.AppendLine("UPDATE   ACCOUNT_FLAGS                      ");
+        _sb.AppendLine("   SET   AF_STATUS       = @pStatusCancelled ");
+        _sb.AppendLine(" WHERE   AF_OPERATION_ID = @pOperationId     ");
+        _sb.AppendLine("   AND   AF_STATUS       = @pStatusActive    ");
+
+        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
+        {
+          _cmd.Parameters.Add("@pStatusCancelled", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.CANCELLED;
+          _cmd.Parameters.Add("@pOperationId", SqlDbType.BigInt).Value = OperationId;
+          _cmd.Parameters.Add("@pStatusActive", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.ACTIVE;
+
+          _cmd.ExecuteNonQuery();
+        }
+
+        return true;
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
 
       return false;
     } // UndoInsertedFlags
