@@ -177,15 +177,12 @@ namespace WELVOLIA.Common
     } // ResetGamblingTableSessionsTips
 
     //------------------------------------------------------------------------------
-    // PURPOSE: Clears the tax collected in the gaming table sessions of a cashier session.
-    //          The first commit's SQL names no tax column of GAMING_TABLES_SESSIONS: nothing can be
-    //          cleared, so it reports failure (the caller, Cage_gui.6.cs, then fails the cage operation).
+    // PURPOSE: Clears the tax collected in the gaming table sessions of a cashier session (GTS_TAX, named
+    //          as its sibling GTS_TIPS), as the tips are cleared when their cage collection is cancelled.
     //
     public static Boolean ResetGamblingTableSessionsTax(Int64 CashierSessionId, SqlTransaction Trx)
     {
-      Log.Error(String.Format("ResetGamblingTableSessionsTax: CashierSessionId {0}: no tax column of GAMING_TABLES_SESSIONS is known.", CashierSessionId));
-
-      return false;
+      return ExecuteBySession("UPDATE GAMING_TABLES_SESSIONS SET GTS_TAX = 0 WHERE GTS_CASHIER_SESSION_ID = @pCashierSessionId", CashierSessionId, Trx);
     } // ResetGamblingTableSessionsTax
 
     //------------------------------------------------------------------------------
