@@ -1,6 +1,5 @@
 // Auditor: one audit entry of a GUI (a name and its detail fields, each a text id with up to five
-// parameters) written to GUI_AUDIT as one row with its audit code and date (the only GUI_AUDIT columns
-// the first commit's SQL names besides the id).
+// parameters) written to GUI_AUDIT, one row per line, with its audit code, date, GUI, user and computer.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -126,35 +125,64 @@ namespace WELVOLIA.Common
       return _item;
     } // NewItem
 
-    // GUI_AUDIT: the first commit's SQL names only GA_AUDIT_ID, GA_AUDIT_CODE and GA_DATETIME (OperationsScheduleService
-    // reads whether a login or a GUI operation was audited in a time window), so one row with the audit code and
-    // the date is written. The GUI, the user, the computer and the name and field texts have no column there and
-    // are not stored.
+    // GUI_AUDIT: one row per line of the entry, the name first (GA_ITEM_ORDER 0) and then the fields in call
+    // order, each with its text id and parameters; all rows of the entry share its GA_AUDIT_ID (the next one,
+    // taken under lock in the transaction), audit code, date, GUI, user and computer. The first commit's SQL
+    // names GA_AUDIT_ID, GA_AUDIT_CODE and GA_DATETIME; the other columns are named as those.
     private Boolean DB_Insert(ENUM_GUI GuiId, Int32 UserId, String UserName, String ComputerName,
                               Nullable<DateTime> AuditDateTime, SqlTransaction Trx)
     {
       StringBuilder _sb;
       DateTime _date_time;
+      List<AuditItem> _items;
+      Int32 _idx;
+      Int32 _param;
 
       _date_time = AuditDateTime.HasValue ? AuditDateTime.Value : WGDB.Now;
+
+      _items = new List<AuditItem>();
+      _items.Add(m_name);
+      _items.AddRange(m_fields);
 
       try
       {
         _sb = new StringBuilder();
-        _sb.AppendLine(" INSERT INTO   GUI_AUDIT            ");
-        _sb.AppendLine("             ( GA_AUDIT_CODE        ");
-        _sb.AppendLine("             , GA_DATETIME )        ");
-        _sb.AppendLine("      VALUES ( @pAuditCode          ");
-        _sb.AppendLine("             , @pDateTime )         ");
+        _sb.AppendLine(" DECLARE @_audit_id AS BIGINT ; ");
+        _sb.AppendLine(" SELECT   @_audit_id = ISNULL(MAX(GA_AUDIT_ID), 0) + 1 FROM GUI_AUDIT WITH (UPDLOCK, HOLDLOCK) ; ");
+
+        for (_idx = 0; _idx < _items.Count; _idx++)
+        {
+          _sb.AppendLine(" INSERT INTO   GUI_AUDIT                                                   ");
+          _sb.AppendLine("             ( GA_AUDIT_ID, GA_GUI_ID, GA_GUI_USER_ID, GA_GUI_USERNAME       ");
+          _sb.AppendLine("             , GA_COMPUTER_NAME, GA_DATETIME, GA_AUDIT_CODE, GA_ITEM_ORDER   ");
+          _sb.AppendLine("             , GA_NLS_ID, GA_NLS_PARAM01, GA_NLS_PARAM02, GA_NLS_PARAM03     ");
+          _sb.AppendLine("             , GA_NLS_PARAM04, GA_NLS_PARAM05 )                              ");
+          _sb.AppendLine(String.Format("      VALUES ( @_audit_id, @pGuiId, @pUserId, @pUserName, @pComputerName, @pDateTime, @pAuditCode, {0} ", _idx));
+          _sb.AppendLine(String.Format("             , @pNlsId{0}, @pParam{0}_1, @pParam{0}_2, @pParam{0}_3, @pParam{0}_4, @pParam{0}_5 ) ; ", _idx));
+        }
 
         using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
-          _sql_cmd.Parameters.Add("@pAuditCode", SqlDbType.Int).Value = m_audit_code;
+          _sql_cmd.Parameters.Add("@pGuiId", SqlDbType.Int).Value = (Int32)GuiId;
+          _sql_cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = UserId;
+          _sql_cmd.Parameters.Add("@pUserName", SqlDbType.NVarChar).Value = (Object)UserName ?? DBNull.Value;
+          _sql_cmd.Parameters.Add("@pComputerName", SqlDbType.NVarChar).Value = (Object)ComputerName ?? DBNull.Value;
           _sql_cmd.Parameters.Add("@pDateTime", SqlDbType.DateTime).Value = _date_time;
+          _sql_cmd.Parameters.Add("@pAuditCode", SqlDbType.Int).Value = m_audit_code;
 
-          if (_sql_cmd.ExecuteNonQuery() != 1)
+          for (_idx = 0; _idx < _items.Count; _idx++)
           {
-            Log.Error(String.Format("Auditor.DB_Insert: audit code {0}, GUI {1}, user {2}: row not written.", m_audit_code, GuiId, UserId));
+            _sql_cmd.Parameters.Add("@pNlsId" + _idx, SqlDbType.Int).Value = _items[_idx].NlsId;
+
+            for (_param = 0; _param < _items[_idx].Params.Length; _param++)
+            {
+              _sql_cmd.Parameters.Add("@pParam" + _idx + "_" + (_param + 1), SqlDbType.NVarChar).Value = (Object)_items[_idx].Params[_param] ?? DBNull.Value;
+            }
+          }
+
+          if (_sql_cmd.ExecuteNonQuery() != _items.Count)
+          {
+            Log.Error(String.Format("Auditor.DB_Insert: audit code {0}, GUI {1}, user {2}: rows not written.", m_audit_code, GuiId, UserId));
 
             return false;
           }

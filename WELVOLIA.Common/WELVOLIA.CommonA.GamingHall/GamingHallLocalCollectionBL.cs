@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using Bralavia.Constants.Legacy;
 using Bralavia.Logger;
 using WELVOLIA.Common;
 using WELVOLIA.Common.GamingHall;
@@ -7,9 +8,11 @@ using WELVOLIA.Common.GamingHall;
 namespace WELVOLIA.CommonA.GamingHall
 {
   // GamingHallLocalCollectionBL: the local collection of gaming hall terminals: the amount a terminal is
-  // expected to hold and the audit line of a finished collection.
+  // expected to hold and the audit entry of a finished collection.
   public static class GamingHallLocalCollectionBL
   {
+    private const Int32 AUDIT_CODE_VENUE_OPERATIONS = 72;
+
     // MeterReadingStatus: how the meters of a collected terminal were read (MONEY_COLLECTIONS final meters).
     public enum MeterReadingStatus
     {
@@ -39,14 +42,23 @@ namespace WELVOLIA.CommonA.GamingHall
     } // GetRealExpectedAmountForTerminal
 
     //------------------------------------------------------------------------------
-    // PURPOSE: Writes the audit line of a terminal whose collection ended in the cashier session.
+    // PURPOSE: Writes the audit entry (GUI_AUDIT, through Auditor, in the caller's transaction) of a terminal
+    //          whose collection ended in the cashier session: a venue operation of the cashier, as the route
+    //          collections are audited (TerminalCollect: audit code 72, texts 6506 and 6501).
     //
     public static void AuditEndCollection(Int32 TerminalId, String TerminalName, CashierSessionInfo CashierSession, SqlTransaction Trx)
     {
-      Log.Message(String.Format("GamingHall collection ended: TerminalId: {0}, Terminal: {1}, CashierSessionId: {2}, User: {3}",
-                                TerminalId, TerminalName,
-                                CashierSession == null ? 0 : CashierSession.CashierSessionId,
-                                CashierSession == null ? "" : CashierSession.UserName));
+      Auditor _auditor;
+
+      _auditor = new Auditor(AUDIT_CODE_VENUE_OPERATIONS);
+      _auditor.SetName(6506, Resource.String("STR_STACKER_COLLECTION", TerminalName), "", "", "", "");
+      _auditor.SetField(6501, Resource.String("STR_EGM", TerminalId), TerminalName, "", "", "");
+      _auditor.SetField(6501, Resource.String("STR_SESSION_USER"), CashierSession.UserName, CashierSession.CashierSessionId.ToString(), "", "");
+
+      if (!_auditor.Notify(ENUM_GUI.CASHIER, CashierSession.UserId, CashierSession.UserName, Environment.MachineName, Trx, null))
+      {
+        Log.Error(String.Format("AuditEndCollection: TerminalId {0}, CashierSessionId {1}: not audited.", TerminalId, CashierSession.CashierSessionId));
+      }
     } // AuditEndCollection
   } // GamingHallLocalCollectionBL
 }
