@@ -105,10 +105,47 @@ namespace WELVOLIA.CommonA
       return GeneralParam.GetBoolean("Cashier", "SplitConcept.Enabled", false);
     } // ApplySplitConcept
 
-    // The split concept is one setting for every operation; the arguments name the operation that asks.
+    // Whether the split concept is taken from an operation: it is on and the operation's concept percentage
+    // (Cashier.Split.Concept.ChipsSalePct for a chips sale, CashInPct else) is above 0. No session (below 0)
+    // or no operation (NOT_SET) asks for any operation; a movement other than the operation as a whole
+    // (NOT_SET, UNASSIGNED, OPERATION) asks for that movement: the concept moves only between the cash in splits.
     public static Boolean ApplySplitConcept(Int64 CashierSessionId, OperationCode OperationCode, CASHIER_MOVEMENT Movement)
     {
-      return ApplySplitConcept();
+      Decimal _cash_in_pct;
+      Decimal _chips_sale_pct;
+
+      if (!ApplySplitConcept())
+      {
+        return false;
+      }
+
+      if (Movement != CASHIER_MOVEMENT.NOT_SET
+          && Movement != CASHIER_MOVEMENT.UNASSIGNED
+          && Movement != CASHIER_MOVEMENT.OPERATION
+          && Movement != CASHIER_MOVEMENT.CASH_IN_SPLIT1
+          && Movement != CASHIER_MOVEMENT.CASH_IN_SPLIT2)
+      {
+        return false;
+      }
+
+      _cash_in_pct = GeneralParam.GetDecimal("Cashier", "Split.Concept.CashInPct", 0);
+      _chips_sale_pct = GeneralParam.GetDecimal("Cashier", "Split.Concept.ChipsSalePct", 0);
+
+      if (CashierSessionId < 0 || OperationCode == OperationCode.NOT_SET)
+      {
+        return _cash_in_pct > 0 || _chips_sale_pct > 0;
+      }
+
+      switch (OperationCode)
+      {
+        case OperationCode.CHIPS_SALE:
+        case OperationCode.CHIPS_SALE_WITH_RECHARGE:
+        case OperationCode.INTEGRATED_CHIPS_SALE:
+          return _chips_sale_pct > 0;
+
+        default:
+          return _cash_in_pct > 0;
+      }
     } // ApplySplitConcept
 
     public static String GetSplitConceptName()

@@ -15,10 +15,12 @@ namespace WELVOLIA.CommonA
       public static ExternalValidationOutputParameters OutputParams;
     } // ExternalWS
 
-    // The overview's parameters don't change the answer: it depends on the pin pad settings only.
+    // The pin pad conciliates the bank cards of the cashier's own view (FromCashier); any other overview
+    // (the GUI's) shows their short and over. Without parameters (null) the pin pad settings alone.
     public static Boolean HasToHideShortOrOverOnBankCardWithPinpadAndConciliation(VoucherCashDeskOverview.ParametersCashDeskOverview ParametersOverview)
     {
-      return HasToHideShortOrOverOnBankCardWithPinpadAndConciliation();
+      return HasToHideShortOrOverOnBankCardWithPinpadAndConciliation()
+             && (ParametersOverview == null || ParametersOverview.FromCashier);
     } // HasToHideShortOrOverOnBankCardWithPinpadAndConciliation
   } // Misc
 }
