@@ -39,8 +39,9 @@ namespace WELVOLIA.Common {
                         Boolean SingleTicket,
                         OperationCode OperationCode,
                         String PromotionalTitoTicket,
-                        SqlTransaction SQLTransaction)
-      : base(Mode, OperationCode, SQLTransaction) {
+                        SqlTransaction SQLTransaction,
+                        Int64 OperationId = 0)
+      : base(OperationId, Mode, OperationCode, SQLTransaction) {
 
       LoadVoucher ("Voucher.Promo.Lost");
               

@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
 // VoucherPromoLost, part added for the 006 cashier VoucherBuilder.PromoLost, which passes the operation id first;
-// the voucher is the 005 one (the operation code comes from the caller, so the id is not looked up).
+// the voucher is the 005 one, given the id (the voucher base takes the operation's code from it when the caller's is NOT_SET).
 namespace WELVOLIA.Common
 {
   public partial class VoucherPromoLost
@@ -20,7 +20,7 @@ namespace WELVOLIA.Common
                             OperationCode OperationCode,
                             String PromotionalTitoTicket,
                             SqlTransaction SQLTransaction)
-      : this(VoucherAccountInfo, AccountId, SplitInformation, Mode, Promotions, IsReward, SingleTicket, OperationCode, PromotionalTitoTicket, SQLTransaction)
+      : this(VoucherAccountInfo, AccountId, SplitInformation, Mode, Promotions, IsReward, SingleTicket, OperationCode, PromotionalTitoTicket, SQLTransaction, OperationId)
     {
     }
   } // VoucherPromoLost
