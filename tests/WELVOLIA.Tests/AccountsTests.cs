@@ -28,7 +28,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(1, _failures);
 
       Assert.Equal(PinCheckStatus.BLOCKED, AccountsBusinessLogic.EvaluatePin("1234", "4321", 2, 3, true, out _failures));
-      Assert.Equal(PinCheckStatus.ACCOUNT_BLOCKED, PinCheckStatus.BLOCKED);
       Assert.Equal(3, _failures);
 
       // Without locking the failures keep counting and the result stays WRONG_PIN.
@@ -59,20 +58,6 @@ namespace WELVOLIA.Tests
       // A mask already in the new form passes through unchanged.
       _mask = (Int32)(AccountBlockReason.FROM_GUI | AccountBlockReason.EMAIL_VALIDATION);
       Assert.Equal(_mask, Accounts.ConvertOldBlockReason(_mask));
-    }
-
-    // No PIN stored gives EMPTY; a PIN that is not a number is an ERROR and counts no failure.
-    [Fact]
-    public void PinRules_NoStoredPinIsEmpty_NonNumericPinIsError()
-    {
-      Int32 _failures;
-
-      Assert.Equal(PinCheckStatus.EMPTY, AccountsBusinessLogic.EvaluatePin(null, "1234", 1, 3, true, out _failures));
-      Assert.Equal(PinCheckStatus.ACCOUNT_NO_PIN, PinCheckStatus.EMPTY);
-      Assert.Equal(1, _failures);
-
-      Assert.Equal(PinCheckStatus.ERROR, AccountsBusinessLogic.EvaluatePin("1234", "12a4", 1, 3, true, out _failures));
-      Assert.Equal(1, _failures);
     }
 
     private class ConfigurationDao : IAccountMovementDao

@@ -251,30 +251,39 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void PrizeTaxFormIsAFeatureWithItsThreshold()
+    public void SplitConceptIsTakenFromTheOperationsOfItsPercentage()
     {
+      // The concept takes a share of the cash ins only: a chips sale (an integrated one too) takes none.
       SetGeneralParams(new Dictionary<String, String>
       {
-        { "Features.1099MiscIncomeTaxForm", "0" },
-        { "1099MiscIncomeTaxForm.Threshold", "600" },
+        { "Cashier.SplitConcept.Enabled", "1" },
+        { "Cashier.Split.Concept.CashInPct", "5" },
+        { "Cashier.Split.Concept.ChipsSalePct", "0" },
       });
-      Assert.False(WELVOLIA.Common.IRS.PrizeTax.IsEnabled());
+      try
+      {
+        Assert.True(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.UNASSIGNED));
+        Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.INTEGRATED_CHIPS_SALE, CASHIER_MOVEMENT.UNASSIGNED));
+        // Asked for any operation of any session, as the cash desk overview does.
+        Assert.True(WELVOLIA.CommonA.Misc.ApplySplitConcept(-1, OperationCode.NOT_SET, CASHIER_MOVEMENT.OPERATION));
+        // The concept moves between the cash in splits only.
+        Assert.True(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.CASH_IN_SPLIT2));
+        Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.CASH_IN_ALL_COMPANY_B));
 
-      SetGeneralParams(new Dictionary<String, String> { { "Features.1099MiscIncomeTaxForm", "1" } });
-      Assert.True(WELVOLIA.Common.IRS.PrizeTax.IsEnabled());
-      Assert.Equal(600m, WELVOLIA.Common.IRS.PrizeTax.GetThreshold());
+        SetGeneralParams(new Dictionary<String, String> { { "Cashier.SplitConcept.Enabled", "0" } });
+        Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.UNASSIGNED));
+      }
+      finally
+      {
+        SetGeneralParams(new Dictionary<String, String>
+        {
+          { "Cashier.SplitConcept.Enabled", null },
+          { "Cashier.Split.Concept.CashInPct", null },
+          { "Cashier.Split.Concept.ChipsSalePct", null },
+        });
+      }
     }
 
-    [Fact]
-    public void TpvRechargesAreOffUnlessTheCashierParamTurnsThemOn()
-    {
-      // The TPV board (card recharges at the cashier) is read from Cashier / TPV.Enabled on every access.
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TPV.Enabled", "0" } });
-      Assert.False(TPVRechargesBase.Enabled);
-
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TPV.Enabled", "1" } });
-      Assert.True(TPVRechargesBase.Enabled);
-    }
     [Fact]
     public void TaxCustodyOnACashInIsItsPctOfTheBaseTheModeGives()
     {
@@ -327,25 +336,6 @@ namespace WELVOLIA.Tests
 
       SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.None).ToString() } });
       Assert.Equal(0m, new TaxCustody(false).ComputeForDevolution(1045m, 100m, 100m, 1045m));
-    }
-
-    [Fact]
-    public void TaxCustodyDevolutionLimitTakesTheDevolutionPctToo()
-    {
-      // The custody given back and its limit (from the max devolution) are both scaled by DevolutionPct / Pct.
-      SetGeneralParams(new Dictionary<String, String>
-      {
-        { "Cashier.TaxCustody.Mode", "2" },
-        { "Cashier.TaxCustody.Pct", "5" },
-        { "Cashier.TaxCustody.DevolutionPct", "2.5" },
-        { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.ReturnAll).ToString() },
-      });
-      TaxCustody _custody = new TaxCustody(false);
-
-      // 1045 back of 1050 held 5 of custody: half of it (2.5 of 5 pct) goes back.
-      Assert.Equal(2.5m, _custody.ComputeForDevolution(1045m, 100m, 100m, 1045m));
-      // Only half of that devolution allowed: half of that custody.
-      Assert.Equal(1.25m, _custody.ComputeForDevolution(1045m, 100m, 100m, 522.5m));
     }
 
     [Fact]

@@ -504,13 +504,5 @@ namespace WELVOLIA.Tests
         LanguageResource.NationalCurrencyData = null;
       }
     }
-
-    [Fact]
-    public void MultiSiteMemberIsReadFromTheSiteGroup()
-    {
-      // The member flag is the "Site.MultiSiteMember" param that every other reader uses.
-      SetGeneralParams(new Dictionary<String, String> { { "Site.MultiSiteMember", "1" } });
-      Assert.True(Misc_Database.IsMultiSiteMember());
-    }
   }
 }

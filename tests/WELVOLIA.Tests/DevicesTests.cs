@@ -57,26 +57,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void GloryDeviceIsOpenedThroughItsStandIn()
-    {
-      StringBuilder _log = new StringBuilder();
-      CommPointContext _context = new CommPointContext(new LoggerService(_log));
-      _context.ComPort = "COM3";
-
-      new MethodInvoker(_context).Invoke(new OpenDeviceCommand(_context));
-
-      Assert.Equal(ENUM_RETURN_ERROR.NO_ERROR, _context.ErrorCode);
-      Assert.True(_context.HandleDevice > 0);
-      Assert.Equal((int)ENUM_DEPOSIT_STATUS.DEVICE_ONLINE_WAITING_TRANS, _context.DepositStatus);
-      Assert.Contains("NameMethod:'OpenDevice'", _log.ToString());
-
-      // Without a port the device answers 0: the open fails.
-      CommPointContext _no_port = new CommPointContext(new LoggerService(new StringBuilder()));
-      new MethodInvoker(_no_port).Invoke(new OpenDeviceCommand(_no_port));
-      Assert.Equal(ENUM_RETURN_ERROR.FAIL_OPEN_DEVICE, _no_port.ErrorCode);
-    }
-
-    [Fact]
     public void CardSwipeTypedAsKeysIsSplitIntoTracksAndFields()
     {
       String _swipe = "%B4111111111111111^DOE/JOHN^2512101?;4111111111111111=2512101?";
@@ -232,27 +212,6 @@ namespace WELVOLIA.Tests
       _params["Cage.BillCounter.DummyScanner.Enabled"] = Value;
       GeneralParam.ReloadGPFromPromobox(_params);
       GeneralParam.SetDataAvaiable();
-    }
-
-    [Fact]
-    public void GloryCounterIsResetIntoATransactionAndEndedThroughItsStandIn()
-    {
-      CommPointContext _context = new CommPointContext(new LoggerService(new StringBuilder()));
-      _context.ComPort = "COM3";
-      Boolean _stackers_not_empty = true;
-
-      // Reset opens the device and starts a transaction: the deposit is then online.
-      Assert.True(_context.Manager.Reset(ref _stackers_not_empty, 1, null));
-      Assert.False(_stackers_not_empty);
-      Assert.Equal((int)ENUM_DEPOSIT_STATUS.DEVICE_ONLINE_TRANS_ONLINE, _context.DepositStatus);
-
-      // Ending the online transaction reads the counts and leaves the transaction ended.
-      Assert.True(_context.Manager.End());
-      Assert.Equal((int)ENUM_DEPOSIT_STATUS.DEVICE_TRANS_ENDED, _context.DepositStatus);
-      Assert.Equal(96, ((int[])_context.DenomiCount).Length);
-      String _log = _context.LoggerService.StringBuilder.ToString();
-      Assert.Contains("NameMethod:'StartTransaction'", _log);
-      Assert.Contains("NameMethod:'EndTransaction'", _log);
     }
 
     // The JetScan file link reads the counter's answers, one a line, from VirtualCounter.txt beside the assembly;

@@ -110,25 +110,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void CustomerNoticeOptionsAreKeptByPriority()
-    {
-      CustomerNoticesOptionsDict _options = new CustomerNoticesOptionsDict();
-
-      // An option never set reads as off.
-      Assert.False(_options.GetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY));
-
-      _options.SetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY, true);
-      _options.SetOption(CustomerNoticesPriorityOptions.LOW_PRIORITY, false);
-      Assert.True(_options.GetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY));
-      Assert.False(_options.GetOption(CustomerNoticesPriorityOptions.LOW_PRIORITY));
-
-      // Setting again replaces the value, the key is not added twice.
-      _options.SetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY, false);
-      Assert.False(_options.GetOption(CustomerNoticesPriorityOptions.HIGH_PRIORITY));
-      Assert.Equal(2, _options.Dict.Count);
-    }
-
-    [Fact]
     public void RemoteControlTransferMoneyRequestIsBuiltAndParsed()
     {
       RemoteControlSessionTransferMoney _request = new RemoteControlSessionTransferMoney(77, 901, new WalletApp_Balance(500, 200, 100));

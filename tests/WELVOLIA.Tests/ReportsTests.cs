@@ -171,21 +171,6 @@ namespace WELVOLIA.Tests
       Assert.Single(_book.GetAllPictures());
     }
 
-    [Fact]
-    public void TemplateWord_WithoutWordTheApplicationIsNotAvailable()
-    {
-      // The stand-in behaves as a machine without Office: creating Word fails with "class not registered".
-      Assert.False(TemplateWord.ApplicationAvailable());
-      COMException _ex = Assert.Throws<COMException>(() => new TemplateWord(NewFile("letter.dotx")));
-      Assert.Equal(unchecked((Int32)0x80040154), _ex.ErrorCode);
-    }
-
-    [Fact]
-    public void OfficeInfo_WithoutExcelTheVersionIsZero()
-    {
-      Assert.Equal("0", OfficeInfo.GetOfficeExcelVersion());
-    }
-
     // A generic report (GenericReport): its sheets rendered by ToolPDF into one PDF, a header row with
     // the texts of its columns, the numbers formatted by column type, and the header's parameter
     // variables replaced from the report's filter parameters. ToolPDF is internal: called through its

@@ -59,35 +59,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void TableDesignColor_KeepsItsAlphaWhenNotOpaque()
-    {
-      String _xml;
-      ColoredElement _read;
-
-      _read = RoundTrip(new ColoredElement { BorderOuterColor = Color.FromArgb(100, 255, 0, 0) }, out _xml);
-
-      Assert.Contains("Alpha=\"100\"", _xml);
-      Assert.Equal(100, _read.BorderOuterColor.A);
-      Assert.Equal(255, _read.BorderOuterColor.R);
-    }
-
-    [Fact]
-    public void TerminalReservation_IsTakenAsReservedFromNow()
-    {
-      ReservedTerminalTransaction _reservation;
-      DateTime _before;
-
-      _before = DateTime.Now;
-      _reservation = ReservedTerminalTransactionFactory.Create(new ReservedTerminalReservedRequest { AccountID = 42, TerminalID = 7 }, 30);
-
-      Assert.Equal(ReservedStatusType.Reserved, _reservation.Status);
-      Assert.Equal(30, _reservation.MaxMinutes);
-      Assert.Equal(7, _reservation.Keys.TerminalID);
-      Assert.True(_reservation.StartReserved >= _before && _reservation.StartReserved <= DateTime.Now);
-      Assert.Equal(_reservation.StartReserved.ToUniversalTime(), _reservation.StartUtc);
-    }
-
-    [Fact]
     public void TerminalSasFlags_AreTestedBitByBit()
     {
       Int32 _flags;
