@@ -29,7 +29,9 @@ namespace WELVOLIA.Common
     public enum TITO_PRINTER_PRINT_MODE
     {
       ASYNCHRONOUS = 0,
-      REAL_TIME = 1
+      REAL_TIME = 1,
+      // The cashier's mode (CommonA.TitoPrinter): it waits for the printer's answer after the ticket, as REAL_TIME does
+      ThreadAndWaitResult = 2
     }
     #endregion // End Public Properties
 
@@ -227,7 +229,7 @@ namespace WELVOLIA.Common
     // RETURNS:
     //      true:          
     //      false:  
-    public static Boolean PrintTicket(Int64 BarCode, Int32 Sequence, TITO_TICKET_TYPE Type, Decimal Amount, DateTime PrintDate, DateTime Expiration, TITO_PRINTER_PRINT_MODE PrintMode, String Address1, String Address2, int? printDelay = 0)
+    public static Boolean PrintTicket(Int64 BarCode, Int32 Sequence, TITO_TICKET_TYPE Type, Decimal Amount, DateTime PrintDate, DateTime Expiration, TITO_PRINTER_PRINT_MODE PrintMode, String Address1, String Address2, int? printDelay = 0, CurrencyExchange AmountCurrency = null)
     {
       try
       {
@@ -296,8 +298,8 @@ namespace WELVOLIA.Common
         m_ticket_info.StrValidationNumber = _validation_number.ToString("00-0000-0000-0000-0000");
 
         m_ticket_info.Amount = Amount;
-        // The currency symbol and separators follow the current thread culture.
-        m_ticket_info.StrAmount = Amount.ToString("C");
+        // The currency symbol and separators follow the current thread culture; a given currency prints its ISO code after the amount.
+        m_ticket_info.StrAmount = (AmountCurrency == null) ? Amount.ToString("C") : Currency.Format(Amount, AmountCurrency.CurrencyCode);
         m_ticket_info.StrAmountLetter = NumberToLetter.CurrencyString(Amount);
 
         m_ticket_info.Expiration = Expiration;
@@ -335,7 +337,7 @@ namespace WELVOLIA.Common
         }
         finally
         {
-          if (PrintMode == TITO_PRINTER_PRINT_MODE.REAL_TIME)
+          if (PrintMode != TITO_PRINTER_PRINT_MODE.ASYNCHRONOUS)
           {
             // Print: Wait until OK is received or error
             // (m_ticket_printed (false) & m_device_status == PrinterStatus.TicketInPath)

@@ -13,7 +13,7 @@ using WELVOLIA.Common;
 
 namespace WELVOLIA.CommonA
 {
-  public class CurrencyExchange : Bralavia.CommonExtended.CurrencyExchange
+  public partial class CurrencyExchange : Bralavia.CommonExtended.CurrencyExchange
   {
     #region Public Methods
 
