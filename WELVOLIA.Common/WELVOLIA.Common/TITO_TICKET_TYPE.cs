@@ -16,8 +16,9 @@ namespace WELVOLIA.Common
     CHIPS_CHANGE = 8,
     CHIPS_DEALER_COPY = 9,
     CASHIN = 10,
-    PROMOTIONAL = 11,
 
+    // The promotional ticket a gift prints is the redeemable one (GiftInstance pairs it with the promo redeemable cashier movement)
+    PROMOTIONAL = PROMO_REDEEM,
     PROMOTIONAL_REDEEM = PROMO_REDEEM,
     PROMOTIONAL_NONREDEEM = PROMO_NONREDEEM,
     PROMO_NONREDEEMABLE = PROMO_NONREDEEM,
