@@ -43,7 +43,7 @@ namespace WELVOLIA.Common
     // PURPOSE: The played amount of the account's play session on the terminal in which the handpay
     //          happened (the last one started by HandpayDate; a handpay's own stand-alone session is not
     //          played), with the terminal's accounting denomination as text and as value.
-    //          No such session: SessionPlayedAmount -1 (the voucher prints "---").
+    //          No such session: SessionPlayedAmount -1 and no denomination, as Sessions sets them (the voucher prints "---").
     //
     public static Boolean GetHandpaySessionPlayedAmount(Int64 AccountId, Int32 TerminalId, DateTime HandpayDate,
                                                         out Currency SessionPlayedAmount, out String DenominationStr, out String DenominationValue)
@@ -52,7 +52,7 @@ namespace WELVOLIA.Common
       Decimal _denomination;
 
       SessionPlayedAmount = -1;
-      DenominationStr = "---";
+      DenominationStr = String.Empty;
       DenominationValue = String.Empty;
 
       try
