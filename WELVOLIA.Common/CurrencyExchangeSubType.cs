@@ -15,6 +15,9 @@ namespace WELVOLIA.Common
     CHIPS_SALE_DEALER_COPY = 9,
     CREDIT = 10,
     DEBIT = 11,
-    LIMIT_CHECK = 12
+    LIMIT_CHECK = 12,
+    // The names the 005 recharge (Accounts.DB_Recharge) gives the card subtypes.
+    CREDIT_CARD = CREDIT,
+    DEBIT_CARD = DEBIT
   } // CurrencyExchangeSubType
 }

@@ -186,6 +186,19 @@ namespace WELVOLIA.Common
     WinLossStatementRequest = 180,
     WinningsNoTax = 181,
     WithholdingTax5 = 182,
-    StartCardSession = 183
+    StartCardSession = 183,
+    // The movements of the recharge (005 Accounts.DB_Recharge) and its cancellation; no number in the code, so in order.
+    CashInTax = 184,
+    TaxCustody = 185,
+    TaxProvisions = 186,
+    C2GOCashInInternal = 187,
+    C2GOCashInExternal = 188,
+    HIDDEN_RechargeNotDoneWithCash = 189,
+    DepositIn = 190,
+    CardDepositInCurrencyExchange = 191,
+    CardDepositInCheck = 192,
+    CardDepositInCardGeneric = 193,
+    CardDepositInCardCredit = 194,
+    CardDepositInCardDebit = 195
   } // MovementType
 }

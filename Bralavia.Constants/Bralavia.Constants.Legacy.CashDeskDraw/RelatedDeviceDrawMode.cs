@@ -7,5 +7,9 @@ namespace Bralavia.Constants.Legacy.CashDeskDraw
     NONE = 0,
     DEFAULT = 1,
     EGM = 2,
+    // The 005 recharge's names: no related device with the tablet on (the cashier draws), and the tablet off,
+    // which CashDeskDrawBusinessLogic.CashDeskDrawMode gives as EGM.
+    NoDeviceAutoDraw = None,
+    NoTabletDraw = EGM,
   } // RelatedDeviceDrawMode
 }

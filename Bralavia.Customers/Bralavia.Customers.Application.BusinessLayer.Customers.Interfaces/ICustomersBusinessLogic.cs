@@ -18,5 +18,6 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers.Interfaces
     ResponseDto<IList<CustomerScannedDocumentDto>> GetScannedDocuments(Int64 CustomerId, SqlTransaction Trx);
     ResponseDto<AccountsReceptionDto> GetCustomerData(Int64 CustomerId, SqlTransaction Trx);
     CustomerVisitDto GetVisitByDate(AccountsReceptionDto Customer, SqlTransaction Trx);
+    Boolean UpdateEntrance(Int64 VisitId, SqlTransaction Trx);
   } // ICustomersBusinessLogic
 }

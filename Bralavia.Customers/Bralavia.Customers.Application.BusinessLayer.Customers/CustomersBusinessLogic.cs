@@ -313,6 +313,43 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       return _visit;
     } // GetVisitByDate
 
+    // A new entrance of the visit (CUSTOMER_VISITS): the visit takes again the holder's level, VIP flag
+    // and gender of the account; true when the visit exists and was updated.
+    public Boolean UpdateEntrance(Int64 VisitId, SqlTransaction Trx)
+    {
+      StringBuilder _sb;
+
+      try
+      {
+        _sb = new StringBuilder();
+        _sb.AppendLine(" UPDATE   CUSTOMER_VISITS                                  ");
+        _sb.AppendLine("    SET   CUT_LEVEL      = ISNULL(AC_HOLDER_LEVEL, 0)       ");
+        _sb.AppendLine("        , CUT_IS_VIP     = ISNULL(AC_HOLDER_IS_VIP, 0)      ");
+        _sb.AppendLine("        , CUT_GENDER     = ISNULL(AC_HOLDER_GENDER, 0)      ");
+        _sb.AppendLine("   FROM   CUSTOMER_VISITS                                  ");
+        _sb.AppendLine("  INNER   JOIN ACCOUNTS ON AC_ACCOUNT_ID = CUT_CUSTOMER_ID ");
+        _sb.AppendLine("  WHERE   CUT_VISIT_ID   = @pVisitId                       ");
+
+        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
+        {
+          _cmd.Parameters.Add("@pVisitId", SqlDbType.BigInt).Value = VisitId;
+
+          if (_cmd.ExecuteNonQuery() == 1)
+          {
+            return true;
+          }
+        }
+
+        Log.Error(String.Format("UpdateEntrance: visit {0} not updated.", VisitId));
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    } // UpdateEntrance
+
     // Saves the customer as the 005 Customers.SaveCustomer did: the customer row, its record (created
     // the first time, else copied to the history and given the new expiration) and the record's
     // details written again from the data. UpdateScannedDocuments false keeps the scanned documents

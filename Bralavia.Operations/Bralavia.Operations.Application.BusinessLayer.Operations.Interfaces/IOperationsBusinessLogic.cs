@@ -12,6 +12,7 @@ namespace Bralavia.Operations.Application.BusinessLayer.Operations.Interfaces
   {
     ResponseDto<Int64> InsertOperation(InsertOperationRequestDto Request, IDbTransaction Trx);
     Boolean SetOperationBalance(Int64 OperationId, WELVOLIA.Common.MultiPromos.AccountBalance Balance, SqlTransaction Trx);
+    Boolean SetOperationBalanceTito(Int64 OperationId, WELVOLIA.Common.MultiPromos.AccountBalance Balance, SqlTransaction Trx);
     String GetOperationTypeForFolio(OperationCode OpCode);
     ResponseDto<Int64> GetNumeroReciboForFolioFromOperation(Int64 OperationId, SqlTransaction Trx);
     ResponseDto<OperationCode> GetOperationCode(Int64 OperationId, SqlTransaction Trx);

@@ -118,6 +118,13 @@ namespace Bralavia.Operations.Application.BusinessLayer.Operations
       return false;
     } // SetOperationBalance
 
+    // The balance a TITO operation leaves to the cashier (a gift credited as a ticket leaves none): kept
+    // in AO_REDEEMABLE as SetOperationBalance keeps it.
+    public Boolean SetOperationBalanceTito(Int64 OperationId, WELVOLIA.Common.MultiPromos.AccountBalance Balance, SqlTransaction Trx)
+    {
+      return SetOperationBalance(OperationId, Balance, Trx);
+    } // SetOperationBalanceTito
+
     // The code of an operation (ACCOUNT_OPERATIONS.AO_CODE); Success is false when it can't be read.
     public ResponseDto<OperationCode> GetOperationCode(Int64 OperationId, SqlTransaction Trx)
     {

@@ -131,6 +131,17 @@ namespace WELVOLIA.Common
                  Exchange.InCurrencyCode, aux_amount: Exchange.NetAmount, currency_type: Exchange.InType);
     } // AddExchangeCreditLine
 
+    //------------------------------------------------------------------------------
+    // PURPOSE: The movement of the currency exchange a recharge is paid with (005 Accounts.DB_Recharge): the
+    //          amount in the currency and payment type it came in, the net amount in the national currency
+    //          as aux amount, the tax as an amount that leaves with it, the operation's code as its detail.
+    //
+    public Boolean AddExchange(Int64 OperationId, Int64 AccountId, String TrackData, CurrencyExchangeResult Exchange, Decimal Tax, OperationCode OpCode)
+    {
+      return Add(OperationId, CASHIER_MOVEMENT.CURRENCY_EXCHANGE, Exchange.InAmount, AccountId, TrackData, OpCode.ToString(),
+                 Exchange.InCurrencyCode, aux_amount: Exchange.NetAmount, currency_type: Exchange.InType, sub_amount: Tax);
+    } // AddExchange
+
     private DataRow LastRow()
     {
       if (m_table.Rows.Count == 0)

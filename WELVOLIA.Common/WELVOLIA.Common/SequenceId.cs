@@ -57,5 +57,7 @@ namespace WELVOLIA.Common
     // The cashier vouchers' own series (WELVOLIA.CommonA.CASHIER_VOUCHER.SEQUENCE): numbered in order.
     ParticipationDraw = 50,
     BuffetPayVoucherReport = 51,
+    // The player cards' track data that CardNumberBusinessLogic.CreateNewCardTrackData generates.
+    CardTrackData = 52,
   }
 }
