@@ -432,7 +432,7 @@ namespace WELVOLIA.CommonA
     // The beneficiary is asked at the cashier and no external anti money laundering control does it.
     public static Boolean HasBeneficiaryAndNotAMLExternalControl()
     {
-      return GeneralParam.GetBoolean("Account", "Beneficiary.Enabled", false) && !GeneralParam.GetBoolean("AntiMoneyLaundering", "ExternalControl", false);
+      return GeneralParam.GetBoolean("Account", "Beneficiary.Enabled", false) && !GeneralParam.GetBoolean("AntiMoneyLaundering", "ExternalControl.Enabled", false);
     } // HasBeneficiaryAndNotAMLExternalControl
 
     public static Boolean IsFeatureValidateDNIEnabled()

@@ -64,6 +64,14 @@ namespace WELVOLIA.Tests
 
       SetGeneralParams(new Dictionary<String, String> { { "GamingTables.Cashier.Mode", "1" }, { "Cage.Enabled", "0" } });
       Assert.False(FeatureChips.IsIntegratedChipAndCreditOperations(false));
+
+      SetGeneralParams(new Dictionary<String, String>
+      {
+        { "Features.GamingTables", null },
+        { "Cage.Enabled", null },
+        { "GamingTables.Mode", null },
+        { "GamingTables.Cashier.Mode", null },
+      });
     }
 
     [Fact]
@@ -80,6 +88,8 @@ namespace WELVOLIA.Tests
       SetGeneralParams(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", "0" } });
       // Devolution and prize less the taxes: what leaves the cashier.
       Assert.Equal(140m, (Decimal)Accounts.AmountByExternalControl(_redeem));
+
+      SetGeneralParams(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", null } });
     }
 
     [Fact]
