@@ -478,6 +478,17 @@ namespace Bralavia.Enums
     CURRENCY_EXCHANGE_TO_NATIONAL_CURRENCY = 588,
     // 589 to 613: named by the 005 recharge (Accounts.DB_Recharge, DB_CardCreditAdd) and CashierSessionsReports.FillCashierSessionDataFromDt; no number for them in the code, so numbered in order
     CARD_DEPOSIT_IN = 589,
+    CARD_DEPOSIT_IN_CARD_B = 590,
+    SWAP_CURRENCY_EXCHANGE = 591,
+    SWAP_CURRENCY_EXCHANGE_CARD_B = 592,
+    SWAP_CARD_CHECK = 593,
+    SWAP_CARD_CHECK_CARD_B = 594,
+    SWAP_CARD_GENERIC = 595,
+    SWAP_CARD_GENERIC_CARD_B = 596,
+    SWAP_CARD_CREDIT_CARD = 597,
+    SWAP_CARD_CREDIT_CARD_B = 598,
+    SWAP_CARD_DEBIT_CARD = 599,
+    SWAP_CARD_DEBIT_CARD_B = 600,
     MB_CASH_IN_SPLIT1 = 601,
     MB_CASH_IN_SPLIT2 = 602,
     SPLIT_CONCEPT = 603,
@@ -685,6 +696,7 @@ namespace Bralavia.Enums
     TITO_TICKET_MACHINE_VOID_PROMO_NOT_REDEEMABLE = 804,
     TRANSFER_CASHIERS_RECEIVE = 805,
     TRANSFER_CASHIERS_SEND = 806,
+    NOT_ASSIGNED = UNASSIGNED, // the 005 recharge's name of the movement not assigned
     CONCEPT_INI = 1000000,
     CONCEPT_CLOSING_INI = 2000000,
     CONCEPT_END = 2999999 // top of the closing-concept range (CONCEPT_CLOSING_INI + concept id) the SQL reads
