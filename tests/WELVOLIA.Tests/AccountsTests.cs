@@ -138,27 +138,6 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class CustomerPreferencesAndCardPriceTests
   {
-    private static readonly Object m_gp_lock = new Object();
-
-    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others).
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        foreach (KeyValuePair<String, String> _pair in Values)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
-    }
-
     // The preferences detail holds each preference id with the value chosen; a text that is not that
     // list, or an id that is not a number, reads as nothing chosen.
     [Fact]
@@ -200,7 +179,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void CardPriceLevels_TakeTheirOwnReplacementPriceOrThePersonalOne()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.CardPrice", "5" },
         { "Cashier.PersonalCardPrice", "10" },
@@ -228,7 +207,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void CardPriceLevels_ReadTheConceptNameTheySave()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.PlayerCard.ConceptName", "Player card" },
       });

@@ -15,39 +15,10 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class CardDataTests
   {
-    private static readonly Object m_gp_lock = new Object();
-
-    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others); a null
-    // value takes the param out.
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        foreach (KeyValuePair<String, String> _pair in Values)
-        {
-          if (_pair.Value == null)
-          {
-            _params.Remove(_pair.Key);
-          }
-          else
-          {
-            _params[_pair.Key] = _pair.Value;
-          }
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
-    }
-
     [Fact]
     public void IntegratedChipsOperationsNeedTheCashierChipsSaleAndARealAccount()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Features.GamingTables", "1" },
         { "Cage.Enabled", "1" },
@@ -59,13 +30,13 @@ namespace WELVOLIA.Tests
       // The anonymous cashier and terminal accounts never buy chips with credit.
       Assert.False(FeatureChips.IsIntegratedChipAndCreditOperations(true));
 
-      SetGeneralParams(new Dictionary<String, String> { { "GamingTables.Cashier.Mode", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingTables.Cashier.Mode", "0" } });
       Assert.False(FeatureChips.IsIntegratedChipAndCreditOperations(false));
 
-      SetGeneralParams(new Dictionary<String, String> { { "GamingTables.Cashier.Mode", "1" }, { "Cage.Enabled", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingTables.Cashier.Mode", "1" }, { "Cage.Enabled", "0" } });
       Assert.False(FeatureChips.IsIntegratedChipAndCreditOperations(false));
 
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Features.GamingTables", null },
         { "Cage.Enabled", null },
@@ -82,14 +53,14 @@ namespace WELVOLIA.Tests
       _redeem.prize = 50;
       _redeem.tax1 = 10;
 
-      SetGeneralParams(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", "1" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", "1" } });
       Assert.Equal(50m, (Decimal)Accounts.AmountByExternalControl(_redeem));
 
-      SetGeneralParams(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", "0" } });
       // Devolution and prize less the taxes: what leaves the cashier.
       Assert.Equal(140m, (Decimal)Accounts.AmountByExternalControl(_redeem));
 
-      SetGeneralParams(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", null } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", null } });
     }
 
     [Fact]

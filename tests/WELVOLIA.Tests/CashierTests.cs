@@ -18,39 +18,10 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class CashierTests
   {
-    private static readonly Object m_gp_lock = new Object();
-
-    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others); a null
-    // value takes the param out.
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        foreach (KeyValuePair<String, String> _pair in Values)
-        {
-          if (_pair.Value == null)
-          {
-            _params.Remove(_pair.Key);
-          }
-          else
-          {
-            _params[_pair.Key] = _pair.Value;
-          }
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
-    }
-
     [Fact]
     public void SplitReadsBothCompaniesFromTheCashierParams()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.Split.B.Enabled", "1" },
         { "Cashier.Split.A.Name", "Casino" },
@@ -78,7 +49,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void SplitWithoutCompanyBLeavesNothingToCompanyB()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.Split.B.Enabled", "0" },
         { "Cashier.Split.A.CashInPct", "100" },
@@ -101,11 +72,11 @@ namespace WELVOLIA.Tests
     {
       ITaxController _controller = new TaxController(Log.GetLogger());
 
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TITOTaxWaiver.Mode", ((Int32)TITOTaxWaiverMode.USA).ToString() } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TITOTaxWaiver.Mode", ((Int32)TITOTaxWaiverMode.USA).ToString() } });
       Assert.True(_controller.TaxBusinessLogic.EnableTitoTaxWaiver(true));
       Assert.False(_controller.TaxBusinessLogic.EnableTitoTaxWaiver(false));
 
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TITOTaxWaiver.Mode", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TITOTaxWaiver.Mode", "0" } });
       Assert.False(_controller.TaxBusinessLogic.EnableTitoTaxWaiver(true));
     }
 
@@ -140,7 +111,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void BankCardNumbersAreGroupedByTheFormatsParam()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "BankCard.Formats", "16:4-4-4-4, 15:4-6-5" },
       });
@@ -156,7 +127,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void CurrencyExchangeTakesTheRateAndItsCommission()
     {
-      SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
 
       WELVOLIA.CommonA.CurrencyExchange _usd = new WELVOLIA.CommonA.CurrencyExchange();
       _usd.CurrencyCode = "USD";
@@ -254,7 +225,7 @@ namespace WELVOLIA.Tests
     public void SplitConceptIsTakenFromTheOperationsOfItsPercentage()
     {
       // The concept takes a share of the cash ins only: a chips sale (an integrated one too) takes none.
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.SplitConcept.Enabled", "1" },
         { "Cashier.Split.Concept.CashInPct", "5" },
@@ -270,12 +241,12 @@ namespace WELVOLIA.Tests
         Assert.True(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.CASH_IN_SPLIT2));
         Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.CASH_IN_ALL_COMPANY_B));
 
-        SetGeneralParams(new Dictionary<String, String> { { "Cashier.SplitConcept.Enabled", "0" } });
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.SplitConcept.Enabled", "0" } });
         Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.UNASSIGNED));
       }
       finally
       {
-        SetGeneralParams(new Dictionary<String, String>
+        TestGeneralParams.Set(new Dictionary<String, String>
         {
           { "Cashier.SplitConcept.Enabled", null },
           { "Cashier.Split.Concept.CashInPct", null },
@@ -288,7 +259,7 @@ namespace WELVOLIA.Tests
     public void TaxCustodyOnACashInIsItsPctOfTheBaseTheModeGives()
     {
       // Mode 2 (tax on deposit): the custody is the Pct of the amount without the custody itself.
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.TaxCustody.Mode", "2" },
         { "Cashier.TaxCustody.Pct", "5" },
@@ -301,14 +272,14 @@ namespace WELVOLIA.Tests
 
       // The old mode 3 (tax on prize) is reported as tax on deposit, but its base still takes off the cashier
       // tax (IEPS) too.
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "3" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "3" } });
       _custody = new TaxCustody(false);
 
       Assert.Equal(TaxCustody.TaxCustodyMode.TaxOnDeposit, _custody.CustodyMode);
       Assert.Equal(5m, _custody.ComputeForSplitA(1218m));
 
       // An unknown mode takes no custody.
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "6" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "6" } });
       _custody = new TaxCustody(false);
 
       Assert.Equal(TaxCustody.TaxCustodyMode.None, _custody.CustodyMode);
@@ -318,7 +289,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void TaxCustodyIsReturnedOnADevolutionByTheReturnRuleUpToItsLimit()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.TaxCustody.Mode", "2" },
         { "Cashier.TaxCustody.Pct", "5" },
@@ -334,14 +305,14 @@ namespace WELVOLIA.Tests
       // Only winners get it back.
       Assert.Equal(0m, _custody.ComputeForDevolution(1045m, 0m, 100m, 1045m));
 
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.None).ToString() } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.None).ToString() } });
       Assert.Equal(0m, new TaxCustody(false).ComputeForDevolution(1045m, 100m, 100m, 1045m));
     }
 
     [Fact]
     public void TaxCustodyAppliesOnlyToTheOperationsOfItsType()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.TaxCustody.Mode", "2" },
         { "Cashier.TaxCustody.Type", ((Int32)TaxCustody.TaxCustodyType.OnlyMachines).ToString() },
@@ -351,7 +322,7 @@ namespace WELVOLIA.Tests
       // A chips (gaming table) operation takes none.
       Assert.Equal(TaxCustody.TaxCustodyMode.None, TaxCustody.ApplyCustodyConfigurationCalculateRatio(true));
 
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "0" } });
       Assert.Equal(TaxCustody.TaxCustodyMode.None, TaxCustody.ApplyCustodyConfigurationCalculateRatio(false));
     }
 
@@ -364,7 +335,7 @@ namespace WELVOLIA.Tests
       try
       {
         // A gaming hall site runs in TITO mode.
-        SetGeneralParams(new Dictionary<String, String>
+        TestGeneralParams.Set(new Dictionary<String, String>
         {
           { "JackpotTax.Enabled", "1" },
           { "Site.SystemMode", "3" },
@@ -378,12 +349,12 @@ namespace WELVOLIA.Tests
         Assert.False(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1, (Int32)WxB.SAS_ACCOUNTING.CONFIRMED));
         Assert.True(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1, 0));
 
-        SetGeneralParams(new Dictionary<String, String> { { "JackpotTax.Enabled", "0" } });
+        TestGeneralParams.Set(new Dictionary<String, String> { { "JackpotTax.Enabled", "0" } });
         Assert.False(WELVOLIA.Common.IRS.JackpotTax.UseJackpotTaxes(1));
       }
       finally
       {
-        SetGeneralParams(new Dictionary<String, String> { { "Site.SystemMode", _old_mode } });
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", _old_mode } });
       }
     }
   }

@@ -15,28 +15,6 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class CoreTests
   {
-    private static readonly Object m_gp_lock = new Object();
-
-    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others)
-    // and opens the gate that GeneralParam readers wait on.
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        foreach (KeyValuePair<String, String> _pair in Values)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
-    }
-
     private static T InCulture<T>(String Name, Func<T> Body)
     {
       CultureInfo _old = Thread.CurrentThread.CurrentCulture;
@@ -105,7 +83,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void GeneralParamsReadWithDefaultsAndClampedToTheirRanges()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "CoreTests.Level", "500" },
         { "CoreTests.Text", "abc" },
@@ -251,7 +229,7 @@ namespace WELVOLIA.Tests
       Assert.Equal(" thousand", Resource.String_En("STR_NUMBERTOLETTER_THOUSAND"));
 
       // With the database up and a voucher mode, a "Mnn-" text would win; without one the plain text stays.
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.Voucher.Mode", "2" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.Voucher.Mode", "2" } });
       Resource.WGDBInitialized = true;
       try
       {
@@ -338,7 +316,7 @@ namespace WELVOLIA.Tests
       System.Reflection.MethodInfo _read = typeof(Bralavia.CommonExtended.ServicePricipal).GetMethod("ReadIsPrincipal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
       Object[] _args;
 
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "IsPrincipal.Secondary", "100" },
         { "IsPrincipal.Principal", "0" },
@@ -351,13 +329,13 @@ namespace WELVOLIA.Tests
       Assert.Equal("-", _args[0]);
 
       // Forced to this machine: principal.
-      SetGeneralParams(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", Environment.MachineName } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", Environment.MachineName } });
       _args = new Object[] { null };
       Assert.True((Boolean)_read.Invoke(_service, _args));
       Assert.Equal("F", _args[0]);
 
       // Forced to another machine: secondary.
-      SetGeneralParams(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", "OTHER-" + Environment.MachineName } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", "OTHER-" + Environment.MachineName } });
       _args = new Object[] { null };
       Assert.False((Boolean)_read.Invoke(_service, _args));
       Assert.Equal("f", _args[0]);
@@ -446,13 +424,13 @@ namespace WELVOLIA.Tests
       List<Bralavia.CommonExtended.CurrencyExchange> _allowed;
 
       // No accepted currencies: nothing is allowed and the database is not asked.
-      SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "USD" }, { "RegionalOptions.CurrenciesAccepted", ";" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "USD" }, { "RegionalOptions.CurrenciesAccepted", ";" } });
       Assert.False(Bralavia.CommonExtended.CurrencyExchange.GetAllowedCurrencies(true, null, false, false, false, false, out _national, out _allowed, null));
       Assert.Null(_allowed);
       Assert.Null(_national);
 
       // Accepted currencies but no database: refused with an empty list.
-      SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CurrenciesAccepted", "USD;;EUR;" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrenciesAccepted", "USD;;EUR;" } });
       Assert.False(Bralavia.CommonExtended.CurrencyExchange.GetAllowedCurrencies(true, null, false, false, false, false, out _national, out _allowed, null));
       Assert.Empty(_allowed);
     }
@@ -468,12 +446,12 @@ namespace WELVOLIA.Tests
       Assert.StartsWith("CRJU900715", ValidateFormat.ExpectedRFC("De la Cruz", "", "Juan", new DateTime(1990, 7, 15)));
 
       // Mode 2: the first ten characters must be the expected ones; the homoclave is not compared.
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.CheckHolderId", "2" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.CheckHolderId", "2" } });
       Assert.True(ValidateFormat.CheckRFC("GODE561231ZZ9", "GOMEZ", "DIAZ", "EMMA", _born));
       Assert.False(ValidateFormat.CheckRFC("GODA561231GR8", "GOMEZ", "DIAZ", "EMMA", _born));
 
       // Mode 1: only the birth date is checked.
-      SetGeneralParams(new Dictionary<String, String> { { "Cashier.CheckHolderId", "1" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.CheckHolderId", "1" } });
       Assert.True(ValidateFormat.CheckRFC("XXXX561231ABC", "GOMEZ", "DIAZ", "EMMA", _born));
       Assert.False(ValidateFormat.CheckRFC("GODE561230GR8", "GOMEZ", "DIAZ", "EMMA", _born));
       Assert.False(ValidateFormat.CheckRFC("GODE561231", "GOMEZ", "DIAZ", "EMMA", _born));
@@ -489,14 +467,14 @@ namespace WELVOLIA.Tests
       LanguageResource.NationalCurrencyData = _currency;
       try
       {
-        SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CountryISOCode2", "US" } });
+        TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CountryISOCode2", "US" } });
         Assert.Equal("One thousand two hundred thirty-four dollars and fifty-six cents", NumberToLetter.CurrencyString(1234.56m));
         Assert.Equal("One dollar", NumberToLetter.CurrencyString(1m));
         Assert.Equal("Minus two million of dollars and one cent", NumberToLetter.CurrencyString(-2000000.01m));
         Assert.Equal("THIRTY-ONE DOLLARS 05/100 M.N.", NumberToLetter.PaymentOrderCurrencyString(31.05m));
 
         // Mexico writes the cents as "NN/100 M.N.".
-        SetGeneralParams(new Dictionary<String, String> { { "RegionalOptions.CountryISOCode2", "MX" } });
+        TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CountryISOCode2", "MX" } });
         Assert.Equal("One hundred dollars 50/100 M.N.", NumberToLetter.CurrencyString(100.5m));
       }
       finally

@@ -12,27 +12,6 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class HandpaysTests
   {
-    private static readonly Object m_gp_lock = new Object();
-
-    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others).
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        foreach (KeyValuePair<String, String> _pair in Values)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
-    }
-
     [Fact]
     public void JackpotSavesTheFlagsItCountsAndThoseMarkedDeleted()
     {
@@ -83,7 +62,7 @@ namespace WELVOLIA.Tests
 
       Resource.WGDBInitialized = false;
       Resource.Init("en-US");
-      SetGeneralParams(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "0" } });
 
       // The printer as Init leaves it, without Init's endless status thread: a printer that prints nothing
       _printer = typeof(WELVOLIA.Common.TitoPrinter);

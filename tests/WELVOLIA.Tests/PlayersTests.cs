@@ -24,22 +24,6 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class PlayersTests
   {
-    // Adds the given "Group.Subject" values to the general params (keeping the others) and opens their gate.
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      GeneralParamDictionary _params = new GeneralParamDictionary();
-      foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-      {
-        _params[_pair.Key] = _pair.Value;
-      }
-      foreach (KeyValuePair<String, String> _pair in Values)
-      {
-        _params[_pair.Key] = _pair.Value;
-      }
-      GeneralParam.ReloadGPFromPromobox(_params);
-      GeneralParam.SetDataAvaiable();
-    }
-
     [Fact]
     public void HandpayStatusChangesKeepTheOtherGroupsOfBits()
     {
@@ -72,7 +56,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void TitoValidationNumberCarriesTheSystemIdAndChangesWithTheSequence()
     {
-      SetGeneralParams(new Dictionary<String, String> { { "Site.Identifier", "12" }, { "TITO.Tickets.SystemIdFormat", "42" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Site.Identifier", "12" }, { "TITO.Tickets.SystemIdFormat", "42" } });
 
       Int64 _first = SystemValidationNumber.ValidationNumber(true, 1);
       Int64 _second = SystemValidationNumber.ValidationNumber(true, 2);
@@ -94,10 +78,10 @@ namespace WELVOLIA.Tests
     [Fact]
     public void TitoTicketNumberIsEncryptedOnlyWhenItsParamIsOn_AndShownInGroups()
     {
-      SetGeneralParams(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "0" } });
       Assert.Equal(123456789L, ValidationNumberManager.Encrypt(123456789L));
 
-      SetGeneralParams(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "1" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "1" } });
       Int64 _private = ValidationNumberManager.Encrypt(123456789L);
 
       // The private number carries the encrypted flag (bit 60) and decrypts back to the public one.
@@ -214,7 +198,7 @@ namespace WELVOLIA.Tests
     public void IfsEntrancesAreGroupedByPaymentMethodUpTo3000()
     {
       // The records read their account codes from the general params: open the gate (the defaults apply).
-      SetGeneralParams(new Dictionary<String, String>());
+      TestGeneralParams.Set(new Dictionary<String, String>());
 
       DataTable _entrances = new DataTable();
       _entrances.Columns.Add("cue_payment_method", typeof(Int32));
@@ -273,7 +257,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void JackpotContributionIsTheFixedOrTodaysWeeklyPercentage()
     {
-      SetGeneralParams(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "0" }, { "BralaviaGUI.ClosingTimeMinutes", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "0" }, { "BralaviaGUI.ClosingTimeMinutes", "0" } });
 
       JackpotContribution _contribution = new JackpotContribution();
       _contribution.FixedContribution = 1.5m;
@@ -303,17 +287,17 @@ namespace WELVOLIA.Tests
     [Fact]
     public void SiteJackpotHandpaysArePaidByBonusingAutomaticallyOrByHand()
     {
-      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
       Assert.Equal(HANDPAY_PAYMENT_MODE.MANUAL, Handpays.SiteJackpotPaymentMode);
 
-      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.PaymentMode", "1" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.PaymentMode", "1" } });
       Assert.Equal(HANDPAY_PAYMENT_MODE.AUTOMATIC, Handpays.SiteJackpotPaymentMode);
 
       // Bonusing wins over the payment mode.
-      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "1" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "1" } });
       Assert.Equal(HANDPAY_PAYMENT_MODE.BONUSING, Handpays.SiteJackpotPaymentMode);
 
-      SetGeneralParams(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
+      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
     }
 
     [Fact]
@@ -564,7 +548,7 @@ namespace WELVOLIA.Tests
       WCP_ResponseCodes _code;
       String _message;
 
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "DisplayTouch.RequestPin", "1" },
         { "DisplayTouch.RequestPin.AccountInfo", "0" },

@@ -193,25 +193,10 @@ namespace WELVOLIA.Tests
       return _table;
     }
 
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      GeneralParamDictionary _params = new GeneralParamDictionary();
-      foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-      {
-        _params[_pair.Key] = _pair.Value;
-      }
-      foreach (KeyValuePair<String, String> _pair in Values)
-      {
-        _params[_pair.Key] = _pair.Value;
-      }
-      GeneralParam.ReloadGPFromPromobox(_params);
-      GeneralParam.SetDataAvaiable();
-    }
-
     // Three named tiers (level 4 unnamed), the second one red and worth 500 points to enter.
     private static void SetThreeTiers()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "PlayerTracking.Level01.Name", "Silver" },
         { "PlayerTracking.Level02.Name", "Gold" },

@@ -321,24 +321,10 @@ namespace WELVOLIA.Tests
 
     // Adds the given "Group.Subject" values to the process-wide general params (keeping the others), and the
     // English texts of the resources (no database).
-    private static readonly Object m_gp_lock = new Object();
 
     private static void SetGeneralParams(IDictionary<String, String> Values)
     {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        foreach (KeyValuePair<String, String> _pair in Values)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
+      TestGeneralParams.Set(Values);
       Resource.WGDBInitialized = false;
       Resource.Init("en-US");
     }

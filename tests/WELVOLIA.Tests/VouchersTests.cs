@@ -17,27 +17,6 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class VouchersTests
   {
-    private static readonly Object m_gp_lock = new Object();
-
-    // Adds the given "Group.Subject" values to the process-wide general params (keeping the others).
-    private static void SetGeneralParams(IDictionary<String, String> Values)
-    {
-      lock (m_gp_lock)
-      {
-        GeneralParamDictionary _params = new GeneralParamDictionary();
-        foreach (KeyValuePair<String, String> _pair in GeneralParam.m_params)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        foreach (KeyValuePair<String, String> _pair in Values)
-        {
-          _params[_pair.Key] = _pair.Value;
-        }
-        GeneralParam.ReloadGPFromPromobox(_params);
-        GeneralParam.SetDataAvaiable();
-      }
-    }
-
     [Fact]
     public void VoucherTemplate_ShipsInTheResourceWithExactlyThePlaceholdersItsVoucherFills()
     {
@@ -121,7 +100,7 @@ namespace WELVOLIA.Tests
     [Fact]
     public void AutoPrint_ReadsTheEnabledVoucherTypesAndPrintersFromGeneralParams()
     {
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "AutoPrintVoucher.CashOut.Print.Enabled", "1" },
         { "AutoPrintVoucher.PaymentTicket.Print.Enabled", "0" },
@@ -144,7 +123,7 @@ namespace WELVOLIA.Tests
       // Card vouchers read the texts of the company the card price goes to; an empty text falls back to the
       // plain one. A cash desk open reads the mobile bank deposit texts. The environment's print flag, when
       // set, wins over the general param.
-      SetGeneralParams(new Dictionary<String, String>
+      TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "Cashier.PlayerCard.AmountToCompanyB", "1" },
         { "Cashier.Voucher.Voucher.A.Header", "Casino A" },
@@ -175,7 +154,7 @@ namespace WELVOLIA.Tests
       finally
       {
         Environment.SetEnvironmentVariable("CASHIER_VOUCHER_PRINT", _env_print);
-        SetGeneralParams(new Dictionary<String, String> { { "Cashier.PlayerCard.AmountToCompanyB", "0" } });
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.PlayerCard.AmountToCompanyB", "0" } });
       }
     }
 
