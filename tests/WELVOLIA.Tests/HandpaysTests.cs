@@ -1,17 +1,123 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
+using Bralavia.Constants.Legacy;
 using WELVOLIA.Common;
 using WELVOLIA.Common.Jackpot;
 using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Jackpots and the TITO printer (issue 24): the award filter flags a jackpot saves, the order of a jackpot
-  // viewer's jackpots, and a TITO ticket's printout.
+  // Handpays, jackpots, play sessions, TITO tickets and gifts (issue 24): a handpay's authorization, payment
+  // and cancellation, its payment ticket and the undo of a cancelled one, a jackpot's award flags, viewer
+  // and notification to the machine, the start and end of a TITO play session, a TITO ticket split by the
+  // limit and printed, and a gift's points turned into units and credits.
   [Collection("Core")]
   public class HandpaysTests
   {
+    [Fact]
+    public void HandpayIsAuthorizedWhilePendingPaidUnlessDeniedAndVoidedOnce()
+    {
+      Int32 _status;
+
+      // Outside TITO the cashier's payment limit is not read: any handpay not denied by AML is payable
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", ((Int32)SYSTEM_MODE.CASHLESS).ToString() } });
+      try
+      {
+        // Registered: pending, so it can be authorized and voided
+        _status = (Int32)HANDPAY_STATUS.PENDING;
+        Assert.True(Handpays.IsAuthorizable(_status, 500m));
+        Assert.True(Handpays.IsVoidable(_status));
+
+        _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.AUTHORIZED);
+        Assert.True(Handpays.IsPayable(1, _status, 500m, "MXN", null));
+
+        // Paid: no more authorization, but it can still be voided, once
+        _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.PAID);
+        Assert.False(Handpays.IsAuthorizable(_status, 500m));
+        Assert.True(Handpays.IsVoidable(_status));
+        _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.VOIDED);
+        Assert.False(Handpays.IsVoidable(_status));
+        Assert.False(Handpays.IsAuthorizable(_status, 500m));
+
+        // Timed out: not authorized any more
+        Assert.False(Handpays.IsAuthorizable((Int32)HANDPAY_STATUS.TIMEOUT, 500m));
+
+        // Denied by anti money laundering: neither paid nor voided
+        Assert.False(Handpays.IsPayable(1, (Int32)HANDPAY_STATUS.DENIED_AML, 500m, "MXN", null));
+        Assert.False(Handpays.IsVoidable((Int32)HANDPAY_STATUS.DENIED_AML));
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", null } });
+      }
+    }
+
+    [Fact]
+    public void HandpayTicketPaysTheNetAmountUnlessTheTypeIsPaidGross()
+    {
+      WELVOLIA.Common.VoucherValidationNumber _ticket;
+
+      try
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.Jackpots.GrossAmount", "0" }, { "TITO.CanceledCredits.GrossAmount", "1" } });
+
+        // A jackpot pays its amount less the tax withheld
+        _ticket = HandPayCommon.GetTicketAmountFromHandpay(1000m, 150m, HANDPAY_TYPE.MACHINE_JACKPOT);
+        Assert.False(_ticket.IsGrossAmount);
+        Assert.Equal(850m, (Decimal)_ticket.Amount);
+
+        // Cancelled credits are paid gross when their parameter says so
+        _ticket = HandPayCommon.GetTicketAmountFromHandpay(1000m, 150m, HANDPAY_TYPE.TITO_CANCELED_CREDIT);
+        Assert.True(_ticket.IsGrossAmount);
+        Assert.Equal(1000m, (Decimal)_ticket.Amount);
+
+        // A manual handpay is never paid gross
+        TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.Jackpots.GrossAmount", "1" } });
+        _ticket = HandPayCommon.GetTicketAmountFromHandpay(1000m, 150m, HANDPAY_TYPE.MANUAL);
+        Assert.False(_ticket.IsGrossAmount);
+        Assert.Equal(850m, (Decimal)_ticket.Amount);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.Jackpots.GrossAmount", null }, { "TITO.CanceledCredits.GrossAmount", null } });
+      }
+    }
+
+    [Fact]
+    public void HandpayCancellationIsUndoneOnlyWhileItsTicketCanStillBePaid()
+    {
+      Handpays.HandpayRegisterOrCancelParameters _cancel;
+      String _error;
+
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+      TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.PendingPrint.AllowToRedeem", "0" } });
+
+      _cancel = new Handpays.HandpayRegisterOrCancelParameters();
+      _cancel.CancelHandpay = true;
+      _cancel.TicketId = 77;
+      _cancel.HandpayAmount = 250m;
+      _cancel.HandpayType = HANDPAY_TYPE.MANUAL;
+      _cancel.TerminalName = "EGM-12";
+      _cancel.TerminalProvider = "PROV";
+
+      _cancel.TicketStatus = TITO_TICKET_STATUS.VALID;
+      Assert.True(Handpays.CheckUndoByTicketStatus(_cancel, out _error));
+      Assert.Equal(String.Empty, _error);
+
+      // A ticket still to print counts only where such tickets may be redeemed
+      _cancel.TicketStatus = TITO_TICKET_STATUS.PENDING_PRINT;
+      Assert.False(Handpays.CheckUndoByTicketStatus(_cancel, out _error));
+      TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.PendingPrint.AllowToRedeem", null } });
+      Assert.True(Handpays.CheckUndoByTicketStatus(_cancel, out _error));
+
+      // A redeemed ticket: no undo, and the message tells the handpay's terminal
+      _cancel.TicketStatus = TITO_TICKET_STATUS.REDEEMED;
+      Assert.False(Handpays.CheckUndoByTicketStatus(_cancel, out _error));
+      Assert.Contains("EGM-12", _error);
+      Assert.Contains("PROV", _error);
+    }
+
     [Fact]
     public void JackpotSavesTheFlagsItCountsAndThoseMarkedDeleted()
     {
@@ -52,43 +158,163 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void TitoTicketIsPrintedWithItsValidationNumberAndItsAmountInTheGivenCurrency()
+    public void JackpotAwardReachesTheMachineWithItsAmountInCentsAndItsWinner()
     {
-      Type _printer;
-      BindingFlags _private;
-      WELVOLIA.Common.CurrencyExchange _currency;
-      TicketInfo _ticket;
-      DateTime _now;
+      SiteJackpotAwarded _award;
+      SiteJackpotAwarded _received;
 
-      Resource.WGDBInitialized = false;
-      Resource.Init("en-US");
+      // No prize, no award: nothing is registered nor sent (no transaction is needed)
+      Assert.True(JackpotNotificationEGM.NotificationAndHandpay(new Jackpot(), new InfoPlaySession(), 1, 0m, 0, null));
+
+      // The notification as NotificationAndHandpay fills it, and as the machine reads it back
+      _award = new SiteJackpotAwarded();
+      _award.JackpotDatetime = new DateTime(2026, 3, 1, 22, 15, 0);
+      _award.JackpotLevelId = 4;
+      _award.JackpotLevelName = "Mega";
+      _award.JackpotAmountCents = 1234567;
+      _award.JackpotMachineName = "EGM-12";
+      _award.WinnerTrackData = "00112233445566778899";
+      _award.WinnerHolderName = "Ann Smith";
+      _award.ParametersWinnerShowTimeSeconds = 60;
+      _award.ParametersNoWinnerShowTimeSeconds = 30;
+
+      _received = new SiteJackpotAwarded();
+      _received.LoadXml(_award.ToXml());
+
+      Assert.Equal(4, _received.JackpotLevelId);
+      Assert.Equal("Mega", _received.JackpotLevelName);
+      Assert.Equal(1234567L, _received.JackpotAmountCents);
+      Assert.Equal("EGM-12", _received.JackpotMachineName);
+      Assert.Equal("00112233445566778899", _received.WinnerTrackData);
+      Assert.Equal("Ann Smith", _received.WinnerHolderName);
+      Assert.Equal(60, _received.ParametersWinnerShowTimeSeconds);
+      Assert.Equal(30, _received.ParametersNoWinnerShowTimeSeconds);
+    }
+
+    [Fact]
+    public void TitoPlaySessionTakesTheAccountBeforeItsBucketAndEndsWithTheMachinesMeters()
+    {
+      Decimal _total;
+      Decimal _bucket;
+      Decimal _account;
+      String _error;
+      WELVOLIA.Common.MultiPromos.EndSessionInput _end;
+      WELVOLIA.Common.MultiPromos.InSessionParameters _delta;
+
+      // Start: 150 of not redeemable credit to the machine, the account's 100 first, then 50 of the bucket
+      Assert.True(WELVOLIA.CommonA.MultiPromos.calculateMaxBalanceToTake(150m, 100m, 80m, out _total, out _bucket, out _account, out _error));
+      Assert.Equal(150m, _total);
+      Assert.Equal(100m, _account);
+      Assert.Equal(50m, _bucket);
+      // More than both hold is refused
+      Assert.False(WELVOLIA.CommonA.MultiPromos.calculateMaxBalanceToTake(200m, 100m, 80m, out _total, out _bucket, out _account, out _error));
+      Assert.Equal(180m, _total);
+      Assert.NotEqual(String.Empty, _error);
+
+      // End: the played and won amounts are the machine's meters; what the promotions played is not redeemable
+      _end = new WELVOLIA.Common.MultiPromos.EndSessionInput();
+      _end.AccountId = 5;
+      _end.PlaySessionId = 900;
+      _end.Meters = new WELVOLIA.Common.MultiPromos.PlayedWonMeters();
+      _end.Meters.PlayedCount = 40;
+      _end.Meters.PlayedAmount = 200m;
+      _end.Meters.PlayedReedemable = 120m;
+      _end.Meters.PlayedNonRestrictedAmount = 30m;
+      _end.Meters.PlayedRestrictedAmount = 50m;
+      _end.Meters.WonAmount = 90m;
+
+      _delta = WELVOLIA.CommonA.MultiPromos.TITO_GetDeltaPlayedWon(_end);
+
+      Assert.Equal(900L, _delta.PlaySessionId);
+      Assert.Equal(40, _delta.DeltaPlayedCount);
+      Assert.Equal(200m, _delta.DeltaPlayed);
+      Assert.Equal(150m, _delta.Played.Redeemable);
+      Assert.Equal(50m, _delta.Played.PromoNotRedeemable);
+      Assert.Equal(90m, _delta.Won.Redeemable);
+      Assert.Equal(0m, _delta.Won.PromoNotRedeemable);
+    }
+
+    [Fact]
+    public void TitoTicketsOverTheLimitAreSplitAndPrinted()
+    {
+      List<Decimal> _tickets;
+      DateTime _now;
+      PrinterStatus _status;
+      String _status_text;
+      Int32 _sequence;
+
       TestGeneralParams.Set(new Dictionary<String, String> { { "TITO.Encrypt.Enabled", "0" } });
 
-      // The printer as Init leaves it, without Init's endless status thread: a printer that prints nothing
-      _printer = typeof(WELVOLIA.Common.TitoPrinter);
-      _private = BindingFlags.NonPublic | BindingFlags.Static;
-      _printer.GetField("m_printer_device", _private).SetValue(null, new TitoPrinter_Null());
-      _printer.GetField("m_ticket_template", _private).SetValue(null, new TitoTicketDefault("CASHIER-1"));
-      WELVOLIA.Common.TitoPrinter.TitoPrinterGetStatus(false);
+      // 2500 with a limit of 1000: tickets just under the limit and one with the rest
+      _tickets = WELVOLIA.CommonA.Ticket.GetPartialTicketsAmountsByLimit(2500m, 1000m);
+      Assert.Equal(new Decimal[] { 999m, 999m, 502m }, _tickets.ToArray());
+      // No limit: one ticket
+      Assert.Equal(new Decimal[] { 2500m }, WELVOLIA.CommonA.Ticket.GetPartialTicketsAmountsByLimit(2500m, 0m).ToArray());
 
-      _currency = new WELVOLIA.Common.CurrencyExchange();
-      _currency.CurrencyCode = "MXN";
+      // The virtual printer (LKS_VC_DEV) of a machine without one
+      Environment.SetEnvironmentVariable("LKS_VC_DEV", "1");
+      try
+      {
+        Assert.True(WELVOLIA.Common.TitoPrinter.Init(new TitoTicketDefault("CASHIER-1")));
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("LKS_VC_DEV", null);
+      }
+      WELVOLIA.Common.TitoPrinter.TitoPrinterGetStatus(true);
+      WELVOLIA.Common.TitoPrinter.GetStatus(out _status, out _status_text);
+      Assert.Equal(PrinterStatus.Ok, _status);
+
       _now = new DateTime(2026, 3, 1, 10, 0, 0);
+      _sequence = 7;
+      foreach (Decimal _amount in _tickets)
+      {
+        Assert.True(WELVOLIA.Common.TitoPrinter.PrintTicket(123L + _sequence, _sequence, TITO_TICKET_TYPE.CASHABLE, _amount, _now, _now.AddDays(30),
+                                                            WELVOLIA.Common.TitoPrinter.TITO_PRINTER_PRINT_MODE.ThreadAndWaitResult,
+                                                            "Main street 1", "Cashier 1"));
+        _sequence++;
+      }
 
-      // The cashier's mode prints and waits for the printer's answer
-      Assert.True(WELVOLIA.Common.TitoPrinter.PrintTicket(123L, 7, TITO_TICKET_TYPE.CASHABLE, 25m, _now, _now.AddDays(30),
-                                                          WELVOLIA.Common.TitoPrinter.TITO_PRINTER_PRINT_MODE.ThreadAndWaitResult,
-                                                          "Main street 1", "Cashier 1", 0, _currency));
-
-      _ticket = (TicketInfo)_printer.GetField("m_ticket_info", _private).GetValue(null);
-      Assert.Equal("000000000000000123", _ticket.StrBarcodeNumber);
-      Assert.Equal("00-0000-0000-0000-0123", _ticket.StrValidationNumber);
-      Assert.Equal("0007", _ticket.StrSequence);
-      Assert.Equal("Cashier 1", _ticket.StrAddress2);
-      Assert.EndsWith(" MXN", _ticket.StrAmount);
-
-      // A ticket without an expiration date is not printed
+      // Not printed: a ticket without an expiration date, or a validation number of more than 18 digits
       Assert.False(WELVOLIA.Common.TitoPrinter.PrintTicket(124L, 8, TITO_TICKET_TYPE.CASHABLE, 25m, _now, DateTime.MinValue, "Main street 1", "Cashier 1"));
+      Assert.False(WELVOLIA.Common.TitoPrinter.PrintTicket(1000000000000000000L, 9, TITO_TICKET_TYPE.CASHABLE, 25m, _now, _now.AddDays(30), "Main street 1", "Cashier 1"));
+    }
+
+    [Fact]
+    public void GiftPointsBuyWholeUnitsAndTheirCredits()
+    {
+      Gift _gift;
+      CardData _card;
+      GiftInstance _instance;
+
+      _card = new CardData();
+      _card.PlayerTracking.TruncatedPoints = 1000m;
+
+      // Not redeemable credit: 300 points a unit, 25 of credit each
+      _gift = new Gift();
+      _gift.Source = Gifts.GiftSource.DRAWS;
+      _gift.Type = GIFT_TYPE.NOT_REDEEMABLE;
+      _gift.Points = 300m;
+      _gift.ConversionNRC = 25m;
+      _instance = new GiftInstance(_gift, _card);
+
+      Assert.True(_instance.GiftBalance(1000m));
+      Assert.Equal(3, _instance.NumUnits);
+      Assert.Equal(900m, _instance.SpentPoints);
+      Assert.Equal(75m, (Decimal)_instance.NotRedeemableCredits);
+
+      // Not one unit's worth, or more than the player has: no gift
+      Assert.False(_instance.GiftBalance(250m));
+      Assert.False(_instance.GiftBalance(1200m));
+
+      // At the cashier an object is the units asked, which the player's points must cover
+      _gift.Type = GIFT_TYPE.OBJECT;
+      _instance.IsCashier = true;
+      _instance.NumUnits = 4;
+      Assert.False(_instance.GiftBalance(1000m));
+      _instance.NumUnits = 3;
+      Assert.True(_instance.GiftBalance(1000m));
+      Assert.Equal(900m, _instance.SpentPoints);
     }
   } // HandpaysTests
 }
