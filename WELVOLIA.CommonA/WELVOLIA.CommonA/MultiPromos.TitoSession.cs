@@ -110,7 +110,7 @@ namespace WELVOLIA.CommonA
     // PURPOSE: The end of an account session in a TITO site: the not redeemable credit the machine gives
     //          back goes onto the account's active NR promotions of the session, each up to its initial
     //          balance in the order they were given; what is left goes onto the last one.
-    //          TransactionId is 0 for every caller: no column links a promotion to a transaction.
+    //          TransactionId is 0 for every caller and no column links a promotion to a transaction: it is logged only.
     //
     public static Boolean Trx_TITO_UploadPromoNR_OnEndSession(Int32 TerminalId, Int64 AccountId, Int64 PlaySessionId, Int64 TransactionId,
                                                               Decimal PromoNotRedeemable, SqlTransaction Trx)
@@ -163,8 +163,8 @@ namespace WELVOLIA.CommonA
         if (_ids.Count == 0)
         {
           // The credit stays on the account balance only: no promotion of the session can hold it
-          Log.Warning(String.Format("Trx_TITO_UploadPromoNR_OnEndSession: no NR promotion in the session for {0}. AccountId: {1}, PlaySessionId: {2}, TerminalId: {3}",
-                                    PromoNotRedeemable, AccountId, PlaySessionId, TerminalId));
+          Log.Warning(String.Format("Trx_TITO_UploadPromoNR_OnEndSession: no NR promotion in the session for {0}. AccountId: {1}, PlaySessionId: {2}, TerminalId: {3}, TransactionId: {4}",
+                                    PromoNotRedeemable, AccountId, PlaySessionId, TerminalId, TransactionId));
 
           return true;
         }
@@ -194,7 +194,7 @@ namespace WELVOLIA.CommonA
 
             if (_sql_cmd.ExecuteNonQuery() != 1)
             {
-              Log.Error(String.Format("Trx_TITO_UploadPromoNR_OnEndSession: promotion not updated. UniqueId: {0}", _ids[_idx]));
+              Log.Error(String.Format("Trx_TITO_UploadPromoNR_OnEndSession: promotion not updated. UniqueId: {0}, PlaySessionId: {1}, TransactionId: {2}", _ids[_idx], PlaySessionId, TransactionId));
 
               return false;
             }
