@@ -2,7 +2,8 @@ namespace WELVOLIA.Common
 {
   // TITO_MONEY_COLLECTION_STATUS: state of a money collection, stored in MONEY_COLLECTIONS.MC_STATUS
   // (the code's SQL reads 0 and 1 as the open and pending collections).
-  // OPENED, CLOSED_OK and CLOSED_UNBALANCED are other spellings of OPEN, CLOSED_BALANCED and CLOSED_IN_IMBALANCE.
+  // OPENED, CLOSED_OK and CLOSED_UNBALANCED are other spellings of OPEN, CLOSED_BALANCED and CLOSED_IN_IMBALANCE;
+  // PENDING_TO_CLOSE and PENDING_CLOSING of PENDING (the Mexico route's comments and SQL read them as status 1).
   public enum TITO_MONEY_COLLECTION_STATUS
   {
     OPEN = 0,
@@ -10,8 +11,6 @@ namespace WELVOLIA.Common
     CLOSED = 2,
     CLOSED_BALANCED = 3,
     CLOSED_IN_IMBALANCE = 4,
-    PENDING_TO_CLOSE = 5,
-    PENDING_CLOSING = 6,
     CLOSED_DIFF = 7,
     CANCEL_AND_COMPLETE = 8,
     COLLECTED = 9,
@@ -27,6 +26,8 @@ namespace WELVOLIA.Common
 
     OPENED = OPEN,
     CLOSED_OK = CLOSED_BALANCED,
-    CLOSED_UNBALANCED = CLOSED_IN_IMBALANCE
+    CLOSED_UNBALANCED = CLOSED_IN_IMBALANCE,
+    PENDING_TO_CLOSE = PENDING,
+    PENDING_CLOSING = PENDING
   } // TITO_MONEY_COLLECTION_STATUS
 }
