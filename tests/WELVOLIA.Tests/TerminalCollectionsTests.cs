@@ -99,6 +99,7 @@ namespace WELVOLIA.Tests
       TerminalCollectRefill _filled;
       TerminalCollectRefill _empty;
       GamingHallBusinessLogic.RefillResult _result;
+      VoucherTerminalsRefill _voucher;
 
       _filled = new TerminalCollectRefill(7);
       _filled.DenominationsRefill = Denominations(TerminalBoxType.Hopper, 200m);
@@ -108,7 +109,7 @@ namespace WELVOLIA.Tests
       Assert.True(new GamingHallRefillBussinessLogic().CheckBeforeRefill(new List<TerminalCollectRefill> { _filled, _empty }, new CashierSessionInfo(), out _result));
       Assert.Equal(GamingHallBusinessLogic.RefillResult.TERMINAL_AMONUT_NOT_POPULATE, _result);
 
-      Assert.False(new GamingHallRefillBussinessLogic().RefillHoppers(new List<TerminalCollectRefill>(), new CashierSessionInfo(), out _, out _result));
+      Assert.False(new GamingHallRefillBussinessLogic().RefillHoppers(new List<TerminalCollectRefill>(), new CashierSessionInfo(), out _voucher, out _result));
       Assert.Equal(GamingHallBusinessLogic.RefillResult.GENERIC_ERROR, _result);
     }
 
