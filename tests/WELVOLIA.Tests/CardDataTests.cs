@@ -1,17 +1,21 @@
 using System;
 using System.Collections.Generic;
-using Bralavia.Accounts.Application.BusinessLayer.CardNumber;
-using Bralavia.Accounts.Application.BusinessLayer.CardNumber.Dtos;
 using Bralavia.CommonExtended;
-using Bralavia.Domain.BusinessLayer.Dtos;
+using Bralavia.Constants.Legacy;
+using Bralavia.Enums;
 using Bralavia.Logger;
+using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
+using Bralavia.Taxes.Application.Controllers;
 using WELVOLIA.Common;
 using Xunit;
+using AccountBalance = WELVOLIA.Common.MultiPromos.AccountBalance;
+using PromoBalance = WELVOLIA.Common.MultiPromos.PromoBalance;
 
 namespace WELVOLIA.Tests
 {
-  // Accounts and card data (issue 21): the chips bought and sold against the account's credit, the amount of a
-  // redeem the anti money laundering limits check, and the new card track data of a card replacement.
+  // Accounts and card data (issue 21): the card read's chips check, the redeem's amounts with the anti money
+  // laundering and external control checks, the block and unblock of an account, the card replacement and the
+  // recharge, each as far as it goes without a database.
   [Collection("Core")]
   public class CardDataTests
   {
@@ -46,35 +50,167 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void RedeemChecksThePrizeUnderExternalControlAndThePaymentOtherwise()
+    public void TotalRedeemPaysTheCashInBackAndTaxesThePrizeWhichAloneIsCheckedUnderExternalControl()
     {
-      TYPE_CASH_REDEEM _redeem = new TYPE_CASH_REDEEM();
-      _redeem.devolution = 100;
-      _redeem.prize = 50;
-      _redeem.tax1 = 10;
+      TestGeneralParams.Set(new Dictionary<String, String>
+      {
+        { "Cashier.Split.A.CashInPct", "100" },
+        { "Cashier.Split.A.DevolutionPct", "100" },
+        { "Cashier.Tax.OnPrize.1.Pct", "10" },
+        { "Cashier.MinCashableCents", "1" },
+        { "AntiMoneyLaundering.ExternalControl.Enabled", "1" },
+      });
 
-      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", "1" } });
-      Assert.Equal(50m, (Decimal)Accounts.AmountByExternalControl(_redeem));
+      TypeSplitsDto _splits = new SplitController(Log.GetLogger()).SplitBusinessLogic.ReadSplitParameters().DataOut;
+      CardData _card = new CardData();
+      PromoBalance _final;
+      TYPE_CASH_REDEEM _ab;
+      TYPE_CASH_REDEEM _a;
+      TYPE_CASH_REDEEM _b;
 
+      _card.AccountId = 7;
+      _card.MaxDevolution = 100;
+
+      // 300 on the account, 100 of them cashed in: the kept promotions (buffet) leave no promotion to read.
+      Assert.True(new CashAmount().CalculateCashAmount(CASH_MODE.TOTAL_REDEEM, _splits, new PromoBalance(new AccountBalance(300, 0, 0), 0), 300,
+                                                       false, true, false, _card, ENUM_TAX_TYPE.CASHIER_TAX, out _final, out _ab, out _a, out _b,
+                                                       null, 0, null, true));
+
+      Assert.Equal(100m, (Decimal)_ab.devolution);
+      Assert.Equal(200m, (Decimal)_ab.prize);
+      Assert.Equal(20m, (Decimal)_ab.tax1);
+      Assert.Equal(0m, _final.Balance.Redeemable);
+
+      // Under external control the limits see the prize only; else the money that leaves the cashier.
+      Assert.Equal(200m, (Decimal)Accounts.AmountByExternalControl(_ab));
       TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", "0" } });
-      // Devolution and prize less the taxes: what leaves the cashier.
-      Assert.Equal(140m, (Decimal)Accounts.AmountByExternalControl(_redeem));
+      Assert.Equal(280m, (Decimal)Accounts.AmountByExternalControl(_ab));
 
-      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.ExternalControl.Enabled", null } });
+      TestGeneralParams.Set(new Dictionary<String, String>
+      {
+        { "Cashier.Split.A.CashInPct", null },
+        { "Cashier.Split.A.DevolutionPct", null },
+        { "Cashier.Tax.OnPrize.1.Pct", null },
+        { "Cashier.MinCashableCents", null },
+        { "AntiMoneyLaundering.ExternalControl.Enabled", null },
+      });
     }
 
     [Fact]
-    public void NewCardTrackDataFailsWithoutItsSequence()
+    public void AntiMoneyLaunderingChecksOnlyUnderItsLimitsAndRefusesWhenTheTotalsCantBeRead()
     {
-      CardNumberBusinessLogic _logic = new CardNumberBusinessLogic(Log.GetLogger());
-      ResponseDto<CardTrackDataDto> _response;
+      ENUM_ANTI_MONEY_LAUNDERING_LEVEL _level;
+      Boolean _report;
+      Boolean _identified;
 
-      // Without a database the card sequence can't be taken, so no track data is made up.
-      _response = _logic.CreateNewCardTrackData(null);
+      // No limit of the prizes set: nothing to check, nothing read.
+      Assert.True(Accounts.CheckAntiMoneyLaunderingFilters(7, ENUM_CREDITS_DIRECTION.FROM_CARD_TO_EXTERNAL, 5000, null,
+                                                           out _level, out _report, out _identified));
+      Assert.Equal(ENUM_ANTI_MONEY_LAUNDERING_LEVEL.None, _level);
+      Assert.False(_report);
 
-      Assert.False(_response.Success);
-      Assert.Null(_response.DataOut);
-      Assert.False(String.IsNullOrEmpty(_response.Message));
+      // A limit of the recharges does not put the prizes under control.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.Recharge.Identification.Limit", "1000" } });
+      Assert.True(Accounts.CheckAntiMoneyLaunderingFilters(7, ENUM_CREDITS_DIRECTION.FROM_CARD_TO_EXTERNAL, 5000, null,
+                                                           out _level, out _report, out _identified));
+      Assert.False(_report);
+
+      // Under control, the day's totals must be read: without a database the redeem or recharge is refused.
+      Assert.False(Accounts.CheckAntiMoneyLaunderingFilters(7, ENUM_CREDITS_DIRECTION.Recharge, 5000, null,
+                                                            out _level, out _report, out _identified));
+      Assert.Equal(ENUM_ANTI_MONEY_LAUNDERING_LEVEL.None, _level);
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.Recharge.Identification.Limit", null } });
+    }
+
+    [Fact]
+    public void BlockSetsTheSourcesReasonAndAnUnlockFromTheCasinoKeepsTheOtherReasons()
+    {
+      CardData _card = new CardData();
+      CardData _out;
+
+      _card.AccountId = 7;
+
+      // A block asked at the account form with the blacklist; the account can't be written without a database.
+      Assert.False(new AccountBlockUnblock(_card, AccountBlockUnblockSource.FROM_ACCOUNT_BLOCKUNBLOCK, "lost", true)
+                     .ProceedToBlockUnblockAccount(new CashierSessionInfo(), null, out _out));
+      Assert.True(_card.Blocked);
+      Assert.Equal(AccountBlockReason.REQUESTED_CUSTOMER | AccountBlockReason.GENERAL_BLACKLIST, _card.BlockReason);
+      Assert.Equal("lost", _card.BlockDescription);
+
+      // The same source unblocks: no reason is left.
+      new AccountBlockUnblock(_card, AccountBlockUnblockSource.FROM_ACCOUNT_BLOCKUNBLOCK, "", false)
+        .ProceedToBlockUnblockAccount(new CashierSessionInfo(), null, out _out);
+      Assert.False(_card.Blocked);
+      Assert.Equal(AccountBlockReason.NONE, _card.BlockReason);
+
+      // A C2GO card unlocked by the casino integration loses its credit limit and integration reasons only (its
+      // operation then needs the cashier session from the database, which fails here).
+      _card.IsCardC2Go = true;
+      _card.Blocked = true;
+      _card.BlockReason = AccountBlockReason.CREDIT_LIMIT | AccountBlockReason.CASINO_INTEGRATION_ERROR | AccountBlockReason.REQUESTED_REVIEW;
+      Record.Exception(() => new AccountBlockUnblock(_card, AccountBlockUnblockSource.BLOCK_FROM_CASINO_INTEGRATION, "", false, C2GOLockAction.UNLOCK)
+                               .ProceedToBlockUnblockAccount(new CashierSessionInfo(), null, out _out));
+      Assert.True(_card.Blocked);
+      Assert.Equal(AccountBlockReason.REQUESTED_REVIEW, _card.BlockReason);
+    }
+
+    [Fact]
+    public void CardReplacementWithoutANewTrackDataAssignsNothing()
+    {
+      UserCard _user_card = new UserCard(0, String.Empty, WCP_CardTypes.CARD_TYPE_PLAYER);
+      Dictionary<UserCard.ProcessType, Boolean> _result;
+
+      // Without a database the card sequence can't be taken: no track data is made up, none is linked.
+      _result = _user_card.NewTrackData();
+
+      Assert.False(_result[UserCard.ProcessType.Generation]);
+      Assert.False(_result.ContainsKey(UserCard.ProcessType.Assignment));
+      Assert.Equal(String.Empty, _user_card.TrackData);
+    }
+
+    [Fact]
+    public void RechargeOfASessionWhoseGamingDayIsOverIsRefusedBeforeTheAccountIsRead()
+    {
+      CashierSessionInfo _session = new CashierSessionInfo();
+      RechargeInputParameters _input = new RechargeInputParameters();
+      RechargeOutputParameters _output;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingDay.Enabled", "1" } });
+
+      _session.UserType = GU_USER_TYPE.USER;
+      _session.GamingDay = DateTime.Today.AddDays(-2);
+      _input.AccountId = 7;
+
+      Assert.False(Accounts.DB_CardCreditAdd(_input, 1, new AccountMovementsTable(_session), new CashierMovementsTable(_session), 100, 0, 0, 0, 0,
+                                             null, ParticipateInCashDeskDraw.No, OperationCode.CASH_IN, null, null, out _output));
+      Assert.Equal(RECHARGE_ERROR_CODE.ERROR_RECHARGE_OUT_GAMING_DAY, _output.ErrorCode);
+
+      // The note acceptor's recharges still belong to the session's day.
+      _session.UserType = GU_USER_TYPE.SYS_ACCEPTOR;
+      Accounts.DB_CardCreditAdd(_input, 1, new AccountMovementsTable(_session), new CashierMovementsTable(_session), 100, 0, 0, 0, 0,
+                                null, ParticipateInCashDeskDraw.No, OperationCode.CASH_IN, null, null, out _output);
+      Assert.NotEqual(RECHARGE_ERROR_CODE.ERROR_RECHARGE_OUT_GAMING_DAY, _output.ErrorCode);
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingDay.Enabled", null } });
+    }
+
+    [Fact]
+    public void CashierRechargeOfNothingOnlyWarns()
+    {
+      CashierOperations.TYPE_CARD_CASH_IN _cash_in = new CashierOperations.TYPE_CARD_CASH_IN();
+      RechargeOutputParameters _output;
+      Boolean _warning_zero;
+      String _sales_limit_text;
+      String _error_text;
+
+      _cash_in.amount_to_pay = 0;
+      _cash_in.reward = 0;
+
+      Assert.False(Accounts.CommonRecharge(_cash_in, new CardData(), null, ParticipateInCashDeskDraw.No, new CashierSessionInfo(), null, 1, null,
+                                           out _output, out _warning_zero, out _sales_limit_text, out _error_text));
+      Assert.True(_warning_zero);
+      Assert.Equal("", _error_text);
     }
   }
 }
