@@ -1,6 +1,6 @@
 // Accounts (part): AddAccountFlag, one active unit of a flag given to an account (an ACCOUNT_FLAGS row valid from now,
-// with no end, the columns that the first commit's SQL reads: Promotion.GetActiveFlags, JunketsBusinessLogic). The
-// promotion, user and draw that gave it have no column in that SQL: they are only logged.
+// with no end, the columns that the first commit's SQL reads: Promotion.GetActiveFlags, JunketsBusinessLogic), with
+// the promotion, user and draw that gave it (AF_PROMOTION_ID, AF_USER_ID, AF_DRAW_ID, named as AF_OPERATION_ID is).
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -21,12 +21,18 @@ namespace WELVOLIA.Common
       _sb.AppendLine("            , AF_FLAG_ID            ");
       _sb.AppendLine("            , AF_STATUS             ");
       _sb.AppendLine("            , AF_VALID_FROM         ");
-      _sb.AppendLine("            , AF_VALID_TO )         ");
+      _sb.AppendLine("            , AF_VALID_TO           ");
+      _sb.AppendLine("            , AF_PROMOTION_ID       ");
+      _sb.AppendLine("            , AF_USER_ID            ");
+      _sb.AppendLine("            , AF_DRAW_ID )          ");
       _sb.AppendLine("     VALUES ( @pAccountId           ");
       _sb.AppendLine("            , @pFlagId              ");
       _sb.AppendLine("            , @pStatus              ");
       _sb.AppendLine("            , GETDATE()             ");
-      _sb.AppendLine("            , NULL )                ");
+      _sb.AppendLine("            , NULL                  ");
+      _sb.AppendLine("            , @pPromotionId         ");
+      _sb.AppendLine("            , @pUserId              ");
+      _sb.AppendLine("            , @pDrawId )            ");
 
       try
       {
@@ -35,14 +41,16 @@ namespace WELVOLIA.Common
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
           _cmd.Parameters.Add("@pFlagId", SqlDbType.BigInt).Value = FlagId;
           _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = (Int32)ACCOUNT_FLAG_STATUS.ACTIVE;
+          // 0 (not given) and -1 (the draws' "none") leave the column empty.
+          _cmd.Parameters.Add("@pPromotionId", SqlDbType.BigInt).Value = PromoId > 0 ? (Object)PromoId : DBNull.Value;
+          _cmd.Parameters.Add("@pUserId", SqlDbType.BigInt).Value = UserId > 0 ? (Object)UserId : DBNull.Value;
+          _cmd.Parameters.Add("@pDrawId", SqlDbType.BigInt).Value = DrawId > 0 ? (Object)DrawId : DBNull.Value;
 
           if (_cmd.ExecuteNonQuery() != 1)
           {
             return false;
           }
         }
-
-        Log.Message(String.Format("AddAccountFlag: flag {0} to account {1} (promotion {2}, user {3}, draw {4})", FlagId, AccountId, PromoId, UserId, DrawId));
 
         return true;
       }
