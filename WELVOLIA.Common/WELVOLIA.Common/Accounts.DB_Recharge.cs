@@ -685,17 +685,11 @@ namespace WELVOLIA.Common
 
             if (_total_to_pay > 0)
             {
-              // The sales limit is checked with the total to pay, which includes the card price, against what
-              // remains of the session's cash-in limit (the 006 sales limit of Cashier, when it is enabled).
-              // Reaching the limit returns false without setting an error code.
-              if (GeneralParam.GetInt32("Cashier", "SalesLimit.Enabled", 0) == 1)
+              // The sales limit is checked and updated with the total to pay, which includes the
+              // card price. Reaching the limit returns false without setting an error code.
+              if (!Cashier.UpdateSalesLimit (_session_info.UserId, _session_info.CashierSessionId, _total_to_pay, SqlTrx, out OutputParameters.SalesLimitReached, out OutputParameters.RemainingSalesLimit))
               {
-                if (!Cashier.GetRemainingSalesLimit(_session_info.UserId, _session_info.CashierSessionId, SalesLimitType.Cash_IN, out OutputParameters.RemainingSalesLimit, false))
-                {
-                  return false;
-                }
-
-                OutputParameters.SalesLimitReached = _total_to_pay > OutputParameters.RemainingSalesLimit;
+                return false;
               }
 
               if (OutputParameters.SalesLimitReached)
