@@ -7,18 +7,22 @@ namespace WELVOLIA.CommonA
 {
   public static partial class Misc
   {
-    // The concept's share (split_concept.cashin_pct) of split A, rounded to cents; one percentage for cash
-    // and chips, as DevolutionPrizeParts.ComputeTaxConcepts applies it; 0 when the splits can't be read.
+    // The concept's share of split A, rounded to cents: its chips sale percentage for a chips sale with
+    // recharge, its cash-in percentage else (as ApplySplitConcept tells them apart); 0 when the splits can't be read.
     public static Currency CalculateSplitConcept(Currency SplitA, Boolean IsChipsSaleWithRecharge)
     {
-      TYPE_SPLITS _splits;
+      Bralavia.Domain.BusinessLayer.Dtos.ResponseDto<Bralavia.Taxes.Application.BusinessLayer.Split.Dtos.TypeSplitsDto> _response;
+      Decimal _pct;
 
-      if (!Split.ReadSplitParameters(out _splits))
+      _response = new Bralavia.Taxes.Application.BusinessLayer.Split.SplitBusinessLogic(Bralavia.Logger.Log.GetLogger()).ReadSplitParameters();
+      if (_response == null || !_response.Success)
       {
         return 0;
       }
 
-      return Math.Round((Decimal)SplitA * _splits.split_concept.cashin_pct / 100, 2, MidpointRounding.AwayFromZero);
+      _pct = IsChipsSaleWithRecharge ? _response.DataOut.SplitConcept.ChipsSalePct : _response.DataOut.SplitConcept.CashinPct;
+
+      return Math.Round((Decimal)SplitA * _pct / 100, 2, MidpointRounding.AwayFromZero);
     } // CalculateSplitConcept
 
     // How the recharge's tax custody is printed: 0 on its own voucher, else with the cash-in voucher only.
