@@ -2,6 +2,9 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
+using Bralavia.Database;
+using Bralavia.Enums;
+using Bralavia.Logger;
 
 
 
@@ -117,7 +120,7 @@ namespace WELVOLIA.Common
               {
                 // Column 2 is the summed amount and column 1 the ISO code; both are converted to
                 // national currency and added up.
-                SessionWinLossAmount += CurrencyExchange.GetExchange(_sql_reader.GetDecimal(2), _sql_reader.GetString(1), _national_currency, _db_trx.SqlTransaction);
+                SessionWinLossAmount += WELVOLIA.CommonA.CurrencyExchange.GetExchange(_sql_reader.GetDecimal(2), _sql_reader.GetString(1), _national_currency, _db_trx.SqlTransaction);
               }
             }
           }
@@ -238,7 +241,7 @@ namespace WELVOLIA.Common
               // Separate transaction per row, for the same reason as in the single-session query.
               using (DB_TRX _db_trx = new DB_TRX())
               {
-                SessionWinLossAmount += CurrencyExchange.GetExchange(_sql_reader.GetDecimal(2), _sql_reader.GetString(1), _national_currency, _db_trx.SqlTransaction);
+                SessionWinLossAmount += WELVOLIA.CommonA.CurrencyExchange.GetExchange(_sql_reader.GetDecimal(2), _sql_reader.GetString(1), _national_currency, _db_trx.SqlTransaction);
               }
             }
           }

@@ -10,6 +10,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using System.Threading;
+using Bralavia.Constants.Legacy;
+using Bralavia.Database;
+using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {
