@@ -1,41 +1,246 @@
 using System;
-using Bralavia.Constants.Legacy;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
 using Bralavia.Enums;
+using Bralavia.Constants.Legacy.Cages;
+using Bralavia.Vouchers.Application.Builders.Helpers;
 using WELVOLIA.Common;
+using WELVOLIA.Common.Domain;
+using WELVOLIA.Common.ReopenSessions;
 using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Cage, CountR kiosk and operation undo (issue 22, second half): the rules of the undo's members that run
-  // without SQL Server while their first-commit callers (OperationUndo.cs/.3/.4, CountR, Cage_gui) wait on
-  // the other halves of the cashier chain.
+  // Cage, cashier transfers, reopened sessions, the CountR kiosk and the undo of an operation (issue 22, second
+  // half), through the first commit's own code where it runs without SQL Server: the labels of a cage movement's
+  // amounts, the totals of the cage's closing day report, and the refusals of each job when its sessions or
+  // operations can't be read.
+  [Collection("Core")]
   public class CageTests
   {
     [Fact]
-    public void UndoKeepsTheCurrentRateOfAnExchangeThatIsNoCurrency()
+    public void CageMovementAmountsAreLabelledByTheirSpecialDenomination()
     {
-      Decimal _rate;
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.ShowDenominations", ((Int32)ShowDenominationsMode.ShowAllDenominations).ToString() } });
 
-      // EXCHANGE_RATES holds rates of currencies only: a card exchange finds no historic rate (the undo keeps
-      // its current one), and nothing is asked of the database (no transaction is given).
-      Assert.False(WELVOLIA.CommonA.CurrencyExchange.GetHistoricChangeRate("USD", CurrencyExchangeType.CARD, new DateTime(2024, 3, 1, 10, 0, 0), out _rate, null));
-      Assert.Equal(0m, _rate);
+      // A positive denomination is its amount; the negative ones name what the row holds.
+      Assert.Equal(Currency.Format(50m, ""), Cage.GetDenomination(50m, "EUR"));
+      Assert.Equal(Resource.String("STR_CAGE_COINS"), Cage.GetDenomination((Decimal)CageDenominations.COINS, "EUR"));
+      Assert.Equal(Resource.String("STR_CAGE_TIPS"), Cage.GetDenomination((Decimal)CageDenominations.COINS, "X01"));
+      Assert.Equal(Resource.String("STR_CAGE_TICKETS"), Cage.GetDenomination((Decimal)CageDenominations.TITO_VALIDATION_NUMBER, "EUR"));
+      Assert.Equal(Resource.String("STR_CAGE_CHECK", ""), Cage.GetDenomination((Decimal)CageDenominations.CHECK, "EUR"));
+      Assert.Equal("", Cage.GetDenomination(-7m, "EUR"));
+
+      // The coins of a cage that counts amounts only are its amount; a chips sale's -50 row is its subtotal.
+      Cage_gui _gui = new Cage_gui();
+      Assert.Equal(Resource.String("STR_CAGE_COINS"), _gui.GetCurrencyDescription("EUR", -100m));
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.ShowDenominations", ((Int32)ShowDenominationsMode.AmountsOnly).ToString() } });
+      Assert.Equal(Resource.String("STR_CAGE_AMOUNT"), Cage.GetDenomination((Decimal)CageDenominations.COINS, "EUR"));
+      Assert.Equal(Resource.String("STR_UC_BANK_MOVEMENTS_SUMMARY_AMOUNTS"), _gui.GetCurrencyDescription("EUR", -100m));
+      Assert.Equal(Resource.String("STR_SUBTOTALS_COINS"), _gui.GetCurrencyDescription("EUR", -50m, CageCurrencyType.ChipsSaleTotal));
+      Assert.Equal(Resource.String("STR_VOUCHER_TITO_TICKETS_TITLE"), _gui.GetCurrencyDescription("EUR", -200m));
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.ShowDenominations", null } });
     }
 
     [Fact]
-    public void UndoOfAMobileBankDepositWithoutOverOrShortCashGivesNothingBack()
+    public void ClosingDayReportTotalsStocksMovementsAndCustomConcepts()
     {
-      MBCardData _card;
+      CageClosingDayReport.TYPE_CAGE_CLOSINGDAY_REPORT _report = new CageClosingDayReport.TYPE_CAGE_CLOSINGDAY_REPORT();
 
-      _card = new MBCardData();
-      _card.CardId = 7;
+      _report.Data_initial = Table(new[] { "CASH_AMOUNT", "CHIPS_AMOUNT", "CHECKS_AMOUNT" }, 1000m, 400m, 100m);
+      _report.Data_final = Table(new[] { "CASH_AMOUNT", "CHIPS_AMOUNT", "CHECKS_AMOUNT" }, 1200m, 500m, 0m);
+      _report.Data_summary = Table(new[] { "SAFE_KEEPING_AMOUNT", "GAMING_TABLES_AMOUNT", "RECEPTION_AMOUNT", "TITO_CASHIO_IN", "TITO_CASHIO_OUT",
+                                           "JACKPOT_AMOUNT", "TITOS_CASHIER_PAID", "TITOS_CASHIER_PRINTED", "STACKER_CASH_COLLECTED",
+                                           "STACKER_TITOS_COLLECTED", "COLLECTED_IN", "COLLECTED_OUT", "COLLECTED" },
+                                   0m, -50m, 20m, 30m, 10m, DBNull.Value, 40m, 60m, 70m, 80m, 0m, 0m, 12m);
+      _report.Data_adyen = Table(new[] { "ADYEN_BANK_CARD_UNDO_AMOUNT", "ADYEN_BANK_CARD_SALES", "BANK_CARD_UNDO_COMMISSION" }, 5m, DBNull.Value, 2m);
+      _report.Data_custom = new DataTable();
+      _report.Data_custom.Columns.Add("FIELD_ID", typeof(Int32));
+      _report.Data_custom.Columns.Add("AMOUNT", typeof(Decimal));
+      _report.Data_custom.Rows.Add(62, 15m);  // Miscellaneous_in
+      _report.Data_custom.Rows.Add(63, 25m);  // Miscellaneous_out
+      _report.Data_custom.Rows.Add(11, 3m);   // Cashio_issued_titos_in, added to the cash-io tickets
+      _report.Data_custom.Rows.Add(73, 99m);  // Total_orphans_in: shown, never totalled
 
-      // Only an over cash or a shortfall registered by the deposit is given back to the card; any other
-      // movement type leaves the card as it is (no transaction is needed).
-      Assert.True(MobileBank.DB_MBUndoDeposit(_card, new CashierSessionInfo(), -25m, (MBMovementType)(-1), null));
-      Assert.True(MobileBank.DB_MBUndoDeposit(_card, new CashierSessionInfo(), 25m, MBMovementType.CashIn, null));
-      // An over cash must reach the database: without a transaction it fails.
-      Assert.False(MobileBank.DB_MBUndoDeposit(_card, new CashierSessionInfo(), 25m, MBMovementType.OverCash, null));
+      Assert.True(_report.Populate());
+
+      // In: the initial stocks, reception, tickets, stackers and card undos (1765), the custom inputs (18) and the
+      // collected amount over the cashiers' balance (12). Out: the final stocks, the tables' loss (50), tickets,
+      // stackers and card commissions (1882) and the custom outputs (25).
+      Assert.Equal(((Currency)1795m).ToString(false), _report.Data_values.Total_in);
+      Assert.Equal(((Currency)1907m).ToString(false), _report.Data_values.Total_out);
+      Assert.Equal(((Currency)(-112m)).ToString(false), _report.Data_values.Result_out);
+      Assert.Equal("", _report.Data_values.Gaming_positive_result_in);
+      Assert.Equal(((Currency)50m).ToString(false), _report.Data_values.Gaming_table_negative_result_out);
+      Assert.Equal(((Currency)33m).ToString(false), _report.Data_values.Cashio_issued_titos_in);
+      Assert.Equal(((Currency)100m).ToString(false), _report.Data_values.Customer_held_chips_out);
+      Assert.Equal(((Currency)99m).ToString(false), _report.Data_values.Total_orphans_in);
+
+      // Without a summary row nothing can be totalled.
+      Assert.False(new CageClosingDayReport.TYPE_CAGE_CLOSINGDAY_REPORT().Populate());
+    }
+
+    [Fact]
+    public void TransfersNeedOpenSessionsAndAReceivedOneIsNotCancelled()
+    {
+      List<WELVOLIA.Common.Domain.DTO.CurrencyDenomination> _amounts = new List<WELVOLIA.Common.Domain.DTO.CurrencyDenomination>();
+
+      // Sent: the sessions are read as open ones first; none can be, so nothing is sent.
+      CashierTransferSend _send = new CashierTransferSend(11, 12, _amounts, null);
+      Assert.Null(_send.SourceCashierSession);
+      Assert.Equal(CashierSessionTransferStatus.None, _send.State);
+
+      // Received: only a transfer read from its row can be.
+      Assert.False(new CashierTransferReceive().ReceiveTransfer());
+
+      // Cancelled: a transfer already received keeps its status and the cancel fails.
+      CashierSessionTransferInfo _received = new CashierSessionTransferInfo();
+      _received.Id = 7;
+      _received.SessionSourceId = 11;
+      _received.SessionTargetId = 12;
+      _received.Status = CashierSessionTransferStatus.Received;
+      Exception _ex = Assert.ThrowsAny<Exception>(() => new CashierTransferCancel().CancelTransfer(_received, new CashierSessionInfo()));
+      Assert.Equal("The transfer could not be cancelled", _ex.Message);
+      Assert.Equal(CashierSessionTransferStatus.Received, _received.Status);
+    }
+
+    // A reopen of cashier sessions without a time limit (the first commit has the base only).
+    private class CashierSessionReopen : ReopenSessions
+    {
+      public override String GetReopenTypeDescription() { return "cashier session"; }
+      protected override Int32 MaxAllowedMinutesToReopenSession() { return 0; }
+    }
+
+    [Fact]
+    public void ReopenIsRefusedToAnotherUserAndWithoutItsCageMovements()
+    {
+      Int64 _session_id = CommonCashierInformation.SessionId;
+      Int32 _user_id = CommonCashierInformation.UserId;
+      String _user_name = CommonCashierInformation.UserName;
+      Int32 _terminal_id = CommonCashierInformation.TerminalId;
+      String _terminal_name = CommonCashierInformation.TerminalName;
+      CashierSessionReopen _reopen = new CashierSessionReopen();
+      OperationUndo.InputUndoOperation _input = new OperationUndo.InputUndoOperation();
+      CashierSessionInfo _closed = new CashierSessionInfo();
+      String _message;
+
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.Enabled", "0" }, { "Cage.AutoMode", "1" }, { "GamingDay.Enabled", "0" } });
+      CommonCashierInformation.SetCashierInformation(0, 41, "cashier", 3, "CASHIER-3");
+      try
+      {
+        _closed.CashierSessionId = 900;
+        _input.CashierSessionInfo = _closed;
+        _input.OperationIdForUndo = 77;
+
+        Assert.False(_reopen.CheckIfCanReopenCashierSession(null, _input, null, out _message));
+        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_INVALID_SESSION", "cashier session", "cashier session"), _message);
+
+        // Only the user who closed it reopens a session.
+        _closed.UserId = 42;
+        Assert.False(_reopen.CheckIfCanReopenCashierSession(_closed, _input, null, out _message));
+        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_CURRENT_USER_DID_NOT_CLOSE_THE_SESSION", "cashier session"), _message);
+
+        // Its user passes the checks up to the cage movements of its close, which can't be read here.
+        _closed.UserId = 41;
+        Assert.False(_reopen.CheckIfCanReopenCashierSession(_closed, _input, null, out _message));
+        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_INVALID_SESSION", "cashier session", "cashier session"), _message);
+
+        // A reopen whose earlier step failed undoes nothing.
+        ArrayList _vouchers;
+        Assert.False(_reopen.UndoOperation(_input, false, null, out _vouchers));
+        Assert.Empty(_vouchers);
+      }
+      finally
+      {
+        CommonCashierInformation.SetCashierInformation(_session_id, _user_id, _user_name, _terminal_id, _terminal_name);
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.Enabled", null }, { "Cage.AutoMode", null }, { "GamingDay.Enabled", null } });
+      }
+    }
+
+    [Fact]
+    public void KioskSessionsCloseOnlyForAnEnabledKioskWithASession()
+    {
+      WELVOLIA.Common.CountR.CountR _kiosk = new WELVOLIA.Common.CountR.CountR();
+
+      // No kiosk: nothing to close.
+      Assert.Equal(CLOSE_SESSION_RC.ERROR_CLOSING_SESSION, WELVOLIA.Common.CountR.CountRBusinessLogic.CloseCountRSessions(5, _kiosk, 1, "admin", null));
+
+      _kiosk.Id = 3;
+      _kiosk.Enabled = false;
+      Assert.Equal(CLOSE_SESSION_RC.DISABLED, WELVOLIA.Common.CountR.CountRBusinessLogic.CloseCountRSessions(5, _kiosk, 1, "admin", null));
+
+      // An enabled kiosk whose session can't be read has no session to collect.
+      _kiosk.Enabled = true;
+      Assert.Equal(CLOSE_SESSION_RC.NO_SESSION, WELVOLIA.Common.CountR.CountRBusinessLogic.CloseCountRSessions(5, _kiosk, 1, "admin", null));
+    }
+
+    [Fact]
+    public void UndoOfAnOperationThatCantBeFoundOrCheckedIsRefused()
+    {
+      OperationUndo.InputUndoOperation _input;
+      OperationUndo.UndoError _error;
+      ArrayList _vouchers;
+      Int64 _undo_operation_id;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.BankTransRefund.Enabled", "1" } });
+      try
+      {
+        // Forced from the TPV: the operation must be read first.
+        _input = UndoInput(OperationCode.CASH_IN);
+        _input.ForceUndoTPV = true;
+        Assert.False(OperationUndo.UndoOperation(_input, false, out _vouchers, out _error, out _undo_operation_id, null));
+        Assert.Equal(OperationUndo.UndoError.NoReversibleOperations, _error);
+        Assert.Equal(0, _undo_operation_id);
+
+        // A withdrawal without an account (bank refund mode reads no balance) is checked and not found.
+        _input = UndoInput(OperationCode.CASH_WITHDRAW);
+        Assert.False(OperationUndo.UndoOperation(_input, false, out _vouchers, out _error, out _undo_operation_id, null));
+        Assert.Equal(OperationUndo.UndoError.NoReversibleOperations, _error);
+
+        // An operation that has no reversibility check is never undone.
+        _input = UndoInput(OperationCode.GIFT_REQUEST);
+        Assert.False(OperationUndo.UndoOperation(_input, false, out _vouchers, out _error, out _undo_operation_id, null));
+        Assert.Equal(OperationUndo.UndoError.Unknown, _error);
+        Assert.Equal(0, _input.OperationIdOfUndo);
+        Assert.Empty(_vouchers);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.BankTransRefund.Enabled", null } });
+      }
+    }
+
+    private static OperationUndo.InputUndoOperation UndoInput(OperationCode Code)
+    {
+      OperationUndo.InputUndoOperation _input = new OperationUndo.InputUndoOperation();
+
+      _input.CodeOperation = Code;
+      _input.CardData = new CardData();
+      _input.CashierSessionInfo = new CashierSessionInfo();
+      _input.CashierSessionInfo.CashierSessionId = 900;
+      _input.OperationIdForUndo = 0;
+
+      return _input;
+    }
+
+    // One row of the given columns and values.
+    private static DataTable Table(String[] Columns, params Object[] Values)
+    {
+      DataTable _table = new DataTable();
+
+      foreach (String _column in Columns)
+      {
+        _table.Columns.Add(_column, typeof(Decimal));
+      }
+      _table.Rows.Add(Values);
+
+      return _table;
     }
   } // CageTests
 }
