@@ -28,51 +28,9 @@ namespace WELVOLIA.Common.TITO
     //
     public static MoneyCollection DB_ReadCurrentMoneyCollection(Int32 TerminalId, SqlTransaction Trx)
     {
-      StringBuilder _sb;
-      MoneyCollection _money_collection;
-
-      try
-      {
-        _sb = new StringBuilder();
-        _sb.AppendLine("SELECT   TOP 1 MC_COLLECTION_ID                 ");
-        _sb.AppendLine("       , MC_TERMINAL_ID                         ");
-        _sb.AppendLine("       , ISNULL(MC_CASHIER_SESSION_ID, 0)       ");
-        _sb.AppendLine("       , ISNULL(MC_STACKER_ID, 0)               ");
-        _sb.AppendLine("       , MC_STATUS                              ");
-        _sb.AppendLine("  FROM   MONEY_COLLECTIONS                      ");
-        _sb.AppendLine(" WHERE   MC_TERMINAL_ID = @pTerminalId          ");
-        _sb.AppendLine("   AND   MC_STATUS      = @pStatus              ");
-        _sb.AppendLine(" ORDER BY MC_COLLECTION_ID DESC                 ");
-
-        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
-        {
-          _cmd.Parameters.Add("@pTerminalId", SqlDbType.Int).Value = TerminalId;
-          _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = (Int32)TITO_MONEY_COLLECTION_STATUS.OPEN;
-
-          using (SqlDataReader _reader = _cmd.ExecuteReader())
-          {
-            if (!_reader.Read())
-            {
-              return null;
-            }
-
-            _money_collection = new MoneyCollection();
-            _money_collection.CollectionId = _reader.GetInt64(0);
-            _money_collection.TerminalId = _reader.GetInt32(1);
-            _money_collection.CashierSessionId = Convert.ToInt64(_reader[2]);
-            _money_collection.StackerId = Convert.ToInt64(_reader[3]);
-            _money_collection.Status = (TITO_MONEY_COLLECTION_STATUS)_reader.GetInt32(4);
-
-            return _money_collection;
-          }
-        }
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
-
-      return null;
+      return DB_ReadOne(" WHERE   MC_TERMINAL_ID = @pTerminalId   AND   MC_STATUS = @pStatus ", Trx,
+                        new SqlParameter("@pTerminalId", SqlDbType.Int) { Value = TerminalId },
+                        new SqlParameter("@pStatus", SqlDbType.Int) { Value = (Int32)TITO_MONEY_COLLECTION_STATUS.OPEN });
     } // DB_ReadCurrentMoneyCollection
 
     //------------------------------------------------------------------------------

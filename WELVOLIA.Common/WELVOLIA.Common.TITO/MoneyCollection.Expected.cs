@@ -1,5 +1,5 @@
-// MoneyCollection (TITO): one money collection read by its id, its expected ticket totals
-// (MC_EXPECTED_TICKET_*, MC_EXPECTED_RE_TICKET_*, MC_EXPECTED_PROMO_RE_TICKET_*) written back.
+// MoneyCollection (TITO): one money collection read (by its id, or as a terminal's current one), its expected
+// ticket totals (MC_EXPECTED_TICKET_*, MC_EXPECTED_RE_TICKET_*, MC_EXPECTED_PROMO_RE_TICKET_*) written back.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -24,13 +24,28 @@ namespace WELVOLIA.Common.TITO
     //
     public static MoneyCollection DB_Read(Int64 MoneyCollectionId, SqlTransaction Trx)
     {
+      return DB_ReadOne(" WHERE   MC_COLLECTION_ID = @pCollectionId ", Trx, new SqlParameter("@pCollectionId", SqlDbType.BigInt) { Value = MoneyCollectionId });
+    } // DB_Read
+
+    //------------------------------------------------------------------------------
+    // PURPOSE : The latest money collection the condition (Where, with its Parameters) selects: its terminal,
+    //           cashier session, stacker, status and expected ticket totals.
+    //
+    // RETURNS : The collection; null when there is none or on a database error.
+    //
+    private static MoneyCollection DB_ReadOne(String Where, SqlTransaction Trx, params SqlParameter[] Parameters)
+    {
       StringBuilder _sb;
       MoneyCollection _collection;
 
       try
       {
         _sb = new StringBuilder();
-        _sb.AppendLine("SELECT   MC_COLLECTION_ID                                 ");
+        _sb.AppendLine("SELECT   TOP 1 MC_COLLECTION_ID                           ");
+        _sb.AppendLine("       , ISNULL(MC_TERMINAL_ID, 0)                        ");
+        _sb.AppendLine("       , ISNULL(MC_CASHIER_SESSION_ID, 0)                 ");
+        _sb.AppendLine("       , ISNULL(MC_STACKER_ID, 0)                         ");
+        _sb.AppendLine("       , MC_STATUS                                        ");
         _sb.AppendLine("       , ISNULL(MC_EXPECTED_TICKET_AMOUNT, 0)             ");
         _sb.AppendLine("       , ISNULL(MC_EXPECTED_TICKET_COUNT, 0)              ");
         _sb.AppendLine("       , ISNULL(MC_EXPECTED_RE_TICKET_AMOUNT, 0)          ");
@@ -38,11 +53,12 @@ namespace WELVOLIA.Common.TITO
         _sb.AppendLine("       , ISNULL(MC_EXPECTED_PROMO_RE_TICKET_AMOUNT, 0)    ");
         _sb.AppendLine("       , ISNULL(MC_EXPECTED_PROMO_RE_TICKET_COUNT, 0)     ");
         _sb.AppendLine("  FROM   MONEY_COLLECTIONS                                ");
-        _sb.AppendLine(" WHERE   MC_COLLECTION_ID = @pCollectionId                ");
+        _sb.AppendLine(Where);
+        _sb.AppendLine(" ORDER BY MC_COLLECTION_ID DESC                           ");
 
         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
-          _cmd.Parameters.Add("@pCollectionId", SqlDbType.BigInt).Value = MoneyCollectionId;
+          _cmd.Parameters.AddRange(Parameters);
 
           using (SqlDataReader _reader = _cmd.ExecuteReader())
           {
@@ -53,12 +69,16 @@ namespace WELVOLIA.Common.TITO
 
             _collection = new MoneyCollection();
             _collection.CollectionId = _reader.GetInt64(0);
-            _collection.ExpectedTicketAmount = Convert.ToDecimal(_reader[1]);
-            _collection.ExpectedTicketCount = Convert.ToInt32(_reader[2]);
-            _collection.ExpectedRETicketAmount = Convert.ToDecimal(_reader[3]);
-            _collection.ExpectedRETicketCount = Convert.ToInt32(_reader[4]);
-            _collection.ExpectedPromoRETicketAmount = Convert.ToDecimal(_reader[5]);
-            _collection.ExpectedPromoRETicketCount = Convert.ToInt32(_reader[6]);
+            _collection.TerminalId = Convert.ToInt32(_reader[1]);
+            _collection.CashierSessionId = Convert.ToInt64(_reader[2]);
+            _collection.StackerId = Convert.ToInt64(_reader[3]);
+            _collection.Status = (TITO_MONEY_COLLECTION_STATUS)Convert.ToInt32(_reader[4]);
+            _collection.ExpectedTicketAmount = Convert.ToDecimal(_reader[5]);
+            _collection.ExpectedTicketCount = Convert.ToInt32(_reader[6]);
+            _collection.ExpectedRETicketAmount = Convert.ToDecimal(_reader[7]);
+            _collection.ExpectedRETicketCount = Convert.ToInt32(_reader[8]);
+            _collection.ExpectedPromoRETicketAmount = Convert.ToDecimal(_reader[9]);
+            _collection.ExpectedPromoRETicketCount = Convert.ToInt32(_reader[10]);
 
             return _collection;
           }
@@ -70,7 +90,7 @@ namespace WELVOLIA.Common.TITO
       }
 
       return null;
-    } // DB_Read
+    } // DB_ReadOne
 
     //------------------------------------------------------------------------------
     // PURPOSE : Writes the collection's expected ticket amounts and counts.

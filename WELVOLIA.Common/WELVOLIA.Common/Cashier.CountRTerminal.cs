@@ -18,34 +18,12 @@ namespace WELVOLIA.Common
     //
     public static Boolean GetCashierTerminalIdFromCountR(Int32 CountRId, out Int32 CashierTerminalId, SqlTransaction Trx)
     {
-      Object _obj;
+      Int32? _cashier_terminal_id;
 
-      CashierTerminalId = 0;
+      _cashier_terminal_id = new WELVOLIA.Common.CountR.CountR().GetAssociatedCashierTerminalId(CountRId, Trx);
+      CashierTerminalId = _cashier_terminal_id ?? 0;
 
-      try
-      {
-        using (SqlCommand _cmd = new SqlCommand("SELECT TOP 1 CT_CASHIER_ID FROM CASHIER_TERMINALS WHERE CT_COUNTR_ID = @pCountRId", Trx.Connection, Trx))
-        {
-          _cmd.Parameters.Add("@pCountRId", SqlDbType.Int).Value = CountRId;
-
-          _obj = _cmd.ExecuteScalar();
-        }
-
-        if (_obj == null || _obj == DBNull.Value)
-        {
-          return false;
-        }
-
-        CashierTerminalId = Convert.ToInt32(_obj);
-
-        return true;
-      }
-      catch (Exception _ex)
-      {
-        Log.Exception(_ex);
-      }
-
-      return false;
+      return _cashier_terminal_id.HasValue;
     } // GetCashierTerminalIdFromCountR
 
     //------------------------------------------------------------------------------

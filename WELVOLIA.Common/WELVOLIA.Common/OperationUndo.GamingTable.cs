@@ -12,13 +12,15 @@ namespace WELVOLIA.Common
   {
     //------------------------------------------------------------------------------
     // PURPOSE: A sale's chips left the table (credits) and a purchase's came in (fills): the undo takes
-    //          TotalChips off that total of the table session of this cashier session. The session holds
-    //          one total in all currencies, so IsoType picks no column. True when there is nothing to take.
+    //          TotalChips, in the currency of IsoType, off that total of the table session of this cashier
+    //          session, which is kept in the national currency (as GamingTablesDealerSessions keeps its
+    //          session's). True when there is nothing to take.
     //
     private static Boolean UpdateGamingTableSession(Int64 CashierSessionId, Int64 GamingTableSessionId, OperationCode OperationCode,
                                                     Currency TotalChips, CurrencyIsoType IsoType, SqlTransaction Trx)
     {
       StringBuilder _sb;
+      Currency _national_chips;
 
       if (GamingTableSessionId <= 0 || (Decimal)TotalChips == 0)
       {
@@ -40,9 +42,15 @@ namespace WELVOLIA.Common
 
       try
       {
+        _national_chips = TotalChips;
+        if (IsoType != null && !String.IsNullOrEmpty(IsoType.IsoCode))
+        {
+          _national_chips = WELVOLIA.CommonA.CurrencyExchange.GetExchange(TotalChips, IsoType.IsoCode, CurrencyExchange.GetNationalCurrency(), Trx);
+        }
+
         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
-          _cmd.Parameters.Add("@pChips", SqlDbType.Money).Value = (Decimal)TotalChips;
+          _cmd.Parameters.Add("@pChips", SqlDbType.Money).Value = (Decimal)_national_chips;
           _cmd.Parameters.Add("@pSessionId", SqlDbType.BigInt).Value = GamingTableSessionId;
           _cmd.Parameters.Add("@pCashierSessionId", SqlDbType.BigInt).Value = CashierSessionId;
 
