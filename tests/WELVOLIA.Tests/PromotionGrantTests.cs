@@ -164,13 +164,15 @@ namespace WELVOLIA.Tests
     public void Buckets_EmptyBucketsAreClearedOncePerGamingDay()
     {
       DateTime _done;
+      DateTime _after_opening;
       DateTime _before_opening;
 
       // The gaming day opens at 23:00: a stamp after the last opening is today, even on yesterday's date.
       TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "23" } });
-      _done = WELVOLIA.CommonA.Misc.TodayOpening().AddMinutes(30);
+      _after_opening = WELVOLIA.CommonA.Misc.TodayOpening().AddMinutes(30);
+      _done = _after_opening;
       Assert.True(Buckets.BucketsEmpty(ref _done));
-      Assert.Equal(WELVOLIA.CommonA.Misc.TodayOpening().AddMinutes(30), _done);
+      Assert.Equal(_after_opening, _done);
 
       // A stamp before the opening runs the delete; without a database it fails and the stamp stays, so the next
       // call tries again.
