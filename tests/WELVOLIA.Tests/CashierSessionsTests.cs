@@ -117,10 +117,11 @@ namespace WELVOLIA.Tests
         { "MobileBank.RegisterShortfallOnDeposit", "0" },
       });
 
-      // The cashier takes in 1000; a mobile bank in the session sold 400 of it, deposited 250, lost 50 and
-      // handed in 20 over.
+      // The cashier takes in 1000 and pays a prize of 100; a mobile bank in the session sold 400, deposited 250,
+      // lost 50 and handed in 20 over.
       _movements = NewMovements();
       AddMovement(_movements, 9, 0, (Int32)CASHIER_MOVEMENT.CASH_IN_SPLIT1, "MXN", 0m, 1000m);
+      AddMovement(_movements, 9, 0, (Int32)CASHIER_MOVEMENT.PRIZES, "MXN", 100m, 0m);
       AddMovement(_movements, 9, 1, (Int32)MBMovementType.TransferCredit, "MXN", 0m, 400m);
       AddMovement(_movements, 9, 1, (Int32)MBMovementType.DepositCash, "MXN", 0m, 250m);
       AddMovement(_movements, 9, 1, (Int32)MBMovementType.CloseSessionWithCashLost, "MXN", 0m, 50m);
@@ -133,8 +134,9 @@ namespace WELVOLIA.Tests
       Assert.Equal(250m, (Decimal)_stats.mb_deposit_amount);
       Assert.Equal(50m, (Decimal)_stats.mb_total_balance_lost);
       Assert.Equal(20m, (Decimal)_stats.total_cash_over);
-      // 1000 - 120 pending - 50 lost + 20 over.
-      Assert.Equal(850m, (Decimal)_stats.final_balance);
+      Assert.Equal(100m, (Decimal)_stats.prize_payment);
+      // 1000 - 100 prize - 120 pending - 50 lost + 20 over.
+      Assert.Equal(750m, (Decimal)_stats.final_balance);
     }
 
     [Fact]
