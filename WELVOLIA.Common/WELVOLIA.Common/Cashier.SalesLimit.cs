@@ -50,10 +50,12 @@ namespace WELVOLIA.Common
 
       GetSalesLimitColumns(Type, false, out _user_limit_column, out _limit_column, out _sold_column);
 
+      // NOLOCK: at the session opening the caller's transaction holds the new session's row, on which this read in a
+      // transaction of its own would wait
       _sb = new StringBuilder();
       _sb.AppendLine(" SELECT   ISNULL(" + _user_limit_column + ", 0)                            ");
       _sb.AppendLine("        , ISNULL((SELECT   SUM(" + _sold_column + ")                          ");
-      _sb.AppendLine("                    FROM   CASHIER_SESSIONS                                  ");
+      _sb.AppendLine("                    FROM   CASHIER_SESSIONS WITH (NOLOCK)                    ");
       _sb.AppendLine("                   WHERE   CS_USER_ID = GU_USER_ID                           ");
       _sb.AppendLine("                     AND   CS_STATUS  = @pStatusOpen), 0)                     ");
       _sb.AppendLine("   FROM   GUI_USERS                                                           ");
