@@ -140,6 +140,30 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void SessionStatsCountHandpaysCardReplacementsAndNonRedeemablePromotions()
+    {
+      DataTable _movements;
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      // The cashier pays a handpay of 60, charges a card replacement of 30, grants a non-redeemable promotion of
+      // 40 and cancels 15 of it: movements the stats count, none of them one that counts in no total.
+      _movements = NewMovements();
+      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.HANDPAY, "MXN", 60m, 0m);
+      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.CARD_REPLACEMENT, "MXN", 0m, 30m);
+      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.PROMOTION_NOT_REDEEMABLE, "MXN", 0m, 40m);
+      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.PROMO_CANCEL, "MXN", 15m, 0m);
+
+      CashierSessionsReports.BuildGroupByConcept(12, _movements, null, out _stats);
+
+      Assert.Equal(60m, (Decimal)_stats.handpay_payment);
+      Assert.Equal(40m, (Decimal)_stats.promo_nr);
+      Assert.Equal(15m, (Decimal)_stats.cancel_promo_nr);
+      Assert.Equal(30m, (Decimal)_stats.cards_usage);
+    }
+
+    [Fact]
     public void MobileBankDepositRenewsItsSalesLimitOnlyWithinWhatTheSessionHasLeft()
     {
       Currency _increment;
