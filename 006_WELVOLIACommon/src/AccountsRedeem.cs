@@ -1892,7 +1892,7 @@ namespace WELVOLIA.Common
 
           // The cash-out vouchers replace the list, and the promotion-lost vouchers are appended
           // after them.
-          VoucherList = VoucherBuilder.CashOut(voucher);
+          VoucherList = VoucherBuilder.CashOut(operationVoucherCashOut, SqlTrx);
 
           if (_list != null)
           {

@@ -16,7 +16,7 @@ namespace WELVOLIA.Common
   /// Holds the amounts and options used to print a cash-out or prize payment voucher; each builder
   /// method fills this instance and returns it for chaining.
   /// </summary>
-  public class VoucherCashOutEntity
+  public partial class VoucherCashOutEntity
   {
     
     private readonly IHandpaysController _handpaysController;

@@ -18,5 +18,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public string TaxesHtml { get; set; }
     public string TerminalName { get; set; }
     public Bralavia.Vouchers.Application.VoucherCashOutEntity VoucherCashoutEntity { get; set; }
+    // The cashier's entity the factory copied, whole (its copy above leaves out split and redeem fields the vouchers print).
+    public WELVOLIA.Common.VoucherCashOutEntity CashOutEntity { get; set; }
   } // VoucherBuilderCashOutDto
 }

@@ -1,7 +1,7 @@
 // VoucherBuilder (part): the forms that take the voucher DTOs the 006 factories build (VoucherGiftRequestFactory,
-// VoucherGiftCancellationFactory, VoucherBuilderPromoLostFactory, VoucherBuilderUndoOperationFactory), as GiftInstance,
-// AccountsRedeem, the operation undo, handpays and tournament prizes call them inside
-// namespace WELVOLIA.Common; each hands its fields on to the VoucherBuilder method of the same job.
+// VoucherGiftCancellationFactory, VoucherBuilderPromoLostFactory, VoucherBuilderUndoOperationFactory,
+// VoucherBuilderCashOutFactory), as GiftInstance, AccountsRedeem, the operation undo, handpays and tournament prizes
+// call them inside namespace WELVOLIA.Common; each hands its fields on to the VoucherBuilder method of the same job.
 using System;
 using System.Collections;
 using System.Data.SqlClient;
@@ -48,6 +48,21 @@ namespace WELVOLIA.Common
     {
       return Bralavia.Vouchers.Application.VoucherBusinessLogics.VoucherBuilder.PromoLost(VoucherInformation, SQLTransaction, out VoucherList);
     } // PromoLost
+
+    // The cash-out vouchers of a redeem from the cashier's entity the factory keeps whole on the DTO, with the voucher id and
+    // work mode the caller set on the DTO (the local payment system's reprint) and the caller's transaction. A bank check's
+    // CHECK currency adds nothing the entity lacks: the voucher prints the check lines from its pay order's check payment.
+    public static ArrayList CashOut(VoucherBuilderCashOutDto VoucherInformation, SqlTransaction SQLTransaction)
+    {
+      VoucherCashOutEntity _entity;
+
+      _entity = VoucherInformation.CashOutEntity;
+      _entity.SQLTransaction = SQLTransaction;
+      _entity.VoucherId = VoucherInformation.VoucherId;
+      _entity.WorkMode = VoucherInformation.WorkMode;
+
+      return CashOut(_entity);
+    } // CashOut
 
     public static ArrayList UndoOperation(VoucherBuilderUndoOperationDto VoucherInformation, SqlTransaction SQLTransaction)
     {

@@ -11,6 +11,14 @@ namespace WELVOLIA.Common
     public VoucherCashOut(VoucherCashOutEntity VoucherCashoutEntity)
       : base(VoucherCashoutEntity.OperationId, VoucherCashoutEntity.Mode, VoucherCashoutEntity.OperationCode, VoucherCashoutEntity.SQLTransaction)
     {
+      // A reprint of the local payment system's voucher takes its id, which the voucher prints and is saved under
+      // (as VoucherHandpayAuthorized keeps the id of a voucher printed in the data thread).
+      if (VoucherCashoutEntity.WorkMode == (Int32)Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.VoucherMode.RePrintMode
+          && VoucherCashoutEntity.VoucherId > 0)
+      {
+        VoucherId = VoucherCashoutEntity.VoucherId;
+      }
+
       LoadVoucher("VoucherCashOut");
 
       LoadHeader(VoucherCashoutEntity.SplitInformation.company_a.header);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Bralavia.CommonExtended;
 using Bralavia.Constants.Legacy;
@@ -6,6 +7,8 @@ using Bralavia.Enums;
 using Bralavia.Logger;
 using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
 using Bralavia.Taxes.Application.Controllers;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common;
 using Xunit;
 using AccountBalance = WELVOLIA.Common.MultiPromos.AccountBalance;
@@ -15,7 +18,7 @@ namespace WELVOLIA.Tests
 {
   // Accounts and card data (issue 21): the card read's chips check, the redeem's amounts with the anti money
   // laundering and external control checks, the block and unblock of an account, the card replacement and the
-  // recharge, each as far as it goes without a database.
+  // recharge, and the redeem's cash-out vouchers, each as far as it goes without a database.
   [Collection("Core")]
   public class CardDataTests
   {
@@ -211,6 +214,47 @@ namespace WELVOLIA.Tests
                                            out _output, out _warning_zero, out _sales_limit_text, out _error_text));
       Assert.True(_warning_zero);
       Assert.Equal("", _error_text);
+    }
+
+    [Fact]
+    public void CashOutVouchersOfALocalPaymentSystemReprintTakeTheReprintedVouchersId()
+    {
+      VoucherCashOutEntity _entity;
+      VoucherBuilderCashOutDto _dto;
+      ArrayList _vouchers;
+      VoucherCashOut _voucher;
+
+      Resource.Init("en-US");
+      // The voucher parameters of each operation: a multisite center takes its defaults without reading the database.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", "1" } });
+      WELVOLIA.CommonA.OperationVoucherParams.LoadData = true;
+      Assert.True(WELVOLIA.CommonA.OperationVoucherParams.LoadOperationVoucherParameters());
+      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
+
+      // The entity of a redeem as the factory keeps it, previewed (nothing saved).
+      _entity = new VoucherCashOutEntity();
+      _entity.OperationId = 77;
+      _entity.OperationCode = OperationCode.CASH_OUT;
+      _entity.Mode = PrintMode.Preview;
+      _entity.VoucherAccountInfo = new String[] { "Account 42" };
+      _entity.AccountId = 42;
+      _entity.BalanceBeforeCashOut = 300;
+      _entity.SplitInformation = new TYPE_SPLITS { company_a = new TYPE_SPLIT_ELEMENT { header = "", footer = "" } };
+      _entity.PayOrder = new PaymentOrder();
+      _entity.CashPayment = 280;
+
+      // On the data thread the redeem reprints the local payment system's voucher 5501: the cash-out voucher is that one.
+      _dto = new VoucherBuilderCashOutDto { CashOutEntity = _entity, VoucherId = 5501, WorkMode = (Int32)VoucherMode.RePrintMode };
+      _vouchers = VoucherBuilder.CashOut(_dto, null);
+
+      _voucher = Assert.IsType<VoucherCashOut>(Assert.Single(_vouchers));
+      Assert.Equal(5501L, _voucher.VoucherId);
+      Assert.Contains(Resource.String("STR_VOUCHER_VOUCHER_ID") + ": 5501", _voucher.VoucherHTML);
+      Assert.Contains("Account 42", _voucher.VoucherHTML);
+
+      // A new print keeps the voucher's own id (none in a preview), whatever id the DTO holds.
+      _dto.WorkMode = (Int32)VoucherMode.PrintMode;
+      Assert.Equal(0L, ((VoucherCashOut)Assert.Single(VoucherBuilder.CashOut(_dto, null))).VoucherId);
     }
   }
 }

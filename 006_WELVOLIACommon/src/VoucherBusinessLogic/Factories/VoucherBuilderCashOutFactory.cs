@@ -48,6 +48,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
             }
 
             _voucherCashOutEntityMapper.Map(voucherCashOutEntity, VoucherInformation.VoucherCashoutEntity);
+            VoucherInformation.CashOutEntity = voucherCashOutEntity;
             ITaxController taxController = new TaxController(Log.GetLogger());
 
 
