@@ -1,6 +1,7 @@
 // Cashier.GetCashierDrawGame: the game (GAMES) under which the draw played at the cashier is counted in the
 // terminal stats. The cashier's recharges generate their terminal draw recharges for the welcome draw, promo
-// game 1 (TerminalDraw.GenerateTerminalDrawRecharge): its game is the GAMES row of that promo game's name.
+// game 1 (TerminalDraw.GenerateTerminalDrawRecharge). No column ties a promo game to a game, so its game is read
+// as the GAMES row of that promo game's name, the one link the two tables share.
 using System;
 using System.Data;
 using System.Data.SqlClient;
