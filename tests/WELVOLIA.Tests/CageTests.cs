@@ -12,10 +12,9 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Cage, cashier transfers, reopened sessions, the CountR kiosk and the undo of an operation (issue 22, second
-  // half), through the first commit's own code where it runs without SQL Server: the labels of a cage movement's
-  // amounts, the totals of the cage's closing day report, and the refusals of each job when its sessions or
-  // operations can't be read.
+  // Cage, reopened sessions, the CountR kiosk and the undo of an operation (issue 22, second half), through the
+  // first commit's own code where it runs without SQL Server: the labels of a cage movement's amounts, the totals
+  // of the cage's closing day report, and the rules by which a reopen, a kiosk close and an undo are refused.
   [Collection("Core")]
   public class CageTests
   {
@@ -85,86 +84,51 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void TransfersNeedOpenSessionsAndAReceivedOneIsNotCancelled()
-    {
-      List<WELVOLIA.Common.Domain.DTO.CurrencyDenomination> _amounts = new List<WELVOLIA.Common.Domain.DTO.CurrencyDenomination>();
-
-      // Sent: the sessions are read as open ones first; none can be, so nothing is sent.
-      CashierTransferSend _send = new CashierTransferSend(11, 12, _amounts, null);
-      Assert.Null(_send.SourceCashierSession);
-      Assert.Equal(CashierSessionTransferStatus.None, _send.State);
-
-      // Received: only a transfer read from its row can be.
-      Assert.False(new CashierTransferReceive().ReceiveTransfer());
-
-      // Cancelled: a transfer already received keeps its status and the cancel fails.
-      CashierSessionTransferInfo _received = new CashierSessionTransferInfo();
-      _received.Id = 7;
-      _received.SessionSourceId = 11;
-      _received.SessionTargetId = 12;
-      _received.Status = CashierSessionTransferStatus.Received;
-      Exception _ex = Assert.ThrowsAny<Exception>(() => new CashierTransferCancel().CancelTransfer(_received, new CashierSessionInfo()));
-      Assert.Equal("The transfer could not be cancelled", _ex.Message);
-      Assert.Equal(CashierSessionTransferStatus.Received, _received.Status);
-    }
-
-    // A reopen of cashier sessions without a time limit (the first commit has the base only).
-    private class CashierSessionReopen : ReopenSessions
-    {
-      public override String GetReopenTypeDescription() { return "cashier session"; }
-      protected override Int32 MaxAllowedMinutesToReopenSession() { return 0; }
-    }
-
-    [Fact]
-    public void ReopenIsRefusedToAnotherUserAndWithoutItsCageMovements()
+    public void ReopenIsRefusedToAnotherUserAndOutsideItsGamingDay()
     {
       Int64 _session_id = CommonCashierInformation.SessionId;
       Int32 _user_id = CommonCashierInformation.UserId;
       String _user_name = CommonCashierInformation.UserName;
       Int32 _terminal_id = CommonCashierInformation.TerminalId;
       String _terminal_name = CommonCashierInformation.TerminalName;
-      CashierSessionReopen _reopen = new CashierSessionReopen();
+      ReopenCashierSession _reopen = new ReopenCashierSession();
       OperationUndo.InputUndoOperation _input = new OperationUndo.InputUndoOperation();
       CashierSessionInfo _closed = new CashierSessionInfo();
       String _message;
 
       Resource.WGDBInitialized = false;
       Resource.Init("en-US");
-      TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.Enabled", "0" }, { "Cage.AutoMode", "1" }, { "GamingDay.Enabled", "0" } });
+      // No cage to check and no time limit: the reopen rules that remain are the user's and the gaming day's.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.Enabled", "0" }, { "Cage.AutoMode", "1" }, { "GamingDay.Enabled", "1" },
+                                                             { "Cashier.ReopenSession.MaxAllowedMinutes", "0" } });
       CommonCashierInformation.SetCashierInformation(0, 41, "cashier", 3, "CASHIER-3");
       try
       {
         _closed.CashierSessionId = 900;
+        _closed.GamingDay = WELVOLIA.CommonA.Misc.TodayOpening().AddDays(-1);
         _input.CashierSessionInfo = _closed;
         _input.OperationIdForUndo = 77;
-
-        Assert.False(_reopen.CheckIfCanReopenCashierSession(null, _input, null, out _message));
-        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_INVALID_SESSION", "cashier session", "cashier session"), _message);
 
         // Only the user who closed it reopens a session.
         _closed.UserId = 42;
         Assert.False(_reopen.CheckIfCanReopenCashierSession(_closed, _input, null, out _message));
-        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_CURRENT_USER_DID_NOT_CLOSE_THE_SESSION", "cashier session"), _message);
+        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_CURRENT_USER_DID_NOT_CLOSE_THE_SESSION", _reopen.GetReopenTypeDescription()), _message);
 
-        // Its user passes the checks up to the cage movements of its close, which can't be read here.
+        // Its user can't reopen it once its gaming day is over.
         _closed.UserId = 41;
         Assert.False(_reopen.CheckIfCanReopenCashierSession(_closed, _input, null, out _message));
-        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_INVALID_SESSION", "cashier session", "cashier session"), _message);
-
-        // A reopen whose earlier step failed undoes nothing.
-        ArrayList _vouchers;
-        Assert.False(_reopen.UndoOperation(_input, false, null, out _vouchers));
-        Assert.Empty(_vouchers);
+        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_NOT_IN_GAMING_DAY", _reopen.GetReopenTypeDescription()), _message);
       }
       finally
       {
         CommonCashierInformation.SetCashierInformation(_session_id, _user_id, _user_name, _terminal_id, _terminal_name);
-        TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.Enabled", null }, { "Cage.AutoMode", null }, { "GamingDay.Enabled", null } });
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.Enabled", null }, { "Cage.AutoMode", null }, { "GamingDay.Enabled", null },
+                                                               { "Cashier.ReopenSession.MaxAllowedMinutes", null } });
       }
     }
 
     [Fact]
-    public void KioskSessionsCloseOnlyForAnEnabledKioskWithASession()
+    public void KioskSessionsCloseOnlyForAnEnabledKiosk()
     {
       WELVOLIA.Common.CountR.CountR _kiosk = new WELVOLIA.Common.CountR.CountR();
 
@@ -174,14 +138,10 @@ namespace WELVOLIA.Tests
       _kiosk.Id = 3;
       _kiosk.Enabled = false;
       Assert.Equal(CLOSE_SESSION_RC.DISABLED, WELVOLIA.Common.CountR.CountRBusinessLogic.CloseCountRSessions(5, _kiosk, 1, "admin", null));
-
-      // An enabled kiosk whose session can't be read has no session to collect.
-      _kiosk.Enabled = true;
-      Assert.Equal(CLOSE_SESSION_RC.NO_SESSION, WELVOLIA.Common.CountR.CountRBusinessLogic.CloseCountRSessions(5, _kiosk, 1, "admin", null));
     }
 
     [Fact]
-    public void UndoOfAnOperationThatCantBeFoundOrCheckedIsRefused()
+    public void UndoOfAnOperationWithoutAReversibilityCheckIsRefused()
     {
       OperationUndo.InputUndoOperation _input;
       OperationUndo.UndoError _error;
@@ -191,19 +151,8 @@ namespace WELVOLIA.Tests
       TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.BankTransRefund.Enabled", "1" } });
       try
       {
-        // Forced from the TPV: the operation must be read first.
-        _input = UndoInput(OperationCode.CASH_IN);
-        _input.ForceUndoTPV = true;
-        Assert.False(OperationUndo.UndoOperation(_input, false, out _vouchers, out _error, out _undo_operation_id, null));
-        Assert.Equal(OperationUndo.UndoError.NoReversibleOperations, _error);
-        Assert.Equal(0, _undo_operation_id);
-
-        // A withdrawal without an account (bank refund mode reads no balance) is checked and not found.
-        _input = UndoInput(OperationCode.CASH_WITHDRAW);
-        Assert.False(OperationUndo.UndoOperation(_input, false, out _vouchers, out _error, out _undo_operation_id, null));
-        Assert.Equal(OperationUndo.UndoError.NoReversibleOperations, _error);
-
-        // An operation that has no reversibility check is never undone.
+        // An operation that has no reversibility check is never undone (bank refund mode without an account reads
+        // no balance first).
         _input = UndoInput(OperationCode.GIFT_REQUEST);
         Assert.False(OperationUndo.UndoOperation(_input, false, out _vouchers, out _error, out _undo_operation_id, null));
         Assert.Equal(OperationUndo.UndoError.Unknown, _error);

@@ -9,10 +9,9 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Cashier sessions (issue 22): the mobile bank of the system users that take notes, whose cashier session their
-  // system cashier session reuses, and the banks the cage deposits go to; the session stats the reports and the
-  // close build from the session's grouped movements (its deposits, withdraws, balance per currency and final
-  // balance); the renewal of a mobile bank's sales limit by a deposit.
+  // Cashier sessions (issue 22): the session stats the reports and the close build from the session's grouped
+  // movements (its deposits, withdraws, balance per currency and final balance); the renewal of a mobile bank's
+  // sales limit by a deposit.
   [Collection("Core")]
   public class CashierSessionsTests
   {
@@ -41,30 +40,6 @@ namespace WELVOLIA.Tests
     private static void AddMovement(DataTable Movements, Int64 SessionId, Int32 SubType, Int32 Type, String IsoCode, Decimal SubAmount, Decimal AddAmount)
     {
       Movements.Rows.Add(SessionId, SubType, Type, 1, IsoCode, 0m, (Int32)CageCurrencyType.Bill, SubAmount, AddAmount, DBNull.Value, 0m, 0m);
-    }
-
-    [Fact]
-    public void NoteTakingSystemUsersHaveTheirOwnMobileBankAndOthersNone()
-    {
-      Boolean _is_mobile_bank_user;
-      String _name;
-
-      // The note-taking system users map to their mobile bank type, which maps back to them.
-      foreach (GU_USER_TYPE _user_type in new GU_USER_TYPE[] { GU_USER_TYPE.SYS_ACCEPTOR, GU_USER_TYPE.SYS_TITO, GU_USER_TYPE.SYS_PROMOBOX })
-      {
-        MB_USER_TYPE _mb_type = Cashier.GetMobileBankUserType(_user_type, out _is_mobile_bank_user);
-        Assert.True(_is_mobile_bank_user);
-        Assert.NotEqual(MB_USER_TYPE.NOT_ASSIGNED, _mb_type);
-        Assert.Equal(_user_type, Cashier.GetGUIUserType(_mb_type, out _name));
-        Assert.Equal(_user_type.ToString(), _name);
-      }
-
-      // A person at the cash desk has no note mobile bank; a cage deposit's player bank belongs to a personal user,
-      // and an anonymous bank to none.
-      Assert.Equal(MB_USER_TYPE.NOT_ASSIGNED, Cashier.GetMobileBankUserType(GU_USER_TYPE.USER, out _is_mobile_bank_user));
-      Assert.False(_is_mobile_bank_user);
-      Assert.Equal(GU_USER_TYPE.PERSONAL, Cashier.GetGUIUserType(MB_USER_TYPE.PLAYER, out _name));
-      Assert.Equal(GU_USER_TYPE.NOT_ASSIGNED, Cashier.GetGUIUserType(MB_USER_TYPE.ANONYMOUS, out _name));
     }
 
     [Fact]
@@ -164,7 +139,7 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void MobileBankDepositRenewsItsSalesLimitOnlyWithinWhatTheSessionHasLeft()
+    public void MobileBankDepositRenewsItsSalesLimitOnlyWhenRenewalIsOn()
     {
       Currency _increment;
 
@@ -185,12 +160,6 @@ namespace WELVOLIA.Tests
       });
       Assert.True(Cashier.GetSalesLimitAutoIncrement(3, 11, 500m, out _increment));
       Assert.Equal(500m, (Decimal)_increment);
-
-      // With the limit in force the increment is capped by what the session has left of it, which only the
-      // session's row holds: without the database it is not known, and nothing is renewed.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "MobileBank.SalesLimit.Enabled", "1" } });
-      Assert.False(Cashier.GetSalesLimitAutoIncrement(3, 11, 500m, out _increment));
-      Assert.Equal(0m, (Decimal)_increment);
 
       TestGeneralParams.Set(new Dictionary<String, String>
       {

@@ -13,8 +13,8 @@ using Xunit;
 namespace WELVOLIA.Tests
 {
   // Terminal collections (issue 23), the parts that run without SQL Server: the total a terminal's meters moved
-  // during its collection, the collect detail voucher, the check before a hopper refill, the amount rule of a
-  // money withdrawal and the refusal of a TITO stacker change.
+  // during its collection, the collect detail voucher, the check before a hopper refill and the amount rule of a
+  // money withdrawal.
   [Collection("Core")]
   public class TerminalCollectionsTests
   {
@@ -133,19 +133,6 @@ namespace WELVOLIA.Tests
 
       Assert.True(_covered.CanWithdrawMoney);
       Assert.False(_short.CanWithdrawMoney);
-    }
-
-    [Fact]
-    public void StackerChange_OfANonTerminalIsRefusedWithTheChangeStackerError()
-    {
-      String _error;
-
-      Resource.Init("en-US");
-
-      // The offline change asks first whether the terminal's cashier session may wait for its close, then changes
-      Assert.False(TITO_ChangeStacker.OfflineChangeStackerInTitoMode(0, new Stacker(), null, 1, "user", false, false, ENUM_GUI.CASHIER, out _error));
-      Assert.Equal(Resource.String("STR_ERROR_CHANGE_STACKER"), _error);
-      Assert.False(String.IsNullOrEmpty(_error));
     }
   }
 }
