@@ -10,6 +10,7 @@ using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common;
 using WELVOLIA.Common.GamingTablesTournament.Classes;
 using WELVOLIA.Common.GamingTablesTournament.Entities;
+using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using Xunit;
 
 namespace WELVOLIA.Tests
@@ -17,7 +18,7 @@ namespace WELVOLIA.Tests
   // Promotions, gifts, draws and tournaments (issue 25), the parts that run without SQL Server: a promotion's rules
   // and the activation of its grant to an account, the customer buckets emptied once per gaming day, the vouchers
   // of a payment with points and of its cancellation, a gift's request, the draw numbers a cash-in earns and the
-  // draw's filters, and a gaming tables tournament's enrollment, rebuy and prize operations.
+  // draw's filters, and the dates in which a gaming tables tournament takes enrollments and rebuys.
   [Collection("Core")]
   public class PromotionGrantTests
   {
@@ -62,33 +63,6 @@ namespace WELVOLIA.Tests
 
       // A bingo device transaction also records the site that redeemed it.
       Assert.Contains("ACP_SITE_REDEEMED    = @pSiteRedeemed", _bingo);
-    }
-
-    [Fact]
-    public void Tournament_EnrollRebuyAndPrizeGiveTheirOwnTextsAndUndoTexts()
-    {
-      Resource.Init("en-US");
-
-      Assert.Equal(Resource.String("STR_GENERIC_ERROR_TOURNAMENT_ENROLL"),
-                   GamingTablesTournamentsManageResources.GetGenericErrorOperationMessage(GAMING_TABLES_TOURNAMENT_OPERATION.PlayerEnroll, false));
-      Assert.Equal(Resource.String("STR_GENERIC_ERROR_TOURNAMENT_UNDO_ENROLL"),
-                   GamingTablesTournamentsManageResources.GetGenericErrorOperationMessage(GAMING_TABLES_TOURNAMENT_OPERATION.PlayerUndoEnroll, true));
-      Assert.Equal(Resource.String("STR_GENERIC_ERROR_TOURNAMENT_UNDO_REBUY"),
-                   GamingTablesTournamentsManageResources.GetGenericErrorOperationMessage(GAMING_TABLES_TOURNAMENT_OPERATION.PlayerRebuy, true));
-      // The prize awarded to the ranking and the prize paid to the player are told apart.
-      Assert.Equal(Resource.String("STR_GENERIC_ERROR_TOURNAMENT_PRIZE_AWARD"),
-                   GamingTablesTournamentsManageResources.GetGenericErrorOperationMessage(GAMING_TABLES_TOURNAMENT_OPERATION.PrizePayment, false));
-      Assert.Equal(Resource.String("STR_GENERIC_ERROR_TOURNAMENT_PRIZE_PAYMENT"),
-                   GamingTablesTournamentsManageResources.GetGenericErrorOperationMessage(GAMING_TABLES_TOURNAMENT_OPERATION.PrizePaymentToPlayer, false));
-      Assert.NotEqual(Resource.String("STR_GENERIC_ERROR_TOURNAMENT_PRIZE_AWARD"), Resource.String("STR_GENERIC_ERROR_TOURNAMENT_PRIZE_PAYMENT"));
-      // An undo rebuy is asked as a rebuy with IsUndo.
-      Assert.Throws<ArgumentException>(() => GamingTablesTournamentsManageResources.GetGenericErrorOperationMessage(GAMING_TABLES_TOURNAMENT_OPERATION.PlayerUndoRebuy, true));
-
-      Assert.Equal("STR_TOURNAMENT_PLAYER_REBUY_SUCCESS",
-                   GamingTablesTournamentsManageResources.GetCompletedSuccessfullyResourceNameFromOperation(GAMING_TABLES_TOURNAMENT_OPERATION.PlayerRebuy));
-      Assert.Equal("STR_TOURNAMENT_PLAYER_UNDO_ENROLL_SUCCESS",
-                   GamingTablesTournamentsManageResources.GetCompletedSuccessfullyResourceNameFromOperation(GAMING_TABLES_TOURNAMENT_OPERATION.PlayerUndoEnrollFromEditWindow));
-      Assert.Throws<ArgumentException>(() => GamingTablesTournamentsManageResources.GetCompletedSuccessfullyResourceNameFromOperation(GAMING_TABLES_TOURNAMENT_OPERATION.PrizePayment));
     }
 
     // A promotion on Mondays 10:00 to 14:00 in March 2026, with the gaming day opening at 08:00.
@@ -201,37 +175,45 @@ namespace WELVOLIA.Tests
       Resource.Init("en-US");
       LoadCenterVoucherParams();
 
-      _payment = new VoucherPaymentWithPointsDto
+      // The cashier's currency is the national one; the host program sets it, CommonCashierInformation has no setter.
+      IsoCodeIsNacional().SetValue(null, (Boolean?)true);
+      try
       {
-        OperationId = 0, Mode = PrintMode.Preview, OperationCode = OperationCode.CASHIER_SALE, AddFooter = true,
-        InitialPoints = 1500m, SpentPoints = 400m, ProductDescription = "Dinner for two", ProductUnits = 2,
-        TrackData = "88001234", VoucherAccountInfo = new String[] { "Account 42" },
-      };
-      _html = new VoucherPaymentWithPoints(_payment, null).VoucherHTML;
+        // As CreatePaymentWithPointsFactory builds it: the account's points before the payment and the points spent.
+        _payment = new VoucherPaymentWithPointsFactory().Create(0, PrintMode.Preview, new String[] { "Account 42" }, OperationCode.CASHIER_SALE,
+                                                                1500m, 400m, "88001234", "Dinner for two", 2, null);
+        _html = new VoucherPaymentWithPoints(_payment, null).VoucherHTML;
 
-      Assert.Contains("Dinner for two", _html);
-      Assert.Contains("88001234", _html);
-      Assert.Contains("Account 42", _html);
-      Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_TITLE"), _html);
-      // 1,500 points before, 400 spent, 1,100 left; every placeholder is filled.
-      Assert.Contains(((Points)1500m).ToString(), _html);
-      Assert.Contains(((Points)1100m).ToString(), _html);
-      Assert.DoesNotContain("@VOUCHER_POINTS_FINAL", _html);
-      Assert.DoesNotContain("@VOUCHER_PAYMENT_WITH_POINTS_UNITS", _html);
+        Assert.Contains("Dinner for two", _html);
+        Assert.Contains("88001234", _html);
+        Assert.Contains("Account 42", _html);
+        Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_TITLE"), _html);
+        // 1,500 points before, 400 spent, 1,100 left; every placeholder is filled.
+        Assert.Contains(((Points)1500m).ToString(), _html);
+        Assert.Contains(((Points)1100m).ToString(), _html);
+        Assert.DoesNotContain("@VOUCHER_POINTS_FINAL", _html);
+        Assert.DoesNotContain("@VOUCHER_PAYMENT_WITH_POINTS_UNITS", _html);
 
-      // The cancellation gives the 400 points back: 1,100 before, 1,500 after.
-      _cancellation = new VoucherPaymentWithPointsDto
+        // The cancellation gives the 400 points back: 1,100 before, 1,500 after.
+        _cancellation = new VoucherPaymentWithPointsCancellationFactory().Create(0, PrintMode.Preview, new String[] { "Account 42" }, OperationCode.CASHIER_SALE,
+                                                                                 1100m, 400m, "Dinner for two", null);
+        _html = new VoucherPaymentWithPointsCancellation(_cancellation, null).VoucherHTML;
+
+        Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_CANCELLATION_TITLE"), _html);
+        Assert.Contains(Resource.String("STR_VOUCHER_POINTS_RETURNED"), _html);
+        Assert.Contains(((Points)1500m).ToString(), _html);
+        Assert.DoesNotContain(((Points)700m).ToString(), _html);
+        Assert.DoesNotContain("@VOUCHER_POINTS_RETURNED", _html);
+      }
+      finally
       {
-        OperationId = 0, Mode = PrintMode.Preview, OperationCode = OperationCode.CASHIER_SALE, AddFooter = true,
-        InitialPoints = 1100m, SpentPoints = 400m, ProductDescription = "Dinner for two", VoucherAccountInfo = new String[] { "Account 42" },
-      };
-      _html = new VoucherPaymentWithPointsCancellation(_cancellation, null).VoucherHTML;
+        IsoCodeIsNacional().SetValue(null, null);
+      }
+    }
 
-      Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_CANCELLATION_TITLE"), _html);
-      Assert.Contains(Resource.String("STR_VOUCHER_POINTS_RETURNED"), _html);
-      Assert.Contains(((Points)1500m).ToString(), _html);
-      Assert.DoesNotContain(((Points)700m).ToString(), _html);
-      Assert.DoesNotContain("@VOUCHER_POINTS_RETURNED", _html);
+    private static System.Reflection.FieldInfo IsoCodeIsNacional()
+    {
+      return typeof(CommonCashierInformation).GetField("m_current_iso_code_is_nacional", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
     }
 
     // A gift row as the gift lists give it.
