@@ -1,5 +1,5 @@
 // MobileBank (part): the undo of a mobile bank deposit gives the card back the over cash or shortfall it
-// registered (MOBILE_BANKS.MB_OVER_CASH / MB_SHORTFALL_CASH).
+// registered in its cashier session (MOBILE_BANKS.MB_OVER_CASH / MB_SHORTFALL_CASH, MB_CASHIER_SESSION_ID).
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -12,8 +12,9 @@ namespace WELVOLIA.Common
   {
     /// <summary>
     /// Amount (already of the opposite sign, from the reversed movements) is added to the card's over cash or
-    /// shortfall, as MovementType says; any other type registered neither, so there is nothing to give back. The
-    /// totals are the card's own, whatever cashier session (Session) takes the deposit back.
+    /// shortfall in the cashier session (Session) the deposit was made and is undone in, as MovementType says; any
+    /// other type registered neither, so there is nothing to give back. The undo's refund of the card's other
+    /// totals leaves these two to this method, so each is given back once.
     /// </summary>
     public static Boolean DB_MBUndoDeposit(MBCardData CardData, CashierSessionInfo Session, Decimal Amount, MBMovementType MovementType, SqlTransaction Trx)
     {
@@ -33,10 +34,12 @@ namespace WELVOLIA.Common
 
       try
       {
-        using (SqlCommand _cmd = new SqlCommand("UPDATE MOBILE_BANKS SET " + _column + " = ISNULL(" + _column + ", 0) + @pAmount WHERE MB_ACCOUNT_ID = @pCardId", Trx.Connection, Trx))
+        using (SqlCommand _cmd = new SqlCommand("UPDATE MOBILE_BANKS SET " + _column + " = ISNULL(" + _column + ", 0) + @pAmount"
+                                              + " WHERE MB_ACCOUNT_ID = @pCardId AND MB_CASHIER_SESSION_ID = @pCashierSessionId", Trx.Connection, Trx))
         {
           _cmd.Parameters.Add("@pAmount", SqlDbType.Money).Value = Amount;
           _cmd.Parameters.Add("@pCardId", SqlDbType.BigInt).Value = CardData.CardId;
+          _cmd.Parameters.Add("@pCashierSessionId", SqlDbType.BigInt).Value = Session.CashierSessionId;
 
           return _cmd.ExecuteNonQuery() == 1;
         }

@@ -1,6 +1,6 @@
 // OperationUndo (part): the mobile bank movements of an operation (MB_MOVEMENTS) and the mobile bank card's
-// running totals (MOBILE_BANKS: MB_SALES_LIMIT, MB_DEPOSIT_CASH, MB_CASH_IN, MB_PENDING_CASH, MB_OVER_CASH,
-// MB_SHORTFALL_CASH of its cashier session MB_CASHIER_SESSION_ID) that its undo gives back.
+// running totals (MOBILE_BANKS: MB_SALES_LIMIT, MB_DEPOSIT_CASH, MB_CASH_IN, MB_PENDING_CASH of its cashier
+// session MB_CASHIER_SESSION_ID) that its undo gives back.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -74,7 +74,7 @@ namespace WELVOLIA.Common
 
     //------------------------------------------------------------------------------
     // PURPOSE: The sums of the reversed cash-in movements (already of the opposite sign) added to the card's
-    //          totals in the cashier session they were made in.
+    //          totals in the cashier session they were made in (over cash and shortfall: DB_MBUndoDeposit, once).
     //
     private static Boolean DB_UpdateMobileBankTransaction(MBInputParams Refund, SqlTransaction Trx)
     {
@@ -85,8 +85,6 @@ namespace WELVOLIA.Common
       _sb.AppendLine("    SET   MB_DEPOSIT_CASH       = ISNULL(MB_DEPOSIT_CASH, 0)   + @pDeposit      ");
       _sb.AppendLine("        , MB_CASH_IN            = ISNULL(MB_CASH_IN, 0)        + @pCashIn       ");
       _sb.AppendLine("        , MB_PENDING_CASH       = ISNULL(MB_PENDING_CASH, 0)   + @pPendingCash  ");
-      _sb.AppendLine("        , MB_OVER_CASH          = ISNULL(MB_OVER_CASH, 0)      + @pOverCash     ");
-      _sb.AppendLine("        , MB_SHORTFALL_CASH     = ISNULL(MB_SHORTFALL_CASH, 0) + @pShortFallCash ");
       _sb.AppendLine("  WHERE   MB_ACCOUNT_ID         = @pCardId                                      ");
       _sb.AppendLine("    AND   MB_CASHIER_SESSION_ID = @pCashierSessionId                            ");
 
@@ -99,8 +97,6 @@ namespace WELVOLIA.Common
           _cmd.Parameters.Add("@pDeposit", SqlDbType.Money).Value = (Decimal)Refund.MB_Deposit;
           _cmd.Parameters.Add("@pCashIn", SqlDbType.Money).Value = (Decimal)Refund.MB_CashIn;
           _cmd.Parameters.Add("@pPendingCash", SqlDbType.Money).Value = (Decimal)Refund.MB_PendingCash;
-          _cmd.Parameters.Add("@pOverCash", SqlDbType.Money).Value = (Decimal)Refund.MB_OverCash;
-          _cmd.Parameters.Add("@pShortFallCash", SqlDbType.Money).Value = (Decimal)Refund.MB_ShortFallCash;
 
           return _cmd.ExecuteNonQuery() == 1;
         }
