@@ -17,7 +17,7 @@ namespace WELVOLIA.Common
   /// the whole HTML string, so the order of calls matters when one placeholder name is a prefix of
   /// another.
   /// </summary>
-  public class Voucher
+  public partial class Voucher
   {
     #region constant
     public const string VOUCHER_DIV_REPRINT = "<div id=\"HIDDEN_REPRINT_TEXT\"></div>";
@@ -43,13 +43,6 @@ namespace WELVOLIA.Common
     public OperationCode OperationCode;
 
     public OperationVoucherParams.VoucherParameters m_voucher_params;
-
-    // The voucher's parameters (generate, print, reprint, category), as a caller sets them
-    public OperationVoucherParams.VoucherParameters VoucherParams
-    {
-      get { return m_voucher_params; }
-      set { m_voucher_params = value; }
-    }
 
     private Int32 m_num_pending_copies;
     public Int32 NumPendingCopies
@@ -600,7 +593,7 @@ namespace WELVOLIA.Common
 
 
 
-  public class OperationVoucherParams
+  public partial class OperationVoucherParams
   {
     public enum VOUCHER_CATEGORY
     {
@@ -624,12 +617,6 @@ namespace WELVOLIA.Common
       ALWAS_PRINT_ON_REQUEST = 3,
     }
 
-    // The width of the voucher printer's paper
-    public enum PrinterWidthType
-    {
-      TYPE_80MM = 0,
-    }
-
     public enum VOUCHER_QUESTION_TYPE
       {
           NO_QUESTION         = 0,
@@ -638,7 +625,7 @@ namespace WELVOLIA.Common
           BLOCK_MAKE_QUESTION = 3,
       }
 
-    public class VoucherParameters
+    public partial class VoucherParameters
     {
       public bool Generate;
       public bool Print;
@@ -648,7 +635,6 @@ namespace WELVOLIA.Common
       public bool QuestionEnabled;
       public string Description;
       public VOUCHER_CATEGORY Category;
-      public PrinterWidthType PrinterWidth;
 
       public VoucherParameters(bool Generate, bool Reprint, int PrintCopy, bool Question, bool QuestionEnabled, string Description)
       {
@@ -674,13 +660,6 @@ namespace WELVOLIA.Common
         this.QuestionEnabled = QuestionEnabled;
         this.Description = Description;
         this.Category = Category;
-      }
-
-      // The printer's width where the copy count stands: one copy, the caller sets its pending copies itself
-      public VoucherParameters(bool Generate, bool Reprint, PrinterWidthType PrinterWidth, bool Question, bool QuestionEnabled, string Description, VOUCHER_CATEGORY Category)
-        : this(Generate, Reprint, 1, Question, QuestionEnabled, Description, Category)
-      {
-        this.PrinterWidth = PrinterWidth;
       }
     }
   }

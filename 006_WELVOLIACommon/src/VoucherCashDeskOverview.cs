@@ -15,15 +15,8 @@ namespace WELVOLIA.Common
   /// placeholders. Text labels are filled first in LoadVoucherResources, then amounts in
   /// CashDeskOverview. The Company B view has its own template and fills.
   /// </summary>
-  public class VoucherCashDeskOverview : WELVOLIA.CommonA.Voucher
+  public partial class VoucherCashDeskOverview : WELVOLIA.CommonA.Voucher
   {
-    // The views of the overview by what they group, as the cash summary voucher compares them with CashDeskView
-    public static class CASH_DESK_VIEW_TYPE
-    {
-      // The whole cash desk (its net cash, companies A and B together): the default view
-      public const VoucherCashDeskView GROUPED_BY_CASH_DESK = VoucherCashDeskView.ShowDefault;
-    } // CASH_DESK_VIEW_TYPE
-
     /// <summary>
     /// Options for building the overview. The constructor sets defaults: no liabilities, no
     /// filtering, session 0, the national currency, and the default view and summary mode.
