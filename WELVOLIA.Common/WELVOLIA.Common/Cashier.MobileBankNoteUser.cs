@@ -144,7 +144,8 @@ namespace WELVOLIA.Common
     /// <summary>
     /// Closes the old cashier session of a mobile bank left pending closing (the one the caller has just set in
     /// CommonCashierInformation): the bank's cash session in it first, then the session itself, collected at its
-    /// balance, with its closing movement. True when it is closed.
+    /// balance, with its closing movement written under TerminalName, the terminal it is closed from (as the
+    /// cashier movements of a promotion or gift take the caller's terminal name). True when it is closed.
     /// </summary>
     public static Boolean CashierSessionPendingClosing(Int64 MbAccountId, String TerminalName, SqlTransaction Trx)
     {
@@ -158,7 +159,7 @@ namespace WELVOLIA.Common
       {
         if (!MobileBank.DB_MBCloseCashSession(MbAccountId, _session_info, Trx))
         {
-          Log.Error(String.Format("CashierSessionPendingClosing: the cash session of mobile bank {0} in session {1} was not closed ({2}).", MbAccountId, _session_info.CashierSessionId, TerminalName));
+          Log.Error(String.Format("CashierSessionPendingClosing: the cash session of mobile bank {0} in session {1} was not closed.", MbAccountId, _session_info.CashierSessionId));
 
           return false;
         }
@@ -179,13 +180,13 @@ namespace WELVOLIA.Common
 
           if (_cmd.ExecuteNonQuery() != 1)
           {
-            Log.Error(String.Format("CashierSessionPendingClosing: session {0} of mobile bank {1} is not pending closing ({2}).", _session_info.CashierSessionId, MbAccountId, TerminalName));
+            Log.Error(String.Format("CashierSessionPendingClosing: session {0} of mobile bank {1} is not pending closing.", _session_info.CashierSessionId, MbAccountId));
 
             return false;
           }
         }
 
-        _movements = new CashierMovementsTable(_session_info);
+        _movements = new CashierMovementsTable(_session_info, TerminalName);
         _movements.Add(0, CASHIER_MOVEMENT.CLOSE_SESSION, 0, 0, "");
 
         return _movements.Save(Trx);

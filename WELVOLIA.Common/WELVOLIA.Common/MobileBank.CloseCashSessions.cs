@@ -16,6 +16,7 @@ namespace WELVOLIA.Common
     /// Closes the cash session of every mobile bank that has movements in the cashier session. True when there is
     /// none or all are closed; nothing more is written after a failure.
     /// </summary>
+    // CashierUserId (the user who closes) is not written: the Close movements (MB_MOVEMENTS) have no user column.
     public static Boolean DB_MBCloseAllCashSessions(CashierSessionInfo SessionInfo, Int32 CashierUserId, SqlTransaction Trx)
     {
       StringBuilder _sb;
@@ -47,7 +48,7 @@ namespace WELVOLIA.Common
         {
           if (!DB_MBCloseCashSession(_mb_id, SessionInfo, Trx))
           {
-            Log.Error(String.Format("DB_MBCloseAllCashSessions: mobile bank {0} of session {1} (user {2}) not closed.", _mb_id, SessionInfo.CashierSessionId, CashierUserId));
+            Log.Error(String.Format("DB_MBCloseAllCashSessions: mobile bank {0} of session {1} not closed.", _mb_id, SessionInfo.CashierSessionId));
 
             return false;
           }
