@@ -1504,7 +1504,7 @@ namespace WELVOLIA.Common
                                           Int64 OperationId,
                                           OperationCode CodeOperation,
                                           PrintMode Mode,
-                                          SqlTransaction Trx)
+                                          SqlTransaction Trx, Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.WorkMode WorkMode = 0, Int64 VoucherId = 0)
     {
       VoucherUndoOperation _voucher_undo_operation;
       DataTable _vouchers;
@@ -1521,7 +1521,8 @@ namespace WELVOLIA.Common
         // voucher of the undone operation, and an operation with no vouchers gives an empty list.
         _voucher_xml = (String)_dr_voucher["CV_HTML"];
 
-        _voucher_undo_operation = new VoucherUndoOperation(OperationId, _voucher_xml, CodeOperationToUndo, CodeOperation, Mode, Trx);
+        // The local payment system's one voucher id is the first undo voucher's; the others keep their own.
+        _voucher_undo_operation = new VoucherUndoOperation(OperationId, _voucher_xml, CodeOperationToUndo, CodeOperation, Mode, WorkMode, _voucherList.Count == 0 ? VoucherId : 0, Trx);
 
         _voucher_undo_operation.SetValue("CV_TYPE", _dr_voucher["CV_TYPE"]);
 

@@ -9,7 +9,7 @@ namespace WELVOLIA.Common
   /// Builds the receipt for an undone operation or a reopened session by filling the placeholder
   /// divs in a voucher that was already rendered.
   /// </summary>
-  public class VoucherUndoOperation : WELVOLIA.CommonA.Voucher
+  public partial class VoucherUndoOperation : WELVOLIA.CommonA.Voucher
   {
     #region Constructor
 

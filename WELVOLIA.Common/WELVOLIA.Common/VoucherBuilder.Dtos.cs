@@ -64,6 +64,7 @@ namespace WELVOLIA.Common
       return CashOut(_entity);
     } // CashOut
 
+    // The undo's vouchers with the work mode and voucher id the undo set on the DTO (the local payment system's data thread).
     public static ArrayList UndoOperation(VoucherBuilderUndoOperationDto VoucherInformation, SqlTransaction SQLTransaction)
     {
       return UndoOperation(VoucherInformation.OperationIdToUndo,
@@ -71,7 +72,9 @@ namespace WELVOLIA.Common
                            VoucherInformation.OperationId,
                            VoucherInformation.OperationCode,
                            VoucherInformation.Mode,
-                           SQLTransaction);
+                           SQLTransaction,
+                           VoucherInformation.WorkMode,
+                           VoucherInformation.VoucherId);
     } // UndoOperation
 
   } // VoucherBuilder
