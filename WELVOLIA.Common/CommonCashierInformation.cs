@@ -24,7 +24,6 @@ namespace WELVOLIA.Common
     private static Int64 m_mobile_bank_id;
     private static String m_mobile_bank_user_name = String.Empty;
     private static String m_current_iso_code;
-    private static Boolean? m_current_iso_code_is_nacional;
     private static Boolean m_is_session_from_api;
 
     #region Properties
@@ -40,7 +39,8 @@ namespace WELVOLIA.Common
     public static Int64 MobileBankId { get { lock (m_lock) { return m_mobile_bank_id; } } }
     public static String MobileBankUserName { get { lock (m_lock) { return m_mobile_bank_user_name; } } }
     public static String CurrentIsoCode { get { lock (m_lock) { return m_current_iso_code; } } }
-    public static Boolean? CurrentIsoCodeIsNacional { get { lock (m_lock) { return m_current_iso_code_is_nacional; } } }
+    // A session that has no currency of its own (CS_CURRENT_ISO_CODE empty: no floor dual currency) works in the national one.
+    public static Boolean? CurrentIsoCodeIsNacional { get { return IsNacional(CurrentIsoCode); } }
     public static Boolean IsSessionFromApi { get { lock (m_lock) { return m_is_session_from_api; } } }
 
     #endregion
@@ -83,6 +83,7 @@ namespace WELVOLIA.Common
         m_terminal_name = TerminalName ?? String.Empty;
         m_gaming_day = GamingDay ?? DateTime.MinValue;
         m_venue_id = VenueId;
+        m_current_iso_code = null;
         m_is_session_from_api = false;
       }
     } // SetCashierInformation
@@ -96,6 +97,11 @@ namespace WELVOLIA.Common
       }
 
       SetCashierInformation(SessionId, UserId, UserName, CashierSessionInfo.TerminalId, CashierSessionInfo.TerminalName, CashierSessionInfo.GamingDay, CashierSessionInfo.VenueId);
+
+      lock (m_lock)
+      {
+        m_current_iso_code = String.IsNullOrEmpty(CashierSessionInfo.CurrentIsoCode) ? null : CashierSessionInfo.CurrentIsoCode;
+      }
 
       CashierSessionInfo.UserId = UserId;
       CashierSessionInfo.UserName = UserName;
@@ -134,7 +140,7 @@ namespace WELVOLIA.Common
         _info.VenueId = m_venue_id;
         _info.IsMobileBank = m_mobile_bank_id > 0;
         _info.CurrentIsoCode = m_current_iso_code;
-        _info.CurrentIsoCodeIsNacional = m_current_iso_code_is_nacional;
+        _info.CurrentIsoCodeIsNacional = IsNacional(m_current_iso_code);
         _info.IsSessionFromApi = m_is_session_from_api;
       }
 
@@ -160,5 +166,10 @@ namespace WELVOLIA.Common
     } // GetBasicCashierSessionInfo
 
     #endregion
+
+    private static Boolean IsNacional(String IsoCode)
+    {
+      return String.IsNullOrEmpty(IsoCode) || IsoCode == CurrencyExchange.GetNationalCurrency();
+    } // IsNacional
   } // CommonCashierInformation
 }

@@ -175,45 +175,31 @@ namespace WELVOLIA.Tests
       Resource.Init("en-US");
       LoadCenterVoucherParams();
 
-      // The cashier's currency is the national one; the host program sets it, CommonCashierInformation has no setter.
-      IsoCodeIsNacional().SetValue(null, (Boolean?)true);
-      try
-      {
-        // As CreatePaymentWithPointsFactory builds it: the account's points before the payment and the points spent.
-        _payment = new VoucherPaymentWithPointsFactory().Create(0, PrintMode.Preview, new String[] { "Account 42" }, OperationCode.CASHIER_SALE,
-                                                                1500m, 400m, "88001234", "Dinner for two", 2, null);
-        _html = new VoucherPaymentWithPoints(_payment, null).VoucherHTML;
+      // As CreatePaymentWithPointsFactory builds it: the account's points before the payment and the points spent.
+      _payment = new VoucherPaymentWithPointsFactory().Create(0, PrintMode.Preview, new String[] { "Account 42" }, OperationCode.CASHIER_SALE,
+                                                              1500m, 400m, "88001234", "Dinner for two", 2, null);
+      _html = new VoucherPaymentWithPoints(_payment, null).VoucherHTML;
 
-        Assert.Contains("Dinner for two", _html);
-        Assert.Contains("88001234", _html);
-        Assert.Contains("Account 42", _html);
-        Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_TITLE"), _html);
-        // 1,500 points before, 400 spent, 1,100 left; every placeholder is filled.
-        Assert.Contains(((Points)1500m).ToString(), _html);
-        Assert.Contains(((Points)1100m).ToString(), _html);
-        Assert.DoesNotContain("@VOUCHER_POINTS_FINAL", _html);
-        Assert.DoesNotContain("@VOUCHER_PAYMENT_WITH_POINTS_UNITS", _html);
+      Assert.Contains("Dinner for two", _html);
+      Assert.Contains("88001234", _html);
+      Assert.Contains("Account 42", _html);
+      Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_TITLE"), _html);
+      // 1,500 points before, 400 spent, 1,100 left; every placeholder is filled.
+      Assert.Contains(((Points)1500m).ToString(), _html);
+      Assert.Contains(((Points)1100m).ToString(), _html);
+      Assert.DoesNotContain("@VOUCHER_POINTS_FINAL", _html);
+      Assert.DoesNotContain("@VOUCHER_PAYMENT_WITH_POINTS_UNITS", _html);
 
-        // The cancellation gives the 400 points back: 1,100 before, 1,500 after.
-        _cancellation = new VoucherPaymentWithPointsCancellationFactory().Create(0, PrintMode.Preview, new String[] { "Account 42" }, OperationCode.CASHIER_SALE,
-                                                                                 1100m, 400m, "Dinner for two", null);
-        _html = new VoucherPaymentWithPointsCancellation(_cancellation, null).VoucherHTML;
+      // The cancellation gives the 400 points back: 1,100 before, 1,500 after.
+      _cancellation = new VoucherPaymentWithPointsCancellationFactory().Create(0, PrintMode.Preview, new String[] { "Account 42" }, OperationCode.CASHIER_SALE,
+                                                                               1100m, 400m, "Dinner for two", null);
+      _html = new VoucherPaymentWithPointsCancellation(_cancellation, null).VoucherHTML;
 
-        Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_CANCELLATION_TITLE"), _html);
-        Assert.Contains(Resource.String("STR_VOUCHER_POINTS_RETURNED"), _html);
-        Assert.Contains(((Points)1500m).ToString(), _html);
-        Assert.DoesNotContain(((Points)700m).ToString(), _html);
-        Assert.DoesNotContain("@VOUCHER_POINTS_RETURNED", _html);
-      }
-      finally
-      {
-        IsoCodeIsNacional().SetValue(null, null);
-      }
-    }
-
-    private static System.Reflection.FieldInfo IsoCodeIsNacional()
-    {
-      return typeof(CommonCashierInformation).GetField("m_current_iso_code_is_nacional", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+      Assert.Contains(Resource.String("STR_VOUCHER_PAYMENT_WITH_POINTS_CANCELLATION_TITLE"), _html);
+      Assert.Contains(Resource.String("STR_VOUCHER_POINTS_RETURNED"), _html);
+      Assert.Contains(((Points)1500m).ToString(), _html);
+      Assert.DoesNotContain(((Points)700m).ToString(), _html);
+      Assert.DoesNotContain("@VOUCHER_POINTS_RETURNED", _html);
     }
 
     // A gift row as the gift lists give it.
