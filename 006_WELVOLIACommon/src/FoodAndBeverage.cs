@@ -40,7 +40,7 @@ namespace WELVOLIA.Common
           Boolean _anonymous;
 
           if (!WELVOLIA.CommonA.Misc.ReadGeneralParams(GP_FOODANDBEVERAGE_GROUP, GP_FOODANDBEVERAGE_ENABLED, _db_trx.SqlTransaction).Equals("1")
-            || !Accounts.ExistsAccount(AccountId, out _anonymous, _db_trx.SqlTransaction, true))
+            || !Accounts.ExistsAccount(AccountId, out _anonymous, _db_trx.SqlTransaction, true, true))
           {
             return true;
           }

@@ -1,6 +1,7 @@
 // Accounts (part): ExistsAccount that also tells whether the account is anonymous (no user type or level 0, the
 // rule of the first commit's PrizeAwards query), as the bucket expiry (Buckets.cs) asks it. A missing account is
-// logged as a warning when LogMissing is set.
+// logged as a warning when LogMissing is set. The form with AnonymousExists, as FoodAndBeverage asks it, can leave
+// the anonymous accounts out.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -52,6 +53,17 @@ namespace WELVOLIA.Common
       }
 
       return false;
+    } // ExistsAccount
+
+    // AnonymousExists: true counts an anonymous account as found, as the other forms do; false finds only personal ones.
+    public static Boolean ExistsAccount(Int64 AccountId, out Boolean IsAnonymous, SqlTransaction SqlTrx, Boolean LogMissing, Boolean AnonymousExists)
+    {
+      if (!ExistsAccount(AccountId, out IsAnonymous, SqlTrx, LogMissing))
+      {
+        return false;
+      }
+
+      return AnonymousExists || !IsAnonymous;
     } // ExistsAccount
 
   } // Accounts
