@@ -53,6 +53,7 @@ namespace WELVOLIA.Common
 
         if (!CashInIsAllowed)
         {
+          // ExternalTrackData only names the card in this warning: the limits are the account's, its cash-ins read by its id.
           Log.Warning(String.Format("AccountRechargeAllowed: Account {0} ({1}), amount {2}: {3}.", AccountId, ExternalTrackData, Amount, ErrorCode));
         }
 
