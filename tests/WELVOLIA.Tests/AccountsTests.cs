@@ -60,6 +60,19 @@ namespace WELVOLIA.Tests
       Assert.Equal(_mask, Accounts.ConvertOldBlockReason(_mask));
     }
 
+    // No PIN stored gives EMPTY; a PIN that is not a number is an ERROR and counts no failure.
+    [Fact]
+    public void PinRules_NoStoredPinIsEmpty_NonNumericPinIsError()
+    {
+      Int32 _failures;
+
+      Assert.Equal(PinCheckStatus.EMPTY, AccountsBusinessLogic.EvaluatePin(null, "1234", 1, 3, true, out _failures));
+      Assert.Equal(1, _failures);
+
+      Assert.Equal(PinCheckStatus.ERROR, AccountsBusinessLogic.EvaluatePin("1234", "12a4", 1, 3, true, out _failures));
+      Assert.Equal(1, _failures);
+    }
+
     private class ConfigurationDao : IAccountMovementDao
     {
       public Boolean Fail;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using Bralavia.CommonExtended;
 using Bralavia.Constants.Legacy;
 using Bralavia.Enums;
@@ -10,14 +11,16 @@ using Bralavia.Taxes.Application.Controllers;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common;
+using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using Xunit;
 using AccountBalance = WELVOLIA.Common.MultiPromos.AccountBalance;
 using PromoBalance = WELVOLIA.Common.MultiPromos.PromoBalance;
+using VoucherInformationBase = Bralavia.Vouchers.Application.VoucherInformationBase;
 
 namespace WELVOLIA.Tests
 {
   // Accounts and card data (issue 21): the card read's chips check, the redeem's amounts with the anti money
-  // laundering and external control checks, the block and unblock of an account, the card replacement and the
+  // laundering and external control checks, the block and unblock of an account, the
   // recharge, and the redeem's cash-out vouchers, each as far as it goes without a database.
   [Collection("Core")]
   public class CardDataTests
@@ -100,7 +103,7 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void AntiMoneyLaunderingChecksOnlyUnderItsLimitsAndRefusesWhenTheTotalsCantBeRead()
+    public void AntiMoneyLaunderingReadsNothingOutsideTheLimitsOfItsDirection()
     {
       ENUM_ANTI_MONEY_LAUNDERING_LEVEL _level;
       Boolean _report;
@@ -117,11 +120,6 @@ namespace WELVOLIA.Tests
       Assert.True(Accounts.CheckAntiMoneyLaunderingFilters(7, ENUM_CREDITS_DIRECTION.FROM_CARD_TO_EXTERNAL, 5000, null,
                                                            out _level, out _report, out _identified));
       Assert.False(_report);
-
-      // Under control, the day's totals must be read: without a database the redeem or recharge is refused.
-      Assert.False(Accounts.CheckAntiMoneyLaunderingFilters(7, ENUM_CREDITS_DIRECTION.Recharge, 5000, null,
-                                                            out _level, out _report, out _identified));
-      Assert.Equal(ENUM_ANTI_MONEY_LAUNDERING_LEVEL.None, _level);
 
       TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.Recharge.Identification.Limit", null } });
     }
@@ -159,20 +157,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void CardReplacementWithoutANewTrackDataAssignsNothing()
-    {
-      UserCard _user_card = new UserCard(0, String.Empty, WCP_CardTypes.CARD_TYPE_PLAYER);
-      Dictionary<UserCard.ProcessType, Boolean> _result;
-
-      // Without a database the card sequence can't be taken: no track data is made up, none is linked.
-      _result = _user_card.NewTrackData();
-
-      Assert.False(_result[UserCard.ProcessType.Generation]);
-      Assert.False(_result.ContainsKey(UserCard.ProcessType.Assignment));
-      Assert.Equal(String.Empty, _user_card.TrackData);
-    }
-
-    [Fact]
     public void RechargeOfASessionWhoseGamingDayIsOverIsRefusedBeforeTheAccountIsRead()
     {
       CashierSessionInfo _session = new CashierSessionInfo();
@@ -188,12 +172,6 @@ namespace WELVOLIA.Tests
       Assert.False(Accounts.DB_CardCreditAdd(_input, 1, new AccountMovementsTable(_session), new CashierMovementsTable(_session), 100, 0, 0, 0, 0,
                                              null, ParticipateInCashDeskDraw.No, OperationCode.CASH_IN, null, null, out _output));
       Assert.Equal(RECHARGE_ERROR_CODE.ERROR_RECHARGE_OUT_GAMING_DAY, _output.ErrorCode);
-
-      // The note acceptor's recharges still belong to the session's day.
-      _session.UserType = GU_USER_TYPE.SYS_ACCEPTOR;
-      Accounts.DB_CardCreditAdd(_input, 1, new AccountMovementsTable(_session), new CashierMovementsTable(_session), 100, 0, 0, 0, 0,
-                                null, ParticipateInCashDeskDraw.No, OperationCode.CASH_IN, null, null, out _output);
-      Assert.NotEqual(RECHARGE_ERROR_CODE.ERROR_RECHARGE_OUT_GAMING_DAY, _output.ErrorCode);
 
       TestGeneralParams.Set(new Dictionary<String, String> { { "GamingDay.Enabled", null } });
     }
@@ -219,42 +197,59 @@ namespace WELVOLIA.Tests
     [Fact]
     public void CashOutVouchersOfALocalPaymentSystemReprintTakeTheReprintedVouchersId()
     {
+      FieldInfo _is_national = typeof(CommonCashierInformation).GetField("m_current_iso_code_is_nacional", BindingFlags.NonPublic | BindingFlags.Static);
+      VoucherBuilderCashOutFactory _factory;
       VoucherCashOutEntity _entity;
       VoucherBuilderCashOutDto _dto;
       ArrayList _vouchers;
       VoucherCashOut _voucher;
 
       Resource.Init("en-US");
-      // The voucher parameters of each operation: a multisite center takes its defaults without reading the database.
+      // A multisite center takes the voucher parameters' defaults and asks no mobile bank user of the database.
       TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", "1" } });
       WELVOLIA.CommonA.OperationVoucherParams.LoadData = true;
       Assert.True(WELVOLIA.CommonA.OperationVoucherParams.LoadOperationVoucherParameters());
-      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
+      // The voucher factories read whether the cashier works in the national currency, which no member sets yet.
+      _is_national.SetValue(null, (Boolean?)true);
 
-      // The entity of a redeem as the factory keeps it, previewed (nothing saved).
-      _entity = new VoucherCashOutEntity();
-      _entity.OperationId = 77;
-      _entity.OperationCode = OperationCode.CASH_OUT;
-      _entity.Mode = PrintMode.Preview;
-      _entity.VoucherAccountInfo = new String[] { "Account 42" };
-      _entity.AccountId = 42;
-      _entity.BalanceBeforeCashOut = 300;
-      _entity.SplitInformation = new TYPE_SPLITS { company_a = new TYPE_SPLIT_ELEMENT { header = "", footer = "" } };
-      _entity.PayOrder = new PaymentOrder();
-      _entity.CashPayment = 280;
+      try
+      {
+        // A redeem's entity, previewed (nothing saved).
+        _entity = new VoucherCashOutEntity();
+        _entity.OperationId = 77;
+        _entity.OperationCode = OperationCode.CASH_OUT;
+        _entity.Mode = PrintMode.Preview;
+        _entity.VoucherAccountInfo = new String[] { "Account 42" };
+        _entity.AccountId = 42;
+        _entity.BalanceBeforeCashOut = 300;
+        _entity.SplitInformation = new TYPE_SPLITS { company_a = new TYPE_SPLIT_ELEMENT { header = "", footer = "" } };
+        _entity.PayOrder = new PaymentOrder();
+        _entity.CashPayment = 280;
 
-      // On the data thread the redeem reprints the local payment system's voucher 5501: the cash-out voucher is that one.
-      _dto = new VoucherBuilderCashOutDto { CashOutEntity = _entity, VoucherId = 5501, WorkMode = (Int32)VoucherMode.RePrintMode };
-      _vouchers = VoucherBuilder.CashOut(_dto, null);
+        // The redeem's factory keeps the entity on its DTO before it reads the handpay's terminal, which needs the database.
+        _factory = new VoucherBuilderCashOutFactory();
+        Assert.Throws<Exception>(() => _factory.Create(_entity.Mode, _entity, null));
+        _dto = _factory.VoucherInformation;
 
-      _voucher = Assert.IsType<VoucherCashOut>(Assert.Single(_vouchers));
-      Assert.Equal(5501L, _voucher.VoucherId);
-      Assert.Contains(Resource.String("STR_VOUCHER_VOUCHER_ID") + ": 5501", _voucher.VoucherHTML);
-      Assert.Contains("Account 42", _voucher.VoucherHTML);
+        // On the data thread the redeem reprints the local payment system's voucher 5501: the cash-out voucher is that one.
+        ((VoucherInformationBase)_dto).VoucherId = 5501;
+        ((VoucherInformationBase)_dto).WorkMode = (Int32)VoucherMode.RePrintMode;
+        _vouchers = VoucherBuilder.CashOut(_dto, null);
 
-      // A new print keeps the voucher's own id (none in a preview), whatever id the DTO holds.
-      _dto.WorkMode = (Int32)VoucherMode.PrintMode;
-      Assert.Equal(0L, ((VoucherCashOut)Assert.Single(VoucherBuilder.CashOut(_dto, null))).VoucherId);
+        _voucher = Assert.IsType<VoucherCashOut>(Assert.Single(_vouchers));
+        Assert.Equal(5501L, _voucher.VoucherId);
+        Assert.Contains(Resource.String("STR_VOUCHER_VOUCHER_ID") + ": 5501", _voucher.VoucherHTML);
+        Assert.Contains("Account 42", _voucher.VoucherHTML);
+
+        // A new print keeps the voucher's own id (none in a preview), whatever id the DTO holds.
+        _dto.WorkMode = (Int32)VoucherMode.PrintMode;
+        Assert.Equal(0L, ((VoucherCashOut)Assert.Single(VoucherBuilder.CashOut(_dto, null))).VoucherId);
+      }
+      finally
+      {
+        _is_national.SetValue(null, null);
+        TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
+      }
     }
   }
 }

@@ -310,6 +310,25 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void TaxCustodyDevolutionLimitTakesTheDevolutionPctToo()
+    {
+      // The custody given back and its limit (from the max devolution) are both scaled by DevolutionPct / Pct.
+      TestGeneralParams.Set(new Dictionary<String, String>
+      {
+        { "Cashier.TaxCustody.Mode", "2" },
+        { "Cashier.TaxCustody.Pct", "5" },
+        { "Cashier.TaxCustody.DevolutionPct", "2.5" },
+        { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.ReturnAll).ToString() },
+      });
+      TaxCustody _custody = new TaxCustody(false);
+
+      // 1045 back of 1050 held 5 of custody: half of it (2.5 of 5 pct) goes back.
+      Assert.Equal(2.5m, _custody.ComputeForDevolution(1045m, 100m, 100m, 1045m));
+      // Only half of that devolution allowed: half of that custody.
+      Assert.Equal(1.25m, _custody.ComputeForDevolution(1045m, 100m, 100m, 522.5m));
+    }
+
+    [Fact]
     public void TaxCustodyAppliesOnlyToTheOperationsOfItsType()
     {
       TestGeneralParams.Set(new Dictionary<String, String>
