@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using Bralavia.CommonExtended;
 using Bralavia.Constants.Legacy;
 using Bralavia.Enums;
@@ -197,7 +196,6 @@ namespace WELVOLIA.Tests
     [Fact]
     public void CashOutVouchersOfALocalPaymentSystemReprintTakeTheReprintedVouchersId()
     {
-      FieldInfo _is_national = typeof(CommonCashierInformation).GetField("m_current_iso_code_is_nacional", BindingFlags.NonPublic | BindingFlags.Static);
       VoucherBuilderCashOutFactory _factory;
       VoucherCashOutEntity _entity;
       VoucherBuilderCashOutDto _dto;
@@ -209,8 +207,6 @@ namespace WELVOLIA.Tests
       TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", "1" } });
       WELVOLIA.CommonA.OperationVoucherParams.LoadData = true;
       Assert.True(WELVOLIA.CommonA.OperationVoucherParams.LoadOperationVoucherParameters());
-      // The voucher factories read whether the cashier works in the national currency, which no member sets yet.
-      _is_national.SetValue(null, (Boolean?)true);
 
       try
       {
@@ -247,7 +243,6 @@ namespace WELVOLIA.Tests
       }
       finally
       {
-        _is_national.SetValue(null, null);
         TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
       }
     }
