@@ -268,8 +268,10 @@ namespace WELVOLIA.Common
         // @pNewHPId set by SCOPE_IDENTITY.
         _sb.AppendLine(SharedExternalRequests.GetSqlInsertNotificationAsPendingStoredProcedureCall(ExternalRequestServices.HANDPAY,
                                                                                                     _sq_hp_field_name,
-                                                                                                    isNotificableOperation: true,
-                                                                                                    handpayStatus: _status_added));
+                                                                                                    return_notification_id: true,
+                                                                                                    origin_external_request_status_detail_id: _status_added,
+                                                                                                    create_notification_result: false,
+                                                                                                    as_cancelled: false));
 
         using (SqlCommand _sql_command = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {

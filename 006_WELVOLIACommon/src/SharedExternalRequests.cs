@@ -3,7 +3,7 @@ using System.Text;
 
 namespace WELVOLIA.Common
 {
-  public static class SharedExternalRequests
+  public static partial class SharedExternalRequests
   {
     public static String GetSqlInsertNotificationAsPendingStoredProcedureCall(ExternalRequestServices srvName, String pOperationId, Boolean isNotificableOperation = false, Int32 handpayStatus = 0, Boolean pIsPlaySession = false, Boolean pIsGtPlaySession = false)
     {
