@@ -16,6 +16,8 @@ namespace WELVOLIA.CommonA
     //          HandPayCommon.DB_InsertHandpayPlaySession): from InitialBalance to InitialBalance + Amount,
     //          won only for a TITO ticket or site jackpot; a past payment is dated on its handpay date.
     //          IsCancelFlag: the amount is taken back (negative), the row of a cancellation, which has no meters.
+    //          A stored handpay (HandpayId) that is paid is tied to the new session (HP_PLAY_SESSION_ID); a cancelled
+    //          one keeps the session that paid it, which the caller writes back (@pCancelPlaySessionId).
     //
     public static Boolean Trx_HandpayInsertPlaySession(HANDPAY_TYPE Type,
                                                        Int64 AccountId,
@@ -93,6 +95,22 @@ namespace WELVOLIA.CommonA
           }
 
           PlaySessionId = Convert.ToInt64(_param_id.Value);
+        }
+
+        if (HandpayId > 0 && !IsCancelFlag)
+        {
+          using (SqlCommand _sql_cmd = new SqlCommand("UPDATE HANDPAYS SET HP_PLAY_SESSION_ID = @pPlaySessionId WHERE HP_ID = @pHandpayId", Trx.Connection, Trx))
+          {
+            _sql_cmd.Parameters.Add("@pPlaySessionId", SqlDbType.BigInt).Value = PlaySessionId;
+            _sql_cmd.Parameters.Add("@pHandpayId", SqlDbType.BigInt).Value = HandpayId;
+
+            if (_sql_cmd.ExecuteNonQuery() != 1)
+            {
+              Log.Error(String.Format("Trx_HandpayInsertPlaySession: handpay not found. HandpayId: {0}, PlaySessionId: {1}", HandpayId, PlaySessionId));
+
+              return false;
+            }
+          }
         }
 
         return true;

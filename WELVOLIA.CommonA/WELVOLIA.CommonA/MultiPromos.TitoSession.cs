@@ -18,6 +18,8 @@ namespace WELVOLIA.CommonA
     //          (ACP_UNIQUE_ID, ACP_CREDIT_TYPE, ACP_BALANCE) goes to the machine, so it is taken off the
     //          promotion, which is linked to the play session. The amounts taken must be the promotional
     //          parts of PlayableBalance (the sums of the same rows); the account itself is debited by the caller.
+    //          Only promotions of the session opened on TerminalId (PS_TERMINAL_ID) are moved. TransactionId is
+    //          logged only: no column of ACCOUNT_PROMOTIONS names a transaction (Trx_UpdateAccountInSession keeps it).
     //
     public static Boolean Trx_TITO_UpdateAccountPromotionBalance(Int64 AccountId,
                                                                  AccountBalance PlayableBalance,
@@ -45,6 +47,10 @@ namespace WELVOLIA.CommonA
         _sb.AppendLine("  WHERE   ACP_UNIQUE_ID       = @pUniqueId              ");
         _sb.AppendLine("    AND   ACP_ACCOUNT_ID      = @pAccountId             ");
         _sb.AppendLine("    AND   ACP_STATUS          = @pStatusActive          ");
+        _sb.AppendLine("    AND   EXISTS ( SELECT   1                           ");
+        _sb.AppendLine("                     FROM   PLAY_SESSIONS               ");
+        _sb.AppendLine("                    WHERE   PS_PLAY_SESSION_ID = @pPlaySessionId ");
+        _sb.AppendLine("                      AND   PS_TERMINAL_ID     = @pTerminalId ) ");
 
         using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
@@ -53,6 +59,7 @@ namespace WELVOLIA.CommonA
           _sql_cmd.Parameters.Add("@pUniqueId", SqlDbType.BigInt);
           _sql_cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
           _sql_cmd.Parameters.Add("@pStatusActive", SqlDbType.Int).Value = (Int32)ACCOUNT_PROMO_STATUS.ACTIVE;
+          _sql_cmd.Parameters.Add("@pTerminalId", SqlDbType.Int).Value = TerminalId;
 
           foreach (DataRow _promo in ActivePromotions.Rows)
           {
@@ -80,8 +87,8 @@ namespace WELVOLIA.CommonA
 
             if (_sql_cmd.ExecuteNonQuery() != 1)
             {
-              Log.Error(String.Format("Trx_TITO_UpdateAccountPromotionBalance: promotion not updated. UniqueId: {0}, AccountId: {1}, PlaySessionId: {2}",
-                                      _promo["ACP_UNIQUE_ID"], AccountId, PlaySessionId));
+              Log.Error(String.Format("Trx_TITO_UpdateAccountPromotionBalance: promotion not updated. UniqueId: {0}, AccountId: {1}, PlaySessionId: {2}, TerminalId: {3}",
+                                      _promo["ACP_UNIQUE_ID"], AccountId, PlaySessionId, TerminalId));
 
               return false;
             }
@@ -216,7 +223,8 @@ namespace WELVOLIA.CommonA
     //------------------------------------------------------------------------------
     // PURPOSE: The end of an account session: the active NR promotions of the session that went to the
     //          machine and came back with no balance are exhausted (the session's links are freed after,
-    //          by Trx_UnlinkPromotionsInSession). TransactionId is 0 for every caller, as above.
+    //          by Trx_UnlinkPromotionsInSession). TransactionId (0 for every caller) is logged only: no column of
+    //          ACCOUNT_PROMOTIONS names a transaction.
     //
     public static Boolean Trx_TITO_RemoveDownloadedPromoNR_OnEndSession(Int64 PlaySessionId, Int64 TransactionId, SqlTransaction Trx)
     {
