@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common;
@@ -13,6 +14,13 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics
     public VoucherCardHandpay(VoucherCardHandpayDto VoucherInformation, SqlTransaction SQLTransaction)
       : base(VoucherInformation.OperationId, VoucherInformation.Mode, VoucherInformation.OperationCode, SQLTransaction)
     {
+      // The voucher the local payment system made (Online, on its data thread) keeps that voucher's id, which it
+      // prints and is saved under, as VoucherHandpayAuthorized does; Offline keeps the voucher's own.
+      if (VoucherInformation.WorkMode == VoucherWorkModes.Online && VoucherInformation.VoucherId > 0)
+      {
+        VoucherId = VoucherInformation.VoucherId;
+      }
+
       LoadVoucherTemplate("VoucherCardHandpay");
       LoadVoucherResources(VoucherInformation);
     } // VoucherCardHandpay
