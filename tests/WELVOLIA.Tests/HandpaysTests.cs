@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Bralavia.Constants.Legacy;
+using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
+using Bralavia.Vouchers.Application.VoucherBusinessLogics;
+using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common;
 using WELVOLIA.Common.Jackpot;
 using Xunit;
@@ -8,8 +12,8 @@ using Xunit;
 namespace WELVOLIA.Tests
 {
   // Handpays, jackpots, play sessions, TITO tickets and gifts (issue 24): a handpay's authorization, payment
-  // and cancellation, its payment ticket and the undo of a cancelled one, a jackpot's award flags, viewer
-  // and notification to the machine, the start and end of a TITO play session, a TITO ticket split by the
+  // and cancellation, its payment ticket, card voucher and the undo of a cancelled one, a jackpot's award flags,
+  // viewer and award without a handpay, the start and end of a TITO play session, a TITO ticket split by the
   // limit and printed, and a gift's points turned into units and credits.
   [Collection("Core")]
   public class HandpaysTests
@@ -158,37 +162,57 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void JackpotAwardReachesTheMachineWithItsAmountInCentsAndItsWinner()
+    public void JackpotAwardWithoutPrizeOrPaidByTheCashierRegistersNothingHere()
     {
-      SiteJackpotAwarded _award;
-      SiteJackpotAwarded _received;
+      Jackpot _jackpot;
 
+      _jackpot = new Jackpot();
+      _jackpot.PayoutMode = JackpotBase.PayoutModeType.EGM;
+
+      // Paid to the machine, a prize is registered as a handpay of the site terminal: it needs the database (none here)
+      Assert.False(JackpotNotificationEGM.NotificationAndHandpay(_jackpot, new InfoPlaySession(), 1, 250m, 0, null));
       // No prize, no award: nothing is registered nor sent (no transaction is needed)
-      Assert.True(JackpotNotificationEGM.NotificationAndHandpay(new Jackpot(), new InfoPlaySession(), 1, 0m, 0, null));
+      Assert.True(JackpotNotificationEGM.NotificationAndHandpay(_jackpot, new InfoPlaySession(), 1, 0m, 0, null));
 
-      // The notification as NotificationAndHandpay fills it, and as the machine reads it back
-      _award = new SiteJackpotAwarded();
-      _award.JackpotDatetime = new DateTime(2026, 3, 1, 22, 15, 0);
-      _award.JackpotLevelId = 4;
-      _award.JackpotLevelName = "Mega";
-      _award.JackpotAmountCents = 1234567;
-      _award.JackpotMachineName = "EGM-12";
-      _award.WinnerTrackData = "00112233445566778899";
-      _award.WinnerHolderName = "Ann Smith";
-      _award.ParametersWinnerShowTimeSeconds = 60;
-      _award.ParametersNoWinnerShowTimeSeconds = 30;
+      // Paid by the cashier: no handpay, notification or bonus here
+      _jackpot.PayoutMode = JackpotBase.PayoutModeType.Manual;
+      Assert.True(JackpotNotificationEGM.NotificationAndHandpay(_jackpot, new InfoPlaySession(), 1, 250m, 0, null));
+    }
 
-      _received = new SiteJackpotAwarded();
-      _received.LoadXml(_award.ToXml());
+    [Fact]
+    public void CardHandpayVoucherOfTheLocalPaymentSystemTakesItsVoucherId()
+    {
+      VoucherCardHandpayDto _dto;
+      VoucherCardHandpay _voucher;
 
-      Assert.Equal(4, _received.JackpotLevelId);
-      Assert.Equal("Mega", _received.JackpotLevelName);
-      Assert.Equal(1234567L, _received.JackpotAmountCents);
-      Assert.Equal("EGM-12", _received.JackpotMachineName);
-      Assert.Equal("00112233445566778899", _received.WinnerTrackData);
-      Assert.Equal("Ann Smith", _received.WinnerHolderName);
-      Assert.Equal(60, _received.ParametersWinnerShowTimeSeconds);
-      Assert.Equal(30, _received.ParametersNoWinnerShowTimeSeconds);
+      Resource.Init("en-US");
+      // The voucher parameters of each operation: a multisite center takes its defaults without reading the database.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", "1" } });
+      WELVOLIA.CommonA.OperationVoucherParams.LoadData = true;
+      Assert.True(WELVOLIA.CommonA.OperationVoucherParams.LoadOperationVoucherParameters());
+      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
+
+      // A handpay paid to the card, previewed (nothing saved)
+      _dto = new VoucherCardHandpayDto();
+      _dto.OperationCode = OperationCode.HANDPAY;
+      _dto.Mode = Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode.Preview;
+      _dto.InputParams = new VoucherCardHandpayInputParams();
+      _dto.InputParams.VoucherAccountInfo = new String[] { "Account 42" };
+      _dto.InputParams.TerminalName = "EGM-12";
+      _dto.InputParams.Amount = 250m;
+
+      // On the data thread the handpay prints the local payment system's voucher 6601 (Online, as Handpays sets it)
+      _dto.WorkMode = VoucherWorkModes.Online;
+      _dto.VoucherId = 6601;
+      _voucher = new VoucherCardHandpay(_dto, null);
+
+      Assert.Equal(6601L, _voucher.VoucherId);
+      Assert.Contains(Resource.String("STR_VOUCHER_VOUCHER_ID") + ": 6601", _voucher.VoucherHTML);
+      Assert.Contains("EGM-12", _voucher.VoucherHTML);
+
+      // Offline (no voucher of the local payment system yet): the voucher keeps its own id (none in a preview)
+      _dto.WorkMode = VoucherWorkModes.Offline;
+      Assert.Equal(0L, new VoucherCardHandpay(_dto, null).VoucherId);
     }
 
     [Fact]
