@@ -7,7 +7,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Promotional flyer voucher, recorded under the end-session operation code.
   /// </summary>
-  public class VoucherJunket : WELVOLIA.CommonA.Voucher
+  public partial class VoucherJunket : WELVOLIA.CommonA.Voucher
   {
     public VoucherJunket(String[]           VoucherAccountInfo,
                          String             FlyerTitle,
@@ -26,11 +26,6 @@ namespace WELVOLIA.Common
       this.AddString("VOUCHER_FLYER_TITLE"   , FlyerTitle);
       this.AddString("VOUCHER_FLYER_TEXT"    , FlyerText);
       this.AddString("VOUCHER_FLYER_CODE"    , FlyerCode);
-    }
-
-    public VoucherJunket(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherJunketDto VoucherInformation, SqlTransaction SQLTransaction)
-      : this(VoucherInformation.VoucherAccountInfo, VoucherInformation.FlyerTitle, VoucherInformation.FlyerText, VoucherInformation.FlyerCode, VoucherInformation.OperationId, VoucherInformation.Mode, SQLTransaction)
-    {
     }
   }
 }

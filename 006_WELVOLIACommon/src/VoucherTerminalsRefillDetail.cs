@@ -5,7 +5,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Generate the VoucherTerminalsRefillDetail Voucher
   /// </summary>
-  public class VoucherTerminalsRefillDetail : WELVOLIA.CommonA.Voucher
+  public partial class VoucherTerminalsRefillDetail : WELVOLIA.CommonA.Voucher
   {
     /// <summary>
     /// Builds the refill line for one terminal: its name and the amount to refill.
@@ -14,14 +14,6 @@ namespace WELVOLIA.Common
     {
       this.LoadVoucher("VoucherTerminalsRefillDetail");
       LoadVoucherResources(TerminalName, TotalToRefill);
-    }
-
-    /// <summary>
-    /// From the data VoucherTerminalsRefillDetailFactory fills: terminal name and amount to refill.
-    /// </summary>
-    public VoucherTerminalsRefillDetail(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsRefillDetailDto VoucherInformation)
-      : this(VoucherInformation.TerminalName, VoucherInformation.TotalToRefill)
-    {
     }
 
     private void LoadVoucherResources(String TerminalName, decimal TotalToRefill)

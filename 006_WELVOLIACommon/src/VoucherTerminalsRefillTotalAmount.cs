@@ -6,20 +6,12 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Closing line of the refill list, showing the summed amount passed in by the caller.
   /// </summary>
-  public class VoucherTerminalsRefillTotalAmount : WELVOLIA.CommonA.Voucher
+  public partial class VoucherTerminalsRefillTotalAmount : WELVOLIA.CommonA.Voucher
   {
     public VoucherTerminalsRefillTotalAmount(decimal totalAmount)
     {
       LoadVoucher("VoucherTerminalsRefillTotalAmount");
       LoadVoucherResources(totalAmount);
-    }
-
-    /// <summary>
-    /// From the data VoucherTerminalsRefillTotalAmountFactory fills: the total amount.
-    /// </summary>
-    public VoucherTerminalsRefillTotalAmount(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsRefillTotalAmountDto VoucherInformation)
-      : this(VoucherInformation.TotalAmount)
-    {
     }
 
     private void LoadVoucherResources(decimal totalAmount)

@@ -184,10 +184,31 @@ namespace WELVOLIA.Common
     /// </summary>
     public static Boolean GetRemainingSalesLimit(Int32 UserId, Int64 SessionId, SalesLimitType Type, out Currency RemainingSalesLimit, Boolean UserLimit)
     {
+      RemainingSalesLimit = 0;
+
+      try
+      {
+        using (DB_TRX _db_trx = new DB_TRX())
+        {
+          return ReadRemainingSalesLimit(UserId, SessionId, Type, UserLimit, out RemainingSalesLimit, _db_trx.SqlTransaction);
+        }
+      }
+      catch (Exception _ex)
+      {
+        Log.Exception(_ex);
+      }
+
+      return false;
+    } // GetRemainingSalesLimit
+
+    // The same, in the caller's transaction.
+    private static Boolean ReadRemainingSalesLimit(Int32 UserId, Int64 SessionId, SalesLimitType Type, Boolean UserLimit, out Currency RemainingSalesLimit, SqlTransaction Trx)
+    {
       String _user_limit_column;
       String _limit_column;
       String _sold_column;
       StringBuilder _sb;
+      Object _obj;
 
       RemainingSalesLimit = 0;
 
@@ -202,23 +223,22 @@ namespace WELVOLIA.Common
 
       try
       {
-        using (DB_TRX _db_trx = new DB_TRX())
+        using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
-          using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), _db_trx.SqlTransaction.Connection, _db_trx.SqlTransaction))
-          {
-            _cmd.Parameters.Add("@pSessionId", SqlDbType.BigInt).Value = SessionId;
-            _cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = UserId;
+          _cmd.Parameters.Add("@pSessionId", SqlDbType.BigInt).Value = SessionId;
+          _cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = UserId;
 
-            Object _obj = _cmd.ExecuteScalar();
-            if (_obj == null || _obj == DBNull.Value)
-            {
-              Log.Error(String.Format("GetRemainingSalesLimit: session {0} of user {1} not found.", SessionId, UserId));
-
-              return false;
-            }
-            RemainingSalesLimit = (Decimal)_obj;
-          }
+          _obj = _cmd.ExecuteScalar();
         }
+
+        if (_obj == null || _obj == DBNull.Value)
+        {
+          Log.Error(String.Format("ReadRemainingSalesLimit: session {0} of user {1} not found.", SessionId, UserId));
+
+          return false;
+        }
+
+        RemainingSalesLimit = (Decimal)_obj;
 
         return true;
       }
@@ -228,6 +248,6 @@ namespace WELVOLIA.Common
       }
 
       return false;
-    } // GetRemainingSalesLimit
+    } // ReadRemainingSalesLimit
   } // Cashier
 }

@@ -10,7 +10,7 @@ namespace WELVOLIA.CommonA
   /// Voucher for a cash withdrawal from gaming terminals; the per-terminal rows and the total come
   /// from separate detail, header and total voucher classes below.
   /// </summary>
-  public class VoucherTerminalsWithdrawMoney : Voucher
+  public partial class VoucherTerminalsWithdrawMoney : Voucher
   {
     /// <summary>
     /// Chains to the full constructor with operation id 0, for callers that have no operation to
@@ -37,14 +37,6 @@ namespace WELVOLIA.CommonA
       InitializeVoucher(TerminalsToWithdrawMoney);
     }
 
-    /// <summary>
-    /// From the data VoucherTerminalsWithdrawMoneyFactory fills; the terminals' rows come from the
-    /// detail vouchers the caller adds, so no terminal list is handed on.
-    /// </summary>
-    public VoucherTerminalsWithdrawMoney(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsWithdrawMoneyDto VoucherInformation, SqlTransaction SQLTransaction)
-      : this(VoucherInformation.OperationId, VoucherInformation.CashierVoucherType, VoucherInformation.OperationCode, new List<GamingHallTerminalWithdrawMoney>(), VoucherInformation.Mode, SQLTransaction)
-    {
-    }
 
     private void InitializeVoucher(List<GamingHallTerminalWithdrawMoney> TerminalsToWithdrawMoney)
     {
@@ -93,19 +85,12 @@ namespace WELVOLIA.CommonA
   /// <summary>
   /// One line of the voucher: a terminal's name and the amount taken from it.
   /// </summary>
-  public class VoucherTerminalsWithdrawMoneyDetail : Voucher
+  public partial class VoucherTerminalsWithdrawMoneyDetail : Voucher
   {
     public VoucherTerminalsWithdrawMoneyDetail(String TerminalName, Decimal TotalToWithdrawMoney)
     {
       LoadVoucher("VoucherTerminalsWithdrawMoneyDetail");
       LoadVoucherResources(TerminalName, TotalToWithdrawMoney);
-    }
-    /// <summary>
-    /// From the data VoucherTerminalsWithdrawMoneyDetailFactory fills: terminal name and amount withdrawn.
-    /// </summary>
-    public VoucherTerminalsWithdrawMoneyDetail(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsWithdrawMoneyDetailDto VoucherInformation)
-      : this(VoucherInformation.TerminalName, VoucherInformation.TotalToWithdrawMoney)
-    {
     }
     private void LoadVoucherResources(String TerminalName, Decimal TotalToWithdrawMoney)
     {
@@ -135,19 +120,12 @@ namespace WELVOLIA.CommonA
     }
   } //VoucherTerminalsWithdrawMoneyDetailHeader
 
-  public class VoucherTerminalsWithdrawMoneyTotalAmount : Voucher
+  public partial class VoucherTerminalsWithdrawMoneyTotalAmount : Voucher
   {
     public VoucherTerminalsWithdrawMoneyTotalAmount(Decimal TotalAmount)
     {
       LoadVoucher("VoucherTerminalsWithdrawMoneyTotalAmount");
       LoadVoucherResources(TotalAmount);
-    }
-    /// <summary>
-    /// From the data VoucherTerminalsWithdrawMoneyTotalAmountFactory fills: the total amount.
-    /// </summary>
-    public VoucherTerminalsWithdrawMoneyTotalAmount(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsWithdrawMoneyTotalAmountDto VoucherInformation)
-      : this(VoucherInformation.TotalAmount)
-    {
     }
     private void LoadVoucherResources(Decimal TotalAmount)
     {
