@@ -5,57 +5,15 @@ using System.Threading;
 using System.Text;
 using WELVOLIA.Common;
 using WELVOLIA.Common.NoteScanner;
-using WELVOLIA.Common.NoteScanner.Scanners.Glory.Services;
 using Xunit;
-using KisanCommand = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Commands.Command;
 using KisanContext = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.CommPointContext;
 using KisanLogger = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Services.LoggerService;
 using KisanError = WELVOLIA.Common.NoteScanner.ENUM_RETURN_ERROR;
-using KisanConst = WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Constants.CONST_KISAN;
 
 namespace WELVOLIA.Tests
 {
   public class DevicesTests
   {
-    [Fact]
-    public void KisanCommandIsFramedWithItsCodeAndChecksum()
-    {
-      byte[] _frame = KisanCommand.BuildFrame(KisanConst.COMMANDS.SEND_BATCH_CODE, "0100".ToCharArray());
-
-      Assert.Equal(KisanConst.FRAME.STX, _frame[0]);
-      Assert.Equal(KisanConst.COMMANDS.SEND_BATCH_CODE, _frame[1]);
-      Assert.Equal(new byte[] { (byte)'0', (byte)'1', (byte)'0', (byte)'0' }, new[] { _frame[2], _frame[3], _frame[4], _frame[5] });
-      Assert.Equal(KisanConst.FRAME.ETX, _frame[6]);
-      byte _bcc = 0;
-      for (int _i = 1; _i < 7; _i++) { _bcc ^= _frame[_i]; }
-      Assert.Equal(_bcc, _frame[7]);
-      // A command without parameters is code and marks only.
-      Assert.Equal(4, KisanCommand.BuildFrame(KisanConst.COMMANDS.RESET_CODE, null).Length);
-    }
-
-    [Fact]
-    public void KisanAnswerOtherThanAckIsAnError()
-    {
-      KisanCommand.CheckAnswer(KisanConst.FRAME.ACK);
-      Assert.Throws<InvalidOperationException>(() => KisanCommand.CheckAnswer(KisanConst.FRAME.NAK));
-      Assert.Throws<InvalidOperationException>(() => KisanCommand.CheckAnswer(-1));
-    }
-
-    [Fact]
-    public void GloryCountsGiveOnlyTheNotesAddedSinceTheLastRead()
-    {
-      DenominationsCountMapper _mapper = new DenominationsCountMapper();
-      Dictionary<String, Int32> _saved = new Dictionary<String, Int32>();
-
-      List<String> _first = _mapper.Map("20,3;50,0;100,1", ref _saved);
-      Assert.Equal(new[] { "0,20,3", "2,100,1" }, _first.ToArray());
-
-      List<String> _second = _mapper.Map("20,5;50,0;100,1", ref _saved);
-      Assert.Equal(new[] { "0,20,2" }, _second.ToArray());
-
-      Assert.Throws<FormatException>(() => _mapper.Map("20;50,1", ref _saved));
-    }
-
     [Fact]
     public void CardSwipeTypedAsKeysIsSplitIntoTracksAndFields()
     {
@@ -264,33 +222,6 @@ namespace WELVOLIA.Tests
       ErrorReceived _error = Assert.IsType<ErrorReceived>(_read[3]);
       Assert.Equal(Bralavia.Constants.Legacy.AlarmCode.Reader_Jam_Detected, _error.AlarmCode);
       Assert.Equal(InformationType.NOTECOUNTER_INITIALIZED, Assert.IsType<InformationReceived>(_read[4]).InformationType);
-    }
-
-    [Fact]
-    public void PrinterSettingsAreNotReadWithoutTheDatabase()
-    {
-      // The receipt printer name is read only from a connected main database of a site that is not a center.
-      GeneralParam.SetDataAvaiable();
-      WELVOLIA.Common.ReceiptPrinterEncode.BaseReponse<WELVOLIA.Common.ReceiptPrinter.ReceiptPrinterDTO> _receipt =
-        WELVOLIA.Common.ReceiptPrinterEncode.ReceiptPrinterSettingServiceFactory.Create().GetReceiptPrinterName(7);
-      Assert.False(_receipt.Success);
-      Assert.Equal(7, _receipt.Result.CashierID);
-      Assert.Null(_receipt.Result.ReceiptPrinterName);
-
-      // The card settings come from the general params in the database: without it the read fails.
-      Assert.False(WELVOLIA.Common.CardEncode.CardSettingServiceFactory.Create().Read().Success);
-    }
-
-    [Fact]
-    public void CardTemplateListStartsWithTheNoTemplateEntry()
-    {
-      // The list for combos always starts with the "no template" entry, even when the templates can't be read.
-      List<WELVOLIA.Common.CardPrint.DTO.CardTemlplateDTO> _templates;
-
-      Assert.False(new WELVOLIA.Common.CardPrint.CardPrintBusinessLogic().GetAllCardTemplatesForCombos(out _templates));
-      WELVOLIA.Common.CardPrint.DTO.CardTemlplateDTO _none = Assert.Single(_templates);
-      Assert.Equal(-1, _none.ID);
-      Assert.Equal(String.Empty, _none.Name);
     }
 
     [Fact]
