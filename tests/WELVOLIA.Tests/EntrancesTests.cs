@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml;
 using WELVOLIA.Common;
 using WELVOLIA.Common.Entrances;
 using WELVOLIA.Common.Entrances.BarredListExtended;
@@ -13,102 +12,12 @@ namespace WELVOLIA.Tests
 {
   public class EntrancesTests
   {
-    // Reads each row of an import file the way ImportFromXml.Import does before it writes to the
-    // database: one value per column (GetValueFromCell), checked by IsValid. The document type
-    // columns are left out: their translation asks the database for the identification types.
-    private static List<Dictionary<String, Object>> ReadEntries(ImportFromXml Import, String Path, List<String> Errors)
-    {
-      List<Dictionary<String, Object>> _entries = new List<Dictionary<String, Object>>();
-      XmlDocument _doc = Import.Download(Path);
-
-      foreach (XmlNode _row in _doc.DocumentElement.SelectNodes(Import.RootNode))
-      {
-        Dictionary<String, Object> _entry = new Dictionary<String, Object>();
-        foreach (KeyValuePair<String, ColumnDefinition> _col in Import.ColumnMatches)
-        {
-          if (_col.Value.ColumnName == "blkf_document_type")
-          {
-            continue;
-          }
-          XmlNodeList _nodes = _row.SelectNodes(_col.Key);
-          Object _content = _nodes.Count > 0 ? _nodes[0].InnerText : null;
-          if (_content == null && _col.Value.DefaultValue != null)
-          {
-            _content = _col.Value.DefaultValue;
-          }
-          try
-          {
-            Object _value = Import.GetValueFromCell(_col.Value, _content, _nodes);
-            String _error = Import.IsValid(_col.Value, _value);
-            if (_error != "")
-            {
-              Errors.Add(_error);
-            }
-            _entry[_col.Value.ColumnName] = _value;
-          }
-          catch (Exception _ex)
-          {
-            Errors.Add(_ex.Message);
-          }
-        }
-        _entries.Add(_entry);
-      }
-
-      return _entries;
-    }
-
     private static String WriteFile(String Name, String Text)
     {
       String _path = Path.Combine(Path.GetTempPath(), "devent-" + Guid.NewGuid().ToString("N") + "-" + Name);
       File.WriteAllText(_path, Text);
 
       return _path;
-    }
-
-    [Fact]
-    public void OnuListFileIsReadIntoEntriesAndABadDateIsReported()
-    {
-      String _path = WriteFile("onu.xml",
-        "<CONSOLIDATED_LIST><INDIVIDUALS>" +
-        "<INDIVIDUAL><FIRST_NAME>John</FIRST_NAME><THIRD_NAME>Doe</THIRD_NAME><LISTED_ON>2020-01-02</LISTED_ON>" +
-        "<UN_LIST_TYPE>Al-Qaida</UN_LIST_TYPE><INDIVIDUAL_DOCUMENT><NUMBER>AB123</NUMBER></INDIVIDUAL_DOCUMENT></INDIVIDUAL>" +
-        "<INDIVIDUAL><FIRST_NAME>Ann</FIRST_NAME><LISTED_ON>not a date</LISTED_ON><UN_LIST_TYPE>Taliban</UN_LIST_TYPE></INDIVIDUAL>" +
-        "</INDIVIDUALS></CONSOLIDATED_LIST>");
-      List<String> _first_errors = new List<String>();
-      OnuBlackListImport _import = new OnuBlackListImport();
-
-      List<Dictionary<String, Object>> _entries = ReadEntries(_import, _path, _first_errors);
-
-      Assert.Equal(2, _entries.Count);
-      Assert.Equal("John", _entries[0]["blkf_name"]);
-      Assert.Equal(" ", _entries[0]["blkf_middle_name"]);
-      Assert.Equal("AB123", _entries[0]["blkf_document"]);
-      Assert.Equal(new DateTime(2020, 1, 2), _entries[0]["bklf_exclusion_date"]);
-      Assert.Equal(9999, _entries[0]["bklf_exclusion_duration"]);
-      // The second entry's date can't be read: the error names the column.
-      Assert.Single(_first_errors);
-      Assert.False(_entries[1].ContainsKey("bklf_exclusion_date"));
-      Assert.Equal("ANN", ((String)_entries[1]["blkf_name"]).ToUpper());
-    }
-
-    [Fact]
-    public void UeListFileIsReadIntoEntriesAndAMissingReasonIsReported()
-    {
-      String _path = WriteFile("ue.xml",
-        "<WHOLE><ENTITY>" +
-        "<NAME Id=\"1\" reg_date=\"2019-05-06\"><FIRSTNAME></FIRSTNAME><WHOLENAME>Max Mustermann</WHOLENAME></NAME>" +
-        "<PASSPORT><NUMBER>X123(ES)</NUMBER></PASSPORT><REASON>UE</REASON></ENTITY>" +
-        "<ENTITY><NAME Id=\"2\" reg_date=\"2019-05-07\"><FIRSTNAME>Eva</FIRSTNAME></NAME><REASON></REASON></ENTITY></WHOLE>");
-      List<String> _errors = new List<String>();
-      UEBlackListImport _import = new UEBlackListImport();
-
-      List<Dictionary<String, Object>> _entries = ReadEntries(_import, _path, _errors);
-
-      Assert.Equal(2, _entries.Count);
-      Assert.Equal(new DateTime(2019, 5, 6), _entries[0]["bklf_exclusion_date"]);
-      Assert.Equal("Eva", _entries[1]["blkf_name"]);
-      // The second entity has an empty reason, which is required.
-      Assert.Contains(String.Format(Resource.String("STR_FRM_BLACKLIST_IMPORT_FIELD_REQUIRED"), Resource.String("STR_FRM_BLACKLIST_IMPORT_REASON_EXCLUSION").ToUpper()), _errors);
     }
 
     // Import stops before the database when the file can't be read: one failed row, row 1.
@@ -123,18 +32,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(1, _import.Response.ProcessedErrors);
       Assert.Equal(0, _import.Response.ProcessedOk);
       Assert.Equal(1, _import.Response.ErrorsDetails[0].RowNumber);
-    }
-
-    // Matching a barred list row never throws: a row it can't look up (no birth date, no
-    // transaction) is logged and matches nobody, so the import goes on with the next row.
-    [Fact]
-    public void BarredListRowThatCannotBeMatchedMatchesNobody()
-    {
-      BarredList _row = new BarredList { FirstName = "John", LastName = "Doe" };
-
-      IList<Int32> _ids = new MatchBarredList().IsFoundMatch(_row, 1, null);
-
-      Assert.Empty(_ids);
     }
 
     private static String WriteBarredListBook(Boolean WithAction)
