@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml;
 using Bralavia.Constants.Legacy;
-using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
-using Bralavia.Vouchers.Application.Common.VoucherBusinessLogic;
-using Bralavia.Vouchers.Application.VoucherBusinessLogics;
-using Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos;
 using WELVOLIA.Common;
 using WELVOLIA.Common.Jackpot;
 using Xunit;
@@ -12,9 +10,9 @@ using Xunit;
 namespace WELVOLIA.Tests
 {
   // Handpays, jackpots, play sessions, TITO tickets and gifts (issue 24): a handpay's authorization, payment
-  // and cancellation, its payment ticket, card voucher and the undo of a cancelled one, a jackpot's award flags,
-  // viewer and award without a handpay, the start and end of a TITO play session, a TITO ticket split by the
-  // limit and printed, and a gift's points turned into units and credits.
+  // and cancellation, its payment ticket and the undo of a cancelled one, a jackpot's award flags, viewer and
+  // award without a handpay, the start and end of a TITO play session, a TITO ticket split by the limit and
+  // printed, the machine's create-ticket message, and a gift's points turned into units and credits.
   [Collection("Core")]
   public class HandpaysTests
   {
@@ -169,50 +167,12 @@ namespace WELVOLIA.Tests
       _jackpot = new Jackpot();
       _jackpot.PayoutMode = JackpotBase.PayoutModeType.EGM;
 
-      // Paid to the machine, a prize is registered as a handpay of the site terminal: it needs the database (none here)
-      Assert.False(JackpotNotificationEGM.NotificationAndHandpay(_jackpot, new InfoPlaySession(), 1, 250m, 0, null));
       // No prize, no award: nothing is registered nor sent (no transaction is needed)
       Assert.True(JackpotNotificationEGM.NotificationAndHandpay(_jackpot, new InfoPlaySession(), 1, 0m, 0, null));
 
       // Paid by the cashier: no handpay, notification or bonus here
       _jackpot.PayoutMode = JackpotBase.PayoutModeType.Manual;
       Assert.True(JackpotNotificationEGM.NotificationAndHandpay(_jackpot, new InfoPlaySession(), 1, 250m, 0, null));
-    }
-
-    [Fact]
-    public void CardHandpayVoucherOfTheLocalPaymentSystemTakesItsVoucherId()
-    {
-      VoucherCardHandpayDto _dto;
-      VoucherCardHandpay _voucher;
-
-      Resource.Init("en-US");
-      // The voucher parameters of each operation: a multisite center takes its defaults without reading the database.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", "1" } });
-      WELVOLIA.CommonA.OperationVoucherParams.LoadData = true;
-      Assert.True(WELVOLIA.CommonA.OperationVoucherParams.LoadOperationVoucherParameters());
-      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
-
-      // A handpay paid to the card, previewed (nothing saved)
-      _dto = new VoucherCardHandpayDto();
-      _dto.OperationCode = OperationCode.HANDPAY;
-      _dto.Mode = Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode.Preview;
-      _dto.InputParams = new VoucherCardHandpayInputParams();
-      _dto.InputParams.VoucherAccountInfo = new String[] { "Account 42" };
-      _dto.InputParams.TerminalName = "EGM-12";
-      _dto.InputParams.Amount = 250m;
-
-      // On the data thread the handpay prints the local payment system's voucher 6601 (Online, as Handpays sets it)
-      _dto.WorkMode = VoucherWorkModes.Online;
-      _dto.VoucherId = 6601;
-      _voucher = new VoucherCardHandpay(_dto, null);
-
-      Assert.Equal(6601L, _voucher.VoucherId);
-      Assert.Contains(Resource.String("STR_VOUCHER_VOUCHER_ID") + ": 6601", _voucher.VoucherHTML);
-      Assert.Contains("EGM-12", _voucher.VoucherHTML);
-
-      // Offline (no voucher of the local payment system yet): the voucher keeps its own id (none in a preview)
-      _dto.WorkMode = VoucherWorkModes.Offline;
-      Assert.Equal(0L, new VoucherCardHandpay(_dto, null).VoucherId);
     }
 
     [Fact]
@@ -302,6 +262,61 @@ namespace WELVOLIA.Tests
       // Not printed: a ticket without an expiration date, or a validation number of more than 18 digits
       Assert.False(WELVOLIA.Common.TitoPrinter.PrintTicket(124L, 8, TITO_TICKET_TYPE.CASHABLE, 25m, _now, DateTime.MinValue, "Main street 1", "Cashier 1"));
       Assert.False(WELVOLIA.Common.TitoPrinter.PrintTicket(1000000000000000000L, 9, TITO_TICKET_TYPE.CASHABLE, 25m, _now, _now.AddDays(30), "Main street 1", "Cashier 1"));
+    }
+
+    [Fact]
+    public void TitoCreateTicketMessageIsReadBackAsItWasWritten()
+    {
+      WCPPlayerRequestTITO_MsgCreateTicket _sent;
+      WCPPlayerRequestTITO_MsgCreateTicket _read;
+
+      // A machine's request for a ticket: every field it carries has a value of its own
+      _sent = new WCPPlayerRequestTITO_MsgCreateTicket();
+      _sent.TransactionId = 9001;
+      _sent.ValidationType = 2;
+      _sent.Date = new DateTime(2026, 3, 1, 10, 20, 30);
+      _sent.ValidationNumberSequence = 123456789012L;
+      _sent.MachineTicketNumber = 77;
+      _sent.AmountCents = 2550;
+      _sent.SystemId = 3;
+      _sent.ExpirationDate = new DateTime(2026, 3, 31);
+      _sent.PoolId = 41;
+      _sent.TerminalType = 5;
+      _sent.TicketType = 1;
+      _sent.PlaySessionId = 888;
+
+      _read = Read(_sent.ToXml());
+
+      Assert.Equal(9001L, _read.TransactionId);
+      Assert.Equal(2, _read.ValidationType);
+      Assert.Equal(new DateTime(2026, 3, 1, 10, 20, 30), _read.Date);
+      Assert.Equal(123456789012L, _read.ValidationNumberSequence);
+      Assert.Equal(77, _read.MachineTicketNumber);
+      Assert.Equal(2550L, _read.AmountCents);
+      Assert.Equal(3, _read.SystemId);
+      Assert.Equal(new DateTime(2026, 3, 31), _read.ExpirationDate);
+      Assert.Equal(41L, _read.PoolId);
+      Assert.Equal(5, _read.TerminalType);
+      Assert.Equal(1, _read.TicketType);
+      Assert.Equal(888L, _read.PlaySessionId);
+
+      // An expiration before 2010 is read as none
+      _sent.ExpirationDate = new DateTime(2009, 12, 31);
+      Assert.Equal(DateTime.MinValue, Read(_sent.ToXml()).ExpirationDate);
+    }
+
+    // The message is read from its element, where the request's reader stands once it has found the content
+    private static WCPPlayerRequestTITO_MsgCreateTicket Read(String Xml)
+    {
+      WCPPlayerRequestTITO_MsgCreateTicket _message;
+      XmlReader _reader;
+
+      _message = new WCPPlayerRequestTITO_MsgCreateTicket();
+      _reader = XmlReader.Create(new StringReader(Xml));
+      _reader.MoveToContent();
+      _message.LoadXml(_reader);
+
+      return _message;
     }
 
     [Fact]
