@@ -38,7 +38,7 @@ namespace WELVOLIA.Tests
       Assert.Equal(Resource.String("STR_CAGE_COINS"), _gui.GetCurrencyDescription("EUR", -100m));
       TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.ShowDenominations", ((Int32)ShowDenominationsMode.AmountsOnly).ToString() } });
       Assert.Equal(Resource.String("STR_CAGE_AMOUNT"), Cage.GetDenomination((Decimal)CageDenominations.COINS, "EUR"));
-      Assert.Equal(Resource.String("STR_UC_BANK_MOVEMENTS_SUMMARY_AMOUNTS"), _gui.GetCurrencyDescription("EUR", -100m));
+      Assert.Equal("Bank movements summary amounts", _gui.GetCurrencyDescription("EUR", -100m));
       Assert.Equal(Resource.String("STR_SUBTOTALS_COINS"), _gui.GetCurrencyDescription("EUR", -50m, CageCurrencyType.ChipsSaleTotal));
       Assert.Equal(Resource.String("STR_VOUCHER_TITO_TICKETS_TITLE"), _gui.GetCurrencyDescription("EUR", -200m));
 
@@ -112,12 +112,12 @@ namespace WELVOLIA.Tests
         // Only the user who closed it reopens a session.
         _closed.UserId = 42;
         Assert.False(_reopen.CheckIfCanReopenCashierSession(_closed, _input, null, out _message));
-        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_CURRENT_USER_DID_NOT_CLOSE_THE_SESSION", _reopen.GetReopenTypeDescription()), _message);
+        Assert.Equal("Reopen session error current user did not close the session: Reopen session type cashier session", _message);
 
         // Its user can't reopen it once its gaming day is over.
         _closed.UserId = 41;
         Assert.False(_reopen.CheckIfCanReopenCashierSession(_closed, _input, null, out _message));
-        Assert.Equal(Resource.String("STR_REOPEN_SESSION_ERROR_NOT_IN_GAMING_DAY", _reopen.GetReopenTypeDescription()), _message);
+        Assert.Equal("Reopen session error not in gaming day: Reopen session type cashier session", _message);
       }
       finally
       {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using Bralavia.CashierTerminal.Application.BusinessLayer.Cashier.Dtos;
 using Bralavia.CashierTerminal.Application.Controllers;
 using Bralavia.Domain.BusinessLayer.Dtos;
@@ -326,6 +327,26 @@ namespace WELVOLIA.Tests
       Assert.Equal(2.5m, _custody.ComputeForDevolution(1045m, 100m, 100m, 1045m));
       // Only half of that devolution allowed: half of that custody.
       Assert.Equal(1.25m, _custody.ComputeForDevolution(1045m, 100m, 100m, 522.5m));
+    }
+
+    [Fact]
+    public void PointsImportRowWithoutAnAccountIsReportedAsSuch()
+    {
+      AccountImportPoints _import = new AccountImportPoints();
+      DataTable _rows = new DataTable();
+      DataSet _accounts;
+
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+      _import.OnRowUpdated += (Sender, Args) => { };
+      _rows.Columns.Add("Account", typeof(Int64));
+      _rows.Columns.Add("Points", typeof(Decimal));
+      _rows.Rows.Add(DBNull.Value, 10m);
+
+      // The empty account cell of the sheet's first data row (row 2) is its error.
+      Assert.True(_import.GetPoints(_rows, false, out _accounts));
+      Assert.Equal(2, _accounts.Tables["Errors"].Rows[0]["row"]);
+      Assert.Equal("Ac import points format not correct: the account is empty", _accounts.Tables["Errors"].Rows[0]["message"]);
     }
 
     [Fact]
