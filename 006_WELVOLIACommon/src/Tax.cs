@@ -143,14 +143,14 @@ namespace WELVOLIA.Common
 
           // Calculates Custody Tax.
           Currency cash_in = BaseAmount;
-          // TaxAmount was just set to zero and is not written again. Only NetAmount shows the
-          // custody tax on this object.
+          // TaxAmount starts at zero and takes the custody tax computed below.
           Currency tax_custody = this.TaxAmount;
           Currency split_b = cash_in;
 
-          // The third ref argument is thrown away here. Only the tax result is used to set the net
-          // amount.
+          // The third ref argument is thrown away here. Only the tax result is used, to set the tax
+          // and net amounts.
           Custody.CalculateTax(ref tax_custody, ref cash_in, ref split_b, IsChipsSaleWithRecharge);
+          this.TaxAmount = tax_custody;
 
           // Update net amount.
           this.NetAmount = BaseAmount - tax_custody;

@@ -330,6 +330,25 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void SpecialTaxesOfACashInCarryItsCustody()
+    {
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "2" }, { "Cashier.TaxCustody.Pct", "10" } });
+      try
+      {
+        // 1100 in at 10% on deposit: 1000 of cash in and 100 of custody, on the taxes and on the custody itself.
+        Tax.SpecialTaxes _taxes = new Tax.SpecialTaxes(1100m);
+
+        Assert.Equal(100m, (Decimal)_taxes.CustodyTax.TaxAmount);
+        Assert.Equal(100m, (Decimal)_taxes.TaxAmount);
+        Assert.Equal(1000m, (Decimal)_taxes.NetAmount);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", null }, { "Cashier.TaxCustody.Pct", null } });
+      }
+    }
+
+    [Fact]
     public void PointsImportRowWithoutAnAccountIsReportedAsSuch()
     {
       AccountImportPoints _import = new AccountImportPoints();
