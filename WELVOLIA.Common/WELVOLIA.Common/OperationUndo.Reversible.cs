@@ -426,6 +426,7 @@ namespace WELVOLIA.Common
       _sb.AppendLine("        , AO_UNDO_OPERATION_ID = @pUndoOperationId            ");
       _sb.AppendLine("  WHERE   AO_OPERATION_ID      = @pOperationId                ");
       _sb.AppendLine("    AND   ISNULL(AO_UNDO_STATUS, @pNone) = @pNone             ");
+      _sb.AppendLine(" IF @@ROWCOUNT = 0 RETURN                                     ");
       _sb.AppendLine(" UPDATE   ACCOUNT_OPERATIONS                                  ");
       _sb.AppendLine("    SET   AO_UNDO_STATUS       = @pUndoOperation              ");
       _sb.AppendLine("        , AO_UNDO_OPERATION_ID = @pOperationId                ");
