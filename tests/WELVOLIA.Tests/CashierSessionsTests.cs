@@ -68,12 +68,22 @@ namespace WELVOLIA.Tests
       Assert.Equal(500m, _stats.currencies_balance[new CurrencyIsoType("MXN", CurrencyExchangeType.CURRENCY)]);
       Assert.Equal(500m, _stats.fill_in_balance[new CurrencyIsoType("MXN", CurrencyExchangeType.CURRENCY)]);
 
-      // Without a floor currency the national MXN are the session's own cash, and the USD are kept apart.
+      // Without a floor currency the national MXN are the session's own cash, and the USD are kept apart. It then
+      // pays a handpay of 60, charges a card replacement of 30, grants a non-redeemable promotion of 40 and cancels
+      // 15 of it: movements the stats count, none of them one that counts in no total.
+      AddMovement(_movements, 5, 0, (Int32)CASHIER_MOVEMENT.HANDPAY, "MXN", 60m, 0m);
+      AddMovement(_movements, 5, 0, (Int32)CASHIER_MOVEMENT.CARD_REPLACEMENT, "MXN", 0m, 30m);
+      AddMovement(_movements, 5, 0, (Int32)CASHIER_MOVEMENT.PROMOTION_NOT_REDEEMABLE, "MXN", 0m, 40m);
+      AddMovement(_movements, 5, 0, (Int32)CASHIER_MOVEMENT.PROMO_CANCEL, "MXN", 15m, 0m);
       CashierSessionsReports.BuildGroupByConcept(5, _movements, null, out _stats);
       Assert.Equal(500m, (Decimal)_stats.deposits);
       Assert.Equal(0m, (Decimal)_stats.withdraws);
       Assert.Equal(200m, _stats.fill_out_balance[new CurrencyIsoType("USD", CurrencyExchangeType.CURRENCY)]);
       Assert.Equal(800m, _stats.currencies_balance[new CurrencyIsoType("USD", CurrencyExchangeType.CURRENCY)]);
+      Assert.Equal(60m, (Decimal)_stats.handpay_payment);
+      Assert.Equal(40m, (Decimal)_stats.promo_nr);
+      Assert.Equal(15m, (Decimal)_stats.cancel_promo_nr);
+      Assert.Equal(30m, (Decimal)_stats.cards_usage);
 
       // A session without movements gets no stats.
       CashierSessionsReports.BuildGroupByConcept(7, _movements, null, out _stats);
@@ -112,30 +122,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(100m, (Decimal)_stats.prize_payment);
       // 1000 - 100 prize - 120 pending - 50 lost + 20 over.
       Assert.Equal(750m, (Decimal)_stats.final_balance);
-    }
-
-    [Fact]
-    public void SessionStatsCountHandpaysCardReplacementsAndNonRedeemablePromotions()
-    {
-      DataTable _movements;
-      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
-
-      // The cashier pays a handpay of 60, charges a card replacement of 30, grants a non-redeemable promotion of
-      // 40 and cancels 15 of it: movements the stats count, none of them one that counts in no total.
-      _movements = NewMovements();
-      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.HANDPAY, "MXN", 60m, 0m);
-      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.CARD_REPLACEMENT, "MXN", 0m, 30m);
-      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.PROMOTION_NOT_REDEEMABLE, "MXN", 0m, 40m);
-      AddMovement(_movements, 12, 0, (Int32)CASHIER_MOVEMENT.PROMO_CANCEL, "MXN", 15m, 0m);
-
-      CashierSessionsReports.BuildGroupByConcept(12, _movements, null, out _stats);
-
-      Assert.Equal(60m, (Decimal)_stats.handpay_payment);
-      Assert.Equal(40m, (Decimal)_stats.promo_nr);
-      Assert.Equal(15m, (Decimal)_stats.cancel_promo_nr);
-      Assert.Equal(30m, (Decimal)_stats.cards_usage);
     }
 
     [Fact]

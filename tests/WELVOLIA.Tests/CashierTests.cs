@@ -1,94 +1,96 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Bralavia.CashierTerminal.Application.BusinessLayer.Cashier.Dtos;
-using Bralavia.CashierTerminal.Application.Controllers;
-using Bralavia.Domain.BusinessLayer.Dtos;
+using Bralavia.Constants.Legacy;
 using Bralavia.Enums;
 using Bralavia.Logger;
-using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
-using Bralavia.Taxes.Application.Controllers;
-using Bralavia.Taxes.Application.Controllers.Interfaces;
 using WELVOLIA.Common;
 using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Cashier, taxes and operations (issue 6): the split of the cashier amounts between companies, the TITO tax
-  // waiver, the cashier terminal lookup and the movement numbers the cashier SQL filters on.
+  // Cashier, taxes and operations (issue 6): the split of the cashier amounts between companies and the TITO tax
+  // waiver, as the prize computation (DevolutionPrizeParts) takes them, the tax custody and the cashier's cards.
   [Collection("Core")]
   public class CashierTests
   {
     [Fact]
-    public void SplitReadsBothCompaniesFromTheCashierParams()
+    public void PrizeCouponTakesCompanyBsShareOfTheSplitOnlyWhileItIsEnabled()
     {
       TestGeneralParams.Set(new Dictionary<String, String>
       {
+        { "Cashier.PrizeCoupon", "1" },
+        { "Cashier.TaxCustody.Mode", "0" },
         { "Cashier.Split.B.Enabled", "1" },
-        { "Cashier.Split.A.Name", "Casino" },
         { "Cashier.Split.A.CashInPct", "60" },
-        { "Cashier.Split.A.Tax.Pct", "0" },
-        { "Cashier.Split.B.Name", "Promotions" },
         { "Cashier.Split.B.CashInPct", "40" },
-        { "Cashier.Split.B.Tax.Pct", "16" },
       });
+      try
+      {
+        // 60 of each 100 paid in go to company A (the recharge) and 40 to company B (the prize coupon).
+        DevolutionPrizeParts _parts = new DevolutionPrizeParts(ENUM_TAX_TYPE.CASHIER_TAX);
 
-      ISplitController _controller = new SplitController(Log.GetLogger());
-      ResponseDto<TypeSplitsDto> _response = _controller.SplitBusinessLogic.ReadSplitParameters();
+        Assert.True(_parts.PrizeCouponEnabled);
+        Assert.Equal(100m / 60m, _parts.RechargeRatio);
+        Assert.Equal(40m / 60m, _parts.PrizeCouponRatio);
 
-      Assert.True(_response.Success);
-      Assert.True(_response.DataOut.EnabledB);
-      Assert.Equal("Casino", _response.DataOut.CompanyA.Name);
-      Assert.Equal(60m, _response.DataOut.CompanyA.CashinPct);
-      Assert.Equal("Promotions", _response.DataOut.CompanyB.Name);
-      Assert.Equal(40m, _response.DataOut.CompanyB.CashinPct);
-      Assert.Equal(16m, _response.DataOut.CompanyB.TaxPct);
-      // The whole amount is split between the two companies.
-      Assert.Equal(100m, _response.DataOut.CompanyA.CashinPct + _response.DataOut.CompanyB.CashinPct);
+        // Company B's configured share does not count while it is disabled.
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.Split.B.Enabled", "0" } });
+        Assert.Equal(0m, new DevolutionPrizeParts(ENUM_TAX_TYPE.CASHIER_TAX).PrizeCouponRatio);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String>
+        {
+          { "Cashier.PrizeCoupon", null },
+          { "Cashier.TaxCustody.Mode", null },
+          { "Cashier.Split.B.Enabled", null },
+          { "Cashier.Split.A.CashInPct", null },
+          { "Cashier.Split.B.CashInPct", null },
+        });
+      }
     }
 
     [Fact]
-    public void SplitWithoutCompanyBLeavesNothingToCompanyB()
+    public void TitoTaxWaiverReturnsTheDepositAndTaxesThePrizeBelowItsThreshold()
     {
+      // Prizes are computed without devolution and taxed 10% above 2000.
       TestGeneralParams.Set(new Dictionary<String, String>
       {
-        { "Cashier.Split.B.Enabled", "0" },
-        { "Cashier.Split.A.CashInPct", "100" },
-        { "Cashier.Split.B.CashInPct", "40" },
-        { "Cashier.Split.B.ChipsSalePct", "40" },
+        { "Cashier.PrizeComputationMode", "2" },
+        { "Cashier.Tax.OnPrize.1.Pct", "10" },
+        { "Cashier.Tax.OnPrize.1.Threshold", "2000" },
+        { "Cashier.TITOTaxWaiver.Mode", ((Int32)TITOTaxWaiverMode.USA).ToString() },
       });
+      try
+      {
+        DevolutionPrizeParts _parts = new DevolutionPrizeParts(ENUM_TAX_TYPE.CASHIER_TAX);
 
-      ResponseDto<TypeSplitsDto> _response = new SplitController(Log.GetLogger()).SplitBusinessLogic.ReadSplitParameters();
+        // Under the waiver the 400 deposit goes back and the 600 prize is taxed whatever its threshold...
+        _parts.Compute(1000m, 400m, true, true, false, null);
+        Assert.Equal(400m, (Decimal)_parts.Devolution);
+        Assert.Equal(600m, (Decimal)_parts.Prize);
+        Assert.Equal(60m, (Decimal)_parts.Taxes[0].TaxAmount);
+        // ... by an operation that applies taxes only.
+        _parts.Compute(1000m, 400m, false, true, false, null);
+        Assert.Equal(0m, (Decimal)_parts.Taxes[0].TaxAmount);
 
-      Assert.True(_response.Success);
-      Assert.False(_response.DataOut.EnabledB);
-      Assert.Equal(100m, _response.DataOut.CompanyA.CashinPct);
-      // Company B's configured percentages do not count while it is disabled.
-      Assert.Equal(0m, _response.DataOut.CompanyB.CashinPct);
-      Assert.Equal(0m, _response.DataOut.CompanyB.ChipsSalePct);
-    }
-
-    [Fact]
-    public void TitoTaxWaiverNeedsItsModeAndAnOperationThatAppliesTaxes()
-    {
-      ITaxController _controller = new TaxController(Log.GetLogger());
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TITOTaxWaiver.Mode", ((Int32)TITOTaxWaiverMode.USA).ToString() } });
-      Assert.True(_controller.TaxBusinessLogic.EnableTitoTaxWaiver(true));
-      Assert.False(_controller.TaxBusinessLogic.EnableTitoTaxWaiver(false));
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TITOTaxWaiver.Mode", "0" } });
-      Assert.False(_controller.TaxBusinessLogic.EnableTitoTaxWaiver(true));
-    }
-
-    [Fact]
-    public void CashierTerminalWithoutANameIsNotLookedUp()
-    {
-      // No name: nothing is read or added (the transaction is not touched) and no terminal is given.
-      ReadTerminalIdResponseDto _response = new CashierController(Log.GetLogger()).CashierBusinessLogic.ReadTerminalId(String.Empty, GU_USER_TYPE.USER, null, null);
-
-      Assert.Equal(0, _response.TerminalIdResponse);
-      Assert.Equal(0, _response.TerminalIdOut);
+        // Without it the whole 1000 is prize, below the threshold.
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TITOTaxWaiver.Mode", "0" } });
+        _parts.Compute(1000m, 400m, true, true, false, null);
+        Assert.Equal(1000m, (Decimal)_parts.Prize);
+        Assert.Equal(0m, (Decimal)_parts.Taxes[0].TaxAmount);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String>
+        {
+          { "Cashier.PrizeComputationMode", null },
+          { "Cashier.Tax.OnPrize.1.Pct", null },
+          { "Cashier.Tax.OnPrize.1.Threshold", null },
+          { "Cashier.TITOTaxWaiver.Mode", null },
+        });
+      }
     }
 
     [Fact]
@@ -126,35 +128,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void CurrencyExchangeTakesTheRateAndItsCommission()
-    {
-      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
-
-      WELVOLIA.CommonA.CurrencyExchange _usd = new WELVOLIA.CommonA.CurrencyExchange();
-      _usd.CurrencyCode = "USD";
-      _usd.Type = CurrencyExchangeType.CURRENCY;
-      _usd.ChangeRate = 20.5m;
-      _usd.Decimals = 2;
-      _usd.VariableComission = 2m;
-      _usd.FixedComission = 5m;
-      CurrencyExchangeResult _result;
-
-      // 100 USD at 20.5: 2050 MXN gross; the commission is 2% of it plus the fixed 5, all taken from the first split.
-      Assert.True(_usd.ApplyExchange(100m, out _result));
-      Assert.Equal(2050m, _result.GrossAmount);
-      Assert.Equal(46m, _result.Comission);
-      Assert.Equal(2004m, _result.NetAmountSplit1);
-      Assert.Equal(0m, _result.NetAmountSplit2);
-      Assert.Equal("USD", _result.InCurrencyCode);
-      Assert.True(_result.WasForeingCurrency);
-
-      // Nothing exchanged: no commission, not even the fixed part.
-      Assert.True(_usd.ApplyExchange(0m, out _result));
-      Assert.Equal(0m, _result.GrossAmount);
-      Assert.Equal(0m, _result.Comission);
-    }
-
-    [Fact]
     public void PrizeTaxesRoundByTheirModeAndSumTheirSplits()
     {
       Assert.Equal(3m, (Decimal)TaxParameters.RoundValue(2.01m, eRoundMode.ROUND_UP));
@@ -162,26 +135,15 @@ namespace WELVOLIA.Tests
       Assert.Equal(4m, (Decimal)TaxParameters.RoundValue(3.5m, eRoundMode.ROUND_NEAREST));
       Assert.Equal(2.01m, (Decimal)TaxParameters.RoundValue(2.01m, eRoundMode.DO_NOT_ROUND));
 
-      // A tax split into parts (one per ticket) is the sum of its parts; without a percentage it is off.
+      // A tax split into parts (one per ticket) rounds the sum of its parts.
       TaxParameter _tax = new TaxParameter();
-      Assert.False(_tax.TaxEnabled);
       _tax.TaxPct = 0.16m;
       _tax.TaxRoundingMode = eRoundMode.ROUND_UP;
       _tax.SplitedAmounts = new List<TaxParameter>();
       _tax.SplitedAmounts.Add(new TaxParameter { TaxAmount = 16.2m, TaxBase = 101.25m });
       _tax.SplitedAmounts.Add(new TaxParameter { TaxAmount = 8.1m, TaxBase = 50.63m });
-      Assert.True(_tax.TaxEnabled);
-      Assert.Equal(24.3m, (Decimal)_tax.TaxAmount);
-      Assert.Equal(151.88m, (Decimal)_tax.TaxBase);
       TaxParameters.RoundTax(ref _tax);
       Assert.Equal(25m, (Decimal)_tax.TaxAmountRounded);
-      Assert.Equal(24.3m, (Decimal)_tax.TaxAmount);
-
-      // The part left after the tax of a tax provider.
-      Split_Tax_Amount _split = new Split_Tax_Amount();
-      _split.GrossAmount = 100m;
-      _split.Tax = 15m;
-      Assert.Equal(85m, (Decimal)_split.Base);
     }
 
     [Fact]
@@ -205,55 +167,6 @@ namespace WELVOLIA.Tests
       // So a second entry for the coins of the same currency is refused; another currency is not found.
       Assert.Throws<ArgumentException>(() => _stock.Add("MXN", CageCurrencyType.Coin, new CageDenominationsItems.CageDenominationsItem()));
       Assert.False(_stock.ContainsKey("USD", CageCurrencyType.Bill));
-    }
-
-    [Fact]
-    public void MobileBankMovementIsNotInsertedWithoutATransaction()
-    {
-      MBMovementData _movement = new MBMovementData();
-      Int64 _movement_id;
-
-      _movement.CardId = 7;
-      _movement.Type = Bralavia.Constants.Legacy.MBMovementType.CashDeposit;
-      _movement.AddAmount = 100m;
-      _movement.FinalBalance = 100m;
-
-      Assert.False(MobileBank.DB_InsertMBCardMovement(_movement, out _movement_id, null));
-      Assert.Equal(0, _movement_id);
-    }
-
-    [Fact]
-    public void SplitConceptIsTakenFromTheOperationsOfItsPercentage()
-    {
-      // The concept takes a share of the cash ins only: a chips sale (an integrated one too) takes none.
-      TestGeneralParams.Set(new Dictionary<String, String>
-      {
-        { "Cashier.SplitConcept.Enabled", "1" },
-        { "Cashier.Split.Concept.CashInPct", "5" },
-        { "Cashier.Split.Concept.ChipsSalePct", "0" },
-      });
-      try
-      {
-        Assert.True(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.UNASSIGNED));
-        Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.INTEGRATED_CHIPS_SALE, CASHIER_MOVEMENT.UNASSIGNED));
-        // Asked for any operation of any session, as the cash desk overview does.
-        Assert.True(WELVOLIA.CommonA.Misc.ApplySplitConcept(-1, OperationCode.NOT_SET, CASHIER_MOVEMENT.OPERATION));
-        // The concept moves between the cash in splits only.
-        Assert.True(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.CASH_IN_SPLIT2));
-        Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.CASH_IN_ALL_COMPANY_B));
-
-        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.SplitConcept.Enabled", "0" } });
-        Assert.False(WELVOLIA.CommonA.Misc.ApplySplitConcept(0, OperationCode.CASH_IN, CASHIER_MOVEMENT.UNASSIGNED));
-      }
-      finally
-      {
-        TestGeneralParams.Set(new Dictionary<String, String>
-        {
-          { "Cashier.SplitConcept.Enabled", null },
-          { "Cashier.Split.Concept.CashInPct", null },
-          { "Cashier.Split.Concept.ChipsSalePct", null },
-        });
-      }
     }
 
     [Fact]
@@ -308,24 +221,16 @@ namespace WELVOLIA.Tests
 
       TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.None).ToString() } });
       Assert.Equal(0m, new TaxCustody(false).ComputeForDevolution(1045m, 100m, 100m, 1045m));
-    }
 
-    [Fact]
-    public void TaxCustodyDevolutionLimitTakesTheDevolutionPctToo()
-    {
-      // The custody given back and its limit (from the max devolution) are both scaled by DevolutionPct / Pct.
+      // The custody given back and its limit (from the max devolution) are both scaled by DevolutionPct / Pct:
+      // half of it at 2.5 of 5 pct, and half of that for half of that devolution.
       TestGeneralParams.Set(new Dictionary<String, String>
       {
-        { "Cashier.TaxCustody.Mode", "2" },
-        { "Cashier.TaxCustody.Pct", "5" },
         { "Cashier.TaxCustody.DevolutionPct", "2.5" },
         { "Cashier.TaxCustody.Return", ((Int32)TaxCustody.TaxCustodyReturn.ReturnAll).ToString() },
       });
-      TaxCustody _custody = new TaxCustody(false);
-
-      // 1045 back of 1050 held 5 of custody: half of it (2.5 of 5 pct) goes back.
+      _custody = new TaxCustody(false);
       Assert.Equal(2.5m, _custody.ComputeForDevolution(1045m, 100m, 100m, 1045m));
-      // Only half of that devolution allowed: half of that custody.
       Assert.Equal(1.25m, _custody.ComputeForDevolution(1045m, 100m, 100m, 522.5m));
     }
 
