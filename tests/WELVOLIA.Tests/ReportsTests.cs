@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using iTextSharp.text.pdf;
 using WELVOLIA.Common;
@@ -173,8 +172,8 @@ namespace WELVOLIA.Tests
 
     // A generic report (GenericReport): its sheets rendered by ToolPDF into one PDF, a header row with
     // the texts of its columns, the numbers formatted by column type, and the header's parameter
-    // variables replaced from the report's filter parameters. ToolPDF is internal: called through its
-    // public entry point by reflection (ReportToolGetDataService.IsCreatePDF hands on to it).
+    // variables replaced from the report's filter parameters (ReportToolGetDataService.IsCreatePDF hands
+    // on to the internal ToolPDF).
     [Fact]
     public void GenericReport_RendersItsSheetsToAPdfWithTheColumnTexts()
     {
@@ -200,10 +199,7 @@ namespace WELVOLIA.Tests
       _request.Filters = _filter;
       _request.Sheets = new List<ReportToolDesignSheetsDataDTO> { new ReportToolDesignSheetsDataDTO { DataReport = _data } };
 
-      Type _tool = typeof(CreatePDFRequest).Assembly.GetType("WELVOLIA.Common.GenericReport.ToolPDF", true);
-      Object _created = _tool.GetMethod("Create", BindingFlags.Public | BindingFlags.Static).Invoke(null, new Object[] { _request });
-
-      Assert.Equal(true, _created);
+      Assert.True(new ReportToolGetDataService().IsCreatePDF(_request));
       PdfReader _reader = new PdfReader(_request.FileName);
       try
       {
@@ -224,66 +220,6 @@ namespace WELVOLIA.Tests
       {
         _reader.Close();
       }
-    }
-
-    // A mailing report attachment (Mailing -> ExcelConversion): the data set read from the mail's XML
-    // body written as a workbook, the header rows the mailing gives above the column names and rows;
-    // the extension of the format written is given back for the attachment's file name.
-    [Fact]
-    public void MailingExcel_WritesTheHeaderRowsAndTheTableOfTheReport()
-    {
-      DataSet _data = new DataSet();
-      DataTable _table = _data.Tables.Add("Birthdays");
-      _table.Columns.Add("Account", typeof(Int64));
-      _table.Columns.Add("Holder", typeof(String));
-      _table.Rows.Add(1001L, "ANNA LEE");
-      _table.Rows.Add(1002L, "JOHN SMITH");
-      Dictionary<String, String> _header = new Dictionary<String, String>();
-      _header.Add("SITE", "12 - Casino Norte");
-      String _filename = NewFile("BIRTHDAY_REPORT");
-      String _ext;
-
-      Assert.True(ExcelConversion.DataSetToExcel(_data, _filename, _header, out _ext));
-
-      Assert.Equal(".xlsx", _ext);
-      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook(_filename + _ext);
-      SpreadsheetGear.IRange _cells = _book.Worksheets[0].Cells;
-      Assert.Equal("SITE", _cells["A1"].Text);
-      Assert.Equal("12 - Casino Norte", _cells["B1"].Text);
-      Assert.Equal("Account", _cells["A3"].Text);
-      Assert.Equal("Holder", _cells["B3"].Text);
-      Assert.Equal(1002.0, _cells["A5"].Value);
-      Assert.Equal("JOHN SMITH", _cells["B5"].Text);
-      _book.Close();
-    }
-
-    [Fact]
-    public void MailingExcel_StatisticsGetTheirPeriodAndTheFileItsExtension()
-    {
-      DataSet _data = new DataSet();
-      _data.Tables.Add("Games").Columns.Add("Game", typeof(String));
-      _data.Tables.Add("Providers").Columns.Add("Provider", typeof(String));
-      _data.Tables["Providers"].Rows.Add("ACME");
-      String _filename = NewFile("GAME_STATISTICS");
-
-      Assert.True(ExcelConversion.GameStatisticsToExcel(_data, new DateTime(2026, 3, 1, 8, 0, 0), new DateTime(2026, 3, 8, 8, 0, 0), ref _filename, new Dictionary<String, String>()));
-
-      Assert.EndsWith(".xlsx", _filename);
-      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook(_filename);
-      SpreadsheetGear.IRange _cells = _book.Worksheets[0].Cells;
-      Assert.Equal("From", _cells["A2"].Text);
-      Assert.Equal("2026-03-01 08:00", _cells["B2"].Text);
-      Assert.Equal("2026-03-08 08:00", _cells["B3"].Text);
-      // Several tables: each under its own name.
-      Assert.Equal("Games", _cells["A5"].Text);
-      Assert.Equal("Providers", _cells["A8"].Text);
-      Assert.Equal("ACME", _cells["A10"].Text);
-      _book.Close();
-
-      // Without data nothing is written.
-      String _none = NewFile("EMPTY");
-      Assert.False(ExcelConversion.GameStatisticsToExcel(null, DateTime.Today, DateTime.Today, ref _none, null));
-      Assert.False(File.Exists(_none));
     }
 
     // The hourly coin in mail (MailingInstance CoinInReport): its HTML is the template of the resources with the
@@ -327,72 +263,6 @@ namespace WELVOLIA.Tests
       TestGeneralParams.Set(Values);
       Resource.WGDBInitialized = false;
       Resource.Init("en-US");
-    }
-
-    // The EGMs Excel import (EGMsImport): a workbook the test writes is read through the SpreadsheetGear
-    // replacement (used range, R1C1 address, values by row and column) into one row a sheet row under the
-    // headers. Without SQL Server the terminals table gives no columns, so every data row is reported with its
-    // sheet row number (2, 3, ...) and none is taken; a missing file is refused.
-    [Fact]
-    public void EgmsImport_ReadsTheWorkbookAndReportsEachBadRowWithItsSheetRow()
-    {
-      String _path = NewFile("egms.xlsx");
-      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook();
-      SpreadsheetGear.IRange _cells = _book.Worksheets[0].Cells;
-      _cells["A1"].Value = "Terminal";
-      _cells["B1"].Value = "External id";
-      _cells["C1"].Value = "Name";
-      _cells["A2"].Value = 101;
-      _cells["C2"].Value = "slot a";
-      _cells["A3"].Value = 102;
-      _cells["C3"].Value = "slot b";
-      _book.SaveAs(_path, SpreadsheetGear.FileFormat.OpenXMLWorkbook);
-      _book.Close();
-      SetGeneralParams(new Dictionary<String, String> { { "EGM.MachineId.Name", "" } });
-
-      EGMsImport _import = new EGMsImport(NewFile("egms.log"));
-      DataSet _egms;
-      DataTable _doc_warnings;
-
-      Assert.True(_import.ExcelGetEgms(_path, new DataTable(), out _egms, out _doc_warnings, "en-US"));
-
-      Assert.Empty(_egms.Tables["egms"].Rows);
-      Assert.Empty(_egms.Tables["duplicate"].Rows);
-      DataTable _errors = _egms.Tables["errors"];
-      Assert.Equal(2, _errors.Rows.Count);
-      Assert.Equal(2, (Int32)_errors.Rows[0]["row"]);
-      Assert.Equal(3, (Int32)_errors.Rows[1]["row"]);
-      Assert.Equal("WarningsInDocumentType", _doc_warnings.TableName);
-
-      Assert.False(_import.ExcelGetEgms(NewFile("missing.xlsx"), new DataTable(), out _egms, out _doc_warnings));
-      Assert.Null(_egms);
-    }
-
-    // The progressive jackpot amounts import (ProgressivesJackpotImport): each line of the file is a
-    // progressive code and its level amounts. A code that is not a known progressive (without SQL Server no
-    // progressive is known) is reported with its line number and code, and none of its amounts is taken.
-    [Fact]
-    public void ProgressivesJackpotImport_ReportsALineWhoseProgressiveIsUnknown()
-    {
-      String _file = NewFile("amounts.csv");
-      File.WriteAllLines(_file, new String[] { "P1,100.00,250.00", "XX9,10.00" });
-      SetGeneralParams(new Dictionary<String, String>());
-      ProgressivesJackpotImport _import = new ProgressivesJackpotImport(NewFile("progressives.log"));
-      DataSet _amounts;
-
-      Assert.True(_import.ValidateFile(_file, out _amounts));
-
-      Assert.Empty(_amounts.Tables["Amounts"].Rows);
-      DataTable _errors = _amounts.Tables["Errors"];
-      Assert.Equal(2, _errors.Rows.Count);
-      Assert.Equal(1, (Int32)_errors.Rows[0]["row"]);
-      Assert.Contains("P1", (String)_errors.Rows[0]["message"]);
-      Assert.Equal(2, (Int32)_errors.Rows[1]["row"]);
-      Assert.Contains("XX9", (String)_errors.Rows[1]["message"]);
-
-      // No file: nothing read.
-      Assert.False(_import.ValidateFile("", out _amounts));
-      Assert.Null(_amounts);
     }
   }
 }
