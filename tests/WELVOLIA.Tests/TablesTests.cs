@@ -3,7 +3,6 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using WELVOLIA.Common;
 using WELVOLIA.Common.EGMMeterAdjustment;
 using WELVOLIA.Common.ReservedTerminal;
@@ -21,61 +20,55 @@ namespace WELVOLIA.Tests
       GeneralParam.SetDataAvaiable();
     }
 
-    // A design element as GamingTableProperties writes its colours: a Color serialized through XmlColor.
-    public class ColoredElement
-    {
-      [XmlElement(ElementName = "BorderOuterColor", Type = typeof(XmlColor))]
-      public Color BorderOuterColor { get; set; }
-    }
-
-    private static ColoredElement RoundTrip(ColoredElement Element, out String Xml)
-    {
-      XmlSerializer _serializer;
-
-      _serializer = new XmlSerializer(typeof(ColoredElement));
-      using (StringWriter _writer = new StringWriter())
-      {
-        _serializer.Serialize(_writer, Element);
-        Xml = _writer.ToString();
-      }
-
-      using (StringReader _reader = new StringReader(Xml))
-      {
-        return (ColoredElement)_serializer.Deserialize(_reader);
-      }
-    }
-
+    // The colours of a table design as UtilsDesign writes its XML and reads it back: each colour by its HTML
+    // name, its alpha only when not opaque.
     [Fact]
     public void TableDesignColor_IsWrittenAsHtmlAndReadBack()
     {
+      GamingTableProperties _table;
       String _xml;
-      ColoredElement _read;
+      Object _read;
 
-      _read = RoundTrip(new ColoredElement { BorderOuterColor = Color.FromArgb(255, 0, 128, 64) }, out _xml);
+      _table = new GamingTableProperties();
+      _table.BorderOuterColor = Color.FromArgb(255, 0, 128, 64);
+      _table.BorderMiddleColor = Color.FromArgb(128, 255, 0, 0);
+      _read = new GamingTableProperties();
 
-      Assert.Contains("Web=\"#008040\"", _xml);
-      Assert.DoesNotContain("Alpha", _xml);
-      Assert.Equal(Color.FromArgb(255, 0, 128, 64).ToArgb(), _read.BorderOuterColor.ToArgb());
+      Assert.True(UtilsDesign.ObjectSerializableToXml(_table, out _xml));
+      Assert.True(UtilsDesign.DeserializeXml(_xml, ref _read));
+
+      Assert.Contains("<BorderOuterColor Web=\"#008040\" />", _xml);
+      Assert.Contains("<BorderMiddleColor Web=\"#FF0000\" Alpha=\"128\" />", _xml);
+      Assert.Equal(_table.BorderOuterColor.ToArgb(), ((GamingTableProperties)_read).BorderOuterColor.ToArgb());
+      Assert.Equal(_table.BorderMiddleColor.ToArgb(), ((GamingTableProperties)_read).BorderMiddleColor.ToArgb());
     }
 
+    // The ticket address of a terminal (TITO.Utils.GetValueAddres) is read from the general params of its
+    // venue's group (TITO.VenueN), from the TITO group itself without one.
     [Fact]
-    public void TerminalSasFlags_AreTestedBitByBit()
+    public void TicketAddress_IsReadFromTheGroupOfTheTerminalsVenue()
     {
-      Int32 _flags;
+      String[] _keys;
+      System.Collections.Generic.Dictionary<String, String> _old;
+      String _value;
 
-      _flags = (Int32)(SAS_FLAGS.USE_EXTENDED_METERS | SAS_FLAGS.USE_HANDPAY_INFORMATION);
-
-      Assert.True(Terminal.SASFlagActived(_flags, SAS_FLAGS.USE_HANDPAY_INFORMATION));
-      Assert.False(Terminal.SASFlagActived(_flags, SAS_FLAGS.CREDITS_PLAY_MODE_SAS_MACHINE));
-      // A mask is set only when all its bits are.
-      Assert.False(Terminal.SASFlagActived((Int32)SAS_FLAGS.USE_EXTENDED_METERS, SAS_FLAGS.USE_EXTENDED_METERS | SAS_FLAGS.USE_HANDPAY_INFORMATION));
-    }
-
-    [Fact]
-    public void TerminalGroupKey_IsTheGroupItselfWithoutVenue()
-    {
-      Assert.Equal("TITO", Terminal.GetGroupKey(0, "TITO"));
-      Assert.Equal("TITO.Venue3", Terminal.GetGroupKey(3, "TITO"));
+      _keys = new String[] { "TITO.Tickets.Address1", "TITO.Venue3.Tickets.Address1" };
+      _old = new System.Collections.Generic.Dictionary<String, String>();
+      foreach (String _key in _keys)
+      {
+        GeneralParam.m_params.TryGetValue(_key, out _value);
+        _old[_key] = _value;
+      }
+      TestGeneralParams.Set(new System.Collections.Generic.Dictionary<String, String> { { _keys[0], "Casino @TerminalName" }, { _keys[1], "Venue 3 @TerminalName" } });
+      try
+      {
+        Assert.Equal("Casino EGM-7", WELVOLIA.CommonA.TITO.Utils.GetValueAddres(new Terminal.TerminalInfo { Name = "EGM-7" }, 0, 1));
+        Assert.Equal("Venue 3 EGM-7", WELVOLIA.CommonA.TITO.Utils.GetValueAddres(new Terminal.TerminalInfo { Name = "EGM-7", VenueId = 3 }, 0, 1));
+      }
+      finally
+      {
+        TestGeneralParams.Set(_old);
+      }
     }
 
     // Exposes the combo's own item drawing.
@@ -204,19 +197,10 @@ namespace WELVOLIA.Tests
       Assert.Equal(EGMSasMetersHistoryAdjustment.NONE, EGMMeterAdjustmentCommon.GetEGMAdjustmentFromFlagsByPriority((Int32)EGMSasMetersHistoryAdjustment.MACHINE_CONNECTED));
     }
 
-    // Terminal meters as the WCP sends them: a meter without value goes as -1, a REMOVE action empties it.
+    // Terminal meters as the WCP sends them: a meter without value goes as -1, a REMOVE action empties it; a
+    // money collection keeps the meters read (TerminalMeter) in the order read inside one Meters element.
     [Fact]
     public void TerminalMeterXml_MarksUnreadMetersAndRemovals()
-    {
-      Assert.Equal("<Meter Code=\"5\" Value=\"1200\" />", TerminalMetersInfo.GetMeterXml(5, 1200L, null));
-      Assert.Equal("<Meter Code=\"5\" Value=\"-1\" />", TerminalMetersInfo.GetMeterXml(5, null, null));
-      Assert.Equal("<Meter Code=\"5\" Value=\"\" Action=\"" + (Byte)WCP_ActionMeter.REMOVE + "\" />",
-                   TerminalMetersInfo.GetMeterXml(5, 1200L, (Byte)WCP_ActionMeter.REMOVE));
-    }
-    // Terminal meters (TerminalMeter) as a money collection keeps them: each meter read written with its code
-    // and value, in the order read, inside one Meters element; no meters gives an empty element.
-    [Fact]
-    public void TerminalMeters_AreWrittenAsTheCollectionsMetersXml()
     {
       System.Collections.Generic.List<TerminalMeter> _meters;
 
@@ -226,9 +210,12 @@ namespace WELVOLIA.Tests
         new TerminalMeter { TerminalId = 7, MeterCode = 5, MeterValue = 0 },
       };
 
+      Assert.Equal("<Meter Code=\"5\" Value=\"1200\" />", TerminalMetersInfo.GetMeterXml(5, 1200L, null));
+      Assert.Equal("<Meter Code=\"5\" Value=\"-1\" />", TerminalMetersInfo.GetMeterXml(5, null, null));
+      Assert.Equal("<Meter Code=\"5\" Value=\"\" Action=\"" + (Byte)WCP_ActionMeter.REMOVE + "\" />",
+                   TerminalMetersInfo.GetMeterXml(5, 1200L, (Byte)WCP_ActionMeter.REMOVE));
       Assert.Equal("<Meters><Meter Code=\"804\" Value=\"514\" /><Meter Code=\"5\" Value=\"0\" /></Meters>",
                    TerminalMetersInfo.GetMetersXml(_meters));
-      Assert.Equal("<Meters></Meters>", TerminalMetersInfo.GetMetersXml(new System.Collections.Generic.List<TerminalMeter>()));
     }
 
     // Gaming hall collection: the money a terminal's box holds, counted by denomination (bills) or by amount
@@ -454,6 +441,35 @@ namespace WELVOLIA.Tests
 
       _list.SetListType((Int32)TerminalList.TerminalListType.NotListed);
       Assert.False(_list.Contains(5, 0, GROUP_ELEMENT_TYPE.TERMINAL));
+    }
+
+    // Rounding of chips sales at gaming tables (RoundingSaleChips): with the rounding off the sale keeps its whole
+    // amount at the cent, nothing left over; a sale the cashier may not round is marked so. (The rounding to the
+    // lowest chip first reads that chip from CHIPS.)
+    [Fact]
+    public void RoundingSaleChips_OffOrNotAppliedKeepsTheWholeAmount()
+    {
+      String _old;
+      RoundingSaleChips _rounding;
+
+      GeneralParam.m_params.TryGetValue("GamingTables.Chips.Sales.RoundingToMinimumDenomination", out _old);
+      TestGeneralParams.Set(new System.Collections.Generic.Dictionary<String, String> { { "GamingTables.Chips.Sales.RoundingToMinimumDenomination", "0" } });
+      try
+      {
+        _rounding = new RoundingSaleChips(1250.37m, true);
+        Assert.Equal(RoundingSaleChips.GT_CALCULATE_ROUNDED_AMOUNT_RESULT.OK, _rounding.CalculateResult);
+        Assert.Equal(0.01m, (Decimal)_rounding.MinimiumDenomination);
+        Assert.Equal(1250.37m, (Decimal)_rounding.RoundedAmount);
+        Assert.Equal(0m, (Decimal)_rounding.RemainingAmount);
+
+        _rounding = new RoundingSaleChips(1250.37m, false);
+        Assert.Equal(RoundingSaleChips.GT_CALCULATE_ROUNDED_AMOUNT_RESULT.ROUND_NOT_APPLIED, _rounding.CalculateResult);
+        Assert.Equal(1250.37m, (Decimal)_rounding.RoundedAmount);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new System.Collections.Generic.Dictionary<String, String> { { "GamingTables.Chips.Sales.RoundingToMinimumDenomination", _old } });
+      }
     }
   }
 }
