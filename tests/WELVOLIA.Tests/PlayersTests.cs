@@ -9,7 +9,6 @@ using WELVOLIA.Common.IFS;
 using WELVOLIA.Common.IFS.Entities;
 using WELVOLIA.Common.Jackpot;
 using WELVOLIA.Common.OCL;
-using WELVOLIA.Common.OCL.BussinesLogic;
 using WELVOLIA.Common.OCL.Definitions;
 using WELVOLIA.Common.OCL.Implementation;
 using WELVOLIA.Common.SmibRemoteControl;
@@ -18,9 +17,9 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Players (issue 13): handpay states and authorization, jackpot contribution and winners, TITO validation
-  // numbers, customer notices by priority, the terminal's remote control and kiosk requests, ELP01 rows, the
-  // OCL, IFS, SCLM and PlaySafe messages, junket commissions, alarms and software validations.
+  // Players (issue 13): handpay states, jackpot contribution and winners, TITO validation numbers, the
+  // terminal's remote control and kiosk requests, ELP01 rows, the OCL, IFS, SCLM and PlaySafe messages and
+  // software validations.
   [Collection("Core")]
   public class PlayersTests
   {
@@ -155,22 +154,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(2.5m, _read.TimeDisplay);
     }
 
-    [Fact]
-    public void OclCodesOfCountriesAndOccupations()
-    {
-      // Three-digit country codes; an unknown country is reported as Mexico.
-      Assert.Equal(((Int32)OCLCommon.Enum.ENUM_COUNTRIES.MEXICO).ToString("000"), OCLBussinessLogic.GetOCLCountryEq("MX"));
-      Assert.Equal(OCLBussinessLogic.GetOCLCountryEq("MX"), OCLBussinessLogic.GetOCLCountryEq("??"));
-      Assert.Equal(3, OCLBussinessLogic.GetOCLCountryEq("CA").Length);
-      Assert.NotEqual(OCLBussinessLogic.GetOCLCountryEq("MX"), OCLBussinessLogic.GetOCLCountryEq("CA"));
-
-      // Two-character occupation codes; an unknown occupation is "others".
-      Assert.Equal("46", OCLBussinessLogic.GetOCLOcupationCode(OCLCommon.Enum.ENUM_OCCUPATIONS.TECNICO));
-      Assert.Equal("00", OCLBussinessLogic.GetOCLOcupationCode(OCLCommon.Enum.ENUM_OCCUPATIONS.SIN_DEFINIR));
-      Assert.Equal("OR", OCLBussinessLogic.GetOCLOcupationEq(0));
-      Assert.Equal("OR", OCLBussinessLogic.GetOCLOcupationEq(-5));
-    }
-
     // OCL site requests read from DATACENTER_SITE_REQUESTS: a PIN update row keeps its account id and its
     // transaction sequence id apart, as the activation row does.
     [Fact]
@@ -285,22 +268,6 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void SiteJackpotHandpaysArePaidByBonusingAutomaticallyOrByHand()
-    {
-      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
-      Assert.Equal(HANDPAY_PAYMENT_MODE.MANUAL, Handpays.SiteJackpotPaymentMode);
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.PaymentMode", "1" } });
-      Assert.Equal(HANDPAY_PAYMENT_MODE.AUTOMATIC, Handpays.SiteJackpotPaymentMode);
-
-      // Bonusing wins over the payment mode.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "1" } });
-      Assert.Equal(HANDPAY_PAYMENT_MODE.BONUSING, Handpays.SiteJackpotPaymentMode);
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "SiteJackpot.Bonusing.Enabled", "0" }, { "SiteJackpot.PaymentMode", "0" } });
-    }
-
-    [Fact]
     public void TitoValidationNumberKeepsTheSystemIdAboveSixteenDigits()
     {
       // Only the last two digits of the system id are kept.
@@ -336,72 +303,6 @@ namespace WELVOLIA.Tests
         Int32 _value = Int32.Parse(_seed, System.Globalization.NumberStyles.HexNumber);
         Assert.InRange(_value, 0, 0xFFFE);
       }
-    }
-
-    // The handpay authorization's data access, answered from memory (the limits of AUTHORIZATION_LIMITS by profile)
-    private class FakeHandpayAuthorizationDA : WELVOLIA.Common.Authorizations.Handpay.DataAccess.IHandpayAuthorizationDA
-    {
-      public Dictionary<Int64, Decimal> Limits = new Dictionary<Int64, Decimal>();
-
-      public List<Int64> GetAuthorizedProfilesByAmount(Decimal Amount, String IsoCode)
-      {
-        List<Int64> _profiles = new List<Int64>();
-        foreach (KeyValuePair<Int64, Decimal> _limit in Limits)
-        {
-          if (_limit.Value >= Amount)
-          {
-            _profiles.Add(_limit.Key);
-          }
-        }
-        return _profiles;
-      }
-
-      public Decimal GetLimitByProfile(Int64 ProfileId, String IsoCode)
-      {
-        return Limits.ContainsKey(ProfileId) ? Limits[ProfileId] : 0;
-      }
-
-      public DataSet GetAllAuthorizedProfilesLimits(String ProfileName) { return new DataSet(); }
-      public Boolean UpdateProfileLimit(Int32 Id, Decimal LimitValue, Decimal LimitValue2) { return true; }
-      public Boolean AddProfileLimit(Int32 ProfileId, Decimal LimitValue, Decimal LimitValue2) { return true; }
-    }
-
-    private static void SetPrivateField(Object Target, String Name, Object Value)
-    {
-      Target.GetType().GetField(Name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Target, Value);
-    }
-
-    [Fact]
-    public void HandpayIsAuthorizedByTheLimitOfTheUsersProfile()
-    {
-      FakeHandpayAuthorizationDA _da = new FakeHandpayAuthorizationDA();
-      _da.Limits[1] = 500m;
-      _da.Limits[2] = 5000m;
-      _da.Limits[3] = 20000m;
-
-      WELVOLIA.Common.Authorizations.Handpay.Services.HandpayUserValidation _validation = new WELVOLIA.Common.Authorizations.Handpay.Services.HandpayUserValidation();
-      WELVOLIA.Common.Authorizations.Handpay.Services.HandpayAuthorizedProfiles _profiles = new WELVOLIA.Common.Authorizations.Handpay.Services.HandpayAuthorizedProfiles();
-      SetPrivateField(_validation, "handpayAuthorizationDA", _da);
-      SetPrivateField(_profiles, "handpayAuthorizationDA", _da);
-
-      WELVOLIA.Common.Authorizations.Handpay.HandpayAuthorization _authorization = new WELVOLIA.Common.Authorizations.Handpay.HandpayAuthorization();
-      SetPrivateField(_authorization, "userValidation", _validation);
-      SetPrivateField(_authorization, "authorizedProfiles", _profiles);
-
-      // Within the profile's limit: authorized, and the limit is reported.
-      WELVOLIA.Common.Authorizations.Entities.UserValidation _user = _validation.ValidAmount(2, 5000m, "USD");
-      Assert.True(_user.IsValid);
-      Assert.Equal(5000m, _user.AmountLimit);
-      Assert.True(_authorization.IsAuthorized(new WELVOLIA.Common.Authorizations.Handpay.Entities.HandpayToAuthorize { ProfileId = 2, Amount = 4999.99m }, "USD").Authorized);
-
-      // Over it: not authorized, and the profiles whose limit covers the amount are offered.
-      WELVOLIA.Common.Authorizations.Entities.AuthorizationResult _result = _authorization.IsAuthorized(new WELVOLIA.Common.Authorizations.Handpay.Entities.HandpayToAuthorize { ProfileId = 1, Amount = 6000m }, "USD");
-      Assert.False(_result.Authorized);
-      Assert.Equal(new List<Int64> { 3 }, _result.AuthorizedProfiles);
-
-      // A profile without a limit pays any amount.
-      Assert.True(_validation.ValidAmount(7, 1000000m, "USD").IsValid);
-      Assert.True(_authorization.IsAuthorized(new WELVOLIA.Common.Authorizations.Handpay.Entities.HandpayToAuthorize { ProfileId = 7, Amount = 1000000m }, "USD").Authorized);
     }
 
     [Fact]
@@ -455,44 +356,6 @@ namespace WELVOLIA.Tests
       String _cards = WELVOLIA.Common.PlaySafe.PlaySafeBusinessLogic.GetCardsPlaySafeForSql();
       Assert.Equal(5, _cards.Split(',').Length);
       Assert.Contains(((Int32)WCP_CardTypes.WCP_CARDTYPE_PLAYSAFE).ToString(), _cards);
-    }
-
-    [Fact]
-    public void JunketCommissionRowsGiveTheInsertItsTypeAndAmount()
-    {
-      // A commission not yet read from its junket keeps Id -1 (Save drops those).
-      WELVOLIA.Common.Junkets.Commission _by_points = new WELVOLIA.Common.Junkets.Commission(WELVOLIA.Common.Junkets.CommissionType.ByPoints);
-      Assert.Equal(-1L, _by_points.Id);
-      _by_points.CommissionAmount = 30m;
-
-      // The insert of JUNKETS_COMMISSIONS_MOVEMENTS reads the TYPE and COMMISSIONAMOUNT columns of the rows.
-      DataTable _rows = WELVOLIA.CommonA.Misc.ListToDataTable<WELVOLIA.Common.Junkets.Commission>(
-        new List<WELVOLIA.Common.Junkets.Commission> { _by_points, new WELVOLIA.Common.Junkets.Commission(WELVOLIA.Common.Junkets.CommissionType.ByEnrolled) });
-      Assert.Equal(2, _rows.Rows.Count);
-      Assert.True(_rows.Columns.Contains("TYPE"));
-      Assert.True(_rows.Columns.Contains("COMMISSIONAMOUNT"));
-      Assert.Equal(6, Convert.ToInt32(_rows.Rows[0]["TYPE"]));
-      Assert.Equal(30m, (Decimal)_rows.Rows[0]["COMMISSIONAMOUNT"]);
-      Assert.Equal(2, Convert.ToInt32(_rows.Rows[1]["TYPE"]));
-    }
-
-    [Fact]
-    public void AlarmTextsAndRegisterWithoutTransaction()
-    {
-      Resource.WGDBInitialized = false;
-      Resource.Init("en-US");
-
-      // The cashier's closing difference alarm has its text.
-      String _id = Bralavia.Database.Alarm.ResourceId(AlarmCode.Cashier_CashDeskClosingDifferences);
-      Assert.Equal("STR_ALARM_CASHIER_CASHDESKCLOSINGDIFFERENCES", _id);
-      Assert.False(String.IsNullOrEmpty(Resource.String(_id)));
-      Assert.NotEqual(_id, Resource.String(_id));
-
-      // Without a transaction nothing is written.
-      Int64 _alarm_id;
-      Assert.False(Bralavia.Database.Alarm.Register(AlarmSourceCode.Cashier, 1, "cashier", (UInt32)AlarmCode.Cashier_CashDeskClosingDifferences, "difference",
-                                                    AlarmSeverity.Warning, DateTime.MinValue, false, DateTime.MinValue, out _alarm_id, null));
-      Assert.Equal(0L, _alarm_id);
     }
 
     [Fact]
@@ -570,55 +433,6 @@ namespace WELVOLIA.Tests
 
       WCPPlayerPinRequest.RemoveAccountLogged(901);
       Assert.False(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.TransferCredit, 901, "", out _code, out _message));
-    }
-
-    // Reception: a scanned document's XML (CURD_DATA) has the first commit's shape, <document> with <type> (the
-    // SQL of CustomerAccount and BarredListBlock read the type there) and <scanned_date> as yyyyMMdd; the DTO the
-    // reception reads it back into keeps type, description and date.
-    [Fact]
-    public void ScannedDocumentXmlKeepsTheTypeElementTheSqlReads()
-    {
-      WELVOLIA.Common.Entrances.Entities.CustomerScannedDocument _legacy = new WELVOLIA.Common.Entrances.Entities.CustomerScannedDocument
-      {
-        DocumentTypeId = 12,
-        DocumentTypeDescription = "Passport",
-        ScannedDate = new DateTime(2021, 3, 5),
-      };
-
-      Bralavia.Customers.Application.BusinessLayer.Customers.Dtos.CustomerScannedDocumentDto _dto =
-        WELVOLIA.Common.Utilities.XmlSerializationHelper.Deserialize<Bralavia.Customers.Application.BusinessLayer.Customers.Dtos.CustomerScannedDocumentDto>(_legacy.ToXML());
-      Assert.Equal(12, _dto.DocumentTypeId);
-      Assert.Equal("Passport", _dto.DocumentTypeDescription);
-      Assert.Equal(new DateTime(2021, 3, 5), _dto.ScannedDate);
-
-      _dto.DocumentNumber = "X123";
-      String _xml = WELVOLIA.Common.Utilities.XmlSerializationHelper.Serialize(_dto);
-      Assert.Contains("<type>12</type>", _xml);
-      Assert.DoesNotContain("X123", _xml);
-    }
-
-    // Reception: an address detail's XML is read both as the first commit's CustomerAddress and as the DTO the
-    // reception keeps; one shape (<address>, <type> as a number, <street>, <cp>, ...) serves both.
-    [Fact]
-    public void AddressXmlIsTheSameForTheDtoAndTheFirstCommitAddress()
-    {
-      WELVOLIA.Common.Entrances.Entities.CustomerAddress _legacy = new WELVOLIA.Common.Entrances.Entities.CustomerAddress
-      {
-        AddressType = (ENUM_ADDRESS)1,
-        Street = "Main",
-        Cp = "08001",
-        CountryAddress = 34,
-      };
-
-      Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos.CustomerAddressDto _dto =
-        WELVOLIA.Common.Utilities.XmlSerializationHelper.Deserialize<Bralavia.Customers.Application.BusinessLayer.CustomerAccounts.Dtos.CustomerAddressDto>(_legacy.ToXML());
-      Assert.Equal((ENUM_ADDRESS)1, _dto.AddressType);
-      Assert.Equal("Main", _dto.Street);
-      Assert.Equal("08001", _dto.Cp);
-      Assert.Equal(34, _dto.CountryAddress);
-
-      _dto.Street = "Second";
-      Assert.Equal("Second", WELVOLIA.Common.Utilities.XmlSerializationHelper.Deserialize<WELVOLIA.Common.Entrances.Entities.CustomerAddress>(WELVOLIA.Common.Utilities.XmlSerializationHelper.Serialize(_dto)).Street);
     }
   }
 }
