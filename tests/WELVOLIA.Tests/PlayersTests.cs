@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Bralavia.Constants.Legacy;
 using Bralavia.Constants.Legacy.CustomerNotices;
+using Bralavia.Handpays.Application.BusinessLayer.Handpays.Dtos;
 using WELVOLIA.Common;
 using WELVOLIA.Common.CustomerNotices;
 using WELVOLIA.Common.IFS;
@@ -23,33 +24,30 @@ namespace WELVOLIA.Tests
   [Collection("Core")]
   public class PlayersTests
   {
+    // A handpay's status (HandPayCommon): a change replaces the bits of its own group (paid, voided, pending) and
+    // keeps the authorization; read while pending, whatever its authorization, its tax base is the amount.
     [Fact]
     public void HandpayStatusChangesKeepTheOtherGroupsOfBits()
     {
-      Int32 _status = (Int32)HANDPAY_STATUS.PENDING;
+      HandPayCommon _handpay;
 
-      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.PENDING));
+      Resource.WGDBInitialized = false;
+      Resource.Init("en-US");
+      TestGeneralParams.Set(new Dictionary<String, String>());
 
-      // Authorized and then paid: the authorization bit stays, the handpay is no longer pending.
-      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.AUTHORIZED);
-      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.PAID);
-      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.AUTHORIZED));
-      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.PAID));
-      Assert.False(Handpays.StatusActivated(_status, HANDPAY_STATUS.PENDING));
+      _handpay = new HandPayCommon(new CardData(), null, new HandpayDto { Status = (Int32)HANDPAY_STATUS.AUTHORIZED, Amount = 800m, TaxBaseAmount = 500m });
+      Assert.Equal(800m, _handpay.TaxBaseAmount);
 
-      // Voided replaces paid (same group) and back to pending clears the status bits only.
-      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.VOIDED);
-      Assert.False(Handpays.StatusActivated(_status, HANDPAY_STATUS.PAID));
-      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.VOIDED));
-      _status = Handpays.ChangeStatus(_status, HANDPAY_STATUS.PENDING);
-      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.PENDING));
-      Assert.True(Handpays.StatusActivated(_status, HANDPAY_STATUS.AUTHORIZED));
+      _handpay.SetPaidStatus();
+      Assert.Equal((Int32)(HANDPAY_STATUS.AUTHORIZED | HANDPAY_STATUS.PAID), _handpay.Status);
+      _handpay.SetVoidedStatus();
+      Assert.Equal((Int32)(HANDPAY_STATUS.AUTHORIZED | HANDPAY_STATUS.VOIDED), _handpay.Status);
+      _handpay.SetPendingStatus();
+      Assert.Equal((Int32)HANDPAY_STATUS.AUTHORIZED, _handpay.Status);
 
-      // A status with both marks tests true for the pair and for each one.
-      Int32 _denied = (Int32)(HANDPAY_STATUS.MANUAL | HANDPAY_STATUS.DENIED_AML);
-      Assert.True(Handpays.StatusActivated(_denied, HANDPAY_STATUS.MANUAL | HANDPAY_STATUS.DENIED_AML));
-      Assert.True(Handpays.StatusActivated(_denied, HANDPAY_STATUS.DENIED_AML));
-      Assert.False(Handpays.StatusActivated((Int32)HANDPAY_STATUS.DENIED_AML, HANDPAY_STATUS.MANUAL | HANDPAY_STATUS.DENIED_AML));
+      // Paid: the stored tax base stays.
+      _handpay = new HandPayCommon(new CardData(), null, new HandpayDto { Status = (Int32)(HANDPAY_STATUS.AUTHORIZED | HANDPAY_STATUS.PAID), Amount = 800m, TaxBaseAmount = 500m });
+      Assert.Equal(500m, _handpay.TaxBaseAmount);
     }
 
     [Fact]
