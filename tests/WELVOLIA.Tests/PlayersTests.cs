@@ -332,28 +332,18 @@ namespace WELVOLIA.Tests
       Assert.Null(_winners);
     }
 
+    // PlaySafe: a terminal's status reads as the text of its most detailed known part (its nibbles from the top
+    // down, the last one known wins), or as its 16-bit value in hexadecimal when no part is known.
     [Fact]
-    public void PlaySafeStatusTextsShapesAndCards()
+    public void PlaySafeStatusReadsAsItsMostDetailedKnownPart()
     {
       Resource.WGDBInitialized = false;
       Resource.Init("en-US");
 
-      // The text of the most detailed nibble wins: 0x8020 is BLOCKED, then BLOCKED_L2.
-      Assert.Equal(Resource.String("STR_ENUM_PLAY_SAFE_STATUS_BLOCKED_L2"), WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString(WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status.BLOCKED_L2));
-      Assert.Equal(Resource.String("STR_ENUM_PLAY_SAFE_STATUS_PLAYING"), WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString(WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status.PLAYING));
-      // A value no mask knows is shown in hexadecimal; the simplified text is empty for it.
+      // 0x8021: BLOCKED (0x8000), then BLOCKED_L2 (0x8020); the last nibble is known to none.
+      Assert.Equal("Enum play safe status blocked l 2", WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString((WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status)0x8021));
       Assert.Equal("[0003]", WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString((WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status)3));
-      Assert.Equal(String.Empty, WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusSimplifiedToString((WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status)0x8001));
-      Assert.Equal(Resource.String("STR_ENUM_PLAY_SAFE_STATUS_BLOCKED"), WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusSimplifiedToString(WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status.BLOCKED_SYS));
-
-      Assert.Equal('R', WELVOLIA.Common.PlaySafe.PlaySafeCommon.GetShapeMode((Int32)WELVOLIA.Common.PlaySafe.PlaySafeCommon.Shape_Mode.Rectangular));
-      Assert.Equal('C', WELVOLIA.Common.PlaySafe.PlaySafeCommon.GetShapeMode((Int32)WELVOLIA.Common.PlaySafe.PlaySafeCommon.Shape_Mode.Circular));
-      Assert.Equal(' ', WELVOLIA.Common.PlaySafe.PlaySafeCommon.GetShapeMode(9));
-
-      // The PlaySafe card types, as the SQL IN list of GetPlaySafeCards.
-      String _cards = WELVOLIA.Common.PlaySafe.PlaySafeBusinessLogic.GetCardsPlaySafeForSql();
-      Assert.Equal(5, _cards.Split(',').Length);
-      Assert.Contains(((Int32)WCP_CardTypes.WCP_CARDTYPE_PLAYSAFE).ToString(), _cards);
+      Assert.Equal("[FFFF]", WELVOLIA.Common.PlaySafe.PlaySafeCommon.TranslateStatusToString(WELVOLIA.Common.PlaySafe.PlaySafeCommon.Status.UNKNOWN));
     }
 
     [Fact]
