@@ -1,39 +1,45 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Security.Cryptography;
 using Bralavia.Core.Crypto;
 using Bralavia.Core.Crypto.Enums;
+using WELVOLIA.Common;
 using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // The shared types of the core that carry a rule: the AES helper that e-mail validation encrypts its
-  // links with (key and IV texts cut or zero-padded to the key size, hexadecimal or Base64 output).
+  // E-mail validation links: the link the validation mail carries (Mail.SendMailVerification adds
+  // EmailValidation.GenerateUrl(account, mail) to the configured link prefix).
   public class CoreEnumsTests
   {
+    // The link is "account#mail#expiry" (expiry: now plus EmailValidation.ExpirationTime hours, UTC,
+    // round-trip format), AES-256 encrypted (ECB, PKCS7) with the validation key and written as
+    // hexadecimal digits, so that the validation page reads the account and mail back with that key.
     [Fact]
-    public void AesEncryptsToHexAndBackWithAKeyShorterThanTheKeySize()
+    public void EmailValidationLinkCarriesTheAccountTheMailAndTheExpiry()
     {
-      AES _aes = new AES("YOUR_AES_KEY_PLACEHOLDER", "YOUR_AES_IV_PLACEHOLDER", AESKeySizeEnum.Bits256, CipherMode.ECB, PaddingMode.PKCS7);
+      String _link;
+      String[] _fields;
 
-      String _encrypted = _aes.Encrypt("account=12&code=abc", ConversionTypeEnum.Hexadecimal);
+      TestGeneralParams.Set(new Dictionary<String, String> { { "EmailValidation.ExpirationTime", "5" } });
 
-      // 19 bytes pad to two 16-byte blocks: 64 upper-case hexadecimal digits.
-      Assert.Equal(64, _encrypted.Length);
-      Assert.Matches("^[0-9A-F]+$", _encrypted);
-      Assert.Equal("account=12&code=abc", _aes.Decrypt(_encrypted, ConversionTypeEnum.Hexadecimal));
-    }
+      try
+      {
+        _link = new EmailValidation().GenerateUrl(42, "holder@example.com");
+        _fields = new AES("YOUR_AES_KEY_PLACEHOLDER", "YOUR_AES_IV_PLACEHOLDER", AESKeySizeEnum.Bits256, CipherMode.ECB, PaddingMode.PKCS7)
+                    .Decrypt(_link, ConversionTypeEnum.Hexadecimal).Split('#');
 
-    [Fact]
-    public void AesBase64OutputDependsOnTheKey()
-    {
-      AES _aes_1 = new AES("key-one", "iv", AESKeySizeEnum.Bits128, CipherMode.CBC, PaddingMode.PKCS7);
-      AES _aes_2 = new AES("key-two", "iv", AESKeySizeEnum.Bits128, CipherMode.CBC, PaddingMode.PKCS7);
-
-      String _encrypted = _aes_1.Encrypt("text", ConversionTypeEnum.Base64);
-
-      Assert.NotEqual(_encrypted, _aes_2.Encrypt("text", ConversionTypeEnum.Base64));
-      Assert.Equal("text", _aes_1.Decrypt(_encrypted, ConversionTypeEnum.Base64));
-      Assert.Throws<CryptographicException>(() => _aes_2.Decrypt(_encrypted, ConversionTypeEnum.Base64));
+        Assert.Matches("^[0-9A-F]+$", _link);
+        Assert.Equal(3, _fields.Length);
+        Assert.Equal("42", _fields[0]);
+        Assert.Equal("holder@example.com", _fields[1]);
+        Assert.InRange((DateTime.Parse(_fields[2], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind) - DateTime.UtcNow).TotalHours, 4.9, 5.0);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "EmailValidation.ExpirationTime", null } });
+      }
     }
   }
 }
