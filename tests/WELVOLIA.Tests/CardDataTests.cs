@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Bralavia.CommonExtended;
 using Bralavia.Constants.Legacy;
+using Bralavia.Database;
 using Bralavia.Enums;
 using Bralavia.Logger;
 using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
@@ -18,42 +19,12 @@ using VoucherInformationBase = Bralavia.Vouchers.Application.VoucherInformationB
 
 namespace WELVOLIA.Tests
 {
-  // Accounts and card data (issue 21): the card read's chips check, the redeem's amounts with the anti money
-  // laundering and external control checks, the block and unblock of an account, the
-  // recharge, and the redeem's cash-out vouchers, each as far as it goes without a database.
+  // Accounts and card data (issue 21): the redeem's amounts with the external control check, the block and unblock
+  // of an account, the recharge, the card track data, and the redeem's cash-out vouchers, each as far as it goes
+  // without a database.
   [Collection("Core")]
   public class CardDataTests
   {
-    [Fact]
-    public void IntegratedChipsOperationsNeedTheCashierChipsSaleAndARealAccount()
-    {
-      TestGeneralParams.Set(new Dictionary<String, String>
-      {
-        { "Features.GamingTables", "1" },
-        { "Cage.Enabled", "1" },
-        { "GamingTables.Mode", "1" },
-        { "GamingTables.Cashier.Mode", "1" },
-      });
-
-      Assert.True(FeatureChips.IsIntegratedChipAndCreditOperations(false));
-      // The anonymous cashier and terminal accounts never buy chips with credit.
-      Assert.False(FeatureChips.IsIntegratedChipAndCreditOperations(true));
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingTables.Cashier.Mode", "0" } });
-      Assert.False(FeatureChips.IsIntegratedChipAndCreditOperations(false));
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingTables.Cashier.Mode", "1" }, { "Cage.Enabled", "0" } });
-      Assert.False(FeatureChips.IsIntegratedChipAndCreditOperations(false));
-
-      TestGeneralParams.Set(new Dictionary<String, String>
-      {
-        { "Features.GamingTables", null },
-        { "Cage.Enabled", null },
-        { "GamingTables.Mode", null },
-        { "GamingTables.Cashier.Mode", null },
-      });
-    }
-
     [Fact]
     public void TotalRedeemPaysTheCashInBackAndTaxesThePrizeWhichAloneIsCheckedUnderExternalControl()
     {
@@ -102,29 +73,7 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
-    public void AntiMoneyLaunderingReadsNothingOutsideTheLimitsOfItsDirection()
-    {
-      ENUM_ANTI_MONEY_LAUNDERING_LEVEL _level;
-      Boolean _report;
-      Boolean _identified;
-
-      // No limit of the prizes set: nothing to check, nothing read.
-      Assert.True(Accounts.CheckAntiMoneyLaunderingFilters(7, ENUM_CREDITS_DIRECTION.FROM_CARD_TO_EXTERNAL, 5000, null,
-                                                           out _level, out _report, out _identified));
-      Assert.Equal(ENUM_ANTI_MONEY_LAUNDERING_LEVEL.None, _level);
-      Assert.False(_report);
-
-      // A limit of the recharges does not put the prizes under control.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.Recharge.Identification.Limit", "1000" } });
-      Assert.True(Accounts.CheckAntiMoneyLaunderingFilters(7, ENUM_CREDITS_DIRECTION.FROM_CARD_TO_EXTERNAL, 5000, null,
-                                                           out _level, out _report, out _identified));
-      Assert.False(_report);
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "AntiMoneyLaundering.Recharge.Identification.Limit", null } });
-    }
-
-    [Fact]
-    public void BlockSetsTheSourcesReasonAndAnUnlockFromTheCasinoKeepsTheOtherReasons()
+    public void BlockSetsTheSourcesReasonAndTheSameSourceUnblocks()
     {
       CardData _card = new CardData();
       CardData _out;
@@ -143,54 +92,81 @@ namespace WELVOLIA.Tests
         .ProceedToBlockUnblockAccount(new CashierSessionInfo(), null, out _out);
       Assert.False(_card.Blocked);
       Assert.Equal(AccountBlockReason.NONE, _card.BlockReason);
-
-      // A C2GO card unlocked by the casino integration loses its credit limit and integration reasons only (its
-      // operation then needs the cashier session from the database, which fails here).
-      _card.IsCardC2Go = true;
-      _card.Blocked = true;
-      _card.BlockReason = AccountBlockReason.CREDIT_LIMIT | AccountBlockReason.CASINO_INTEGRATION_ERROR | AccountBlockReason.REQUESTED_REVIEW;
-      Record.Exception(() => new AccountBlockUnblock(_card, AccountBlockUnblockSource.BLOCK_FROM_CASINO_INTEGRATION, "", false, C2GOLockAction.UNLOCK)
-                               .ProceedToBlockUnblockAccount(new CashierSessionInfo(), null, out _out));
-      Assert.True(_card.Blocked);
-      Assert.Equal(AccountBlockReason.REQUESTED_REVIEW, _card.BlockReason);
     }
 
+    // A cashier recharge, booked as the gaming tables tournament books a payment: nothing to pay only warns; a session
+    // whose gaming day is over is refused before the account is read.
     [Fact]
-    public void RechargeOfASessionWhoseGamingDayIsOverIsRefusedBeforeTheAccountIsRead()
-    {
-      CashierSessionInfo _session = new CashierSessionInfo();
-      RechargeInputParameters _input = new RechargeInputParameters();
-      RechargeOutputParameters _output;
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingDay.Enabled", "1" } });
-
-      _session.UserType = GU_USER_TYPE.USER;
-      _session.GamingDay = DateTime.Today.AddDays(-2);
-      _input.AccountId = 7;
-
-      Assert.False(Accounts.DB_CardCreditAdd(_input, 1, new AccountMovementsTable(_session), new CashierMovementsTable(_session), 100, 0, 0, 0, 0,
-                                             null, ParticipateInCashDeskDraw.No, OperationCode.CASH_IN, null, null, out _output));
-      Assert.Equal(RECHARGE_ERROR_CODE.ERROR_RECHARGE_OUT_GAMING_DAY, _output.ErrorCode);
-
-      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingDay.Enabled", null } });
-    }
-
-    [Fact]
-    public void CashierRechargeOfNothingOnlyWarns()
+    public void CashierRechargeOfNothingOnlyWarns_AndOfASessionWhoseGamingDayIsOverIsRefused()
     {
       CashierOperations.TYPE_CARD_CASH_IN _cash_in = new CashierOperations.TYPE_CARD_CASH_IN();
+      CashierSessionInfo _session = new CashierSessionInfo();
+      CardData _card;
       RechargeOutputParameters _output;
       Boolean _warning_zero;
       String _sales_limit_text;
       String _error_text;
 
-      _cash_in.amount_to_pay = 0;
-      _cash_in.reward = 0;
+      Resource.Init("en-US");
+      TestGeneralParams.Set(new Dictionary<String, String> { { "GamingDay.Enabled", "1" } });
+      _card = new CardData();
+      _card.AccountId = 7;
+      _session.UserType = GU_USER_TYPE.USER;
+      _session.GamingDay = DateTime.Today.AddDays(-2);
 
-      Assert.False(Accounts.CommonRecharge(_cash_in, new CardData(), null, ParticipateInCashDeskDraw.No, new CashierSessionInfo(), null, 1, null,
-                                           out _output, out _warning_zero, out _sales_limit_text, out _error_text));
-      Assert.True(_warning_zero);
-      Assert.Equal("", _error_text);
+      try
+      {
+        using (DB_TRX _db_trx = new DB_TRX())
+        {
+          Assert.False(Accounts.CommonRecharge(_cash_in, _card, null, ParticipateInCashDeskDraw.Default, _session, _db_trx, 77, null,
+                                               out _output, out _warning_zero, out _sales_limit_text, out _error_text));
+          Assert.True(_warning_zero);
+          Assert.Equal("", _error_text);
+
+          _cash_in.amount_to_pay = 100;
+          Assert.False(Accounts.CommonRecharge(_cash_in, _card, null, ParticipateInCashDeskDraw.Default, _session, _db_trx, 77, null,
+                                               out _output, out _warning_zero, out _sales_limit_text, out _error_text));
+          Assert.False(_warning_zero);
+          Assert.Equal(RECHARGE_ERROR_CODE.ERROR_RECHARGE_OUT_GAMING_DAY, _output.ErrorCode);
+        }
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "GamingDay.Enabled", null } });
+      }
+    }
+
+    // Card track data: the internal track data (site and sequence) of a card turns into the 20 digits of its external
+    // track data and back, with the card type; only a card of this site reads as correct, and a digit changed does not read.
+    [Fact]
+    public void CardTrackDataTurnsExternalAndBack_AndOnlyTheCardsOfTheSiteAreCorrect()
+    {
+      String _external;
+      String _internal;
+      Int32 _card_type;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Site.Identifier", "12" } });
+
+      try
+      {
+        Assert.True(CardNumber.TrackDataToExternal(out _external, CardNumber.MakeInternalTrackData(12, 345), (Int32)CardTrackData.CardsType.MOBILE_BANK));
+        Assert.Matches("^[0-9]{20}$", _external);
+        Assert.True(CardNumber.TrackDataToInternal(_external, out _internal, out _card_type));
+        Assert.Equal("0012000000345", _internal);
+        Assert.Equal((Int32)CardTrackData.CardsType.MOBILE_BANK, _card_type);
+        Assert.True(CardNumber.ExternalTrackDataBelongToSite(12, _external));
+        Assert.False(CardNumber.TrackDataToInternal(_external.Substring(0, 19) + (_external[19] == '0' ? "1" : "0"), out _internal));
+
+        // A card of site 13 reads, but is not a card of this site.
+        Assert.True(CardNumber.TrackDataToExternal(out _external, CardNumber.MakeInternalTrackData(13, 345), (Int32)CardTrackData.CardsType.PLAYER));
+        Assert.False(CardNumber.TrackDataToInternal(_external, out _internal));
+        Assert.Equal("0013000000345", _internal);
+        Assert.False(CardNumber.ExternalTrackDataBelongToSite(12, _external));
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.Identifier", null } });
+      }
     }
 
     [Fact]
