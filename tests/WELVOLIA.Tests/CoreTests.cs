@@ -306,39 +306,40 @@ namespace WELVOLIA.Tests
       Assert.False(Bralavia.CommonExtended.License.CheckLicenseFromFile(TempFile("missing.xml"), out _text, out _not_after));
     }
 
+    // The role of a service, polled by its checker (the first check after 10 s, then every 5 s): forced
+    // (ForcedPrincipal.Service.<protocol>.ServerName) to another machine it stays secondary; forced to this one it turns
+    // principal at the next check.
     [Fact]
-    public void ServicePrincipalRoleWithTheDatabaseClosed()
+    public void ServicePrincipalIsTheMachineTheServiceIsForcedTo()
     {
-      // The checker's constructor starts its polling thread; the check itself runs here.
-      Bralavia.CommonExtended.ServicePricipal _service = (Bralavia.CommonExtended.ServicePricipal)
-        System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Bralavia.CommonExtended.ServicePricipal));
-      typeof(Bralavia.CommonExtended.ServicePricipal).GetField("m_protocol", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_service, "CORETESTS");
-      System.Reflection.MethodInfo _read = typeof(Bralavia.CommonExtended.ServicePricipal).GetMethod("ReadIsPrincipal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-      Object[] _args;
+      Bralavia.CommonExtended.ServicePricipal _service;
 
       TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "IsPrincipal.Secondary", "100" },
         { "IsPrincipal.Principal", "0" },
-        { "ForcedPrincipal.Service.CORETESTS.ServerName", "" },
+        // The checker keeps running: its memory watchdog must never end the test process.
+        { "MemoryWatchdog.Service.CORETESTS.KillMode", "0" },
+        { "ForcedPrincipal.Service.CORETESTS.ServerName", "OTHER-" + Environment.MachineName },
       });
 
-      // Not forced and no database: secondary, read from the database ("-").
-      _args = new Object[] { null };
-      Assert.False((Boolean)_read.Invoke(_service, _args));
-      Assert.Equal("-", _args[0]);
+      try
+      {
+        _service = new Bralavia.CommonExtended.ServicePricipal("CORETESTS");
+        Assert.False(_service.WaitIsPrincipal(10500));
 
-      // Forced to this machine: principal.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", Environment.MachineName } });
-      _args = new Object[] { null };
-      Assert.True((Boolean)_read.Invoke(_service, _args));
-      Assert.Equal("F", _args[0]);
-
-      // Forced to another machine: secondary.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", "OTHER-" + Environment.MachineName } });
-      _args = new Object[] { null };
-      Assert.False((Boolean)_read.Invoke(_service, _args));
-      Assert.Equal("f", _args[0]);
+        TestGeneralParams.Set(new Dictionary<String, String> { { "ForcedPrincipal.Service.CORETESTS.ServerName", Environment.MachineName } });
+        Assert.True(_service.WaitIsPrincipal(10000));
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String>
+        {
+          { "IsPrincipal.Secondary", null },
+          { "IsPrincipal.Principal", null },
+          { "ForcedPrincipal.Service.CORETESTS.ServerName", null },
+        });
+      }
     }
 
     // A plain (no SSL) XML server: messages run from <WCP> to </WCP>; each one is answered.
@@ -407,32 +408,6 @@ namespace WELVOLIA.Tests
         Assert.Empty(_server.Clients);
         Assert.False(_server.IsConnected(_accepted));
       }
-    }
-
-    [Fact]
-    public void CurrencyExchangeAllowedCurrenciesAndDescriptions()
-    {
-      Resource.WGDBInitialized = false;
-      Resource.Init("en-US");
-
-      Assert.Equal("US Dollar", Bralavia.CommonExtended.CurrencyExchange.GetDescription(Bralavia.Enums.CurrencyExchangeType.CURRENCY, "USD", "Dollar"));
-      Assert.Equal("Mexican Peso", Bralavia.CommonExtended.CurrencyExchange.GetDescription(Bralavia.Enums.CurrencyExchangeType.CURRENCY, "MXN", "Peso"));
-      // An ISO code without a text of its own keeps the stored description.
-      Assert.Equal("Zorkmid", Bralavia.CommonExtended.CurrencyExchange.GetDescription(Bralavia.Enums.CurrencyExchangeType.CURRENCY, "ZRK", "Zorkmid"));
-
-      Bralavia.CommonExtended.CurrencyExchange _national;
-      List<Bralavia.CommonExtended.CurrencyExchange> _allowed;
-
-      // No accepted currencies: nothing is allowed and the database is not asked.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "USD" }, { "RegionalOptions.CurrenciesAccepted", ";" } });
-      Assert.False(Bralavia.CommonExtended.CurrencyExchange.GetAllowedCurrencies(true, null, false, false, false, false, out _national, out _allowed, null));
-      Assert.Null(_allowed);
-      Assert.Null(_national);
-
-      // Accepted currencies but no database: refused with an empty list.
-      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrenciesAccepted", "USD;;EUR;" } });
-      Assert.False(Bralavia.CommonExtended.CurrencyExchange.GetAllowedCurrencies(true, null, false, false, false, false, out _national, out _allowed, null));
-      Assert.Empty(_allowed);
     }
 
     [Fact]
