@@ -104,6 +104,7 @@ namespace WELVOLIA.Common
     {
       String _title;
       Currency _cash_in;
+      Currency _card_price;
       Currency _tax;
       Currency _total;
 
@@ -121,14 +122,16 @@ namespace WELVOLIA.Common
       AddString("STR_VOUCHER_CASH_IN_AMOUNT", Resource.String("STR_VOUCHER_CASH_IN_AMOUNT") + ":");
       AddCurrency("VOUCHER_CASH_IN_AMOUNT", _cash_in);
 
-      // The card price goes on company A's voucher only.
-      AddString("STR_VOUCHER_CARD_ADD_CARD_DEPOSIT", IsCompanyB || Details.CardPrice == 0 ? "" : Misc.GetCardPlayerConceptName() + ":");
-      AddStringIf("VOUCHER_CARD_PRICE", ((Currency)(IsCompanyB ? 0 : Details.CardPrice)).ToString(), !IsCompanyB && Details.CardPrice != 0);
+      // The card price goes on company A's voucher, or on company B's card voucher (CASH_IN_ALL_COMPANY_B)
+      // when the card is paid to B.
+      _card_price = IsCompanyB && MovementType != CASHIER_MOVEMENT.CASH_IN_ALL_COMPANY_B ? 0 : Details.CardPrice;
+      AddString("STR_VOUCHER_CARD_ADD_CARD_DEPOSIT", _card_price == 0 ? "" : Misc.GetCardPlayerConceptName() + ":");
+      AddStringIf("VOUCHER_CARD_PRICE", _card_price.ToString(), _card_price != 0);
 
       AddString("STR_VOUCHER_CASH_IN_TAX", _tax == 0 ? "" : (String.IsNullOrEmpty(Company.tax_name) ? Resource.String("STR_VOUCHER_CASH_IN_TAX") : Company.tax_name) + ":");
       AddStringIf("VOUCHER_CASH_IN_TAX", _tax.ToString(), _tax != 0);
 
-      _total = _cash_in + (IsCompanyB ? 0 : (Decimal)Details.CardPrice);
+      _total = _cash_in + _card_price;
       AddString("STR_VOUCHER_TOTAL_AMOUNT", Company.hide_total ? "" : Resource.String("STR_VOUCHER_TOTAL_AMOUNT") + ":");
       if (Company.hide_total)
       {

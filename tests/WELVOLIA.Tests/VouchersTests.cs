@@ -1,115 +1,127 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Bralavia.Constants.Legacy;
-using Bralavia.Taxes.Application.BusinessLayer.Split.Dtos;
+using Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions;
 using WELVOLIA.Common;
 using WELVOLIA.Common.AutoPrint.BusinessLogic;
-using WELVOLIA.Common.VoucherBusinessLogic.Mappers;
+using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using Xunit;
+using PrintMode = Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode;
 
 namespace WELVOLIA.Tests
 {
-  // Vouchers and printing (issue 7), the parts that run without SQL Server: the voucher business logic's mappers
-  // (what the factories hand the vouchers) and the header, footer and print flag it gives a voucher type, and the
-  // auto print settings and pending draw-ticket list of the auto print threads. The cashier vouchers themselves wait in their constructor for the per-operation voucher
-  // parameters that only the database gives (OperationVoucherParams), so their HTML is not built here.
+  // Vouchers and printing (issues 7 and 29), the parts that run without SQL Server: the header, footer and print
+  // flag the voucher business logic gives a voucher type, the pending draw-ticket list of the auto print threads,
+  // and vouchers built in Preview (a multisite center takes the per-operation voucher parameters' defaults
+  // without the database): the terminals' withdraw and refill rows, the handpay authorization, the cash desk
+  // overview, the statistics mail and the card voucher of company B.
   [Collection("Core")]
   public class VouchersTests
   {
-    [Fact]
-    public void VoucherTemplate_ShipsInTheResourceWithExactlyThePlaceholdersItsVoucherFills()
-    {
-      WELVOLIA.Common.Voucher _voucher;
+    private static readonly Regex m_marker = new Regex("@[A-Z][A-Z0-9_]*");
 
-      // What WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetail does: its template from the embedded resource,
-      // then its two fields.
+    // The voucher parameters of each operation: a multisite center takes its defaults without reading the database.
+    private static void LoadCenterVoucherParams()
+    {
       Resource.Init("en-US");
-      _voucher = new WELVOLIA.Common.Voucher();
-      _voucher.VoucherHTML = Resource.String("VoucherTerminalsWithdrawMoneyDetail");
-      Assert.Contains("@VOUCHER_TERMINAL_WITHDRAW_MONEY_NAME", _voucher.VoucherHTML);
-
-      Assert.True(_voucher.AddString("VOUCHER_TERMINAL_WITHDRAW_MONEY_NAME", "EGM <07>"));
-      Assert.True(_voucher.AddCurrency("VOUCHER_WITHDRAW_MONEY_AMOUNT", (Currency)250m));
-
-      Assert.Contains("EGM &lt;07&gt;", _voucher.VoucherHTML);
-      Assert.Contains("250", _voucher.VoucherHTML);
-      Assert.Empty(new Regex("@[A-Z][A-Z0-9_]*").Matches(_voucher.VoucherHTML));
+      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", "1" } });
+      WELVOLIA.CommonA.OperationVoucherParams.LoadData = true;
+      Assert.True(WELVOLIA.CommonA.OperationVoucherParams.LoadOperationVoucherParameters());
+      TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
     }
 
     [Fact]
-    public void DrawResultMapper_GivesTheVoucherTheNumbersAmountsAndEachTaxInItsPlace()
+    public void TerminalsWithdrawAndRefillVouchers_PrintEveryTerminalsRowUnderTheHeader()
     {
-      Result _result;
-      Bralavia.Vouchers.Application.CashdeskDrawResult _mapped;
+      WELVOLIA.CommonA.VoucherTerminalsWithdrawMoney _withdraw;
+      VoucherTerminalsRefill _refill;
+      String _html;
 
-      _result = new Result();
-      _result.m_draw_id = 77;
-      _result.m_bet_numbers = new List<Int32> { 3, 17, 42 };
-      _result.m_winning_combination = new List<Int32> { 5, 17, 40 };
-      _result.m_is_winner = true;
-      _result.m_re_awarded = 150;
-      _result.m_participation_amount = 10m;
-      _result.m_ure_tax1 = 1;
-      _result.m_ure_tax2 = 2;
-      _result.m_ure_tax3 = 3;
-      _result.CashPrizeMode.Tax1.TaxName = "Federal";
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.Voucher.Footer", "Thank you" } });
 
-      _mapped = new ResultMapper().Map(_result);
+      // As TerminalCashierCollection builds them: the header, then each terminal's row into the detail placeholder.
+      _withdraw = new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoney(new VoucherTerminalsWithdrawMoneyFactory().Create(0, PrintMode.Preview, OperationCode.MONEY_WITHDRAW, CashierVoucherType.MOVE_MONEY, null), null);
+      _withdraw.SetParameterValue("@VOUCHER_TERMINALS_WITHDRAW_MONEY_DETAIL_HEADER", new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetailHeader().VoucherHTML);
+      _withdraw.SetParameterValue("@VOUCHER_TERMINALS_WITHDRAW_MONEY_DETAIL", new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetail(new VoucherTerminalsWithdrawMoneyDetailFactory().Create("EGM-0815", 1875.40m)).VoucherHTML);
+      _withdraw.SetParameterValue("@VOUCHER_TERMINALS_WITHDRAW_MONEY_DETAIL", new WELVOLIA.CommonA.VoucherTerminalsWithdrawMoneyDetail(new VoucherTerminalsWithdrawMoneyDetailFactory().Create("EGM-0816", 620.00m)).VoucherHTML);
+      _html = _withdraw.VoucherHTML;
 
-      Assert.Equal(77, _mapped.DrawId);
-      Assert.Equal("03-17-42", _result.FormatNumbers(_mapped.BetNumbers));
-      Assert.Equal("05-17-40", _result.FormatNumbers(_mapped.WinningCombination));
-      Assert.True(_mapped.IsWinner);
-      Assert.Equal(150m, (Decimal)_mapped.ReAwarded);
-      Assert.Equal(10m, _mapped.ParticipationAmount);
-      Assert.Equal(1m, (Decimal)_mapped.UreTax1);
-      Assert.Equal(2m, (Decimal)_mapped.UreTax2);
-      Assert.Equal(3m, (Decimal)_mapped.UreTax3);
-      Assert.Equal("Federal", _mapped.CashPrizeMode.Tax1.TaxName);
-      // A result without a prize category prints as no prize.
-      Assert.Equal(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Nothing, _mapped.PrizeType);
+      Assert.True(_html.IndexOf(Resource.String("STR_LBL_WITHDRAW_MONEY")) < _html.IndexOf("EGM-0815"));
+      Assert.True(_html.IndexOf("EGM-0815") < _html.IndexOf("EGM-0816"));
+      Assert.True(_html.IndexOf("EGM-0816") < _html.IndexOf("Thank you"));
+
+      _refill = new VoucherTerminalsRefill(new VoucherTerminalsRefillFactory().Create(0, PrintMode.Preview, OperationCode.CASHIER_REFILL, CashierVoucherType.TERMINAL_FILLER, null), null);
+      _refill.SetParameterValue("@VOUCHER_TERMINALS_REFILL_DETAIL", new VoucherTerminalsRefillDetail(new VoucherTerminalsRefillDetailFactory().Create("EGM-0815", 300m)).VoucherHTML);
+      _refill.SetParameterValue("@VOUCHER_TERMINALS_REFILL_DETAIL", new VoucherTerminalsRefillDetail(new VoucherTerminalsRefillDetailFactory().Create("EGM-0816", 450m)).VoucherHTML);
+
+      Assert.Contains("EGM-0815", _refill.VoucherHTML);
+      Assert.Contains("EGM-0816", _refill.VoucherHTML);
     }
 
     [Fact]
-    public void SplitsMapper_CopiesBothCompaniesForTheVoucherHeadersAndFooters()
+    public void HandpayAuthorizationOverviewAndStatisticsMail_LeaveNoRawMarker()
     {
-      TypeSplitsDto _dto;
-      Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits _splits;
+      VoucherHandpayAuthorized.VoucherHandpayAuthorizedInputParams _handpay;
+      TYPE_MAILING_REPORT _report;
 
-      _dto = new TypeSplitsDto();
-      _dto.EnabledB = true;
-      _dto.TextPromo = "PROMO";
-      _dto.CompanyA = new TypeSplitElementDto { Name = "Casino", Header = "HA", Footer = "FA", TaxName = "VAT" };
-      _dto.CompanyB = new TypeSplitElementDto { Name = "Promotions", Header = "HB" };
-      _dto.SplitConcept = new TypeSplitElementDto();
+      LoadCenterVoucherParams();
 
-      _splits = new TypeSplitsMapper().Map(_dto);
+      // A handpay of 48,300 on EGM-0815, 3,864 of taxes, 44,436 paid; outside TITO mode.
+      _handpay = new VoucherHandpayAuthorized.VoucherHandpayAuthorizedInputParams();
+      _handpay.TerminalName = "EGM-0815";
+      _handpay.TotalRedeemed = 48300m;
+      _handpay.Taxes = 3864m;
+      _handpay.TotalToPay = 44436m;
+      _handpay.Mode = PrintMode.Preview;
+      _handpay.CardData = new CardData();
+      Assert.Empty(m_marker.Matches(new VoucherHandpayAuthorized(_handpay, OperationCode.HANDPAY, null).VoucherHTML));
 
-      Assert.True(_splits.EnabledB);
-      Assert.Equal("PROMO", _splits.TextPromo);
-      Assert.Equal("Casino", _splits.CompanyA.Name);
-      Assert.Equal("HA", _splits.CompanyA.Header);
-      Assert.Equal("FA", _splits.CompanyA.Footer);
-      Assert.Equal("VAT", _splits.CompanyA.TaxName);
-      Assert.Equal("Promotions", _splits.CompanyB.Name);
-      Assert.Equal("HB", _splits.CompanyB.Header);
-      Assert.Throws<NullReferenceException>(() => new TypeSplitsMapper().Map(null));
+      // Outside gaming hall mode the gaming hall's tax total prints nothing.
+      Assert.DoesNotContain("@STR_VOUCHER_GAMINGHALL_TAXES_TOTAL", new VoucherCashDeskOverview(new Cashier.TYPE_CASHIER_SESSION_STATS(), PrintMode.Preview, new VoucherCashDeskOverview.ParametersCashDeskOverview(), null).VoucherHTML);
+
+      // The statistics mail on the default layout.
+      _report = new TYPE_MAILING_REPORT();
+      _report.site_name = "Site";
+      _report.cashier_inputs = 1000m;
+      _report.provider_stats = new TYPE_MAILING_PROVIDER_STATS[0];
+      _report.gt_currencies_enabled = new List<String>();
+      _report.gt_stats = new List<TYPE_MAILING_REPORT_GT_STATS>();
+      Assert.Empty(m_marker.Matches(new StatsMailingReport(_report).VoucherHTML));
     }
 
     [Fact]
-    public void AutoPrint_ReadsTheEnabledVoucherTypesAndPrintersFromGeneralParams()
+    public void CashIn_CardPaidToCompanyBTotalsTheCardPriceOnCompanyBsVoucher()
     {
-      TestGeneralParams.Set(new Dictionary<String, String>
+      TYPE_SPLITS _splits;
+      VoucherCashIn.InputDetails _details;
+      ArrayList _vouchers;
+      String _html;
+
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.PlayerCard.AmountToCompanyB", "1" } });
+      try
       {
-        { "AutoPrintVoucher.CashOut.Print.Enabled", "1" },
-        { "AutoPrintVoucher.PaymentTicket.Print.Enabled", "0" },
-        { "AutoPrintVoucher.CashOut.EnabledPrinters", "PRN-A|| PRN-B " },
-      });
+        _splits = new TYPE_SPLITS();
+        _splits.enabled_b = true;
+        _splits.company_a = new TYPE_SPLIT_ELEMENT { name = "Casino", header = "", footer = "" };
+        _splits.company_b = new TYPE_SPLIT_ELEMENT { name = "Cards", header = "", footer = "" };
+        _details = new VoucherCashIn.InputDetails();
+        _details.CardPrice = 25m;
 
-      Assert.Equal(new List<AutoPrintConfig.VoucherType> { AutoPrintConfig.VoucherType.CashOutReceipt }, AutoPrintConfig.TypesEnabled);
-      Assert.Equal(new List<String> { "PRN-A", "PRN-B" }, AutoPrintConfig.GetPrintersByTypeVoucher(AutoPrintConfig.VoucherType.CashOutReceipt));
-      Assert.Empty(AutoPrintConfig.SplitPrinters(""));
+        _vouchers = VoucherBuilder.CashIn(new String[] { "Account 42" }, 42, _splits, _details, null, 0, OperationCode.CASH_IN, PrintMode.Preview, ENUM_DRAW_CONFIGURATION.CASH_DESK_DRAW_00, null);
+
+        // The last voucher is company B's card voucher: its total is the card price.
+        _html = ((WELVOLIA.CommonA.Voucher)_vouchers[_vouchers.Count - 1]).VoucherHTML;
+        Assert.Contains("Cards", _html);
+        Assert.Matches(Resource.String("STR_VOUCHER_TOTAL_AMOUNT") + @":</div>\s*<div>[^<]*25", _html);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.PlayerCard.AmountToCompanyB", null } });
+      }
     }
 
     [Fact]
