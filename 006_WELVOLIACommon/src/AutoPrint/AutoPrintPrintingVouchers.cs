@@ -190,8 +190,8 @@ namespace WELVOLIA.Common.AutoPrint
         }
 
         /// <summary>
-        /// Collects the voucher HTML of the voucher's operation into a list. The Thread, Printer
-        /// and Html parameters are not used here.
+        /// Prints the vouchers of the voucher's operation through VoucherPrint, on this worker's
+        /// thread. The Thread, Printer and Html parameters are not used here.
         /// </summary>
         private static void PrintHtml(Thread T_thread, String Printer, String Html, Int64 VoucherId)
         {
@@ -227,6 +227,8 @@ namespace WELVOLIA.Common.AutoPrint
                         _voucher = new Bralavia.Vouchers.Application.VoucherBusinessLogics.Voucher();
                         _voucher.VoucherHTML = (String)_row["CV_HTML"];
                         _voucher.OperationCode = OperationCode.NOT_SET;
+                        // VoucherPrint reads the copies to print from the voucher's parameters.
+                        _voucher.VoucherParams = WELVOLIA.CommonA.OperationVoucherParams.OperationVoucherDictionary.GetParameters(_voucher.OperationCode);
                         _voucher.PrintMode = PrintMode.Preview;
                         _voucher.SqlTrx = _sql_trx;
                         _voucher.PrintVoucher = true;
@@ -242,6 +244,8 @@ namespace WELVOLIA.Common.AutoPrint
                 }
 
                 _sql_trx.Commit();
+
+                VoucherPrint.Print(_vouchers);
             }
             catch (Exception)
             {
