@@ -19,7 +19,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Header voucher for opening a cash desk or for a fill-in; the movement type picks the title.
   /// </summary>
-  public class VoucherCashDeskOpen : WELVOLIA.CommonA.Voucher
+  public partial class VoucherCashDeskOpen : WELVOLIA.CommonA.Voucher
   {
     public VoucherCashDeskOpen(CASHIER_MOVEMENT MovementType, PrintMode Mode, SqlTransaction SQLTransaction)
       : this(0, MovementType, Mode, SQLTransaction)
@@ -45,14 +45,6 @@ namespace WELVOLIA.Common
       : base(OperationId, Mode, VoucherType, SQLTransaction)
     {
       InitializeVoucher(MovementType);
-    }
-
-    /// <summary>
-    /// From the data VoucherCashDeskOpenFactory fills: operation, movement, voucher type and mode.
-    /// </summary>
-    public VoucherCashDeskOpen(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherCashDeskOpenDto VoucherInformation, SqlTransaction SQLTransaction)
-      : this(VoucherInformation.OperationId, VoucherInformation.MovementType, VoucherInformation.CashierVoucherType, VoucherInformation.Mode, SQLTransaction)
-    {
     }
 
     //Initialize Voucher

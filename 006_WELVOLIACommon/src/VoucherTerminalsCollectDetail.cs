@@ -7,7 +7,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Generate the VoucherTerminalsCollectDetail Voucher
   /// </summary>
-  public class VoucherTerminalsCollectDetail : WELVOLIA.CommonA.Voucher
+  public partial class VoucherTerminalsCollectDetail : WELVOLIA.CommonA.Voucher
   {
     /// <summary>
     /// Has no mode or transaction, so it only builds the totals block for a list of terminals.
@@ -18,23 +18,18 @@ namespace WELVOLIA.Common
       LoadVoucherResources(TerminalsToCollectAndRefill, AddCashToCollectFromCashier);
     }
 
-    /// <summary>
-    /// From the data VoucherTerminalsCollectDetailFactory fills: the number of terminals, their totals collected
-    /// and deposited, and the cash added from the cashier.
-    /// </summary>
-    public VoucherTerminalsCollectDetail(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsCollectDetailDto VoucherInformation)
-    {
-      this.LoadVoucher("VoucherTerminalsCollectDetail");
-      LoadVoucherResources(VoucherInformation.TotalTerminalCollected, VoucherInformation.TerminalTotalCollected, VoucherInformation.TerminalTotalDeposit, VoucherInformation.AddCashToCollectFromCashier);
-    }
-
     private void LoadVoucherResources(List<GamingHallTerminalCollect> TerminalsToCollectAndRefill, Currency AddCashToCollectFromCashier)
     {
+      String _str;
       Decimal _total_collected;
       Decimal _total_deposit;
+      Decimal _result;
+      Decimal _amount_added;
+      Decimal _total_amount;
 
       _total_collected = 0;
       _total_deposit   = 0;
+      _amount_added    = AddCashToCollectFromCashier;
 
       // An empty list gives zero collected and zero deposited, so the result is just the added
       // cash.
@@ -44,22 +39,6 @@ namespace WELVOLIA.Common
         _total_deposit   += _terminal.DenominationsRefill.Total;
       }
 
-      LoadVoucherResources(TerminalsToCollectAndRefill.Count, _total_collected, _total_deposit, AddCashToCollectFromCashier);
-    }
-
-    private void LoadVoucherResources(Int32 TerminalsCount, Decimal TotalCollected, Decimal TotalDeposit, Currency AddCashToCollectFromCashier)
-    {
-      String _str;
-      Decimal _total_collected;
-      Decimal _total_deposit;
-      Decimal _result;
-      Decimal _amount_added;
-      Decimal _total_amount;
-
-      _total_collected = TotalCollected;
-      _total_deposit   = TotalDeposit;
-      _amount_added    = AddCashToCollectFromCashier;
-
       // Example: collected 500, refilled 200 and 50 added from the cashier gives a result of 300
       // and a total of 350. A negative result means more was refilled than collected.
       _result      = _total_collected - _total_deposit;
@@ -68,7 +47,7 @@ namespace WELVOLIA.Common
       _str = Resource.String("STR_VOUCHER_TERMINAL_TOTAL_TERMINAL_COLLECTED") + ":";
       AddString("STR_VOUCHER_TERMINAL_TOTAL_TERMINAL_COLLECTED", _str);
       // Shows the number of terminals, not an amount.
-      AddString("VOUCHER_TERMINAL_TOTAL_TERMINAL_COLLECTED", TerminalsCount.ToString());
+      AddString("VOUCHER_TERMINAL_TOTAL_TERMINAL_COLLECTED", TerminalsToCollectAndRefill.Count.ToString());
 
       _str = Resource.String("STR_VOUCHER_TERMINAL_TOTAL_COLLECTED") + ":";
       AddString("STR_VOUCHER_TERMINAL_TOTAL_COLLECTED", _str);

@@ -8,7 +8,7 @@ namespace WELVOLIA.Common
   /// <summary>
   /// Terminal refill slip; the operation code comes from the caller.
   /// </summary>
-  public class VoucherTerminalsRefill : WELVOLIA.CommonA.Voucher
+  public partial class VoucherTerminalsRefill : WELVOLIA.CommonA.Voucher
   {
     /// <summary>
     /// Operation id 0 is passed on to the base constructor when no operation is linked.
@@ -21,15 +21,6 @@ namespace WELVOLIA.Common
       : base(OperationId, Mode, VoucherType, OperationCode, SQLTransaction)
     {
       this.InitializeVoucher(TerminalsToRefill);
-    }
-
-    /// <summary>
-    /// From the data VoucherTerminalsRefillFactory fills; the terminals' rows come from the detail
-    /// vouchers the caller adds, so no terminal list is handed on.
-    /// </summary>
-    public VoucherTerminalsRefill(Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsRefillDto VoucherInformation, SqlTransaction SQLTransaction)
-      : this(VoucherInformation.OperationId, VoucherInformation.CashierVoucherType, VoucherInformation.OperationCode, new List<GamingHallTerminalRefill>(), VoucherInformation.Mode, SQLTransaction)
-    {
     }
 
     private void InitializeVoucher(List<GamingHallTerminalRefill> TerminalsToRefill)
