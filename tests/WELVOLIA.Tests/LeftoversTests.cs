@@ -4,21 +4,24 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
 using WELVOLIA.Common;
+using WELVOLIA.Common.VoucherBusinessLogic.Factories;
 using Xunit;
+using PrintMode = Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode;
 
 namespace WELVOLIA.Tests
 {
-  // Leftovers (issue 26): the short and over of bank cards that the pin pad conciliation hides, and the WCP play
-  // report message of 005 now built (written to its XML and read back, with the payout forms older terminals send).
+  // Leftovers (issue 26): the short and over of bank cards that the pin pad conciliation hides (the cash desk
+  // overview's factory), and the WCP play report message of 005 now built (written to its XML and read back,
+  // with the payout forms older terminals send).
   [Collection("Core")]
   public class LeftoversTests
   {
     [Fact]
-    public void ShortAndOverOfBankCardsAreHiddenInTheCashiersOwnOverviewOnly()
+    public void CashDeskOverviewHidesTheShortAndOverOfBankCardsThePinPadConciliates()
     {
-      VoucherCashDeskOverview.ParametersCashDeskOverview _cashier;
-      VoucherCashDeskOverview.ParametersCashDeskOverview _gui;
+      VoucherCashDeskOverviewFactory _factory;
 
+      Resource.Init("en-US");
       TestGeneralParams.Set(new Dictionary<String, String>
       {
         { "PinPad.Enabled", "1" },
@@ -26,17 +29,12 @@ namespace WELVOLIA.Tests
       });
       try
       {
-        _cashier = new VoucherCashDeskOverview.ParametersCashDeskOverview();
-        _cashier.FromCashier = true;
-        _gui = new VoucherCashDeskOverview.ParametersCashDeskOverview();
+        _factory = new VoucherCashDeskOverviewFactory();
+        Assert.True(_factory.Create(PrintMode.Preview, new Cashier.TYPE_CASHIER_SESSION_STATS(), new Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.ParametersCashDeskOverview(), false, null).HasToHideShortOrOverOnBankCardWithPinpadAndConciliation);
 
-        // The pin pad conciliates the cashier's own bank cards; the GUI's overview shows their short and over.
-        Assert.True(WELVOLIA.CommonA.Misc.HasToHideShortOrOverOnBankCardWithPinpadAndConciliation(_cashier));
-        Assert.False(WELVOLIA.CommonA.Misc.HasToHideShortOrOverOnBankCardWithPinpadAndConciliation(_gui));
-
-        // Without the conciliation nothing is hidden, even in the cashier.
+        // Without the conciliation they show.
         TestGeneralParams.Set(new Dictionary<String, String> { { "PinPad.Conciliation.Enabled", "0" } });
-        Assert.False(WELVOLIA.CommonA.Misc.HasToHideShortOrOverOnBankCardWithPinpadAndConciliation(_cashier));
+        Assert.False(_factory.Create(PrintMode.Preview, new Cashier.TYPE_CASHIER_SESSION_STATS(), new Bralavia.Vouchers.Application.Common.VoucherBusinessLogic.ParametersCashDeskOverview(), false, null).HasToHideShortOrOverOnBankCardWithPinpadAndConciliation);
       }
       finally
       {
