@@ -26,10 +26,11 @@ namespace WELVOLIA.Common
       MANUAL = 0,
     } // PromotionType
 
-    // Holder levels as the level filter bits count them: level 0 is the anonymous account
+    // Holder levels as IsLevelSelected counts them, left to right in the 5-character level filter: the anonymous
+    // account (bit 0 of the filter) is the last character, 4 (the number 005 passed)
     public enum ACCOUNT_HOLDER_LEVEL
     {
-      ANONYMOUS = 0,
+      ANONYMOUS = 4,
     } // ACCOUNT_HOLDER_LEVEL
 
     /// <summary>

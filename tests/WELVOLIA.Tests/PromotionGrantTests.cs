@@ -135,6 +135,31 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void Promotion_InTitoModeAnAnonymousAccountPassesALevelFilterThatAdmitsAnonymousPlayers()
+    {
+      Promotion.TYPE_PROMOTION_DATA _promo;
+      Promotion.TYPE_ACCOUNT_DATA _anonymous;
+      String _old_mode;
+
+      GeneralParam.m_params.TryGetValue("Site.SystemMode", out _old_mode);
+      try
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "8" }, { "Site.SystemMode", "3" } });
+        _anonymous = new Promotion.TYPE_ACCOUNT_DATA { id = 7, holder_level = 0, holder_gender = Promotion.ACCOUNT_HOLDER_GENDER.ACCOUNT_HOLDER_GENDER_MALE };
+        _promo = MondayPromotion();
+        _promo.nationality_list = new NationalityList();
+        // Filter 15 admits anonymous players and levels 1 to 3: the level passes and the women-only filter refuses.
+        _promo.level_filter = 15;
+        _promo.gender_filter = Promotion.PROMOTION_GENDER_FILTER.PROMOTION_GENDER_FILTER_WOMEN;
+        Assert.Equal(Promotion.PROMOTION_STATUS.PROMOTION_GENDER_FILTER, Applicable(_promo, _anonymous, new DateTime(2026, 3, 2, 11, 0, 0)));
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", _old_mode } });
+      }
+    }
+
+    [Fact]
     public void Buckets_EmptyBucketsAreClearedOncePerGamingDay()
     {
       DateTime _done;
