@@ -1,6 +1,9 @@
 // ACCOUNT_PROMO_CREDIT_TYPE: the kind of credit an account promotion gives (ACP_CREDIT_TYPE).
 // NR1 = 1, NR2 = 2, REDEEMABLE = 3 and POINT = 4 are the numbers the code's SQL compares
-// ACP_CREDIT_TYPE with; the other names the callers use follow in order.
+// ACP_CREDIT_TYPE with; the other names the callers use follow in order. Names that stand for one
+// credit share its number: the cash desk draw's credits (Types.cs) are the ones its prize switch
+// (CalculateCashDeskDrawPrize) pays, and that switch's RE_Restricted and Credit are the REDEEMABLE
+// and REDEEMABLE_IN_KIND of its 005 copy.
 namespace WELVOLIA.Common
 {
   public enum ACCOUNT_PROMO_CREDIT_TYPE
@@ -28,7 +31,7 @@ namespace WELVOLIA.Common
     RE_8 = 20,
     RE_IN_KIND = 21,
     REINKIND = 22,
-    RE_Restricted = 23,
+    RE_Restricted = REDEEMABLE,
     UNR = 24,
     FUN = 25,
     FUN_PLAY = 26,
@@ -37,9 +40,9 @@ namespace WELVOLIA.Common
     DE2 = 29,
     DE3 = 30,
     TaxReturning = 31,
-    Credit = 32,
+    Credit = REDEEMABLE_IN_KIND,
     OnlyRedeem = 33,
-    Points = 34,
+    Points = POINT,
     Voucher = 35,
     Redeemable = 36,
     Unknown = 37,
@@ -54,11 +57,11 @@ namespace WELVOLIA.Common
     ACP_CT_FUNCREDIT = 46,
     ACP_CT_GIFT_REQUEST = 47,
     ACP_CT_MANUAL_PRIZE = 48,
-    NOT_WINNER_NR1_CASH = 49,
+    NOT_WINNER_NR1_CASH = NR1,
     NOT_WINNER_NR1_CASH_TAX_1 = 50,
-    NOT_WINNER_NR2_CASH = 51,
+    NOT_WINNER_NR2_CASH = NR2,
     WINNER_PARTICIPATING_CASH = 52,
-    WINNER_RE_CASH = 53,
-    WINNER_RE_CASH_TAX_2 = 54,
+    WINNER_RE_CASH = REDEEMABLE,
+    WINNER_RE_CASH_TAX_2 = REDEEMABLE_IN_KIND,
   } // ACCOUNT_PROMO_CREDIT_TYPE
 }

@@ -232,25 +232,46 @@ namespace WELVOLIA.Tests
       Assert.Equal("76", DrawBingoFormat.NumberToBingo(76, 75));
     }
 
-    // The cash desk draw's prize categories: the prize type of the configuration decides the promotion
-    // credit the prize is paid in, and back.
-    [Fact]
-    public void CashDeskDrawPrizeCategory_PrizeTypeGivesItsCredit()
+    // A cash desk draw's prize of fixed 50 + 10 % of the 100 played, drawn from its only category, as
+    // CalculateCashDeskDrawPrize computes it: RE or NR by the credit the configured prize type pays in.
+    private static Boolean CashDeskDrawPrize(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType PrizeType, out Currency RE, out Currency NR)
     {
-      SinglePrizeCategory _winner;
-      SinglePrizeCategory _loser;
-      SinglePrizeCategory _from_credit;
+      SinglePrizeCategory _drawn;
+      Currency _re_gross;
 
-      _winner = new SinglePrizeCategory(new Currency(100), 0, 10, 1, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_Winner, true);
-      _loser = new SinglePrizeCategory(new Currency(5), 0, 90, 5, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_NotWinner, false);
-      _from_credit = new SinglePrizeCategory(new Currency(5), 0, 90, 5, ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH_TAX_1, false);
+      return CashDeskDrawBusinessLogic.CalculateCashDeskDrawPrize(100, 0, 0, new List<SinglePrizeCategory> { new SinglePrizeCategory(new Currency(50), 10, 100, 1, PrizeType, true) },
+                                                                  0, 0, out _drawn, out RE, out NR, out _re_gross);
+    }
 
-      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.WINNER_RE_CASH, _winner.m_credit_type);
-      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH, _loser.m_credit_type);
-      Assert.Equal(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NR2, _from_credit.m_prize_type);
-      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.NOT_WINNER_NR1_CASH_TAX_1, _from_credit.m_credit_type);
-      // A prize type without credit pays nothing.
-      Assert.Equal(ACCOUNT_PROMO_CREDIT_TYPE.NONE, new SinglePrizeCategory(new Currency(0), 0, 0, 0, Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NoPrize, false).m_credit_type);
+    [Fact]
+    public void CashDeskDraw_EachConfiguredPrizeTypeComputesItsPrize()
+    {
+      Currency _re;
+      Currency _nr;
+
+      // Promotion mode; prizes in kind pay a 10 % tax on their gross.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "CashDesk.Draw.AccountingMode", "0" }, { "Cashier.Tax.OnPrizeInKind.1.Pct", "10" },
+                                                             { "Cashier.Tax.OnPrizeInKind.2.Pct", "0" }, { "Cashier.Tax.OnPrizeInKind.3.Pct", "0" } });
+
+      // The winner's cash is redeemable.
+      Assert.True(CashDeskDrawPrize(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_Winner, out _re, out _nr));
+      Assert.Equal(60m, _re.Decimal);
+      Assert.Equal(0m, _nr.Decimal);
+      // The loser's cash, NR2 and coins are non-redeemable.
+      foreach (Bralavia.Constants.Legacy.CashDeskDraw.PrizeType _type in new[] { Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_NotWinner,
+                                                                                 Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NR2,
+                                                                                 Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Coin })
+      {
+        Assert.True(CashDeskDrawPrize(_type, out _re, out _nr));
+        Assert.Equal(60m, _nr.Decimal);
+        Assert.Equal(0m, _re.Decimal);
+      }
+      // RE2 is redeemable in kind: the gross whose 10 % tax leaves the 60.
+      Assert.True(CashDeskDrawPrize(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.RE2, out _re, out _nr));
+      Assert.Equal(66.67m, _re.Decimal);
+      // No prize pays nothing.
+      Assert.True(CashDeskDrawPrize(Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.NoPrize, out _re, out _nr));
+      Assert.Equal(0m, _re.Decimal + _nr.Decimal);
     }
 
     // The last moment of a draw's activation (DrawScheduleList.GetLastActivationDate over its DrawSchedule): the
