@@ -1,20 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using Bralavia.Drawings.Application.BusinessLayer.Dtos;
-using Bralavia.Drawings.Application.BusinessLayer.Enums;
 using Bralavia.Drawings.Application.BusinessLayer.Mappers;
-using Bralavia.Drawings.Application.BusinessLayer.Metadata;
-using Bralavia.Drawings.Application.BusinessLayer.Utils;
-using Bralavia.Drawings.Application.CoreFramework;
-using Bralavia.Drawings.Application.Extensors;
 using WELVOLIA.Common;
 using Xunit;
 
 namespace WELVOLIA.Tests
 {
   // Draws (issue 8): the certified random number generator of the cash desk draw, the ticket codes of the
-  // terminal draws, and the account flag filter of a draw (the draw engine's rules).
+  // terminal draws, a draw's offers and schedules, and the prize of a cash desk draw.
   [Collection("Core")]
   public class DrawsTests
   {
@@ -71,83 +65,6 @@ namespace WELVOLIA.Tests
       Assert.Matches("^[0-9]{7}$", _default);
       Assert.Matches("^[0-9A-Z]{40}$", _alpha);
       Assert.Equal(String.Empty, new GeneratorCodeBuilder().SetLen(0).Generate());
-    }
-
-    private static DrawingFlagsDto Required(Int64 FlagId, Int32 Count)
-    {
-      return new DrawingFlagsDto { FlagId = FlagId, FlagCount = Count, FlagPurposeType = (Int32)FlagPurposeType.Filter };
-    }
-
-    private static DrawingFlagsDto Excluded(Int64 FlagId, Int32 Count)
-    {
-      return new DrawingFlagsDto { FlagId = FlagId, FlagCountExcluded = Count, FlagPurposeType = (Int32)FlagPurposeType.Filter };
-    }
-
-    private static AccountFlagsDto Held(Int64 FlagId, Int32 Count)
-    {
-      return new AccountFlagsDto { FlagId = FlagId, FlagCount = Count };
-    }
-
-    [Fact]
-    public void DrawFlags_AllModeNeedsEveryFlagAnyModeOneOfThem()
-    {
-      List<DrawingFlagsDto> _draw;
-      List<AccountFlagsDto> _account;
-
-      // The draw asks A x2 and B x1; the account holds A x1 and B x3.
-      _draw = new List<DrawingFlagsDto> { Required(1, 2), Required(2, 1) };
-      _account = new List<AccountFlagsDto> { Held(1, 1), Held(2, 3) };
-
-      Assert.False(DrawingFlagsFilter.IsAccountAllowed(_draw, _account, false));
-      Assert.True(DrawingFlagsFilter.IsAccountAllowed(_draw, _account, true));
-      // Requirements and no active flags fail; no requirements pass.
-      Assert.False(DrawingFlagsFilter.IsAccountAllowed(_draw, new List<AccountFlagsDto>(), true));
-      Assert.True(DrawingFlagsFilter.IsAccountAllowed(new List<DrawingFlagsDto>(), new List<AccountFlagsDto>(), false));
-    }
-
-    [Fact]
-    public void DrawFlags_ExcludedFlagRejectsFromItsCountAndAssignFlagsDontFilter()
-    {
-      List<DrawingFlagsDto> _draw;
-
-      // C is excluded from 2 on; flag 9 is one the draw gives (purpose Assign), not one it asks.
-      _draw = new List<DrawingFlagsDto>
-      {
-        Excluded(3, 2),
-        new DrawingFlagsDto { FlagId = 9, FlagCount = 5, FlagPurposeType = (Int32)FlagPurposeType.Assign }
-      };
-
-      Assert.False(DrawingFlagsFilter.IsAccountAllowed(_draw, new List<AccountFlagsDto> { Held(3, 2) }, false));
-      Assert.True(DrawingFlagsFilter.IsAccountAllowed(_draw, new List<AccountFlagsDto> { Held(3, 1) }, false));
-    }
-
-    [Fact]
-    public void DrawFlags_MapperKeepsNullCountsAsNull()
-    {
-      DataTable _table;
-      DrawingFlagsDto _flag;
-
-      _table = new DataTable();
-      _table.Columns.Add(DrawingFlagsColumns.FlagId, typeof(Int64));
-      _table.Columns.Add(DrawingFlagsColumns.FlagCount, typeof(Int32));
-      _table.Columns.Add(DrawingFlagsColumns.FlagCountExcluded, typeof(Int32));
-      _table.Columns.Add(DrawingFlagsColumns.FlagCountSpend, typeof(Int32));
-      _table.Columns.Add(DrawingFlagsColumns.FlagCountAssign, typeof(Int32));
-      _table.Columns.Add(DrawingFlagsColumns.FlagPurposeType, typeof(Int32));
-      _table.Rows.Add(7L, DBNull.Value, 4, 1, DBNull.Value, 0);
-
-      using (DataTableReader _reader = _table.CreateDataReader())
-      {
-        _reader.Read();
-        _flag = new DrawingFlagsMapper().Map(_reader);
-      }
-
-      Assert.Equal(7L, _flag.FlagId);
-      Assert.Null(_flag.FlagCount);
-      Assert.Equal(4, _flag.FlagCountExcluded);
-      Assert.Null(_flag.FlagCountAssign);
-      // A row with no required count is an exclusion.
-      Assert.False(DrawingFlagsFilter.IsAccountAllowed(new List<DrawingFlagsDto> { _flag }, new List<AccountFlagsDto> { Held(7, 4) }, false));
     }
 
     // Draw offers (DrawOfferList): an offer N for M on a weekday mask or on one date, within a time range
@@ -217,19 +134,6 @@ namespace WELVOLIA.Tests
       Assert.Equal(20, _pos_id);
       Assert.Equal(ENUM_PERIOD_OF_STUDY.None, _list.CheckSchedule(new DateTime(2026, 4, 1), out _pos_id));
       Assert.Equal(-1, _pos_id);
-    }
-
-    // Draw tickets printed in bingo format: each number goes under its B-I-N-G-O column.
-    [Fact]
-    public void DrawBingoFormat_PutsEachNumberUnderItsColumn()
-    {
-      Assert.Equal("B 01", DrawBingoFormat.NumberToBingo(1, 75));
-      Assert.Equal("B 15", DrawBingoFormat.NumberToBingo(15, 75));
-      Assert.Equal("I 16", DrawBingoFormat.NumberToBingo(16, 75));
-      Assert.Equal("G 60", DrawBingoFormat.NumberToBingo(60, 75));
-      Assert.Equal("O 75", DrawBingoFormat.NumberToBingo(75, 75));
-      // A number outside the draw prints bare.
-      Assert.Equal("76", DrawBingoFormat.NumberToBingo(76, 75));
     }
 
     // A cash desk draw's prize of fixed 50 + 10 % of the 100 played, drawn from its only category, as

@@ -373,6 +373,23 @@ namespace WELVOLIA.Tests
       Assert.False(Draws.CheckDrawFilters(_account, _draw, null));
     }
 
+    // A draw ticket's voucher (VoucherCardDraw) in bingo format: each number of the ticket goes under its
+    // B-I-N-G-O column of the draw's 75 numbers.
+    [Fact]
+    public void DrawTicketVoucher_InBingoFormatPutsEachNumberUnderItsColumn()
+    {
+      VoucherCardDraw _voucher;
+
+      Resource.Init("en-US");
+      LoadCenterVoucherParams();
+      _voucher = new VoucherCardDraw(0, PrintMode.Preview, null);
+
+      Assert.True(_voucher.AddStringNumbers("VOUCHER_CARD_DRAW_NUMBERS", 14, 16, 75, true));
+      Assert.Contains(">B 14<", _voucher.VoucherHTML);
+      Assert.Contains(">B 15<", _voucher.VoucherHTML);
+      Assert.Contains(">I 16<", _voucher.VoucherHTML);
+    }
+
     [Fact]
     public void DrawNumbers_AreGroupedByDrawWithTodaysDrawDefinition()
     {
