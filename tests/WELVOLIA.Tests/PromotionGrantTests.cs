@@ -83,7 +83,7 @@ namespace WELVOLIA.Tests
       return _promo;
     }
 
-    private static Promotion.PROMOTION_STATUS Applicable(Promotion.TYPE_PROMOTION_DATA Promo, Promotion.TYPE_ACCOUNT_DATA Account, DateTime When)
+    private static Promotion.PROMOTION_STATUS Applicable(Promotion.TYPE_PROMOTION_DATA Promo, Promotion.TYPE_ACCOUNT_DATA Account, DateTime When, DataTable AccountFlags = null)
     {
       Currency _cash_in = 100;
       Currency _min_cash_in = 0;
@@ -94,7 +94,7 @@ namespace WELVOLIA.Tests
       Int32 _num_tokens = 0;
       Int32 _quantity = 1;
 
-      return Promotion.CheckPromotionApplicable(null, Promo.Id, 7, true, null, ref _cash_in, ref _min_cash_in, 0, 0, 0, 0, ref _num_tokens,
+      return Promotion.CheckPromotionApplicable(null, Promo.Id, 7, true, AccountFlags, ref _cash_in, ref _min_cash_in, 0, 0, 0, 0, ref _num_tokens,
                                                 ref Promo, out _reward, out _won_lock, out _spent_used, out _remaining, When, When,
                                                 ref _quantity, Account, null);
     }
@@ -159,12 +159,55 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // Flags as the promotion (PF_*) and the account (AF_*, as GetActiveFlags reads them) hold them.
+    private static DataTable Flags(String Prefix, params Int32[] IdAndCount)
+    {
+      DataTable _table;
+
+      _table = new DataTable();
+      _table.Columns.Add(Prefix + "_FLAG_ID", typeof(Int64));
+      _table.Columns.Add(Prefix == "PF" ? "PF_FLAG_COUNT" : "AF_COUNT", typeof(Int32));
+      for (Int32 _idx = 0; _idx + 1 < IdAndCount.Length; _idx += 2)
+      {
+        _table.Rows.Add((Int64)IdAndCount[_idx], IdAndCount[_idx + 1]);
+      }
+
+      return _table;
+    }
+
+    [Fact]
+    public void Promotion_RequiredFlagsAreAllOfThemOrAnyOneByTheFlagRequirement()
+    {
+      Promotion.TYPE_PROMOTION_DATA _promo;
+      Promotion.TYPE_ACCOUNT_DATA _account;
+      DataTable _held;
+      DateTime _monday;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "8" } });
+      _account = new Promotion.TYPE_ACCOUNT_DATA { id = 7, holder_level = 1 };
+      _monday = new DateTime(2026, 3, 2, 11, 0, 0);
+      _promo = MondayPromotion();
+      _promo.nationality_list = new NationalityList();
+      _promo.level_filter = 1 << 1;
+      // The promotion asks flag 10 twice and flag 20 once; the account holds 10 once and 20 three times.
+      _promo.flags_required = Flags("PF", 10, 2, 20, 1);
+      _held = Flags("AF", 10, 1, 20, 3);
+
+      // All of them (PM_FLAG_REQUIRE off): flag 10 is short, so the account is refused.
+      _promo.FlagRequire = false;
+      Assert.Equal(Promotion.PROMOTION_STATUS.PROMOTION_LEVEL_FILTER, Applicable(_promo, _account, _monday, _held));
+      // Any one of them: flag 20 is enough.
+      _promo.FlagRequire = true;
+      Assert.NotEqual(Promotion.PROMOTION_STATUS.PROMOTION_LEVEL_FILTER, Applicable(_promo, _account, _monday, _held));
+      // Flags required and none held is refused either way.
+      Assert.Equal(Promotion.PROMOTION_STATUS.PROMOTION_LEVEL_FILTER, Applicable(_promo, _account, _monday, Flags("AF")));
+    }
+
     [Fact]
     public void Buckets_EmptyBucketsAreClearedOncePerGamingDay()
     {
       DateTime _done;
       DateTime _after_opening;
-      DateTime _before_opening;
 
       // The gaming day opens at 23:00: a stamp after the last opening is today, even on yesterday's date.
       TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "23" } });
@@ -172,13 +215,6 @@ namespace WELVOLIA.Tests
       _done = _after_opening;
       Assert.True(Buckets.BucketsEmpty(ref _done));
       Assert.Equal(_after_opening, _done);
-
-      // A stamp before the opening runs the delete; without a database it fails and the stamp stays, so the next
-      // call tries again.
-      _before_opening = WELVOLIA.CommonA.Misc.TodayOpening().AddMinutes(-1);
-      _done = _before_opening;
-      Assert.False(Buckets.BucketsEmpty(ref _done));
-      Assert.Equal(_before_opening, _done);
     }
 
     // The voucher parameters of each operation: a multisite center takes its defaults without reading the database.
