@@ -446,10 +446,6 @@ namespace WELVOLIA.Common
         _str_total_pending = Resource.String("STR_VOUCHER_GAMINGHALL_TAXES_TOTAL");
         AddString("STR_VOUCHER_GAMINGHALL_TAXES_TOTAL", _str_total_pending);
       }
-      else
-      {
-        AddString("STR_VOUCHER_GAMINGHALL_TAXES_TOTAL", "");
-      }
 
       _str_total_pending = Resource.String("STR_FRM_VOUCHERS_REPRINT_082");
       AddString("STR_PAYMENT_TICKETS_VOUCHER_HANDPAYS", _str_total_pending);

@@ -66,6 +66,9 @@ namespace WELVOLIA.Tests
     {
       VoucherHandpayAuthorized.VoucherHandpayAuthorizedInputParams _handpay;
       TYPE_MAILING_REPORT _report;
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      String _overview;
+      String _old_mode;
 
       LoadCenterVoucherParams();
 
@@ -79,8 +82,34 @@ namespace WELVOLIA.Tests
       _handpay.CardData = new CardData();
       Assert.Empty(m_marker.Matches(new VoucherHandpayAuthorized(_handpay, OperationCode.HANDPAY, null).VoucherHTML));
 
-      // Outside gaming hall mode the gaming hall's tax total prints nothing.
-      Assert.DoesNotContain("@STR_VOUCHER_GAMINGHALL_TAXES_TOTAL", new VoucherCashDeskOverview(new Cashier.TYPE_CASHIER_SESSION_STATS(), PrintMode.Preview, new VoucherCashDeskOverview.ParametersCashDeskOverview(), null).VoucherHTML);
+      // The cash desk overview of a cashier's session: 5,000 in, 1,200 out, a handpay of 48,300 with 3,864 of
+      // taxes. Outside gaming hall mode its template holds only the markers that mode fills (the buffet row is
+      // hidden without a buffet draw); in that mode the gaming hall template holds no marker its code never fills.
+      _stats = new Cashier.TYPE_CASHIER_SESSION_STATS();
+      _stats.a_total_in = 5000m;
+      _stats.total_cash_in = 5000m;
+      _stats.total_cash_out = 1200m;
+      _stats.handpay_payment = 48300m;
+      _stats.prize_taxes = 3864m;
+      _stats.prize_taxes_1 = 3864m;
+      _stats.prize_taxes_1_name = "Federal tax";
+      _stats.total_tax1 = 3864m;
+      _stats.result_cashier = 3800m;
+      _stats.final_balance = 3800m;
+      _overview = new VoucherCashDeskOverview(_stats, PrintMode.Preview, new VoucherCashDeskOverview.ParametersCashDeskOverview(), null).VoucherHTML;
+      Assert.Empty(m_marker.Matches(Regex.Replace(_overview, "<div class=\"hidden\">.*?</div>", "")));
+
+      GeneralParam.m_params.TryGetValue("Site.SystemMode", out _old_mode);
+      try
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", ((Int32)SYSTEM_MODE.GAMINGHALL).ToString() } });
+        _overview = new VoucherCashDeskOverview(_stats, PrintMode.Preview, new VoucherCashDeskOverview.ParametersCashDeskOverview(), null).VoucherHTML;
+        Assert.DoesNotContain("@STR_VOUCHER_CASH_BALANCE_TITLE", _overview);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", _old_mode } });
+      }
 
       // The statistics mail on the default layout.
       _report = new TYPE_MAILING_REPORT();
