@@ -1,6 +1,7 @@
 // Stand-in for TheArtOfDev.HtmlRenderer.WinForms.HtmlRender (a renderer: not rebuilt). It draws the
 // text of the HTML plainly, one line per line break, paragraph or table row, without its layout or
-// styles, on an image sized to the text within the given minimum and maximum sizes.
+// styles (the head, style and script elements are not text), on an image sized to the text within the
+// given minimum and maximum sizes.
 using System;
 using System.Drawing;
 using System.Net;
@@ -16,7 +17,8 @@ namespace TheArtOfDev.HtmlRenderer.WinForms
       SizeF _text_size;
       Bitmap _image;
 
-      _text = Regex.Replace(Html ?? String.Empty, @"<\s*(br|/p|/tr|/div|/h\d)[^>]*>", "\n", RegexOptions.IgnoreCase);
+      _text = Regex.Replace(Html ?? String.Empty, @"<\s*(head|style|script)\b.*?</\s*\1\s*>", String.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+      _text = Regex.Replace(_text, @"<\s*(br|/p|/tr|/div|/h\d)[^>]*>", "\n", RegexOptions.IgnoreCase);
       _text = WebUtility.HtmlDecode(Regex.Replace(_text, @"<[^>]*>", String.Empty));
       _text = Regex.Replace(_text, @"[ \t\r]*\n\s*", "\n").Trim();
 
