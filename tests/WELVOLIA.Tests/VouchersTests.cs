@@ -122,6 +122,35 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void CashDeskOverview_HidesTheCompanyBAndTitoRowsByClassAndPrintsNoClassOrStyle()
+    {
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      String _overview;
+      String _text;
+
+      LoadCenterVoucherParams();
+
+      // A session of 5,000 in outside TITO mode, split B off and no company B money ("Cards" is company B).
+      _stats = new Cashier.TYPE_CASHIER_SESSION_STATS();
+      _stats.split_a_name = "Casino";
+      _stats.split_b_name = "Cards";
+      _stats.a_total_in = 5000m;
+      _stats.total_cash_in = 5000m;
+      _stats.result_cashier = 5000m;
+      _stats.final_balance = 5000m;
+      _overview = new VoucherCashDeskOverview(_stats, PrintMode.Preview, new VoucherCashDeskOverview.ParametersCashDeskOverview(), null).VoucherHTML;
+
+      // The company B rows (in and refund) and the TITO rows (empty outside TITO mode) sit in elements of class hidden.
+      Assert.Matches("<div class=\"hidden\">\\s*<div>Cards</div>\\s*<div>[^<]*</div>\\s*<div>[^<]*</div>\\s*<div>Cards</div>\\s*</div>", _overview);
+      Assert.Matches("<div class=\"hidden\">\\s*<div></div>\\s*</div>", _overview);
+
+      // What prints (heads, styles and tags taken out) holds no class name and no style rule.
+      _text = Regex.Replace(Regex.Replace(_overview, "<(head|style)>.*?</\\1>", "", RegexOptions.Singleline), "<[^>]*>", "");
+      Assert.DoesNotContain("hidden", _text);
+      Assert.DoesNotContain("BODY{", _text);
+    }
+
+    [Fact]
     public void CashIn_CardPaidToCompanyBTotalsTheCardPriceOnCompanyBsVoucher()
     {
       TYPE_SPLITS _splits;
