@@ -34,6 +34,7 @@ namespace WELVOLIA.Common
 
       // set voucher resources
       LoadVoucherResources(CashierSessionStats);
+      SetupCashStatusVoucher(CashierSessionStats);
 
     } // VoucherGamingHallCashDeskClose
 

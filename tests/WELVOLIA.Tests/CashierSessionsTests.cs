@@ -16,7 +16,7 @@ namespace WELVOLIA.Tests
   public class CashierSessionsTests
   {
     // The grouped movements of a session as CashierMovementsGrouped_Read gives them (the columns the stats read).
-    private static DataTable NewMovements()
+    internal static DataTable NewMovements()
     {
       DataTable _dt;
 
@@ -37,7 +37,7 @@ namespace WELVOLIA.Tests
       return _dt;
     }
 
-    private static void AddMovement(DataTable Movements, Int64 SessionId, Int32 SubType, Int32 Type, String IsoCode, Decimal SubAmount, Decimal AddAmount)
+    internal static void AddMovement(DataTable Movements, Int64 SessionId, Int32 SubType, Int32 Type, String IsoCode, Decimal SubAmount, Decimal AddAmount)
     {
       Movements.Rows.Add(SessionId, SubType, Type, 1, IsoCode, 0m, (Int32)CageCurrencyType.Bill, SubAmount, AddAmount, DBNull.Value, 0m, 0m);
     }

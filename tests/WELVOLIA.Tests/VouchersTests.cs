@@ -16,7 +16,7 @@ namespace WELVOLIA.Tests
   // flag the voucher business logic gives a voucher type, the pending draw-ticket list of the auto print threads,
   // and vouchers built in Preview (a multisite center takes the per-operation voucher parameters' defaults
   // without the database): the terminals' withdraw and refill rows, the handpay authorization, the cash desk
-  // overview, the statistics mail and the card voucher of company B.
+  // overview, the gaming hall cash desk close, the statistics mail and the card voucher of company B.
   [Collection("Core")]
   public class VouchersTests
   {
@@ -148,6 +148,43 @@ namespace WELVOLIA.Tests
       _text = Regex.Replace(Regex.Replace(_overview, "<(head|style)>.*?</\\1>", "", RegexOptions.Singleline), "<[^>]*>", "");
       Assert.DoesNotContain("hidden", _text);
       Assert.DoesNotContain("BODY{", _text);
+    }
+
+    [Fact]
+    public void GamingHallCashDeskClose_ByTheBuilderFillsItsCashStatusAndLeavesNoRawMarker()
+    {
+      System.Data.DataTable _movements;
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      ArrayList _vouchers;
+      String _close;
+      String _old_mode;
+
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      // A session opened with 5,000 that took in 12,000 and paid prizes of 1,500.
+      _movements = CashierSessionsTests.NewMovements();
+      CashierSessionsTests.AddMovement(_movements, 5, 0, (Int32)Bralavia.Enums.CASHIER_MOVEMENT.OPEN_SESSION, "MXN", 0m, 5000m);
+      CashierSessionsTests.AddMovement(_movements, 5, 0, (Int32)Bralavia.Enums.CASHIER_MOVEMENT.CASH_IN_SPLIT1, "MXN", 0m, 12000m);
+      CashierSessionsTests.AddMovement(_movements, 5, 0, (Int32)Bralavia.Enums.CASHIER_MOVEMENT.PRIZES, "MXN", 1500m, 0m);
+      WELVOLIA.Common.CSReports.CashierSessionsReports.BuildGroupByConcept(5, _movements, null, out _stats);
+
+      GeneralParam.m_params.TryGetValue("Site.SystemMode", out _old_mode);
+      try
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", ((Int32)SYSTEM_MODE.GAMINGHALL).ToString() } });
+        _vouchers = VoucherBuilder.CashDeskClose(_stats, 0, PrintMode.Preview, null, false);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", _old_mode } });
+      }
+
+      _close = ((WELVOLIA.CommonA.Voucher)_vouchers[0]).VoucherHTML;
+      Assert.IsType<VoucherGamingHallCashDeskClose>(_vouchers[0]);
+      Assert.Empty(m_marker.Matches(_close));
+      Assert.Contains("5,000", _close);
+      Assert.Contains("12,000", _close);
     }
 
     [Fact]
