@@ -272,13 +272,14 @@ namespace Bralavia.CommonExtended
                   Console.WriteLine(String.Format("This iteration, exe: {0}", executedElapsed));
                 }
 
-                // The connection is closed only here, so it is released only on the reporting path
-                // of threads 0 to 4.
+                // On the reporting path of threads 0 to 4 the connection is closed here, after the
+                // statistics are read.
                 if (_sql_trx != null) { if (_sql_trx.Connection != null) { try { _sql_trx.Rollback(); } catch { } } }
                 if (_sql_conn != null) { try { _sql_conn.Close(); } catch { } }
               }
             }
 
+            if (_sql_conn != null) { try { _sql_conn.Close(); } catch { } }
           }
 
           // Waits 100 to 199 ms between operations.
@@ -299,7 +300,7 @@ namespace Bralavia.CommonExtended
 
           // For one app first query persists on cache
           // To avoid lost updates delay the values updated
-          if (compID == 1)
+          if (servID == 1)
           {
             // Only component B flushes the shared queue, so ids queued by A threads are written on
             // B's flush.
