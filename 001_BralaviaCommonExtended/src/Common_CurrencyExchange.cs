@@ -754,7 +754,7 @@ namespace Bralavia.CommonExtended
     {
       // An empty or null code counts as national for the CURRENCY type.
       return this.Type.Equals(CurrencyExchangeType.CURRENCY) &&
-           (this.IsoCode.Equals(NationalCurrency) || String.IsNullOrEmpty(IsoCode));
+           (String.IsNullOrEmpty(IsoCode) || this.IsoCode.Equals(NationalCurrency));
     }
 
     public bool IsCasinoChip
