@@ -770,7 +770,8 @@ namespace Bralavia.CommonExtended
             {
               if (_sql_trx.Connection != null)
               {
-                _sql_trx.Rollback();
+                try { _sql_trx.Rollback(); }
+                catch { }
               }
             }
 
