@@ -88,6 +88,7 @@ namespace Bralavia.CommonExtended
       // only after a 30 second delay.
       m_thread_ftp = new Thread(FtpVersionsThread);
       m_thread_ftp.Name = "FtpVersions";
+      m_thread_ftp.IsBackground = true;
       m_thread_ftp.Start();
 
       CommonBralaviaWrapper.Initialization();
