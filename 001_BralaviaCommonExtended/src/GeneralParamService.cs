@@ -62,18 +62,17 @@ namespace Bralavia.CommonExtended
     /// <param name="value"></param>
     public static Boolean UpdateParameterInDictionary(String key, String value)
     {
-      // Only a reader lock is held while the shared dictionary is written. Two concurrent writers,
-      // or a writer racing a reader, are not serialised against each other. The change lives in
+      // The writer lock is held while the shared dictionary is written. The change lives in
       // memory only and is lost when the next refresh swaps in a new dictionary.
       try {
         GeneralParam.m_ev_data_available.WaitOne();
         
-        GeneralParam.m_rw_lock.AcquireReaderLock(Timeout.Infinite);
+        GeneralParam.m_rw_lock.AcquireWriterLock(Timeout.Infinite);
         GeneralParam.m_params[key] = value;
         return true;
       }
       finally {
-        GeneralParam.m_rw_lock.ReleaseReaderLock();
+        GeneralParam.m_rw_lock.ReleaseWriterLock();
       }
     }
     public static Boolean m_init = false;
@@ -350,7 +349,7 @@ namespace Bralavia.CommonExtended
 
       _new_params_copy = new GeneralParamDictionary();
       DataTable _gp_to_update_LPS = null;
-      if (LocalPaymentSystem.IsLpsInstalledAndConnectedMainWpk)
+      if (LocalPaymentSystem.Installed || LocalPaymentSystem.IsLpsInstalledAndConnectedMainWpk)
       {
         _gp_to_update_LPS = new DataTable();
         _gp_to_update_LPS.Columns.Add("GP_GROUP_KEY", System.Type.GetType("System.String"));
@@ -381,7 +380,12 @@ namespace Bralavia.CommonExtended
             }
           }
 
-          _new_params = _new_params_copy;
+          GeneralParamDictionary _filtered_params = new GeneralParamDictionary();
+          foreach (KeyValuePair<String, String> _kp in _new_params_copy)
+          {
+            _filtered_params.Add(_kp.Key, _kp.Value);
+          }
+          _new_params = _filtered_params;
         }
         else //Casino or Operations netWPK environment
         {
@@ -593,13 +597,17 @@ namespace Bralavia.CommonExtended
       return LocalPaymentSystem.VenueId.Equals(_specific_venue_id);
     }
     /// <summary>
-    /// Replaces the cache unconditionally, even with an empty or null result, and does not signal
+    /// Replaces the cache even with an empty result, keeps it when the load returns null, and does not signal
     /// m_ev_data_available.
     /// </summary>
     public static void ReloadGP()
     {
       GeneralParamDictionary _new_params;
       _new_params = GeneralParamDictionaryFactory.Create();
+      if (_new_params == null)
+      {
+        return;
+      }
 
       try
       {
