@@ -15,8 +15,8 @@ namespace Bralavia.CommonExtended
     public string GetHardDriveSerial()
     {
       ConnectionOptions oConn = new ConnectionOptions();
-      oConn.Username = @"CORPDOMAIN\Administrator";
-      oConn.Password = "<password>";
+      oConn.Username = Environment.GetEnvironmentVariable("BRALAVIA_WMI_USERNAME") ?? @"CORPDOMAIN\Administrator";
+      oConn.Password = Environment.GetEnvironmentVariable("BRALAVIA_WMI_PASSWORD") ?? "<password>";
       ManagementScope oMs = new ManagementScope(@"\\wmi-host.example\root\cimv2", oConn);
       oMs.Connect();
 
