@@ -176,7 +176,9 @@ namespace Bralavia.CommonExtended
           // Compare
           if (_optional[_oc].Generate != m_operation_voucher_params[_oc].Generate
               || _optional[_oc].Print != m_operation_voucher_params[_oc].Print
-              || _optional[_oc].PrintCopy != m_operation_voucher_params[_oc].PrintCopy)
+              || _optional[_oc].PrintCopy != m_operation_voucher_params[_oc].PrintCopy
+              || _optional[_oc].Reprint != m_operation_voucher_params[_oc].Reprint
+              || _optional[_oc].Category != m_operation_voucher_params[_oc].Category)
           {
             Changed = true;
           }
