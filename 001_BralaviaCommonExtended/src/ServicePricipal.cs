@@ -76,9 +76,8 @@ namespace Bralavia.CommonExtended
       // Is forced ?
       else if (!String.IsNullOrEmpty(_server))
       {
-        // The forced server name is compared by exact case, while the database result below
-        // ignores case.
-        _is_principal = (_server == System.Environment.MachineName);
+        // The forced server name is compared ignoring case, like the database result below.
+        _is_principal = System.Environment.MachineName.Equals(_server, StringComparison.InvariantCultureIgnoreCase);
         forced = (_is_principal ? "F" : "f");
       }
       else
