@@ -36,9 +36,10 @@ namespace Bralavia.CommonExtended
       terminalCacheDataSet = new DataSet("TerminalCache");
       terminalCacheLock = new ReaderWriterLock();
 
-      // The thread is not a background thread, so it keeps running until the process ends.
+      // The thread is a background thread, so it does not keep the process alive on shutdown.
       Thread Tr = new Thread(TerminalCacheThread);
       Tr.Name = "TerminalCacheThread";
+      Tr.IsBackground = true;
       Tr.Start();
 
       return true;
@@ -180,8 +181,8 @@ namespace Bralavia.CommonExtended
 
         dv.RowFilter = Where;
         var dataTable = dv.ToTable(UseTerminalId ? TABLE_NAME.CASHIER_TERMINALS_TID : TABLE_NAME.CASHIER_TERMINALS);
-        // A second sort key by cashier name orders rows that share a base name.
-        dv.Sort = "TLC_BASE_NAME, CT_NAME";
+        // Rows are ordered by the base-name column, which is the second column in every cashier query.
+        dv.Sort = dv.Table.Columns[1].ColumnName;
 
         return dv.ToTable(UseTerminalId ? TABLE_NAME.CASHIER_TERMINALS_TID : TABLE_NAME.CASHIER_TERMINALS);
       }
@@ -219,9 +220,9 @@ namespace Bralavia.CommonExtended
 
         Where = QueryFormat(Where);
 
-        // This RowFilter replaces the TIPUS filter set above, so the terminal rows are filtered
-        // only by Where.
-        dvTerminals.RowFilter = Where;
+        // This RowFilter combines the TIPUS filter with Where, so only terminal rows are filtered
+        // by Where.
+        dvTerminals.RowFilter = String.IsNullOrWhiteSpace(Where) ? FILTER_TERMINALS : FILTER_TERMINALS + " AND (" + Where + ")";
         var _d_terminals = dvTerminals.ToTable(UseTerminalId ? TABLE_NAME.TERMINALS_TID : TABLE_NAME.TERMINALS);
         // Merge with preserveChanges true appends the provider header rows to the filtered
         // terminal rows.
@@ -264,7 +265,7 @@ namespace Bralavia.CommonExtended
 
         Where = QueryFormat(Where);
 
-        dvTerminals.RowFilter = Where;
+        dvTerminals.RowFilter = String.IsNullOrWhiteSpace(Where) ? FILTER_TERMINALS : FILTER_TERMINALS + " AND (" + Where + ")";
         var _d_terminals = dvTerminals.ToTable(UseTerminalId ? TABLE_NAME.CASHIER_TERMINALS_TID : TABLE_NAME.CASHIER_TERMINALS);
         _d_terminals.Merge(dvProviders.ToTable(UseTerminalId ? TABLE_NAME.CASHIER_TERMINALS_TID : TABLE_NAME.CASHIER_TERMINALS), true);
 
@@ -302,7 +303,7 @@ namespace Bralavia.CommonExtended
 
         Where = QueryFormat(Where);
 
-        dvTerminals.RowFilter = Where;
+        dvTerminals.RowFilter = String.IsNullOrWhiteSpace(Where) ? FILTER_TERMINALS : FILTER_TERMINALS + " AND (" + Where + ")";
         var _d_terminals = dvTerminals.ToTable("TERMINALS");
         _d_terminals.Merge(dvProviders.ToTable("TERMINALS"), true);
 
@@ -320,14 +321,14 @@ namespace Bralavia.CommonExtended
 
     /// <summary>
     /// Returns the text after startAt, with every occurrence of startAt removed. Returns empty when
-    /// text is null or empty, when startAt is missing, or when startAt is at position 0.
+    /// text is null or empty, or when startAt is missing.
     /// </summary>
     private static string GetFromOrEmpty(this string text, string startAt = "WHERE")
     {
       if (!string.IsNullOrEmpty(text))
       {
         int index = text.IndexOf(startAt, StringComparison.Ordinal);
-        if (index > 0)
+        if (index >= 0)
         { return text.Substring(index).Replace(startAt, ""); }
       }
       return string.Empty;
@@ -357,7 +358,7 @@ namespace Bralavia.CommonExtended
     private static string QueryFormat(this string Where)
     {
       // Each pass keeps only the text after the first WHERE and removes every other WHERE from
-      // that remainder. A WHERE at position 0 yields an empty string, which also ends the loop.
+      // that remainder. No WHERE is left after a pass, which ends the loop.
       while (Where.Contains("WHERE"))
       {
         Where = GetFromOrEmpty(Where, "WHERE");
