@@ -275,6 +275,7 @@ namespace Bralavia.Database
                   , _open_limit));
 
             _dr.Delete();
+            m_dt_applications_copy.Rows.RemoveAt(m_dt_applications_copy.Rows.Count - 1);
             _opened_count--;
           }
         }
@@ -293,7 +294,7 @@ namespace Bralavia.Database
 
       // If temporal buffer is empty, finish.
       _error = true;
-      // Zero means every modified entry had expired. They are still in the copy but are not
+      // Zero means every modified entry had expired. They are not in the copy and are not
       // written, and the call counts as a success.
       if (_opened_count == 0)
       {
