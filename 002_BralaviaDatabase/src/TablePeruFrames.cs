@@ -228,8 +228,8 @@ namespace Bralavia.Database
         _insert_command.Parameters.Add ("@pDatetime", SqlDbType.DateTime).SourceColumn = "WXM_DATETIME";
         _insert_command.Parameters.Add ("@pType", SqlDbType.Int).SourceColumn = "WXM_TYPE";
         _insert_command.Parameters.Add ("@pTerminalId", SqlDbType.Int).SourceColumn = "WXM_TERMINAL_ID";
-        // Frames longer than 128 bytes are truncated to this parameter size.
-        _insert_command.Parameters.Add ("@pData", SqlDbType.VarBinary, 128).SourceColumn = "WXM_DATA";
+        // The parameter size is unbounded so frames are sent whole.
+        _insert_command.Parameters.Add ("@pData", SqlDbType.VarBinary, -1).SourceColumn = "WXM_DATA";
         _insert_command.Parameters.Add ("@pStatus", SqlDbType.Int).SourceColumn = "WXM_STATUS";
 
         _sb_update = new StringBuilder ();
