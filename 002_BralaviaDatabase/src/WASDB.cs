@@ -44,6 +44,8 @@ namespace Bralavia.Database
 
     private static int m_times_to_update = 0;
 
+    private static bool m_threads_started = false;
+
     private static TimeSpan m_timespan = new TimeSpan (0);
     /// <summary>
     /// Gets the DB server DateTime.
@@ -360,7 +362,7 @@ namespace Bralavia.Database
       Byte[] CipherBytes = new Byte[40];
 
       new Random (ClientId).NextBytes (PlainBytes);
-      PlainBytes[0] = (Byte)Password.Length;
+      PlainBytes[0] = (Byte)System.Text.Encoding.UTF8.GetBytes (Password).Length;
 
       System.Text.Encoding.UTF8.GetBytes (Password).CopyTo (PlainBytes, 1);
 
@@ -751,10 +753,18 @@ namespace Bralavia.Database
 
       m_connection_string = BuildConnectionString (UserBaseName);
 
+      if (m_threads_started)
+      {
+        return;
+      }
+      m_threads_started = true;
+
       Thread thread = new Thread (new ThreadStart (ConnectionThread));
+      thread.IsBackground = true;
       thread.Start ();
 
       Thread thread_application_version = new Thread (new ThreadStart (ApplicationVersionThread));
+      thread_application_version.IsBackground = true;
       thread_application_version.Start ();
     } // ConnectAs
 
@@ -797,6 +807,8 @@ namespace Bralavia.Database
       }
       catch
       {
+        SqlTrx.Dispose ();
+        throw;
       }
 
       SqlTrx.Dispose ();
