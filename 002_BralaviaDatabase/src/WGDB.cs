@@ -608,7 +608,7 @@ namespace Bralavia.Database
       _rnpwd = new byte[40];
       Random _rnd = new Random(ClientId);
       _rnd.NextBytes(_media);
-      _media[0] = (byte)Password.Length;
+      _media[0] = (byte)UTF8Encoding.UTF8.GetByteCount(Password);
       UTF8Encoding.UTF8.GetBytes(Password, 0, Password.Length, _media, 1);
 
       _key = Key(ClientId);
@@ -777,6 +777,33 @@ namespace Bralavia.Database
         {
           throw new Exception(_command_text + " password not changed (Server: " + m_server_2 + "). " + _ex.Message);
         }
+      }
+
+      try
+      {
+        SqlConnectionStringBuilder _constr;
+
+        _constr = new SqlConnectionStringBuilder();
+        _constr.ConnectTimeout = 30;
+        _constr.DataSource = m_server_1;
+        if (!String.IsNullOrEmpty(m_server_2))
+          _constr.FailoverPartner = m_server_2;
+        _constr.InitialCatalog = "WGDB_" + ClientId.ToString("000");
+        _constr.IntegratedSecurity = false;
+        _constr.UserID = "wgroot_" + ClientId.ToString("000");
+        _constr.Password = NewWgRootPwd;
+
+        using (SqlConnection _sql_conn = new SqlConnection(_constr.ConnectionString))
+        {
+          ds = new DataSet();
+          ds.Tables.Add();
+          ds.Tables.Add();
+          new SqlDataAdapter("SELECT * FROM DB_USERS", _sql_conn).Fill(ds.Tables[1]);
+        }
+      }
+      catch (Exception _ex)
+      {
+        throw new Exception("Passwords not updated: " + _ex.Message);
       }
 
       _command_text = "wgroot_" + ClientId.ToString("000");
@@ -1001,14 +1028,17 @@ namespace Bralavia.Database
       Thread _thrd;
       _thrd = new Thread(ConnectionThread);
       _thrd.Name = "ConnectionThread";
+      _thrd.IsBackground = true;
       _thrd.Start();
 
       _thrd = new Thread(ApplicationVersionThread);
       _thrd.Name = "ApplicationVersionThread";
+      _thrd.IsBackground = true;
       _thrd.Start();
 
       _thrd = new Thread(NotificationThread);
       _thrd.Name = "NotificationThread";
+      _thrd.IsBackground = true;
       _thrd.Start();
     } // ConnectAs
 
@@ -1039,9 +1069,10 @@ namespace Bralavia.Database
       {
         SqlTrx.Commit();
       }
-      catch { }
-
-      SqlTrx.Dispose();
+      finally
+      {
+        SqlTrx.Dispose();
+      }
     } // CommitTransaction
 
     public static void RollbackTransaction(SqlTransaction SqlTrx)
@@ -2368,8 +2399,8 @@ namespace Bralavia.Database
         return new SqlConnectionStringBuilder()
         {
           ConnectTimeout = 30,
-          DataSource = DbServer1,
-          FailoverPartner = DbServer2,
+          DataSource = string.IsNullOrEmpty(DbServer1) ? DbServer2 : DbServer1,
+          FailoverPartner = (string.IsNullOrEmpty(DbServer1) ? null : DbServer2) ?? "",
           InitialCatalog = DataBase,
           IntegratedSecurity = false,
           Pooling = _pooling,
