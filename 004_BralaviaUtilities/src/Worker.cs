@@ -63,7 +63,7 @@ namespace Bralavia.Utilities
         catch
         {}
         // Both loops never exit, so the finally block below runs only if an exception escapes. An
-        // exception thrown by a task ends this worker thread.
+        // exception thrown by a task is dropped and the worker goes on with the next one.
         if (m_batch_update)
         {
           while (true)
@@ -111,9 +111,15 @@ namespace Bralavia.Utilities
 
               // The first task in a batch handles execution for the whole batch. The Task base
               // class does nothing for batches, so subclasses must override Execute(Task[]).
-              _firstWorkTask.BeforeExecute(_batch_task);
+              try
+              {
+                _firstWorkTask.BeforeExecute(_batch_task);
 
-              _firstWorkTask.Execute(_batch_task);
+                _firstWorkTask.Execute(_batch_task);
+              }
+              catch
+              {
+              }
 
               _elapsed = Performance.GetElapsedTicks(_elapsed);
 
@@ -155,9 +161,15 @@ namespace Bralavia.Utilities
 
             // Clean runs only after the working count is decremented, so cleanup time is not
             // counted as busy.
-            _workTask.BeforeExecute();
+            try
+            {
+              _workTask.BeforeExecute();
 
-            _workTask.Execute();
+              _workTask.Execute();
+            }
+            catch
+            {
+            }
 
             if (m_owner != null)
             {
