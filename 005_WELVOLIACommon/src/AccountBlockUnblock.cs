@@ -238,9 +238,9 @@ namespace WELVOLIA.Common
 
     private Boolean AddCashierMovements(CashierSessionInfo SessionInfo, Boolean Blocked, SqlTransaction SqlTrans)
     {
-      // Passes operation 0, so the C2GO movement is not linked to the operation inserted earlier
-      // in ProceedToBlockUnblockAccount.
-      return AddCashierMovements(SessionInfo, Blocked, 0, SqlTrans);
+      // Passes the operation inserted earlier in ProceedToBlockUnblockAccount, so the C2GO movement
+      // is linked to it.
+      return AddCashierMovements(SessionInfo, Blocked, m_operation_id, SqlTrans);
     }
 
     /// <summary>
