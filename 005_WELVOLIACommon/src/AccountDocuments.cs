@@ -260,7 +260,9 @@ namespace WELVOLIA.Common
             {
 
               // Update Scanned Doc
-              if (!ScannedDocUpdateDocType(_account_id, _kvp.Key, _kvp.Value, _db_trx.SqlTransaction))
+              DocumentList _docs;
+              if (Load(_account_id, out _docs, _db_trx.SqlTransaction) && _docs.Contains(_kvp.Key + "_")
+                  && !ScannedDocUpdateDocType(_account_id, _kvp.Key, _kvp.Value, _db_trx.SqlTransaction))
               {
                 Log.Error(String.Format("UpdateToNewDocumentsTypes: AccountId {0} not updated from {1} to {2} scanned documents.", _account_id, _kvp.Key, _kvp.Value));
 
