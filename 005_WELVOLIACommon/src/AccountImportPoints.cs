@@ -584,11 +584,11 @@ namespace WELVOLIA.Common
 
         foreach (DataRow _nrw in Accounts.Rows)
         {
-          // Cells are unboxed directly, so no DBNull may remain; GetPoints writes 0 in place of
-          // empty points and drops rows with a bad account.
+          // The account id is unboxed directly, since GetPoints drops rows with a bad account;
+          // points cells that were never filled count as 0.
           _account_id = (Int64)_nrw["AccountId"];
-          _points_for_level = (Decimal)_nrw["PointsForLevel"];
-          _pointsonlyforredeem = (Decimal)_nrw["PointsOnlyForRedeem"];
+          _points_for_level = _nrw["PointsForLevel"] == DBNull.Value ? 0 : (Decimal)_nrw["PointsForLevel"];
+          _pointsonlyforredeem = _nrw["PointsOnlyForRedeem"] == DBNull.Value ? 0 : (Decimal)_nrw["PointsOnlyForRedeem"];
 
           _am_table = new AccountMovementsTable(_cashier_session_info);
 
