@@ -125,7 +125,7 @@ namespace WELVOLIA.Common
         {
           _now_expiration = DateTime.MaxValue;
         }
-        else if (AccountPromotion.expiration_limit != DateTime.MinValue)
+        else if (AccountPromotion.must_expire != DateTime.MinValue)
         {
           // Equals to the minimum between _now_expiration & must_expire
           _now_expiration = (_now_expiration > AccountPromotion.must_expire ? AccountPromotion.must_expire : _now_expiration);
