@@ -572,10 +572,10 @@ namespace WELVOLIA.Common
             && ExchangeResult != null
             && ExchangeResult.InType == CurrencyExchangeType.CARD)
         {
-          // The commission is cast to Int64 before the multiplication, so its fractional part is
-          // dropped: a commission of 2.75 gives 200, not 275. The value -1 set above means no
+          // The commission is scaled to cents before the cast to Int64, so its fractional part is
+          // kept: a commission of 2.75 gives 275. The value -1 set above means no
           // commission goes to company B.
-          _rounding_cents_to_company_b = (Int64)ExchangeResult.Comission * 100L;
+          _rounding_cents_to_company_b = (Int64)((Decimal)ExchangeResult.Comission * 100L);
         }
 
         _cashier_session_id = cashierSessionInformation.CashierSessionId;
@@ -1036,10 +1036,12 @@ namespace WELVOLIA.Common
                                                                          false);
 
         // A validated e-mail unblocks the account and an unvalidated one blocks it. If this step
-        // fails, it is only logged: the method still returns true.
+        // fails, it is logged and the method returns false.
         if (!_block_unblock_obj.ProceedToBlockUnblockAccount(_cs, !HolderEmailValidated, SqlTrx, out _card_data))
         {
           Log.Error(String.Format("BlockUnblockAccountEmailValidation: Error blocking account AccountID: {0}", AccountId));
+
+          return false;
         }
 
         return true;
