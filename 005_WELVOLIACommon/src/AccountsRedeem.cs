@@ -1414,7 +1414,7 @@ namespace WELVOLIA.Common
             // Tax custody
             if (_CashRedeem.DevolutionCustody > 0)
             {
-              AccountMovements.Add(OperationId, _card.AccountId, MovementType.TaxReturnCustody, _CashRedeem.DevolutionCustody, _CashRedeem.DevolutionCustody, _CashRedeem.DevolutionCustody, _ini_balance);
+              AccountMovements.Add(OperationId, _card.AccountId, MovementType.TaxReturnCustody, _ini_balance, _CashRedeem.DevolutionCustody, _CashRedeem.DevolutionCustody, _ini_balance);
               CashierMovements.Add(OperationId, CASHIER_MOVEMENT.TAX_RETURNING_CUSTODY, _CashRedeem.DevolutionCustody, _card.AccountId, _card.TrackData);
               _ini_balance = _ini_balance - _CashRedeem.DevolutionCustody + _CashRedeem.DevolutionCustody;
             }
