@@ -132,8 +132,7 @@ namespace WELVOLIA.Common
       String _printer_name;
       using (PrintDialog _print_dlg = new PrintDialog())
       {
-      // Two copies are preset, but the dialog result is ignored, so printing goes ahead even when
-      // the user cancels.
+      // Two copies are preset; nothing is printed when the user cancels the dialog.
       _print_dlg.PrinterSettings.Copies = 2;                    
       _print_dlg.PrinterSettings.PrintRange = PrintRange.AllPages;
       _print_dlg.UseEXDialog            = true;
@@ -141,7 +140,10 @@ namespace WELVOLIA.Common
       _print_dlg.AllowPrintToFile       = false;
       _print_dlg.AllowSomePages         = false;
 
-      _print_dlg.ShowDialog();
+      if (_print_dlg.ShowDialog() != DialogResult.OK)
+      {
+        return false;
+      }
 
       _printer_name = _print_dlg.PrinterSettings.PrinterName;
 
