@@ -541,8 +541,8 @@ namespace WELVOLIA.Common
               }
 
               // Promo 1 means a promotion id is selected and its promo game id is zero. The promo
-              // data is read here without the null check used above.
-              IsPromo1 = m_selected_promo_id > 0 && m_selected_promo_data.PromoGameId == 0;
+              // data is read here with the same null check used above.
+              IsPromo1 = m_selected_promo_id > 0 && m_selected_promo_data != null && m_selected_promo_data.PromoGameId == 0;
 
               ArrayList _voucher_list_cash_in = VoucherBuilder.CashIn(m_card_data.VoucherAccountInfo(false, null)
                                                , m_card_data.AccountId
@@ -554,7 +554,7 @@ namespace WELVOLIA.Common
                                                , draw_configuration
                                                , _sql_trx
                                                , jk_bl
-                                               , m_selected_promo_data.PromoGameId
+                                               , m_selected_promo_data != null ? m_selected_promo_data.PromoGameId : 0
                                                , IsPromo1);
               // The exchange vouchers, when present, come first, and the cash-in vouchers are
               // appended after them.
@@ -831,8 +831,8 @@ namespace WELVOLIA.Common
                 _voucher_withdraw = new VoucherCashDeskWithdraw(CASHIER_MOVEMENT.FILLER_OUT, PrintMode.Preview, _sql_trx, CashierVoucherType.CashWithdrawal);
 
                 // A card body saved by an earlier preview is reused unless the current exchange is
-                // a card. This line reads m_currency_exchange.Type with no null check.
-                if (!String.IsNullOrEmpty(m_voucher_card.VoucherHTML) && m_currency_exchange.Type != CurrencyExchangeType.CARD)
+                // a card. With no exchange set, the saved body is also reused.
+                if (!String.IsNullOrEmpty(m_voucher_card.VoucherHTML) && (m_currency_exchange == null || m_currency_exchange.Type != CurrencyExchangeType.CARD))
                 {
                   _voucher_body = m_voucher_card;
                   _voucher_withdraw.SetParameterValue("@VOUCHER_CASH_DESK_WITHDRAW_BODY", _voucher_body.VoucherHTML);
@@ -1102,7 +1102,7 @@ namespace WELVOLIA.Common
       {
         // The rollback is called only when no ambient scope existed. The finally block then calls
         // Rollback again whenever the transaction still has a connection.
-        if (Transaction.Current == null)
+        if (Transaction.Current == null && _sql_trx != null)
         {
           _sql_trx.Rollback();
         }
