@@ -16,7 +16,9 @@ namespace WELVOLIA.Common.Authorizations.Handpay.DataAccess
       // descending puts the profiles with 0 last.
       string sqlCommand = @" SELECT AL_ID, AL_PROFILE_ID, AL_LIMIT 
                                     FROM AUTHORIZATION_LIMITS 
-                               WHERE AL_LIMIT>=@pAmount OR AL_LIMIT=0
+                               WHERE (AL_LIMIT>=@pAmount OR AL_LIMIT=0)
+                                 AND AL_ID = (SELECT MAX(AL2.AL_ID) FROM AUTHORIZATION_LIMITS AL2
+                                               WHERE AL2.AL_PROFILE_ID = AUTHORIZATION_LIMITS.AL_PROFILE_ID)
 							    ORDER BY AL_LIMIT DESC";
 
       try
@@ -30,7 +32,7 @@ namespace WELVOLIA.Common.Authorizations.Handpay.DataAccess
             {
               while (reader.Read())
               {
-                // A profile with several limit rows can appear more than once.
+                // Only the newest limit row of each profile is considered.
                 profilesList.Add(Convert.ToInt64(reader["AL_PROFILE_ID"]));
               }
             }
@@ -93,7 +95,9 @@ namespace WELVOLIA.Common.Authorizations.Handpay.DataAccess
     {
       string sqlCommand = @"  SELECT  0 as change, al_id, gup_profile_id, gup_name, ISNULL(al_limit, 0) AS al_limit
                                FROM  gui_user_profiles 
-                                     LEFT JOIN authorization_limits ON (gup_profile_id = al_profile_id)
+                                     LEFT JOIN authorization_limits ON (gup_profile_id = al_profile_id
+                                               AND al_id = (SELECT MAX(al2.al_id) FROM authorization_limits al2
+                                                             WHERE al2.al_profile_id = gup_profile_id))
                                 WHERE gup_profile_id > 0";
 
       if (!string.IsNullOrEmpty(profileName))
