@@ -204,10 +204,10 @@ public class BarredListItem
       try
       {
         if (IsActive() 
-          && CompareDocuments ((int) AccountData.HolderIdType, AccountData.HolderId)
+          && (CompareDocuments ((int) AccountData.HolderIdType, AccountData.HolderId)
           || CompareDocuments((int) AccountData.HolderId1Type, AccountData.HolderId1)
           || CompareDocuments((int) AccountData.HolderId2Type, AccountData.HolderId2)
-          || CompareAllDocuments(AccountData))
+          || CompareAllDocuments(AccountData)))
         {
           return true;
         }
