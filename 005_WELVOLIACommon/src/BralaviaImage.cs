@@ -169,10 +169,8 @@ namespace WELVOLIA.Common
       {
         using (DB_TRX _db_trx = new DB_TRX())
         {
-          DB_Read(ImageId, _db_trx.SqlTransaction);
-          // Set even when DB_Read returns false, so a missing resource still counts as loaded with
-          // no Image.
-          ImageIsLoaded = true;
+          // Set from the DB_Read result, so a missing resource leaves the instance unloaded.
+          ImageIsLoaded = DB_Read(ImageId, _db_trx.SqlTransaction);
         }
       }
     }
@@ -382,6 +380,7 @@ namespace WELVOLIA.Common
         m_ms = new MemoryStream();
 
         Image.Save(m_ms, Image.RawFormat);
+        m_ms.Position = 0;
         ImageIsLoaded = true;
         Extension = Path.GetExtension(ImagePath);
         // Clears any temp-file name left from an image that was read before.
@@ -434,9 +433,9 @@ namespace WELVOLIA.Common
       {
         using (MemoryStream _ms = new MemoryStream(m_image))
         {
-          // Replaces Image with one decoded from a stream that is disposed at the end of this
-          // block.
-          Image = Image.FromStream(_ms);
+          // Replaces Image with one decoded from its own copy of the bytes, which stays open after
+          // this block.
+          Image = Image.FromStream(new MemoryStream(_ms.ToArray()));
           Image.Save(_m_file_name);
         }
       }
