@@ -10,8 +10,7 @@ namespace WELVOLIA.Common
   public class BucketGamingDayProcess : IBucketGamingDayProcess
   {
     /// <summary>
-    /// Any database error is logged and an empty or partial list is returned, which the caller
-    /// treats as "no buckets".
+    /// Any database error is logged and rethrown to the caller.
     /// </summary>
     public IList<BucketGamingDay> GetConfigurations(SqlTransaction trx)
     {
@@ -53,6 +52,7 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+        throw;
       }
 
       return _configurations;
@@ -110,6 +110,7 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+        throw;
       }
 
       return _play_sessions;
