@@ -268,7 +268,7 @@ namespace WELVOLIA.Common.CSReports
                 A2 = (decimal)m_cashier_session_stats.a_total_in;
                 A3 = (decimal)m_cashier_session_stats.b_total_in;
                 // A4 is card usage minus refunded card usage.
-                A4 = (decimal)m_cashier_session_stats.cards_usage + (decimal)m_cashier_session_stats.cards_usage_b + (decimal)m_cashier_session_stats.cards_usage_b - (decimal)m_cashier_session_stats.refund_cards_usage;
+                A4 = (decimal)m_cashier_session_stats.cards_usage + (decimal)m_cashier_session_stats.cards_usage_b - (decimal)m_cashier_session_stats.refund_cards_usage;
                 A5 = (decimal)m_cashier_session_stats.service_charge + (decimal)m_cashier_session_stats.total_commission;
                 A6 = (decimal)m_cashier_session_stats.bank_card_amount_only_a + (decimal)m_cashier_session_stats.bank_card_amount_only_b + (decimal)m_cashier_session_stats.check_amount_only_a + (decimal)m_cashier_session_stats.check_amount_only_b;
 
