@@ -101,6 +101,7 @@ namespace WELVOLIA.Common
         _global_report.CageDtTransactions      = new DataTable();
         _global_report.CageDtCustomLiabilities = new DataTable();
         _global_report.CageDtSessionSummary    = new DataTable();
+        _global_report.CageDtSessionOtherSystemConcepts = new DataTable();
         _global_report.CageDtCounts            = new DataTable();
       }
 
