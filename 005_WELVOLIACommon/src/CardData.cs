@@ -512,9 +512,10 @@ namespace WELVOLIA.Common
           _sql_cmd.Parameters.Add("@AccountId", SqlDbType.BigInt).Value = AccountID;
           _sql_cmd.Parameters.Add("@pPlaySessionType", SqlDbType.Int).Value = (Int32)PlaySessionType.MONEY_CONTEST;
 
-          // The cast assumes a row exists. If the account has no matching session, ExecuteScalar
-          // returns null and the unboxing throws.
-          return (Int64)_sql_cmd.ExecuteScalar();
+          // If the account has no matching session, ExecuteScalar returns null and -1 is returned
+          // as the no-session value.
+          Object _result = _sql_cmd.ExecuteScalar();
+          return (_result == null || _result == DBNull.Value) ? -1 : (Int64)_result;
         } // using SqlCommand
       } // using SqlConnection
     } // DB_GetLastPlaysessionId
