@@ -311,13 +311,9 @@ namespace WELVOLIA.Common.CardPrint
         {
           _cmd.Parameters.Add("@pCardTemplateID", SqlDbType.BigInt).Value = TemplateID;
 
-          // The template id is not unique in CARD_ITEMS. Deleting two or more linked items
-          // therefore reports failure, and the single-argument overload then rolls back without
-          // committing.
-          if (_cmd.ExecuteNonQuery() > 1)
-          {
-            return false;
-          }
+          // The template id is not unique in CARD_ITEMS, so any number of linked items may be
+          // deleted.
+          _cmd.ExecuteNonQuery();
         }
 
         return true;
