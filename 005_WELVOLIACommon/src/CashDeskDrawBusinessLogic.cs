@@ -1282,14 +1282,12 @@ namespace WELVOLIA.Common
         }
         else
         {
-          // This value is positive while the cap is negated, so Math.Min returns −max_prize
-          // whenever the percentage is positive. The charge is then always the full negated
-          // maximum rather than the smaller of the two.
+          // The charge is the smaller of this percentage amount and the cap, negated.
           decimal tmp_splits = (Decimal)(Currency)(GetParticipationPrice((Int16)CashDeskDrawConfiguration) / 100) * SplitA;
 
           decimal max_prize = GetMaxParticipationPrice((Int16)CashDeskDrawConfiguration);
 
-          ParticipationPrice = new MultiPromos.AccountBalance(Math.Min(tmp_splits, (max_prize * -1)), 0, 0);
+          ParticipationPrice = new MultiPromos.AccountBalance(Math.Min(tmp_splits, max_prize) * -1, 0, 0);
         }
       }
       else
@@ -1522,12 +1520,13 @@ namespace WELVOLIA.Common
       }
       else
       {
-        // The failure here is logged but not returned, so processing continues with the balance
-        // this call produced.
+        // The failure here is logged and stops processing.
         if (!MultiPromos.Trx_UpdateAccountBalance(InputParameters.AccountId, _awarded_termnials_limited, true, 0, out _account_balance_to_update, out _points_balance, SqlTrx))
         {
           Log.Error(String.Format("ConditionallyCashDeskDraw: MultiPromos.Trx_UpdateAccountBalance(3). AccountId: {0}; BalanceRedeem: {1} BalanceToAdd: {2}",
                                   InputParameters.AccountId.ToString(), InitialBalance.TotalRedeemable, _account_balance.TotalBalance.ToString()));
+
+          return false;
         }
       }
 
