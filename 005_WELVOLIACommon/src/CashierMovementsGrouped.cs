@@ -241,6 +241,7 @@ namespace WELVOLIA.Common
           {
             // Constructor without transaction to process the cashier session by session. 
             DB_TRX _trx = new DB_TRX();
+            Boolean _status_changed = false;
             try
             {
               // Adding --> CASH_CLOSING_SHORT & CASH_CLOSING_OVER 
@@ -359,6 +360,8 @@ namespace WELVOLIA.Common
                     }
                   }
 
+                  _status_changed = true;
+
                   // Saving movements. 
                   if (!_movements.Save(_trx.SqlTransaction))
                   {
@@ -375,11 +378,13 @@ namespace WELVOLIA.Common
               _sb.AppendLine("    SET   CS_STATUS           = @pStatusClosed  ");
               _sb.AppendLine("        , CS_SHORT_OVER_HISTORY = 1             "); // DB_CASHIER_SESSION_DATA_SHORT_OVER_PROCESSED.TRUE
               _sb.AppendLine("  WHERE   CS_SESSION_ID       = @pSessionId     ");
+              _sb.AppendLine("    AND   CS_STATUS           = @pStatusCurrent ");
               using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), _trx.SqlTransaction.Connection, _trx.SqlTransaction))
               {
                 _sql_cmd.Parameters.Add("@pSessionId", SqlDbType.BigInt).Value = _session_id;
                 _sql_cmd.Parameters.Add("@pStatusClosed", SqlDbType.Int).Value = CASHIER_SESSION_STATUS.CLOSED;
                 _sql_cmd.Parameters.Add("@pStatusOpen", SqlDbType.Int).Value = CASHIER_SESSION_STATUS.OPEN;
+                _sql_cmd.Parameters.Add("@pStatusCurrent", SqlDbType.Int).Value = _status_changed ? CASHIER_SESSION_STATUS.OPEN : CASHIER_SESSION_STATUS.CLOSED;
                 _sql_cmd.ExecuteNonQuery();
               }
 
@@ -457,6 +462,7 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+        throw;
       }
 
       foreach (DataRow _row in _dt_assigned_users.Rows)
