@@ -22,7 +22,7 @@ namespace WELVOLIA.Common
             using (DB_TRX _db_trx = new DB_TRX())
             {
                 _sb = new StringBuilder();
-                _sb.AppendLine("     SELECT   CAI_ID ");
+                _sb.AppendLine("     SELECT   CAT_ID ");
                 _sb.AppendLine("       FROM   CATALOGS ");
                 _sb.AppendLine("      WHERE   CAT_SYSTEM_TYPE  =  @pSystemType ");
 
@@ -34,7 +34,7 @@ namespace WELVOLIA.Common
 
                     if ((_obj != null) && (_obj != DBNull.Value))
                     {
-                        _catalog_id = (int)_obj;
+                        _catalog_id = Convert.ToInt64(_obj);
                     }
                 }
             }
