@@ -119,6 +119,8 @@ namespace WELVOLIA.Common
       {
         Log.Message(String.Format("EGM Id:{0}, STACKER CHANGE FAILED, Reason: {1} ", TerminalId, Reason));
         Log.Exception(_ex);
+
+        return false;
       }
 
       return true;
