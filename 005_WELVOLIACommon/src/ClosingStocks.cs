@@ -141,6 +141,11 @@ namespace WELVOLIA.Common
         }
       }
 
+      if (dtStockByUser == null)
+      {
+        return;
+      }
+
       ValidateOpeningStock(dtStockByUser, CashierSessionInfo, IsoCodeColumnName, DenominationColumnName, TypeColumnName, ChipIdColumnName, QuantityColumnName);
     }
 
@@ -242,6 +247,8 @@ namespace WELVOLIA.Common
       DataTable dtStockByUser;
       Decimal _redimibleAmountUser = Decimal.Zero;
       Decimal _nonRedimibleAmountUser = Decimal.Zero;
+      DataRow _nonRedimibleRow = null;
+      DataRow _redimibleRow = null;
 
       if (Type == ClosingStockType.NONE)
       {
@@ -276,13 +283,13 @@ namespace WELVOLIA.Common
 
                 if (_nonRedimibleAmountUser == Decimal.Zero)
                 {
-                  dtStockByUser.Rows.Add(_row.ItemArray);
+                  _nonRedimibleRow = dtStockByUser.Rows.Add(_row.ItemArray);
                 }
                 _nonRedimibleAmountUser = _nonRedimibleAmountUser + Decimal.Parse(_row["TOTAL"].ToString());
 
-                // This writes into the last row added, which is the merged non-redeemable row only
-                // while no other row has been appended after it.
-                dtStockByUser.Rows[dtStockByUser.Rows.Count - 1]["TOTAL"] = _nonRedimibleAmountUser;
+                // This writes into the merged non-redeemable row, even when other rows have been
+                // appended after it.
+                _nonRedimibleRow["TOTAL"] = _nonRedimibleAmountUser;
 
                 break;
 
@@ -295,11 +302,11 @@ namespace WELVOLIA.Common
 
                 if (_redimibleAmountUser == Decimal.Zero)
                 {
-                  dtStockByUser.Rows.Add(_row.ItemArray);
+                  _redimibleRow = dtStockByUser.Rows.Add(_row.ItemArray);
                 }
                 _redimibleAmountUser = _redimibleAmountUser + Decimal.Parse(_row["TOTAL"].ToString());
 
-                dtStockByUser.Rows[dtStockByUser.Rows.Count - 1]["TOTAL"] = _redimibleAmountUser;
+                _redimibleRow["TOTAL"] = _redimibleAmountUser;
 
                 break;
 
@@ -310,6 +317,12 @@ namespace WELVOLIA.Common
             }
           }
         }
+      }
+
+      // An empty dictionary leaves the table null; an empty table is validated instead.
+      if (dtStockByUser == null)
+      {
+        dtStockByUser = CreateDatatable();
       }
 
       ValidateClosingStock(dtStockByUser, IsoCodeColumnName, DenominationColumnName, TypeColumnName, ChipIdColumnName, QuantityColumnName, TotalColumnName);
@@ -353,7 +366,7 @@ namespace WELVOLIA.Common
 
                   _CashStocksByUser[0][QuantityColumnName] = _aux1 - _aux2;
 
-                  Decimal total1 = Decimal.Parse(_CashStocksByUser[0][TotalColumnName].ToString());
+                  Decimal total1 = (_CashStocksByUser[0][TotalColumnName].ToString() == string.Empty ? 0 : Decimal.Parse(_CashStocksByUser[0][TotalColumnName].ToString()));
                   Decimal total2 = Decimal.Parse(_dr[TotalColumnName].ToString());
 
                   _CashStocksByUser[0][TotalColumnName] = total1 - total2;
@@ -516,8 +529,7 @@ namespace WELVOLIA.Common
     public Boolean Save(CageDenominationsDictionary ClosingStock, String IsoCodeColumnName, String DenominationColumnName, String TypeColumnName, String ChipIdColumnName, String QuantityColumnName, String TotalColumnName, SqlTransaction Trx)
     {
       DataTable ClosingStockDataTable = null;
-      // Only chip types are kept. If the dictionary holds no chips, a null table is passed on, and
-      // a ROLLING save would then fail on Select.
+      // Only chip types are kept. If the dictionary holds no chips, an empty table is passed on.
       foreach (KeyValuePair<CageDenominationKey, CageDenominationsItem> _kvp in ClosingStock)
       {
         // Save chips stock if any
@@ -535,6 +547,11 @@ namespace WELVOLIA.Common
             ClosingStockDataTable.Rows.Add(_row.ItemArray);
           }
         }
+      }
+
+      if (ClosingStockDataTable == null)
+      {
+        ClosingStockDataTable = CreateDatatable();
       }
 
       return Save(ClosingStockDataTable, IsoCodeColumnName, DenominationColumnName, TypeColumnName, ChipIdColumnName, QuantityColumnName, TotalColumnName, Trx);
@@ -899,7 +916,7 @@ namespace WELVOLIA.Common
 
       if (CurrenciesStocks != null && CurrenciesStocks.Rows.Count > 0)
       {
-        _ds.Tables.Add(CurrenciesStocks);
+        _ds.Tables.Add(CurrenciesStocks.Copy());
         using (StringWriter _sw = new StringWriter())
         {
           _ds.WriteXml(_sw, XmlWriteMode.WriteSchema);
