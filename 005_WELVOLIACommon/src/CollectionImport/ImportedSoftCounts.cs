@@ -91,7 +91,11 @@ namespace WELVOLIA.Common.CollectionImport
     public ImportedSoftCounts(Int64 SoftCountId)
     {
       // The id must be set before LoadSoftCount, which reads this field for its query parameter.
-      // The dictionaries are not created in this constructor.
+      // The dictionaries are created before loading.
+      m_soft_count = new Dictionary<String, SoftCount>();
+      m_merged_details = new Dictionary<Int32, DataTable>();
+      m_money_collection = new List<Int64>();
+      m_warning_errors = new List<String>();
       m_imported_soft_count_id = SoftCountId;
       using (DB_TRX _db_trx = new DB_TRX())
       {
@@ -120,8 +124,7 @@ namespace WELVOLIA.Common.CollectionImport
     {
       try
       {
-        // Deserialization reaches this method after the loading constructor, which never creates
-        // the dictionary, so it is created here on first use.
+        // The dictionary may not exist yet, so it is created here on first use.
         if (m_soft_count == null)
         {
           m_soft_count = new Dictionary<string, SoftCount>();
@@ -195,8 +198,7 @@ namespace WELVOLIA.Common.CollectionImport
     public Boolean GetSoftCount(String Id,
                                 out SoftCount Imported)
     {
-      // Throws if m_soft_count is still null, which happens when an object built by the loading
-      // constructor has no soft counts in its XML.
+      // Throws if m_soft_count is still null.
       return m_soft_count.TryGetValue(Id, out Imported);
     }
 
@@ -557,10 +559,11 @@ namespace WELVOLIA.Common.CollectionImport
             m_xml_money_collections = _reader.IsDBNull(13) ? "" : _reader.GetString(13).ToString();
             m_xml_warning_errors = _reader.IsDBNull(14) ? "" : _reader.GetString(14).ToString();
 
-            // This runs on top of the totals just read from the database, and AddOrUpdateSoftCount
-            // adds each deserialized entry's amounts to them again. The in-memory totals after
-            // loading therefore depend on both sources.
+            // AddOrUpdateSoftCount adds each deserialized entry's amounts to the totals, so the
+            // stored totals are read again afterwards.
             Deserialization(SoftCountId);
+            m_total_bills = _reader.IsDBNull(5) ? 0 : _reader.GetDecimal(5);
+            m_total_tickets = _reader.IsDBNull(6) ? 0 : _reader.GetDecimal(6);
 
             return true;
           }
