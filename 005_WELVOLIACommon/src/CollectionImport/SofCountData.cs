@@ -1699,7 +1699,8 @@ namespace WELVOLIA.Common.CollectionImport
               break;
 
             case ImportId.EGMBaseName:
-              _key = _Rows[0][SQL_COLUMN_TERMINAL_ID].ToString();
+              String _floor_id;
+              GetSoftCountOneTerminalBaseNameFloorId(Convert.ToInt64(_Rows[0][SQL_COLUMN_TERMINAL_ID]), out _key, out _floor_id);
               break;
 
             case ImportId.EGMFloorId:
@@ -2875,6 +2876,7 @@ namespace WELVOLIA.Common.CollectionImport
             _data_entry.CollectionId = Convert.ToInt64(_terminal_row[0][SQL_COLUMN_COLLECTION_ID]);
             _data_entry.StackerId = Convert.ToInt64(_terminal_row[0].IsNull(SQL_COLUMN_STACKER_ID) ? 0 : _terminal_row[0][SQL_COLUMN_STACKER_ID]);
             _data_entry.TerminalId = Convert.ToInt32(_terminal_row[0][SQL_COLUMN_TERMINAL_ID]);
+            _data_entry.ImportIndex = Convert.ToInt32(_terminal_row[0][SQL_COLUMN_IMPORT_INDEX]);
             _key = _terminal_row[0][this.MergedField].ToString();
 
             // First check amounts
@@ -2992,8 +2994,9 @@ namespace WELVOLIA.Common.CollectionImport
             _stacker_terminalid_floorid = _drs[0][SQL_COLUMN_STACKER_ID].ToString();
             break;
           case ImportId.EGMBaseName:
-            // Base-name import uses the terminal id as its key, the same way as the merge.
-            _stacker_terminalid_floorid = _drs[0][SQL_COLUMN_TERMINAL_ID].ToString();
+            // Base-name import keys the soft counts by the base name of the terminal.
+            String _floor_id;
+            GetSoftCountOneTerminalBaseNameFloorId(Convert.ToInt64(_drs[0][SQL_COLUMN_TERMINAL_ID]), out _stacker_terminalid_floorid, out _floor_id);
             break;
           case ImportId.EGMFloorId:
             _stacker_terminalid_floorid = _drs[0][SQL_COLUMN_FLOOR_ID].ToString();
