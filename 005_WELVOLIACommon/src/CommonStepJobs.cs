@@ -981,6 +981,7 @@ namespace WELVOLIA.Common
           {
             _sql_cmd.ExecuteNonQuery();
             _db_Trx.Commit();
+            m_last_running_manteinance_exchange_rates = DateTime.Today;
             return true;
           }
         }
