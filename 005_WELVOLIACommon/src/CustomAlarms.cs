@@ -577,7 +577,7 @@ namespace WELVOLIA.Common
         }
 
         _period_unit = GeneralParam.GetInt32("Alarms", "Payout.PeriodUnderStudy.Unit", 0, 0, 3);
-        _period = GeneralParam.GetInt32("Alarms", "Counterfeit.PeriodUnderStudy.Value", 0);
+        _period = GeneralParam.GetInt32("Alarms", "Payout.PeriodUnderStudy.Value", 0);
 
 
         String _sql_query = new StringBuilder()
@@ -587,7 +587,7 @@ namespace WELVOLIA.Common
           .AppendLine("            , SUM(ISNULL(TE_THEORETICAL_PAYOUT, @pGPPayOut)) AS THEORETICAL_PAYOUT")
           .AppendLine("            , SUM(ISNULL(A3.PLAYED,0)) AS CURRENT_PAYOUT_PLAYED ")
           .AppendLine("            , SUM(ISNULL(A3.WON,0)) AS CURRENT_PAYOUT_WON")
-          .AppendLine("            , TS_TERMINAL_ID ")
+          .AppendLine("            , TE_TERMINAL_ID ")
           .AppendLine("       FROM   TERMINALS ")
           .AppendLine("  LEFT JOIN   TERMINAL_STATUS ON   TE_TERMINAL_ID = TS_TERMINAL_ID ")
           .AppendLine("  LEFT JOIN ( ")
@@ -597,10 +597,10 @@ namespace WELVOLIA.Common
           .AppendLine("              FROM   TERMINAL_SAS_METERS_HISTORY ")
           .AppendLine("             WHERE   TSMH_METER_CODE IN (0,1) ")// 0 - PlayedMetter - 1 - WonMetter
           .AppendLine("               AND   TSMH_TYPE = @pTsmhType ")
-          .AppendLine("               AND   TSMH_DATETIME > DATEADD(HOUR, -@pInterval, GETDATE()) ")
+          .AppendLine("               AND   TSMH_DATETIME > DATEADD(#UNIT#, -@pInterval, GETDATE()) ")
           .AppendLine("          GROUP BY   TSMH_TERMINAL_ID ")
           .AppendLine("          ) AS A3 ON A3.TERMINAL_ID = TE_TERMINAL_ID ")
-          .AppendLine("   GROUP BY TS_PLAYED_WON_FLAGS, TE_NAME, TE_PROVIDER_ID, TS_TERMINAL_ID ")
+          .AppendLine("   GROUP BY TS_PLAYED_WON_FLAGS, TE_NAME, TE_PROVIDER_ID, TE_TERMINAL_ID ")
           .Replace("#UNIT#", GetPeriodUnitString(_period_unit))
           .ToString();
         
@@ -946,7 +946,7 @@ namespace WELVOLIA.Common
               case 0:
                 if (_won_amount_limit == 0)
                 {
-                  if (_won_count >= _won_count_limit || _won_count == 1)
+                  if (_won_count >= _won_count_limit || _won_count_limit == 1)
                   {
                     _custom_alarm_trigger = true;
 
@@ -988,7 +988,7 @@ namespace WELVOLIA.Common
 
               case 2:
                 // AMOUNT + QUANTIY  or AMOUNT 
-                if (_won_count >= _won_count_limit || _won_count == 1)
+                if (_won_count >= _won_count_limit || _won_count_limit == 1)
                 {
                   _custom_alarm_trigger = true;
                   if (_won_amount > _won_amount_limit)
@@ -1195,7 +1195,7 @@ namespace WELVOLIA.Common
           // Whether the window tests PS_FINISHED or PS_STARTED depends only on the first row. The
           // date is written as yyyy-MM-dd HH:mm:ss so the DataTable expression can compare it as a
           // date literal.
-          _custumers_filter = _filter + (_ds_customers_playing.Tables[0].Rows[0]["PS_FINISHED"] != null ? " AND  PS_FINISHED >= '" : " AND  PS_STARTED >= '") + _date_studied.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+          _custumers_filter = _filter + (!_ds_customers_playing.Tables[0].Rows[0].IsNull("PS_FINISHED") ? " AND  PS_FINISHED >= '" : " AND  PS_STARTED >= '") + _date_studied.ToString("yyyy-MM-dd HH:mm:ss") + "'";
         }
 
         // An empty filter string selects every row of the table.
