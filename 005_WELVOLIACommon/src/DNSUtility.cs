@@ -97,7 +97,9 @@ namespace WELVOLIA.Common
         // 169.254.0-255.0-255 [3]      Microsoft operating  these addresses are sometimes assigned by Ms Windows when failing to retrieve an IP address from a WINS server or DHCP server
         // 192.0.0.0                    RFC 2544  	          This is defined as a block for use as a benchmark network for testing - it is locally reachable though and is not translated with NAT
         // 198.18.0.0                   RFC 3330             This is defined as a block for use as a benchmark network for testing - it is locally reachable though and is not translated with NAT
-        if (_str_addr_array[0] != "10" &&
+        if (_address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(_address) &&
+            !(_str_addr_array[0] == "169" && _str_addr_array[1] == "254") &&
+            _str_addr_array[0] != "10" &&
             !(_str_addr_array[0] == "172" && Int32.TryParse(_str_addr_array[1], out _second_octet) && _second_octet >= 16 && _second_octet <= 31) &&
             !(_str_addr_array[0] == "192" && _str_addr_array[1] == "168"))
         {
