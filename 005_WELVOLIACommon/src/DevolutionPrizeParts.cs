@@ -209,6 +209,7 @@ namespace WELVOLIA.Common
       TaxCustody.TaxCustodyMode _tax_custody_mode;
 
       _is_chips_sale = TaxType == CashDeskDrawBusinessLogic.ENUM_TAX_TYPE.TAX_CHIPS;
+      IsChipsOperation = _is_chips_sale;
       m_taxes = TaxParameters.Read(TaxType);
 
       _company_b_enabled = CashDeskDrawBusinessLogic.IsEnabledCashDeskDraws(CashDeskDrawBusinessLogic.CashDeskDrawsType.DRAW);
@@ -651,7 +652,7 @@ namespace WELVOLIA.Common
           // With decimal rounding on, round to the nearest multiple instead of searching downward:
           // the payable goes up when the remainder is at least half the multiple, and down
           // otherwise. Example: remainder 2 of multiple 5 gives -0.02; remainder 3 gives +0.02.
-          if (_remainder >= _multiple / 2)
+          if (_remainder * 2 >= _multiple)
           {
             _remainder = _multiple - _remainder;
           }
