@@ -1475,7 +1475,8 @@ namespace WELVOLIA.Common
           DateTime _date = Misc.Opening((DateTime)_dr["DATETIME"]);
           decimal _offer = Draw.DrawOfferList.GetFactor(Card.HolderGender, (DateTime)_dr["DATETIME"], (DateTime)_dr["DATETIME"]);
 
-          if (((decimal)Draw.MinPlayedPct > 0 && (decimal)_dr["PLAYED"] >= _min_playedAmount) ||
+          if (((decimal)Draw.MinPlayedPct == 0 && (decimal)Draw.MinSpentPct == 0) ||
+              ((decimal)Draw.MinPlayedPct > 0 && (decimal)_dr["PLAYED"] >= _min_playedAmount) ||
               ((decimal)Draw.MinSpentPct > 0 && (decimal)_dr["SPENT"] >= _min_spentAmount))
           {
 
