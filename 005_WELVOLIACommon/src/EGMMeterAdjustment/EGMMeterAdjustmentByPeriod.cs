@@ -467,12 +467,12 @@ namespace WELVOLIA.Common.EGMMeterAdjustment
           case 8:
           case 9:
             Int64 _value_int64 = (Int64)Row[ColumnIndex, DataRowVersion.Current];
-            return ((Int64)Row[ColumnIndex, DataRowVersion.Original] != _value_int64);
+            return (Row[ColumnIndex, DataRowVersion.Original] == System.DBNull.Value || (Int64)Row[ColumnIndex, DataRowVersion.Original] != _value_int64);
 
           /* Boolean */
           case 11:
             Boolean _value_boolean = (Boolean)Row[ColumnIndex, DataRowVersion.Current];
-            return ((Boolean)Row[ColumnIndex, DataRowVersion.Original] != _value_boolean);
+            return (Row[ColumnIndex, DataRowVersion.Original] == System.DBNull.Value || (Boolean)Row[ColumnIndex, DataRowVersion.Original] != _value_boolean);
 
           /* Decimal */
           case 6:
@@ -480,7 +480,7 @@ namespace WELVOLIA.Common.EGMMeterAdjustment
           case 21:
           case 22:
             Decimal _value_decimal = (Decimal)Row[ColumnIndex, DataRowVersion.Current];
-            return ((Decimal)Row[ColumnIndex, DataRowVersion.Original] != _value_decimal);
+            return (Row[ColumnIndex, DataRowVersion.Original] == System.DBNull.Value || (Decimal)Row[ColumnIndex, DataRowVersion.Original] != _value_decimal);
 
           // Every other column, including EMP_MODIFIED, the dates, the status and METER_MAX_VALUE,
           // is never treated as changed.
