@@ -505,7 +505,7 @@ namespace WELVOLIA.Common.ElectronicDrawing.DB
                  ,DE_STATUS
                  ,DE_DATETIME)
                VALUES(@pDrawID, @pUserID, @pStatus, @pDateTime)
-               SELECT CAST(IDENT_CURRENT('draws_executions') AS BIGINT) ID    ", trx.Connection, trx))
+               SELECT CAST(SCOPE_IDENTITY() AS BIGINT) ID    ", trx.Connection, trx))
       {
         sqlCmd.Parameters.Add("@pDrawID", SqlDbType.BigInt).Value = request.DrawID;
         sqlCmd.Parameters.Add("@pUserID", SqlDbType.Int).Value = request.UserID;
@@ -536,9 +536,8 @@ namespace WELVOLIA.Common.ElectronicDrawing.DB
         sqlCmd.Parameters.Add("@pExecutionID", SqlDbType.BigInt).Value = execution.ID;
         sqlCmd.Parameters.Add("@pUserID", SqlDbType.Int).Value = request.UserID;
         sqlCmd.Parameters.Add("@pDateTime", SqlDbType.DateTime).Value = DateTime.Now;
-        // A null Comment leaves the parameter value null, and SqlClient then sends no value for
-        // it.
-        sqlCmd.Parameters.Add("@pComment", SqlDbType.NVarChar).Value = request.Comment;
+        // A null Comment is written as DBNull, so the parameter is always sent.
+        sqlCmd.Parameters.Add("@pComment", SqlDbType.NVarChar).Value = (object)request.Comment ?? DBNull.Value;
         sqlCmd.ExecuteNonQuery();
       }
     }
