@@ -38,6 +38,7 @@ namespace WELVOLIA.Common
         using (DB_TRX _db_trx = new DB_TRX())
         {
           Accounts.BlockUnblockAccountEmailValidation(AccountId, true, _db_trx.SqlTransaction);
+          _db_trx.Commit();
         }
         return true;
       }
