@@ -55,9 +55,9 @@ namespace WELVOLIA.Common.Entities.General
         if ((value != this.blackListResultInfo))
         {
           this.blackListResultInfo = value;
-          // The event carries the field name with a lowercase first letter, which is not the
-          // property name, so handlers that filter by property name will not see it.
-          this.NotifyPropertyChanged("blackListResultInfo");
+          // The event carries the property name, so handlers that filter by property name
+          // will see it.
+          this.NotifyPropertyChanged("BlackListResultInfo");
         }
       }
 
