@@ -25,13 +25,12 @@ namespace WELVOLIA.Common.Entities.General
         Name = BlankValue
       };
 
-      if (List == null)
+      if (List == null || List.Count == 0)
       {
         return selectOption;
       }
 
-      // The first item works as the default entry: any id not greater than its id returns it, and
-      // an empty list throws here.
+      // The first item works as the default entry: any id not greater than its id returns it.
       if (ItemId > List[0].Id)
       {
         List<TU> items = List.FindAll(x => x.Id == ItemId);
