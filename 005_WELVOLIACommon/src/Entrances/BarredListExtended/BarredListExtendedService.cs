@@ -177,6 +177,10 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
         catch (Exception ex)
         {
           _trx.Rollback();
+          this.AddError(ErrorDetailFactory.Create(ex.Message, m_index));
+          m_response.Elapsed = DateTime.Now - _start;
+          this.NotifyRowUpdated(m_response);
+          this.WriteLog(m_response.ToString());
           Log.Exception(ex);
         }
       }
