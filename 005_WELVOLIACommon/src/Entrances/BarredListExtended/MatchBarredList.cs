@@ -35,10 +35,11 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
       catch (Exception ex)
       {
         Log.Exception(ex);
+        throw;
       }
 
-      // Any failure while querying or filtering is only logged, so callers get an empty list and
-      // cannot tell an error from no match.
+      // Any failure while querying or filtering is logged and rethrown, so callers can tell an
+      // error from no match.
       return ids;
     }
 
@@ -182,8 +183,8 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
       param = command.CreateParameter();
       param.DbType = DbType.Int32;
       param.ParameterName = "@pYear";
-      // BirthDate must have a value here; reading Value on null throws, and the caller only logs
-      // that failure.
+      // BirthDate must have a value here; reading Value on null throws, and the caller logs and
+      // rethrows that failure.
       param.Value = barredList.BirthDate.Value.Year;
       command.Parameters.Add(param);
 
