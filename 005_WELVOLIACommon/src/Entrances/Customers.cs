@@ -1020,13 +1020,18 @@ namespace WELVOLIA.Common.Entrances
             break;
 
           case ENUM_TYPE_DETAIL.ACEPTED_AGREEMENT:
-            // Any non-empty agreement detail means accepted. Data not in yyyyMMddHHmm form,
-            // including the invariant-culture text written by BuildRecordDetails, gives
+            // Any non-empty agreement detail means accepted. Data in neither yyyyMMddHHmm form nor
+            // the invariant-culture text written by BuildRecordDetails gives
             // DateTime.MinValue.
             _record.AceptedAgreement = true;
             if (DateTime.TryParseExact(
                      _recordDetail.Data,
                      "yyyyMMddHHmm",
+                     CultureInfo.InvariantCulture,
+                     DateTimeStyles.None,
+                     out _date)
+                || DateTime.TryParse(
+                     _recordDetail.Data,
                      CultureInfo.InvariantCulture,
                      DateTimeStyles.None,
                      out _date))
