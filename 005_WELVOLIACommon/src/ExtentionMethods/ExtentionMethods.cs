@@ -252,6 +252,11 @@ namespace WELVOLIA.Common.ExtentionMethods
           // Enlisting makes the command part of the ambient System.Transactions scope.
           _sql_cmd.Connection.EnlistTransaction(Transaction.Current);
         }
+        else
+        {
+          _sql_cmd.Connection = CurrentConnection;
+          _sql_cmd.CommandText = _sql_query;
+        }
       }
 
       return _sql_cmd;
