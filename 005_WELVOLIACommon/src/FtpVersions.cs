@@ -128,6 +128,7 @@ namespace WELVOLIA.Common
 
       m_thread_ftp = new Thread (FtpVersionsThread);
       m_thread_ftp.Name = "FtpVersions";
+      m_thread_ftp.IsBackground = true;
       m_thread_ftp.Start ();
     }
 
