@@ -326,6 +326,8 @@ namespace WELVOLIA.Common
       _values = _text.Split(';');
       _defaults[0] = DefaultValue1;
       _defaults[1] = DefaultValue2;
+      _decimals[0] = DefaultValue1;
+      _decimals[1] = DefaultValue2;
 
       for (int _index = 0; _index < _values.Length; _index++)
       {
@@ -347,7 +349,10 @@ namespace WELVOLIA.Common
         }
         catch
         {
-          _decimals[_index] = _defaults[_index];
+          if (_index < _decimals.Length)
+          {
+            _decimals[_index] = _defaults[_index];
+          }
         }
       }
 
