@@ -71,9 +71,9 @@ namespace WELVOLIA.Common.GenericReport
       _sb.Append("    <tr>                                                                   ");
       foreach (DataColumn _column in data.Columns)
       {
-        // Column names and cell text are inserted without HTML escaping, so characters such as <
-        // or & reach the parser raw.
-        _sb.Append("      <th>" + _column.ColumnName + "</th>              ");
+        // Column names and cell text are HTML-escaped, so characters such as < or & are shown as
+        // text.
+        _sb.Append("      <th>" + System.Net.WebUtility.HtmlEncode(_column.ColumnName) + "</th>              ");
       }
       _sb.Append("    </tr>                                                                  ");
       foreach (DataRow _row in data.Rows)
@@ -190,7 +190,7 @@ namespace WELVOLIA.Common.GenericReport
           }
           else
           {
-            _str_result = row[column].ToString();
+            _str_result = System.Net.WebUtility.HtmlEncode(row[column].ToString());
           }
 
           // All other types are centred and shown with their default ToString text.
