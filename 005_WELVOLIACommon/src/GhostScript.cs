@@ -89,7 +89,7 @@ namespace WELVOLIA.Common
 
           if (_has_multiple_files)
           {
-            _list_files = Directory.GetFiles(_temp_directory, _tempFileName + "*.png");
+            _list_files = Directory.GetFiles(_temp_directory, _tempFileName + "*.png").OrderBy(f => f.Length).ThenBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
             m_list_img.AddRange(_list_files);
           }
 
@@ -117,6 +117,7 @@ namespace WELVOLIA.Common
           }
 
           m_copies = _pd.PrinterSettings.Copies;
+          _pd.PrinterSettings.Copies = 1;
           m_current_page = 0;
           _pd.PrintController = new StandardPrintController();
           _pd.PrintPage += new PrintPageEventHandler(GhostScript.PrintPage);
@@ -158,12 +159,12 @@ namespace WELVOLIA.Common
 
       if (File.Exists(_file))
       {
-        _fs = new FileStream(_file, FileMode.Open);
-        _img = Image.FromStream(_fs);
-        _fs.Close();
-
-        _p = new Point(0, 0);
-        e.Graphics.DrawImageUnscaled(_img, _p);
+        using (_fs = new FileStream(_file, FileMode.Open))
+        using (_img = Image.FromStream(_fs))
+        {
+          _p = new Point(0, 0);
+          e.Graphics.DrawImageUnscaled(_img, _p);
+        }
       }
 
       if (m_current_page < m_list_img.Count - 1)
@@ -430,7 +431,7 @@ namespace WELVOLIA.Common
             _results.Add(string.Format("-ghostscript \"{0}\"", "gswin32c.exe"));
 
             if (m_paper_size != null)
-                _results.Add(string.Format("-g{0}x{1}", (m_paper_size.Width / 100) * m_res, (m_paper_size.Height / 100) * m_res));
+                _results.Add(string.Format("-g{0}x{1}", (m_paper_size.Width * m_res) / 100, (m_paper_size.Height * m_res) / 100));
 
             if (!string.IsNullOrEmpty(m_file_name))
                 _results.Add(string.Format("\"{0}\"", m_file_name));
