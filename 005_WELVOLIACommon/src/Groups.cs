@@ -373,9 +373,9 @@ namespace WELVOLIA.Common
           _sql_str.AppendLine(" INNER JOIN   BANKS  ");
           _sql_str.AppendLine("         ON   TE_BANK_ID = BK_BANK_ID ");
           _sql_str.AppendLine(" INNER JOIN   AREAS  ");
-          // The area is joined on the bank id, not on BK_AREA_ID, so a terminal appears only where
-          // that match holds.
-          _sql_str.AppendLine("         ON   BK_BANK_ID = AR_AREA_ID ");
+          // The area is joined on BK_AREA_ID, so a terminal appears under the venue of its bank's
+          // area.
+          _sql_str.AppendLine("         ON   BK_AREA_ID = AR_AREA_ID ");
           _sql_str.AppendLine("  WHERE   TE_TYPE = 1 ");
           _sql_str.AppendLine("    AND   ISNULL(TE_SERVER_ID, 0) =  0");
           _sql_str.AppendLine("    AND   TE_STATUS  IN (0, 1) ");
@@ -439,7 +439,7 @@ namespace WELVOLIA.Common
           _sql_str.AppendLine(" INNER JOIN   BANKS  ");
           _sql_str.AppendLine("         ON   TE_BANK_ID = BK_BANK_ID ");
           _sql_str.AppendLine(" INNER JOIN   AREAS  ");
-          _sql_str.AppendLine("         ON   BK_BANK_ID = AR_AREA_ID ");
+          _sql_str.AppendLine("         ON   BK_AREA_ID = AR_AREA_ID ");
           _sql_str.AppendLine("  WHERE   TE_TYPE = 1 ");
           _sql_str.AppendLine("    AND   ISNULL(TE_SERVER_ID, 0) =  0");
           _sql_str.AppendLine("    AND   TE_STATUS  IN (0, 1) ");
@@ -479,7 +479,7 @@ namespace WELVOLIA.Common
           _sql_str.AppendLine(" INNER JOIN   BANKS  ");
           _sql_str.AppendLine("         ON   TE_BANK_ID = BK_BANK_ID ");
           _sql_str.AppendLine(" INNER JOIN   AREAS  ");
-          _sql_str.AppendLine("         ON   BK_BANK_ID = AR_AREA_ID ");
+          _sql_str.AppendLine("         ON   BK_AREA_ID = AR_AREA_ID ");
           _sql_str.AppendLine("  WHERE   TE_TYPE = 1 ");
           _sql_str.AppendLine("    AND   ISNULL(TE_SERVER_ID, 0) =  0");
           _sql_str.AppendLine("    AND   TE_STATUS  IN (0, 1) ");
