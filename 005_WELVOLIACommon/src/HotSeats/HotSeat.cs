@@ -91,6 +91,7 @@ namespace WELVOLIA.Common.HotSeats
       BirthDayFilter = 0;
       Vip = PrizeAwards.AwardCustomerVipType.All;
       Level = 0;
+      LevelList = new List<HotSeatLevels>();
       LastModified = WGDB.MinDate;
       AgeFrom = 0;
       AgeTo = 0;
@@ -482,6 +483,10 @@ namespace WELVOLIA.Common.HotSeats
               {
                 return false;
               }
+            }
+            else
+            {
+              return false;
             }
           }
 
