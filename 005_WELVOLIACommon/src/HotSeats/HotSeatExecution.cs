@@ -109,7 +109,10 @@ namespace WELVOLIA.Common.HotSeats
       // Any negative Id takes the insert path, and DB_Insert replaces Id with the new identity.
       if (Id < 0)
       {
-        DB_Insert(SqlTrx);
+        if (!DB_Insert(SqlTrx))
+        {
+          return false;
+        }
         return SaveFlags(SqlTrx);
       }
 
@@ -239,9 +242,9 @@ namespace WELVOLIA.Common.HotSeats
             _cmd.Parameters.Add("@pTerminals", SqlDbType.Xml).Value = DBNull.Value;
           }
 
-          // TerminalIds stays null when no terminal table was produced. A null parameter value is
-          // not sent as SQL NULL.
-          _cmd.Parameters.Add("@pTerminalids", SqlDbType.Xml).Value = TerminalIds;
+          // TerminalIds stays null when no terminal table was produced. It is then stored as SQL
+          // NULL.
+          _cmd.Parameters.Add("@pTerminalids", SqlDbType.Xml).Value = (Object)TerminalIds ?? DBNull.Value;
           _cmd.Parameters.Add("@pBy_gender", SqlDbType.Int).Value = HotSeat.Gender;
           _cmd.Parameters.Add("@pBy_date_of_birth", SqlDbType.Int).Value = HotSeat.DateOfBirthFilter;
           _cmd.Parameters.Add("@pBy_level", SqlDbType.Int).Value = HotSeat.Level;
@@ -284,9 +287,9 @@ namespace WELVOLIA.Common.HotSeats
     {
       try
       {
-        // The check is made only on FlagsRequired. When there are no required flags, the awarded
-        // flags are not saved either.
-        if (this.HotSeat.FlagsRequired == null || this.HotSeat.FlagsRequired.Rows.Count == 0)
+        // Nothing is saved only when there are neither awarded nor required flags.
+        if ((this.HotSeat.FlagsAwarded == null || this.HotSeat.FlagsAwarded.Rows.Count == 0)
+            && (this.HotSeat.FlagsRequired == null || this.HotSeat.FlagsRequired.Rows.Count == 0))
         {
           return true;
         }
@@ -312,7 +315,7 @@ namespace WELVOLIA.Common.HotSeats
           }
         }
 
-        foreach (DataRow _flags in HotSeat.FlagsRequired.Rows)
+        foreach (DataRow _flags in (HotSeat.FlagsRequired ?? new DataTable()).Rows)
         {
           using (SqlCommand _cmd = new SqlCommand(DB_GetFlagInsert(), SqlTrx.Connection, SqlTrx))
           {
