@@ -16,6 +16,11 @@ namespace WELVOLIA.Common
 
     private static DataTable m_identification_types = null;
     /// <summary>
+    /// Types of every country, used only by CloneTableAllData, with its own read tick.
+    /// </summary>
+    private static DataTable m_all_identification_types = null;
+    private static int m_tick_read_all = 0;
+    /// <summary>
     /// Types for the configured country, used only to decide whether SSN features show.
     /// </summary>
     private static DataTable m_identification_types_by_iso_code2 = null;
@@ -51,13 +56,12 @@ namespace WELVOLIA.Common
     // 
     internal static DataTable CloneTableAllData()
     {
-      // Loads every country's types into the same field the country-filtered loader uses.
-      // Whichever table was loaded most recently is served to all lookups until it expires.
+      // Loads every country's types into a field separate from the country-filtered cache.
       LoadAllIdentificationTypes();
 
-      if (m_identification_types != null)
+      if (m_all_identification_types != null)
       {
-        return m_identification_types.Copy();
+        return m_all_identification_types.Copy();
       }
 
       return new DataTable();
@@ -101,16 +105,14 @@ namespace WELVOLIA.Common
     {
       try
       {
-        // Returns without a new read when the table is less than 300000 ticks old. The rows may
-        // still come from the other loader.
-        if (m_identification_types != null && Misc.GetElapsedTicks(m_tick_read) < 300000)
+        // Returns without a new read when the table is less than 300000 ticks old.
+        if (m_all_identification_types != null && Misc.GetElapsedTicks(m_tick_read_all) < 300000)
         {
           return;
         }
 
         DataTable _table;
         StringBuilder _sb;
-        DataRow[] _rows;
 
         _table = new DataTable();
 
@@ -140,16 +142,10 @@ namespace WELVOLIA.Common
           }
         }
 
-        m_identification_types = _table;
-        // Sorting puts enabled types first, so the first row at order 100 or above is enabled if
-        // any such row is.
-        _rows = m_identification_types.Select("IDT_ORDER >= 100");
-        if (_rows != null && _rows.Length > 0)
-        {
-          m_other_id = (int)_rows[0]["IDT_ID"];
-        }
+        m_all_identification_types = _table;
+        // m_other_id is left to the country-filtered loader, so it stays the configured country's.
 
-        m_tick_read = Misc.GetTickCount();
+        m_tick_read_all = Misc.GetTickCount();
       }
       catch (Exception _ex)
       {
