@@ -920,6 +920,7 @@ namespace WELVOLIA.Common
             _args.PendingRows--;
 
             string identificador = string.Empty;
+            bool _skip_row = false;
             for (int _cell_count = 0; _cell_count < _column_count; _cell_count++)
             {
               switch (_cell_count)
@@ -927,12 +928,12 @@ namespace WELVOLIA.Common
                 case 2: 
                   _cell = Range[_row, _cell_count].Value;
 
-                  identificador = _cell.ToString();
-
                   // nombre y apellidos
                   int j = 0;
                   try
                   {
+                    identificador = _cell.ToString();
+
                     // The name is split on spaces into up to four consecutive mapped columns. For
                     // example, "PEREZ LOPEZ JUAN CARLOS" gives PEREZ as the first surname, LOPEZ
                     // as the second surname, JUAN as the name and CARLOS as the middle name. A
@@ -976,16 +977,15 @@ namespace WELVOLIA.Common
                 case 1:
                 case 12:
                   _cell = Range[_row, _cell_count].Value;
-                  // An RFC of 12 characters or fewer sets the flag. That stops the row's remaining
-                  // columns and skips its insert without recording an error. A longer RFC clears
-                  // the flag, so an earlier failure is forgotten.
+                  // An RFC of 12 characters or fewer marks the row as skipped. That stops the row's
+                  // remaining columns and skips its insert without recording an error.
                   if (_cell_count == 1 && _cell.ToString().Length <= 12)
                   {
-                    _is_rollback_needed = true;
+                    _skip_row = true;
                   }
                   else
                   {
-                    _is_rollback_needed = false;
+                    _skip_row = false;
                   }
 
                   try
@@ -1026,14 +1026,14 @@ namespace WELVOLIA.Common
                 continue;
               }
 
-              // Once the flag is set, the rest of the row's columns are not read.
-              if (_is_rollback_needed)
+              // Once the row is skipped or has an error, the rest of the row's columns are not read.
+              if (_error_detected || _skip_row)
               {
                 break;
               }
             }// Fin cell
 
-            if (!_is_rollback_needed)
+            if (!_error_detected && !_skip_row)
             {
               try
               {
@@ -1075,7 +1075,7 @@ namespace WELVOLIA.Common
           } // Fin rows
         }
 
-        // The outcome depends on the flag as the last row left it.
+        // The outcome depends on whether any row failed.
         if (_is_rollback_needed) { _db_trx.Rollback(); } else { _db_trx.Commit(); }
 
         if (OnRowUpdated != null)
