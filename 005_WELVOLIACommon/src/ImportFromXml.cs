@@ -158,10 +158,10 @@ namespace WELVOLIA.Common
                   case SqlDbType.SmallInt:
                   case SqlDbType.TinyInt:
                   case SqlDbType.Int:
-                     _result = int.Parse(CellValue.ToString());
+                     _result = CellValue == null ? (object)DBNull.Value : int.Parse(CellValue.ToString());
                      break;
                   case SqlDbType.BigInt:
-                     _result = long.Parse(CellValue.ToString());
+                     _result = CellValue == null ? (object)DBNull.Value : long.Parse(CellValue.ToString());
                      break;
                   case SqlDbType.DateTime:
                   case SqlDbType.DateTime2:
@@ -172,7 +172,7 @@ namespace WELVOLIA.Common
                      }
                      else
                      {
-                        _result = DateTime.Parse((string)CellValue);
+                        _result = CellValue == null ? (object)DBNull.Value : DateTime.Parse((string)CellValue);
                      }
                      break;
                   default:
