@@ -178,8 +178,8 @@ namespace WELVOLIA.Common.InTouch
             {
               _aux_item = ListGiftItemMappFromSqlReader(_sql_reader, SqlTrx);
 
-              // ListGiftItemMappFromSqlReader never returns null, so a row that failed to map is
-              // still added with whatever fields were set before the failure.
+              // ListGiftItemMappFromSqlReader returns null for a row that failed to map, so that
+              // row is skipped.
               if (_aux_item != null)
               {
                 _item.Add(_aux_item);
@@ -238,6 +238,7 @@ namespace WELVOLIA.Common.InTouch
       {
         // The id is read again from the reader, so a row with a NULL id throws here as well.
         Log.Error("InTouchListItem.ListItemMappFromSqlReader -> Error on load PromotionId: " + SqlReader.GetInt64(DB_GIFT_ID));
+        _list_item = null;
       }
 
       return _list_item;
