@@ -516,7 +516,7 @@ namespace WELVOLIA.Common.InTouch
         /// <param name="ServerURL"></param>
         private String ExtractHostName(String ServerURL)
         {
-            return ServerURL.Replace("http://", "").Split('/')[0];
+            return ServerURL.Replace("https://", "").Replace("http://", "").Split('/')[0];
         }
         
         #endregion
