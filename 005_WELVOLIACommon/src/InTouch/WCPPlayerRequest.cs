@@ -291,9 +291,9 @@ namespace WELVOLIA.Common.InTouch
     /// </summary>
     static private WCPPlayerRequestResponseCodes GetResponseCode(Gift.GIFT_MSG _errmsg)
     {
-      // Response code names are the gift message name with a WKT_ prefix, for example a message X
-      // maps to WKT_X.
-      String _code_message = "WKT_";
+      // Response code names are the gift message name with a WCP_RC_WKT_ prefix, for example a message X
+      // maps to WCP_RC_WKT_X.
+      String _code_message = "WCP_RC_WKT_";
       WCPPlayerRequestResponseCodes _response_code = WCPPlayerRequestResponseCodes.WCP_RC_ERROR;
 
       try
