@@ -452,6 +452,11 @@ namespace WELVOLIA.Common.Jackpot
 
         ListPlaySessionsForCheck.RemoveAll(_ps => _list_account_remove.Contains(_ps.AccountId));
 
+        if (ListPlaySessionsForCheck.Count == 0)
+        {
+          return false;
+        }
+
         return true;
       }
       catch (Exception _ex)
