@@ -982,9 +982,12 @@ namespace WELVOLIA.Common.Jackpot
             try
             {
                 _fs = System.IO.File.OpenRead(SourceFile);
-                _bytes = new Byte[_fs.Length];
+                using (_fs)
+                {
+                    _bytes = new Byte[_fs.Length];
 
-                _fs.Read(_bytes, 0, (Int32)(_fs.Length));
+                    _fs.Read(_bytes, 0, (Int32)(_fs.Length));
+                }
 
                 DocList.Add(new ReadOnlyDocument(SourceFile, _bytes));
 
