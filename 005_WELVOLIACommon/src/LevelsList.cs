@@ -25,8 +25,7 @@ namespace WELVOLIA.Common
       this.Values.Columns.Add("Value", typeof(Double));
 
       DataRow _dr;
-      // Anonymous is level 0 and goes first. Value(LevelId) then indexes by LevelId - 1 and lands
-      // one row off.
+      // Anonymous is level 0 and goes first. Value(LevelId) looks rows up by their LevelId.
       if (AddAnonymous)
       {
         _dr = this.Values.NewRow();
@@ -92,8 +91,15 @@ namespace WELVOLIA.Common
 
     public Decimal Value(Int32 LevelId)
     {
-      // Assumes row order matches level order with no anonymous row. For example, level 3 is row
+      // Finds the row whose LevelId matches. Otherwise falls back to row order, e.g. level 3 is row
       // index 2.
+      foreach (DataRow _dr in this.Values.Rows)
+      {
+        if (Convert.ToInt32(_dr[0]) == LevelId)
+        {
+          return Convert.ToDecimal(_dr[1]);
+        }
+      }
       return Convert.ToDecimal(this.Values.Rows[LevelId - 1][1]);
     } // Value
 
@@ -139,8 +145,7 @@ namespace WELVOLIA.Common
     /// </summary>
     public String[] Audits()
     {
-      // Slot 0 holds the enabled flag, and each row writes to the slot equal to its LevelId. This
-      // only fits when LevelIds are unique and at most the row count.
+      // Slot 0 holds the enabled flag, and each row writes to the slot after its row position.
       String[] _audits = new String[this.Values.Rows.Count + 1];
 
       String _message = Resource.String("STR_OPTIONS_BTN_OSK_ENABLE") + " = ";
@@ -152,7 +157,7 @@ namespace WELVOLIA.Common
         _message = Description(Convert.ToInt32(_dr[0])) + " = ";
         // Non-money values are converted to Int32, so fractional values are rounded.
         _message += this.FormatMoney ? ((Currency)Convert.ToDecimal(_dr[1])).ToString() : Convert.ToInt32(_dr[1]).ToString();
-        _audits[Convert.ToInt32(_dr[0])] = _message;
+        _audits[this.Values.Rows.IndexOf(_dr) + 1] = _message;
       }
 
       return _audits;
