@@ -41,6 +41,7 @@ namespace WELVOLIA.Common
     private const Int32 MINUTES_FOR_RETRY_EMAIL = 1440;   // 24h = 24h * 60min = 1,440 minutes.
 
     private static Thread m_thread;
+    [ThreadStatic]
     private static TYPE_MAILING_PARAMETERS m_mailing_parameters;
 
     public static void Start()
@@ -958,7 +959,10 @@ namespace WELVOLIA.Common
               return false;
             }
 
-            System.Diagnostics.Process.Start("WELVOLIA.Compress.bat ", "\"" + _filename + "\" \"" + _compressed_filename);
+            using (System.Diagnostics.Process _compress_process = System.Diagnostics.Process.Start("WELVOLIA.Compress.bat ", "\"" + _filename + "\" \"" + _compressed_filename))
+            {
+              _compress_process.WaitForExit();
+            }
 
 
             _message.Body = "";
