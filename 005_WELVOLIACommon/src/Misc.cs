@@ -28,8 +28,7 @@ namespace WELVOLIA.Common
     private const string PREFIX_C2GO = "C2GO";
 
     /// <summary>
-    /// Decodes Base64 and then raw Deflate; a single Read into a 64 KB buffer means longer output
-    /// is cut off.
+    /// Decodes Base64 and then raw Deflate, reading the stream in 64 KB chunks until it ends.
     /// </summary>
     public static void InflateString(String StringToInflate, out String InflatedString)
     {
@@ -44,10 +43,14 @@ namespace WELVOLIA.Common
 
       DeflateStream _stream;
       _stream = new DeflateStream(_ms, CompressionMode.Decompress, true);
-      inflate_size = _stream.Read(inflate, 0, inflate.Length);
+      MemoryStream _out = new MemoryStream();
+      while ((inflate_size = _stream.Read(inflate, 0, inflate.Length)) > 0)
+      {
+        _out.Write(inflate, 0, inflate_size);
+      }
       _stream.Close();
 
-      InflatedString = System.Text.Encoding.UTF8.GetString(inflate, 0, inflate_size);
+      InflatedString = System.Text.Encoding.UTF8.GetString(_out.ToArray());
     }
 
     /// <summary>
@@ -247,10 +250,10 @@ namespace WELVOLIA.Common
 
         Process _registration_process = Process.Start("regsvr32", _ocx_path);
 
-        // Only checks that the process finished within 5 s; its exit code is not inspected.
+        // Waits up to 5 s for the process to finish and then checks its exit code.
         _registration_process.WaitForExit(5000);  // Wait max 5 seconds
 
-        if (_registration_process.HasExited)
+        if (_registration_process.HasExited && _registration_process.ExitCode == 0)
         {
           return true;
         }
