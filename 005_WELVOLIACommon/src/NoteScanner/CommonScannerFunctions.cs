@@ -189,8 +189,8 @@ namespace WELVOLIA.Common.NoteScanner
           foreach (DataRow _row in _ds.Tables[0].Rows)
           {
             // Columns are read as ISO code, id, denomination and limit; a DataRow returns DBNull
-            // rather than null for a missing value, so a row missing any of them fails the casts.
-            if (_row[0] != null && _row[1] != null && _row[2] != null)
+            // rather than null for a missing value, so a row missing any of them is skipped.
+            if (!_row.IsNull(0) && !_row.IsNull(1) && !_row.IsNull(2) && !_row.IsNull(3))
             {
               _iso_code = (String)_row[0];
               _id = (String)_row[1];
