@@ -190,6 +190,13 @@ namespace WELVOLIA.Common.NoteScanner
       // Setting ev_resume releases a paused thread so it can see the stop flag and exit.
       ev_resume.Set();
 
+      System.Threading.Thread _old_thread = m_thread;
+      // Wait for the reading thread to finish, so a later Initialize cannot overlap with it.
+      if (_old_thread != null && _old_thread != System.Threading.Thread.CurrentThread)
+      {
+        _old_thread.Join();
+      }
+
       m_thread = null;
       return true;
     }
