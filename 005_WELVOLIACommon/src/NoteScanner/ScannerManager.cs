@@ -125,7 +125,7 @@ namespace WELVOLIA.Common.NoteScanner
         }
 
         // Starts Thread to check Messages queue
-        if (m_thread == null || m_thread.ThreadState != ThreadState.Running)
+        if (m_thread == null || !m_thread.IsAlive)
         {
           ev_shutdown.Reset();
           m_thread = new Thread(MessagesThread);
