@@ -237,10 +237,9 @@ namespace WELVOLIA.Common.NoteScanner
     // Convert a string to a byte array.
     private static Byte[] GetBytes(string str)
     {
-      // Copies the raw UTF-16 code units, two bytes per char in little-endian order. For example
-      // "A" becomes 0x41 0x00. Replies, by contrast, are decoded as UTF-8.
-      byte[] bytes = new byte[str.Length * sizeof(Char)];
-      System.Buffer.BlockCopy(str.ToCharArray(), 0, bytes, 0, bytes.Length);
+      // Encodes the string as UTF-8, one byte per ASCII char. For example
+      // "A" becomes 0x41. Replies are decoded as UTF-8 as well.
+      byte[] bytes = System.Text.Encoding.UTF8.GetBytes(str);
       return bytes;
     }
 
