@@ -206,23 +206,25 @@ namespace WELVOLIA.Common.OCL.Implementation
               return false;
             }
 
-            // This return exits before the Commit below. When the transaction is disposed without
-            // commit, the operation and credit rows inserted in it are not kept.
-            return true;
+            // Both steps succeeded. The Commit below keeps the operation and credit rows inserted
+            // in the transaction.
           }
           catch (Exception _ex)
           {
             Log.Exception(_ex);
+
+            return false;
           }
 
-          // Reached only after an exception in the inner block. In that case the work done so far
-          // is committed.
+          // Reached only when the inner block completes without error. The work done is committed.
           _sql_trx.Commit();
         }
       }
       catch(Exception _ex)
       {
         Log.Exception(_ex);
+
+        return false;
       }
 
       return true;
@@ -315,7 +317,7 @@ namespace WELVOLIA.Common.OCL.Implementation
 
           _no_redeemable_vouchers_ticket_list = "";
           // When the requested amount differs from the total redeemable after taxes, a partial
-          // redeem with no withholding is done and it is recorded under the CASH_IN code.
+          // redeem with no withholding is done and it is recorded under the CASH_WITHDRAWAL code.
           if (Total.TotalRedeemAfterTaxes != m_amount)
           {
             if (!AccountsRedeem.DB_CardCreditRedeem(m_account_id,
@@ -326,7 +328,7 @@ namespace WELVOLIA.Common.OCL.Implementation
                                            _cash_out_vouchers,
                                            CreditRedeemSourceOperationType.DEFAULT,
                                            null,
-                                           OperationCode.CASH_IN,
+                                           OperationCode.CASH_WITHDRAWAL,
                                            _db_trx.SqlTransaction,
                                            _action_ok,
                                            _cashier_session,
@@ -369,6 +371,8 @@ namespace WELVOLIA.Common.OCL.Implementation
               return false;
             }
           }
+
+          _db_trx.Commit();
 
           
         }
