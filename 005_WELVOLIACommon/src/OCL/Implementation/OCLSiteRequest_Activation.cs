@@ -83,6 +83,8 @@ namespace WELVOLIA.Common.OCL.Implementation
             : base(Source.RequestId, Source.RequestTransactionSequenceId, Source.RequestAccountId, Source.RequestType, Source.RequestStatus, Source.RequestCreated, Source.RequestLastUpdated, Source.RequestPriority, Source.RequestNumRemainingTries, String.Empty)
         {
             RequestAccountId = ((OCLSiteRequest_Activation)Source).RequestAccountId;
+            RequestProviderAccountId = ((OCLSiteRequest_Activation)Source).RequestProviderAccountId;
+            RequestProviderPassword = ((OCLSiteRequest_Activation)Source).RequestProviderPassword;
         }
 
         public override void DetailsDeserialize(String XmlContent)
