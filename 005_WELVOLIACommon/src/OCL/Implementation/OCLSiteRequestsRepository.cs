@@ -58,9 +58,8 @@ namespace WELVOLIA.Common.OCL.Implementation
             {
                 lock (m_lock_repository)
                 {
-                    // There is no ORDER BY, so the ten rows returned are not guaranteed to be the
-                    // lowest ids after the given one; a caller that pages by the largest id seen
-                    // can skip rows.
+                    // Ordered by id, so the ten rows returned are the lowest ids after the given
+                    // one; a caller that pages by the largest id seen does not skip rows.
                     _sb.AppendLine(" SELECT  TOP 10 DSR_REQUEST_ID                                   ");
                     _sb.AppendLine("        ,       DSR_TRANSACTION_SEQ_ID                           ");
                     _sb.AppendLine("        ,       DSR_ACCOUNT_ID                                   ");
@@ -76,6 +75,7 @@ namespace WELVOLIA.Common.OCL.Implementation
                     // next batch, and passing 0 starts from the beginning.
                     _sb.AppendLine("  WHERE   DSR_REQUEST_ID > @pLastPendingRequest                  ");
                     _sb.AppendLine("  AND     DSR_STATUS = @pPendingStatus                           ");
+                    _sb.AppendLine("  ORDER BY DSR_REQUEST_ID                                        ");
 
 
                     // Reads through its own DB_TRX, which is disposed without Commit, so nothing
@@ -403,10 +403,11 @@ namespace WELVOLIA.Common.OCL.Implementation
             catch (Exception _ex)
             {
                 Log.Exception(_ex);
+
+                return false;
             }
 
-            // The catch falls through to true, so an exception after the counter was read still
-            // reports success, possibly with the unsuffixed counter or with 0.
+            // Reached only when no exception occurred; an exception is logged and reports false.
             return true;
         }
 
