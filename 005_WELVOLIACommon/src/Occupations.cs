@@ -149,9 +149,9 @@ namespace WELVOLIA.Common
         return;
       }
 
-      // The code is appended without quotes, so the filter compares it as it parses in a DataTable
+      // The code is quoted, so the filter compares it as a string literal in a DataTable
       // expression.
-      _rows = m_occupations.Select("OC_CODE = " + Code);
+      _rows = m_occupations.Select("OC_CODE = '" + Code.Replace("'", "''") + "'");
 
       if (_rows != null && _rows.Length > 0)
       {
