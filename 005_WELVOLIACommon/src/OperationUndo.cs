@@ -204,8 +204,8 @@ namespace WELVOLIA.Common
         _session_balance = Cashier.UpdateSessionBalance(Trx, CashierSessionId, 0, GU_USER_TYPE.SYS_REDEMPTION);
       }
 
-      // This compares against the operation's Amount, not against the IsoAmount gathered above.
-      return ((Decimal)_session_balance >= (Decimal)AccountOperation.Amount);
+      // This compares against the IsoAmount gathered above.
+      return ((Decimal)_session_balance >= IsoAmount);
     } // HasEnoughCashToUndo
 
     /// <summary>
