@@ -925,12 +925,13 @@ namespace WELVOLIA.Common
           if (EventMask != FirstEmailEventMask)
           {
             _send_email = true;
-            _update_sent = true;
 
             // A still-running interval that never got an e-mail gets a first alarm. A closed
-            // interval only reports the event types not already sent.
+            // interval only reports the event types not already sent. The sent mask is updated
+            // only when an e-mail goes out.
             if (IsOpenRecord && FirstEmailEventMask == EVENT_TYPE.NONE)
             {
+              _update_sent = true;
               _is_first_email = true;
               if (!SendEmail (EventMask, DateFrom, DateTo, true))
               {
@@ -939,6 +940,7 @@ namespace WELVOLIA.Common
             }
             if (!IsOpenRecord)
             {
+              _update_sent = true;
               _is_first_email = true;
               if (!SendEmail (EventMask & ~FirstEmailEventMask, DateFrom, DateTo, false))
               {
@@ -948,7 +950,7 @@ namespace WELVOLIA.Common
           }
 
           // Update
-          if (!UpdateRecord (EventMask, DateFrom, DateTo, _send_email, _is_first_email, _update_sent, Trx))
+          if (!UpdateRecord (EventMask, DateFrom, DateTo, _send_email, _update_sent, _is_first_email, Trx))
           {
             return false;
           }
