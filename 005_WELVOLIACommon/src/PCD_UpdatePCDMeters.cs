@@ -70,8 +70,8 @@ namespace WELVOLIA.Common
             }
           }
 
-          // Reads consecutive Meter nodes; any node that is not Meter, such as whitespace, ends
-          // the loop.
+          // Reads consecutive Meter nodes, skipping whitespace between them; any other node that
+          // is not Meter ends the loop.
           while (_xml_reader.Name == "Meter" && !_xml_reader.NodeType.Equals(System.Xml.XmlNodeType.EndElement))
           {
             UpdatablePCDMeter _meter = new UpdatablePCDMeter();
@@ -83,6 +83,7 @@ namespace WELVOLIA.Common
             UpdatablePCDMeterList.Add(_meter);
 
             _xml_reader.Read();
+            _xml_reader.MoveToContent();
           }
         }  // else
       }
