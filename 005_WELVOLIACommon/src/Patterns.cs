@@ -210,7 +210,7 @@ namespace WELVOLIA.Common
             PatternLookUp (Alarms, PatternTemplate, ref PatternList, ref ClosedPatterns);
 
             // The highest id in the block becomes the next start point. The block is read with TOP
-            // and no ORDER BY, so this relies on the rows returned being the lowest ids.
+            // ordered by alarm id, so the rows returned are the lowest ids.
             InitialAlarm = (Int64)Alarms.Compute ("MAX(ALARM_ID)", string.Empty);
 
             // Save pending list and agenerated patterns
@@ -569,6 +569,7 @@ namespace WELVOLIA.Common
         _sql_str.AppendLine ("          , AL_DATETIME AS ALARM_DATETIME");
         _sql_str.AppendLine ("   FROM   ALARMS");
         _sql_str.AppendLine ("  WHERE   AL_ALARM_ID > @pInitialAlarm");
+        _sql_str.AppendLine (" ORDER BY   AL_ALARM_ID ASC");
 
         using (_sql_command = new SqlCommand (_sql_str.ToString (), SqlTrx.Connection, SqlTrx))
         {
@@ -861,9 +862,8 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// Starts a new open match for every active template that this alarm can begin. It returns from
-    /// the whole method, skipping the remaining templates, as soon as a NO_ORDER template already
-    /// has an open match for the same source.
+    /// Starts a new open match for every active template that this alarm can begin. A NO_ORDER
+    /// template is skipped when it already has an open match for the same source.
     /// </summary>
     private static void ProcessNewPatterns (Int32 Code,
                                             Int64 CodeValue,
@@ -955,6 +955,7 @@ namespace WELVOLIA.Common
           // Check Patterns no order and no order with repetition validations
           if (_p.pattern_type == PATTERN_TYPE.NO_ORDER)
           {
+            Boolean _already_open = false;
             foreach (PendingPattern _check_pending in PatternList.Values)
             {
               if (_check_pending.State == (Int32)PATTERN_STATE.CREATED ||
@@ -963,9 +964,13 @@ namespace WELVOLIA.Common
                 if (_check_pending.pattern_id == _new_pending.pattern_id &&
                     _check_pending.element_identifier == _new_pending.element_identifier)
                 {
-                  return;
+                  _already_open = true;
                 }
               }
+            }
+            if (_already_open)
+            {
+              continue;
             }
           }
 
