@@ -99,11 +99,11 @@ namespace WELVOLIA.Common
         _sb.AppendLine("              OR (TE_STATUS = @pStatusRetired AND DATEDIFF(DAY, TE_RETIREMENT_DATE, GETDATE()) <= @pNumDays)) ");
         _sb.AppendLine("    AND   TE_REGISTRATION_CODE IS NOT NULL ");
 
-        // Filtering on MM_TERMINAL_ID excludes the terminal when it has no meter row, even though
-        // the join is a left join.
+        // Filtering on TE_TERMINAL_ID keeps the terminal when it has no meter row, as the join is
+        // a left join.
         if (TerminalId > 0)
         {
-          _sb.AppendLine("    AND   MM_TERMINAL_ID = @pTerminalId ");
+          _sb.AppendLine("    AND   TE_TERMINAL_ID = @pTerminalId ");
         }
 
         _sb.AppendLine("  ORDER BY  TE_PROVIDER_ID, TE_NAME ");
