@@ -180,9 +180,9 @@ namespace WELVOLIA.Common.PinPad
               this.PinPadTerminals[(Int32)_sql_reader[0]].Port = (PinPadCashierTerminal.PINPAD_PORT)_sql_reader[2];
               this.PinPadTerminals[(Int32)_sql_reader[0]].Enabled = (Boolean)_sql_reader[3];
               this.PinPadTerminals[(Int32)_sql_reader[0]].LastModified = (DateTime)_sql_reader[4];
-
-              return true;
             }
+
+            return this.PinPadTerminals.Count > 0;
           }
         }
       }
