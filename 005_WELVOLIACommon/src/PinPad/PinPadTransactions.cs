@@ -367,8 +367,8 @@ namespace WELVOLIA.Common.PinPad
               this.ErrorMessage = _sql_dr.IsDBNull(13) ? String.Empty : (String)_sql_dr[13];
               this.ControlNumber = _sql_dr.IsDBNull(14) ? String.Empty : (String)_sql_dr[14];
               this.Reference = _sql_dr.IsDBNull(15) ? String.Empty : (String)_sql_dr[15];
-              this.Retry = (Int64)_sql_dr[16];
-              this.OperationId = _sql_dr.IsDBNull(17) ? new Int64?() : (Int64)_sql_dr[17];
+              this.Retry = (Int64)_sql_dr[17];
+              this.OperationId = _sql_dr.IsDBNull(16) ? new Int64?() : (Int64)_sql_dr[16];
               this.MerchantId = _sql_dr.IsDBNull(18) ? new Int64?() : (Int64)_sql_dr[18];
               this.AuthCode = _sql_dr.IsDBNull(19) ? String.Empty : (String)_sql_dr[19];
               this.Collected = (Boolean)_sql_dr[20];
