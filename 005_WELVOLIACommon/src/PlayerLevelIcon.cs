@@ -162,9 +162,12 @@ namespace WELVOLIA.Common
       byte[] imageBytes = Convert.FromBase64String(base64String);
       using (MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length))
       {
-        // The image is built from a stream disposed on return; GDI+ may need that stream for the
-        // image's lifetime.
-        return Image.FromStream(ms, false, false);
+        // The image is copied into a new bitmap so it does not depend on the stream disposed on
+        // return.
+        using (Image _img = Image.FromStream(ms, false, false))
+        {
+          return new Bitmap(_img);
+        }
       }
     }
 
