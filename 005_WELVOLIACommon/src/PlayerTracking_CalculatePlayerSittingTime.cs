@@ -97,9 +97,9 @@ namespace WELVOLIA.Common
           _sb.AppendLine(" INNER   JOIN GAMING_TABLES  ON GTPS_GAMING_TABLE_ID = GT_GAMING_TABLE_ID                                                          ");
           _sb.AppendLine(" WHERE   GTPS_STATUS         IN (@pStatusOpened, @pStatusClosed, @pStatusAway)                                                     ");
           _sb.AppendLine("   AND   GT_ENABLED          = @pTableEnable                                                                                       ");
-          // Sessions that finished within the last interval are still included, so a session that
-          // crossed the limit just before closing is reported.
-          _sb.AppendLine("   AND   ISNULL(GTPS_FINISHED, GETDATE()) >= DATEADD(SS, -@pThreadTime, GETDATE())                                                 ");
+          // Sessions whose seated time stopped (walk started or finished) within the last interval are
+          // still included, so a session that crossed the limit just before stopping is reported.
+          _sb.AppendLine("   AND   ISNULL(ISNULL(GTPS_START_WALK, GTPS_FINISHED), GETDATE()) >= DATEADD(SS, -@pThreadTime, GETDATE())                         ");
           // Seated time runs from the start to the start of the walk, or to the finish, or to now,
           // minus the time already spent away.
           _sb.AppendLine("   AND   DATEDIFF(SS, GTPS_STARTED, ISNULL(ISNULL(GTPS_START_WALK, GTPS_FINISHED), GETDATE())) - ISNULL(GTPS_WALK, 0)  > @pSittingTime        ");
