@@ -199,7 +199,10 @@ namespace WELVOLIA.Common
             using (DB_TRX _db_trx = new DB_TRX())
             {
               // Determine if session is open
-              IsGTSessionOpen(_gambling_table_id, _db_trx.SqlTransaction, out _session_is_open);
+              if (!IsGTSessionOpen(_gambling_table_id, _db_trx.SqlTransaction, out _session_is_open))
+              {
+                continue;
+              }
               // When the table has no open cashier session, every session at that table is ended
               // as the system user. The ends are committed, and no plays are counted for the table
               // on this pass.
@@ -535,6 +538,7 @@ namespace WELVOLIA.Common
         Int32 _playsToAutoPause;
         Int32 _playsIdle;
         Int32 _playsToAutoExclude;
+        Int32 _counter_update_bet;
         CashierSessionInfo _cashier_session;
        
 
@@ -555,6 +559,7 @@ namespace WELVOLIA.Common
           _playsIdle = (Int32)Row["GT_TABLE_IDLE_PLAYS"];
           _playsToAutoPause = 0;
           _playsToAutoExclude = 0;
+          _counter_update_bet = Row.IsNull("GTPS_COUNTER_UPDATE_BET") ? 0 : (Int32)Row["GTPS_COUNTER_UPDATE_BET"];
 
           if (!Row.IsNull("GT_PLAYSTOAUTOPAUSE"))
           {
@@ -580,7 +585,7 @@ namespace WELVOLIA.Common
           // AUTO-PAUSE
           if ((((Int32)Row["GTPS_STATUS"]) ==  (int) GTPlaySessionStatus.Opened
                && _playsToAutoPause > 0
-               && ((Int32)Row["GTPS_COUNTER_UPDATE_BET"] >= (_playsIdle + _playsToAutoPause)))
+               && (_counter_update_bet >= (_playsIdle + _playsToAutoPause)))
                && (GamingTableBusinessLogic.UpdateSeatWalk(_seat_item, _cashier_session.UserId, _cashier_session.TerminalId, true, Trx) != GamingTableBusinessLogic.GT_RESPONSE_CODE.OK))
           {
             Log.Error("PlayerTracking_CalculatePlaysThread.UpdateSeatWalk");
@@ -591,7 +596,7 @@ namespace WELVOLIA.Common
                && (_playsToAutoExclude > 0)
                && (_playsToAutoPause > 0)
                && _auto_action
-               && ((Int32)Row["GTPS_COUNTER_UPDATE_BET"] >= (_playsIdle + _playsToAutoPause + _playsToAutoExclude)))
+               && (_counter_update_bet >= (_playsIdle + _playsToAutoPause + _playsToAutoExclude)))
                && (GamingTableBusinessLogic.EndGTPlaySession(_seat_item, _cashier_session.UserId, _cashier_session.TerminalId, _cashier_session.TerminalName, true, Trx) ==  GamingTableBusinessLogic.GT_RESPONSE_CODE.ERROR_GENERIC))
           {
             Log.Error("PlayerTracking_CalculatePlaysThread.GTManageAutoPauseAndAutoExclude - auto pause set");
@@ -601,7 +606,7 @@ namespace WELVOLIA.Common
           if ((((Int32)Row["GTPS_STATUS"]) == (int)GTPlaySessionStatus.Opened)
                && (_playsToAutoExclude > 0)
                && (_playsToAutoPause == 0)
-               && ((Int32)Row["GTPS_COUNTER_UPDATE_BET"] >= (_playsIdle + _playsToAutoExclude))
+               && (_counter_update_bet >= (_playsIdle + _playsToAutoExclude))
                && (GamingTableBusinessLogic.EndGTPlaySession(_seat_item, _cashier_session.UserId, _cashier_session.TerminalId, _cashier_session.TerminalName, true, Trx) == GamingTableBusinessLogic.GT_RESPONSE_CODE.ERROR_GENERIC))
           {
             Log.Error("PlayerTracking_CalculatePlaysThread.GTManageAutoPauseAndAutoExclude - no auto pause set");
