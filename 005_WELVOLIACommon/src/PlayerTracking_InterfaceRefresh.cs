@@ -73,6 +73,7 @@ namespace WELVOLIA.Common
       // Initialize control updater thread
       System.Threading.Thread _thread = new System.Threading.Thread(PlayerTracking_RefreshGamingTableThread);
       _thread.Name = "PlayerTracking_RefreshGamingTableThread";
+      _thread.IsBackground = true;
       _thread.Start();
     }
 
