@@ -672,7 +672,7 @@ namespace WELVOLIA.Common
           }
           else
           {
-            remaining = Math.Min(remaining, limit);
+            // No global limit is configured, so remaining is not lowered here.
           }
 
         }
@@ -948,14 +948,16 @@ namespace WELVOLIA.Common
               return false;
             }
 
-            DateFrom = _sql_reader.GetDateTime(0);
-            DateTo = _sql_reader.GetDateTime(1);
+            DateFrom = _sql_reader.IsDBNull(0) ? WELVOLIA.Common.WGDB.MinDate : _sql_reader.GetDateTime(0);
+            DateTo = _sql_reader.IsDBNull(1) ? DateTime.MaxValue : _sql_reader.GetDateTime(1);
           }
         }
       }
-      catch
+      catch (Exception ex)
       {
-        ;
+        Log.Exception(ex);
+
+        return false;
       }
 
       return true;
@@ -1744,10 +1746,14 @@ namespace WELVOLIA.Common
 
           CheckPromotionApplicable(transaction, promoId, accountId, true, accountFlags, ref customerBalance, spentForProvider, playedForProvider, ref selectTo, ref data,
                                    out PromotionReward, out wonLock, out spentUsed, out remaining, now, now);
+          spent = PromotionReward;
+
+          CheckPromotionApplicable(transaction, promoId, accountId, true, accountFlags, ref amountToAdd, spentForProvider, playedForProvider, ref selectTo, ref data,
+                                   out PromotionReward, out wonLock, out spentUsed, out remaining, now, now);
 
           dr["PM_REWARD"] = (Decimal)PromotionReward;
 
-          if (spent - PromotionReward > 0)
+          if (PromotionReward - spent > 0)
           {
             return true;
           }
@@ -4663,7 +4669,7 @@ namespace WELVOLIA.Common
 
     /// <summary>
     /// Adds a grant of the given promotion to the Promotions table and inserts it. An exception is
-    /// only logged, and true is still returned.
+    /// logged, and false is returned.
     /// </summary>
     internal Boolean AddPlayPointPromotion(Int64 OperationId, Int64 AccountId, Int32 AccountLevel,
                                             Currency TotalRecharged, Points TotalPoints,
@@ -4696,6 +4702,8 @@ namespace WELVOLIA.Common
       catch (Exception ex)
       {
         Log.Exception(ex);
+
+        return false;
       }
 
       return true;
