@@ -35,11 +35,14 @@ namespace WELVOLIA.Common
     {
       get
       {
-        // Blocks until the loader has filled the dictionary once. The reference is returned
-        // without the lock, so callers that enumerate it can race with a refresh.
+        // Blocks until the loader has filled the dictionary once. A copy is taken under the
+        // lock, so callers that enumerate it do not race with a refresh.
         EvValuesAvailable.WaitOne();
 
-        return _categories;
+        lock (_categories)
+        {
+          return new Dictionary<Int32, String>(_categories);
+        }
       }
     }
 
@@ -78,6 +81,7 @@ namespace WELVOLIA.Common
 
       Thread _thread = new Thread(PromotionCategoriesThread);
       _thread.Name = "PromotionCategoriesThread";
+      _thread.IsBackground = true;
       _thread.Start();
 
       return true;
