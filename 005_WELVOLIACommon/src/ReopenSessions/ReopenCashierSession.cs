@@ -84,7 +84,7 @@ namespace WELVOLIA.Common.ReopenSessions
       _ok = ReOpenCashierSession(CashierSessionsInfo.CashierSessionId, _ok, SqlTrx);
 
       // Open session for undo operation
-      _ok = OpenSession(_undo_operation_data.CashierSessionInfo, SqlTrx);
+      _ok = _ok && OpenSession(_undo_operation_data.CashierSessionInfo, SqlTrx);
 
       // Undo cage movement
       _ok = UndoCageMovement(_undo_operation_data, false, _ok, SqlTrx);
