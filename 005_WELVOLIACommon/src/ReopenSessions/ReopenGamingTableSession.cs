@@ -119,7 +119,7 @@ namespace WELVOLIA.Common.ReopenSessions
       _ok = ReOpenCashierSession(_gaming_table_session.CashierSessionId, _ok, SqlTrx);
 
       // Open session for undo operation
-      _ok = OpenSession(_undo_operation_data.CashierSessionInfo, SqlTrx);
+      _ok = _ok && OpenSession(_undo_operation_data.CashierSessionInfo, SqlTrx);
 
       // Undo cage and dropbox movement
       _ok = UndoCageMovement(_undo_operation_data, _has_dropbox, _ok, SqlTrx);
