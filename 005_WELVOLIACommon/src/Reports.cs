@@ -823,16 +823,16 @@ namespace WELVOLIA.Common
       _sb.AppendLine("  --                                                                                                                                                              ");
       _sb.AppendLine("  SELECT                                                                                                                                                          ");
       _sb.AppendLine("           'HOLDER_GENDER' AS TD_TABLE                                                                                                                            ");
-      // The grouping code maps a NULL gender to 0 so it matches the name registered for key 0, but
-      // the GROUP BY is still on the raw column, so NULL and 0 would come out as two separate rows
-      // with TD_AGROUP 0.
+      // The grouping code maps a NULL gender to 0 so it matches the name registered for key 0, and
+      // the GROUP BY uses the same expression, so NULL and 0 come out as a single row with
+      // TD_AGROUP 0.
       _sb.AppendLine("         , ISNULL(AC_HOLDER_GENDER,0) TD_AGROUP                                                                                                                   ");
       _sb.AppendLine("         , COUNT(PS_VISITS)  TD_AFORO                                                                                                                             ");
       _sb.AppendLine("         , SUM(THEORETICAL_HOLD) TD_THEORETICAL_HOLD                                                                                                              ");
       _sb.AppendLine("         , SUM(PS_VISITS) TD_VISITS                                                                                                                               ");
       _sb.AppendLine("         , SUM(THEORETICAL_HOLD) / SUM(PS_VISITS) TD_ADT                                                                                                          ");
       _sb.AppendLine("    FROM   #ACCOUNT_VISITS                                                                                                                                        ");
-      _sb.AppendLine("  GROUP BY AC_HOLDER_GENDER                                                                                                                                       ");
+      _sb.AppendLine("  GROUP BY ISNULL(AC_HOLDER_GENDER,0)                                                                                                                             ");
       _sb.AppendLine("                                                                                                                                                                  ");
       _sb.AppendLine("  UNION ALL                                                                                                                                                       ");
       _sb.AppendLine("                                                                                                                                                                  ");
