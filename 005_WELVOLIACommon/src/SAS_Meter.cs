@@ -245,8 +245,8 @@ namespace WELVOLIA.Common
       {
 
         // Delete on an Added row removes it at once, while other rows stay in place as Deleted
-        // until AcceptChanges runs. For Added rows, the fixed index and Count are read after that
-        // removal, which can skip rows.
+        // until AcceptChanges runs. For Added rows, the index is stepped back after that removal,
+        // so the row that shifts into its place is still visited.
         for (Int32 _idx_row = 0; _idx_row < SasMeters.Rows.Count; _idx_row++)
         {
           _row = SasMeters.Rows[_idx_row];
@@ -264,6 +264,10 @@ namespace WELVOLIA.Common
 
             }
             _row.Delete();
+            if (_row.RowState == System.Data.DataRowState.Detached)
+            {
+              _idx_row--;
+            }
             _changed = true;
           }
         }
