@@ -24,10 +24,10 @@ namespace WELVOLIA.Common
       Byte[] _response;
 
       // Image.FromStream needs its stream to stay open for the image's lifetime under GDI+, so
-      // disposing the stream right after loading matters for later use of the image.
+      // the stream is left open for later use of the image.
       if (Load(out _extension, out _length, out _hash, out _response, out ResourceId, out ResourceName, ImageId, Trx))
       {
-        using (MemoryStream _memory_stream = new MemoryStream(_response))
+        MemoryStream _memory_stream = new MemoryStream(_response);
         {
           ResourceImage = Image.FromStream(_memory_stream);
         }
@@ -61,7 +61,8 @@ namespace WELVOLIA.Common
       // Image id 0 selects the main-screen picture.
       if (Load(out _extension, out _length, out _hash, out _response, out ResourceId, out ResourceName, 0,  Trx))
       {
-        using (MemoryStream _memory_stream = new MemoryStream(_response))
+        // The stream stays open for the image's lifetime, as GDI+ requires.
+        MemoryStream _memory_stream = new MemoryStream(_response);
         {
           ResourceImage = Image.FromStream(_memory_stream);
         }
@@ -200,10 +201,10 @@ namespace WELVOLIA.Common
       using (MemoryStream _memory_steam = new MemoryStream())
       {
         ResourceImage.Save(_memory_steam, ResourceImage.RawFormat);
-        // Position, not the buffer size, is the real byte count: GetBuffer returns the whole
-        // internal array, which can be longer than the written data.
+        // Position, not the buffer size, is the real byte count: ToArray copies only the
+        // written data.
         _length = (Int32)_memory_steam.Position;
-        _resource = _memory_steam.GetBuffer();
+        _resource = _memory_steam.ToArray();
       }
 
       _extension = WELVOLIA.Common.ImageFormatFileExtensionProvider.GetFileExtensionForImageFormat(ResourceImage);
@@ -220,10 +221,9 @@ namespace WELVOLIA.Common
       {
         return Save(ref ResourceId, Extension, 0, null, Trx);
       }
-      // GetBuffer may return an array longer than Length, so the stored length, not the array
-      // size, marks where the video data ends.
+      // ToArray copies exactly Length bytes, so the stored array holds only the video data.
       _length = (Int32)ResourceVideo.Length;
-      _resource = ResourceVideo.GetBuffer();
+      _resource = ResourceVideo.ToArray();
 
       return Save(ref ResourceId, Extension, _length, _resource, Trx);
     }
