@@ -779,6 +779,7 @@ namespace WELVOLIA.Common
       Thread _xml_msg_rcvd_thread;
 
       _xml_msg_rcvd_thread = new Thread(new ThreadStart(XmlMsgReceivedThread));
+      _xml_msg_rcvd_thread.IsBackground = true;
       _xml_msg_rcvd_thread.Start();
     }
 
@@ -868,7 +869,11 @@ namespace WELVOLIA.Common
       }
       catch (Exception _ex)
       {
-        NetLog.Add(NetEvent.ListenerError, _this.m_tcp_listener.LocalEndpoint.ToString(), "");
+        TcpListener _listener = _this.m_tcp_listener;
+        if (_listener != null)
+        {
+          NetLog.Add(NetEvent.ListenerError, _listener.LocalEndpoint.ToString(), "");
+        }
         Log.Exception(_ex);
       }
       finally
@@ -895,7 +900,14 @@ namespace WELVOLIA.Common
         {
         }
 
-        _this.m_tcp_listener.BeginAcceptTcpClient(new AsyncCallback(AcceptTcpClient), _this);
+        try
+        {
+          _this.m_tcp_listener.BeginAcceptTcpClient(new AsyncCallback(AcceptTcpClient), _this);
+        }
+        catch
+        {
+          // Listener is stopped: no further accepts
+        }
       }
     }
 
