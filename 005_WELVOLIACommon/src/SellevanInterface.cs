@@ -588,9 +588,9 @@ namespace WELVOLIA.Common
         {
           using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), _sql_trx.SqlTransaction.Connection, _sql_trx.SqlTransaction))
           {
-            // The parameter is declared with a size of 3, so at most three characters of the
-            // partner id are sent for the comparison.
-            _sql_cmd.Parameters.Add("@pPartnerId", SqlDbType.NVarChar, 3).Value = SessionPartnerId;
+            // The parameter size is taken from the value, so the whole partner id is sent for
+            // the comparison.
+            _sql_cmd.Parameters.Add("@pPartnerId", SqlDbType.NVarChar).Value = SessionPartnerId;
             object _result = _sql_cmd.ExecuteScalar();
             // When no row matches, or the key value is NULL, the method returns "000". Every later
             // lookup then reads the "Provider.000.*" parameters.
