@@ -80,7 +80,7 @@ namespace WELVOLIA.Common
       {
         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
         {
-          _cmd.Parameters.Add("@pPlaySession", SqlDbType.Int).Value = PlaySession;
+          _cmd.Parameters.Add("@pPlaySession", SqlDbType.BigInt).Value = PlaySession;
           // When no row matches, ExecuteScalar returns null and the cast throws; that is logged
           // and the method returns false with Value 0.
           Value = (Int64)_cmd.ExecuteScalar();
