@@ -31,10 +31,12 @@ namespace WELVOLIA.Common
       m_base_name = BaseName;
 
       // This constructor always keeps 31 days of history and never sets hourly mode.
+      m_days_to_delete_log = 31;
       Misc.ClearHistoryLogFiles("..\\LogFiles", "*.txt", 31);
       m_next_history_clear = DateTime.Now.AddDays(1).Date;
 
       th = new System.Threading.Thread(SimpleLoggerThread);
+      th.IsBackground = true;
       th.Start();
     }
 
@@ -97,6 +99,7 @@ namespace WELVOLIA.Common
       m_next_history_clear = DateTime.Now.AddDays(1).Date;
 
       th = new System.Threading.Thread(SimpleLoggerThread);
+      th.IsBackground = true;
       th.Start();
     }
 
@@ -173,7 +176,7 @@ namespace WELVOLIA.Common
 
         if (m_next_history_clear <= DateTime.Now)
         {
-          Misc.ClearHistoryLogFiles("..\\LogFiles", "*.txt", 31);
+          Misc.ClearHistoryLogFiles("..\\LogFiles", "*.txt", m_days_to_delete_log);
           m_next_history_clear = DateTime.Now.AddDays(1).Date;
         }
 
