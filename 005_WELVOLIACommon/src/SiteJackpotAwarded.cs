@@ -43,16 +43,15 @@ namespace WELVOLIA.Common
         // The date is written with its UTC offset by XML.XmlDateTimeString.
         _sb.AppendLine("<Datetime>" + XML.XmlDateTimeString(JackpotDatetime) + "</Datetime>");
         _sb.AppendLine("<LevelId>" + JackpotLevelId.ToString() + "</LevelId>");
-        // Text fields are put in without escaping, so values holding '<' or '&' give XML that does
-        // not parse back.
-        _sb.AppendLine("<LevelName>" + JackpotLevelName + "</LevelName>");
+        // Text fields are escaped, so values holding '<' or '&' still give XML that parses back.
+        _sb.AppendLine("<LevelName>" + System.Security.SecurityElement.Escape(JackpotLevelName) + "</LevelName>");
         _sb.AppendLine("<AmountCents>" + JackpotAmountCents.ToString() + "</AmountCents>");
-        _sb.AppendLine("<MachineName>" + JackpotMachineName + "</MachineName>");
+        _sb.AppendLine("<MachineName>" + System.Security.SecurityElement.Escape(JackpotMachineName) + "</MachineName>");
         _sb.AppendLine("</Jackpot>");
 
         _sb.AppendLine("<Winner>");
-        _sb.AppendLine("<Trackdata>" + WinnerTrackData + "</Trackdata>");
-        _sb.AppendLine("<HolderName>" + WinnerHolderName + "</HolderName>");
+        _sb.AppendLine("<Trackdata>" + System.Security.SecurityElement.Escape(WinnerTrackData) + "</Trackdata>");
+        _sb.AppendLine("<HolderName>" + System.Security.SecurityElement.Escape(WinnerHolderName) + "</HolderName>");
         _sb.AppendLine("</Winner>");
 
         _sb.AppendLine("<Parameters>");
