@@ -459,7 +459,7 @@ namespace WELVOLIA.Common
     {
       String _sql;
       String _us_interval;
-      String[] _prim = new String[] { "Provider", "TerminalType", "Date" };
+      String[] _prim = GroupByTerminalType ? new String[] { "Provider", "TerminalType", "Date" } : new String[] { "Provider", "Date" };
       DateTime _open_time_from;
       DateTime _open_time_to;
       Int32 _site_id;
@@ -603,7 +603,14 @@ namespace WELVOLIA.Common
 
       if (HasTerminal)
       {
-        _sql_where_additional = _sql_where_additional + " AND SPH_TERMINAL_ID IN " + TerminalList;
+        if (OnlyOneTerminal)
+        {
+          _sql_where_additional = _sql_where_additional + " AND SPH_TERMINAL_ID = " + TerminalList;
+        }
+        else
+        {
+          _sql_where_additional = _sql_where_additional + " AND SPH_TERMINAL_ID IN " + TerminalList;
+        }
       }
 
       if (HasGame)
@@ -943,7 +950,7 @@ namespace WELVOLIA.Common
     {
       String _sql;
 
-      _sql = Value.ToString("yyyy/MM/dd HH:mm:ss");
+      _sql = Value.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
       _sql = "CAST('" + _sql + "' AS DATETIME)";
 
       return _sql;
