@@ -66,7 +66,25 @@ namespace WELVOLIA.Common
 
       _cert2_server = new X509Certificate2(Certificate);
 
-      return true;
+      if (Errors == SslPolicyErrors.None)
+      {
+        return true;
+      }
+
+      // The servers present the same certificate file as the one selected locally: that one is
+      // accepted by its hash, any other certificate with errors is refused.
+      try
+      {
+        X509Certificate _cert_known;
+
+        _cert_known = OnLocalCertificateSelectionCallback(Sender, target_host, null, null, null);
+
+        return _cert2_server.GetCertHashString() == _cert_known.GetCertHashString();
+      }
+      catch
+      {
+        return false;
+      }
     } // OnRemoteCertificateValidation
 
 
