@@ -67,9 +67,8 @@ namespace WELVOLIA.Common
             if (_sql_rd.Read())
             {
               OperationId = _sql_rd.GetInt64(0);
-              // TR_ACCOUNT_ID is read as 64-bit but cast to Int32, so values above Int32.MaxValue
-              // wrap.
-              AccountId = (Int32)_sql_rd.GetInt64(1);
+              // TR_ACCOUNT_ID is read as 64-bit and kept at full width.
+              AccountId = _sql_rd.GetInt64(1);
               Amount = _sql_rd.GetDecimal(2);
 
               // The boxed column value must be an Int32 for this unboxing cast to succeed.
