@@ -40,7 +40,7 @@ namespace WELVOLIA.Common
         Int32 _mode;
 
         _mode = m_tax_custody_mode;
-        if (_mode == (Int32)TaxCustodyMode.TaxOnDeposit + 1)
+        if (_mode > (Int32)TaxCustodyMode.TaxOnDeposit && _mode <= (Int32)TaxCustodyMode.TaxOnDeposit + 3)
         {
           _mode = (Int32)TaxCustodyMode.TaxOnDeposit;
         }
