@@ -199,8 +199,8 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// Copies the whole stream from its start into the file; OpenWrite does not truncate, so a
-    /// longer existing file keeps its trailing bytes.
+    /// Copies the whole stream from its start into the file; an existing file is truncated first,
+    /// so none of its old bytes remain.
     /// </summary>
     public static void Save(Stream StreamFile, String FileName)
     {
@@ -208,7 +208,7 @@ namespace WELVOLIA.Common
       Byte[] _byte_buffer = new Byte[8192];
       Int32 _bytes_read;
 
-      _file_stream = File.OpenWrite(FileName);
+      _file_stream = File.Create(FileName);
 
       StreamFile.Position = 0;
       while ((_bytes_read = StreamFile.Read(_byte_buffer, 0, _byte_buffer.Length)) > 0)
