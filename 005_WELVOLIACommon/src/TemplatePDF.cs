@@ -102,11 +102,11 @@ namespace WELVOLIA.Common
 
       _prs = new Process();
       _prs.StartInfo = _startInfo;
-      _prs.Start();
+      Boolean _started = _prs.Start();
 
       // Gives the print handler a second to start before its window is asked to close.
       System.Threading.Thread.Sleep(1000);
-      if (!_prs.HasExited)
+      if (_started && !_prs.HasExited)
       {
         _prs.WaitForInputIdle();
         _prs.CloseMainWindow();
@@ -144,6 +144,7 @@ namespace WELVOLIA.Common
       AcroFields _form;
       PdfReader _reader = null;
       PdfStamper _stamper = null;
+      Boolean _filled = false;
 
       try
       {
@@ -251,6 +252,7 @@ namespace WELVOLIA.Common
         // Stops closing the stamper from closing the target stream, which is read later.
         _stamper.Writer.CloseStream = false;
 
+        _filled = true;
         return true;
       }
       catch (System.Exception ex)
@@ -270,9 +272,8 @@ namespace WELVOLIA.Common
           _reader.Close();
         }
 
-        // Toggles rather than clears the flag, so a Fill while changed leaves it clear and a Fill
-        // while unchanged sets it.
-        m_changed = !m_changed;
+        // Cleared only after a completed fill, so a failed Fill leaves the flag as it was.
+        m_changed = m_changed && !_filled;
       }
     }
 
@@ -515,7 +516,11 @@ namespace WELVOLIA.Common
     {
       if (m_changed)
       {
-        Fill();
+        if (!Fill())
+        {
+          m_current_pdf = "";
+          return;
+        }
         // GetTempFileName already returns a full path and creates an empty file, so the PDF is a
         // second file next to it.
         m_current_pdf = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetTempFileName() + ".pdf");
