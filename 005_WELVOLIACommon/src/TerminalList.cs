@@ -129,10 +129,13 @@ namespace WELVOLIA.Common
       AuditStringList(m_area, _sb);
       AuditStringList(m_bank, _sb);
       AuditStringList(m_terminal, _sb);
-      AuditStringList(m_warehouse_items, _sb);
-      AuditStringList(m_gaming_hall_items, _sb);
-      AuditStringList(m_cemetery_items, _sb);
-      AuditStringList(m_venue, _sb);
+      if (Misc.IsVenueEnabled())
+      {
+        AuditStringList(m_warehouse_items, _sb);
+        AuditStringList(m_gaming_hall_items, _sb);
+        AuditStringList(m_cemetery_items, _sb);
+        AuditStringList(m_venue, _sb);
+      }
 
       // When no table has rows, the None text follows the label, for example "Listed: None".
       return _elements + ": " + (_sb.ToString() != string.Empty ? _sb.ToString() : None);
@@ -271,17 +274,20 @@ namespace WELVOLIA.Common
         _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.TERM;
         _all_ids.Merge(m_terminal);
 
-        _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.WARE;
-        _all_ids.Merge(m_warehouse_items);
+        if (Misc.IsVenueEnabled())
+        {
+          _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.WARE;
+          _all_ids.Merge(m_warehouse_items);
 
-        _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.GAMINGHALL;
-        _all_ids.Merge(m_gaming_hall_items);
+          _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.GAMINGHALL;
+          _all_ids.Merge(m_gaming_hall_items);
 
-        _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.CEMETERY;
-        _all_ids.Merge(m_cemetery_items);
+          _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.CEMETERY;
+          _all_ids.Merge(m_cemetery_items);
 
-        _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.VENUE;
-        _all_ids.Merge(m_venue);
+          _dc_type.DefaultValue = GROUP_ELEMENT_TYPE.VENUE;
+          _all_ids.Merge(m_venue);
+        }
 
         // Any failure, such as a type missing from TypeList, is swallowed and the entries built so
         // far are returned.
@@ -585,6 +591,7 @@ namespace WELVOLIA.Common
             }
           }
         }
+        m_provider.AcceptChanges();
       }
     } // FromXml
 
