@@ -71,11 +71,10 @@ namespace WELVOLIA.Common
         DataTable _terminal_data;
         _sb = new StringBuilder();
 
-        // In the center setup the query does not select ar_external_id or bk_external_id. The
-        // Location paths read those columns, so they rely on the query below.
+        // Both setups select ar_external_id and bk_external_id, which the Location paths read.
         if ( m_is_center )
         {
-          _sb.AppendLine("    SELECT   terminals.*, pv_name, bk_name, bk_area_id, ar_name, ar_smoking ");
+          _sb.AppendLine("    SELECT   terminals.*, pv_name, bk_name, bk_area_id, ar_name, ar_external_id, bk_external_id, ar_smoking ");
         }
         else
         {
@@ -83,7 +82,7 @@ namespace WELVOLIA.Common
         }
         // This correlated subquery looks up the name of the terminal whose id matches
         // te_server_id. It yields NULL when there is no such terminal.
-        _sb.AppendLine("           , (select te_name from terminals where te_server_id = te_terminal_id) as te_server_name "); // terminal server name
+        _sb.AppendLine("           , (select srv.te_name from terminals srv where srv.te_terminal_id = terminals.te_server_id) as te_server_name "); // terminal server name
 
         _sb.AppendLine("      FROM   terminals                                          ");
         // In the center setup, terminals from every site share the provider rows with pv_site_id
@@ -407,9 +406,9 @@ namespace WELVOLIA.Common
   
               case ReportType.Location:
 
-                // A NULL position is passed on as a null Int32?. The smoking flag is cast
-                // directly, so this code expects ar_smoking to hold a Boolean.
-                _data.Add(Misc.LocationIDFromExternalsID(_row_data[MAP_COL_AR_EXTERNAL_ID].ToString(), _row_data[MAP_COL_BK_EXTERNAL_ID].ToString(), _row_data[MAP_COL_POSITION] == DBNull.Value ? (Int32?)null : (Int32?)_row_data[MAP_COL_POSITION], (Boolean)_row_data[MAP_COL_AR_SMOKING]));
+                // A NULL position is passed on as a null Int32?. A NULL smoking flag is passed on
+                // as false.
+                _data.Add(Misc.LocationIDFromExternalsID(_row_data[MAP_COL_AR_EXTERNAL_ID].ToString(), _row_data[MAP_COL_BK_EXTERNAL_ID].ToString(), _row_data[MAP_COL_POSITION] == DBNull.Value ? (Int32?)null : (Int32?)_row_data[MAP_COL_POSITION], _row_data[MAP_COL_AR_SMOKING] != DBNull.Value && (Boolean)_row_data[MAP_COL_AR_SMOKING]));
 
                 _data.Add(_row_data[MAP_COL_AREA]);
                 _data.Add(_row_data[MAP_COL_BANK]);
@@ -574,7 +573,7 @@ namespace WELVOLIA.Common
 
                 for ( int _i_drw = 0; _i_drw < m_terminal_data.Rows.Count; _i_drw++ )
                 {
-                  SourceTable.Rows[_i_drw][MAP_COL_LOCATION] = Misc.LocationIDFromExternalsID(m_terminal_data.Rows[_i_drw][MAP_COL_AR_EXTERNAL_ID].ToString(), m_terminal_data.Rows[_i_drw][MAP_COL_BK_EXTERNAL_ID].ToString(), m_terminal_data.Rows[_i_drw][MAP_COL_POSITION] != DBNull.Value ? (Int32?)m_terminal_data.Rows[_i_drw][MAP_COL_POSITION] : null, (Boolean)m_terminal_data.Rows[_i_drw][MAP_COL_AR_SMOKING]);
+                  SourceTable.Rows[_i_drw][MAP_COL_LOCATION] = Misc.LocationIDFromExternalsID(m_terminal_data.Rows[_i_drw][MAP_COL_AR_EXTERNAL_ID].ToString(), m_terminal_data.Rows[_i_drw][MAP_COL_BK_EXTERNAL_ID].ToString(), m_terminal_data.Rows[_i_drw][MAP_COL_POSITION] != DBNull.Value ? (Int32?)m_terminal_data.Rows[_i_drw][MAP_COL_POSITION] : null, m_terminal_data.Rows[_i_drw][MAP_COL_AR_SMOKING] != DBNull.Value && (Boolean)m_terminal_data.Rows[_i_drw][MAP_COL_AR_SMOKING]);
 
                   SourceTable.Rows[_i_drw][MAP_COL_AREA]     = m_terminal_data.Rows[_i_drw][MAP_COL_AREA]     != DBNull.Value ? m_terminal_data.Rows[_i_drw][MAP_COL_AREA]     : "";
                   SourceTable.Rows[_i_drw][MAP_COL_BANK]     = m_terminal_data.Rows[_i_drw][MAP_COL_BANK]     != DBNull.Value ? m_terminal_data.Rows[_i_drw][MAP_COL_BANK]     : "";
@@ -607,7 +606,7 @@ namespace WELVOLIA.Common
 
                   if ( _row_data != null )
                   {
-                    _source_row[MAP_COL_LOCATION] = Misc.LocationIDFromExternalsID(_row_data[MAP_COL_AR_EXTERNAL_ID].ToString(), _row_data[MAP_COL_BK_EXTERNAL_ID].ToString(), _row_data[MAP_COL_POSITION] != DBNull.Value ? (Int32?)_row_data[MAP_COL_POSITION] : null, (Boolean)_row_data[MAP_COL_AR_SMOKING]);
+                    _source_row[MAP_COL_LOCATION] = Misc.LocationIDFromExternalsID(_row_data[MAP_COL_AR_EXTERNAL_ID].ToString(), _row_data[MAP_COL_BK_EXTERNAL_ID].ToString(), _row_data[MAP_COL_POSITION] != DBNull.Value ? (Int32?)_row_data[MAP_COL_POSITION] : null, _row_data[MAP_COL_AR_SMOKING] != DBNull.Value && (Boolean)_row_data[MAP_COL_AR_SMOKING]);
 
                     _source_row[MAP_COL_AREA]     = _row_data[MAP_COL_AREA]     != DBNull.Value ? _row_data[MAP_COL_AREA]     : "";
                     _source_row[MAP_COL_BANK]     = _row_data[MAP_COL_BANK]     != DBNull.Value ? _row_data[MAP_COL_BANK]     : "";
