@@ -179,6 +179,7 @@ namespace WELVOLIA.Common
       // Start thread who gets printer status when printing a ticket
       Thread _thread_Printer = new Thread(TitoPrinterStatusThread);
       _thread_Printer.Name = "TitoPrinterStatusThread";
+      _thread_Printer.IsBackground = true;
       _thread_Printer.Start();
 
       return true;
