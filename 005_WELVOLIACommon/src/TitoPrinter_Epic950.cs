@@ -117,7 +117,7 @@ namespace WELVOLIA.Common
 
     /// <summary>
     /// Builds one command stream and sends it with a single SendString call. Returns false if the
-    /// port was never opened, if PortState is not exactly PortReady, or if the send reports
+    /// port was never opened, if the PortReady bit is not set, or if the send reports
     /// anything other than 1.
     /// </summary>
     public Boolean PrintTicket(TicketInfo Ticket)
@@ -131,9 +131,9 @@ namespace WELVOLIA.Common
           return false;
         }
 
-        // This is an exact comparison, so any extra bit set alongside PortReady (for example DSR)
-        // counts as not ready; GetPortState uses a mask instead.
-        if (m_printer_class.PortState() != (int)CodePortState.PortReady)
+        // GetPortState masks the bits, so an extra bit set alongside PortReady (for example DSR)
+        // still counts as ready.
+        if (GetPortState() != CodePortState.PortReady)
         {
           Log.Error("TitoPrinter. PortState is not ready");
 
