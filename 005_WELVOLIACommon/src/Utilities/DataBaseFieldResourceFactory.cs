@@ -55,18 +55,18 @@ namespace WELVOLIA.Common.Utilities
       Type propertyType = propertyInfo.PropertyType;
 
       Type targetType = IsNullableType(propertyInfo.PropertyType) ? Nullable.GetUnderlyingType(propertyInfo.PropertyType) : propertyInfo.PropertyType;
-      if (propertyType.IsEnum)
+      if (targetType.IsEnum)
       {
         propertyValue = GetEnumValue(targetType, propertyValue.ToString());
         if (propertyValue != null)
         {
-          propertyInfo.SetValue(instance, Enum.Parse(propertyType, propertyValue.ToString()), null);
+          propertyInfo.SetValue(instance, Enum.Parse(targetType, propertyValue.ToString()), null);
         }
       }
       else
       {
         // Invariant culture so "1.5" parses the same on every machine locale.
-        propertyValue = Convert.ChangeType(propertyValue, targetType, System.Globalization.CultureInfo.InvariantCulture);
+        propertyValue = propertyValue == null && IsNullableType(propertyType) ? null : Convert.ChangeType(propertyValue, targetType, System.Globalization.CultureInfo.InvariantCulture);
         propertyInfo.SetValue(instance, propertyValue, null);
       }
     }
