@@ -271,9 +271,8 @@ namespace WELVOLIA.Common
           // The first column must hold an Int32, otherwise the cast throws and is logged.
           if ((Int32)_dr[0] == FedEntityId)
           {
-            // The returned text is the first column of the matching row, so it equals FedEntityId
-            // as text.
-            _fedEntity_EXTNUM = _dr[0].ToString();
+            // The returned text is the state name, the second column of the matching row.
+            _fedEntity_EXTNUM = _dr[1].ToString();
             break;
           }
         }
