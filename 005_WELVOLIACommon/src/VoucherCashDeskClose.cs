@@ -591,7 +591,7 @@ namespace WELVOLIA.Common
           {
             _text = Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE") + ":";
             AddString("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", _text);
-            AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge);
+            AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge_a);
           }
           else
           {
@@ -756,7 +756,7 @@ namespace WELVOLIA.Common
           {
             _text = Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE") + ":";
             AddString("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", _text);
-            AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge);
+            AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge_b);
           }
           else
           {
