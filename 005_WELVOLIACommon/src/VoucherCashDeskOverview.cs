@@ -580,9 +580,9 @@ namespace WELVOLIA.Common
 
       if (_tito_mode && !_mico2_mode)
       {
-        // In TITO mode the cash-over label takes whatever text the expiration step left in the
-        // shared variable, which is the expired playable label or an empty one.
-        _resource_cards = _resource;
+        // In TITO mode the cash-over label uses the same cash-over caption as cashier sessions.
+        _resource_cards = _restar_shortfall_mb ? Resource.String("STR_VOUCHER_CASH_OVER_SHORTFALL")
+                          : Resource.String("STR_VOUCHER_CASH_OVER");
         _resource = Resource.String("STR_VOUCHER_STACKER_PENDING");
         _resource_deposits = Resource.String("STR_VOUCHER_STACKER_COLLECTED");
       }
