@@ -206,11 +206,12 @@ namespace WELVOLIA.Common
         SetParameterValue("@VOUCHER_ROUNDED_AMOUNT",
           Currency.Format(ChipsOperation.DevolutionRoundingSaleChips, CurrencyExchange.GetNationalCurrency()));
       }
-
-      // These run unconditionally after the block above, so whatever the rounding block set is
-      // cleared again.
-      SetParameterValue("@STR_VOUCHER_ROUNDED_AMOUNT", "");
-      SetParameterValue("@VOUCHER_ROUNDED_AMOUNT", "");
+      else
+      {
+        // Otherwise the rounded amount label and value are left empty.
+        SetParameterValue("@STR_VOUCHER_ROUNDED_AMOUNT", "");
+        SetParameterValue("@VOUCHER_ROUNDED_AMOUNT", "");
+      }
     }//LoadVoucherResources
 
     #endregion
