@@ -169,7 +169,9 @@ namespace WELVOLIA.Common
         if (ParametersCashSummary.IsFilterMovements)
         {
           _voucher_aux.AddString("DELIVERED_VALUE", "---");
+          _voucher_aux.AddString("SHORT_NAME", Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_COLL_DIFF_MISSING"));
           _voucher_aux.AddString("SHORT_VALUE", "---");
+          _voucher_aux.AddString("OVER_NAME", Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_COLL_DIFF_EXTRA"));
           _voucher_aux.AddString("OVER_VALUE", "---");
         }
         else
@@ -432,17 +434,16 @@ namespace WELVOLIA.Common
               _voucher_aux.AddString("CURRENCY_LEVEL", "left");
               _voucher_aux.AddString("SHORT_OVER_LEVEL", "sub-left");
 
-              // Assignment, not append: only the last CARD entry in the balance dictionary appears
-              // on the slip.
-              _str_concepts_bank_card = _voucher_aux.VoucherHTML;
+              // Every CARD entry in the balance dictionary is appended to the slip.
+              _str_concepts_bank_card += _voucher_aux.VoucherHTML;
               break;
 
             case CurrencyExchangeType.CHECK:
               _voucher_aux.AddString("CURRENCY_LEVEL", "left");
               _voucher_aux.AddString("SHORT_OVER_LEVEL", "sub-left");
 
-              // Assignment, not append: only the last CHECK entry appears.
-              _str_concepts_check = _voucher_aux.VoucherHTML;
+              // Every CHECK entry is appended.
+              _str_concepts_check += _voucher_aux.VoucherHTML;
               break;
 
             case CurrencyExchangeType.CASINOCHIP:
