@@ -211,7 +211,7 @@ namespace WELVOLIA.Common //Do not change namespace !!!
 
             // Type code 1003 is printed as a plain integer count, not as currency; every other
             // type goes through Currency.Format.
-            _is_type_star = Convert.ToInt32(_column_currency_iso_type[1]) == 1003;
+            _is_type_star = _column_currency_iso_type.Length > 1 && Convert.ToInt32(_column_currency_iso_type[1]) == 1003;
 
             // An empty cell, such as a DBNull value, prints as zero in the format of its type
             // instead of failing the conversion below.
