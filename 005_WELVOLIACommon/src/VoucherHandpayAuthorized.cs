@@ -196,10 +196,9 @@ namespace WELVOLIA.Common
         SetParameterValue("@TABLE_WITHHOLDING", _table_row_skeleton.ToString());
 
         // Added field for winning tax.
-        _percentage = Resource.String("STR_VOUCHER_HANDPAY_WITHHOLDING");
-        String.Format("{0:P2}", InputParams.TaxPct);
+        _percentage = String.Format("{0:P2}", InputParams.TaxPct);
 
-        // The percentage inserted here is the withholding label text, not TaxPct.
+        // The percentage inserted here is TaxPct formatted as a percentage.
         AddString("VOUCHER_TAX_DETAIL", Resource.String("STR_HANDPAY_TAX_DETAIL", new Object[] { _percentage.ToString() }));
         AddString("VOUCHER_BASE_TAX_NAME", Resource.String("STR_BASE"));
 
