@@ -348,7 +348,7 @@ namespace WELVOLIA.Common
       {
         _rng.GetBytes (_buffer_password);
       }
-      _buffer_password[0] = (Byte)Password.Length;
+      _buffer_password[0] = (Byte)System.Text.Encoding.UTF8.GetByteCount (Password);
       System.Text.Encoding.UTF8.GetBytes (Password, 0, Password.Length, _buffer_password, 1);
 
       _crypt_key = WASDB.Key (ClientId);
@@ -693,9 +693,11 @@ namespace WELVOLIA.Common
       m_connection_string = BuildConnectionString (UserBaseName);
 
       Thread connection_thread = new Thread (ConnectionThread);
+      connection_thread.IsBackground = true;
       connection_thread.Start ();
 
       Thread app_version_thread = new Thread (ApplicationVersionThread);
+      app_version_thread.IsBackground = true;
       app_version_thread.Start ();
     }
 
@@ -728,7 +730,11 @@ namespace WELVOLIA.Common
       {
         SqlTrx.Commit ();
       }
-      catch { ;}
+      catch
+      {
+        SqlTrx.Dispose ();
+        throw;
+      }
 
       SqlTrx.Dispose ();
     }
