@@ -140,6 +140,8 @@ namespace WELVOLIA.Common
         }
       }
 
+      _eod = reader.IsEmptyElement;
+
       while (!_eod)
       {
         _track_idx = Int32.Parse(XML.GetValue(reader, "TrackIndex"));
