@@ -608,7 +608,7 @@ namespace WELVOLIA.Common
       Random _rnd = new Random(ClientId);
       _rnd.NextBytes(_buffer_pass);
 
-      _buffer_pass[0] = (byte)Password.Length;
+      _buffer_pass[0] = (byte)System.Text.Encoding.UTF8.GetByteCount(Password);
       System.Text.Encoding.UTF8.GetBytes(Password, 0, Password.Length, _buffer_pass, 1);
 
       _key = Key(ClientId);
@@ -1036,11 +1036,10 @@ namespace WELVOLIA.Common
        {
          SqlTrx.Commit();
        }
-       catch
+       finally
        {
+         SqlTrx.Dispose();
        }
-
-      SqlTrx.Dispose();
     }
     static public void RollbackTransaction(SqlTransaction SqlTrx)
     {
@@ -2418,13 +2417,19 @@ namespace WELVOLIA.Common
           return null;
         }
 
+        if (String.IsNullOrEmpty(DbServer1))
+        {
+          DbServer1 = DbServer2;
+          DbServer2 = null;
+        }
+
         Boolean _worker_process = (MaxPoolSize > 1);
 
         return new SqlConnectionStringBuilder
         {
           ConnectTimeout          = 30,
           DataSource              = DbServer1,
-          FailoverPartner         = DbServer2,
+          FailoverPartner         = DbServer2 ?? String.Empty,
           InitialCatalog          = DataBase,
           IntegratedSecurity      = false,
           Pooling                 = _worker_process,
