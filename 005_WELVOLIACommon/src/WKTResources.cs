@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Text;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Security.Cryptography;
 
 
@@ -219,7 +220,8 @@ namespace WELVOLIA.Common
 
       // Image.FromStream throws if the bytes are not a valid image, and that exception is not
       // caught here.
-      using (MemoryStream _memory_stream = new MemoryStream(_resource_bytes))
+      // The stream must stay open for the lifetime of the image, so it is not disposed here.
+      MemoryStream _memory_stream = new MemoryStream(_resource_bytes);
       {
         ResourceImage = Image.FromStream(_memory_stream);
       }
@@ -382,8 +384,9 @@ namespace WELVOLIA.Common
 
       _memory_stream = new MemoryStream();
 
-      // RawFormat re-encodes the image in the format it was loaded from.
-      ResourceImage.Save(_memory_stream, ResourceImage.RawFormat);
+      // RawFormat re-encodes the image in the format it was loaded from; an in-memory bitmap has
+      // no encoder for its format, so it is encoded as BMP, the extension it is stored under.
+      ResourceImage.Save(_memory_stream, ResourceImage.RawFormat.Equals(ImageFormat.MemoryBmp) ? ImageFormat.Bmp : ResourceImage.RawFormat);
 
       Byte[] _resource_bytes;
       Int32 _length;
