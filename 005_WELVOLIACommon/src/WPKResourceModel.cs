@@ -132,7 +132,7 @@ namespace WELVOLIA.Common
     /// <returns>data as byte[]</returns>
     private Byte[] GetData()
     {
-      return this.ResourceData == null ? null : this.ResourceData.GetBuffer();
+      return this.ResourceData == null ? null : this.ResourceData.ToArray();
     }
 
     /// <summary>
