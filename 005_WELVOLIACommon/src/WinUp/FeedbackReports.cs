@@ -88,6 +88,11 @@ namespace WELVOLIA.Common.WinUp
       {
         // With no upper bound, the trailing AND is removed so the lower-bound clause stands alone.
         _builder = _builder.Replace(" AND ", "");
+
+        if (_builder.Length == 0)
+        {
+          _builder.AppendLine(" 1 = 1 ");
+        }
       }
 
       return _builder.ToString();
