@@ -126,9 +126,15 @@ namespace WELVOLIA.Common
               Interlocked.Increment(ref m_owner.m_num_working);
             }
 
-            // An exception from a task ends this worker's thread; the busy count is not
-            // decremented.
-            _task.Execute();
+            // An exception from a task does not end this worker's thread; the busy count is
+            // still decremented.
+            try
+            {
+              _task.Execute();
+            }
+            catch (Exception)
+            {
+            }
 
             if (m_owner != null)
             {
