@@ -407,16 +407,19 @@ namespace WELVOLIA.Common
       _value += DateTime.ToString("mm") + ":";
       _value += DateTime.ToString("ss");
 
-      // Negative offsets already carry their sign from Hours; zero gets an explicit "+".
+      // Non-negative offsets get an explicit "+", negative offsets a "-".
       if (_utc_offset.TotalMinutes >= 0)
       {
         _value += "+";
       }
+      else
+      {
+        _value += "-";
+      }
 
-      _value += _utc_offset.Hours.ToString("00") + ":";
-      // Minutes of a negative offset are also negative, so "00" formatting would show a minus
-      // sign, for example -03:30 comes out as "-03:-30".
-      _value += _utc_offset.Minutes.ToString("00");
+      _value += Math.Abs(_utc_offset.Hours).ToString("00") + ":";
+      // Hours and minutes are written as absolute values after the sign, for example -03:30.
+      _value += Math.Abs(_utc_offset.Minutes).ToString("00");
 
       return _value;
     }
