@@ -24,6 +24,7 @@ namespace WELVOLIA.Common
     /// this table, so a FederalEntity call has to come first.
     /// </summary>
     private static DataTable m_zip_list_filter = null;
+    private static readonly object m_zip_list_lock = new object();
     private static int m_tick_read_list = 0;
 
     /// <summary>
@@ -444,6 +445,8 @@ namespace WELVOLIA.Common
         return _dataTableReturn;
       }
 
+      lock (m_zip_list_lock)
+      {
       try
       {
         // FederalEntity filters the full list. Every other step filters m_zip_list_filter, which
@@ -451,14 +454,14 @@ namespace WELVOLIA.Common
         // and return an empty table.
         if (ParameterFilter == CASE_FEDERAL_ENTITY)
         {
-          _dataView = m_zip_list.DefaultView;
+          _dataView = new DataView(m_zip_list);
         }
         else
         {
-          _dataView = m_zip_list_filter.DefaultView;
+          _dataView = new DataView(m_zip_list_filter);
         }
 
-        // The RowFilter is set on the shared DefaultView and stays on it after this call.
+        // The RowFilter is set on a view used only by this call.
         _dataView.RowFilter = Filter;
 
         switch (ParameterFilter)
@@ -505,6 +508,7 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+      }
       }
 
       return _dataTableReturn;
