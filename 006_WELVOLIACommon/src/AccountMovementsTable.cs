@@ -48,8 +48,8 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// Null or empty track data stores "" without recording AccountId, so Save then matches rows
-    /// against the default account id of zero.
+    /// Null or empty track data stores "" and records AccountId, so Save then matches rows
+    /// against that account id.
     /// </summary>
     public void SetAccountTrackData(Int64 AccountId, String TrackData)
     {
@@ -58,6 +58,7 @@ namespace WELVOLIA.Common
       {
         // to ignore current db value when calling Save()
         m_track_data = "";
+        m_account_id = AccountId;
         return;
       }
 
