@@ -49,7 +49,7 @@ namespace WELVOLIA.Common
         case PROMOTION_TYPE.BIRTHDAY:
         case PROMOTION_TYPE.ANNIVERSARY:
           // Check if anniversary promotion was executed this year
-          _last_execute_opening = new DateTime(_last_execute_opening.Year, _last_execute_opening.Month, _now_opening.Day, _now_opening.Hour, _now_opening.Minute, 0);
+          _now_opening = new DateTime(_now_opening.Year, 1, 1);
 
           if (_last_execute_opening < _now_opening)
           {
