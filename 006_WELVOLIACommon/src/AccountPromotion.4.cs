@@ -383,8 +383,8 @@ namespace WELVOLIA.Common
           case ACCOUNT_PROMO_CREDIT_TYPE.CreditNR2:
           case ACCOUNT_PROMO_CREDIT_TYPE.UNR:
             if (AccountPromotion.type != PROMOTION_TYPE.PROMOTION_TYPE_EXTERNAL
-                || AccountPromotion.type != PROMOTION_TYPE.PROMOTION_REQUEST_TO_MOBILE
-                || AccountPromotion.type != PROMOTION_TYPE.PROMOTION_TYPE_EDITED_BY_USER)
+                && AccountPromotion.type != PROMOTION_TYPE.PROMOTION_REQUEST_TO_MOBILE
+                && AccountPromotion.type != PROMOTION_TYPE.PROMOTION_TYPE_EDITED_BY_USER)
             {
               _expiration_date = DateTime.MaxValue;
             }
