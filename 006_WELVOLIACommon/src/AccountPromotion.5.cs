@@ -132,7 +132,9 @@ namespace WELVOLIA.Common
           {
             // Pre-assigned and cash desk draw refund promotions use a different query builder;
             // every other type uses the default active promotion query.
-            switch ((Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE)AccountPromotion[7])
+            switch (AccountPromotion.Table.Columns.Contains("ACP_PROMO_TYPE") && !AccountPromotion.IsNull("ACP_PROMO_TYPE")
+                      ? (Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE)AccountPromotion[7]
+                      : Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.NORMAL)
             {
               case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.PRE_ASIGNADA:
               case Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.DEVOLUCION_CASHDESK_DRAW:
@@ -162,13 +164,13 @@ namespace WELVOLIA.Common
 
               // The expiration date parameter is added only for the types whose query uses it.
               // PROMOBOX and cash desk draw refunds also need the redeeming site id.
-              if (AccountPromotion.Table.Columns.Contains("ACP_PROMO_TYPE") &&
+              if (AccountPromotion.Table.Columns.Contains("ACP_PROMO_TYPE") && !AccountPromotion.IsNull("ACP_PROMO_TYPE") &&
                   (Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE)AccountPromotion[7] == Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.PRE_ASIGNADA)
               {
                 sql_command.Parameters.Add("@pExpirationDate", SqlDbType.DateTime).Value = AccountPromotion[SQL_COLUMN_ACP_EXPIRATION];
               }
 
-              if (AccountPromotion.Table.Columns.Contains("ACP_PROMO_TYPE"))
+              if (AccountPromotion.Table.Columns.Contains("ACP_PROMO_TYPE") && !AccountPromotion.IsNull("ACP_PROMO_TYPE"))
               {
                 if ((Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE)AccountPromotion[7] == Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.PROMOBOX ||
                     (Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE)AccountPromotion[7] == Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.DEVOLUCION_CASHDESK_DRAW)
