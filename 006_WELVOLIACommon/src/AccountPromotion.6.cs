@@ -379,10 +379,9 @@ namespace WELVOLIA.Common
             // EXCHANGE
             if (Action == Bralavia.Constants.Legacy.Promotions.ActionToPerform.EXCHANGE)
             {              
-              // This branch runs only if the gift request was already EXPIRED before the exchange.
-              // The EXCHANGE SELECT does not accept EXPIRED itself, so this condition is met only
-              // with unusual data.
-              if (_credit_type == ACCOUNT_PROMO_CREDIT_TYPE.ACP_CT_GIFT_REQUEST && _check_status == (Int32)ACCOUNT_PROMO_STATUS.ACP_EXPIRED)
+              // This branch runs for a gift request that was AWARDED before the exchange, the only
+              // gift request status the EXCHANGE SELECT accepts. The UPDATE then set it to EXPIRED.
+              if (_credit_type == ACCOUNT_PROMO_CREDIT_TYPE.ACP_CT_GIFT_REQUEST && _check_status == (Int32)ACCOUNT_PROMO_STATUS.ACP_AWARDED)
               {                
                 if (!GiftInstance.DB_GiftInstanceStatusByUniqueIdAccountId(_promo_unq, _account_id, Bralavia.Constants.Legacy.GIFT_REQUEST_STATUS.DELIVERED, SqlTrx))
                 {
