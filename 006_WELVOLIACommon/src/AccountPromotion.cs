@@ -262,9 +262,8 @@ namespace WELVOLIA.Common
                         _sql_cmd.Parameters.Add("@AwardedPromotionDiscounted", SqlDbType.Bit).SourceColumn = "ACP_AWARDED_PROMOTION_DISCOUNTED";
                         _sql_cmd.Parameters.Add("@AutoConversion", SqlDbType.Bit).SourceColumn = "ACP_AUTO_CONVERSION";
                         _sql_cmd.Parameters.Add("@IncludeRecharge", SqlDbType.Bit).SourceColumn = "ACP_INCLUDE_RECHARGE";
-                        // @MinCashIn is declared as Bit, so any value other than zero in
-                        // ACP_MIN_CASH_IN is stored as 1.
-                        _sql_cmd.Parameters.Add("@MinCashIn", SqlDbType.Bit).SourceColumn = "ACP_MIN_CASH_IN"; 
+                        // @MinCashIn is declared as Money, so ACP_MIN_CASH_IN keeps its amount.
+                        _sql_cmd.Parameters.Add("@MinCashIn", SqlDbType.Money).SourceColumn = "ACP_MIN_CASH_IN"; 
                         _sql_cmd.Parameters.Add("@MinSpent", SqlDbType.Money).SourceColumn = "ACP_MIN_SPENT";   
                         _sql_cmd.Parameters.Add("@MinSpentReward", SqlDbType.Money).SourceColumn = "ACP_MIN_SPENT_REWARD";                        
                         _sql_cmd.Parameters.Add("@NumTokens", SqlDbType.Money).SourceColumn = "ACP_NUM_TOKENS";
