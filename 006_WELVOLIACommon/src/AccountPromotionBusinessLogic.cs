@@ -408,16 +408,16 @@ namespace WELVOLIA.Common
         // to it.
         if (AssignedAmount == 0)
         {
-          _assigned_amount = Reward + AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id);
+          _assigned_amount = AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id);
         }
         else
         {
           _assigned_amount = AssignedAmount;
         }
 
-        // The monthly limit is checked against the total that already includes this reward when
-        // AssignedAmount is 0. Example: limit 1000, already assigned 800, reward 150 gives 950
-        // assigned and 50 pending. The reward is then cut to 50 and still awarded.
+        // The monthly limit is checked against the total already assigned, and the reward is
+        // compared with what remains. Example: limit 1000, already assigned 800, reward 250 gives
+        // 200 pending. The reward is then cut to 200 and still awarded.
         _pending_to_assign = (Decimal)_account_promotion.global_monthly_limit - _assigned_amount;
 
         // A reward exactly equal to the pending amount is neither below nor above it, so it is
