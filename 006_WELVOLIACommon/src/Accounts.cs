@@ -190,11 +190,12 @@ namespace WELVOLIA.Common
 
           // Rows where the promotion type selects a PlayPoint draw use the row's own bet amount
           // from column 18, treating null as 0. Other rows use the game's price.
-          IsPlayPoint = IsPlayPointDraw(PromoType);
+          Boolean RowIsPlayPoint = IsPlayPointDraw(PromoType);
+          IsPlayPoint |= RowIsPlayPoint;
 
-          // IsPlayPoint is overwritten on each row, so with several rows it reflects only the last
-          // one, while BetAmount is the sum over all rows.
-          if (IsPlayPoint)
+          // IsPlayPoint is true when any row selects a PlayPoint draw, while BetAmount is the sum
+          // over all rows.
+          if (RowIsPlayPoint)
           {
             PromoGameBetAmount = Row[18] != DBNull.Value ? (Decimal)Row[18] : 0;
           }
