@@ -545,6 +545,8 @@ namespace WELVOLIA.Common
                                , ENUM_TAX_TYPE.NONE
                                , ExpedInputParams
                                , ExpedOutputParams
+                               , HPTaxAmount
+                               , HandPayId
                                , isInternalRequest: isInternalRequest
                                , isPaymentByTicket: IsPaymentByTicket);
     } // DB_CardCreditRedeem
