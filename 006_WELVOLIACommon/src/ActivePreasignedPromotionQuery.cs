@@ -68,11 +68,10 @@ namespace WELVOLIA.Common
       _sb.AppendLine("         , ISNULL (ACP_PRIZE_TAX3,  0) ACP_PRIZE_TAX3              ");
       _sb.AppendLine("    FROM   ACCOUNT_PROMOTIONS                                      ");
       _sb.AppendLine("   WHERE   ACP_UNIQUE_ID  = @pUniqueId                             ");
-      // This filter also includes NOT_AWARDED rows of any promo type, while the UPDATE touches
-      // them only for the PACIN type, so the snapshot can hold rows that are not updated.
-      _sb.AppendLine("     AND   ACP_STATUS     in (@pStatusAwarded, @pStatusPreAssigned,");
-      _sb.AppendLine("                              @pStatusPendingDraw, @pStatusBought, ");
-      _sb.AppendLine("                               @pStatusNotAwarded)                 ");
+      // This filter includes NOT_AWARDED rows only for the PACIN type, the same as the UPDATE.
+      _sb.AppendLine("     AND   ( (ACP_STATUS     in (@pStatusAwarded, @pStatusPreAssigned,");
+      _sb.AppendLine("                              @pStatusPendingDraw, @pStatusBought) ) ");
+      _sb.AppendLine("     OR      (ACP_STATUS     = @pStatusNotAwarded AND ACP_PROMO_TYPE = @pPromotionTypePacin) )  ");
 
       // Insert/Update ACCOUNT_PROMOTIONS
       _sb.AppendLine("   UPDATE  ACCOUNT_PROMOTIONS ");
