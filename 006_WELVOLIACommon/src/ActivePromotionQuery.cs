@@ -52,11 +52,10 @@ namespace WELVOLIA.Common
       _sb.AppendLine("         , ISNULL (ACP_PRIZE_TAX3,  0) ACP_PRIZE_TAX3              ");
       _sb.AppendLine("    FROM   ACCOUNT_PROMOTIONS                                      ");
       _sb.AppendLine("   WHERE   ACP_UNIQUE_ID  = @pUniqueId                             ");
-      // The copy takes not-awarded rows of any promotion type, but the UPDATE changes them only
-      // for the PACIN type.
-      _sb.AppendLine("     AND   ACP_STATUS     in (@pStatusAwarded, @pStatusPreAssigned,");
-      _sb.AppendLine("                              @pStatusPendingDraw, @pStatusBought, ");
-      _sb.AppendLine("                               @pStatusNotAwarded)                 ");
+      // The copy takes the same rows as the UPDATE: not-awarded rows only for the PACIN type.
+      _sb.AppendLine("     AND   ( (ACP_STATUS  in (@pStatusAwarded, @pStatusPreAssigned,");
+      _sb.AppendLine("                              @pStatusPendingDraw, @pStatusBought) ) ");
+      _sb.AppendLine("     OR      (ACP_STATUS  = @pStatusNotAwarded AND ACP_PROMO_TYPE = @pPromotionTypePacin) ) ");
 
       _sb.AppendLine("   UPDATE  ACCOUNT_PROMOTIONS ");
       _sb.AppendLine("      SET                     ");
