@@ -181,8 +181,11 @@ namespace WELVOLIA.Common
         _print_dialog.PrintToFile = false;
         _print_dialog.AllowPrintToFile = false;
         _print_dialog.AllowSomePages = false;
-        // The dialog result is ignored, so Cancel still prints with the current settings.
-        _print_dialog.ShowDialog();
+        // Nothing is printed unless the user confirms the dialog.
+        if (_print_dialog.ShowDialog() != DialogResult.OK)
+        {
+          return false;
+        }
         
         _printer_name = _print_dialog.PrinterSettings.PrinterName;
         return Print(Filename, _printer_name, _print_dialog.PrinterSettings.Copies);
