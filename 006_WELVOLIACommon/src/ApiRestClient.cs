@@ -47,9 +47,11 @@ namespace WELVOLIA.Common
                     // Data is only read for PUT and POST. A null dictionary throws here, and the
                     // outer catch turns that into an "Exception" result.
                     foreach (KeyValuePair<string, string> entry in data)
-                        sb.AppendFormat(" \"{0}\": \"{1}\", ", entry.Key, entry.Value);
+                        sb.AppendFormat(" \"{0}\": \"{1}\", ", escapeJson(entry.Key), escapeJson(entry.Value));
 
-                    sb.Append("}");
+                    if (data.Count > 0) sb.Length -= 2;
+
+                    sb.Append(" }");
 
                     json = sb.ToString();
 
@@ -212,7 +214,7 @@ namespace WELVOLIA.Common
             try
             {
                 // pattern to parse a json -- Format "key": "value"
-                var regex = new Regex("\"(\\w+)\": ?(.*)\"?");
+                var regex = new Regex("\"(\\w+)\"\\s*:\\s*(\"(?:[^\"\\\\]|\\\\.)*\"|\\[[^\\]]*\\]|[^,}\\r\\n]*)");
 
                 var matches = regex.Matches(input);
                 foreach (Match m in matches)
@@ -234,6 +236,25 @@ namespace WELVOLIA.Common
                 Log.Error(_log_message_indicator + ex);
             }
             return resultDict;
+        }
+
+        private static string escapeJson(string value)
+        {
+            if (value == null) return null;
+            var sb = new StringBuilder(value.Length);
+            foreach (var c in value)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    default:
+                        if (c < ' ') sb.AppendFormat("\\u{0:x4}", (int)c);
+                        else sb.Append(c);
+                        break;
+                }
+            }
+            return sb.ToString();
         }
 
         /// <summary>
