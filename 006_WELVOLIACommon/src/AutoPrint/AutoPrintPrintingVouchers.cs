@@ -168,7 +168,7 @@ namespace WELVOLIA.Common.AutoPrint
                     // still commit.
                     if (_pending_ticket.Status.Equals(AutoPrintConfig.AutoPrintStatus.Pending))
                     {
-                        PrintHtml(m_thread_process_pending_tickets_queue, Instance_Printer, _pending_ticket.Html, _pending_ticket.VoucherId);
+                        PrintHtml(m_thread_process_pending_tickets_queue, Instance_Printer, _pending_ticket.Html);
 
                         // Delete and status update share one transaction and commit even when
                         // either reports failure; the failure is only logged.
