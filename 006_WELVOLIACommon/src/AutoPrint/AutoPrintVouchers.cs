@@ -95,8 +95,8 @@ namespace WELVOLIA.Common.AutoPrint
                         }
                     }
 
-                    // Only cashout-enabled printers count as configured, so workers on printers
-                    // configured only for other types are flagged to stop.
+                    // Printers configured for any enabled type count as configured, so workers on
+                    // printers no longer configured are flagged to stop.
                     KillOrphanPrinterThreads();
                 }
                 catch (Exception _ex)
@@ -117,11 +117,18 @@ namespace WELVOLIA.Common.AutoPrint
                 foreach (String _printer in m_dicc_running_threads.Keys)
                 {
                     _found = false;
-                    foreach (String _printer_conf in AutoPrintConfig.CashoutEnabledPrinters)
+                    foreach (AutoPrintConfig.VoucherType _type in AutoPrintConfig.TypesEnabled)
                     {
-                        if (_printer_conf.Equals(_printer))
+                        foreach (String _printer_conf in AutoPrintConfig.GetPrintersByTypeVoucher(_type))
                         {
-                            _found = true;
+                            if (_printer_conf.Equals(_printer))
+                            {
+                                _found = true;
+                                break;
+                            }
+                        }
+                        if (_found)
+                        {
                             break;
                         }
                     }
@@ -140,12 +147,20 @@ namespace WELVOLIA.Common.AutoPrint
         }
 
         /// <summary>
-        /// True when at least one cashout-enabled printer is installed. An empty list gives false.
+        /// True when at least one printer configured for an enabled type is installed. An empty list gives false.
         /// </summary>
         private static Boolean IsPrinterListInformed()
         {
             Boolean _is_valid_printer = false;
-            string[] _list_printers = AutoPrintConfig.CashoutEnabledPrinters.ToArray();
+            List<String> _configured_printers = new List<String>();
+            foreach (AutoPrintConfig.VoucherType _type in AutoPrintConfig.TypesEnabled)
+            {
+                foreach (String _configured in AutoPrintConfig.GetPrintersByTypeVoucher(_type))
+                {
+                    _configured_printers.Add(_configured);
+                }
+            }
+            string[] _list_printers = _configured_printers.ToArray();
 
             if (_list_printers.Length > 0)
             {
