@@ -33,9 +33,10 @@ namespace WELVOLIA.Common.AutoPrint.SQL
         {
             StringBuilder _sb = new StringBuilder();
 
-            // Removes every queued type for the session, not only one voucher type.
+            // Removes only the queued row for the session and the given voucher type.
             _sb.AppendLine(" DELETE FROM   AUTO_PRINT_PENDING_GENERATION_VOUCHER ");
             _sb.AppendLine("       WHERE   APPGV_SESSION_ID = @pSessionId        ");
+            _sb.AppendLine("         AND   APPGV_TYPE = @pVoucherType            ");
 
             return _sb.ToString();
         } // GetSQLDeleteAutoPrintPendingPrintGenerationVouchers
