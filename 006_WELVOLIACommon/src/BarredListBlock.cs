@@ -215,9 +215,9 @@ namespace WELVOLIA.Common
                Log.Warning("The account in barred list could not be blocked");
             }
 
-            // Skips accounts that are already blocked or that carry a GUI block reason. Because of
-            // this, an unblock request (m_block false) on a blocked account does nothing.
-            if (!_account_data.Blocked && !Accounts.ExistsBlockReasonInMask(AccountBlockReason.FROM_GUI, Accounts.ConvertOldBlockReason((int)_account_data.BlockReason)))
+            // When blocking, skips accounts that are already blocked or that carry a GUI block
+            // reason. When unblocking (m_block false), acts only on blocked accounts.
+            if (m_block ? (!_account_data.Blocked && !Accounts.ExistsBlockReasonInMask(AccountBlockReason.FROM_GUI, Accounts.ConvertOldBlockReason((int)_account_data.BlockReason))) : _account_data.Blocked)
             {
                if (!BlockUnlockAccount(_account_data, m_block, m_reason, _db_trx.SqlTransaction))
                {
