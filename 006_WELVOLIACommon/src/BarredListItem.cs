@@ -153,15 +153,18 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// The type name and message are read from RowData at ordinals 1 and 2, not from the result of
-    /// the Select call.
+    /// The type name and message are read at ordinals 1 and 2 from the row that the Select call
+    /// finds in the types table.
     /// </summary>
     private void LoadBarredListItem(DataRow RowData, DataTable Types)
     {
-      Types.Select("BKLT_ID_TYPE = " + this.id_Type.ToString());
       LoadBarredListItem(RowData, false);
-      ListTypeName = GetString(RowData, BLKF_METAPHONE_KEY_LIST_TYPE_NAME_TABLETYPE);
-      ListMessage = GetString(RowData, BLKF_METAPHONE_KEY_LIST_MESSAGE_TABLETYPE);
+      DataRow[] _type_rows = Types.Select("BKLT_ID_TYPE = " + this.id_Type.ToString());
+      if (_type_rows.Length > 0)
+      {
+        ListTypeName = GetString(_type_rows[0], BLKF_METAPHONE_KEY_LIST_TYPE_NAME_TABLETYPE);
+        ListMessage = GetString(_type_rows[0], BLKF_METAPHONE_KEY_LIST_MESSAGE_TABLETYPE);
+      }
     }
 
     /// <summary>
@@ -247,11 +250,11 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// A null Document throws here, and the public callers catch the exception and report no match.
+    /// A null Document never matches.
     /// </summary>
     private Boolean CompareDocuments(Int32 DocType, String Document)
     {
-      if (DocType == this.DocumentType && Document.ToLower().Trim() == this.Document.ToLower().Trim())
+      if (DocType == this.DocumentType && Document != null && Document.ToLower().Trim() == this.Document.ToLower().Trim())
       {
         return true;
       }
