@@ -229,8 +229,7 @@ namespace WELVOLIA.Common
       {
         using (DB_TRX _db_trx = new DB_TRX())
         {
-          DB_Read(ImageId, _db_trx.SqlTransaction);
-          ImageIsLoaded = true;
+          ImageIsLoaded = DB_Read(ImageId, _db_trx.SqlTransaction);
         }
       }
     }
@@ -440,6 +439,7 @@ namespace WELVOLIA.Common
 
         m_ms = new MemoryStream();
         Image.Save(m_ms, Image.RawFormat);
+        m_ms.Position = 0;
         ImageIsLoaded = true;
 
         // Id is reset to 0 so that a following save inserts the file as a new resource.
@@ -501,9 +501,9 @@ namespace WELVOLIA.Common
       if (!System.IO.File.Exists(_m_file_name))
       {
         using (MemoryStream ms = new MemoryStream(m_image))
+        using (System.Drawing.Image _file_img = System.Drawing.Image.FromStream(ms))
         {
-          Image = Image.FromStream(ms);
-          Image.Save(_m_file_name);
+          _file_img.Save(_m_file_name);
         }
       }
       if (System.IO.File.Exists(_m_file_name))
