@@ -459,6 +459,7 @@ namespace WELVOLIA.Common
 
       // Thread that process XML received events
       Thread _xml_rcvd_thread = new System.Threading.Thread(XmlMsgReceivedThread);
+      _xml_rcvd_thread.IsBackground = true;
       _xml_rcvd_thread.Start();
     }
 
@@ -508,8 +509,8 @@ namespace WELVOLIA.Common
       }
       finally
       {
-        // After Stop, AcceptTcpClient still runs for the pending accept and dereferences this null
-        // listener.
+        // After Stop, AcceptTcpClient still runs for the pending accept; it finds the listener
+        // closed or null and queues no further accept.
         m_tcp_listener = null;
       }
     }
@@ -561,7 +562,14 @@ namespace WELVOLIA.Common
       }
       catch (Exception _ex)
       {
-        NetLog.Add(NetEvent.StartFailed, _secure_tcp_server.m_tcp_listener.LocalEndpoint.ToString(), "");
+        try
+        {
+          NetLog.Add(NetEvent.StartFailed, _secure_tcp_server.m_tcp_listener.LocalEndpoint.ToString(), "");
+        }
+        catch
+        {
+          // Listener is stopped (null, or its socket already closed by Stop)
+        }
         Log.Exception(_ex);
       }
       finally
@@ -591,7 +599,14 @@ namespace WELVOLIA.Common
 
         // The next accept is queued even after a failure, so one bad connection does not stop the
         // listener.
-        _secure_tcp_server.m_tcp_listener.BeginAcceptTcpClient(new AsyncCallback(AcceptTcpClient), _secure_tcp_server);
+        try
+        {
+          _secure_tcp_server.m_tcp_listener.BeginAcceptTcpClient(new AsyncCallback(AcceptTcpClient), _secure_tcp_server);
+        }
+        catch
+        {
+          // Listener is stopped: no further accepts
+        }
 
         _secure_tcp_server = null;
       }
