@@ -21,8 +21,7 @@ namespace Bralavia.Logger
     private Thread th;
 
     /// <summary>
-    /// Used only by the two-argument constructor; the one-argument constructor and the daily purge
-    /// use 31 days.
+    /// Days of history kept at start and by the daily purge: 31 for the one-argument constructor.
     /// </summary>
     private short m_days_to_delete_log = 90;//3 Months
 
@@ -36,9 +35,11 @@ namespace Bralavia.Logger
       }
       m_base_name = BaseName;
 
+      m_days_to_delete_log = 31;
       Tools.ClearHistoryLogFiles("..\\LogFiles", "*.txt", 31);
       m_next_history_clear = DateTime.Now.AddDays(1).Date;
       th = new Thread(SimpleLoggerThread);
+      th.IsBackground = true;
       th.Start();
     }
 
@@ -88,6 +89,7 @@ namespace Bralavia.Logger
       
       m_next_history_clear = DateTime.Now.AddDays(1).Date;
       th = new Thread(SimpleLoggerThread);
+      th.IsBackground = true;
       th.Start();
     }
 
@@ -166,7 +168,7 @@ namespace Bralavia.Logger
         }
         if (m_next_history_clear <= DateTime.Now)
         {
-          Utilities.Tools.ClearHistoryLogFiles("..\\LogFiles", "*.txt", 31);
+          Utilities.Tools.ClearHistoryLogFiles("..\\LogFiles", "*.txt", m_days_to_delete_log);
           m_next_history_clear = DateTime.Now.AddDays(1).Date;
         }
 
