@@ -667,7 +667,7 @@ namespace WELVOLIA.Common
       String _terminal_type_str;
 
 
-      _primary_keys = new String[] { "Provider", "TerminalType", "Date" };
+      _primary_keys = GroupByTerminalType ? new String[] { "Provider", "TerminalType", "Date" } : new String[] { "Provider", "Date" };
 
       _from_opening = DateTime.MinValue;
       _to_opening = DateTime.MaxValue;
@@ -905,7 +905,14 @@ namespace WELVOLIA.Common
 
       if (HasTerminal)
       {
-        _sql_where += " AND SPH_TERMINAL_ID IN " + TerminalList;
+        if (OnlyOneTerminal)
+        {
+          _sql_where += " AND SPH_TERMINAL_ID = " + TerminalList;
+        }
+        else
+        {
+          _sql_where += " AND SPH_TERMINAL_ID IN " + TerminalList;
+        }
       }
 
       if (HasGame)
@@ -1319,7 +1326,7 @@ namespace WELVOLIA.Common
 
       _date_str = "";
 
-      _date_str = Value.ToString("yyyy/MM/dd HH:mm:ss");
+      _date_str = Value.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
       _date_str = "CAST('" + _date_str + "' AS DATETIME)";
 
       return _date_str;
