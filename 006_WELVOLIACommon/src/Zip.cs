@@ -78,8 +78,8 @@ namespace WELVOLIA.Common
     #region Members
 
     /// <summary>
-    /// Both tables are shared by every caller with no lock, so a reload and a filter can run at the
-    /// same time.
+    /// Both tables are shared by every caller. Filters run one at a time under m_zip_list_lock; a
+    /// reload replaces m_zip_list with a new table and can run beside a filter.
     /// </summary>
     private static DataTable m_zip_list = null;
     /// <summary>
@@ -87,6 +87,7 @@ namespace WELVOLIA.Common
     /// steps filter this table, so FederalEntity must be queried first.
     /// </summary>
     private static DataTable m_zip_list_filter = null;
+    private static readonly object m_zip_list_lock = new object();
     private static int m_tick_read_list = 0;
 
     //    CZS_COUNTRY_ISO2 CZS_MODE CZS_FORMAT      CZS_REGEX                    
@@ -439,15 +440,16 @@ namespace WELVOLIA.Common
         return _dataTable_item;
       }
 
+      lock (m_zip_list_lock)
+      {
       try
       {
         DataView _dataView = null;
         switch (ParameterFilter)
         {
           case CASE_FEDERAL_ENTITY:
-            // This changes the RowFilter of the shared DefaultView, which other readers of
-            // m_zip_list also see.
-            _dataView = m_zip_list.DefaultView;
+            // The RowFilter is set on a view used only by this call.
+            _dataView = new DataView(m_zip_list);
             _dataView.RowFilter = Filter;
 
             _dataTable_item = _dataView.ToTable(TABLE_NAME, true, SQL_FEDERAL_ENTITY);
@@ -458,25 +460,25 @@ namespace WELVOLIA.Common
           case CASE_DELEGATION:
             // If no FederalEntity query has run yet, m_zip_list_filter is null; the exception is
             // caught and an empty table is returned.
-            _dataView = m_zip_list_filter.DefaultView;
+            _dataView = new DataView(m_zip_list_filter);
             _dataView.RowFilter = Filter;
             _dataTable_item = _dataView.ToTable(TABLE_NAME, true, SQL_DELEGATION);
             break;
 
           case CASE_COLONY:
-            _dataView = m_zip_list_filter.DefaultView;
+            _dataView = new DataView(m_zip_list_filter);
             _dataView.RowFilter = Filter;
             _dataTable_item = _dataView.ToTable(TABLE_NAME, true, SQL_COLONY);
             break;
 
           case CASE_CITY:
-            _dataView = m_zip_list_filter.DefaultView;
+            _dataView = new DataView(m_zip_list_filter);
             _dataView.RowFilter = Filter;
             _dataTable_item = _dataView.ToTable(TABLE_NAME, true, SQL_CITY);
             break;
 
           default:
-            _dataView = m_zip_list_filter.DefaultView;
+            _dataView = new DataView(m_zip_list_filter);
             _dataView.RowFilter = Filter;
             _dataTable_item = _dataView.ToTable();
             break;
@@ -500,6 +502,7 @@ namespace WELVOLIA.Common
       catch (Exception ex)
       {
         Log.Exception(ex);
+      }
       }
 
       return _dataTable_item;
