@@ -457,5 +457,41 @@ namespace WELVOLIA.Tests
         LanguageResource.NationalCurrencyData = null;
       }
     }
+
+    // Stop with an accept pending: the accept's callback finds no listener and the process goes on.
+    [Fact]
+    public void SecureTcpServerStopsWithAnAcceptPending()
+    {
+      EchoServer _server = new EchoServer();
+      _server.Start();
+      _server.Stop();
+      Thread.Sleep(2000);
+
+      EchoServer _other = new EchoServer();
+      _other.Start();
+      using (System.Net.Sockets.TcpClient _client = new System.Net.Sockets.TcpClient())
+      {
+        _client.Connect(System.Net.IPAddress.Loopback, _other.LocalEndpoint.Port);
+        // The server reads before it lists the client, so the message is sent once it is listed.
+        for (Int32 _i = 0; _i < 150 && _other.Clients.Count == 0; _i++)
+        {
+          Thread.Sleep(100);
+        }
+        Byte[] _out = Encoding.UTF8.GetBytes("<WCP>after stop</WCP>");
+        _client.GetStream().Write(_out, 0, _out.Length);
+        Assert.True(_other.Received.WaitOne(15000));
+      }
+    }
+
+    // A password with accented letters comes back whole from the stored (encrypted) form.
+    [Fact]
+    public void WgdbUserPasswordsKeepTheirNonAsciiLetters()
+    {
+      System.Reflection.BindingFlags _flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+      Byte[] _stored = (Byte[])typeof(WGDB).GetMethod("EncryptUserPassword", _flags).Invoke(null, new Object[] { 7, "Contraseña-Café" });
+      String _read = (String)typeof(WGDB).GetMethod("DecryptUserPassword", _flags).Invoke(null, new Object[] { 7, _stored });
+
+      Assert.Equal("Contraseña-Café", _read);
+    }
   }
 }

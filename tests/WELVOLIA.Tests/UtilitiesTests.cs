@@ -129,5 +129,41 @@ namespace WELVOLIA.Tests
       Assert.True(File.Exists(_new));
       Assert.True(File.Exists(_other));
     }
+
+    public class Throwing : Bralavia.Utilities.Task
+    {
+      public override void Execute()
+      {
+        throw new InvalidOperationException("task failed");
+      }
+
+      public override void Execute(Bralavia.Utilities.Task[] Tasks)
+      {
+        throw new InvalidOperationException("batch failed");
+      }
+    }
+
+    // A task that throws neither ends its worker nor leaves it counted as busy.
+    [Fact]
+    public void WorkerPoolsGoOnAfterATaskThrows()
+    {
+      Counted.Done = new CountdownEvent(1);
+      WorkerPool _pool = new WorkerPool("UnitThrowPool", 1);
+      _pool.EnqueueTask(new Throwing());
+      _pool.EnqueueTask(new Counted());
+      Assert.True(Counted.Done.Wait(15000));
+      for (Int32 _i = 0; _i < 50 && _pool.AvailableWorkers < 1; _i++)
+      {
+        Thread.Sleep(100);
+      }
+      Assert.Equal(1, _pool.AvailableWorkers);
+
+      Counted.Done = new CountdownEvent(1);
+      WorkerPool _batch = new WorkerPool("UnitThrowBatch", 1, true);
+      _batch.EnqueueTask(new Throwing());
+      Thread.Sleep(3000);
+      _batch.EnqueueTask(new Counted());
+      Assert.True(Counted.Done.Wait(15000));
+    }
   }
 }
