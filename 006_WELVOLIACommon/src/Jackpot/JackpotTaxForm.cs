@@ -1323,11 +1323,14 @@ namespace WELVOLIA.Common.Jackpot
       {
         // read file to get bytes
         _file = File.OpenRead(SourceFile);
-        _buffer = new Byte[_file.Length];
-        // A single Read call is relied on to fill the buffer, and the length cast to Int32 limits
-        // the file to under 2 GB. A read failure is only logged, and the document list is then
-        // missing this file.
-        _file.Read(_buffer, 0, (Int32)_file.Length);
+        using (_file)
+        {
+          _buffer = new Byte[_file.Length];
+          // A single Read call is relied on to fill the buffer, and the length cast to Int32 limits
+          // the file to under 2 GB. A read failure is only logged, and the document list is then
+          // missing this file.
+          _file.Read(_buffer, 0, (Int32)_file.Length);
+        }
         ((List<IDocument>)DocList).Add(new ReadOnlyDocument(SourceFile, _buffer));
       }
       catch (Exception)
