@@ -148,7 +148,15 @@ namespace WELVOLIA.Common
 
     public Decimal Value(Int32 LevelId)
     {
-      // Reads row LevelId - 1, which matches LevelId only when the table has no level 0 row first.
+      // Finds the row whose LevelId matches, so a level 0 row first does not shift the levels.
+      // Otherwise falls back to row LevelId - 1.
+      foreach (DataRow _dr in this.Values.Rows)
+      {
+        if (Convert.ToInt32(_dr[0]) == LevelId)
+        {
+          return Convert.ToDecimal(_dr[1]);
+        }
+      }
       return Convert.ToDecimal(this.Values.Rows[LevelId - 1][1]);
     } // Value
 
@@ -184,8 +192,7 @@ namespace WELVOLIA.Common
 
     public String[] Audits() 
     {
-      // Slot 0 holds the enabled flag. Each row is written at the index equal to its LevelId, so a
-      // level 0 row replaces the flag, and a LevelId above the row count overflows the array.
+      // Slot 0 holds the enabled flag. Each row is written at the slot after its row position.
       String[] _audit_list = new String[this.Values.Rows.Count + 1];
       String _str_name;
 
@@ -203,7 +210,7 @@ namespace WELVOLIA.Common
         // Convert.ToInt32 rounds any fraction.
         _str_name += this.FormatMoney ? ((Currency)Convert.ToDecimal(_dr[1])).ToString() : Convert.ToInt32(_dr[1]).ToString();
 
-        _audit_list[Convert.ToInt32(_dr[0])] = _str_name;
+        _audit_list[this.Values.Rows.IndexOf(_dr) + 1] = _str_name;
       }
 
       return _audit_list;
