@@ -217,9 +217,9 @@ namespace WELVOLIA.Common.NoteScanner
 
       foreach (DataRow _row in _currencies_set.Tables[0].Rows)
       {
-        // Column 3 (Limit) is not checked here, so a missing limit fails at the int cast instead
-        // of skipping the row.
-        if (_row[0] == null || _row[1] == null || _row[2] == null)
+        // A DataRow gives DBNull rather than null for a missing value, so a row missing any of
+        // the four columns is skipped.
+        if (_row.IsNull(0) || _row.IsNull(1) || _row.IsNull(2) || _row.IsNull(3))
           continue;
 
         // The column order fixes the values: column 0 is ISO_CODE and column 1 is CurrencyId,
