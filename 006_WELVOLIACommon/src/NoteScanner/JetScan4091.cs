@@ -132,8 +132,8 @@ namespace WELVOLIA.Common.NoteScanner
     }
 
     /// <summary>
-    /// Stopping only sets the flag; the thread exits on its next loop check and closes the port in
-    /// its finally block.
+    /// Sets the stop flag and waits until the thread exits on its next loop check and closes the
+    /// port in its finally block.
     /// </summary>
     public bool CloseConnection()
     {
@@ -141,6 +141,14 @@ namespace WELVOLIA.Common.NoteScanner
 
       // Releases a paused thread so it can see the stop flag and exit.
       ev_resume.Set();
+
+      // Waits for the reading thread to finish, so a later Initialize cannot overlap with it.
+      System.Threading.Thread _old_thread = m_thread;
+      if (_old_thread != null && _old_thread != System.Threading.Thread.CurrentThread)
+      {
+        _old_thread.Join();
+      }
+
       m_thread = null;
 
       return true;
