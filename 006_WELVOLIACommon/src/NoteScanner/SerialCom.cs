@@ -281,10 +281,8 @@ namespace WELVOLIA.Common.NoteScanner
     {
       Byte[] _bytes;
 
-      // Each char becomes two bytes in UTF-16 little-endian order, so "AB" becomes four bytes: 41
-      // 00 42 00.
-      _bytes = new Byte[str.Length * sizeof(char)];
-      System.Buffer.BlockCopy(str.ToCharArray(), 0, _bytes, 0, _bytes.Length);
+      // Encoded as UTF-8, one byte per ASCII char, so "AB" becomes two bytes: 41 42.
+      _bytes = System.Text.Encoding.UTF8.GetBytes(str);
 
       return _bytes;
     }
@@ -296,7 +294,7 @@ namespace WELVOLIA.Common.NoteScanner
     /// <returns></returns>
     private static String GetString(Byte[] bytes)
     {
-      // Replies are decoded as UTF-8, while commands are sent as UTF-16 bytes by GetBytes.
+      // Replies are decoded as UTF-8, as commands are encoded by GetBytes.
       return System.Text.Encoding.UTF8.GetString(bytes);
     }
 
