@@ -207,10 +207,9 @@ namespace WELVOLIA.Common.OCL.Implementation
                         _ac_mov_table = new AccountMovementsTable(_cashier_session_info);
                         _cm_mov_table = new CashierMovementsTable(_cashier_session_info);
 
-                        // Both the operation insert and the credit run on _db_trx. The inner
-                        // return leaves the block, so the Commit below is never reached on this
-                        // path and the transaction is disposed without committing.
-                        return Accounts.DB_CardCreditAdd(new RechargeInputParameters()
+                        // Both the operation insert and the credit run on _db_trx, committed
+                        // below only when both succeed.
+                        if (!Accounts.DB_CardCreditAdd(new RechargeInputParameters()
                         {
                             AccountId = _card_data.AccountId,
                             AccountLevel = _card_data.PlayerTracking.CardLevel,
@@ -222,27 +221,30 @@ namespace WELVOLIA.Common.OCL.Implementation
                             IsChipsOperation = _operation_code == OperationCode.CHIPS_SALE,
                             ChipSaleRegister = false
                         }, _new_operation_id, _ac_mov_table, _cm_mov_table, m_amount, _operation_id, _promo_re, _promo_nr, _deposit, null,
-                            ParticipateInCashDeskDraw.NOT_SET, _operation_code, _db_trx.SqlTransaction, null, out _recharge_output);
-
-
-
+                            ParticipateInCashDeskDraw.NOT_SET, _operation_code, _db_trx.SqlTransaction, null, out _recharge_output))
+                        {
+                            return false;
+                        }
                     }
                     catch (Exception _ex)
                     {
                         Log.Exception(_ex);
+
+                        return false;
                     }
 
-                    // Reached only when an exception was caught above. Whatever work finished
-                    // before the exception is then committed.
+                    // Reached only when the inner block completes without error. The work done is
+                    // committed.
                     _db_trx.Commit();
                 }
             }
             catch (Exception _ex)
             {
                 Log.Exception(_ex);
+
+                return false;
             }
 
-            // Returns true after any caught exception, whether or not the recharge was applied.
             return true;
         }
 
