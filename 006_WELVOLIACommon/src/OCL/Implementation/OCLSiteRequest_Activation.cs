@@ -47,13 +47,15 @@ namespace WELVOLIA.Common.OCL.Implementation
     }
 
     /// <summary>
-    /// The cast throws InvalidCastException unless Source is an activation; detail fields are not
-    /// copied here.
+    /// The cast throws InvalidCastException unless Source is an activation; the XML details are not
+    /// copied, the provider account id and password are.
     /// </summary>
     public OCLSiteRequest_Activation(IOCLSiteRequests Source)
       : base(Source.RequestId, Source.RequestTransactionSequenceId, Source.RequestAccountId, Source.RequestType, Source.RequestStatus, Source.RequestCreated, Source.RequestLastUpdated, Source.RequestPriority, Source.RequestNumRemainingTries, String.Empty)
     {
       this.RequestAccountId      = ((OCLSiteRequest_Activation)Source).RequestAccountId;
+      this.RequestProviderAccountId  = ((OCLSiteRequest_Activation)Source).RequestProviderAccountId;
+      this.RequestProviderPassword   = ((OCLSiteRequest_Activation)Source).RequestProviderPassword;
     }
 
     public override void DetailsDeserialize(String XmlContent)
