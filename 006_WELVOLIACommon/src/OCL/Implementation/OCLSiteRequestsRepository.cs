@@ -47,8 +47,7 @@ namespace WELVOLIA.Common.OCL.Implementation
         lock (m_lock_repository)
         {
 
-          // TOP has no ORDER BY, so the rows within a page are not guaranteed to be the lowest
-          // ids.
+          // Ordered by id, so the rows within a page are the lowest ids after the given one.
           _sb.AppendLine(" SELECT  TOP 10 DSR_REQUEST_ID                                   ");
           _sb.AppendLine("        ,       DSR_TRANSACTION_SEQ_ID                           ");
           _sb.AppendLine("        ,       DSR_ACCOUNT_ID                                   ");
@@ -62,6 +61,7 @@ namespace WELVOLIA.Common.OCL.Implementation
           _sb.AppendLine("   FROM   DATACENTER_SITE_REQUESTS                               ");
           _sb.AppendLine("  WHERE   DSR_REQUEST_ID > @pLastPendingRequest                  ");
           _sb.AppendLine("  AND     DSR_STATUS = @pPendingStatus                           ");
+          _sb.AppendLine("  ORDER BY DSR_REQUEST_ID                                        ");
 
           using (DB_TRX _db_trx = new DB_TRX())
           {
@@ -364,8 +364,9 @@ namespace WELVOLIA.Common.OCL.Implementation
       }
       catch (Exception _ex)
       {
-        // An exception is only logged and execution continues to the final return.
         Bralavia.Logger.Log.Exception(_ex);
+
+        return false;
       }
 
       return true;
