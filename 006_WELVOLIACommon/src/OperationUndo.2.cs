@@ -630,9 +630,9 @@ namespace WELVOLIA.Common
         _session_balance = Cashier.UpdateSessionBalance(Trx, CashierSessionId, 0, GU_USER_TYPE.USER);
       }
 
-      // The balance is compared with the operation's recorded amount, not with the amount summed
-      // from the movements.
-      return ((Decimal)_session_balance >= (Decimal)AccountOperation.Amount);
+      // The balance for the ISO code and type is compared with the amount gathered from the
+      // movements in that currency.
+      return ((Decimal)_session_balance >= IsoAmount);
 
     } // HasEnoughCashToUndo
 
