@@ -210,8 +210,8 @@ namespace WELVOLIA.Common
 
           #region Save Detected patterns, Generated Alarms, Mailing, LastAlarm
 
-          // The next run resumes after the highest id in this block. The block is not ordered by
-          // id, so MAX is used instead of the last row.
+          // The next run resumes after the highest id in this block. The block is ordered by id,
+          // so it holds the lowest ids after the last run.
           _last_alarm_id = (Int64)_dt_alarms.Compute("MAX(ALARM_ID)", String.Empty);
 
           using (DB_TRX _db_trx = new DB_TRX())
@@ -517,6 +517,7 @@ namespace WELVOLIA.Common
         _sb.AppendLine("          , AL_DATETIME AS " + ALARM_COLUMN_ALARM_DETECTION_TIME);
         _sb.AppendLine("   FROM   ALARMS");
         _sb.AppendLine("  WHERE   AL_ALARM_ID > @pInitialAlarm");
+        _sb.AppendLine(" ORDER BY   AL_ALARM_ID ASC");
 
         using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
         {
@@ -876,16 +877,20 @@ namespace WELVOLIA.Common
 
             _new_pending.CreateKey(_model.pattern_id, Identifier, CodeValue);
 
-            // Only one open NO_ORDER instance per pattern and identifier is allowed. Note that
-            // return ends the whole call, so templates later in the loop are not checked for this
-            // alarm.
+            // Only one open NO_ORDER instance per pattern and identifier is allowed; this template
+            // is skipped and the later ones are still checked for this alarm.
             if(_model.pattern_type == Patterns.PATTERN_TYPE.NO_ORDER){
+              Boolean _already_open = false;
               foreach(PendingPattern _active in PatternList.Values){
                 if(_active.State == (Int32)Patterns.PATTERN_STATE.CREATED || _active.State == (Int32)Patterns.PATTERN_STATE.PENDING){
                   if(_active.pattern_id == _new_pending.pattern_id && _active.element_identifier == _new_pending.element_identifier){
-                    return; //No More processes, already identify one element
+                    _already_open = true; //Already identify one element
                   }
                 }
+              }
+              if (_already_open)
+              {
+                continue;
               }
             }
             // The key includes the alarm value, so the same start alarm reached twice in one row
