@@ -191,9 +191,12 @@ namespace WELVOLIA.Common
 
          using (MemoryStream _ms = new MemoryStream(_image_bytes, 0, _image_bytes.Length))
          {
-            // The image is built from a stream that the using block closes once this returns.
-            // Later saves of the image rely on whatever Image.FromStream kept from it.
-            return Image.FromStream(_ms, false, false);
+            // The image is copied into a new bitmap so it does not depend on the stream that the
+            // using block closes once this returns.
+            using (Image _img = Image.FromStream(_ms, false, false))
+            {
+               return new Bitmap(_img);
+            }
          }
       }
 
