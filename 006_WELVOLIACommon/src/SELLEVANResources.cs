@@ -44,7 +44,8 @@ namespace WELVOLIA.Common
       // method through the SELLEVAN_IMAGES row.
       if (Load(out Extension, out Length, out Hash, out Data, out ResourceId, out ResourceName, ImageId, Trx))
       {
-        using (System.IO.MemoryStream ms = new System.IO.MemoryStream(Data))
+        // The stream stays open for the image's lifetime, as GDI+ requires.
+        System.IO.MemoryStream ms = new System.IO.MemoryStream(Data);
         {
           // The bytes are decoded by System.Drawing. Data that is not a picture format it knows
           // throws here, and that exception is not caught in this method.
@@ -80,7 +81,8 @@ namespace WELVOLIA.Common
       Byte[] Data = null;
       if (Load(out Extension, out Length, out Hash, out Data, out ResourceId, out ResourceName, ImageId, Trx))
       {
-        using (System.IO.MemoryStream ms = new System.IO.MemoryStream(Data))
+        // The stream stays open for the image's lifetime, as GDI+ requires.
+        System.IO.MemoryStream ms = new System.IO.MemoryStream(Data);
         {
           ResourceImage = System.Drawing.Image.FromStream(ms);
         }
@@ -324,11 +326,10 @@ namespace WELVOLIA.Common
         // The image is written in its own RawFormat, so a JPEG stays JPEG rather than being
         // re-encoded to another format.
         ResourceImage.Save(_memory_stream, ResourceImage.RawFormat);
-        // Length comes from the stream position because GetBuffer can return an array longer than
-        // the bytes written. For example, 1 500 bytes written into a 2 048-byte buffer gives
-        // Length 1 500.
+        // Length comes from the stream position, and ToArray copies only the bytes written. For
+        // example, 1 500 bytes written into a 2 048-byte buffer gives Length 1 500.
         Length = (Int32)_memory_stream.Position;
-        BinaryImageData = _memory_stream.GetBuffer();
+        BinaryImageData = _memory_stream.ToArray();
       }
 
       // Save the binary into the DB
@@ -413,11 +414,10 @@ namespace WELVOLIA.Common
 
       // Convert the image to byte[]
       Byte[] BytesData;
-      // Length is the stream's logical length. GetBuffer below hands over the whole internal
-      // array, which may be longer than that.
+      // Length is the stream's logical length, and ToArray copies exactly that many bytes.
       Int32 Length = (int)ResourceVideo.Length;
 
-      BytesData = ResourceVideo.GetBuffer();
+      BytesData = ResourceVideo.ToArray();
       // Save the binary into the DB
 
       return Save(ref ResourceId, Extension, Length, BytesData, Trx, Recycle);
