@@ -200,7 +200,8 @@ namespace WELVOLIA.Common
 
       if (Load (ResourceId, out _ext, out _len, out _hash, out _data, Trx))
       {
-        using (MemoryStream _ms = new MemoryStream (_data))
+        // The stream stays open for the image's lifetime, as GDI+ requires.
+        MemoryStream _ms = new MemoryStream (_data);
         {
           ResourceImage = Image.FromStream (_ms);
         }
@@ -355,12 +356,13 @@ namespace WELVOLIA.Common
       else
       {
         _ms = new MemoryStream ();
-        // Encodes in the image's own format (RawFormat) rather than a fixed one.
-        ResourceImage.Save (_ms, ResourceImage.RawFormat);
-        // Position after writing is the byte count. GetBuffer returns the stream's internal array,
-        // which can be longer, so the real size travels in _len.
+        // Encodes in the image's own format (RawFormat) rather than a fixed one; an in-memory
+        // bitmap has no encoder for its format, so it is encoded as BMP, the extension it is
+        // stored under.
+        ResourceImage.Save (_ms, ResourceImage.RawFormat.Equals (System.Drawing.Imaging.ImageFormat.MemoryBmp) ? System.Drawing.Imaging.ImageFormat.Bmp : ResourceImage.RawFormat);
+        // Position after writing is the byte count, and ToArray copies only the bytes written.
         _len = (Int32)_ms.Position;
-        _data = _ms.GetBuffer ();
+        _data = _ms.ToArray ();
         _ext = ImageFormatFileExtensionProvider.GetFileExtensionForImageFormat (ResourceImage);
 
         return Save (ref ResourceId, _ext, _len, _data, Trx);
