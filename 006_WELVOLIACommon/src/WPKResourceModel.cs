@@ -82,7 +82,7 @@ namespace WELVOLIA.Common
         return null;
       }
 
-      return this.ResourceData.GetBuffer();
+      return this.ResourceData.ToArray();
     }
 
     private byte[] GetHash()
