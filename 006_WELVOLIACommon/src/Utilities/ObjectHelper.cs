@@ -24,9 +24,8 @@ namespace WELVOLIA.Common.Utilities
             _propType = _prop.PropertyType;
             _innerType = IsNullableType(_prop.PropertyType) ? Nullable.GetUnderlyingType(_prop.PropertyType) : _prop.PropertyType;
             
-            // The enum branch is taken only for non-nullable enums, because a nullable enum type
-            // reports IsEnum as false.
-            if (_propType.IsEnum)
+            // The underlying type is tested, so a nullable enum also takes the enum branch.
+            if (_innerType.IsEnum)
             {
                 // PropertyValue from Description ( DB Resource )
                 propertyValue = GetEnumValue(_innerType, propertyValue.ToString());
@@ -35,14 +34,14 @@ namespace WELVOLIA.Common.Utilities
                 // error is raised.
                 if (propertyValue != null)
                 {
-                    _prop.SetValue(instance, Enum.Parse(_propType, propertyValue.ToString()), null);    
+                    _prop.SetValue(instance, Enum.Parse(_innerType, propertyValue.ToString()), null);    
                 }
             }
             else
             {
                 // Convert.ChangeType targets the underlying type, so a nullable int property
-                // receives a converted int.
-                propertyValue = Convert.ChangeType(propertyValue, _innerType, CultureInfo.InvariantCulture);
+                // receives a converted int; null clears a nullable property.
+                propertyValue = propertyValue == null && IsNullableType(_propType) ? null : Convert.ChangeType(propertyValue, _innerType, CultureInfo.InvariantCulture);
                 _prop.SetValue(instance, propertyValue, null);
             }
         }
