@@ -93,6 +93,12 @@ namespace WELVOLIA.Common.WinUp
             else 
             {
                 sb = sb.Replace(" AND ","");
+
+                // With no bounds at all, an always-true condition keeps the WHERE clause valid.
+                if (sb.Length == 0)
+                {
+                    sb.AppendLine(" 1 = 1 ");
+                }
             }
 
             return sb.ToString();
