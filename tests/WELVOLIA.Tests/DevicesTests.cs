@@ -326,5 +326,60 @@ namespace WELVOLIA.Tests
       Assert.Equal(0, _result.TPVRechargeData.OperationId);
       Assert.True(WELVOLIA.Common.PinPad.PinPadExtern.SaveTPVRechargePinPadExtern(null, 77, null));
     }
+
+    // Note counter settings (issue 41): a denominations entry missing a value, such as its limit, is left out and
+    // the other entries still load.
+    [Fact]
+    public void NoteCounterDenominationMissingAValueIsLeftOut()
+    {
+      List<AcceptedCurrencies> _currencies;
+
+      _currencies = CommonScannerFunctions.CurrenciesFromXml("<CurrenciesList>"
+        + "<Currencies><ISO_CODE>MXN</ISO_CODE><CurrencyId>X20</CurrencyId><Denomination>20</Denomination><Limit>5</Limit></Currencies>"
+        + "<Currencies><ISO_CODE>MXN</ISO_CODE><CurrencyId>X50</CurrencyId><Denomination>50</Denomination></Currencies>"
+        + "</CurrenciesList>");
+
+      Assert.Single(_currencies);
+      Assert.Equal(20m, _currencies[0].Denomination);
+    }
+
+    // Alarm patterns (issue 41): an alarm that a NO_ORDER pattern already open for its terminal would start again
+    // still starts the other patterns that begin with it.
+    [Fact]
+    public void AlarmStartsTheOtherPatternsWhenANoOrderOneIsAlreadyOpen()
+    {
+      Dictionary<Int64, PatternTemplate> _templates;
+      Dictionary<String, PendingPattern> _open;
+      Stack<String> _ordered;
+      PendingPattern _pending;
+      System.Data.DataTable _alarms;
+      DateTime _now;
+
+      _now = DateTime.Now;
+      _templates = new Dictionary<Int64, PatternTemplate>();
+      _templates.Add(1, new PatternTemplate { pattern_id = 1, pattern_type = Patterns.PATTERN_TYPE.NO_ORDER, pattern_elements = new Int64[] { 100, 200 }, life_time = 60 });
+      _templates.Add(2, new PatternTemplate { pattern_id = 2, pattern_type = Patterns.PATTERN_TYPE.CONSECUTIVE, pattern_elements = new Int64[] { 100, 300 }, life_time = 60 });
+
+      _pending = new PendingPattern { pattern_id = 1, pattern_type = (Int32)Patterns.PATTERN_TYPE.NO_ORDER, pattern_elements = new Int64[] { 100, 200 },
+                                      element_values = new Int64[] { 50, 0 }, element_identifier = 7, first_element_time = _now, last_element_time = _now };
+      _pending.State = (Int32)Patterns.PATTERN_STATE.CREATED;
+      _pending.CreateKey(1, 7, 50);
+      _open = new Dictionary<String, PendingPattern> { { _pending.Key, _pending } };
+
+      _alarms = new System.Data.DataTable();
+      _alarms.Columns.Add("ALARM_ID", typeof(Int64));
+      _alarms.Columns.Add("ELEMENT_IDENTIFIER", typeof(Int64));
+      _alarms.Columns.Add("ELEMENT_IDENTIFIER_NAME", typeof(String));
+      _alarms.Columns.Add("ALARM_CODE", typeof(Int32));
+      _alarms.Columns.Add("ALARM_DATETIME", typeof(DateTime));
+      _alarms.Rows.Add(51L, 7L, "Terminal 7", 100, _now);
+
+      _ordered = null;
+      Assert.True(Patterns.PatternLookUp(_alarms, _templates, ref _open, ref _ordered));
+
+      Assert.Equal(2, _open.Count);
+      Assert.True(_open.ContainsKey("2-7-51"));
+      Assert.Equal(new Int64[] { 51, 0 }, _open["2-7-51"].element_values);
+    }
   }
 }

@@ -145,5 +145,28 @@ namespace WELVOLIA.Tests
       Assert.Equal("Gold = 250", _audits[2]);
       Assert.Equal(Resource.String("STR_UC_CARD_CARD_HOLDER_ANONYMOUS"), _copy.Description(0));
     }
+
+    // Tiers and levels (issue 41): with the anonymous level first, a level's value is read from its own row, and the
+    // audit keeps the enabled flag first, then one entry per row.
+    [Fact]
+    public void LevelsList_WithTheAnonymousLevelReadsEachLevelsOwnRow()
+    {
+      LevelsList _list;
+      String[] _audits;
+
+      SetThreeTiers();
+
+      _list = new LevelsList(true);
+      _list.Enabled = true;
+      _list.Values.Rows[2]["Value"] = 250;
+      Assert.Equal(0m, _list.Value(1));
+      Assert.Equal(250m, _list.Value(2));
+
+      _audits = _list.Audits();
+      Assert.Equal(5, _audits.Length);
+      Assert.Equal(Resource.String("STR_OPTIONS_BTN_OSK_ENABLE") + " = " + Resource.String("STR_FORMAT_GENERAL_BUTTONS_YES"), _audits[0]);
+      Assert.Equal(Resource.String("STR_UC_CARD_CARD_HOLDER_ANONYMOUS") + " = 0", _audits[1]);
+      Assert.Equal("Gold = 250", _audits[3]);
+    }
   }
 }
