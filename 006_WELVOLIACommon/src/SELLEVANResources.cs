@@ -324,8 +324,9 @@ namespace WELVOLIA.Common
       using (MemoryStream _memory_stream = new MemoryStream())
       {
         // The image is written in its own RawFormat, so a JPEG stays JPEG rather than being
-        // re-encoded to another format.
-        ResourceImage.Save(_memory_stream, ResourceImage.RawFormat);
+        // re-encoded to another format; an in-memory bitmap has no encoder for its format, so it
+        // is encoded as BMP, the extension it is stored under.
+        ResourceImage.Save(_memory_stream, ResourceImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.MemoryBmp) ? System.Drawing.Imaging.ImageFormat.Bmp : ResourceImage.RawFormat);
         // Length comes from the stream position, and ToArray copies only the bytes written. For
         // example, 1 500 bytes written into a 2 048-byte buffer gives Length 1 500.
         Length = (Int32)_memory_stream.Position;
