@@ -233,8 +233,8 @@ namespace WELVOLIA.Common
       {
         _type_column.DefaultValue = GROUP_ELEMENT_TYPE.GROUP;
         // Merge adds the source rows, and the missing Type column of each row takes the current
-        // DefaultValue. The default must be set before each Merge call. A null venue table throws
-        // here, and the empty catch then returns no rows.
+        // DefaultValue. The default must be set before each Merge call. The venue tables exist
+        // only when venues are enabled, so they are merged only then.
         _aux_dt.Merge(m_group);
 
         _type_column.DefaultValue = GROUP_ELEMENT_TYPE.PROVIDER;
@@ -252,17 +252,20 @@ namespace WELVOLIA.Common
         _type_column.DefaultValue = GROUP_ELEMENT_TYPE.TERMINAL;
         _aux_dt.Merge(m_terminal);
 
-        _type_column.DefaultValue = GROUP_ELEMENT_TYPE.WAREHOUSE;
-        _aux_dt.Merge(m_warehouse_items);
+        if (WELVOLIA.CommonA.Misc.IsVenueEnabled())
+        {
+          _type_column.DefaultValue = GROUP_ELEMENT_TYPE.WAREHOUSE;
+          _aux_dt.Merge(m_warehouse_items);
 
-        _type_column.DefaultValue = GROUP_ELEMENT_TYPE.GAMING_HALL;
-        _aux_dt.Merge(m_gaming_hall_items);
+          _type_column.DefaultValue = GROUP_ELEMENT_TYPE.GAMING_HALL;
+          _aux_dt.Merge(m_gaming_hall_items);
 
-        _type_column.DefaultValue = GROUP_ELEMENT_TYPE.CEMETERY;
-        _aux_dt.Merge(m_cemetery_items);
+          _type_column.DefaultValue = GROUP_ELEMENT_TYPE.CEMETERY;
+          _aux_dt.Merge(m_cemetery_items);
 
-        _type_column.DefaultValue = GROUP_ELEMENT_TYPE.VENUE;
-        _aux_dt.Merge(m_venue);
+          _type_column.DefaultValue = GROUP_ELEMENT_TYPE.VENUE;
+          _aux_dt.Merge(m_venue);
+        }
 
         _type_column.DefaultValue = GROUP_ELEMENT_TYPE.GAMING_TABLES;
         _aux_dt.Merge(m_gaming_table);
@@ -559,6 +562,7 @@ namespace WELVOLIA.Common
           }
         }
       }
+      m_provider.AcceptChanges();
     }//FromXml
 
     #endregion // Public
