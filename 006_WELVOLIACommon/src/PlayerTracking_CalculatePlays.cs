@@ -156,7 +156,10 @@ namespace WELVOLIA.Common
             using (DB_TRX _db_trx = new DB_TRX())
             {
               Boolean _is_session_open;
-              IsGTSessionOpen(_gaming_table_id, _db_trx.SqlTransaction, out _is_session_open);
+              if (!IsGTSessionOpen(_gaming_table_id, _db_trx.SqlTransaction, out _is_session_open))
+              {
+                continue;
+              }
 
               // With no open cashier session on the table, every session seated at it is ended,
               // and the table is then skipped for this pass.
@@ -597,6 +600,7 @@ namespace WELVOLIA.Common
       Int32 _table_idle_plays;           // Gaming Table - Idle plays
       Int32 _play_to_auto_paused;        // Gaming Table - Play to auto paused
       Int32 _play_to_auto_excluded;      // Gaming Table - Play to auto excluded
+      Int32 _counter_update_bet;         // Play Session - Counter for update now
       CashierSessionInfo _cashier_info;  // CashierSessionInfo
       try
       {
@@ -623,6 +627,7 @@ namespace WELVOLIA.Common
           _table_idle_plays = (Int32)_row["GT_TABLE_IDLE_PLAYS"];
           _play_to_auto_paused = 0;
           _play_to_auto_excluded = 0;
+          _counter_update_bet = _row.IsNull("GTPS_COUNTER_UPDATE_BET") ? 0 : (Int32)_row["GTPS_COUNTER_UPDATE_BET"];
 
           if (!_row.IsNull("GT_PLAYSTOAUTOPAUSE"))
           {
@@ -648,7 +653,7 @@ namespace WELVOLIA.Common
 
           // An open session is paused after idle plays plus pause plays. Example: 3 idle plus 5
           // pause means pause at counter 8.
-          if ((GTPlaySessionStatus)_row["GTPS_STATUS"] == GTPlaySessionStatus.Opened && _play_to_auto_paused > 0 && (int)_row["GTPS_COUNTER_UPDATE_BET"] >= _table_idle_plays + _play_to_auto_paused)
+          if ((GTPlaySessionStatus)_row["GTPS_STATUS"] == GTPlaySessionStatus.Opened && _play_to_auto_paused > 0 && _counter_update_bet >= _table_idle_plays + _play_to_auto_paused)
           {
             if ((int)GamingTableBusinessLogic.UpdateSeatWalk(_seat, _cashier_info.UserId, _cashier_info.TerminalId, true, Trx, false) != 0)
             {
@@ -656,14 +661,14 @@ namespace WELVOLIA.Common
             }
           }
           else if ((GTPlaySessionStatus)_row["GTPS_STATUS"] == GTPlaySessionStatus.Away && _play_to_auto_excluded > 0 && _play_to_auto_paused > 0 && _auto_action
-            && (int)_row["GTPS_COUNTER_UPDATE_BET"] >= _table_idle_plays + _play_to_auto_paused + _play_to_auto_excluded)
+            && _counter_update_bet >= _table_idle_plays + _play_to_auto_paused + _play_to_auto_excluded)
           {
             if (GamingTableBusinessLogic.EndGTPlaySession(_seat, _cashier_info.UserId, _cashier_info.TerminalId, _cashier_info.TerminalName, true, Trx, null, false) == GamingTableBusinessLogic.GT_RESPONSE_CODE.ERROR_GENERIC)
             {
               Log.Error("PlayerTracking_CalculatePlaysThread.GTManageAutoPauseAndAutoExclude - auto pause set");
             }
           }
-          else if ((GTPlaySessionStatus)_row["GTPS_STATUS"] == GTPlaySessionStatus.Opened && _play_to_auto_paused == 0 && _play_to_auto_excluded > 0 && (int)_row["GTPS_COUNTER_UPDATE_BET"] >= _table_idle_plays + _play_to_auto_excluded)
+          else if ((GTPlaySessionStatus)_row["GTPS_STATUS"] == GTPlaySessionStatus.Opened && _play_to_auto_paused == 0 && _play_to_auto_excluded > 0 && _counter_update_bet >= _table_idle_plays + _play_to_auto_excluded)
           {
             if (GamingTableBusinessLogic.EndGTPlaySession(_seat, _cashier_info.UserId, _cashier_info.TerminalId, _cashier_info.TerminalName, true, Trx, null, false) == GamingTableBusinessLogic.GT_RESPONSE_CODE.ERROR_GENERIC)
             {
