@@ -143,7 +143,7 @@ namespace WELVOLIA.Common
 
         if (m_is_center)
         {
-          _sb.AppendLine("    SELECT   terminals.*, pv_name, bk_name, bk_area_id, ar_name, ar_smoking, pm_model ");
+          _sb.AppendLine("    SELECT   terminals.*, pv_name, bk_name, bk_area_id, ar_name, ar_external_id, bk_external_id, ar_smoking, pm_model ");
         }
         else
         {
@@ -156,7 +156,7 @@ namespace WELVOLIA.Common
 
           _sb.AppendLine("    SELECT   terminals.*, pv_name, bk_name, bk_area_id, ar_name, ar_external_id, bk_external_id, ar_smoking, pm_model ");
         }
-        _sb.AppendLine("           , (select te_name from terminals where te_server_id = te_terminal_id) as te_server_name ");
+        _sb.AppendLine("           , (select srv.te_name from terminals srv where srv.te_terminal_id = terminals.te_server_id) as te_server_name ");
         if (m_is_center)
         {
           // In center mode the venue fields come back as constant 0 rather than being joined. The
@@ -800,13 +800,11 @@ namespace WELVOLIA.Common
                     _report.Add(_row[MAP_COL_VENUE_CONCAT_VENUE]);
                   }
 
-                  // A NULL position is passed as a null int. The ar_smoking cast needs a non-null
-                  // boolean. If the cast throws, the catch logs it and the values added so far are
-                  // returned.
+                  // A NULL position is passed as a null int, and a NULL smoking flag as false.
                   _report.Add(WELVOLIA.CommonA.Misc.LocationIDFromExternalsID(_row[MAP_COL_AR_EXTERNAL_ID].ToString(),
                                                               _row[MAP_COL_BK_EXTERNAL_ID].ToString(),
                                                               _row.IsNull(MAP_COL_POSITION) ? (int?)null : (int)_row[MAP_COL_POSITION],
-                                                              (Boolean)_row[MAP_COL_AR_SMOKING]));
+                                                              !_row.IsNull(MAP_COL_AR_SMOKING) && (Boolean)_row[MAP_COL_AR_SMOKING]));
                   _report.Add(_row[MAP_COL_AREA]);
                   _report.Add(_row[MAP_COL_BANK]);
 
@@ -975,7 +973,7 @@ namespace WELVOLIA.Common
                 _report.Add(WELVOLIA.CommonA.Misc.LocationIDFromExternalsID(_row[MAP_COL_AR_EXTERNAL_ID].ToString(),
                                                             _row[MAP_COL_BK_EXTERNAL_ID].ToString(),
                                                             _row.IsNull(MAP_COL_POSITION) ? (int?)null : (int)_row[MAP_COL_POSITION],
-                                                            (Boolean)_row[MAP_COL_AR_SMOKING]));
+                                                            !_row.IsNull(MAP_COL_AR_SMOKING) && (Boolean)_row[MAP_COL_AR_SMOKING]));
                 _report.Add(_row[MAP_COL_AREA]);
                 _report.Add(_row[MAP_COL_BANK]);
 
@@ -1117,7 +1115,7 @@ namespace WELVOLIA.Common
                 _report.Add(WELVOLIA.CommonA.Misc.LocationIDFromExternalsID(_row[MAP_COL_AR_EXTERNAL_ID].ToString(),
                                                             _row[MAP_COL_BK_EXTERNAL_ID].ToString(),
                                                             _row.IsNull(MAP_COL_POSITION) ? (int?)null : (int)_row[MAP_COL_POSITION],
-                                                            (Boolean)_row[MAP_COL_AR_SMOKING]));
+                                                            !_row.IsNull(MAP_COL_AR_SMOKING) && (Boolean)_row[MAP_COL_AR_SMOKING]));
                 _report.Add(_row[MAP_COL_AREA]);
                 _report.Add(_row[MAP_COL_BANK]);
 
@@ -1366,7 +1364,7 @@ namespace WELVOLIA.Common
                     SourceTable.Rows[_idx][MAP_COL_LOCATION] = WELVOLIA.CommonA.Misc.LocationIDFromExternalsID(m_terminal_data.Rows[_idx][MAP_COL_AR_EXTERNAL_ID].ToString(),
                                                                                                   m_terminal_data.Rows[_idx][MAP_COL_BK_EXTERNAL_ID].ToString(),
                                                                                                   m_terminal_data.Rows[_idx][MAP_COL_POSITION] != DBNull.Value ? (int)m_terminal_data.Rows[_idx][MAP_COL_POSITION] : (int?)null,
-                                                                                                  (Boolean)m_terminal_data.Rows[_idx][MAP_COL_AR_SMOKING]);
+                                                                                                  !m_terminal_data.Rows[_idx].IsNull(MAP_COL_AR_SMOKING) && (Boolean)m_terminal_data.Rows[_idx][MAP_COL_AR_SMOKING]);
                     SourceTable.Rows[_idx][MAP_COL_AREA] = m_terminal_data.Rows[_idx][MAP_COL_AREA] != DBNull.Value ? m_terminal_data.Rows[_idx][MAP_COL_AREA] : "";
                     SourceTable.Rows[_idx][MAP_COL_BANK] = m_terminal_data.Rows[_idx][MAP_COL_BANK] != DBNull.Value ? m_terminal_data.Rows[_idx][MAP_COL_BANK] : "";
                     // A NULL position is stored as "" here rather than as DBNull. Unlike the
@@ -1404,7 +1402,7 @@ namespace WELVOLIA.Common
                       _dr[MAP_COL_LOCATION] = WELVOLIA.CommonA.Misc.LocationIDFromExternalsID(_row[MAP_COL_AR_EXTERNAL_ID].ToString(),
                                                                                   _row[MAP_COL_BK_EXTERNAL_ID].ToString(),
                                                                                   _row[MAP_COL_POSITION] != DBNull.Value ? (int)_row[MAP_COL_POSITION] : (int?)null,
-                                                                                  (Boolean)_row[MAP_COL_AR_SMOKING]);
+                                                                                  !_row.IsNull(MAP_COL_AR_SMOKING) && (Boolean)_row[MAP_COL_AR_SMOKING]);
                       _dr[MAP_COL_AREA] = _row[MAP_COL_AREA] != DBNull.Value ? _row[MAP_COL_AREA] : "";
                       _dr[MAP_COL_BANK] = _row[MAP_COL_BANK] != DBNull.Value ? _row[MAP_COL_BANK] : "";
                       _dr[MAP_COL_POSITION] = _row[MAP_COL_POSITION] != DBNull.Value ? _row[MAP_COL_POSITION] : "";
