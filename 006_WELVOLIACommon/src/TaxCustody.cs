@@ -53,10 +53,10 @@ namespace WELVOLIA.Common
       {
         Int32 _tax_custody_mode;
 
-        // Stored mode 3 is reported as TaxOnDeposit and values above 5 as None, but the
-        // constructor switch still uses the raw stored value, so CustodyMode and the base factor
-        // can disagree for modes 3, 4 and 5.
-        _tax_custody_mode = m_tax_custody_mode == 3 ? 2 : m_tax_custody_mode;   // 3->2 : TaxOnPrize is not used anymore, TaxOnDeposit is used instead
+        // Stored modes 3, 4 and 5 (deposit variants in the constructor switch, which still uses
+        // the raw stored value for the base factor) are reported as TaxOnDeposit, and values above
+        // 5 as None.
+        _tax_custody_mode = m_tax_custody_mode >= 3 && m_tax_custody_mode <= 5 ? 2 : m_tax_custody_mode;   // 3..5->2 : TaxOnPrize is not used anymore, TaxOnDeposit is used instead
         _tax_custody_mode = _tax_custody_mode > 5 ? 0 : _tax_custody_mode;       // Values above 5 are treated as None
 
         return (TaxCustodyMode)_tax_custody_mode;
