@@ -321,5 +321,26 @@ namespace WELVOLIA.Tests
         TestGeneralParams.Set(new Dictionary<String, String> { { "Site.SystemMode", _old_mode } });
       }
     }
+
+    [Fact]
+    public void TaxCustodyModesFourAndFiveAreReportedAsTaxOnDeposit()
+    {
+      // Modes 4 (tax on payment) and 5 (percentage on amount) are variants of the deposit mode, as mode 3 is.
+      String _old_mode;
+
+      GeneralParam.m_params.TryGetValue("Cashier.TaxCustody.Mode", out _old_mode);
+      try
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "4" } });
+        Assert.Equal(TaxCustody.TaxCustodyMode.TaxOnDeposit, new TaxCustody(false).CustodyMode);
+
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", "5" } });
+        Assert.Equal(TaxCustody.TaxCustodyMode.TaxOnDeposit, new TaxCustody(false).CustodyMode);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", _old_mode } });
+      }
+    }
   }
 }

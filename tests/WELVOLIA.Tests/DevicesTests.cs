@@ -381,5 +381,34 @@ namespace WELVOLIA.Tests
       Assert.True(_open.ContainsKey("2-7-51"));
       Assert.Equal(new Int64[] { 51, 0 }, _open["2-7-51"].element_values);
     }
+
+    [Fact]
+    public void MetersOfAFormattedMessageAndOfConsecutiveDenominatedRowsAreAllKept()
+    {
+      // A PCDMeters message laid out on several lines keeps every meter, not only the first.
+      PCD_UpdatePCDMeters _pcd = new PCD_UpdatePCDMeters();
+      _pcd.LoadXml("<PCDMeters>\r\n  <Meter Code=\"1\" Value=\"100\" Action=\"0\"/>\r\n  <Meter Code=\"2\" Value=\"200\" Action=\"1\"/>\r\n</PCDMeters>");
+
+      Assert.Equal(2, _pcd.UpdatablePCDMeterList.Count);
+      Assert.Equal(2, _pcd.UpdatablePCDMeterList[1].Code);
+      Assert.Equal(200L, _pcd.UpdatablePCDMeterList[1].Value);
+
+      // Two new denominated meter rows one after the other both leave the machine meters; only the one with a
+      // delta is kept apart.
+      System.Data.DataTable _meters = new System.Data.DataTable();
+      System.Data.DataTable _denom_meters = new System.Data.DataTable();
+      _meters.Columns.Add("TSM_DENOMINATION", typeof(Decimal));
+      _meters.Columns.Add("TSM_DELTA_VALUE", typeof(Int64));
+      _meters.Rows.Add(0m, 5L);
+      _meters.Rows.Add(0.01m, 7L);
+      _meters.Rows.Add(0.05m, 0L);
+      _meters.Rows.Add(0m, 9L);
+
+      Assert.True(SAS_Meter.SplitDTMachineDenomMetersWithValue(ref _meters, ref _denom_meters));
+      Assert.Equal(2, _meters.Rows.Count);
+      Assert.Equal(0m, (Decimal)_meters.Rows[1]["TSM_DENOMINATION"]);
+      Assert.Equal(1, _denom_meters.Rows.Count);
+      Assert.Equal(7L, (Int64)_denom_meters.Rows[0]["TSM_DELTA_VALUE"]);
+    }
   }
 }

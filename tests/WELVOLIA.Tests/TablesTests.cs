@@ -471,5 +471,25 @@ namespace WELVOLIA.Tests
         TestGeneralParams.Set(new System.Collections.Generic.Dictionary<String, String> { { "GamingTables.Chips.Sales.RoundingToMinimumDenomination", _old } });
       }
     }
+
+    // With venues off, the audit list of a Listed terminal list names each element it holds, with its type's prefix.
+    [Fact]
+    public void TerminalList_AuditListWithVenuesOffNamesTheListedElements()
+    {
+      TerminalList _list;
+      System.Collections.Generic.Dictionary<GROUP_ELEMENT_TYPE, String> _prefixes;
+
+      _prefixes = new System.Collections.Generic.Dictionary<GROUP_ELEMENT_TYPE, String>
+      {
+        { GROUP_ELEMENT_TYPE.PROV, "Provider: " },
+        { GROUP_ELEMENT_TYPE.TERM, "Terminal: " },
+      };
+      _list = new TerminalList();
+      _list.ListType = TerminalList.TerminalListType.Listed;
+      _list.AddElement("Prov A", 3, 0, 0, GROUP_ELEMENT_TYPE.PROV);
+      _list.AddElement("T5", 5, 0, 0, GROUP_ELEMENT_TYPE.TERM);
+
+      Assert.Equal(new String[] { "Provider: Prov A", "Terminal: T5" }, _list.AuditStringList(_prefixes));
+    }
   }
 }
