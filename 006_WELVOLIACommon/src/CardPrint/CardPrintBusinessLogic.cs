@@ -212,10 +212,9 @@ namespace WELVOLIA.Common.CardPrint
         {
           SqlCmd.Parameters.Add("@pCardTemplateID", SqlDbType.BigInt).Value = TemplateID;
 
-          if (SqlCmd.ExecuteNonQuery() > 1)
-          {
-            return false;
-          }
+          // The template id is not unique in CARD_ITEMS, so any number of linked items may be
+          // deleted.
+          SqlCmd.ExecuteNonQuery();
         }
         return true;
       }
