@@ -130,7 +130,7 @@ namespace WELVOLIA.Common
       using (DB_TRX _db_trx = new DB_TRX())
       {
         _sb = new StringBuilder();
-        _sb.AppendLine("     SELECT   CAI_ID ");
+        _sb.AppendLine("     SELECT   CAT_ID ");
         _sb.AppendLine("       FROM   CATALOGS ");
         _sb.AppendLine("      WHERE   CAT_SYSTEM_TYPE  =  @pSystemType ");
 
@@ -143,7 +143,7 @@ namespace WELVOLIA.Common
           {
             // The id that was read is never stored or returned, so this method has no effect
             // beyond running the query.
-            Int32 _catalog_id = (Int32)_obj;
+            Int64 _catalog_id = Convert.ToInt64(_obj);
           }
         }
       }
