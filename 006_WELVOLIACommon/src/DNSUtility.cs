@@ -85,10 +85,10 @@ namespace WELVOLIA.Common
         _str = _ip.ToString();
         _ip_str = _str.Split('.');
 
-        // This is the exact negation of the private test above, and the scan runs forward, so the
-        // first non-matching address is returned. An IPv6 string has no '.', so it would be
-        // returned here.
-        if (_ip_str[0] != "10" && (_ip_str[0] != "172" || _ip_str[1] != "16") && (_ip_str[0] != "192" || _ip_str[1] != "168"))
+        // The scan runs forward, so the first IPv4 address that is not loopback, link-local
+        // (169.254) or private is returned.
+        if (_ip.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(_ip) && (_ip_str[0] != "169" || _ip_str[1] != "254") &&
+            _ip_str[0] != "10" && (_ip_str[0] != "172" || _ip_str[1] != "16") && (_ip_str[0] != "192" || _ip_str[1] != "168"))
         {
           // Public IP Address
           return _str;
