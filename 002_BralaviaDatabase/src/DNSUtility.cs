@@ -60,14 +60,16 @@ namespace Bralavia.Database
       string[] ipTokens;
 
       addresses = Dns.GetHostAddresses(Dns.GetHostName());
-      // Returns the first address outside the listed prefixes. A non-IPv4 address such as IPv6 has
-      // no dots, so its single token passes the test and it can be returned.
+      // Returns the first IPv4 address that is not loopback, link-local (169.254) or in the listed
+      // private prefixes.
       foreach (IPAddress addr in addresses)
       {
         localIp = addr.ToString();
         ipTokens = localIp.Split('.');
 
-        if (ipTokens[0] != "10" &&
+        if (addr.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addr) &&
+            !(ipTokens[0] == "169" && ipTokens[1] == "254") &&
+            ipTokens[0] != "10" &&
             !(ipTokens[0] == "172" && ipTokens[1] == "16") &&
             !(ipTokens[0] == "192" && ipTokens[1] == "168"))
         {
