@@ -332,6 +332,12 @@ namespace WELVOLIA.Common.EGMMeterAdjustment
               Int64 _value_new;
               Int64 _value_org;
 
+              // An original null that now holds a value is a change.
+              if (Row[ColumnIndex, DataRowVersion.Original] == DBNull.Value)
+              {
+                return true;
+              }
+
               _value_new = Convert.ToInt64(Row[ColumnIndex, DataRowVersion.Current]);
               _value_org = Convert.ToInt64(Row[ColumnIndex, DataRowVersion.Original]);
 
@@ -355,6 +361,11 @@ namespace WELVOLIA.Common.EGMMeterAdjustment
               Decimal _value_new;
               Decimal _value_org;
 
+              if (Row[ColumnIndex, DataRowVersion.Original] == DBNull.Value)
+              {
+                return true;
+              }
+
               _value_new = Convert.ToDecimal(Row[ColumnIndex, DataRowVersion.Current]);
               _value_org = Convert.ToDecimal(Row[ColumnIndex, DataRowVersion.Original]);
 
@@ -369,6 +380,11 @@ namespace WELVOLIA.Common.EGMMeterAdjustment
               // The direct byte cast requires the column to hold a byte, which the TinyInt column
               // provides. Any other type throws, and the catch below then treats the column as
               // unchanged.
+              if (Row[ColumnIndex, DataRowVersion.Original] == DBNull.Value)
+              {
+                return true;
+              }
+
               _value_new = (byte)Row[ColumnIndex, DataRowVersion.Current];
               _value_org = (byte)Row[ColumnIndex, DataRowVersion.Original];
 
