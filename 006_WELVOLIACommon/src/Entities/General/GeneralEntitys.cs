@@ -255,7 +255,7 @@ namespace WELVOLIA.Common.Entities.General
         if (value != this.blackListResultInfo)
         {
           this.blackListResultInfo = value;
-          this.NotifyPropertyChanged("blackListResultInfo");
+          this.NotifyPropertyChanged("BlackListResultInfo");
         }
       }
     }
