@@ -150,15 +150,14 @@ namespace WELVOLIA.Common.Entities.General
     {
       TU _return;
 
-      // This placeholder carries ItemId and BlankValue. It is returned when List is null, when no
-      // item has ItemId, or when more than one item has it.
+      // This placeholder carries ItemId and BlankValue. It is returned when List is null or empty,
+      // when no item has ItemId, or when more than one item has it.
       _return = new TU { Id = ItemId, Name = BlankValue };
 
-      if (null != List)
+      if (null != List && List.Count > 0)
       {
-        // List, when not null, must hold at least one item, because its first element is always
-        // read here. Any ItemId at or below the first item's Id returns that first item, so list
-        // order matters: with Ids 0, 1 and 2 and an ItemId of -1, item 0 comes back.
+        // Any ItemId at or below the first item's Id returns that first item, so list order
+        // matters: with Ids 0, 1 and 2 and an ItemId of -1, item 0 comes back.
         if (ItemId > List[0].Id)
         {
           List<TU> _result;
