@@ -255,7 +255,7 @@ namespace WELVOLIA.Common.ExtentionMethods
     /// <summary>
     /// With a transaction the command joins it; otherwise, under an ambient System.Transactions
     /// scope, it uses CurrentConnection, which must be set and open for the enlistment to work;
-    /// with neither, the command has no connection or text.
+    /// with neither, it uses CurrentConnection and the given text.
     /// </summary>
     public static IDbCommand CreateIDbCommand(this SqlTransaction Trx, String _sql_query)
     {
@@ -283,7 +283,7 @@ namespace WELVOLIA.Common.ExtentionMethods
         return _sql_cmd;
       }
 
-      return new SqlCommand();
+      return new SqlCommand(_sql_query, CurrentConnection);
     }
   }
 }
