@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlTypes;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Bralavia.Logger;
 
@@ -180,9 +181,9 @@ namespace WELVOLIA.Common
       {
         _ret_value = _ret_value.Replace(_num_format.CurrencyGroupSeparator, "");
       }
-      // Removes ",00" or ".00" anywhere in the string, so "5.00" becomes "5". Only a decimal part
+      // Removes ",00" or ".00" when no further digit follows, so "5.00" becomes "5". Only a decimal part
       // of exactly "00" is dropped, e.g. "5.50" is kept as it is.
-      _ret_value = _ret_value.Replace(_num_format.CurrencyDecimalSeparator + "00", "");
+      _ret_value = Regex.Replace(_ret_value, Regex.Escape(_num_format.CurrencyDecimalSeparator + "00") + "(?!\\d)", "");
 
       return _ret_value;
     }
