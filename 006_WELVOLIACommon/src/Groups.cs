@@ -464,7 +464,7 @@ namespace WELVOLIA.Common
             _sb.AppendLine(" INNER JOIN   BANKS  ");
             _sb.AppendLine("         ON   TE_BANK_ID = BK_BANK_ID ");
             _sb.AppendLine(" INNER JOIN   AREAS  ");
-            _sb.AppendLine("         ON   BK_BANK_ID = AR_AREA_ID ");
+            _sb.AppendLine("         ON   BK_AREA_ID = AR_AREA_ID ");
             _sb.AppendLine("  WHERE   TE_TYPE = 1 ");
             _sb.AppendLine("    AND   ISNULL(TE_SERVER_ID, 0) =  0");
             _sb.AppendLine("    AND   TE_STATUS  IN (0, 1) ");
@@ -533,7 +533,7 @@ namespace WELVOLIA.Common
             _sb.AppendLine(" INNER JOIN   BANKS  ");
             _sb.AppendLine("         ON   TE_BANK_ID = BK_BANK_ID ");
             _sb.AppendLine(" INNER JOIN   AREAS  ");
-            _sb.AppendLine("         ON   BK_BANK_ID = AR_AREA_ID ");
+            _sb.AppendLine("         ON   BK_AREA_ID = AR_AREA_ID ");
             _sb.AppendLine("  WHERE   TE_TYPE = 1 ");
             _sb.AppendLine("    AND   ISNULL(TE_SERVER_ID, 0) =  0");
             _sb.AppendLine("    AND   TE_STATUS  IN (0, 1) ");
@@ -676,7 +676,7 @@ namespace WELVOLIA.Common
             _sb.AppendLine(" INNER JOIN   BANKS  ");
             _sb.AppendLine("         ON   TE_BANK_ID = BK_BANK_ID ");
             _sb.AppendLine(" INNER JOIN   AREAS  ");
-            _sb.AppendLine("         ON   BK_BANK_ID = AR_AREA_ID ");
+            _sb.AppendLine("         ON   BK_AREA_ID = AR_AREA_ID ");
             _sb.AppendLine("  WHERE   TE_TYPE = 1 ");
             _sb.AppendLine("    AND   ISNULL(TE_SERVER_ID, 0) =  0");
             _sb.AppendLine("    AND   TE_STATUS  IN (0, 1) ");
