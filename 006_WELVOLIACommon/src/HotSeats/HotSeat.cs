@@ -127,6 +127,7 @@ namespace WELVOLIA.Common.HotSeats
       this.BirthDayFilter = 0;
       this.Vip = Common.Jackpot.PrizeAwards.AwardCustomerVipType.All;
       this.Level = 0;
+      this.LevelList = new List<HotSeatLevels>();
       this.LastModified = WGDB.MinDate;
       this.AgeFrom = 0;
       this.AgeTo = 0;
@@ -621,8 +622,7 @@ namespace WELVOLIA.Common.HotSeats
     }
 
     /// <summary>
-    /// Loads the row and then both flag tables. If no row matches the id, the properties keep their
-    /// current values and the result depends only on the flag load.
+    /// Loads the row and then both flag tables. If no row matches the id, the load fails.
     /// </summary>
     private Boolean DB_GetHotSeatByID(Int64 HotSeatId, SqlTransaction SqlTrx)
     {
@@ -640,6 +640,10 @@ namespace WELVOLIA.Common.HotSeats
               {
                 return false;
               }
+            }
+            else
+            {
+              return false;
             }
           }
 
