@@ -118,7 +118,10 @@ namespace WELVOLIA.Common.HotSeats
       // other Id only has its status and last-update time rewritten.
       if (this.Id < 0)
       {
-        DB_Insert(SqlTrx);
+        if (!DB_Insert(SqlTrx))
+        {
+          return false;
+        }
 
         return SaveFlags(SqlTrx);
       }
@@ -281,7 +284,7 @@ namespace WELVOLIA.Common.HotSeats
           {
             _sql_cmd.Parameters.Add("@pTerminals", SqlDbType.Xml).Value = DBNull.Value;
           }
-          _sql_cmd.Parameters.Add("@pTerminalids", SqlDbType.Xml).Value = TerminalIds;
+          _sql_cmd.Parameters.Add("@pTerminalids", SqlDbType.Xml).Value = (Object)TerminalIds ?? DBNull.Value;
           _sql_cmd.Parameters.Add("@pBy_gender", SqlDbType.Int).Value = (Int32)this.HotSeat.Gender;
           _sql_cmd.Parameters.Add("@pBy_date_of_birth", SqlDbType.Int).Value = (Int32)this.HotSeat.DateOfBirthFilter;
           _sql_cmd.Parameters.Add("@pBy_level", SqlDbType.Int).Value = (Int32)this.HotSeat.Level;
@@ -318,8 +321,9 @@ namespace WELVOLIA.Common.HotSeats
     {
       try
       {
-        //If there are not flags required, then finish
-        if (this.HotSeat.FlagsRequired == null || this.HotSeat.FlagsRequired.Rows.Count == 0)
+        // Nothing is saved only when there are neither awarded nor required flags.
+        if ((this.HotSeat.FlagsAwarded == null || this.HotSeat.FlagsAwarded.Rows.Count == 0)
+            && (this.HotSeat.FlagsRequired == null || this.HotSeat.FlagsRequired.Rows.Count == 0))
         {
           return true;
         }
@@ -344,7 +348,7 @@ namespace WELVOLIA.Common.HotSeats
         }
 
         //Save required flags
-        foreach (DataRow row in this.HotSeat.FlagsRequired.Rows)
+        foreach (DataRow row in (this.HotSeat.FlagsRequired ?? new DataTable()).Rows)
         {
           using (SqlCommand _sql_cmd = new SqlCommand(this.DB_GetFlagInsert(), SqlTrx.Connection, SqlTrx))
           {
