@@ -20,18 +20,23 @@ namespace WELVOLIA.Common
     #region Members
 
     /// <summary>
-    /// Holds either every type or only the venue country's types, depending on which loader ran
-    /// last, because both loaders write this one field.
+    /// Holds only the venue country's types; every country's types are kept apart, in
+    /// m_all_identification_types.
     /// </summary>
     private static DataTable m_identification_types;
+    /// <summary>
+    /// Types of every country, used only by CloneTableAllData, with its own read tick.
+    /// </summary>
+    private static DataTable m_all_identification_types;
+    private static int m_tick_read_all;
     /// <summary>
     /// Country-filtered copy used for the SSN checks. Its freshness is judged by the same
     /// m_tick_read as the main table.
     /// </summary>
     private static DataTable m_identification_types_by_iso_code2;
     /// <summary>
-    /// Tick count of the last successful load. Any of the three loaders resets it, so one refresh
-    /// can keep another table stale for up to five minutes.
+    /// Tick count of the last successful country-filtered load. Either of the two loaders resets
+    /// it, so one refresh can keep the other table stale for up to five minutes.
     /// </summary>
     private static int m_tick_read;
     /// <summary>
@@ -58,13 +63,12 @@ namespace WELVOLIA.Common
     /// </summary>
     internal static DataTable CloneTableAllData()
     {
-      // Within five minutes of any load this returns at once, so the copy may hold only the
-      // country's rows if LoadIdentificationTypes filled the cache.
+      // Loads every country's types into a field separate from the country-filtered cache.
       LoadAllIdentificationTypes();
 
-      if (m_identification_types != null)
+      if (m_all_identification_types != null)
       {
-        return m_identification_types.Copy();
+        return m_all_identification_types.Copy();
       }
       else
       {
@@ -99,7 +103,7 @@ namespace WELVOLIA.Common
       try
       {
         // Five minutes: 5 * 60 * 1000 = 300000 ms.
-        if (m_identification_types != null && Tools.GetElapsedTicks(m_tick_read) < 5 * 60 * 1000)
+        if (m_all_identification_types != null && Tools.GetElapsedTicks(m_tick_read_all) < 5 * 60 * 1000)
         {
           return;
         }
@@ -133,19 +137,12 @@ namespace WELVOLIA.Common
 
         // The new table replaces the cache only after Fill succeeds, so a failed query leaves the
         // old data in place.
-        m_identification_types = _dt;
-
-        DataRow[] _result = null;
-        //Get default 'OTHER' id
-        _result = m_identification_types.Select(@"IDT_ORDER >= 100");     // "OTHER" identifications starts at 100
-        // The rows are sorted enabled first, then by order, so this picks the enabled "other" type
-        // with the lowest order if there is one.
-        if (_result != null && _result.Length > 0)
-          m_other_id = (int)_result[0]["IDT_ID"];
+        m_all_identification_types = _dt;
+        // m_other_id is left to the country-filtered loader, so it stays the configured country's.
 
         // The timestamp is stamped last, so a failure anywhere above makes the next call query
         // again.
-        m_tick_read = Tools.GetTickCount();
+        m_tick_read_all = Tools.GetTickCount();
       }
       catch (Exception _ex)
       {
@@ -155,7 +152,7 @@ namespace WELVOLIA.Common
 
     /// <summary>
     /// Same query as LoadAllIdentificationTypes but limited to the venue's country, and it writes
-    /// the same cache field.
+    /// its own cache field.
     /// </summary>
     private static void LoadIdentificationTypes()
     {
