@@ -878,6 +878,7 @@ namespace WELVOLIA.Common
 
       var _skip = false;
       var _rollback = false;
+      var _rollback_file = false;
 
 
       using (DB_TRX _trx = new DB_TRX())
@@ -964,11 +965,12 @@ namespace WELVOLIA.Common
                   // The name is split on single spaces. Word n goes to slot 2+n, so a name of more
                   // than four words runs past the four mapped slots and raises an error for the
                   // row.
-                  _last_name = _current_cell_value.ToString();
                   var _n = 0;
 
                   try
                   {
+                    _last_name = _current_cell_value.ToString();
+
                     for (_n = 0; _n <= _last_name.Split(' ').Length - 1; _n++)
                     {
 
@@ -1042,6 +1044,8 @@ namespace WELVOLIA.Common
             }
 
             if (_rollback) ++_event_args.ProcessedErrors;
+            // Any failed row rolls back the whole file.
+            _rollback_file = _rollback_file || _rollback;
 
             _event_args.Elapsed = DateTime.Now - _timer_start;
 
@@ -1056,7 +1060,7 @@ namespace WELVOLIA.Common
           }
         }
 
-        if (_skip)
+        if (_rollback_file)
         {
           _trx.Rollback();
         }
