@@ -298,9 +298,10 @@ namespace WELVOLIA.Common
                 } // if
                 else
                 {
-                  // A value that is neither a double nor a date must be a string, or the cast
-                  // throws and the field is reported as invalid.
-                  returnvalue = DateTime.Parse((string)CellValue);
+                  // A missing value is stored as NULL. Any other value that is neither a double
+                  // nor a date must be a string, or the cast throws and the field is reported as
+                  // invalid.
+                  returnvalue = CellValue == null ? (Object)DBNull.Value : DateTime.Parse((string)CellValue);
                 } // else
               }  // else
 
@@ -319,10 +320,10 @@ namespace WELVOLIA.Common
             case SqlDbType.TinyInt:
               // SmallInt and TinyInt are parsed as Int32, so out-of-range values are rejected only
               // by the database at insert.
-              returnvalue = Int32.Parse(CellValue.ToString());
+              returnvalue = CellValue == null ? (Object)DBNull.Value : Int32.Parse(CellValue.ToString());
               break;
             case SqlDbType.BigInt:
-              returnvalue = Int64.Parse(CellValue.ToString());
+              returnvalue = CellValue == null ? (Object)DBNull.Value : Int64.Parse(CellValue.ToString());
               break;
             case SqlDbType.Binary:
             case SqlDbType.Bit:
