@@ -159,6 +159,7 @@ namespace WELVOLIA.Common.InTouch
             if (!DB_ListGiftItemDataMapper(_itemGift, SqlReader, SqlTrx))
             {
                 Log.Error(String.Format("InTouchListItem.ListItemMappFromSqlReader -> Error on load PromotionId: {0}", SqlReader.GetInt64(0)));
+                _itemGift = null;
             }
 
             return _itemGift;
