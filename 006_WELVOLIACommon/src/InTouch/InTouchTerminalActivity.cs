@@ -397,7 +397,7 @@ namespace WELVOLIA.Common.InTouch
         /// Eliminates SO and PATH from the server URL to extract its Hostname to use it as ID
         private String ExtractHostName(String ServerURL)
         {
-            return ServerURL.Replace("http://", string.Empty).Split('/')[0];
+            return ServerURL.Replace("https://", string.Empty).Replace("http://", string.Empty).Split('/')[0];
         }
         #endregion
     }
