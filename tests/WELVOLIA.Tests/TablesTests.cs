@@ -491,5 +491,22 @@ namespace WELVOLIA.Tests
 
       Assert.Equal(new String[] { "Provider: Prov A", "Terminal: T5" }, _list.AuditStringList(_prefixes));
     }
+
+    // EGM meter adjustment by period (issue 41): a compared meter that was null and is now given a value is a
+    // change, not an error read as "no change".
+    [Fact]
+    public void EgmMeterAdjustmentByPeriod_AValueGivenToANullMeterIsAChange()
+    {
+      DataTable _table;
+
+      using (EGMMeterAdjustmentByPeriod _period = new EGMMeterAdjustmentByPeriod(1, 20260101, 7))
+      {
+        _table = PeriodTable();
+        _table.Rows[0][7] = DBNull.Value;
+        _table.AcceptChanges();
+        _table.Rows[0][7] = 150m;
+        Assert.True(_period.IsDataTableModified(_table));
+      }
+    }
   }
 }
