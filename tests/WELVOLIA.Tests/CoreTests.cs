@@ -493,5 +493,40 @@ namespace WELVOLIA.Tests
 
       Assert.Equal("Contraseña-Café", _read);
     }
+
+    // Currency without symbols (issue 41): with three decimals a fraction that starts with two zeros keeps its
+    // separator and digits; a whole amount with two decimals still drops its ".00".
+    [Fact]
+    public void CurrencyWithoutSymbolsKeepsAFractionStartingWithTwoZeros()
+    {
+      Bralavia.CommonExtended.Format.GetFormattedDecimalsDelegate _old = Currency.FormatGetFormattedDecimalsDelegate;
+      try
+      {
+        InCulture("en-US", () =>
+        {
+          Currency.FormatGetFormattedDecimalsDelegate = IsoCode => 3;
+          Assert.Equal("1000.005", ((Currency)1000.005m).ToStringWithoutSymbols());
+
+          Currency.FormatGetFormattedDecimalsDelegate = IsoCode => 2;
+          Assert.Equal("5", ((Currency)5m).ToStringWithoutSymbols());
+          return 0;
+        });
+      }
+      finally
+      {
+        Currency.FormatGetFormattedDecimalsDelegate = _old;
+      }
+    }
+
+    // Commands made with no transaction (issue 41): with no transaction passed and no ambient one, the command
+    // still carries the query it was given.
+    [Fact]
+    public void CommandMadeWithoutTransactionKeepsItsQuery()
+    {
+      using (System.Data.IDbCommand _cmd = WELVOLIA.Common.ExtentionMethods.ExtentionMethods.CreateIDbCommand(null, "SELECT 1"))
+      {
+        Assert.Equal("SELECT 1", _cmd.CommandText);
+      }
+    }
   }
 }
