@@ -89,7 +89,7 @@ namespace WELVOLIA.Common
     /// <summary>
     /// With this function we can update the value of a element of the
     /// Dictionary GeneralParam.m_params without making a new copy in
-    /// a new Dictionary. This method requires a reader lock
+    /// a new Dictionary. This method takes the writer lock
     /// </summary>
     /// <param name="key">Key of the parameter</param>
     /// <param name="value">New value of the parameter</param>
@@ -100,16 +100,15 @@ namespace WELVOLIA.Common
         // Blocks until the first load, otherwise the next refresh would count this key as changed
         // and overwrite it.
         GeneralParam.m_ev_data_available.WaitOne();
-        // Writes under a reader lock, so two callers updating at the same time are not serialized
-        // against each other.
-        GeneralParam.m_rw_lock.AcquireReaderLock(Timeout.Infinite);
+        // Writes under the writer lock, so updates and readers are serialized against each other.
+        GeneralParam.m_rw_lock.AcquireWriterLock(Timeout.Infinite);
 
         // The value lasts only until the next refresh that replaces m_params.
         GeneralParam.m_params[key] = value;
       }
       finally
       {
-        GeneralParam.m_rw_lock.ReleaseReaderLock();
+        GeneralParam.m_rw_lock.ReleaseWriterLock();
       }
       
       // Always true; failures surface as exceptions.
@@ -443,11 +442,15 @@ namespace WELVOLIA.Common
 
     /// <summary>
     /// Replaces the parameters at once without comparing, logging or signalling waiters; a null
-    /// result from Create is stored as is.
+    /// result from Create keeps the current parameters.
     /// </summary>
     public static void ReloadGP()
     {
       GeneralParamDictionary _new_params = GeneralParamDictionaryFactory.Create();
+      if (_new_params == null)
+      {
+        return;
+      }
 
       try
       {
