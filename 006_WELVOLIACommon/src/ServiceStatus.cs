@@ -367,7 +367,11 @@ namespace WELVOLIA.Common
           //
           if (_trx != null && _trx.Connection != null)
           {
-            _trx.Rollback();
+            try
+            {
+              _trx.Rollback();
+            }
+            catch { }
           }
           // *****************************************************************
 
