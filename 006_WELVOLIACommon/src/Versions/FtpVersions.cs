@@ -102,6 +102,7 @@ namespace WELVOLIA.Common.Versions
       // threads also use.
       m_thread_ftp = new Thread(FtpVersionsThread);
       m_thread_ftp.Name = "FtpVersions";
+      m_thread_ftp.IsBackground = true;
       m_thread_ftp.Start();
     }
 
