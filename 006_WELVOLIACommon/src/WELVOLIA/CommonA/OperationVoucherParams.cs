@@ -426,8 +426,8 @@ namespace WELVOLIA.CommonA
     }
 
     /// <summary>
-    /// Changed is true when the cache is empty, a code was added or removed, or Generate, Print or
-    /// PrintCopy differ. Reprint, title and content changes alone leave Changed false.
+    /// Changed is true when the cache is empty, a code was added or removed, or Generate, Print,
+    /// PrintCopy, Reprint or Category differ. Title and content changes alone leave Changed false.
     /// </summary>
     private static Boolean LoadOperationVoucherParameters(out OperationVoucherDictionary OperationVoucherDic
                                                          , out Boolean Changed)
@@ -472,7 +472,9 @@ namespace WELVOLIA.CommonA
         {
           if ((_operation_voucher_params[_operation_code].Generate != m_operation_voucher_params[_operation_code].Generate)
               || (_operation_voucher_params[_operation_code].Print != m_operation_voucher_params[_operation_code].Print)
-              || (_operation_voucher_params[_operation_code].PrintCopy != m_operation_voucher_params[_operation_code].PrintCopy))
+              || (_operation_voucher_params[_operation_code].PrintCopy != m_operation_voucher_params[_operation_code].PrintCopy)
+              || (_operation_voucher_params[_operation_code].Reprint != m_operation_voucher_params[_operation_code].Reprint)
+              || (_operation_voucher_params[_operation_code].Category != m_operation_voucher_params[_operation_code].Category))
           {
             Changed = true;
           }
