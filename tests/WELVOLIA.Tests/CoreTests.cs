@@ -528,5 +528,101 @@ namespace WELVOLIA.Tests
         Assert.Equal("SELECT 1", _cmd.CommandText);
       }
     }
+
+    // A range param with one part (or none) takes the second default for its second value; parts after the
+    // second are dropped.
+    [Fact]
+    public void DecimalRangeFillsTheMissingSecondValueAndDropsExtraParts()
+    {
+      Decimal _low;
+      Decimal _high;
+
+      TestGeneralParams.Set(new Dictionary<String, String>
+      {
+        { "CoreTests.OneRange", "5" },
+        { "CoreTests.LongRange", "3;4;9" },
+      });
+
+      try
+      {
+        GeneralParam.GetDecimalRange("CoreTests", "OneRange", out _low, out _high, 1, 2);
+        Assert.Equal(5m, _low);
+        Assert.Equal(2m, _high);
+        GeneralParam.GetDecimalRange("CoreTests", "MissingRange", out _low, out _high, 1, 2);
+        Assert.Equal(1m, _low);
+        Assert.Equal(2m, _high);
+        GeneralParam.GetDecimalRange("CoreTests", "LongRange", out _low, out _high, 1, 2);
+        Assert.Equal(3m, _low);
+        Assert.Equal(4m, _high);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String>
+        {
+          { "CoreTests.OneRange", null },
+          { "CoreTests.LongRange", null },
+        });
+      }
+    }
+
+    // A reload of the general params that can't read the database (none here) keeps the params in memory.
+    [Fact]
+    public void ReloadingTheGeneralParamsWithNoDatabaseKeepsThem()
+    {
+      TestGeneralParams.Set(new Dictionary<String, String> { { "CoreTests.Reloaded", "kept" } });
+
+      try
+      {
+        Bralavia.CommonExtended.GeneralParamService.ReloadGP();
+        Assert.Equal("kept", GeneralParam.GetString("CoreTests", "Reloaded", "lost"));
+
+        WELVOLIA.Common.GeneralParamService.ReloadGP();
+        Assert.Equal("kept", GeneralParam.GetString("CoreTests", "Reloaded", "lost"));
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "CoreTests.Reloaded", null } });
+      }
+    }
+
+    // The terminal cache (its tables as the refresh thread reads them; no database here): the cashiers filtered by
+    // a WHERE clause and sorted by their base name (the second column, unnamed in the cashier query), and the
+    // provider tree with one header row per provider.
+    [Fact]
+    public void TerminalCacheFiltersTheCashiersAndBuildsTheProviderTree()
+    {
+      System.Data.DataSet _cache = new System.Data.DataSet("TerminalCache");
+      System.Data.DataTable _cashiers = _cache.Tables.Add(Bralavia.CommonExtended.TerminalCache.TABLE_NAME.CASHIER_TERMINALS);
+      _cashiers.Columns.Add("Column1", typeof(Int64));
+      _cashiers.Columns.Add("Column2", typeof(String));
+      _cashiers.Columns.Add("TE_STATUS", typeof(Int32));
+      _cashiers.Rows.Add(1L, "CASHIER-B", 0);
+      _cashiers.Rows.Add(2L, "CASHIER-A", 0);
+      _cashiers.Rows.Add(3L, "CASHIER-C", 1);
+
+      System.Data.DataTable _tree = _cache.Tables.Add(Bralavia.CommonExtended.TerminalCache.TABLE_NAME.FILTER_PROVIDERS_TERMINALS);
+      foreach (String _column in new String[] { "CHECKED", "TIPUS", "TE_PROVIDER_ID", "TLC_BASE_NAME", "PM_MODEL" })
+      {
+        _tree.Columns.Add(_column, typeof(String));
+      }
+      _tree.Rows.Add("X", "T", "PROV-1", "EGM-2", "M1");
+      _tree.Rows.Add("X", "T", "PROV-1", "EGM-1", "M1");
+      _tree.Rows.Add("X", "P", "PROV-1", "PROV-1", null);
+
+      System.Reflection.BindingFlags _static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+      typeof(Bralavia.CommonExtended.TerminalCache).GetField("terminalCacheDataSet", _static).SetValue(null, _cache);
+      typeof(Bralavia.CommonExtended.TerminalCache).GetField("terminalCacheLock", _static).SetValue(null, new ReaderWriterLock());
+
+      System.Data.DataTable _result = Bralavia.CommonExtended.TerminalCache.GetCashiers("WHERE TE_STATUS = 0");
+      Assert.Equal(2, _result.Rows.Count);
+      Assert.Equal("CASHIER-A", _result.Rows[0][1]);
+      Assert.Equal("CASHIER-B", _result.Rows[1][1]);
+
+      _result = Bralavia.CommonExtended.TerminalCache.GetFiltersTerminals("");
+      Assert.Equal(3, _result.Rows.Count);
+      Assert.Equal("P", _result.Rows[0]["TIPUS"]);
+      Assert.Equal("EGM-1", _result.Rows[1]["TLC_BASE_NAME"]);
+      Assert.Equal("EGM-2", _result.Rows[2]["TLC_BASE_NAME"]);
+    }
   }
 }
