@@ -372,7 +372,6 @@ namespace WELVOLIA.Tests
     {
       EchoServer _server = new EchoServer();
       _server.Start();
-      // Not stopped: SecureTcpServer.Stop leaves its pending accept to fail on a pool thread.
       using (System.Net.Sockets.TcpClient _client = new System.Net.Sockets.TcpClient())
       {
         _client.Connect(System.Net.IPAddress.Loopback, _server.LocalEndpoint.Port);
