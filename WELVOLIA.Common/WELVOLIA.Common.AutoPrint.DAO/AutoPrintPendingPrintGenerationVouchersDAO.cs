@@ -32,14 +32,15 @@ namespace WELVOLIA.Common.AutoPrint.DAO
       return false;
     } // InsertSessionId
 
-    // Removes every queued type of the session.
-    public Boolean DeleteSessionId(Int64 SessionId, SqlTransaction SqlTrx)
+    // Removes the queued row of the session for the given type only.
+    public Boolean DeleteSessionId(Int64 SessionId, AutoPrintConfig.VoucherType Type, SqlTransaction SqlTrx)
     {
       try
       {
         using (SqlCommand _cmd = new SqlCommand(AutoPrintPendingGenerationVouchersSQL.GetSQLDeleteAutoPrintPendingPrintGenerationVouchers(), SqlTrx.Connection, SqlTrx))
         {
           _cmd.Parameters.Add("@pSessionId", SqlDbType.BigInt).Value = SessionId;
+          _cmd.Parameters.Add("@pVoucherType", SqlDbType.Int).Value = (Int32)Type;
           _cmd.ExecuteNonQuery();
 
           return true;

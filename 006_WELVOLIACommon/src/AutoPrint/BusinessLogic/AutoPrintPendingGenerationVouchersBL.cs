@@ -112,11 +112,11 @@ namespace WELVOLIA.Common.AutoPrint.BusinessLogic
         /// Uses the caller's transaction and does not commit, so the delete only takes effect if
         /// the caller commits.
         /// </summary>
-        public Boolean DeleteEndSession(Int64 SessionId, SqlTransaction SqlTrx)
+        public Boolean DeleteEndSession(Int64 SessionId, AutoPrintConfig.VoucherType Type, SqlTransaction SqlTrx)
         {
             try
             {
-                if (!PendingPrintGenerationVouchersDAO.DeleteSessionId(SessionId, SqlTrx))
+                if (!PendingPrintGenerationVouchersDAO.DeleteSessionId(SessionId, Type, SqlTrx))
                 {
                     return false;
                 }
@@ -253,7 +253,7 @@ namespace WELVOLIA.Common.AutoPrint.BusinessLogic
 
                             // Deleting the pending row last means a failure at any earlier step
                             // leaves the session to be retried.
-                            if (!DeleteEndSession(_cash_data.SessionId, _trx.SqlTransaction))
+                            if (!DeleteEndSession(_cash_data.SessionId, (AutoPrintConfig.VoucherType)_cash_data.Type, _trx.SqlTransaction))
                             {
                                 Log.Error(String.Format("Cannot delete from pending generation voucher DB for SessionId: {0}", _cash_data.SessionId));
                                 continue;
