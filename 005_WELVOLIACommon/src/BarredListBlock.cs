@@ -201,8 +201,8 @@ namespace WELVOLIA.Common
 
         /// <summary>
         /// Runs on a worker thread with its own transaction, separate from any caller transaction.
-        /// The account is changed only if it is not already blocked and has no GUI block reason in
-        /// its mask.
+        /// When blocking, the account is changed only if it is not already blocked and has no GUI
+        /// block reason in its mask; when unblocking, only if it is blocked.
         /// </summary>
         private void BlockUnlockAccountDoWork(object o, DoWorkEventArgs e)
         {
@@ -215,7 +215,7 @@ namespace WELVOLIA.Common
                     Log.Warning("The account in barred list could not be blocked");
                 }
 
-                if (!_card_data.Blocked && !Accounts.ExistsBlockReasonInMask(AccountBlockReason.FROM_GUI, Accounts.ConvertOldBlockReason((Int32)(_card_data.BlockReason))))
+                if (this.m_block ? (!_card_data.Blocked && !Accounts.ExistsBlockReasonInMask(AccountBlockReason.FROM_GUI, Accounts.ConvertOldBlockReason((Int32)(_card_data.BlockReason)))) : _card_data.Blocked)
                 {
                     if (!BlockUnlockAccount(_card_data, this.m_block, this.m_reason, _trx.SqlTransaction))
                     {
