@@ -23,9 +23,14 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
     /// <returns>list with the ids of the matches</returns>
     public IList<Int32> IsFoundMatch(BarredList barredList, Int32 barredType, IDbTransaction trx)
     {
-      // Any failure, including a record with no birth date, is logged, and an empty list is
-      // returned.
+      // A record with no birth date cannot be looked up and gives an empty list. Any other
+      // failure is logged and rethrown, so callers can tell an error from no match.
       IList<Int32> idList = new List<Int32>();
+
+      if (!barredList.BirthDate.HasValue)
+      {
+        return idList;
+      }
 
       try
       {
@@ -41,6 +46,7 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
       catch (Exception ex)
       {
         Bralavia.Logger.Log.Exception(ex);
+        throw;
       }
       return idList;
     }
@@ -186,8 +192,8 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
       parameter = cmd.CreateParameter();
       parameter.DbType = DbType.Int32;
       parameter.ParameterName = "@pYear";
-      // BirthDate must have a value, because .Value throws on null. IsFoundMatch catches that
-      // exception and returns no matches.
+      // BirthDate has a value here: IsFoundMatch returns no matches before the lookup when it is
+      // null.
       parameter.Value = barredList.BirthDate.Value.Year;
       cmd.Parameters.Add(parameter);
       /// Birth Date month
