@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 
 using System.Collections.Generic;
 using System.Collections;
+using System.Linq;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
@@ -87,9 +88,9 @@ namespace WELVOLIA.Common
 
           if (_must_delete)
           {
-            // The pattern also matches the bare temp file, which is not a PNG. Directory order
-            // determines the page order.
-            var _files = Directory.GetFiles(_dir_name, _file_name + "*.png");
+            // The pattern also matches the bare temp file, which is not a PNG. Files are sorted by
+            // name length and then name, so page 10 follows page 9.
+            var _files = Directory.GetFiles(_dir_name, _file_name + "*.png").OrderBy(f => f.Length).ThenBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
             m_list_img.AddRange(_files);
           }
 
@@ -123,8 +124,9 @@ namespace WELVOLIA.Common
           }
 
           // PrintPage loops all images once per copy, so the copy count is read after any dialog
-          // change.
+          // change, and the printer itself is set to one copy.
           m_copies = printDoc.PrinterSettings.Copies;
+          printDoc.PrinterSettings.Copies = 1;
           m_current_page = 0;
 
           // The standard controller prints without the progress dialog.
@@ -195,7 +197,7 @@ namespace WELVOLIA.Common
 
           if (_must_delete)
           {
-            var _files = Directory.GetFiles(_dir_name, _file_name + "*.png");
+            var _files = Directory.GetFiles(_dir_name, _file_name + "*.png").OrderBy(f => f.Length).ThenBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
             m_list_img.AddRange(_files);
           }
 
@@ -264,14 +266,13 @@ namespace WELVOLIA.Common
 
       if (File.Exists(_file_name))
       {
-        FileStream rec = new FileStream(_file_name, FileMode.Open);
-        System.Drawing.Image i = System.Drawing.Image.FromStream(rec);
-
-        // The stream is closed right after loading. The image is never disposed.
-        rec.Close();
-
-        System.Drawing.Point loc = new System.Drawing.Point(0, 0);
-        e.Graphics.DrawImageUnscaled(i, loc);
+        // The stream stays open while the image is drawn; both are disposed afterwards.
+        using (FileStream rec = new FileStream(_file_name, FileMode.Open))
+        using (System.Drawing.Image i = System.Drawing.Image.FromStream(rec))
+        {
+          System.Drawing.Point loc = new System.Drawing.Point(0, 0);
+          e.Graphics.DrawImageUnscaled(i, loc);
+        }
       }
       if (m_current_page < m_list_img.Count - 1)
       {
@@ -612,9 +613,9 @@ namespace WELVOLIA.Common
 
       if (m_paper_size != null)
       {
-        // Paper size is in hundredths of an inch; integer division drops fractions. For example,
-        // 850 x 1100 at 600 dpi gives -g4800x6600.
-        _arguments.Add(string.Format("-g{0}x{1}", (this.m_paper_size.Width / 100) * m_res, (this.m_paper_size.Height / 100) * m_res));
+        // Paper size is in hundredths of an inch; it is multiplied before dividing. For example,
+        // 850 x 1100 at 600 dpi gives -g5100x6600.
+        _arguments.Add(string.Format("-g{0}x{1}", (this.m_paper_size.Width * m_res) / 100, (this.m_paper_size.Height * m_res) / 100));
       }
 
       if (!string.IsNullOrEmpty(this.m_file_name))
