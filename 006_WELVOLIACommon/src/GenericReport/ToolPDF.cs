@@ -70,9 +70,8 @@ namespace WELVOLIA.Common.GenericReport
       _sb.Append("    <tr>                                                                   ");
       foreach (DataColumn _dc in Data.Columns)
       {
-        // Column names go into the markup unescaped, so characters such as '<' or '&' reach the
-        // XHTML parser as they stand.
-        _sb.Append(String.Format("      <th>{0}</th>              ", _dc.ColumnName));
+        // Column names are HTML-escaped, so characters such as '<' or '&' are shown as text.
+        _sb.Append(String.Format("      <th>{0}</th>              ", System.Net.WebUtility.HtmlEncode(_dc.ColumnName)));
       }
 
       _sb.Append("    </tr>                                                                  ");
@@ -168,10 +167,9 @@ namespace WELVOLIA.Common.GenericReport
           }
           else
           {
-            _os_value = Row[Column].ToString();
+            _os_value = System.Net.WebUtility.HtmlEncode(Row[Column].ToString());
           }
-          // Non-numeric values are centred and inserted unescaped. DBNull renders as an empty
-          // cell.
+          // Non-numeric values are centred and HTML-escaped. DBNull renders as an empty cell.
           _os_value = String.Format("<td class='td-center'>{0}</td>", _os_value);
           break;
       }
