@@ -86,10 +86,11 @@ namespace WELVOLIA.Common
       
       Process _process = new Process();
       _process.StartInfo = _procStartInfo;
-      _process.Start();
+      Boolean _started = _process.Start();
       // Gives the viewer a second to submit the print job before its window is asked to close.
+      // No process is attached when the shell hands the file to a viewer already running.
       Thread.Sleep(1000);
-      if (!_process.HasExited)
+      if (_started && !_process.HasExited)
       {
         _process.WaitForInputIdle();
         _process.CloseMainWindow();
@@ -123,9 +124,11 @@ namespace WELVOLIA.Common
       AcroFields _form;
       PdfReader _read_pdf;
       PdfStamper _stamp_pdf;
+      Boolean _filled;
 
       _read_pdf = null;
       _stamp_pdf = null;
+      _filled = false;
 
       try
       {
@@ -252,6 +255,7 @@ namespace WELVOLIA.Common
         // Keeps m_stream_target open after the stamper closes so it can still be read.
         _stamp_pdf.Writer.CloseStream = false;
 
+        _filled = true;
         return true;
       }
       catch (Exception _ex)
@@ -272,9 +276,8 @@ namespace WELVOLIA.Common
           _read_pdf.Close();
         }
 
-        // Every success or failure turns m_changed false to true or true to false; callers reset
-        // it afterwards where needed.
-        m_changed = !m_changed;
+        // Cleared only after a completed fill, so a failed Fill leaves the flag as it was.
+        m_changed = m_changed && !_filled;
       }
     }
 
@@ -495,7 +498,11 @@ namespace WELVOLIA.Common
     {
       if (m_changed)
       {
-        Fill();
+        if (!Fill())
+        {
+          m_current_pdf = "";
+          return;
+        }
         // Save in TempPath
         m_current_pdf = Path.Combine(Path.GetTempPath(), Path.GetTempFileName() + ".pdf");
         Template.Save(m_stream_target, m_current_pdf);
