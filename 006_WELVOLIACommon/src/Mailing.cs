@@ -51,6 +51,7 @@ namespace WELVOLIA.Common
     internal const String K_BRALAVIA_MAILING_GROUP = "Mailing";
     internal const String K_EMAIL_VALIDATION_GROUP = "EmailValidation";
     private static Thread m_thread = null;
+    [ThreadStatic]
     private static TYPE_MAILING_PARAMETERS m_mailing_parameters;
 
     /// <summary>
@@ -1737,7 +1738,10 @@ namespace WELVOLIA.Common
                 Log.Error("SendEmail: Error writing file " + _path_file + ".");
                 return false;
               }
-              System.Diagnostics.Process.Start("WELVOLIA.Compress.bat ", "\"" + _path_file + "\" \"" + _compress_path_file);
+              using (System.Diagnostics.Process _compress_process = System.Diagnostics.Process.Start("WELVOLIA.Compress.bat ", "\"" + _path_file + "\" \"" + _compress_path_file))
+              {
+                _compress_process.WaitForExit();
+              }
 
               _email.Body = "";
               _att = new Attachment(_compress_path_file, "application/octet-stream");
