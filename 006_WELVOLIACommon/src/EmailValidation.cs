@@ -39,6 +39,7 @@ namespace WELVOLIA.Common
         {
           // Unblock Account
           Accounts.BlockUnblockAccountEmailValidation(AccountId, true, _db_trx.SqlTransaction);
+          _db_trx.Commit();
         }
 
         return true;
