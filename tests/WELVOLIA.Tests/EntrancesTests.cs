@@ -220,6 +220,50 @@ namespace WELVOLIA.Tests
       Assert.Equal(ENUM_BLACKLIST_REASON.OTHER, _list[1].BarType);
       Assert.Equal(new DateTime(2024, 4, 11), _list[1].ExclusionEndDate);
     }
+
+    // A barred-list entry: an account whose primary document is empty still matches on its
+    // secondary document, and an item built with the types table takes the list type name and
+    // message from that table's row, not from the person's names.
+    [Fact]
+    public void BarredListItemMatchesTheSecondDocumentAndReadsItsTypeFromTheTypesTable()
+    {
+      BarredListItem _item = new BarredListItem();
+      _item.DocumentType = (Int32)ACCOUNT_HOLDER_ID_TYPE.PASSPORT;
+      _item.Document = "X1234";
+      _item.ExclusionDate = DateTime.Now.AddDays(-1);
+      _item.ExclusionDuration = 30;
+
+      CardData.PlayerTrackingData _account = new CardData.PlayerTrackingData();
+      _account.HolderIdType = ACCOUNT_HOLDER_ID_TYPE.PASSPORT;
+      _account.HolderId = null;
+      _account.HolderId1Type = ACCOUNT_HOLDER_ID_TYPE.PASSPORT;
+      _account.HolderId1 = " x1234 ";
+      Assert.True(_item.CompareElement(_account));
+
+      System.Data.DataTable _rows = new System.Data.DataTable();
+      for (Int32 _col = 0; _col < 21; _col++)
+      {
+        _rows.Columns.Add("C" + _col, typeof(Object));
+      }
+      Object[] _values = new Object[21];
+      _values[0] = 7L;
+      _values[1] = "Ana";
+      _values[2] = "Maria";
+      _values[13] = 3;
+      _rows.Rows.Add(_values);
+
+      System.Data.DataTable _types = new System.Data.DataTable();
+      _types.Columns.Add("BKLT_ID_TYPE", typeof(Int32));
+      _types.Columns.Add("BKLT_NAME", typeof(String));
+      _types.Columns.Add("BKLT_MESSAGE", typeof(String));
+      _types.Rows.Add(2, "Court", "Court order");
+      _types.Rows.Add(3, "Self", "Own request");
+
+      BarredListItem _typed = new BarredListItem(_rows.Rows[0], _types);
+      Assert.Equal("Ana", _typed.Name);
+      Assert.Equal("Self", _typed.ListTypeName);
+      Assert.Equal("Own request", _typed.ListMessage);
+    }
   }
 
   // Reception: the default expiration of a customer's record (Customers.UpdateRecordExpiration stores
