@@ -623,5 +623,55 @@ namespace WELVOLIA.Tests
       Assert.Equal("EGM-1", _result.Rows[1]["TLC_BASE_NAME"]);
       Assert.Equal("EGM-2", _result.Rows[2]["TLC_BASE_NAME"]);
     }
+
+    // The REST client: a PUT sends a valid JSON object (no trailing comma, quotes escaped), and a
+    // compact one-line answer gives its Success and Value.
+    [Fact]
+    public void RestClientSendsValidJsonAndReadsACompactAnswer()
+    {
+      Int32 _port;
+      System.Net.Sockets.TcpListener _free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+      _free.Start();
+      _port = ((System.Net.IPEndPoint)_free.LocalEndpoint).Port;
+      _free.Stop();
+
+      String _body = null;
+      using (System.Net.HttpListener _listener = new System.Net.HttpListener())
+      {
+        _listener.Prefixes.Add("http://localhost:" + _port + "/");
+        _listener.Start();
+        Thread _server = new Thread(() =>
+        {
+          try
+          {
+            System.Net.HttpListenerContext _context = _listener.GetContext();
+            using (StreamReader _reader = new StreamReader(_context.Request.InputStream))
+            {
+              _body = _reader.ReadToEnd();
+            }
+            Byte[] _answer = Encoding.UTF8.GetBytes("{\"Success\":true,\"Value\":\"done\"}");
+            _context.Response.ContentLength64 = _answer.Length;
+            _context.Response.OutputStream.Write(_answer, 0, _answer.Length);
+            _context.Response.Close();
+          }
+          catch (Exception)
+          {
+          }
+        });
+        _server.Start();
+
+        ApiRestClient _client = new ApiRestClient("http://localhost:" + _port + "/");
+        Dictionary<String, String> _data = new Dictionary<String, String> { { "Id", "5" }, { "Name", "say \"hi\"" } };
+        ApiRestClientResponse _response = _client.Send(_data, ApiRestClientHttpMethod.PUT, "items");
+        Assert.True(_server.Join(10000));
+
+        Assert.DoesNotMatch(",\\s*}", _body);
+        Newtonsoft.Json.Linq.JObject _sent = Newtonsoft.Json.Linq.JObject.Parse(_body);
+        Assert.Equal("5", (String)_sent["Id"]);
+        Assert.Equal("say \"hi\"", (String)_sent["Name"]);
+        Assert.True(_response.Success);
+        Assert.Equal("done", _response.Data);
+      }
+    }
   }
 }
