@@ -278,5 +278,15 @@ namespace WELVOLIA.Tests
       Assert.DoesNotContain(new AutoPrintVoucherTickets(11, 1, AutoPrintConfig.AutoPrintStatus.Pending, "<p>ticket 10</p>"), _pending);
       Assert.False(_pending[0].Equals(null));
     }
+
+    // The print program's page size: a Letter page (8.5 x 11 inches) at 600 dpi is 5100 x 6600
+    // pixels, the half inch included.
+    [Fact]
+    public void GhostScriptPageSizeKeepsTheFractionOfAnInch()
+    {
+      GhostScriptParameter _params = new GhostScriptParameter("doc.pdf", 1, new System.Drawing.Printing.PaperSize("Letter", 850, 1100), "Printer1");
+
+      Assert.Contains("-g5100x6600", _params.GetParametersGSPrint());
+    }
   }
 }
