@@ -303,7 +303,8 @@ namespace WELVOLIA.Common
           // handles that and the method returns "".
           if ((Int32)_dr[0] == FedEntityId)
           {
-            _holder_fed_entity = _dr[0].ToString();
+            // The state name is the second column of the matching row.
+            _holder_fed_entity = _dr[1].ToString();
             break;
           }
         }
