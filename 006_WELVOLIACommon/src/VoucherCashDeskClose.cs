@@ -649,7 +649,7 @@ namespace WELVOLIA.Common
           {
             _value = Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE") + ":";
             base.AddString("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", _value);
-            base.AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge);
+            base.AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge_a);
           }
           else
           {
@@ -835,7 +835,7 @@ namespace WELVOLIA.Common
           {
             _value = Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE") + ":";
             base.AddString("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", _value);
-            base.AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge);
+            base.AddCurrency("VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE", CashierSessionStats.service_charge_b);
           }
           else
           {
