@@ -688,6 +688,15 @@ namespace WELVOLIA.Common
         _str_pending = Resource.String("STR_VOUCHER_STACKER_PENDING");
 
         _str_collect = Resource.String("STR_VOUCHER_STACKER_COLLECTED");
+        // The cash over row takes the same caption as a cashier's session.
+        if (_mb_register_shortfall_on_deposit)
+        {
+          _str_total_pending = Resource.String("STR_VOUCHER_CASH_OVER_SHORTFALL");
+        }
+        else
+        {
+          _str_total_pending = Resource.String("STR_VOUCHER_CASH_OVER");
+        }
       }
       else
       {
