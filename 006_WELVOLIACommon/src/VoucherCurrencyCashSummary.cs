@@ -185,12 +185,14 @@ namespace WELVOLIA.Common
         _deliver = (Decimal)CashierSessionData.final_balance + _over - _short;
         _voucher_ex.AddString("DELIVERED_NAME", Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_COLLECTED"));
 
-        // With filtered movements all three values show "---". The SHORT_NAME and OVER_NAME
-        // placeholders are not filled on this path.
+        // With filtered movements all three values show "---", under the missing and extra
+        // labels.
         if (ParametersCashSummary.IsFilterMovements)
         {
           _voucher_ex.AddString("DELIVERED_VALUE", "---");
+          _voucher_ex.AddString("SHORT_NAME", Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_COLL_DIFF_MISSING"));
           _voucher_ex.AddString("SHORT_VALUE", "---");
+          _voucher_ex.AddString("OVER_NAME", Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_COLL_DIFF_EXTRA"));
           _voucher_ex.AddString("OVER_VALUE", "---");
         }
         else
@@ -426,13 +428,13 @@ namespace WELVOLIA.Common
             case CurrencyExchangeType.BANKCARD:
               _voucher_cur.AddString("CURRENCY_LEVEL", "left");
               _voucher_cur.AddString("SHORT_OVER_LEVEL", "sub-left");
-              _vouchers_bank = _voucher_cur.VoucherHTML;
+              _vouchers_bank += _voucher_cur.VoucherHTML;
               break;
 
             case CurrencyExchangeType.CHECK:
               _voucher_cur.AddString("CURRENCY_LEVEL", "left");
               _voucher_cur.AddString("SHORT_OVER_LEVEL", "sub-left");
-              _vouchers_check = _voucher_cur.VoucherHTML;
+              _vouchers_check += _voucher_cur.VoucherHTML;
               break;
 
             // RE and COLOR chips share the RE chips section.
