@@ -214,8 +214,9 @@ namespace WELVOLIA.Common
       _is_chips = false;
 
       // Search header for chips information
-      // Example: 100.00000 1002 in this example 1002 is a chips segregation type
-      _is_chips = (Convert.ToInt32(GetTypeAndTypeFromHeaderColumn(CashierSessionSumary, IdxItemArray, ' ', ".")[1]) == 1003);
+      // Example: 100.00000 1002 in this example 1002 is a chips segregation type; X01 has no type
+      _header_splitted = GetTypeAndTypeFromHeaderColumn(CashierSessionSumary, IdxItemArray, ' ', ".");
+      _is_chips = _header_splitted.Length > 1 && (Convert.ToInt32(_header_splitted[1]) == 1003);
 
       // An empty cell, such as a DBNull, prints zero in the matching format instead of being
       // converted.
