@@ -116,6 +116,7 @@ namespace WELVOLIA.Common
         _result.CageDtTransactions = new DataTable();
         _result.CageDtCustomLiabilities = new DataTable();
         _result.CageDtSessionSummary = new DataTable();
+        _result.CageDtSessionOtherSystemConcepts = new DataTable();
         _result.CageDtCounts = new DataTable();
       }
 
