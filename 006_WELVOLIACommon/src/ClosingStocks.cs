@@ -197,8 +197,12 @@ namespace WELVOLIA.Common
                     _currencies_stocks_by_user.Rows.Add(_row.ItemArray);
                 }
             }
-            // When CurrenciesStockByUser is empty no table is built and null is passed on, so the
-            // overload below is given a null table.
+            // When CurrenciesStockByUser is empty no table is built and there is nothing to validate.
+            if (_currencies_stocks_by_user == null)
+            {
+                return;
+            }
+
             ValidateOpeningStock(_currencies_stocks_by_user, CashierSessionInfo, IsoCodeColumnName, DenominationColumnName, TypeColumnName, ChipIdColumnName, QuantityColumnName);
          } // ValidateOpeningStock
 
@@ -345,11 +349,15 @@ namespace WELVOLIA.Common
         public void ValidateClosingStock(CageDenominationsItems.CageDenominationsDictionary CurrenciesStockByUser, string IsoCodeColumnName, string DenominationColumnName, string TypeColumnName, string ChipIdColumnName, string QuantityColumnName, string TotalColumnName)
         {
             System.Data.DataTable _currencies_stocks_by_user;
+            System.Data.DataRow _row_value_u;
+            System.Data.DataRow _row_value;
             decimal _value_u;
             decimal _value; 
            
             _value = 0;
             _value_u = 0;
+            _row_value = null;
+            _row_value_u = null;
 
             if (Type == Bralavia.Constants.Legacy.ClosingStockType.FullSystem)
             {
@@ -376,22 +384,22 @@ namespace WELVOLIA.Common
                                 if (! string.IsNullOrEmpty(_row["TOTAL"].ToString()) && decimal.Parse(_row["TOTAL"].ToString()) > 0)
                                 {
                                     // The first positive total of this type adds a new row, and
-                                    // later ones overwrite TOTAL on the last row in the table. For
-                                    // example, totals 10 and 5 leave one row with TOTAL 15,
-                                    // provided no other row was appended between them.
+                                    // later ones overwrite TOTAL on that row. For example, totals
+                                    // 10 and 5 leave one row with TOTAL 15, even when other rows
+                                    // were appended between them.
                                     if (_value == 0)
-                                        _currencies_stocks_by_user.Rows.Add(_row.ItemArray);
+                                        _row_value = _currencies_stocks_by_user.Rows.Add(_row.ItemArray);
                                     _value += decimal.Parse(_row["TOTAL"].ToString());
-                                    _currencies_stocks_by_user.Rows[_currencies_stocks_by_user.Rows.Count - 1]["TOTAL"] = _value;
+                                    _row_value["TOTAL"] = _value;
                                 }
                                 break;
                             case -1:
                                 if (!string.IsNullOrEmpty(_row["TOTAL"].ToString()) && decimal.Parse(_row["TOTAL"].ToString()) > 0)
                                 {
                                     if (_value_u == 0)
-                                        _currencies_stocks_by_user.Rows.Add(_row.ItemArray);
+                                        _row_value_u = _currencies_stocks_by_user.Rows.Add(_row.ItemArray);
                                     _value_u += decimal.Parse(_row["TOTAL"].ToString());
-                                    _currencies_stocks_by_user.Rows[_currencies_stocks_by_user.Rows.Count - 1]["TOTAL"] = _value_u;
+                                    _row_value_u["TOTAL"] = _value_u;
                                 }
                                 break;
 
@@ -464,9 +472,16 @@ namespace WELVOLIA.Common
                                       // gives 15. Totals are reduced the same way below.
                                       _rows[0][QuantityColumnName] = _new_quantity_c - _new_quantity_f;
 
-                                      // TOTAL is parsed without a DBNull check here, unlike the
-                                      // fill branch, so an empty total on either row throws.
-                                      _new_total_m_c = Decimal.Parse(_rows[0][TotalColumnName].ToString());
+                                      // An empty closing total counts as zero, as in the fill
+                                      // branch.
+                                      if (_rows[0][TotalColumnName].ToString() == string.Empty)
+                                      {
+                                          _new_total_m_c = 0;
+                                      }
+                                      else
+                                      {
+                                          _new_total_m_c = Decimal.Parse(_rows[0][TotalColumnName].ToString());
+                                      }
                                       _new_total_m_f = Decimal.Parse(_row_con[TotalColumnName].ToString());
 
                                       _rows[0][TotalColumnName] = _new_total_m_c - _new_total_m_f;
@@ -1083,9 +1098,9 @@ namespace WELVOLIA.Common
 
             if (CurrenciesStocks != null && CurrenciesStocks.Rows.Count > 0)
             {
-                // The table is added to a temporary DataSet only for writing and is removed
-                // afterwards, because a DataTable can belong to only one DataSet at a time.
-                _ds.Tables.Add(CurrenciesStocks);
+                // A copy of the table is added to a temporary DataSet only for writing, because a
+                // DataTable can belong to only one DataSet at a time and a loaded one already does.
+                _ds.Tables.Add(CurrenciesStocks.Copy());
 
                 using (System.IO.StringWriter _sw = new System.IO.StringWriter())
                 {
