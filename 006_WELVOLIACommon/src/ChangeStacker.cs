@@ -111,10 +111,10 @@ namespace WELVOLIA.Common
       {
         Log.Message(String.Format("EGM Id:{0}, STACKER CHANGE FAILED, Reason: {1} ", TerminalId, Reason));
         Log.Exception(_ex);
+
+        return false;
       }
 
-      // Exceptions are logged but still reported as true, unlike query failures, which return
-      // false.
       return true;
 
     } // ConditionallyRequestChangeStacker
