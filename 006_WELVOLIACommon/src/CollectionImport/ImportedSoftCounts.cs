@@ -178,10 +178,14 @@ namespace WELVOLIA.Common.CollectionImport
 
     /// <summary>
     /// Loads an existing soft count in its own transaction. If the row is missing or loading fails,
-    /// the object keeps the id but has null collections and zero totals, and no error is reported.
+    /// the object keeps the id but has empty collections and zero totals, and no error is reported.
     /// </summary>
     public ImportedSoftCounts(Int64 SoftCountId)
     {
+      m_soft_count = new Dictionary<string, SoftCount>();
+      m_merged_details = new Dictionary<int, DataTable>();
+      m_money_collection = new List<long>();
+      m_warning_errors = new List<string>();
       m_imported_soft_count_id = SoftCountId;
 
       using (DB_TRX _db_trx = new DB_TRX())
