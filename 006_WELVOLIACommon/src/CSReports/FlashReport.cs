@@ -1322,7 +1322,7 @@ namespace WELVOLIA.Common.CSReports
         A1 = (Decimal)m_cashier_session_stats.cash_in_tax_split1 + (Decimal)m_cashier_session_stats.cash_in_tax_split2;
         A2 = (Decimal)m_cashier_session_stats.a_total_in;
         A3 = (Decimal)m_cashier_session_stats.b_total_in;
-        A4 = (Decimal)m_cashier_session_stats.cards_usage + (Decimal)m_cashier_session_stats.cards_usage_b + (Decimal)m_cashier_session_stats.cards_usage_b - (Decimal)m_cashier_session_stats.refund_cards_usage;
+        A4 = (Decimal)m_cashier_session_stats.cards_usage + (Decimal)m_cashier_session_stats.cards_usage_b - (Decimal)m_cashier_session_stats.refund_cards_usage;
         A5 = (Decimal)m_cashier_session_stats.service_charge + (Decimal)m_cashier_session_stats.total_commission;
         A6 = (Decimal)m_cashier_session_stats.bank_card_amount_only_a + (Decimal)m_cashier_session_stats.bank_card_amount_only_b +
              (Decimal)m_cashier_session_stats.bank_transfer_amount_only_a + (Decimal)m_cashier_session_stats.bank_transfer_amount_only_b +
