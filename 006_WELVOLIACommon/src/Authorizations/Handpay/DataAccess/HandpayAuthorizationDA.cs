@@ -42,7 +42,9 @@ namespace WELVOLIA.Common.Authorizations.Handpay.DataAccess
             // AL_LIMIT2 is the column being filtered.
             string _sql_sentence = " SELECT AL_ID, AL_PROFILE_ID, " + limitCurrency + @"
                                     FROM AUTHORIZATION_LIMITS 
-                               WHERE " + limitCurrency + @">=@pAmount OR " + limitCurrency + @"=0
+                               WHERE (" + limitCurrency + @">=@pAmount OR " + limitCurrency + @"=0)
+                                 AND AL_ID = (SELECT MAX(AL2.AL_ID) FROM AUTHORIZATION_LIMITS AL2
+                                               WHERE AL2.AL_PROFILE_ID = AUTHORIZATION_LIMITS.AL_PROFILE_ID)
 							    ORDER BY AL_LIMIT DESC";
 
             try
@@ -58,8 +60,7 @@ namespace WELVOLIA.Common.Authorizations.Handpay.DataAccess
 
                             while (sqlReader.Read())
                             {
-                                // A profile with several limit rows can appear more than once in
-                                // the list.
+                                // Only the newest limit row of each profile is considered.
                                 authorizedProfiles.Add(Convert.ToInt64(sqlReader["AL_PROFILE_ID"]));
                             }
                         }
@@ -140,7 +141,9 @@ namespace WELVOLIA.Common.Authorizations.Handpay.DataAccess
             var strSQL = @"  SELECT  0 as change, al_id, gup_profile_id, gup_name, ISNULL(al_limit, 0) AS al_limit,  
                                   ISNULL(al_limit2, 0) AS al_limit2
                                FROM  gui_user_profiles 
-                                     LEFT JOIN authorization_limits ON (gup_profile_id = al_profile_id)
+                                     LEFT JOIN authorization_limits ON (gup_profile_id = al_profile_id
+                                               AND al_id = (SELECT MAX(al2.al_id) FROM authorization_limits al2
+                                                             WHERE al2.al_profile_id = gup_profile_id))
                                 WHERE gup_profile_id > 0";
 
             if (!string.IsNullOrEmpty(profileName))
