@@ -199,6 +199,7 @@ namespace WELVOLIA.Common
 		public void Init(Bralavia.Constants.Legacy.ENUM_TAX_TYPE TaxType)
 		{
 			bool isGamingTables = TaxType == Bralavia.Constants.Legacy.ENUM_TAX_TYPE.GAMING_TABLES;
+			this.IsChipsOperation = isGamingTables;
 			this.m_taxes = TaxParameters.Read(TaxType);
 			bool isEnabledCashDeskDraws = CashDeskDrawBusinessLogic.IsEnabledCashDeskDraws(2);
 			bool isConceptEnabled = WELVOLIA.CommonA.Misc.ApplySplitConcept();
@@ -657,9 +658,7 @@ namespace WELVOLIA.Common
 					// With rounding enabled the remainder becomes a signed adjustment to the
 					// nearest step: below half rounds down, half or more rounds up. Example:
 					// remainder 2 of step 5 gives -2 (12.35); remainder 3 gives +2 (12.40).
-					// Integer division makes half of 5 equal 2, so a remainder of 2 already rounds
-					// up.
-					remainderCents = ((!(remainderCents >= roundCents / 2)) ? (-remainderCents) : (roundCents - remainderCents));
+					remainderCents = ((!(remainderCents * 2 >= roundCents)) ? (-remainderCents) : (roundCents - remainderCents));
 					DecimalRounding = (Currency)Math.Round((decimal)remainderCents / 100m, 2, MidpointRounding.AwayFromZero);
 					// With rounding enabled the loop always ends after the first pass; the
 					// adjustment is carried in DecimalRounding instead of shrinking the
