@@ -4836,7 +4836,9 @@ namespace WELVOLIA.Common
 
         _factor = Draw.DrawOfferList.GetFactor(Card.HolderGender, (DateTime)_dr_all["DATETIME"], (DateTime)_dr_all["DATETIME"], DRAW_OFFER_SOURCE.SLOT, Card.CardLevel);
 
-        if ((Draw.MinPlayedPct > 0 && (Decimal)_dr_all["PLAYED"] >= _min_play) || (Draw.MinSpentPct > 0 && (Decimal)_dr_all["SPENT"] >= _min_spent))
+        // With no played or spent percentage set, every tracked cash-in earns numbers.
+        if ((Draw.MinPlayedPct == 0 && Draw.MinSpentPct == 0) ||
+            (Draw.MinPlayedPct > 0 && (Decimal)_dr_all["PLAYED"] >= _min_play) || (Draw.MinSpentPct > 0 && (Decimal)_dr_all["SPENT"] >= _min_spent))
         {
           if (_dic_numbers_per_day.ContainsKey(_dt_day))
           {
