@@ -470,7 +470,7 @@ namespace WELVOLIA.Common.ElectronicDrawing.DB
                  ,DE_STATUS
                  ,DE_DATETIME)
                VALUES(@pDrawID, @pUserID, @pStatus, @pDateTime)
-               SELECT CAST(IDENT_CURRENT('draws_executions') AS BIGINT) ID    ";
+               SELECT CAST(SCOPE_IDENTITY() AS BIGINT) ID    ";
             Int64 _winnerID;
             using (SqlCommand _cmd = new SqlCommand(_query, trx.Connection, trx))
             {
@@ -497,7 +497,8 @@ namespace WELVOLIA.Common.ElectronicDrawing.DB
                 _cmd.Parameters.Add("@pExecutionID", SqlDbType.BigInt).Value = execution.ID;
                 _cmd.Parameters.Add("@pUserID", SqlDbType.Int).Value= request.UserID;
                 _cmd.Parameters.Add("@pDateTime", SqlDbType.DateTime).Value = DateTime.Now;
-                _cmd.Parameters.Add("@pComment", SqlDbType.NVarChar).Value = request.Comment;
+                // A null Comment is written as DBNull, so the parameter is always sent.
+                _cmd.Parameters.Add("@pComment", SqlDbType.NVarChar).Value = (object)request.Comment ?? DBNull.Value;
                 _cmd.ExecuteNonQuery();
             }
         }
