@@ -95,6 +95,7 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+        throw;
       }
 
       return _bucket_gaming_day_list;
@@ -155,6 +156,7 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+        throw;
       }
 
       return _play_session_list;
