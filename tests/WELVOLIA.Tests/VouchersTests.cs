@@ -288,5 +288,88 @@ namespace WELVOLIA.Tests
 
       Assert.Contains("-g5100x6600", _params.GetParametersGSPrint());
     }
+
+    [Fact]
+    public void CashDeskClose_CompanyReceiptsPrintTheirOwnShareOfTheServiceCharge()
+    {
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      String _html;
+
+      LoadCenterVoucherParams();
+
+      // A session whose service charge of 75 is split: 25 to company A, 50 to company B.
+      _stats = new Cashier.TYPE_CASHIER_SESSION_STATS();
+      _stats.split_a_company_name = "Casino";
+      _stats.split_b_company_name = "Cards";
+      _stats.service_charge = 75m;
+      _stats.service_charge_a = 25m;
+      _stats.service_charge_b = 50m;
+
+      _html = new VoucherCashDeskClose(_stats, CashDeskCloseVoucherType.A, PrintMode.Preview, null).VoucherHTML;
+      Assert.Matches(Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE") + @":</div>\s*<div>[^<]*\b25</div>", _html);
+
+      _html = new VoucherCashDeskClose(_stats, CashDeskCloseVoucherType.B, PrintMode.Preview, null).VoucherHTML;
+      Assert.Matches(Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_SERVICE_CHARGE") + @":</div>\s*<div>[^<]*\b50</div>", _html);
+    }
+
+    [Fact]
+    public void CashSummary_PrintsEveryCardAndChequeCurrencyAndNamesTheFilteredShortAndOver()
+    {
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      VoucherCurrencyCashSummary.ParametersCurrencyCashSummary _param;
+      String _html;
+
+      LoadCenterVoucherParams();
+
+      // A session of 5,000 in cash whose card and cheque payments came in two currencies each.
+      _stats = new Cashier.TYPE_CASHIER_SESSION_STATS();
+      _stats.final_balance = 5000m;
+      _stats.currencies_balance = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
+      _stats.currencies_balance.Add(new CurrencyIsoType("USD", Bralavia.Enums.CurrencyExchangeType.BANKCARD), 120m);
+      _stats.currencies_balance.Add(new CurrencyIsoType("EUR", Bralavia.Enums.CurrencyExchangeType.BANKCARD), 340m);
+      _stats.currencies_balance.Add(new CurrencyIsoType("USD", Bralavia.Enums.CurrencyExchangeType.CHECK), 560m);
+      _stats.currencies_balance.Add(new CurrencyIsoType("EUR", Bralavia.Enums.CurrencyExchangeType.CHECK), 780m);
+      _stats.short_currency = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
+      _stats.over_currency = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
+
+      _html = new VoucherCurrencyCashSummary(_stats, new VoucherCurrencyCashSummary.ParametersCurrencyCashSummary(), new VoucherCashDeskOverview.ParametersCashDeskOverview()).VoucherHTML;
+      Assert.Contains("120 USD", _html);
+      Assert.Contains("340 EUR", _html);
+      Assert.Contains("560 USD", _html);
+      Assert.Contains("780 EUR", _html);
+
+      // With short and over shown and the movements filtered, the rows print their names and "---".
+      _stats.show_short_over = true;
+      _param = new VoucherCurrencyCashSummary.ParametersCurrencyCashSummary();
+      _param.IsFilterMovements = true;
+      _html = new VoucherCurrencyCashSummary(_stats, _param, new VoucherCashDeskOverview.ParametersCashDeskOverview()).VoucherHTML;
+      Assert.DoesNotContain("@SHORT_NAME", _html);
+      Assert.DoesNotContain("@OVER_NAME", _html);
+      Assert.Contains(Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_COLL_DIFF_MISSING"), _html);
+      Assert.Contains(Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_COLL_DIFF_EXTRA"), _html);
+    }
+
+    [Fact]
+    public void GamingTableSessionOverview_PrintsTheX01ColumnOfTheSessionSummary()
+    {
+      GamingTable _table;
+      System.Data.DataTable _summary;
+      String _html;
+
+      LoadCenterVoucherParams();
+
+      // A table session whose summary holds only the X01 column (no type suffix), its initial amount 250.
+      _summary = new System.Data.DataTable();
+      _summary.Columns.Add("CONCEPT", typeof(String));
+      _summary.Columns.Add("X01", typeof(Decimal));
+      _summary.Rows.Add("Initial", 250m);
+      _table = new GamingTable();
+      _table.GamingTableName = "Blackjack 1";
+      _table.CashierSessionSummary = _summary;
+
+      _html = new VoucherGamingTableSessionOverview(_table, PrintMode.Preview, new VoucherGamingTableSessionOverview.ParametersGamingTableSessionOverview()).VoucherHTML;
+      Assert.Contains("Blackjack 1", _html);
+      Assert.Contains("250", _html);
+    }
   }
 }
