@@ -410,7 +410,12 @@ namespace WELVOLIA.Common
                     }
                 }
             }
-            // This passes null when the dictionary is empty.
+            // An empty dictionary builds no table; an empty table is validated instead.
+            if (_currencies_stocks_by_user == null)
+            {
+                _currencies_stocks_by_user = CreateDatatable();
+            }
+
             ValidateClosingStock(_currencies_stocks_by_user, IsoCodeColumnName, DenominationColumnName, TypeColumnName, ChipIdColumnName, QuantityColumnName, TotalColumnName);
         }
 
