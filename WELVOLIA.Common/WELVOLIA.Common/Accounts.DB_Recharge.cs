@@ -172,7 +172,7 @@ namespace WELVOLIA.Common
           }
 
           _mb_max_cashin_by_cash_operation = GeneralParam.GetCurrency("Cashier", "MaxAllowedDailyCashIn");
-          if (_mb_max_cashin_by_cash_operation > 0 && SumTodayCashIn(InputParameters.AccountId, SqlTrx) > _mb_max_cashin_by_cash_operation)
+          if (_mb_max_cashin_by_cash_operation > 0 && SumTodayCashIn(InputParameters.AccountId, SqlTrx) + RedeemableAmountToAdd > _mb_max_cashin_by_cash_operation)
           {
             OutputParameters.ErrorCode = RECHARGE_ERROR_CODE.ERROR_DAILY_RECHARGE_LIMIT_EXCEEDED;
             return false;  
