@@ -1617,7 +1617,7 @@ namespace WELVOLIA.Common
 
           if (_cash_redeem_ab.DevolutionCustody > 0)
           {
-            AccountMovements.Add(OperationId, _card_data.AccountId, MovementType.HoldingsRelease, _cash_redeem_ab.DevolutionCustody, _cash_redeem_ab.DevolutionCustody, _cash_redeem_ab.DevolutionCustody, _card_new_redeemable, null, null);
+            AccountMovements.Add(OperationId, _card_data.AccountId, MovementType.HoldingsRelease, _card_new_redeemable, _cash_redeem_ab.DevolutionCustody, _cash_redeem_ab.DevolutionCustody, _card_new_redeemable, null, null);
             CashierMovements.Add(OperationId, CASHIER_MOVEMENT.HOLDINGS_ON_DEVOLUTION, (Decimal)_cash_redeem_ab.DevolutionCustody, _card_data.AccountId, _card_data.TrackData);
             _card_new_redeemable = _card_new_redeemable - _cash_redeem_ab.DevolutionCustody + _cash_redeem_ab.DevolutionCustody;
           }
