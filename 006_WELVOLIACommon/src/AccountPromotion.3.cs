@@ -194,10 +194,9 @@ namespace WELVOLIA.Common
         {
           _expiration = DateTime.MaxValue;
         }
-        else if (AccountPromotion.expiration_limit != DateTime.MinValue)
+        else if (AccountPromotion.must_expire != DateTime.MinValue)
         {
-          // The award never lasts past must_expire, but this cap applies only when
-          // expiration_limit is set.
+          // The award never lasts past must_expire, when must_expire is set.
           _expiration = _expiration > AccountPromotion.must_expire ? AccountPromotion.must_expire : _expiration;
         }
 
