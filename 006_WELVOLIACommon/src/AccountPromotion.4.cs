@@ -118,7 +118,7 @@ namespace WELVOLIA.Common
           // MaxValue means no expiry. It is stored as DBNull when the row is written.
           _expiration_date = DateTime.MaxValue;
         }
-        else if (AccountPromotion.expiration_limit != DateTime.MinValue)
+        else if (AccountPromotion.must_expire != DateTime.MinValue)
         {
           // The computed expiry is capped at must_expire when it would fall later.
           _expiration_date = (_expiration_date > AccountPromotion.must_expire) ? AccountPromotion.must_expire : _expiration_date;
