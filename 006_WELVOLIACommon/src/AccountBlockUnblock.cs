@@ -226,7 +226,7 @@ namespace WELVOLIA.Common
 
     private bool AddCashierMovements(CashierSessionInfo SessionInfo, Boolean Blocked, SqlTransaction SqlTrans)
     {
-      return AddCashierMovements(SessionInfo, Blocked, 0, SqlTrans);
+      return AddCashierMovements(SessionInfo, Blocked, m_operation_id, SqlTrans);
     }
 
     // PRIVATE FUNCTION TO ADD THE CASHIER MOVEMENT
