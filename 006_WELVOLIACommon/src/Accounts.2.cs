@@ -642,6 +642,8 @@ namespace WELVOLIA.Common
         if (!_account_block_unblock.ProceedToBlockUnblockAccount(_card_session_info, !HolderEmailValidated, SqlTrx, out _card))
         {
           Log.Error(string.Format("BlockUnblockAccountEmailValidation: Error blocking account AccountID: {0}", AccountId));
+
+          return false;
         }
 
         return true;
