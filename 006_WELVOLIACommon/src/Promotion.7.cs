@@ -283,8 +283,8 @@ namespace WELVOLIA.Common
 
     /// <summary>
     /// Loads the promotion, adds it to the Promotions table for the account, and then inserts those
-    /// rows inside SqlTrx. An exception is logged and still returns true. Only an explicit false
-    /// from one of the steps returns false.
+    /// rows inside SqlTrx. An exception is logged and returns false, as does an explicit false
+    /// from one of the steps.
     /// </summary>
     internal bool AddPlayPointPromotion(long OperationId, long AccountId, int AccountLevel, Currency TotalRecharged, Points TotalPoints, bool Awarded, Currency AwardedAmount, DataTable Promotions, long PromotionId, SqlTransaction SqlTrx)
     {
@@ -313,6 +313,8 @@ namespace WELVOLIA.Common
       {
 
         Log.Exception(_ex);
+
+        return false;
       }
 
       return true;
