@@ -46,12 +46,15 @@ namespace WELVOLIA.Common
     /// </summary>
     public static Dictionary<Int32, String> Categories
     {
-      // The dictionary is returned without the lock, so a caller that enumerates it can race with
-      // a refresh that clears and refills it.
+      // A copy is taken under the lock, so a caller that enumerates it does not race with a
+      // refresh that clears and refills it.
       get
       {
         EvValuesAvailable.WaitOne();
-        return _categories;
+        lock (_categories)
+        {
+          return new Dictionary<Int32, String>(_categories);
+        }
       }
     } // Categories
     #endregion Properties
@@ -75,10 +78,10 @@ namespace WELVOLIA.Common
         return true;
       }
 
-      // A foreground thread in an endless loop, so it keeps the process alive until the process is
-      // ended.
+      // A background thread in an endless loop, so it does not keep the process alive.
       Thread _thr = new Thread(PromotionCategoriesThread);
       _thr.Name = "PromotionCategoriesThread";
+      _thr.IsBackground = true;
       _thr.Start();
 
       return true;
