@@ -563,8 +563,8 @@ namespace WELVOLIA.Common
           AccountMovementsTable _mov_table;
 
           _account_id = (Int64)_data_row["AccountId"];
-          _points_levels = (Decimal)_data_row["PointsForLevel"];
-          _points_redeem = (Decimal)_data_row["PointsOnlyForRedeem"];
+          _points_levels = _data_row["PointsForLevel"] == DBNull.Value ? 0 : (Decimal)_data_row["PointsForLevel"];
+          _points_redeem = _data_row["PointsOnlyForRedeem"] == DBNull.Value ? 0 : (Decimal)_data_row["PointsOnlyForRedeem"];
           _mov_table = new AccountMovementsTable(_cashier_session_info);
 
           try
