@@ -85,9 +85,9 @@ namespace WELVOLIA.Common
       _sb.AppendLine("                             END)                             ");
 
       _sb.AppendLine("         , ACP_UPDATED    = @Now                              ");
-      // The column check comes before reading position 7, which is read as the promotion type.
+      // The column and null checks come before reading position 7, which is read as the promotion type.
       // @pSiteRedeemed is needed only when this branch adds it.
-      if (accountPromotion.Table.Columns.Contains("ACP_PROMO_TYPE")
+      if (accountPromotion.Table.Columns.Contains("ACP_PROMO_TYPE") && !accountPromotion.IsNull("ACP_PROMO_TYPE")
         && (Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE)accountPromotion[7] == Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.BINGO_DEVICE_TRANSACTION)
       {
         _sb.AppendLine("         , ACP_SITE_REDEEMED    = @pSiteRedeemed     ");
