@@ -504,5 +504,63 @@ namespace WELVOLIA.Tests
       Assert.False(_enrollments.CheckTournamentInfo(GAMING_TABLES_TOURNAMENT_OPERATION.ENROLL, _tournament, out _message));
       Assert.Equal(Resource.String("STR_TOURNAMENT_ERROR_ENROLL_IN_DISABLED_TOURNAMENT"), _message);
     }
+
+    [Fact]
+    public void BirthdayPromotion_AppliesOnceAYear()
+    {
+      TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "8" } });
+
+      // Last run in February; at noon on March 30 it has already run this year (no February 30 is built).
+      Assert.False(AccountPromotion.HaveToApply(PROMOTION_TYPE.BIRTHDAY, new DateTime(2026, 2, 10, 12, 0, 0), new DateTime(2026, 3, 30, 12, 0, 0)));
+      // Last run in January; two months later it is still the same year.
+      Assert.False(AccountPromotion.HaveToApply(PROMOTION_TYPE.BIRTHDAY, new DateTime(2026, 1, 5, 12, 0, 0), new DateTime(2026, 3, 5, 12, 0, 0)));
+      // Last run in December; in January it applies again.
+      Assert.True(AccountPromotion.HaveToApply(PROMOTION_TYPE.BIRTHDAY, new DateTime(2025, 12, 20, 12, 0, 0), new DateTime(2026, 1, 15, 12, 0, 0)));
+    }
+
+    [Fact]
+    public void GrantedPromotion_ActivationCopiesOnlyTheRowsItUpdatesAndTakesANullType()
+    {
+      DataRow _row;
+      String _query;
+      String _copy;
+
+      // The copy returned to the caller takes not-awarded rows only for the PACIN type, as the UPDATE does.
+      foreach (IActivePromotionQuery _builder in new IActivePromotionQuery[] { new ActivePromotionQuery(), new ActivePreasignedPromotionQuery() })
+      {
+        _query = _builder.GetQuery(AccountPromotionRow(PROMOTION_TYPE.PACIN), false, false);
+        _copy = _query.Substring(0, _query.IndexOf("UPDATE  ACCOUNT_PROMOTIONS"));
+        Assert.Contains("@pStatusNotAwarded AND ACP_PROMO_TYPE = @pPromotionTypePacin", _copy);
+      }
+
+      // A row whose promotion type is null is read from the database like a normal one.
+      _row = AccountPromotionRow(PROMOTION_TYPE.PACIN);
+      _row["ACP_PROMO_TYPE"] = DBNull.Value;
+      _query = new ActivePromotionQuery().GetQuery(_row, false, false);
+      Assert.DoesNotContain("ACP_SITE_REDEEMED", _query);
+    }
+
+    [Fact]
+    public void GrantedPromotion_ExpiresByItsDaysWhenNoMustExpireDateIsSet()
+    {
+      AccountPromotion _promo;
+      DataTable _promotions;
+      DateTime _opening;
+
+      // Three days to expire, an expiration limit in ten days and no must-expire date.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "8" } });
+      _opening = WELVOLIA.CommonA.Misc.TodayOpening();
+      _promo = new AccountPromotion();
+      _promo.Id = 5;
+      _promo.type = PROMOTION_TYPE.NOT_SET;
+      _promo.credit_type = ACCOUNT_PROMO_CREDIT_TYPE.NR2;
+      _promo.expiration_type = Promotion.EXPIRATION_TYPE.EXPIRATION_TYPE_DAYS;
+      _promo.expiration_value = 3;
+      _promo.expiration_limit = _opening.AddDays(10);
+      _promotions = AccountPromotion.CreateAccountPromotionTable();
+
+      Assert.True(AccountPromotion.AddPromotionToAccount(0, 7, 1, 0, 0, true, 100, _promo, _promotions));
+      Assert.Equal(_opening.AddDays(3), (DateTime)_promotions.Rows[0]["ACP_EXPIRATION"]);
+    }
   }
 }
