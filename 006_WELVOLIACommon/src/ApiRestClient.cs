@@ -47,7 +47,7 @@ namespace WELVOLIA.Common
                     // Data is only read for PUT and POST. A null dictionary throws here, and the
                     // outer catch turns that into an "Exception" result.
                     foreach (KeyValuePair<string, string> entry in data)
-                        sb.AppendFormat(" \"{0}\": \"{1}\", ", escapeJson(entry.Key), escapeJson(entry.Value));
+                        sb.AppendFormat(" {0}: {1}, ", Newtonsoft.Json.JsonConvert.ToString(entry.Key), Newtonsoft.Json.JsonConvert.ToString(entry.Value));
 
                     if (data.Count > 0) sb.Length -= 2;
 
@@ -236,25 +236,6 @@ namespace WELVOLIA.Common
                 Log.Error(_log_message_indicator + ex);
             }
             return resultDict;
-        }
-
-        private static string escapeJson(string value)
-        {
-            if (value == null) return null;
-            var sb = new StringBuilder(value.Length);
-            foreach (var c in value)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    default:
-                        if (c < ' ') sb.AppendFormat("\\u{0:x4}", (int)c);
-                        else sb.Append(c);
-                        break;
-                }
-            }
-            return sb.ToString();
         }
 
         /// <summary>
