@@ -99,15 +99,15 @@ namespace WELVOLIA.Common
         BaseValue = BaseBitFieldValue;
       }
 
-      // With Status false the result is the base as it stands (or the default when the base was
-      // zero); no bit is touched.
+      // With Status false the device bits are cleared from the base (or from the default when the
+      // base was zero).
       if (Status)
       {
         _new_value = BaseValue |= ((UInt32) Device);
       }
       else
       {
-        _new_value = BaseValue;
+        _new_value = BaseValue & ~((UInt64)(UInt32) Device);
       }
 
       return _new_value;
@@ -363,13 +363,13 @@ namespace WELVOLIA.Common
       }
       _sb = new StringBuilder();
 
-      // Removes zero or null balances unless the owning account's last activity is more than ten
-      // minutes old. Rows with no matching account are removed as well.
+      // Removes zero or null balances unless the owning account's last activity is within the
+      // last ten minutes. Rows with no matching account are removed as well.
       _sb.AppendLine("DELETE FROM CUSTOMER_BUCKET                                               ");
       _sb.AppendLine(" WHERE ISNULL(CBU_VALUE, 0) = 0                                           ");
       _sb.AppendLine("   AND NOT EXISTS (SELECT 1 FROM ACCOUNTS                                 ");
       _sb.AppendLine("                    WHERE AC_ACCOUNT_ID = CBU_CUSTOMER_ID                 ");
-      _sb.AppendLine("                      AND AC_LAST_ACTIVITY < DATEADD(MI, -10, GETDATE())) ");
+      _sb.AppendLine("                      AND AC_LAST_ACTIVITY >= DATEADD(MI, -10, GETDATE())) ");
 
       try
       {
