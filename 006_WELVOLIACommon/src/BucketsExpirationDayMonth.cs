@@ -155,7 +155,8 @@ namespace WELVOLIA.Common
     /// <summary>
     /// Turns a "day/month" text such as "31-12" or "31.12" into the expiration moment of the
     /// current year: the day itself plus closing time plus one day. For example, "31/12" with
-    /// closing 06:30 gives Jan 1 of next year at 06:30. Returns false on empty or unparsable input.
+    /// closing 06:30 gives Jan 1 of the current year at 06:30, as a moment past the year end moves
+    /// back one year. Returns false on empty or unparsable input.
     /// </summary>
     private static bool CalculateDateExpirationDayMonth(BucketDataResponseDto BucketData, int ClosingTimeHH, int ClosingTimeMM,
                                                         out string DayMonth, out DateTime DateExpiration)
@@ -188,6 +189,10 @@ namespace WELVOLIA.Common
                 DateExpiration = DateExpiration.AddMinutes(ClosingTimeMM);
                 // The extra day puts expiration at the end of that gaming day, not at its start.
                 DateExpiration = DateExpiration.AddDays(1);
+                if (DateExpiration.Year > WGDB.Now.Year)
+                {
+                  DateExpiration = DateExpiration.AddYears(-1);
+                }
                 return true;
               }
               catch
