@@ -122,8 +122,8 @@ namespace WELVOLIA.Common
         _rng.GetBytes(_random_bytes);
       }
 
-      // The modulo is taken by 99, so the result is always in 1..99.
-      return MinimumRandomRange + (Int32)(BitConverter.ToUInt32(_random_bytes, 0) % (UInt32)(MaximumRandomRange - MinimumRandomRange));
+      // The modulo is taken by 100, so the result is always in 1..100.
+      return MinimumRandomRange + (Int32)(BitConverter.ToUInt32(_random_bytes, 0) % (UInt32)(MaximumRandomRange - MinimumRandomRange + 1));
     }
 
   }
