@@ -586,14 +586,15 @@ namespace WELVOLIA.Common
 
           Decimal _adyen_coms = 0;
           // Card-type currency commissions are added to the displayed card commissions. m_total_in
-          // receives _adyen_coms after the loop, which holds the value from the last card currency
-          // visited, or 0 if there is none.
+          // receives _adyen_coms after the loop, which holds the sum over all card currencies, or
+          // 0 if there is none.
           foreach (var _kvp in _session_stats.currencies_balance)
           {
             if (_kvp.Key.Type == CurrencyExchangeType.CARD)
             {
-              _adyen_coms = _session_stats.currency_cash_in_commissions.ContainsKey(_kvp.Key) ? _session_stats.currency_cash_in_commissions[_kvp.Key] : 0;
-              _adyen_commissions += _adyen_coms;
+              Decimal _currency_coms = _session_stats.currency_cash_in_commissions.ContainsKey(_kvp.Key) ? _session_stats.currency_cash_in_commissions[_kvp.Key] : 0;
+              _adyen_coms += _currency_coms;
+              _adyen_commissions += _currency_coms;
             }
           }
           m_total_in += (Currency)_adyen_coms;
