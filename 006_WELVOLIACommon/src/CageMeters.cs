@@ -406,23 +406,29 @@ namespace WELVOLIA.Common
       {
         if (WELVOLIA.CommonA.Misc.IsGamingHallModeEnabled() && GeneralParam.GetBoolean("Cage", "Multicage.Enabled", false) && VaultId > 0)
         {
-          // Each denomination total is added only as money in. The update result is not checked,
-          // so a failed meter update still records its detail.
-          UpdateCageMeters(_cage_amount.Value.TotalAmount, 0,
+          // Each denomination total is added only as money in. A failed meter update stops the
+          // method with false before its detail is recorded.
+          if (!UpdateCageMeters(_cage_amount.Value.TotalAmount, 0,
               (_no_session ? (Int64?)null : _cage_session_id),
               (Int64)sourceTarget, (Int64)conceptId, _cage_amount.Key.ISOCode, _cage_amount.Key.Type,
               UpdateCageMetersOperationType.ADD,
               UpdateCageMetersgetGetSessionMode.Current,
-              out _total_amount, out _result, Trx, VaultId);
+              out _total_amount, out _result, Trx, VaultId))
+          {
+            return false;
+          }
         }
         else
         {
-          UpdateCageMeters(_cage_amount.Value.TotalAmount, 0,
+          if (!UpdateCageMeters(_cage_amount.Value.TotalAmount, 0,
               (_no_session ? (Int64?)null : _cage_session_id),
               (Int64)sourceTarget, (Int64)conceptId, _cage_amount.Key.ISOCode, _cage_amount.Key.Type,
               UpdateCageMetersOperationType.ADD,
               UpdateCageMetersgetGetSessionMode.Current,
-              out _total_amount, out _result, Trx);
+              out _total_amount, out _result, Trx))
+          {
+            return false;
+          }
         }
         cageConceptMovementDetails.Add(new CageConceptMovementDetail()
           {
@@ -1523,9 +1529,8 @@ namespace WELVOLIA.Common
 
         } // for
 
-        // True is returned even if a meter update failed and stopped the loop. Callers only see
-        // lookup failures and exceptions.
-        return true;
+        // False is returned if a meter update failed and stopped the loop.
+        return _concepts_exist;
       }
       catch (Exception _ex)
       {
