@@ -307,6 +307,7 @@ namespace WELVOLIA.Common
         this.m_cage_transactions = new DataTable();
         this.m_cage_custom_liabilities = new DataTable();
         this.m_cage_session_summary = new DataTable();
+        this.m_cage_session_other_system_concepts = new DataTable();
         this.m_cage_counts = new DataTable();
       }
       #endregion
