@@ -68,7 +68,7 @@ namespace WELVOLIA.Common
                     {
                         DataRow _row = _detail_row;
                         this.SetRowMoneyValue(ref _row, ref _add_gains_loses);
-                        view_details.Rows.Add(_row);
+                        view_details.ImportRow(_row);
                     }
                     _detail_table = view_details;
 
@@ -503,12 +503,12 @@ namespace WELVOLIA.Common
 
                         // A -100 row that is not a chip type gets the amounts label. Other
                         // negative rows get their currency description.
-                        if (!FeatureChips.IsCurrencyExchangeTypeChips((CurrencyExchangeType)_cs[2]) && ((decimal)_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] == -100))
+                        if (!FeatureChips.IsCurrencyExchangeTypeChips((CurrencyExchangeType)_cs[2]) && (_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] != DBNull.Value) && ((decimal)_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] == -100))
                         {
                             _cs[(int)DT_COLUMN_CURRENCY.DENOMINATION_WITH_SIMBOL] = _arg_denominations.PadLeft(_arg_denominations.Length + m_white_spaces);
                             m_white_spaces++;
                         }
-                        else if ((decimal)_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] < 0)
+                        else if ((_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] != DBNull.Value) && ((decimal)_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] < 0))
                         {
                             _cs[(int)DT_COLUMN_CURRENCY.DENOMINATION_WITH_SIMBOL] = GetCurrencyDescription((string)_cs[0], (decimal)_cs[1]);
                         }
