@@ -126,8 +126,14 @@ namespace WELVOLIA.Common
                 // 0.
                 m_cage_session_status = (int)m_dt.Rows[0][17];
                 // The cancellation user and datetime are stored as the last modification values.
-                m_user_cage_id_last_modification = (string)m_dt.Rows[0][15];
-                m_movement_datetime_last_modification = (DateTime)m_dt.Rows[0][16];
+                if (m_dt.Rows[0][15] != DBNull.Value)
+                {
+                    m_user_cage_id_last_modification = (string)m_dt.Rows[0][15];
+                }
+                if (m_dt.Rows[0][16] != DBNull.Value)
+                {
+                    m_movement_datetime_last_modification = (DateTime)m_dt.Rows[0][16];
+                }
 
                 // Read detail
                 if (OperationType == CageOperationType.CloseCage)
@@ -145,12 +151,13 @@ namespace WELVOLIA.Common
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Exception(ex);
+                _read_successful = false;
             }
 
-            // Any exception during the casts is swallowed, so the method can return true with only
-            // some fields filled.
+            // Any exception during the casts is logged and makes the method return false.
             return _read_successful;
         } // ReadMovement
 
@@ -514,7 +521,7 @@ namespace WELVOLIA.Common
             // A denomination of -50 marks a coin row: only the coin total from terminals is taken
             // and no ticket fields are filled.
             if (!System.DBNull.Value.Equals(DbRow[3])
-                && DbRow[3].Equals(-50)
+                && Convert.ToDecimal(DbRow[3]) == -50
                 && !System.DBNull.Value.Equals(DbRow[2]))
             {
                 _row.coin_total_from_terminals = (Decimal)DbRow[2];
@@ -538,10 +545,9 @@ namespace WELVOLIA.Common
                 // TICKET_VALIDATION_NUMBER
                 if (!System.DBNull.Value.Equals(DbRow[1]))
                 {
-                    // Column 1 is cast both to string and to Int64; only one of these casts can
-                    // succeed for a given column type, and a failure throws.
-                    _row.ticket_validation_number_formatted = (String)DbRow[1];
-                    _row.ticket_validation_number = (Int64)DbRow[1];
+                    // Column 1 is converted both to its text form and to Int64.
+                    _row.ticket_validation_number_formatted = DbRow[1].ToString();
+                    _row.ticket_validation_number = Convert.ToInt64(DbRow[1]);
                 }
 
                 // DENOMINATION
@@ -552,7 +558,7 @@ namespace WELVOLIA.Common
 
                 if (!System.DBNull.Value.Equals(DbRow[2]))
                 {
-                    _row.ticket_amount = (Double)DbRow[2];
+                    _row.ticket_amount = Decimal.ToDouble((Decimal)DbRow[2]);
                 }
 
                 if (!System.DBNull.Value.Equals(DbRow[4]))
