@@ -478,7 +478,7 @@ namespace WELVOLIA.Common
       _sb.AppendLine("         , CTM_DENOMINATION                                               ");
       _sb.AppendLine("         , 0 MCD_NUM_COLLECTED                                            ");
       _sb.AppendLine("         , CTM_QUANTITY AS  MCD_NUM_EXPECTED                              ");
-      _sb.AppendLine("         , CTM_QUANTITY AS REAL_THEO_DIFFERENCE                           ");
+      _sb.AppendLine("         , 0 - CTM_QUANTITY AS REAL_THEO_DIFFERENCE                       ");
       _sb.AppendLine("         , ''                                                             ");
       _sb.AppendLine("         , ''                                                             ");
       _sb.AppendLine("         , NULL                                                           ");
@@ -494,7 +494,7 @@ namespace WELVOLIA.Common
       _sb.AppendLine("INNER JOIN CASHIER_TERMINAL_MONEY                                         ");
       // Cashier terminal money rows are added only for denominations that have no detail row in
       // this collection, so a denomination never appears from both sources. They carry zero
-      // collected, so the difference equals the expected quantity.
+      // collected, so the difference is the negated expected quantity.
       _sb.AppendLine("\t\tON CTM_MONEY_COLLECTION_ID=MC_COLLECTION_ID                           ");
       _sb.AppendLine("\t\tAND CTM_DENOMINATION NOT IN                                           ");
       _sb.AppendLine("              (SELECT MCD_FACE_VALUE FROM MONEY_COLLECTION_DETAILS WHERE MCD_COLLECTION_ID = @pStackerCollectionId) ");
