@@ -759,14 +759,14 @@ namespace WELVOLIA.Common
           // update clears TI_CAGE_MOVEMENT_ID and would leave nothing to sum. Offline tickets
           // count as redeemable when redeemed and as non-redeemable promo when discarded. The
           // total is the sum of the three groups.
-          _sb.AppendLine("SELECT   @pCollectedReTicketAmount = SUM(CASE WHEN TI_TYPE_ID IN (@pCashable, @pHandpay, @pJackpot) OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pRedeemed) THEN TI_AMOUNT ELSE 0 END), ");
-          _sb.AppendLine("         @pCollectedPromoReTicketAmount = SUM(CASE WHEN TI_TYPE_ID = @pPromoRE THEN TI_AMOUNT ELSE 0 END), ");
-          _sb.AppendLine("         @pCollectedPromoNrTicketAmount = SUM(CASE WHEN TI_TYPE_ID = @pPromoNR OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pDiscarded) THEN TI_AMOUNT ELSE 0 END), ");
+          _sb.AppendLine("SELECT   @pCollectedReTicketAmount = ISNULL(SUM(CASE WHEN TI_TYPE_ID IN (@pCashable, @pHandpay, @pJackpot) OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pRedeemed) THEN TI_AMOUNT ELSE 0 END), 0), ");
+          _sb.AppendLine("         @pCollectedPromoReTicketAmount = ISNULL(SUM(CASE WHEN TI_TYPE_ID = @pPromoRE THEN TI_AMOUNT ELSE 0 END), 0), ");
+          _sb.AppendLine("         @pCollectedPromoNrTicketAmount = ISNULL(SUM(CASE WHEN TI_TYPE_ID = @pPromoNR OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pDiscarded) THEN TI_AMOUNT ELSE 0 END), 0), ");
           _sb.AppendLine("         @pCollectedTicketAmount = @pCollectedReTicketAmount + @pCollectedPromoReTicketAmount + @pCollectedPromoNrTicketAmount, ");
 
-          _sb.AppendLine("         @pCollectedReTicketCount = SUM(CASE WHEN TI_TYPE_ID IN (@pCashable, @pHandpay, @pJackpot) OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pRedeemed) THEN 1 ELSE 0 END), ");
-          _sb.AppendLine("         @pCollectedPromoReTicketCount = SUM(CASE WHEN TI_TYPE_ID = @pPromoRE THEN 1 ELSE 0 END), ");
-          _sb.AppendLine("         @pCollectedPromoNrTicketCount = SUM(CASE WHEN TI_TYPE_ID = @pPromoNR OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pDiscarded) THEN 1 ELSE 0 END), ");
+          _sb.AppendLine("         @pCollectedReTicketCount = ISNULL(SUM(CASE WHEN TI_TYPE_ID IN (@pCashable, @pHandpay, @pJackpot) OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pRedeemed) THEN 1 ELSE 0 END), 0), ");
+          _sb.AppendLine("         @pCollectedPromoReTicketCount = ISNULL(SUM(CASE WHEN TI_TYPE_ID = @pPromoRE THEN 1 ELSE 0 END), 0), ");
+          _sb.AppendLine("         @pCollectedPromoNrTicketCount = ISNULL(SUM(CASE WHEN TI_TYPE_ID = @pPromoNR OR (TI_TYPE_ID = @pOffline AND TI_STATUS = @pDiscarded) THEN 1 ELSE 0 END), 0), ");
           _sb.AppendLine("         @pCollectedTicketCount = @pCollectedReTicketCount + @pCollectedPromoReTicketCount + @pCollectedPromoNrTicketCount ");
           _sb.AppendLine("FROM     TICKETS ");
           _sb.AppendLine("WHERE    TI_CAGE_MOVEMENT_ID = @pCageMovementId ; ");
