@@ -360,7 +360,7 @@ namespace WELVOLIA.Common
                     IsCountR = IsCountRTerminal(Trx);
                     if (IsCountR)
                     {
-                        _result = CountRUndoCollectedAmount((int)CashierSessionId, Trx);
+                        _result = CountRUndoCollectedAmount((int)CashierSessionId, Trx) && _result;
                     }
 
                     // Dropbox, tips and tax each reset their own part of the gaming table session,
@@ -434,7 +434,7 @@ namespace WELVOLIA.Common
             {
                 Log.Exception(_ex);
 
-                return true;
+                return false;
             }
 
             return _result;
