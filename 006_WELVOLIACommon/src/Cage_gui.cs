@@ -410,17 +410,16 @@ namespace WELVOLIA.Common
     public void CheckForZero(ref DataRow RowCurrency)
     {
       Decimal _theo_quantity;
-      Int32 _theoric_quantity;
-      Int32 _expected_counter;
+      Decimal _theoric_quantity;
+      Decimal _expected_counter;
       Decimal _coins_expected;
 
-      // Columns 10 and 13 are unboxed as Int32 and 11 and 14 as Decimal, so these casts only
-      // succeed when the cells hold exactly those types or are empty; a Decimal in column 10
-      // throws.
-      _theoric_quantity = (Int32)GetRowValue(RowCurrency[10], false);
-      _theo_quantity = (Decimal)GetRowValue(RowCurrency[11], false);
-      _expected_counter = (Int32)GetRowValue(RowCurrency[13], false);
-      _coins_expected = (Decimal)GetRowValue(RowCurrency[14], false);
+      // Columns 10, 11, 13 and 14 are converted to Decimal, so the values are read whatever
+      // numeric type the cells hold, and empty cells read as zero.
+      _theoric_quantity = Convert.ToDecimal(GetRowValue(RowCurrency[10], false));
+      _theo_quantity = Convert.ToDecimal(GetRowValue(RowCurrency[11], false));
+      _expected_counter = Convert.ToDecimal(GetRowValue(RowCurrency[13], false));
+      _coins_expected = Convert.ToDecimal(GetRowValue(RowCurrency[14], false));
 
       // Only when all four expected and counted values sum to zero are they cleared to DBNull, so
       // an untouched row shows blank cells instead of zeros. Opposite signs that cancel out, such
@@ -490,16 +489,16 @@ namespace WELVOLIA.Common
 
       if (OperationType == Bralavia.Constants.Legacy.Cages.CageOperationType.FromCustomer)
       {
-        _amount_bill = (Decimal)GetRowValue(RowCurrency[13], false);
-        _quantity = (Decimal)GetRowValue(RowCurrency[14], false);
+        _amount_bill = Convert.ToDecimal(GetRowValue(RowCurrency[13], false));
+        _quantity = Convert.ToDecimal(GetRowValue(RowCurrency[14], false));
         _total = Convert.ToDecimal(RowCashier[TOTAL_COLUMN]);
       }
       else
       {
-        _amount_bill = (Decimal)GetRowValue(RowCurrency[10], false);
+        _amount_bill = Convert.ToDecimal(GetRowValue(RowCurrency[10], false));
         _quantity = Convert.ToDecimal(GetRowValue(RowCurrency[11], false));
         _total = Convert.ToDecimal(RowCashier[TOTAL_COLUMN]);
-        _quantity_expected_coins = Convert.ToDecimal(RowCurrency[14]);
+        _quantity_expected_coins = Convert.ToDecimal(GetRowValue(RowCurrency[14], false));
       }
       // Positive denominations are counted in units: a total of 500 at denomination 50 gives an
       // expected quantity of 10. Zero and negative denominations are handled by the switch below,
@@ -592,7 +591,7 @@ namespace WELVOLIA.Common
         RowCurrency[10] = _amount_bill;
         RowCurrency[11] = _quantity;
         RowCurrency[13] = _total_theo;
-        RowCurrency[14] = ((Decimal)RowCurrency[14] + _total);
+        RowCurrency[14] = (Convert.ToDecimal(GetRowValue(RowCurrency[14], false)) + _total);
       }
 
       // Positive differences get an explicit "+" prefix. Zero and negative values are shown as
@@ -881,7 +880,7 @@ namespace WELVOLIA.Common
       {
         DataRow[] _fr;
         String _isocode = Row["ISO_CODE"].ToString();
-        Decimal _qty = (Decimal)GetRowValue(Row["QUANTITY"], false);
+        Decimal _qty = Convert.ToDecimal(GetRowValue(Row["QUANTITY"], false));
         Decimal _denom = Convert.ToDecimal(Row["DENOMINATION"]);
         DataRow _row;
         Int32 _column;
@@ -993,7 +992,7 @@ namespace WELVOLIA.Common
           // because of a format mismatch, the recursion does not end.
           _row = TableCurrencies.NewRow();
           _row["ISO_CODE"] = _isocode;
-          _row["DENOMINATION"] = _denom;
+          _row["DENOMINATION"] = _qty < 0 ? _qty : _denom;
           _row["TYPE"] = _type;
           _row["CHIP_ID"] = _chip_id;
           _row[9] = _denom;
