@@ -55,6 +55,22 @@ namespace WELVOLIA.Common
         _sb.AppendLine("       , ISNULL(AC_HOLDER_ADDRESS_03, '') as AC_HOLDER_ADDRESS_03");
         _sb.AppendLine("       , ISNULL(AC_HOLDER_CITY, '') as AC_HOLDER_CITY");
         _sb.AppendLine("       , ISNULL(AC_HOLDER_ZIP, '') as AC_HOLDER_ZIP ");
+        _sb.AppendLine("       , AC_HOLDER_ADDRESS_01_ALT as AC_HOLDER_ADDRESS_01_ALT");
+        _sb.AppendLine("       , AC_HOLDER_ADDRESS_02_ALT as AC_HOLDER_ADDRESS_02_ALT");
+        _sb.AppendLine("       , AC_HOLDER_ADDRESS_03_ALT as AC_HOLDER_ADDRESS_03_ALT");
+        _sb.AppendLine("       , AC_HOLDER_CITY_ALT as AC_HOLDER_CITY_ALT");
+        _sb.AppendLine("       , AC_HOLDER_ZIP_ALT as AC_HOLDER_ZIP_ALT");
+        _sb.AppendLine("       , AC_HOLDER_EXT_NUM_ALT as AC_HOLDER_EXT_NUM_ALT");
+        _sb.AppendLine("       , ISNULL(ac_holder_state_alt, 0) as ac_holder_state_alt");
+        _sb.AppendLine("       , AC_HOLDER_COUNTRY_ALT as AC_HOLDER_COUNTRY_ALT");
+        _sb.AppendLine("       , ac_holder_address_01_tertiary as ac_holder_address_01_tertiary");
+        _sb.AppendLine("       , ac_holder_address_02_tertiary as ac_holder_address_02_tertiary");
+        _sb.AppendLine("       , ac_holder_address_03_tertiary as ac_holder_address_03_tertiary");
+        _sb.AppendLine("       , ac_holder_city_tertiary as ac_holder_city_tertiary");
+        _sb.AppendLine("       , ac_holder_zip_tertiary as ac_holder_zip_tertiary");
+        _sb.AppendLine("       , ac_holder_ext_num_tertiary as ac_holder_ext_num_tertiary");
+        _sb.AppendLine("       , ISNULL(ac_holder_state_tertiary, 0) as ac_holder_state_tertiary");
+        _sb.AppendLine("       , ac_holder_country_tertiary as ac_holder_country_tertiary");
         _sb.AppendLine("       , ISNULL(AC_HOLDER_EMAIL_01, '') as AC_HOLDER_EMAIL_01");
         _sb.AppendLine("       , ISNULL(AC_HOLDER_EMAIL_02, '') as AC_HOLDER_EMAIL_02");
         _sb.AppendLine("       , ISNULL(AC_HOLDER_PHONE_NUMBER_01, '') as AC_HOLDER_PHONE_NUMBER_01");
@@ -389,8 +405,8 @@ namespace WELVOLIA.Common
 
               if (WELVOLIA.CommonA.Misc.IsFeatureBeneficiaryConstancyEnabled())
               {
-                CardInfo.PlayerTracking.ConstancyPrinted = (DateTime)_reader["AC_CONSTANCY_PRINTED"];
-                CardInfo.PlayerTracking.ConstancySigned = (DateTime)_reader["AC_CONSTANCY_SIGNED"];
+                CardInfo.PlayerTracking.ConstancyPrinted = String.IsNullOrEmpty(_reader["AC_CONSTANCY_PRINTED"].ToString()) ? DateTime.MinValue : (DateTime)_reader["AC_CONSTANCY_PRINTED"];
+                CardInfo.PlayerTracking.ConstancySigned = String.IsNullOrEmpty(_reader["AC_CONSTANCY_SIGNED"].ToString()) ? DateTime.MinValue : (DateTime)_reader["AC_CONSTANCY_SIGNED"];
               }
             }
 
