@@ -536,6 +536,7 @@ namespace WELVOLIA.Common
         _copy.HolderThirdAddress03 = HolderThirdAddress03;
         _copy.HolderThirdAddressCity = HolderThirdAddressCity;
         _copy.HolderThirdAddressZip = HolderThirdAddressZip;
+        _copy.HolderThirdAddressFedEntity = HolderThirdAddressFedEntity;
 
 
 
@@ -543,6 +544,7 @@ namespace WELVOLIA.Common
         _copy.HolderEmail01 = HolderEmail01;
         _copy.HolderEmail02 = HolderEmail02;
         _copy.HolderTwitter = HolderTwitter;
+        _copy.HolderFacebook = HolderFacebook;
         _copy.HolderCountryPhoneCode = HolderCountryPhoneCode;
         _copy.HolderCountryPhoneCode2 = HolderCountryPhoneCode2;
         _copy.HolderPhone01 = HolderPhone01;
