@@ -76,7 +76,7 @@ namespace WELVOLIA.Common
         _holder_document = "";
         // The array is sized before it is filled. The base size is 4 (holder name, account ID,
         // card ID and a draw document slot), plus one when IncludeCardDocument is set. A document
-        // added through DefaultDocumentType takes a slot without growing the array, and any slot
+        // added through DefaultDocumentType also grows the array by one, and any slot
         // left unused stays null.
         _num_rows = 4;
 
@@ -138,6 +138,11 @@ namespace WELVOLIA.Common
           // An anonymous account prints the configured description in place of a holder name, and
           // it never gets a document or a tier category.
           _holder_name = GeneralParam.GetString("Cashier.Voucher", "AnonymousAccount.Description");
+        }
+
+        if (!IncludeCardDocument && !String.IsNullOrEmpty(_holder_document))
+        {
+          _num_rows++;
         }
 
         _data = new String[_num_rows];
