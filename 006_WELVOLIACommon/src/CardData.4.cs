@@ -148,10 +148,9 @@ namespace WELVOLIA.Common
                       {
                         // A holder expiration date is logged from the profile only when no scanned
                         // document was submitted; otherwise the scanned document's own expiration
-                        // date entry carries it. This dereferences the list without a null check,
-                        // so a null list throws here and the catch below ends the whole
-                        // registration.
-                        if (SubmittedScannedDocuments.Count == 0)
+                        // date entry carries it. A null list counts as no scanned document
+                        // submitted.
+                        if (SubmittedScannedDocuments == null || SubmittedScannedDocuments.Count == 0)
                         {
                           _value = _date.ToString();
                         }
