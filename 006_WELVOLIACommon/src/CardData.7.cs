@@ -174,7 +174,7 @@ namespace WELVOLIA.Common
         if (!_isCenter)
         {
           _sb.AppendLine("       , ISNULL(AC_IS_WINUP, 0) as AC_IS_WINUP")
-            .AppendLine("       , ISNULL(CR.CUR_EXPIRATION, '') CUR_EXPIRATION");
+            .AppendLine("       , CR.CUR_EXPIRATION CUR_EXPIRATION");
         }
 
         if (!_isCenter)
