@@ -295,9 +295,8 @@ namespace WELVOLIA.Common
           using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), _sql_tx.SqlTransaction.Connection, _sql_tx.SqlTransaction))
           {
             _sql_cmd.Parameters.Add("@pSSN", SqlDbType.NVarChar, -1).Value = ssn;
-            // The SSN id type is sent as its enum name, not its number. The database has to
-            // convert this name to compare it with curd_type.
-            _sql_cmd.Parameters.Add("@pCurdType", SqlDbType.NVarChar, 50).Value = ACCOUNT_HOLDER_ID_TYPE.SSN.ToString();
+            // The SSN id type is sent as its number, so it compares directly with curd_type.
+            _sql_cmd.Parameters.Add("@pCurdType", SqlDbType.Int).Value = ACCOUNT_HOLDER_ID_TYPE.SSN;
 
             using (SqlDataAdapter _da = new SqlDataAdapter(_sql_cmd))
             {
@@ -447,7 +446,7 @@ namespace WELVOLIA.Common
         _sb.AppendLine("                  SELECT   ac_account_id                                                                    ");
         _sb.AppendLine("                    FROM   accounts WITH(INDEX(IX_AC_HOLDER_ID))                                            ");
         _sb.AppendLine("                   WHERE   ac_holder_id_type = @pHolderIdType                                               ");
-        _sb.AppendLine("                     AND   ac_holder_id = dbo.DecryptDocumentNumber(DEFAULT, @pHolderIdType, @pDocumentId)  ");
+        _sb.AppendLine("                     AND   ac_holder_id = dbo.EncryptDocumentNumber(DEFAULT, @pHolderIdType, @pDocumentId)  ");
         _sb.AppendLine("                 ) AS t                                                                                     ");
 
         using (DB_TRX _sql_tx = new DB_TRX())
