@@ -94,7 +94,7 @@ namespace WELVOLIA.Common
     {
       return this.CalculateCashAmount(CashMode, Splits, IniBalance, AmountToCash, IsChipsPurchaseWithCashOut, IsApplyTaxes, IsEnabledParam, CardData,
                                       ENUM_TAX_TYPE.TAX_TYPE_UNKNOWN, out FinBalance, out CashRedeemAB,
-                                      out CashCompanyA, out CashCompanyB, TicketList, false);
+                                      out CashCompanyA, out CashCompanyB, TicketList, BuffetKeepPromotions);
     }
 
     public Boolean CalculateCashAmount(CASH_MODE CashMode,
