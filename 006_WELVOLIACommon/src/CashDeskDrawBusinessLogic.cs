@@ -445,7 +445,7 @@ namespace WELVOLIA.Common
       {
         _percent_tax = _percent_tax1 + _percent_tax2 + _percent_tax3;
 
-        if (_percent_tax >= 100)
+        if (_percent_tax >= 1)
         {
           Log.Error("Sum of Tax.OnPrizeInKind.?.Pct >= 100%");
           return false;
@@ -2854,7 +2854,7 @@ namespace WELVOLIA.Common
       {
         _percent_tax = _percent_tax1 + _percent_tax2 + _percent_tax3 + _percent_service_charge;
 
-        if (_percent_tax >= 100)
+        if (_percent_tax >= 1)
         {
           Log.Error("Sum of Tax.OnPrize.?.Pct + ServiceCharge >= 100%");
           return false;
