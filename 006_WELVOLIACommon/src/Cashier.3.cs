@@ -140,10 +140,10 @@ namespace WELVOLIA.Common
                                 gt_stats.Add(new TYPE_CASHIER_SESSION_GT_STATS()
                                 {
                                     iso_code = _dr["ISO_CODE"].ToString(),
-                                    input_chips = (Currency)((_dr["INITIAL_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["INITIAL_CHIPS_AMOUNT"])) + (_dr["FILLS_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["FILLS_CHIPS_AMOUNT"]))),
-                                    output_chips = (Currency)((_dr["CREDITS_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["CREDITS_CHIPS_AMOUNT"])) + (_dr["FINAL_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["FINAL_CHIPS_AMOUNT"]))),
-                                    game_profit = (Currency)(_dr["TOTAL_WIN"] == null ? 0 : Convert.ToDecimal(_dr["TOTAL_WIN"])),
-                                    total_drop = (Currency)(_dr["TOTAL_DROP"] == null ? 0 : Convert.ToDecimal(_dr["TOTAL_DROP"]))
+                                    input_chips = (Currency)((_dr["INITIAL_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["INITIAL_CHIPS_AMOUNT"])) + (_dr["FILLS_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["FILLS_CHIPS_AMOUNT"]))),
+                                    output_chips = (Currency)((_dr["CREDITS_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["CREDITS_CHIPS_AMOUNT"])) + (_dr["FINAL_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["FINAL_CHIPS_AMOUNT"]))),
+                                    game_profit = (Currency)(_dr["TOTAL_WIN"] is DBNull ? 0 : Convert.ToDecimal(_dr["TOTAL_WIN"])),
+                                    total_drop = (Currency)(_dr["TOTAL_DROP"] is DBNull ? 0 : Convert.ToDecimal(_dr["TOTAL_DROP"]))
                                 });
                             }
                             else
@@ -151,10 +151,10 @@ namespace WELVOLIA.Common
                                 _gt_stats_others_currencies.Add(new TYPE_CASHIER_SESSION_GT_STATS()
                                 {
                                     iso_code = _dr["ISO_CODE"].ToString(),
-                                    input_chips = (Currency)((_dr["INITIAL_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["INITIAL_CHIPS_AMOUNT"])) + (_dr["FILLS_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["FILLS_CHIPS_AMOUNT"]))),
-                                    output_chips = (Currency)((_dr["CREDITS_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["CREDITS_CHIPS_AMOUNT"])) + (_dr["FINAL_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["FINAL_CHIPS_AMOUNT"]))),
-                                    game_profit = (Currency)(_dr["TOTAL_WIN"] == null ? 0 : Convert.ToDecimal(_dr["TOTAL_WIN"])),
-                                    total_drop = (Currency)(_dr["TOTAL_DROP"] == null ? 0 : Convert.ToDecimal(_dr["TOTAL_DROP"]))
+                                    input_chips = (Currency)((_dr["INITIAL_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["INITIAL_CHIPS_AMOUNT"])) + (_dr["FILLS_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["FILLS_CHIPS_AMOUNT"]))),
+                                    output_chips = (Currency)((_dr["CREDITS_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["CREDITS_CHIPS_AMOUNT"])) + (_dr["FINAL_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["FINAL_CHIPS_AMOUNT"]))),
+                                    game_profit = (Currency)(_dr["TOTAL_WIN"] is DBNull ? 0 : Convert.ToDecimal(_dr["TOTAL_WIN"])),
+                                    total_drop = (Currency)(_dr["TOTAL_DROP"] is DBNull ? 0 : Convert.ToDecimal(_dr["TOTAL_DROP"]))
                                 });
                             }
                         }
@@ -275,7 +275,7 @@ namespace WELVOLIA.Common
                         {
                             // The drop is summed over every returned row. On an exception, the
                             // total keeps whatever was summed before the failure.
-                            totalDrop += _dr["TOTAL_DROP"] == null ? 0 : Convert.ToDecimal(_dr["TOTAL_DROP"]);
+                            totalDrop += _dr["TOTAL_DROP"] is DBNull ? 0 : Convert.ToDecimal(_dr["TOTAL_DROP"]);
                         }
                     }
                 }
@@ -332,8 +332,8 @@ namespace WELVOLIA.Common
                         foreach (DataRow _dr in _ds.Tables[0].Rows)
                         {
                             // Totals are added up across all returned rows and session rows.
-                            inputsChips += (Currency)((_dr["GTS_INITIAL_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["GTS_INITIAL_CHIPS_AMOUNT"])) + (_dr["GTS_FILLS_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["GTS_FILLS_CHIPS_AMOUNT"])));
-                            outputsChips += (Currency)((_dr["GTS_CREDITS_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["GTS_CREDITS_CHIPS_AMOUNT"])) + (_dr["GTS_FINAL_CHIPS_AMOUNT"] == null ? 0 : Convert.ToDecimal(_dr["GTS_FINAL_CHIPS_AMOUNT"])));
+                            inputsChips += (Currency)((_dr["GTS_INITIAL_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["GTS_INITIAL_CHIPS_AMOUNT"])) + (_dr["GTS_FILLS_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["GTS_FILLS_CHIPS_AMOUNT"])));
+                            outputsChips += (Currency)((_dr["GTS_CREDITS_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["GTS_CREDITS_CHIPS_AMOUNT"])) + (_dr["GTS_FINAL_CHIPS_AMOUNT"] is DBNull ? 0 : Convert.ToDecimal(_dr["GTS_FINAL_CHIPS_AMOUNT"])));
                         }
                     }
                 }
