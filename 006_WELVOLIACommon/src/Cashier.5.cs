@@ -354,15 +354,23 @@ namespace WELVOLIA.Common
             // INITIALIZE SPLIT A AND B
             m_chips_tax = GeneralParam.GetDecimal("Cashier", "Split.A.Tax.Pct", -1);
             // A negative value, with -1 as the default, means the split tax is not configured, and
-            // the parameter is then left off the command.
+            // the parameter is then passed as NULL.
             if (m_chips_tax >= 0)
             {
               sql_command.Parameters.Add("@pTax_a_pct", SqlDbType.Decimal).Value = m_chips_tax;
+            }
+            else
+            {
+              sql_command.Parameters.Add("@pTax_a_pct", SqlDbType.Decimal).Value = DBNull.Value;
             }
             m_chips_tax = GeneralParam.GetDecimal("Cashier", "Split.B.Tax.Pct", -1);
             if (m_chips_tax >= 0)
             {
               sql_command.Parameters.Add("@pTax_b_pct", SqlDbType.Decimal).Value = m_chips_tax;
+            }
+            else
+            {
+              sql_command.Parameters.Add("@pTax_b_pct", SqlDbType.Decimal).Value = DBNull.Value;
             }
 
             sql_command.Parameters.Add("@pSessionByTerminal", SqlDbType.Bit).Value = m_session_by_terminal;
