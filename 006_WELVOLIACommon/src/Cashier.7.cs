@@ -66,10 +66,11 @@ namespace WELVOLIA.Common
             _sb.AppendLine("    AND   CS_CASHIER_ID = CT_CASHIER_ID       ");
             _sb.AppendLine("    AND   CS_USER_ID    = GU_USER_ID          ");
 
-            // The query runs on its own new DB_TRX, not on the Trx argument.
-            using (DB_TRX _db_trx = new DB_TRX())
+            // The query runs on the Trx argument; a new DB_TRX is opened only when Trx is null.
+            using (DB_TRX _db_trx = Trx == null ? new DB_TRX() : null)
             {
-              using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), _db_trx.SqlTransaction.Connection, _db_trx.SqlTransaction))
+              SqlTransaction _trx = Trx ?? _db_trx.SqlTransaction;
+              using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), _trx.Connection, _trx))
               {
                 _sql_cmd.Parameters.Add("@pCashierSessionID", SqlDbType.BigInt).Value = SessionId;
                 using (SqlDataReader _reader = _sql_cmd.ExecuteReader())
