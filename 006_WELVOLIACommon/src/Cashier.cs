@@ -48,7 +48,7 @@ namespace WELVOLIA.Common
         // When the divisor is zero, replace it with 1.
         _total_in = 1;
       }
-      _netwin = HoldvsWinCashierData.cashier_daily_netwin / _total_in;
+      _netwin = (HoldvsWinCashierData.cashier_daily_netwin / _total_in) * 100;
       // "N2" formats with the current culture, so the decimal and group separators follow the
       // thread culture.
       HoldvsWinCashierData.cashier_netwin_percent = _netwin.ToString("N2") + "%";
