@@ -126,14 +126,14 @@ namespace WELVOLIA.Common
       DB_TRX LocalR_db_trx;
       Boolean _undone;
 
-      // If the source session cannot be read, the method returns without undoing and without
-      // throwing, so the caller continues on to cancel the transfer.
+      // If the source session cannot be read, the method throws without undoing, so the caller
+      // does not cancel the transfer.
       using (LocalR_db_trx= new DB_TRX())
       {
         // Read the source cashier session
         if (!Cashier.GetCashierSessionById(Transfer.SessionSourceId, out _cash_modify, LocalR_db_trx.SqlTransaction))
         {
-          return;
+          throw new Exception("The transfer could not be cancelled");
         }
         // The undo is recorded as authorized by the current cashier user rather than by the owner
         // of the source session.
@@ -159,6 +159,10 @@ namespace WELVOLIA.Common
         if (_undone)
         {
           LocalR_db_trx.Commit();
+        }
+        else
+        {
+          throw new Exception("The transfer could not be cancelled");
         }
       }
     } // UndoOperation
@@ -212,9 +216,6 @@ namespace WELVOLIA.Common
 
         SourceCashierSession = GetOpenedCashierSessionById(IdSourceCashierSession, SqlTrx);
         TargetCashierSession = GetOpenedCashierSessionById(IdTargetCashierSession, SqlTrx);
-        // Overwrites the target operation id just read with the target session id.
-        IdTargetCashierOperation = TargetCashierSession.CashierSessionId;
-
         // Both sessions are marked as authorized by the target session's user.
         SourceCashierSession.AuthorizedByUserId = TargetCashierSession.UserId;
         SourceCashierSession.AuthorizedByUserName = TargetCashierSession.UserName;
