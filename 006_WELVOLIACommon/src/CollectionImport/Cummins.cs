@@ -599,7 +599,7 @@ namespace WELVOLIA.Common.CollectionImport
 
           // CD8 requires column 2 to equal the configured currency ISO code and column 3 to be
           // BILL, ignoring case. Only the first failing check is reported for a line.
-          if (_line_contents[2] != m_currency_iso_code && !_type_error)
+          if (!_type_error && _line_contents[2] != m_currency_iso_code)
           {
             _err = new ImportedError();
             _err.Line = _idx + 1;
@@ -609,7 +609,7 @@ namespace WELVOLIA.Common.CollectionImport
             _type_error = true;
           }
 
-          if (_line_contents[3].ToUpper() != BILL && !_type_error)
+          if (!_type_error && _line_contents[3].ToUpper() != BILL)
           {
             _err = new ImportedError();
             _err.Line = _idx + 1;
