@@ -285,7 +285,7 @@ namespace WELVOLIA.Common.CollectionImport
     /// <summary>
     /// Removes every count whose target collection is in the list. The loops walk a copy because
     /// removing from a Dictionary while enumerating it throws. m_total_bills and m_total_tickets
-    /// are not reduced here.
+    /// are reduced by the amounts of each removed count.
     /// </summary>
     public void RemoveSoftCountByCollectionId(List<long> CollectionsListToRemove)
     {
@@ -296,7 +296,11 @@ namespace WELVOLIA.Common.CollectionImport
         {
           if (_values.Value.m_target_collection_id == _item)
           {
-            this.m_soft_count.Remove(_values.Key);
+            if (this.m_soft_count.Remove(_values.Key))
+            {
+              this.m_total_bills -= _values.Value.TotalBillsAmount;
+              this.m_total_tickets -= _values.Value.TicketList.m_total_tickets_amount;
+            }
           }
         }
       }
