@@ -2791,7 +2791,12 @@ namespace WELVOLIA.Common.CollectionImport
             }
             else
             {
-              _quantity += Convert.ToInt32(SumDenominations.Rows[_index][SofCountData.SQL_COLUMN_QUANTITY]);
+              _quantity = Convert.ToInt32(SumDenominations.Rows[_index][SofCountData.SQL_COLUMN_QUANTITY]);
+
+              if (!_dr.IsNull(SofCountData.SQL_COLUMN_COLLECTED_BILLS_QUANTITY))
+              {
+                _quantity += Convert.ToInt32(_dr[SofCountData.SQL_COLUMN_COLLECTED_BILLS_QUANTITY]);
+              }
             }
 
             SumDenominations.Rows[_index][SofCountData.SQL_COLUMN_QUANTITY] = _quantity;
