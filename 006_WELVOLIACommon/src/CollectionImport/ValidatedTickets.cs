@@ -127,6 +127,7 @@ namespace WELVOLIA.Common.CollectionImport
 
     }
 
+    [Serializable]
     public class ImportedTicketNumber
     {
         public Int64 TicketId;
