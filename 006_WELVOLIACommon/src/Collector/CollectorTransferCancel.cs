@@ -202,6 +202,8 @@ namespace WELVOLIA.Common.Collector
             if (!_voucher.Save(OperationId, SqlTrx))
             {
               Log.Error("SaveVoucher(): Error on recording the voucher in the table.");
+
+              return false;
             }
 
             return true;
