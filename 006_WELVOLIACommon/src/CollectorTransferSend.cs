@@ -30,9 +30,8 @@ namespace WELVOLIA.Common
         {
             using (DB_TRX _db_trx = new DB_TRX())
             {
-                // This overload calls the base CashierTransferSendInternal, not
-                // CollectorTransferSendInternal, so the collector setup below is skipped.
-                this.CashierTransferSendInternal(IdSourceCashierSession, IdTargetCashierSession, FillAmounts, _db_trx.SqlTransaction, null);
+                // This overload runs the collector setup below in its own transaction.
+                this.CollectorTransferSendInternal(IdSourceCashierSession, IdTargetCashierSession, FillAmounts, _db_trx.SqlTransaction);
             }
         }
 
