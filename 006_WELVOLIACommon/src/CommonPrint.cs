@@ -23,8 +23,8 @@ namespace WELVOLIA.Common
     #region Members
 
     /// <summary>
-    /// Holds the list for the background worker between Print(list, true) and PrintVouchers; a
-    /// second background call before the first starts replaces it.
+    /// Holds the last list given to Print(list, true); the worker receives its own list as the
+    /// work argument.
     /// </summary>
     private ArrayList m_vouchers_list;
 
@@ -273,15 +273,15 @@ namespace WELVOLIA.Common
       if (IsBackground)
       {
         m_vouchers_list = VouchersList;
-        // The worker runs on a thread-pool thread. The list is passed through the member field,
+        // The worker runs on a thread-pool thread. The list is passed as the work argument,
         // and exceptions there are logged by Print.
         BackgroundWorker _bw_print = new BackgroundWorker();
         _bw_print.DoWork += new DoWorkEventHandler(PrintVouchers);
-        _bw_print.RunWorkerAsync();
+        _bw_print.RunWorkerAsync(VouchersList);
       }
       else
       {
-        // The field is cleared so a later worker does not reprint this list.
+        // The field is cleared; a worker prints only the list it was given.
         m_vouchers_list = null;
         Print(VouchersList);
       }
@@ -352,8 +352,8 @@ namespace WELVOLIA.Common
     /// <param name="Args"></param>
     private void PrintVouchers (Object Sender, DoWorkEventArgs Args)
     {
-      if (m_vouchers_list != null)
-        Print(m_vouchers_list);
+      if (Args.Argument != null)
+        Print((ArrayList)Args.Argument);
     }
 
     /// <summary>
