@@ -51,6 +51,16 @@ namespace WELVOLIA.Common
 
       try
       {
+        XmlConfigDefault = new XmlDocument();
+        XmlConfigDefault.LoadXml(DefaultXML);
+      }
+      catch
+      {
+        XmlConfigDefault = null;
+      }
+
+      try
+      {
         FStream = new FileStream(FileConfigName, FileMode.Open, FileAccess.Read);
         XmlConfigFile = new XmlDocument();
         XmlConfigFile.Load(FStream);
