@@ -138,6 +138,10 @@ namespace WELVOLIA.Common.CountR
             }
           }
         }
+        else
+        {
+          _csi = null;
+        }
       }
 
       return _csi;
@@ -1866,14 +1870,21 @@ namespace WELVOLIA.Common.CountR
           }
           break;
         case TITO_TICKET_STATUS.PENDING_CANCEL:
-          // PendingCancel.AllowToRedeem defaults to false. When it is false, the ticket keeps
-          // PENDING_CANCEL and the checks go on.
+          // PendingCancel.AllowToRedeem defaults to false. When it is false, the ticket is
+          // rejected with a wrong status.
           if (GeneralParam.GetBoolean("TITO", "PendingCancel.AllowToRedeem", false))
           {
             PayTicket.Status = TITO_TICKET_STATUS.PENDING_PAYMENT;
 
             Response.Ack = Ack.Ack_OK;
             Response.AckExtended = AckExtended.NO_ERROR;
+          }
+          else
+          {
+            Response.Ack = Ack.Ack_INVALID;
+            Response.AckExtended = AckExtended.TICTAC_WRONGSTATUS;
+
+            return false;
           }
           break;
         case TITO_TICKET_STATUS.EXPIRED:
@@ -1883,8 +1894,8 @@ namespace WELVOLIA.Common.CountR
           }
           break;
         case TITO_TICKET_STATUS.PENDING_PRINT:
-          // When the parameter is false, the ticket keeps PENDING_PRINT. The log line is written
-          // in both cases.
+          // When the parameter is false, the ticket is rejected with a wrong status. The log line
+          // is written in both cases.
           if (_allow_pendingprint_ticket)
           {
             PayTicket.Status = TITO_TICKET_STATUS.PENDING_PAYMENT;
@@ -1894,6 +1905,14 @@ namespace WELVOLIA.Common.CountR
           }
 
           Log.Message(String.Format("CountRBusnessLogic CheckTicket: Ticket {0} status is PENDING PRINTING", PayTicket.ValidationNumber));
+
+          if (!_allow_pendingprint_ticket)
+          {
+            Response.Ack = Ack.Ack_INVALID;
+            Response.AckExtended = AckExtended.TICTAC_WRONGSTATUS;
+
+            return false;
+          }
           break;
         default:
           Response.Ack = Ack.Ack_INVALID;
