@@ -154,7 +154,7 @@ namespace WELVOLIA.Common.CreditLines
 
     /// <summary>
     /// Every action without its own case, including status changes and payback, is recorded as
-    /// CREDIT_LINE_INCREASE. GetMarker2GO is recorded as CREDIT_LINE_PAYBACK.
+    /// CREDIT_LINE_INCREASE. GetMarker2GO is recorded as CREDIT_LINE_GET_MARKER.
     /// </summary>
     private static bool InsertCreditLineOperation(long AccountId, CashierSessionInfo CashierSession, Currency Amount, ActionType ActionType, SqlTransaction Trx, out long OperationId)
     {
@@ -166,7 +166,7 @@ namespace WELVOLIA.Common.CreditLines
           operationCode = OperationCode.CREDIT_LINE_GET_MARKER;
           break;
         case ActionType.GetMarker2GO:
-          operationCode = OperationCode.CREDIT_LINE_PAYBACK;
+          operationCode = OperationCode.CREDIT_LINE_GET_MARKER;
           break;
         case ActionType.CardReplacement:
           operationCode = OperationCode.CREDIT_LINE_CARD_REPLACEMENT;
