@@ -54,8 +54,8 @@ namespace WELVOLIA.Common
     {
       get
       {
-        // Throws when IsoCode is null, since the string check runs before the type checks.
-        return IsoCode.Equals("X02") || Type == CurrencyExchangeType.CASINO_CHIP ||
+        // A null IsoCode does not match the string check; the type checks still apply.
+        return IsoCode == "X02" || Type == CurrencyExchangeType.CASINO_CHIP ||
           Type == CurrencyExchangeType.CASINO_CHIP_COLOR || Type == CurrencyExchangeType.CASINO_CHIP_RE ||
           Type == CurrencyExchangeType.CASINO_CHIP_NR;
       }
