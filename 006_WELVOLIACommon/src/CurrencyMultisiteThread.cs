@@ -53,6 +53,7 @@ namespace WELVOLIA.Common
             m_thread = new System.Threading.Thread(MultiCurrency_ExchangeRatesThread);
 
             m_thread.Name = "MultiCurrency_ExchangeRatesThread";
+            m_thread.IsBackground = true;
             m_thread.Start();
 
             return true;
@@ -97,6 +98,8 @@ namespace WELVOLIA.Common
                 _max_wait_time = -1;
                 while (m_queue_currency_multisite.Dequeue(out _thread_info, _max_wait_time))
                 {
+                  try
+                  {
                   _currency_multisite_thread_data = (CurrencyMultisiteThreadData)_thread_info;
 
                   _datatable = null;
@@ -110,6 +113,11 @@ namespace WELVOLIA.Common
                   if (_currency_multisite_thread_data.m_event_redraw_currencies_rate != null)
                   {
                     ((System.Windows.Forms.UserControl)_currency_multisite_thread_data.m_control).BeginInvoke(_currency_multisite_thread_data.m_event_redraw_currencies_rate, _datatable);
+                  }
+                  }
+                  catch (Exception _ex_item)
+                  {
+                    Log.Exception(_ex_item);
                   }
                 }
               }
