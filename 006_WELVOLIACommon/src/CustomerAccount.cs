@@ -134,10 +134,12 @@ namespace WELVOLIA.Common
             {
               while (_reader.Read())
               {
-                // Dictionary.Add throws when a type appears twice, for example the same type with
-                // two different numbers. The exception is caught, the method returns false, and
-                // the dictionary holds only the rows read so far.
-                ExistingDocuments.Add(_reader.GetInt32(0), _reader.GetString(1));
+                // A type can appear twice, for example the same type with two different numbers.
+                // Only the first row read for each type is kept.
+                if (!ExistingDocuments.ContainsKey(_reader.GetInt32(0)))
+                {
+                  ExistingDocuments.Add(_reader.GetInt32(0), _reader.GetString(1));
+                }
               }
             }
           }
