@@ -46,15 +46,16 @@ namespace WELVOLIA.Common.CustomerCardPrice
 
             try
             {
+                bool _saved = true;
                 this.CustomerCardLevels.ForEach(_customer_card_info =>
                 {
-                    if (_customer_card_info.Id <= DefinedLevelsParam)
+                    if (_saved && _customer_card_info.Id <= DefinedLevelsParam)
                     {
-                        _customer_card_info.SaveCustomerCardDataLevel(_customer_card_info);
+                        _saved = _customer_card_info.SaveCustomerCardDataLevel(_customer_card_info);
                     }
                 });
                
-                return true;
+                return _saved;
             }
             catch (Exception ex)
             {
