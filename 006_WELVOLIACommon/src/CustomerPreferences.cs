@@ -429,8 +429,13 @@ namespace WELVOLIA.Common
         {
             using (DB_TRX trx = new DB_TRX())
             {
-                return DB_Insert(trx.SqlTransaction);
+                if (DB_Insert(trx.SqlTransaction))
+                {
+                    return trx.Commit();
+                }
             }
+
+            return false;
         }
 
         /// <summary>
