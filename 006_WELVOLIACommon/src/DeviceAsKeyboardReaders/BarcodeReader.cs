@@ -41,6 +41,12 @@ namespace WELVOLIA.Common.DeviceAsKeyboardReaders
       if (_thread != null)
       {
         _runThread = false;
+        // Closing the port makes a pending read throw, so the loop can see the cleared flag.
+        SerialPort _sp = m_sp;
+        if (_sp != null)
+        {
+          _sp.Close();
+        }
         _thread.Join();
         _thread = null;
       }
@@ -89,7 +95,8 @@ namespace WELVOLIA.Common.DeviceAsKeyboardReaders
           }
 
           _barcode = String.Empty;
-          // Only leaves through an exception, so _runThread is not checked while reading.
+          // Only leaves through an exception (StopReader closes the port to cause one), so
+          // _runThread is not checked while reading.
           while (true)
           {
             if (_barcode.Length == 0)
@@ -149,6 +156,11 @@ namespace WELVOLIA.Common.DeviceAsKeyboardReaders
         {
           _sleep = 30000;
         }
+      }
+
+      if (m_sp != null)
+      {
+        m_sp.Close();
       }
     }
     #endregion
