@@ -22,6 +22,7 @@ namespace WELVOLIA.Common.Domain
 
     protected BaseEntity()
     {
+      this.Id = BaseConstants.Id;
     }
 
     /// <summary>
