@@ -180,6 +180,8 @@ namespace WELVOLIA.Common
       m_total_numbers_per_points  += DrawNumber.TotalNumbersPerPoints;
       m_auto_print_pending_numbers += DrawNumber.AutoPrintPendingNumbers;
       m_pos_pending_numbers       += DrawNumber.PosPendingNumbers;
+      m_pos_pending_past          += DrawNumber.PosPendingPast;
+      m_pos_pending_today         += DrawNumber.PosPendingToday;
       m_total_printed_numbers     += DrawNumber.TotalPrintedNumbers;
     }
 
