@@ -81,8 +81,8 @@ namespace WELVOLIA.Common
   public class DrawOfferCashInConditionList
   {
     /// <summary>
-    /// Mirrors the rows of m_offer, but only entries added through AddCashInCondition; FromXml
-    /// fills the table without adding entries here, so the two can differ.
+    /// Mirrors the rows of m_offer; AddCashInCondition adds entries here and FromXml rebuilds
+    /// them from the loaded table.
     /// </summary>
     private List<DrawOfferCashInCondition> m_lista;
     private DataTable m_offer;
@@ -124,11 +124,26 @@ namespace WELVOLIA.Common
       // The table is cleared even when the XML is empty or null, so empty input leaves a list with
       // no conditions.
       m_offer.Clear();
+      m_lista.Clear();
 
       if (String.IsNullOrEmpty(Xml)) return;
 
       // Loading ignores the schema, so it relies on the columns and primary key that Init defined.
       Misc.DataSetFromXml(m_ds, Xml, XmlReadMode.IgnoreSchema);
+
+      foreach (DataRow _row in m_offer.Rows)
+      {
+        m_lista.Add(new DrawOfferCashInCondition
+        {
+          m_first_cash_in = !_row.IsNull("first_cash_in") && Convert.ToBoolean(_row["first_cash_in"]),
+          m_level_id = _row.IsNull("level_Id") ? 0 : Convert.ToDouble(_row["level_Id"]),
+          m_number_price = _row.IsNull("number_price") ? 0 : Convert.ToDecimal(_row["number_price"]),
+          m_min_played_pct = _row.IsNull("min_played_pct") ? 0 : Convert.ToDouble(_row["min_played_pct"]),
+          m_min_spent_pct = _row.IsNull("min_spent_pct") ? 0 : Convert.ToDouble(_row["min_spent_pct"]),
+          m_min_cash_in = _row.IsNull("min_cash_in") ? 0 : Convert.ToDouble(_row["min_cash_in"]),
+          m_key = _row["Key"].ToString()
+        });
+      }
     }
 
     /// <summary>
