@@ -1090,12 +1090,16 @@ namespace WELVOLIA.Common
     {
       StringBuilder _sb;
       SqlTransaction _sql_trx;
+      SqlConnection _sql_conn;
       DataTable _table;
 
       _table = new DataTable();
+      _sql_conn = null;
+      _sql_trx = null;
       try
       {
-        _sql_trx = WGDB.Connection().BeginTransaction();
+        _sql_conn = WGDB.Connection();
+        _sql_trx = _sql_conn.BeginTransaction();
         _sb = new StringBuilder();
         _sb.AppendLine("SELECT   DF_FLAG_ID                ");
         _sb.AppendLine("       , DF_FLAG_COUNT             ");
@@ -1123,6 +1127,19 @@ namespace WELVOLIA.Common
         Log.Exception(ex);
         FlagsRequired = null;
         return false;
+      }
+      finally
+      {
+        if (_sql_trx != null)
+        {
+          _sql_trx.Dispose();
+        }
+
+        if (_sql_conn != null)
+        {
+          try { _sql_conn.Close(); }
+          catch { }
+        }
       }
     } // GetDrawFlags
     
