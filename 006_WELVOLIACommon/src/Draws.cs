@@ -2513,7 +2513,7 @@ namespace WELVOLIA.Common
               // open.
               _action = _draw_schedule_list.CheckSchedule(WGDB.Now, out _pos_id);
 
-              if (_action == ENUM_PERIOD_OF_STUDY.Both || _action == ENUM_PERIOD_OF_STUDY.Both)
+              if (_action == ENUM_PERIOD_OF_STUDY.Activation || _action == ENUM_PERIOD_OF_STUDY.Earning || _action == ENUM_PERIOD_OF_STUDY.Both)
               {
                 // For Confronting multiple period of study on parallel we have to consult pos.
                 if (_sql_reader.GetInt64(1) == _pos_id)
@@ -3305,15 +3305,28 @@ namespace WELVOLIA.Common
         DrawScheduleList _dsl = new DrawScheduleList();
         _dsl.GetSchedule(_tn.Draw.DrawId, sql_trx);
         // Activation groups are printed only while activation is active. The pending rows for that
-        // schedule are then deleted in their own committed transaction, outside sql_trx.
+        // schedule are then deleted inside sql_trx.
         if (_dsl.IsSchedule(WGDB.Now, ENUM_PERIOD_OF_STUDY.Activation, out _id))
         {
+          Operations.DB_InsertOperation(OperationCode.DRAWS_TICKET_NUMBERS
+                                          , short_account_info.AccountId
+                                          , session_id
+                                          , 0
+                                          , 0
+                                          , 0
+                                          , 0
+                                          , 0
+                                          , 0
+                                          , ""
+                                          , out operation_id
+                                          , sql_trx
+                                          );
           if (!GenerateDrawTickets(_tn, _card_data, short_account_info, operation_id, is_auto_print_draw, sql_trx, ref draw_ticket_list))
           {
             return false;
       }
           // Delete draw pending 
-          if (!Draws.DeleteActivatedPendingTickets(_tn.Draw.DrawId, _id, short_account_info.AccountId))
+          if (!Draws.DeleteActivatedPendingTickets(_tn.Draw.DrawId, _id, short_account_info.AccountId, sql_trx))
           {
             return false;
           }
@@ -3324,19 +3337,6 @@ namespace WELVOLIA.Common
             break;
           }
         }
-        Operations.DB_InsertOperation(OperationCode.DRAWS_TICKET_NUMBERS
-                                        , short_account_info.AccountId
-                                        , session_id
-                                        , 0
-                                        , 0
-                                        , 0
-                                        , 0
-                                        , 0
-                                        , 0
-                                        , ""
-                                        , out operation_id
-                                        , sql_trx
-                                        );
       } // foreach
       // Generate pending
       foreach (DrawNumbers _tn in ticket_draw_numbers_pending)
