@@ -108,13 +108,17 @@ namespace WELVOLIA.Common.EGM
             using (SqlDataReader _reader = _sql_cmd.ExecuteReader())
             {
               // Only the first row is mapped. With an empty table nothing is mapped and the method
-              // still returns true, so "true" does not mean a row was found.
+              // returns false.
               if (_reader.Read())
               {
                 if (!DB_EGMLocationFormatDataMapper(this, _reader))
                 {
                   return false;;
                 }
+              }
+              else
+              {
+                return false;
               }
             }
           }
@@ -268,6 +272,7 @@ namespace WELVOLIA.Common.EGM
     internal override Boolean DB_Update(SqlTransaction SqlTrx)
     {
       StringBuilder _sb;
+      Int32 _rows;
 
       try
       {
@@ -302,14 +307,20 @@ namespace WELVOLIA.Common.EGM
           _cmd.Parameters.Add("@pBankNameSeparator", SqlDbType.Bit).Value = this.BankNameSeparator;
           _cmd.Parameters.Add("@pPosition", SqlDbType.SmallInt).Value = this.Position;
 
-          // Any row count other than one is only logged. The result is not returned to the caller.
-          if (_cmd.ExecuteNonQuery() == 1)
+          // Any row count other than one is logged. No row updated is reported to the caller as a
+          // failure.
+          _rows = _cmd.ExecuteNonQuery();
+          if (_rows == 1)
           {
             WELVOLIA.CommonA.Misc.WriteLog(String.Format("EGMLocationFormat.Update - OK"), Log.Type.Message);
           }
           else
           {
             WELVOLIA.CommonA.Misc.WriteLog(String.Format("EGMLocationFormat.Update - ERROR"), Log.Type.Message);
+            if (_rows == 0)
+            {
+              return false;
+            }
           }
         }
       }
@@ -317,10 +328,11 @@ namespace WELVOLIA.Common.EGM
       {
         Log.Error("EGMLocationFormat.Update - ERROR");
         Log.Exception(ex);
+        return false;
       }
 
-      // Returns true even after an exception or a row count other than one, so
-      // DB_UpdateEGMLocationFormat commits in those cases too.
+      // Returns false after an exception or when no row was updated, so DB_UpdateEGMLocationFormat
+      // does not commit then.
       return true;
     }
 
