@@ -255,7 +255,7 @@ namespace WELVOLIA.Common
             // GetTerminalId returns -1 when nothing matches, so only positive ids count as
             // existing terminals. Rows that match no terminal are reported and skipped; this
             // import never creates terminals.
-            wEGMIsUpd = (wTE_TERMINAL_ID > 0);
+            wEGMIsUpd = (wTE_TERMINAL_ID > 0 && TerminalExists(wTE_TERMINAL_ID));
 
             if (!wEGMIsUpd)
             {
@@ -331,8 +331,8 @@ namespace WELVOLIA.Common
               }
             }
 
-            // For updates CheckRow fills missing data and always answers true. The required-field
-            // errors are only raised on the creation path.
+            // For updates CheckRow fills missing data and answers false only when the terminal
+            // data cannot be read. The required-field errors are only raised on the creation path.
             if (CheckRow(ref wNewRow, wDTEgm.Columns, rowNo, wWarnings, wEGMIsUpd))
             {
               // Verify Duplicated Data //
@@ -378,6 +378,7 @@ namespace WELVOLIA.Common
         // Release resources
         CloseBookObjects(ref wExcelBook, ref wExcelSheet, ref wExcelRange);
 
+        Thread.CurrentThread.CurrentCulture = wCultureInfo;
         return false;
       }
       finally
@@ -1093,9 +1094,12 @@ namespace WELVOLIA.Common
         {
           //Get the rest of data, if it's missing
           if (!GetTerminalData(ref Egm, (Int32)Egm["te_terminal_id"]))
+          {
             Log.Error(String.Format("Error WELVOLIA.CommonA >> EGMsImport >> CheckRow >> Error updating terminals with te_Terminal ID = {0}, ExternalRequest = {1}",
                                     Egm["te_terminal_id"].ToString(),
                                     Egm["te_external_request_id"].ToString()));
+            return false;
+          }
           return true;
         }
 
@@ -1299,6 +1303,24 @@ namespace WELVOLIA.Common
       }
       return _terminal_id;
     }//GetTerminalId
+
+    /// <summary>
+    /// Check whether a terminal with the given id exists in database
+    /// </summary>
+    /// <param name="TerminalId"></param>
+    /// <returns></returns>
+    private Boolean TerminalExists(Int32 TerminalId)
+    {
+      using (SqlConnection _conn = WGDB.Connection())
+      {
+        using (var _sql_command = new SqlCommand(" SELECT COUNT(*) FROM TERMINALS WHERE TE_TERMINAL_ID = @pTerminalId", _conn))
+        {
+          _sql_command.Parameters.Add("@pTerminalId", SqlDbType.Int).Value = TerminalId;
+
+          return Convert.ToInt32(_sql_command.ExecuteScalar()) > 0;
+        }
+      }
+    }//TerminalExists
 
 
     /// <summary>
