@@ -510,6 +510,11 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
 
             DataTable ResultTable = new DataTable();
 
+            if (barredList.Count == 0)
+            {
+                return false;
+            }
+
             // The column set is taken from the first item, so the list must hold at least one
             // entry. Fields without a column name are not copied.
             foreach (WELVOLIA.Common.Utilities.DataBaseFieldResource dataBaseField in WELVOLIA.Common.Utilities.ObjectHelper.GetFields<BarredList>(barredList[0]))
@@ -596,6 +601,10 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
                     m_response.ProcessedOk += works;
                     NotifyRowUpdated(m_response);
                 }
+                else
+                {
+                    break;
+                }
 
 
                 // Cleanup for the next batch
@@ -639,7 +648,7 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
                 if (Tries > 0)
                 {
                     Tries--;
-                    InsertBatch(DtBatch, i, Tries);
+                    return InsertBatch(DtBatch, i, Tries);
                 }
                 else
                 {
@@ -757,7 +766,7 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
                 if (tries>0)
                 {
                     tries--;
-                    DeleteMarked(tries);
+                    return MarkForDelete(Reverse, tries);
                 }
                 else
                 {
