@@ -148,10 +148,11 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
             if (property.PropertyType == typeof(DateTime?))
             {
               // A date property is parsed only when the template gives an input date format. The
-              // format text itself is not used in parsing; without it, the date becomes null.
+              // declared format is tried first, then the current culture; without it, the date becomes null.
               if(!string.IsNullOrEmpty(field.InputDateFormat)) 
               { 
-                if (DateTime.TryParse(value.ToString(), CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime result))
+                if (DateTime.TryParseExact(value?.ToString(), field.InputDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result)
+                  || DateTime.TryParse(value?.ToString(), CultureInfo.CurrentCulture, DateTimeStyles.None, out result))
                 {
                   value = result;
                   // The SQL minimum is rendered to text and parsed back in the current culture, so
@@ -215,13 +216,12 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
             }
             if (property.Name == "BarType")
             {
-              // The bar type is assigned directly, so this value must already hold the enum's
-              // underlying integer. Other properties fall back to the field default when their
-              // text is empty.
-              barred.BarType = (ENUM_BLACKLIST_REASON)value;
+              // The bar type is parsed from the number or member name this value holds. Other
+              // properties fall back to the field default when their text is empty.
+              barred.BarType = (ENUM_BLACKLIST_REASON)Enum.Parse(typeof(ENUM_BLACKLIST_REASON), value.ToString());
             }
             else
-              barred.Set(property.Name, (String.IsNullOrEmpty(value.ToString())) ? field.DefaultValue : value);
+              barred.Set(property.Name, (String.IsNullOrEmpty(value?.ToString())) ? field.DefaultValue : value);
           }
         }
       }
@@ -414,9 +414,9 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
       {
         PropertyInfo property = properties[i];
         FieldItem field = templateXml.FieldItems.Find(fi => fi.Name == property.Name);
-        // Value-type properties with no default are returned for review, since an empty cell would
+        // Mapped value-type properties with no default are returned for review, since an empty cell would
         // leave them without a value.
-        if (property.PropertyType.IsValueType)
+        if (property.PropertyType.IsValueType && field != null)
         {
           if (field.DefaultValue == null || String.IsNullOrEmpty(field.DefaultValue.ToString()))
             lstValuesToReview.Add(field);
