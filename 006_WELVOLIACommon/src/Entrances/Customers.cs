@@ -619,7 +619,7 @@ namespace WELVOLIA.Common.Entrances
 
       // Returns false without an exception when the record lookup fails. Deleting zero rows still
       // counts as success.
-      if (!_data_out.Success)
+      if (!_data_out.Success || _data_out.DataOut == null)
       {
         return false;
       }
@@ -1089,6 +1089,7 @@ namespace WELVOLIA.Common.Entrances
               {
                 // Expiration is logged only when it changed. Otherwise old and new stay empty and
                 // no row is added.
+                if (OldDocument == null) { OldDocument = new DocumentScanning(); }
                 if (OldDocument.ExpirationDate != Document.Expiration)
                 {
                   _str_data_old = OldDocument.ExpirationDate != null ? OldDocument.ExpirationDate.ToString() : string.Empty;
@@ -2491,18 +2492,22 @@ namespace WELVOLIA.Common.Entrances
                   _accountReception.SecondSurname = _curdData;
                   break;
                 case (int)ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_NATIONALITY:
+                  if (String.IsNullOrEmpty(_curdData)) continue;
                   _accountReception.Nacionality = Int64.Parse(_curdData);
                   break;
                 case (int)ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_GENDER:
+                  if (String.IsNullOrEmpty(_curdData)) continue;
                   _accountReception.Gender = Int32.Parse(_curdData);
                   break;
                 case (int)ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_DOCUMENT_TYPE:
+                  if (String.IsNullOrEmpty(_curdData)) continue;
                   _accountReception.DocumentType = Int32.Parse(_curdData);
                   break;
                 case (int)ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_DOCUMENT:
                   _accountReception.Document = _curdData;
                   break;
                 case (int)ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_COUNTRY:
+                  if (String.IsNullOrEmpty(_curdData)) continue;
                   _accountReception.Country = Int32.Parse(_curdData);
                   break;
                 case (int)ENUM_TYPE_DETAIL.ENUM_TYPE_DETAIL_COMMENTS:
@@ -2673,10 +2678,9 @@ namespace WELVOLIA.Common.Entrances
 
                   if (!String.IsNullOrEmpty(_datarow["CURD_ISSUED_DATE"].ToString()))
                   {
-                    // ParseDate is used only as a validity filter; the stored value is the
-                    // column's own DateTime. A value whose text form matches neither format is
-                    // skipped.
-                    if (ParseDate(_datarow["CURD_ISSUED_DATE"].ToString()) != null)
+                    // The stored value is the column's own DateTime. A value that is not a
+                    // DateTime is skipped.
+                    if (_datarow["CURD_ISSUED_DATE"] is DateTime)
                     {
                       _document.IssuedDate = (DateTime)_datarow["CURD_ISSUED_DATE"];
                     }
@@ -2684,7 +2688,7 @@ namespace WELVOLIA.Common.Entrances
 
                   if (!String.IsNullOrEmpty(_datarow["CURD_VERIFIED"].ToString()))
                   {
-                    if (ParseDate(_datarow["CURD_VERIFIED"].ToString()) != null)
+                    if (_datarow["CURD_VERIFIED"] is DateTime)
                     {
                       _document.VerifiedDate = (DateTime)_datarow["CURD_VERIFIED"];
                     }
