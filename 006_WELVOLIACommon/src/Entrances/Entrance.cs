@@ -596,10 +596,10 @@ namespace WELVOLIA.Common.Entrances
           _sql_cmd.Parameters.Add("@pTicketPriceReal", SqlDbType.Decimal).Value = EntranceInfo.TicketPriceReal.HasValue ? (Object)EntranceInfo.TicketPriceReal : DBNull.Value;
 
           _sql_cmd.Parameters.Add("@pDocumentType", SqlDbType.Int).Value = EntranceInfo.DocumentType.HasValue ? (Object)EntranceInfo.DocumentType : DBNull.Value;
-          _sql_cmd.Parameters.Add("@pDocumentNumber", SqlDbType.VarChar).Value = EntranceInfo.DocumentNumber;
+          _sql_cmd.Parameters.Add("@pDocumentNumber", SqlDbType.VarChar).Value = (Object)EntranceInfo.DocumentNumber ?? DBNull.Value;
 
           _sql_cmd.Parameters.Add("@pVoucherId", SqlDbType.BigInt).Value = EntranceInfo.VoucherId.HasValue ? (Object)EntranceInfo.VoucherId : DBNull.Value;
-          _sql_cmd.Parameters.Add("@pCoupon", SqlDbType.VarChar).Value = EntranceInfo.Coupon;
+          _sql_cmd.Parameters.Add("@pCoupon", SqlDbType.VarChar).Value = (Object)EntranceInfo.Coupon ?? DBNull.Value;
           _sql_cmd.Parameters.Add("@pVoucherSeq", SqlDbType.BigInt).Value = EntranceInfo.VoucherSeq.HasValue ? (Object)EntranceInfo.VoucherSeq : DBNull.Value;
           
 
