@@ -279,6 +279,10 @@ namespace WELVOLIA.Common.GamingHall
       _sql_txt.AppendLine("        , mc.MC_DATETIME                                                          ");
       // The list is ordered newest first by the date that the grid mode chose.
       _sql_txt.AppendLine("   ORDER BY   MC_STATUS_DATETIME DESC                                             ");
+      if (GridMode == CollectionGridMode.COLLECTION_IN_PROGRESS)
+      {
+        _sql_txt.AppendLine(" SET TRANSACTION ISOLATION LEVEL " + IsolationLevelSql(Trx.IsolationLevel) + ";");
+      }
 
 
       // Trx must not be null, because its connection is taken directly. The query runs inside the
@@ -768,6 +772,26 @@ namespace WELVOLIA.Common.GamingHall
 
       MoneyCollection.GetMoneyCollection(item.MoneyCollectionId, out _collection_info, _db_trx);
       item.MoneyCollectionInfoCollect = _collection_info;
+    }
+
+    /// <summary>
+    /// Returns the SQL name of the given isolation level.
+    /// </summary>
+    private static string IsolationLevelSql(IsolationLevel level)
+    {
+      switch (level)
+      {
+        case IsolationLevel.ReadUncommitted:
+          return "READ UNCOMMITTED";
+        case IsolationLevel.RepeatableRead:
+          return "REPEATABLE READ";
+        case IsolationLevel.Serializable:
+          return "SERIALIZABLE";
+        case IsolationLevel.Snapshot:
+          return "SNAPSHOT";
+        default:
+          return "READ COMMITTED";
+      }
     }
 
     /// <summary>
