@@ -92,7 +92,7 @@ namespace WELVOLIA.Common.GamingHall
 
       // Reached only after an exception; the using block has already disposed the transaction by
       // then.
-      if (null != _sql_trx)
+      if (null != _sql_trx && null != _sql_trx.Connection)
       {
         _sql_trx.Rollback();
       }
