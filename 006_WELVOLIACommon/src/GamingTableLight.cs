@@ -92,10 +92,10 @@ namespace WELVOLIA.Common
         this.GamingTableId = (Int32)_reader.GetInt32(0);
         this.GamingTableName = (String)_reader.GetString(1);
         this.GamingTableType = (Int32)_reader.GetInt32(2);
-        // The limit is taken from column 26 or 27 only when column 10 or 11 is NULL, and is
-        // otherwise zero.
-        this.BetMin = (Currency)(_reader.IsDBNull(10) ? _reader.GetDecimal(26) : Decimal.Zero);
-        this.BetMax = (Currency)(_reader.IsDBNull(11) ? _reader.GetDecimal(27) : Decimal.Zero);
+        // The limit is taken from column 10 or 11, and from column 26 or 27 when that one is
+        // NULL.
+        this.BetMin = (Currency)(_reader.IsDBNull(10) ? _reader.GetDecimal(26) : _reader.GetDecimal(10));
+        this.BetMax = (Currency)(_reader.IsDBNull(11) ? _reader.GetDecimal(27) : _reader.GetDecimal(11));
         this.TheoricHold = (Decimal)_reader.GetDecimal(45);
         this.GamingTableCode = (String)_reader.GetString(55);
 
@@ -203,7 +203,7 @@ namespace WELVOLIA.Common
       }
       else
       {
-        if (!CardNumber.TrackDataToExternal(out _track_data, seat.TrackData, 0))
+        if (!CardNumber.TrackDataToExternal(out _track_data, _track_data, 0))
         {
           Log.Warning(String.Format("TrackData is incorrect for AccountId = {0}", seat.AccountId));
         }
