@@ -113,10 +113,10 @@ namespace WELVOLIA.Common
         }
       }
 
-      // Passing true means that if the row found by id is already finished, no open row matches
-      // the user, table and table session, so a new open session is inserted for them. The caller
-      // then gets a different id from the one it asked for.
-      return GetOrOpenSession(out GT_Session, _user_id, _gaming_tables_id, _gaming_tables_session_id, true, Trx);
+      // Passing false only loads an existing open session and never creates one. If the row found
+      // by id is already finished, no open row matches the user, table and table session, so
+      // false is returned.
+      return GetOrOpenSession(out GT_Session, _user_id, _gaming_tables_id, _gaming_tables_session_id, false, Trx);
     } // GetSession
 
     //------------------------------------------------------------------------------
