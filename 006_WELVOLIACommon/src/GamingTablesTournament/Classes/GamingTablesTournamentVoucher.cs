@@ -131,8 +131,8 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
     }
 
     /// <summary>
-    /// Every branch passes m_tournament directly instead of going through the Tournament property,
-    /// so the tournament is never loaded here. A type with no case, such as NONE, gives an empty
+    /// Every branch goes through the Tournament property, so the tournament is loaded here when
+    /// it is not already known. A type with no case, such as NONE, gives an empty
     /// Voucher.
     /// </summary>
     private Voucher GenerateVoucher(Int64 OperationId, GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE VoucherType, String[] VoucherAccountInfo, PrintMode printMode, Boolean Free, SqlTransaction SqlTrx)
@@ -140,19 +140,19 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
       switch (VoucherType)
       {
         case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.ENROLL:
-          return new VoucherTournamentPlayerEnroll(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, printMode, Free, SqlTrx);
+          return new VoucherTournamentPlayerEnroll(OperationId, VoucherAccountInfo, this.AccountId, this.Tournament, printMode, Free, SqlTrx);
 
         case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.UNENROLL:
-          return new VoucherTournamentPlayerUnenroll(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, printMode, Free, this.RefundAmount, SqlTrx);
+          return new VoucherTournamentPlayerUnenroll(OperationId, VoucherAccountInfo, this.AccountId, this.Tournament, printMode, Free, this.RefundAmount, SqlTrx);
 
         case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.REBUY:
-          return new VoucherTournamentPlayerRebuy(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, printMode, Free, SqlTrx);
+          return new VoucherTournamentPlayerRebuy(OperationId, VoucherAccountInfo, this.AccountId, this.Tournament, printMode, Free, SqlTrx);
 
         case GAMING_TABLES_TOURNAMENT_VOUCHER_TYPE.PRIZEPAYMENT:
           // Prize payment throws ArgumentException if no prize amount was given to the
           // constructor.
           Currency PrizeAmount = this.GetPrizeAmount();
-          return new VoucherTournamentPrizePayment(OperationId, VoucherAccountInfo, this.AccountId, this.m_tournament, PrizeAmount, printMode, SqlTrx);
+          return new VoucherTournamentPrizePayment(OperationId, VoucherAccountInfo, this.AccountId, this.Tournament, PrizeAmount, printMode, SqlTrx);
       }
 
       return new Voucher();
