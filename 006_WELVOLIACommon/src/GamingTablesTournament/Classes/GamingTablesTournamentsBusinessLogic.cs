@@ -100,8 +100,8 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
                     return Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OPERATION_ERROR;
                 }
 
-                // Commits the shared transaction, so a caller that wraps this call (such as
-                // UpdateStatus) cannot add more work to the same transaction afterwards.
+                // Commits the shared transaction, so a caller that wraps this call cannot add
+                // more work to the same transaction afterwards.
                 DB_Trx.SqlTransaction.Commit();
 
                 return Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OPERATION_OK;
@@ -175,7 +175,8 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
                 Bralavia.Constants.Legacy.AlarmCode _alarm_code = Bralavia.Constants.Legacy.AlarmCode.None;
 
                 // Update Tournament
-                if (UpdateTournament(Tournament) != Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OPERATION_OK)
+                if (TournamentsDAO.UpdateTournament(Tournament, DB_Trx.SqlTransaction) != Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OPERATION_OK
+                    || PrizesBreakdownDAO.UpdateTournamentPrizes(Tournament.TournamentId, Tournament.PrizesBreakdown, DB_Trx.SqlTransaction) != Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.OPERATION_OK)
                 {
                     DB_Trx.SqlTransaction.Rollback();
 
