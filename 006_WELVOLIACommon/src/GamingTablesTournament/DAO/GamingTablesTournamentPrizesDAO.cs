@@ -69,9 +69,9 @@ namespace WELVOLIA.Common.GamingTablesTournament.DAO
             return false;
           }
 
-          // Zero affected rows still counts as success, so an update that matched no prize returns
-          // true; only more than one affected row is treated as failure.
-          if (sql_cmd.ExecuteNonQuery() > 1)
+          // Exactly one affected row counts as success; an update that matched no prize or more
+          // than one row is treated as failure.
+          if (sql_cmd.ExecuteNonQuery() != 1)
           {
             return false;
           }         
