@@ -76,6 +76,10 @@ namespace WELVOLIA.Common.GamingTablesTournament.DAO
                                 return GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.ERROR;
                             }
                         }
+                        else
+                        {
+                            return GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.ERROR;
+                        }
 
                     // Tables are loaded only on the first read with ids. The reader is already
                     // disposed here, so the connection is free for the next command.
