@@ -47,8 +47,8 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// Data is inserted without XML escaping, and TypeRequest is written by its enum name. For
-    /// example, Data "a&lt;b" yields a message that is not well-formed XML.
+    /// Data is XML-escaped before insertion, and TypeRequest is written by its enum name. For
+    /// example, Data "a&lt;b" is written as escaped text, keeping the message well-formed XML.
     /// </summary>
     public static String MakeXMLGenericExecuteCommand(TYPE_GENERIC_REQUEST TypeRequest, String Data)
     {
@@ -57,7 +57,7 @@ namespace WELVOLIA.Common
 
       _sb.Append("<GenericExecuteCommand>");
       _sb.Append(String.Format("<{0}>{1}</{0}>", "TypeRequest", TypeRequest));
-      _sb.Append(String.Format("<{0}>{1}</{0}>", "Data", Data));
+      _sb.Append(String.Format("<{0}>{1}</{0}>", "Data", System.Security.SecurityElement.Escape(Data)));
       _sb.Append("</GenericExecuteCommand>");
 
       return _sb.ToString();
