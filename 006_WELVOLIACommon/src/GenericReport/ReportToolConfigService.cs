@@ -75,6 +75,7 @@ namespace WELVOLIA.Common.GenericReport
       // This constructor leaves _request null, so the ExistLocationMenu and
       // GetChildReportsPermissions calls return false.
       _connection = new DB_TRX();
+      _list_reports = new List<ReportToolConfigDTO>();
     }
 
     public ReportToolConfigService(ConstructorRequest request)
