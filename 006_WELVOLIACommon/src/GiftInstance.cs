@@ -788,9 +788,9 @@ namespace WELVOLIA.Common
           }
 
           NumUnits = (Int32)_num_items;
-          // Services charge the full offered amount rather than units × price. For example, 1000
-          // offered at price 300 records 3 units but 1000 spent. A zero price throws here as well.
-          SpentPoints = PointsToSpend;
+          // Services charge units × price. For example, 1000 offered at price 300 records 3 units
+          // and 900 spent. A zero price throws here as well.
+          SpentPoints = _num_items * _price;
 
           NotRedeemableCredits = (Currency)Decimal.Zero;
 
@@ -1513,6 +1513,8 @@ namespace WELVOLIA.Common
 
                 VoucherList.Add(_dt.Voucher);
               }
+
+              _trx.Commit();
             }
           }
 
@@ -2412,6 +2414,9 @@ namespace WELVOLIA.Common
 
                   return false;
                 }
+                break;
+
+              case GIFT_TYPE.FUNCREDIT:
                 break;
 
               default:
