@@ -18,12 +18,6 @@ namespace WELVOLIA.Common
   public static class GiftRequest
   {
     /// <summary>
-    /// Shared by all callers; each call replaces it, so concurrent requests overwrite one another's
-    /// instance.
-    /// </summary>
-    private static GiftInstance m_gift_instance;
-
-    /// <summary>
     /// Returns false with ErrMsg set, or left UNKNOWN on lookups, terminal-type errors and
     /// exceptions. Outputs are zeroed or emptied first so every failure path returns defined
     /// values. When DrawId is nonzero the request is a draw entry and GiftId is not loaded.
@@ -161,30 +155,30 @@ namespace WELVOLIA.Common
           }
         }
 
-        m_gift_instance = new GiftInstance(Gift, Card);
+        GiftInstance _gift_instance = new GiftInstance(Gift, Card);
 
-        m_gift_instance.IsCashier = false;
+        _gift_instance.IsCashier = false;
 
-        m_gift_instance.DB_GetNumOfAvailableGifts();
+        _gift_instance.DB_GetNumOfAvailableGifts();
 
         // Total cost covers every unit: 500 points times 3 units is 1,500 points checked against
         // the balance.
         GiftCost = GiftPoints * GiftNumUnits;
 
-        if (!m_gift_instance.GiftBalance(GiftCost))
+        if (!_gift_instance.GiftBalance(GiftCost))
         {
           ErrMsg = Gift.GIFT_MSG.NOT_ENOUGH_POINTS;
 
           return false;
         }
 
-        if (!m_gift_instance.CheckGiftRequest(false, out GiInstance_msg, out GiftMsg, out GiftRequestInfo))
+        if (!_gift_instance.CheckGiftRequest(false, out GiInstance_msg, out GiftMsg, out GiftRequestInfo))
         {
           // Message, Title, Icon and Buttons are filled but not used; only GiftMsg is returned to
           // the caller.
           if (GiInstance_msg != GiftInstance.GIFT_INSTANCE_MSG.OK)
           {
-            m_gift_instance.GetMessage(GiInstance_msg, out Message, out Title, out Icon);
+            _gift_instance.GetMessage(GiInstance_msg, out Message, out Title, out Icon);
           }
           else if (GiftMsg != Gift.GIFT_MSG.OK)
           {
@@ -200,9 +194,9 @@ namespace WELVOLIA.Common
         // converted gift's name and credit amount.
         if (Convert != null && Gift.ConversionNrcForTotalPointsReedemption > 0)
         {
-          m_gift_instance.m_gift.Points = GiftPoints;
-          m_gift_instance.m_gift.GiftName = Convert.GiftName;
-          m_gift_instance.m_gift.ConversionNRC = Convert.ConversionNRC;
+          _gift_instance.m_gift.Points = GiftPoints;
+          _gift_instance.m_gift.GiftName = Convert.GiftName;
+          _gift_instance.m_gift.ConversionNRC = Convert.ConversionNRC;
         }
 
         // Movements are booked against a system cashier session chosen by terminal type. Unknown
@@ -238,9 +232,9 @@ namespace WELVOLIA.Common
 
         // Writes the movements inside the caller's transaction; committing or rolling back is left
         // to the caller.
-        if (!m_gift_instance.CommonRequest(CashierSessionInformation.CashierSessionId, CardMvTable, CashierMvTable, TerminalType, SqlTrx, out VoucherList, out GiInstance_msg, out TicketTito, out OperationId))
+        if (!_gift_instance.CommonRequest(CashierSessionInformation.CashierSessionId, CardMvTable, CashierMvTable, TerminalType, SqlTrx, out VoucherList, out GiInstance_msg, out TicketTito, out OperationId))
         {
-          m_gift_instance.GetMessage(GiInstance_msg, out Message, out Title, out Icon);
+          _gift_instance.GetMessage(GiInstance_msg, out Message, out Title, out Icon);
 
           ErrMsg = ProcessGiftInstanceMsg(GiInstance_msg);
 
@@ -251,8 +245,8 @@ namespace WELVOLIA.Common
 
         // Balances are computed from the card read before the request, adjusted by what this
         // request spent and granted.
-        PlayerPoints = m_gift_instance.RelatedCard.PlayerTracking.CurrentPoints - m_gift_instance.SpentPoints;
-        PlayerBalance = (Decimal)m_gift_instance.RelatedCard.CurrentBalance + m_gift_instance.NotRedeemableCredits;
+        PlayerPoints = _gift_instance.RelatedCard.PlayerTracking.CurrentPoints - _gift_instance.SpentPoints;
+        PlayerBalance = (Decimal)_gift_instance.RelatedCard.CurrentBalance + _gift_instance.NotRedeemableCredits;
       }
       #region Exceptions
       catch (Exception _ex)
