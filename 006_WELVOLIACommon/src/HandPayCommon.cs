@@ -474,14 +474,13 @@ namespace WELVOLIA.Common
       TerminalProvider = Handpay.TeProviderId;
       // A zero Amount falls back to OriginalAmount.
       Amount = Handpay.Amount != 0 ? Handpay.Amount : Handpay.OriginalAmount;
-      // Level is assigned later in this method, so the type name here is built from the current
-      // Level, not the DTO's level.
+      // Level is assigned before Type, so the type name here is built from the DTO's level.
+      Level = Handpay.Level;
       Type = (HANDPAY_TYPE)Handpay.Type;
       DateTime = Handpay.Datetime;
       SiteJackpotName = Handpay.SiteJackpotName;
       SiteJackpotAwardedOnTerminalId = Handpay.SiteJackpotAwardedOnTerminalId;
 
-      Level = Handpay.Level;
       ProgressiveId = Handpay.ProgressiveId;
       HandpayId = Handpay.Id;
       Status = Handpay.Status;
