@@ -233,7 +233,7 @@ namespace WELVOLIA.Common
                                            Boolean isTitoTicketService = false)
     {
       // No play session id to update is passed here, only default(Nullable<Int64>).
-      return RegisterOrCancel(InputHandpay, SessionInfo, InsertOperation, Ticket, default(OperationCode), default(Nullable<Int64>), ref OperationId, out PlaySessionId, out HandpayErrorMsg, Trx, isPaymentByTicket, voucherIdLps,
+      return RegisterOrCancel(InputHandpay, SessionInfo, InsertOperation, Ticket, OperationCode, default(Nullable<Int64>), ref OperationId, out PlaySessionId, out HandpayErrorMsg, Trx, isPaymentByTicket, voucherIdLps,
                                            isTitoTicketService);
     } // RegisterOrCancel
   } // Handpays
