@@ -291,13 +291,12 @@ namespace WELVOLIA.Common
             }
             else
             {
-              // Adding a parameter with the same name twice leaves two entries in the collection;
-              // the status value that applies is the first one added.
+              // The status value starts at 16 and is raised to 17 when taxes are applied.
               _sql_command.Parameters.Add("@pStatusAdded", SqlDbType.Int).Value = 16;
 
               if (IsApplyTaxes)
               {
-                _sql_command.Parameters.Add("@pStatusAdded", SqlDbType.Int).Value = 17;
+                _sql_command.Parameters["@pStatusAdded"].Value = 17;
               }
             }
           }
@@ -337,7 +336,7 @@ namespace WELVOLIA.Common
 
               if (IsApplyTaxes)
               {
-                _sql_command.Parameters.Add("@pStatusPendingAuthorized", SqlDbType.Int).Value = 17;
+                _sql_command.Parameters["@pStatusPendingAuthorized"].Value = 17;
               }
             }
           }
