@@ -323,7 +323,7 @@ namespace WELVOLIA.Common
         // empty and manual types read the same as their base type.
         if (Resource.CountryISOCode2 == Countries.ISO3toISO2("USA"))
         {
-          _tab = Resource.String("STR_FRM_HANDPAYS_020") + " - ";
+          _tab = Resource.String("STR_FRM_HANDPAYS_018") + " - ";
         }
       }
 
