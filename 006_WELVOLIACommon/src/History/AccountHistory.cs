@@ -102,15 +102,18 @@ namespace WELVOLIA.Common.History
             if (m_last_closed_system_session != _day_to_process)
             {
               InsertDayToProcess(m_last_closed_system_session, _db_trx.SqlTransaction);
-              m_last_closed_system_session = _day_to_process;
             }
 
             // Process account history statistics
             ProcessAccountHistory(_db_trx.SqlTransaction);
 
-            // Queueing and the statistics run share one transaction; both helpers log and swallow
-            // their own errors, so the commit still runs after a failed step.
-            _db_trx.Commit();
+            // Queueing and the statistics run share one transaction; a failed queueing step is passed
+            // on, the statistics step logs and swallows its own errors, and the tracker moves only
+            // when the commit succeeds (Commit returns false, it does not throw).
+            if (_db_trx.Commit())
+            {
+              m_last_closed_system_session = _day_to_process;
+            }
           }
 
         }
@@ -196,6 +199,7 @@ namespace WELVOLIA.Common.History
       {
         Log.Exception(_ex);
         Log.Warning(string.Format(EXCEPTION_WCP_ACCOUNT_HISTORY_UPDATE_TASK + "InsertDayToProcess" + EXCEPTION_MESSAGE + "{0} - {1} .", _ex.Message, WGDB.Now));
+        throw;
       }
     }
     /// <summary>
