@@ -182,7 +182,7 @@ namespace WELVOLIA.Common.HotSeats
                 Log.Error("HotSeatBusinessLogic.FilterPlaySessionsByFlags");
                 Log.Exception(_ex);
             }
-            return true;
+            return false;
         }
 
         /// <summary>
