@@ -96,6 +96,10 @@ namespace WELVOLIA.Common.IRS
       _from = DateTime.Today.Year - PrizeTax.GetNumberOfPreviousYear() + 1;
 
       _table = new DataTable();
+      if (_from > DateTime.Today.Year)
+      {
+        return _table;
+      }
       _sb = new StringBuilder();
     
       _sb.AppendLine("  DECLARE @pYear AS INT                        "); 
