@@ -116,11 +116,12 @@ namespace WELVOLIA.Common.Jackpot
                         {
                             _InfoCheckCondition = new InfoPlaySession();
 
-                            // The mapper's return value is ignored; a row that fails to map is
-                            // still added with the fields set before the failure.
-                            DB_InfoCheckConditionDataMapper(_InfoCheckCondition, _sql_reader);
-
-                            ListInfoCheckCondition.Add(_InfoCheckCondition);
+                            // A row that fails to map is logged by the mapper and left out of the
+                            // list.
+                            if (DB_InfoCheckConditionDataMapper(_InfoCheckCondition, _sql_reader))
+                            {
+                                ListInfoCheckCondition.Add(_InfoCheckCondition);
+                            }
                         } // while
                     } // _reader
 
