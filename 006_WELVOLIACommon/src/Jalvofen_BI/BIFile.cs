@@ -191,10 +191,11 @@ namespace WELVOLIA.Common.Jalvofen_BI
                         // Exactly one row must be inserted; any other count is treated as failure.
                         if (_command.ExecuteNonQuery() != 1)
                         {
-                            this.Id = (Int64)_output.Value;
                             Log.Error(String.Format("BIFile.DB_Insert() -> Id: {0}", this.Id));
                             return false;
                         }
+
+                        this.Id = (Int64)_output.Value;
                     }
 
                     return true;
@@ -334,7 +335,8 @@ namespace WELVOLIA.Common.Jalvofen_BI
                     // passes an instance so @pId is added as an output.
                     if (OutputParam != null)
                     {
-                        OutputParam = new SqlParameter("@pId", SqlDbType.Int);
+                        OutputParam.ParameterName = "@pId";
+                        OutputParam.SqlDbType = SqlDbType.BigInt;
                         OutputParam.Direction = ParameterDirection.Output;
                         SqlCommand.Parameters.Add(OutputParam);
                     }
