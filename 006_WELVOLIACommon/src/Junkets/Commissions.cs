@@ -149,8 +149,10 @@ namespace WELVOLIA.Common.Junkets
         _command.AppendLine(" INNER JOIN   JUNKETS_FLYERS ON JC_JUNKET_ID = JF_JUNKET_ID ");
         _command.AppendLine("        AND   JF_ID = @pFlyerId                             ");
         // Rules with both values zero are ignored, so their types end up removed as unmatched.
-        _command.AppendLine("      WHERE   JC_FIXED_VALUE > 0                            ");
-        _command.AppendLine("         OR   JC_VARIABLE_VALUE > 0                         ");
+        _command.AppendLine("      WHERE ( JC_FIXED_VALUE > 0                            ");
+        _command.AppendLine("         OR   JC_VARIABLE_VALUE > 0 )                       ");
+        _command.AppendLine("        AND   JC_DATE_FROM <= @pNow                         ");
+        _command.AppendLine("        AND   JC_DATE_TO   >= @pNow                         ");
 
         DataRow _dataRow;
         DataRow[] _filteredRows;
@@ -158,6 +160,7 @@ namespace WELVOLIA.Common.Junkets
         using (SqlCommand _sqlCommand = new SqlCommand(_command.ToString(), SqlTrx.Connection, SqlTrx))
         {
           _sqlCommand.Parameters.Add("@pFlyerId", SqlDbType.BigInt).Value = this.FlyerId;
+          _sqlCommand.Parameters.Add("@pNow", SqlDbType.DateTime).Value = WGDB.Now;
 
           using (SqlDataAdapter _dataAdapter = new SqlDataAdapter(_sqlCommand))
           {
