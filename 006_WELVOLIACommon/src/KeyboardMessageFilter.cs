@@ -227,7 +227,7 @@ namespace WELVOLIA.Common
         {
           // Also drops listeners whose control is disposed, so the list shrinks over time without
           // explicit unregistering.
-          if (m_listeners[_idx].m_ctrl != Ctrl && !m_listeners[_idx].m_ctrl.IsDisposed)
+          if (m_listeners[_idx].m_ctrl != Ctrl && (m_listeners[_idx].m_ctrl == null || !m_listeners[_idx].m_ctrl.IsDisposed))
           {
             m_listeners[_last_item++] = m_listeners[_idx];
           }
