@@ -174,8 +174,8 @@ namespace WELVOLIA.Common
             int _definedWeightWithTerminalLevelCount = 0;
 
             _definedWeightWithTerminalLevelCount = DB_GetDefinedWeightTerminalLevelCount(SqlTrx);
-            // The count covers every row for this terminal in this weights set, whatever its path.
-            // A count of 1 takes that row directly, with no path filter. A count above 1 is
+            // The count covers the terminal-level rows for this terminal in this weights set.
+            // A count of 1 takes that row directly. A count above 1 is
             // resolved by path priority.
             if (_definedWeightWithTerminalLevelCount > 0)
             {
@@ -577,8 +577,8 @@ namespace WELVOLIA.Common
         }
 
         /// <summary>
-        /// No path filter, so this is meant to be used only when the count query found exactly one
-        /// row.
+        /// Accepts any terminal-level path, so this is meant to be used only when the count query
+        /// found exactly one row.
         /// </summary>
         private String GetDefinedWeightTerminalLevel_Query()
         {
@@ -587,6 +587,7 @@ namespace WELVOLIA.Common
             _build.AppendLine("    FROM MACHINE_WEIGHTS_MACHINES                                                     ");
             _build.AppendLine("    WHERE MWM_WEIGHTS_ID = @pWeightsId                                                ");
             _build.AppendLine("    AND   MWM_TERMINAL_ID = @pTerminalId                                              ");
+            _build.Append(GetTerminalLevelPathFilter());
 
             return _build.ToString();
         }
@@ -606,6 +607,7 @@ namespace WELVOLIA.Common
 
                     _cmd.Parameters.Add("@pWeightsId", SqlDbType.BigInt).Value = WeightsId;
                     _cmd.Parameters.Add("@pTerminalId", SqlDbType.BigInt).Value = TerminalId;
+                    AddTerminalLevelPathParameters(_cmd);
 
                     using (SqlDataReader _reader = _cmd.ExecuteReader())
                    {
@@ -752,6 +754,25 @@ namespace WELVOLIA.Common
             return _weight;
         }
 
+        private String GetTerminalLevelPathFilter()
+        {
+            StringBuilder _build = new StringBuilder();
+            _build.AppendLine("    AND ( ((LEN(MWM_PATH_ID) - LEN(REPLACE(MWM_PATH_ID, '|', ''))) = @pProvTermSeparators  AND SUBSTRING(MWM_PATH_ID, 1 ,1) = @pProvTermStartWith) ");
+            _build.AppendLine("       OR ((LEN(MWM_PATH_ID) - LEN(REPLACE(MWM_PATH_ID, '|', ''))) = @pBankTermSeparators  AND SUBSTRING(MWM_PATH_ID, 1 ,1) = @pBankTermStartWith) ");
+            _build.AppendLine("       OR ((LEN(MWM_PATH_ID) - LEN(REPLACE(MWM_PATH_ID, '|', ''))) = @pGroupTermSeparators AND SUBSTRING(MWM_PATH_ID, 1 ,1) = @pGroupTermStartWith) ) ");
+            return _build.ToString();
+        }
+
+        private void AddTerminalLevelPathParameters(SqlCommand Cmd)
+        {
+            Cmd.Parameters.Add("@pProvTermSeparators", SqlDbType.Int).Value = m_path_id_onfigurations[TREE_NODE_TYPE.PROVIDER_TERMINAL].SeparatorCount;
+            Cmd.Parameters.Add("@pProvTermStartWith", SqlDbType.NVarChar).Value = ((Int32)(m_path_id_onfigurations[TREE_NODE_TYPE.PROVIDER_TERMINAL].StartWhit)).ToString();
+            Cmd.Parameters.Add("@pBankTermSeparators", SqlDbType.Int).Value = m_path_id_onfigurations[TREE_NODE_TYPE.BANK_TERMINAL].SeparatorCount;
+            Cmd.Parameters.Add("@pBankTermStartWith", SqlDbType.NVarChar).Value = ((Int32)(m_path_id_onfigurations[TREE_NODE_TYPE.BANK_TERMINAL].StartWhit)).ToString();
+            Cmd.Parameters.Add("@pGroupTermSeparators", SqlDbType.Int).Value = m_path_id_onfigurations[TREE_NODE_TYPE.GROUP_TERMINAL].SeparatorCount;
+            Cmd.Parameters.Add("@pGroupTermStartWith", SqlDbType.NVarChar).Value = ((Int32)(m_path_id_onfigurations[TREE_NODE_TYPE.GROUP_TERMINAL].StartWhit)).ToString();
+        }
+
         private String GetDefinedWeightTerminalLevelCount_Query()
         {
             StringBuilder _build = new StringBuilder();
@@ -761,6 +782,7 @@ namespace WELVOLIA.Common
             _build.AppendLine("    FROM MACHINE_WEIGHTS_MACHINES                                         ");
             _build.AppendLine("    WHERE MWM_WEIGHTS_ID = @pWeightsId                                    ");
             _build.AppendLine("    AND   MWM_TERMINAL_ID = @pTerminalId                                  ");
+            _build.Append(GetTerminalLevelPathFilter());
 
             return _build.ToString();
         }
@@ -780,6 +802,7 @@ namespace WELVOLIA.Common
 
                     _cmd.Parameters.Add("@pWeightsId", SqlDbType.BigInt).Value = WeightsId;
                     _cmd.Parameters.Add("@pTerminalId", SqlDbType.BigInt).Value = TerminalId;
+                    AddTerminalLevelPathParameters(_cmd);
 
                     using (SqlDataReader _reader = _cmd.ExecuteReader())
                     {
