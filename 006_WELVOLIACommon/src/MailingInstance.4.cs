@@ -127,13 +127,13 @@ namespace WELVOLIA.Common
             // year whose 1 January falls on the week's first day.
             int FirstDayOfWeekSQL = GetFirstDayOfWeekSQL();
             _sb.AppendLine(" WHERE ");
-            _sb.AppendLine(" (MONTH(ac_holder_birth_date) = MONTH(DATEADD(WEEK, DATEDIFF(WEEK, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP), '" + FirstDayOfWeekSQL.ToString() + "-01-01')) AND DAY(ac_holder_birth_date) = DAY(DATEADD(WEEK, DATEDIFF(WEEK, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP), '" + FirstDayOfWeekSQL.ToString() + "-01-01'))) ");
+            _sb.AppendLine(" (MONTH(ac_holder_birth_date) = MONTH(DATEADD(WEEK, DATEDIFF(DAY, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP) / 7, '" + FirstDayOfWeekSQL.ToString() + "-01-01')) AND DAY(ac_holder_birth_date) = DAY(DATEADD(WEEK, DATEDIFF(DAY, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP) / 7, '" + FirstDayOfWeekSQL.ToString() + "-01-01'))) ");
             _sb.AppendLine(" OR ");
             // Day 0 is matched above; these add days 1 to 6, joined by OR with none after the
             // last.
             for (int _i = 1; _i <= 6; _i++)
             {
-              _sb.AppendLine(" (MONTH(ac_holder_birth_date) = MONTH(DATEADD(dd, " + _i.ToString() + ", DATEADD(WEEK, DATEDIFF(WEEK, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP), '" + FirstDayOfWeekSQL.ToString() + "-01-01'))) AND DAY(ac_holder_birth_date) = DAY(DATEADD(dd, " + _i.ToString() + ", DATEADD(WEEK, DATEDIFF(WEEK, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP), '" + FirstDayOfWeekSQL.ToString() + "-01-01')))) ");
+              _sb.AppendLine(" (MONTH(ac_holder_birth_date) = MONTH(DATEADD(dd, " + _i.ToString() + ", DATEADD(WEEK, DATEDIFF(DAY, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP) / 7, '" + FirstDayOfWeekSQL.ToString() + "-01-01'))) AND DAY(ac_holder_birth_date) = DAY(DATEADD(dd, " + _i.ToString() + ", DATEADD(WEEK, DATEDIFF(DAY, '" + FirstDayOfWeekSQL.ToString() + "-01-01', CURRENT_TIMESTAMP) / 7, '" + FirstDayOfWeekSQL.ToString() + "-01-01')))) ");
               if (_i < 6)
               {
                 _sb.AppendLine(" OR ");
