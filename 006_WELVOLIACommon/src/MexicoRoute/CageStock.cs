@@ -204,15 +204,15 @@ namespace WELVOLIA.Common.MexicoRoute
             _cage_currency_type = (CageCurrencyType)_currency["CURRENCY_TYPE"];
             decimal _quantit = Format.ParseCurrency(_currency["QUANTITY"].ToString());
 
-            // A match needs the same ISO code and currency type. Bills and coins then match on
-            // denomination and chips on chip id. _chip_id is always 0 here, so a chip matches only
-            // a stock row whose CHIP_ID is 0.
+            // A match needs the same ISO code and currency type. Bills, coins and chips then match
+            // on denomination, and a chip match takes its chip id from the stock row.
             if (_iso_cage == _iso && _cage_currency_type == _ct)
             {
               if ((_decimals == _de && !FeatureChips.IsChipsType(_cage_currency_type))
-                 || (_chip_id == _chp && FeatureChips.IsChipsType(_cage_currency_type)))
+                 || (_decimals == _de && FeatureChips.IsChipsType(_cage_currency_type)))
               {
                 _founded = true;
+                _chip_id = _chp;
 
                 // A withdrawal is taken only when stock covers it, for example 5 taken from 12
                 // leaves 7. If stock is short, _rearth stays false and the method returns false
