@@ -1001,22 +1001,28 @@ namespace WELVOLIA.Common.MexicoRoute
           return false;
         }
 
-        // The same batch runs a second time with the status SuccessfullyReverted. MAX is evaluated
-        // again, so this pass marks the latest movements of those types that exist at this point.
+        // The movements marked as pending by the first batch are now set to SuccessfullyReverted.
+        // The session is not touched again, so it stays closed.
+        _sb = new StringBuilder();
+        _sb.AppendLine("UPDATE   CASHIER_MOVEMENTS                                ");
+        _sb.AppendLine("   SET   CM_UNDO_STATUS = @pUndoStatus                    ");
+        _sb.AppendLine(" WHERE   CM_SESSION_ID = @pCashierSessionId               ");
+        _sb.AppendLine("   AND   CM_UNDO_STATUS = @pPendingUndoStatus             ");
         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), SqlTrx.Connection, SqlTrx))
         {
           _cmd.Parameters.Add("@pCashierSessionId", SqlDbType.BigInt).Value = TerminalCashierSessionId;
           _cmd.Parameters.Add("@pDepositCash", SqlDbType.Int).Value = MBMovementType.Close;
           _cmd.Parameters.Add("@pPendingClosing", SqlDbType.Int).Value = CASHIER_SESSION_STATUS.CLOSING;
           _cmd.Parameters.Add("@pUndoStatus", SqlDbType.Int).Value = UndoStatus.SuccessfullyReverted;
+          _cmd.Parameters.Add("@pPendingUndoStatus", SqlDbType.Int).Value = UndoStatus.Pending;
           _cmd.Parameters.Add("@CS_CLOSE_TYPE", SqlDbType.Int).Value = CASHIER_MOVEMENT.CLOSE_SESSION;
           _cmd.Parameters.Add("@MB_CLOSE_TYPE", SqlDbType.Int).Value = CASHIER_MOVEMENT.MB_CLOSE;
 
-          if (_cmd.ExecuteNonQuery() == 0)
-          {
-            return false;
-          }
+          // A session that had no close movements to mark leaves nothing to update here.
+          _cmd.ExecuteNonQuery();
         }
+
+        return true;
       }
       catch (SqlException _sql_ex)
       {
@@ -1030,9 +1036,8 @@ namespace WELVOLIA.Common.MexicoRoute
         Log.Exception(_ex);
       }
 
-      // Exceptions are logged and still end here with true; only the explicit checks above return
-      // false.
-      return true;
+      // Exceptions are logged and end here with false.
+      return false;
     }//RollbackCashierSessionInfo
 
     //------------------------------------------------------------------------------
