@@ -132,8 +132,29 @@ namespace WELVOLIA.Common.MexicoRoute
                                          EXCEPTION_MESSAGE,
                                          WGDB.Now));
 
-                // The batch is dropped without a commit, so its rows stay pending and are picked
-                // up again on the next pass.
+                // The batch is dropped, and each of its rows is then booked alone, so a row that
+                // keeps failing holds back only itself. It stays pending for the next cycle; the
+                // drain goes on only while some row is booked.
+                _db_trx.Rollback();
+                _more_rows = false;
+
+                foreach (DataRow _dr in _dt.Rows)
+                {
+                  DataTable _dt_row;
+
+                  _dt_row = _dt.Clone();
+                  _dt_row.ImportRow(_dr);
+
+                  if (CreateDepositMovements(OperationCode.CASH01DEPOSIT, _dt_row, _db_trx.SqlTransaction) && _db_trx.Commit())
+                  {
+                    _more_rows = true;
+                  }
+                  else
+                  {
+                    _db_trx.Rollback();
+                  }
+                }
+
                 continue;
               }
 
