@@ -235,9 +235,9 @@ namespace WELVOLIA.Common.MexicoRoute
 
             _session_operations = new SessionOperation();
 
-            _session_operations.BuildRefill(m_cashier_session, _terminal_to_refill, m_is_refill_to_cashier, _db_trx.SqlTransaction);
+            Boolean _built = _session_operations.BuildRefill(m_cashier_session, _terminal_to_refill, m_is_refill_to_cashier, _db_trx.SqlTransaction);
 
-            _terminal_to_refill.SetRefillOK = RefillTerminal(_terminal_to_refill, _session_operations, _db_trx.SqlTransaction);
+            _terminal_to_refill.SetRefillOK = _built && RefillTerminal(_terminal_to_refill, _session_operations, _db_trx.SqlTransaction);
 
             if (_terminal_to_refill.IsRefilledOK)
             {
@@ -1110,10 +1110,12 @@ namespace WELVOLIA.Common.MexicoRoute
       _dt_now = DateTime.Now;
       _dt_limit = _dt_now.AddSeconds(MAX_TIME_SECONDS_TO_VALIDATE_CHANGE_STACKER);
 
+      List<TerminalCollectRefill> _confirmed;
+      _confirmed = new List<TerminalCollectRefill>();
+
       // Polls for at most MAX_TIME_SECONDS_TO_VALIDATE_CHANGE_STACKER seconds, about one pass per
-      // second, so with 10 seconds there are roughly ten passes. The loop ends early only when
-      // every terminal reports the change in the same pass, because the counter restarts at zero
-      // on each pass.
+      // second, so with 10 seconds there are roughly ten passes. The loop ends early when every
+      // terminal has been confirmed, in this pass or an earlier one.
       while (_dt_limit > _dt_now)
       {
         Int32 _terminals_processed;
@@ -1123,12 +1125,19 @@ namespace WELVOLIA.Common.MexicoRoute
         foreach (TerminalCollectRefill _terminal in Terminals)
         {
           // A terminal counts as changed only while its money collection is in PENDING_TO_CLOSE.
-          // The flag is worked out again on every pass, so a terminal checked in an earlier pass
-          // is checked again here.
+          // A terminal confirmed in an earlier pass is counted and not processed again.
+          if (_confirmed.Contains(_terminal))
+          {
+            ++_terminals_processed;
+            continue;
+          }
+
           _terminal.SetChangeStackerOK = IsProcesed(_terminal.MoneyCollectionId, SqlTrx);
 
           if (_terminal.IsStackerChangedOK)
           {
+            _confirmed.Add(_terminal);
+
             InsertCashierMovements(Bralavia.Enums.CASHIER_MOVEMENT.TITO_CHANGE_STACKER, OperationId, m_cashier_session, SqlTrx);
 
             ++_terminals_processed;
