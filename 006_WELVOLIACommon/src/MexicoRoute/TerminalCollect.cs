@@ -62,8 +62,8 @@ namespace WELVOLIA.Common.MexicoRoute
         // Throws if DateTime has no value; the catch below logs the error and the method returns
         // false without writing an audit entry.
         _datetime = Terminal.DateTime.Value;
-        // Uses "hh", a 12-hour clock with no AM/PM marker, so 14:05 and 02:05 both show as 02:05.
-        _datetime_str = _datetime.ToString("dd/MM/yyyy hh:mm:ss");
+        // Uses "HH", a 24-hour clock, so 14:05 and 02:05 are shown apart.
+        _datetime_str = _datetime.ToString("dd/MM/yyyy HH:mm:ss");
 
         Decimal _before_bills_amount;
         // Loads the expected amounts for this collection id; the loop below adds up their Totals
