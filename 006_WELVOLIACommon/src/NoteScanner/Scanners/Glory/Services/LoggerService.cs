@@ -250,6 +250,10 @@ namespace WELVOLIA.Common.NoteScanner.Scanners.Glory.Services
 			// After the call the ref object is converted again. If it is not an int[], for example
 			// because it still holds the wrapper, the logged value is "object_no_casting".
 			this._log_builder.AppendLine("  Param2Out: { Modifier:'RefOut', Type:'" + typeof(Object) + "', Name:'lpsaryDnmCount', Value:'" + ConvertObjectArrayIntToString(lpsaryDnmCountObject, out lpsaryDnmCountArrayInt) + "'},");
+			if (lpsaryDnmCountArrayInt != null)
+			{
+				this._context.DenomiCount = lpsaryDnmCountArrayInt;
+			}
 			this._log_builder.AppendLine("  Param3Out: { Modifier:'RefOut', Type:'" + typeof(int) + "', Name:'statusMachine', Value:'" + this._context.StatusMachine + "'}");
 
 			return iReturn;
