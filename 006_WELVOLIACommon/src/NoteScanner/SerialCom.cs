@@ -94,7 +94,7 @@ namespace WELVOLIA.Common.NoteScanner
 
       try
       {
-        return m_serial_port.IsOpen;
+        return m_serial_port != null && m_serial_port.IsOpen;
       }
       catch (Exception ex)
       {
@@ -255,6 +255,7 @@ namespace WELVOLIA.Common.NoteScanner
           m_serial_port.DiscardInBuffer();
           m_serial_port.Close();
           m_serial_port.Dispose();
+          m_serial_port = null;
         }
 
         return true;
