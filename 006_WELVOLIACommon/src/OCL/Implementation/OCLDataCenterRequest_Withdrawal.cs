@@ -111,7 +111,7 @@ namespace WELVOLIA.Common.OCL.Implementation
                                                     OperationCode.AGENA_CREDIT_FOOD, _db_trx.SqlTransaction, _sas_accounting_decimals, _csm_sys_user,
                                                out _generated_won_lock, out _output_voucher, out _is_mb, out _error, ref _sequence_id))
             {
-              return true;
+              return _db_trx.Commit();
             }
             else
             {
@@ -131,7 +131,7 @@ namespace WELVOLIA.Common.OCL.Implementation
                                                  OperationCode.CASH_WITHDRAWAL, _db_trx.SqlTransaction, _sas_accounting_decimals, _csm_sys_user,
                                          out _generated_won_lock, out _output_voucher, out _is_mb, out _error, ref _sequence_id))
           {
-            return true;
+            return _db_trx.Commit();
           }
 
           return false;
