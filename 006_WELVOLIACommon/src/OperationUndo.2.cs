@@ -46,6 +46,9 @@ namespace WELVOLIA.Common
 
       _mov_types = CASHIER_MOVEMENT.DEPOSIT;
 
+      // Read before the movements reader is opened, on the caller's transaction.
+      Boolean _has_terminal_draw_session = HasTerminalDeskDrawPlaySession(OperationId, Trx);
+
       _sb.AppendLine("  SELECT   CM_TYPE                         ");
       _sb.AppendLine("         , CM_INITIAL_BALANCE              ");
       _sb.AppendLine("         , CM_ADD_AMOUNT                   ");
@@ -191,7 +194,7 @@ namespace WELVOLIA.Common
 
               case CASHIER_MOVEMENT.TERMINAL_DRAW_BALANCE_DECREASE:
                 // Check if operation is part of a cash desk draw
-                if (HasTerminalDeskDrawPlaySession(OperationId, new DB_TRX().SqlTransaction))
+                if (_has_terminal_draw_session)
                 {
                   IsoAmount += _dr.GetDecimal(2);
                   IsoType.Type = CurrencyExchangeType.CURRENCY;
