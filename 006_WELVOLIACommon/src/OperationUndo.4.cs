@@ -66,6 +66,7 @@ namespace WELVOLIA.Common
       _sb.AppendLine("                          ORDER BY 1 DESC                       ");
       _sb.AppendLine("                       )                                        ");
       _sb.AppendLine("    AND  PS_TYPE = @pPSWin                                      ");
+      _sb.AppendLine("    AND  PS_ACCOUNT_ID = @pAccountId                            ");
       _sb.AppendLine("    AND ( PS_STATUS = @pPStatus                                 ");
       _sb.AppendLine("     OR PS_PLAYED_AMOUNT > 0.00)                                ");
 
@@ -565,11 +566,11 @@ namespace WELVOLIA.Common
               {
                 // AccountOperation is still the freshly constructed object at this point, because
                 // the cash-in or TITO checks that fill it run later in this case.
-                if (!WELVOLIA.CommonA.TerminalDraw.TerminalDraw.DB_GetTerminalDrawRechargesAmountByOperationId(AccountOperation.OperationId,
+                if (!WELVOLIA.CommonA.TerminalDraw.TerminalDraw.DB_GetTerminalDrawRechargesAmountByOperationId(Input.OperationIdForUndo,
                                                                                               out _total_rechage,
                                                                                               Trx))
                 {
-                  Log.Error(String.Format("Error in GetTerminalDrawRechargesAmountByOperationId(). OperationId: {0}", AccountOperation.OperationId));
+                  Log.Error(String.Format("Error in GetTerminalDrawRechargesAmountByOperationId(). OperationId: {0}", Input.OperationIdForUndo));
                   ContinueOperations = false;
                 }
               }
@@ -578,7 +579,7 @@ namespace WELVOLIA.Common
               if (WELVOLIA.CommonA.Misc.IsTerminalDrawEnabled() || CashDeskDraw.RelatedDeviceDraw(Input.CashierSessionInfo) != Bralavia.Constants.Legacy.CashDeskDraw.RelatedDeviceDrawMode.NONE)
               {
                 // Delete the terminal draw recharge ten 
-                if (!WELVOLIA.CommonA.TerminalDraw.TerminalDraw.DB_DeleteTerminalDrawRechargeByOperationId(AccountOperation.OperationId, Trx))
+                if (!WELVOLIA.CommonA.TerminalDraw.TerminalDraw.DB_DeleteTerminalDrawRechargeByOperationId(Input.OperationIdForUndo, Trx))
                 {
                   ContinueOperations = false;
                 }
