@@ -699,6 +699,7 @@ namespace Bralavia.Enums
     HANDPAY = 823,
     PROMOTION_NOT_REDEEMABLE = 824,
     PROMO_CANCEL = 825,
+    CANCEL_PROMOTION_POINT = 826, // the cancelled points of a redeem, which an undo does not reverse
     NOT_ASSIGNED = UNASSIGNED, // the 005 recharge's name of the movement not assigned
     CONCEPT_INI = 1000000,
     CONCEPT_CLOSING_INI = 2000000,

@@ -74,7 +74,7 @@ namespace WELVOLIA.Common
         _cmd.Parameters.Add("@pPrizeReInKind1Gross", SqlDbType.Int).Value = CASHIER_MOVEMENT.RE_PRIZE_IN_KIND_1;
         _cmd.Parameters.Add("@pPrizeReInKind2Gross", SqlDbType.Int).Value = CASHIER_MOVEMENT.RE_PRIZE_IN_KIND_2;
         _cmd.Parameters.Add("@pCancelPromoRedeem", SqlDbType.Int).Value = CASHIER_MOVEMENT.CANCEL_PROMO_REDEEM;
-        _cmd.Parameters.Add("@pCancelPromotionPoint", SqlDbType.Int).Value = CASHIER_MOVEMENT.CANCEL_PROMO_REDEEM;
+        _cmd.Parameters.Add("@pCancelPromotionPoint", SqlDbType.Int).Value = CASHIER_MOVEMENT.CANCEL_PROMOTION_POINT;
         _cmd.Parameters.Add("@pHandpayWithholding", SqlDbType.Int).Value = CASHIER_MOVEMENT.HANDPAY_WITHHOLDING;
         _cmd.Parameters.Add("@pHandpay", SqlDbType.Int).Value = CASHIER_MOVEMENT.HANDPAY;
         _cmd.Parameters.Add("@pManualHandpay", SqlDbType.Int).Value = CASHIER_MOVEMENT.MANUAL_HANDPAY;
