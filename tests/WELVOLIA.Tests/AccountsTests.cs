@@ -78,8 +78,8 @@ namespace WELVOLIA.Tests
       _card.Blocked = true;
       _card.BlockReason = (AccountBlockReason)2 | AccountBlockReason.CREDIT_LIMIT | AccountBlockReason.CASINO_INTEGRATION_ERROR | AccountBlockReason.REQUESTED_REVIEW;
 
-      Assert.ThrowsAny<Exception>(() => new AccountBlockUnblock(_card, AccountBlockUnblockSource.BLOCK_FROM_CASINO_INTEGRATION, "", false, C2GOLockAction.UNLOCK)
-                                          .ProceedToBlockUnblockAccount(new CashierSessionInfo(), null, out _out));
+      Assert.False(new AccountBlockUnblock(_card, AccountBlockUnblockSource.BLOCK_FROM_CASINO_INTEGRATION, "", false, C2GOLockAction.UNLOCK)
+                     .ProceedToBlockUnblockAccount(new CashierSessionInfo(), null, out _out));
       Assert.True(_card.Blocked);
       Assert.Equal(AccountBlockReason.MAX_BALANCE | AccountBlockReason.REQUESTED_REVIEW, _card.BlockReason);
     }

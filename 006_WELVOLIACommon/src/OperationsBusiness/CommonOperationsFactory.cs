@@ -25,7 +25,10 @@ namespace WELVOLIA.Common.OperationsBusiness
                 // Starts from the current session so that, if the lookup fills nothing useful, the
                 // factory sees the current session twice.
                 var cashierSessionInfo = currentCashierSessionInfo;
-                Cashier.GetCashierSessionById(cashierSessionId, out cashierSessionInfo, db.SqlTransaction);
+                if (!Cashier.GetCashierSessionById(cashierSessionId, out cashierSessionInfo, db.SqlTransaction))
+                {
+                    cashierSessionInfo = currentCashierSessionInfo;
+                }
 
                 // The first argument is the session of the running cashier, the second is the
                 // session the operations belong to.
