@@ -16,12 +16,6 @@ namespace WELVOLIA.Common
   /// </summary>
   public static class Partner
   {
-    /// <summary>
-    /// Running Init from a static field initializer starts the refresh thread the first time any
-    /// member of the class is touched.
-    /// </summary>
-    private static Boolean m_init = Init();
-
     #region Constants
     private const Int32 REFRESH_PERIOD = 120000;    // 2 min
     private const Int32 ERROR_WAIT_HINT = 10000;    // 10s  
@@ -35,6 +29,12 @@ namespace WELVOLIA.Common
     static private ManualResetEvent m_ev_values_available = new ManualResetEvent(false);
     static Dictionary<Int32, String> m_partners = new Dictionary<Int32, String>();
     static private Int64 m_num_read = 0;
+
+    /// <summary>
+    /// Running Init from a static field initializer starts the refresh thread the first time any
+    /// member of the class is touched.
+    /// </summary>
+    private static Boolean m_init = Init();
     #endregion
 
     #region Members
@@ -66,6 +66,7 @@ namespace WELVOLIA.Common
 
       Thread _partner_thread;
       _partner_thread = new Thread(PartnerThread);
+      _partner_thread.IsBackground = true;
       _partner_thread.Start();
 
       return true;
@@ -107,7 +108,7 @@ namespace WELVOLIA.Common
               _sb.AppendLine("         AND   GP_SUBJECT_KEY LIKE 'Provider.%.Name') PNAS        ");
               // "Provider." is 9 characters, so position 10 begins the id. For example,
               // 'Provider.123.Name' gives '123', which matches the PartnerId value.
-              _sb.AppendLine("          ON   PIDS.PID = SUBSTRING (PNAS.PNAMEKEY,10,3)          ");
+              _sb.AppendLine("          ON   PIDS.PID = SUBSTRING (PNAS.PNAMEKEY,10,LEN(PNAS.PNAMEKEY) - 14) ");
             }
 
             // PariPlay is always listed under the fixed id 2, with its name taken from the
@@ -127,6 +128,11 @@ namespace WELVOLIA.Common
               _sb.AppendLine("                   WHERE  GP_GROUP_KEY\t= 'PariPlay'              ");
               _sb.AppendLine("                     AND  GP_SUBJECT_KEY\t= 'Name'\t )            ");
               _sb.AppendLine("                   AS PARTNER_NAME )                              ");
+            }
+
+            if (_sb.Length == 0)
+            {
+              _sb.AppendLine("SELECT CAST(0 AS INT) AS PARTNER_ID, CAST('' AS NVARCHAR(50)) AS PARTNER_NAME WHERE 1 = 0 ");
             }
 
             _sb.AppendLine("    ORDER BY   PARTNER_ID ASC                                       ");
