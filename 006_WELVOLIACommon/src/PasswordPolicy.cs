@@ -365,7 +365,7 @@ namespace WELVOLIA.Common
           // Old passowrds could contains 0x00 at the end of the string, they should be removed.
           {
             String _stored_password = System.Text.Encoding.Default.GetString(_password);
-            _stored_password = _stored_password.Substring(0, _stored_password.IndexOf('\0'));
+            _stored_password = _stored_password.Split('\0')[0];
 
             return PasswordEquals(Password, _stored_password);
           }
@@ -393,7 +393,7 @@ namespace WELVOLIA.Common
 
         _password_to_look = CleanExtraCharsFromTrackdata(Password);
 
-        Byte[] _password = HashPassword(UserId, Password);
+        Byte[] _password;
 
         // Get data from database
         _sb = new StringBuilder();
@@ -403,6 +403,7 @@ namespace WELVOLIA.Common
         _sb.AppendLine("       , GU_PASSWORD_H3 ");
         _sb.AppendLine("       , GU_PASSWORD_H4 ");
         _sb.AppendLine("       , GU_PASSWORD_H5 ");
+        _sb.AppendLine("       , ISNULL(GU_MASTER_ID, @pUserId) ");
         _sb.AppendLine("  FROM   GUI_USERS      ");
         _sb.AppendLine(" WHERE   GU_USER_ID = @pUserId");
 
@@ -419,6 +420,8 @@ namespace WELVOLIA.Common
               return true;
             }
 
+            _password = HashPassword(_reader.GetInt32(MAX_PASSWOD_HISTORY_CONST + 1), Password);
+
             for (int _idx_password = 0; _idx_password <= MAX_PASSWOD_HISTORY_CONST; _idx_password++)
             {
               if (_reader.IsDBNull(_idx_password))
@@ -434,7 +437,7 @@ namespace WELVOLIA.Common
               if (_p[0] != (byte)0x00)
               {
                 _pass_not_hashed = System.Text.Encoding.Default.GetString(_p);
-                _pass_not_hashed = _pass_not_hashed.Substring(0, _pass_not_hashed.IndexOf('\0')); // remove \0
+                _pass_not_hashed = _pass_not_hashed.Split('\0')[0]; // remove \0
                 if (_pass_not_hashed.ToUpper() == _password_to_look.ToUpper())
                 {
                   return true;
@@ -485,7 +488,14 @@ namespace WELVOLIA.Common
 
       try
       {
-        _password = HashPassword(UserId, Password);
+        Int32 _master_id;
+        using (SqlCommand _sql_cmd = new SqlCommand("SELECT ISNULL(GU_MASTER_ID, @pUserId) FROM GUI_USERS WHERE GU_USER_ID = @pUserId", Trx.Connection, Trx))
+        {
+          _sql_cmd.Parameters.Add("@pUserId", SqlDbType.Int).Value = UserId;
+          _master_id = (Int32)_sql_cmd.ExecuteScalar();
+        }
+
+        _password = HashPassword(_master_id, Password);
 
         _sql_sb = new StringBuilder();
         _sql_sb.AppendLine("UPDATE   GUI_USERS");
