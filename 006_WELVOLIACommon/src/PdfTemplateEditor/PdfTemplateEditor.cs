@@ -588,8 +588,8 @@ namespace WELVOLIA.Common.PdfTemplateEditor
         _sb.AppendLine("      OUTPUT inserted.JTT_ID                                              ");
         _sb.AppendLine("      VALUES                                                     ");
         // The new id is taken as the current maximum plus one inside the same statement; on an
-        // empty table MAX yields NULL and the insert gets a NULL id.
-        _sb.AppendLine("              (( SELECT MAX(JTT_ID) + 1 FROM JACKPOT_TAX_TEMPLATE ) ");
+        // empty table it starts at 1, and the table stays locked until the transaction ends.
+        _sb.AppendLine("              (( SELECT ISNULL(MAX(JTT_ID), 0) + 1 FROM JACKPOT_TAX_TEMPLATE WITH (UPDLOCK, HOLDLOCK) ) ");
         _sb.AppendLine("              , @pType                                           ");
         _sb.AppendLine("              , @pYear                                           ");
         _sb.AppendLine("              , @pTemplate                                       ");
@@ -618,7 +618,10 @@ namespace WELVOLIA.Common.PdfTemplateEditor
         }
 
         // Save Mappings
-        SaveMappings(SqlTrx);
+        if (!SaveMappings(SqlTrx))
+        {
+          return false;
+        }
       }
       catch (Exception _ex)
       {
@@ -663,16 +666,21 @@ namespace WELVOLIA.Common.PdfTemplateEditor
         }
 
         // Save Mappings
-        SaveMappings(SqlTrx);
+        if (!SaveMappings(SqlTrx))
+        {
+          return false;
+        }
       }
       catch (Exception _ex)
       {
         Log.Error(String.Format("PdfTemplateEditor.DB_Update -> Template Id: {0}", Id));
         Log.Exception(_ex);
+
+        return false;
       }
 
-      // Returns true even after an exception, so the caller commits whatever part of the update
-      // had already run.
+      // Reached only when the update and the mapping save both succeeded, so the caller commits
+      // the whole update.
       return true;
     }// DB_Update
 
@@ -705,7 +713,10 @@ namespace WELVOLIA.Common.PdfTemplateEditor
         }
 
         // Clear Mappings
-        Mappings.Clear();
+        if (Mappings != null)
+        {
+          Mappings.Clear();
+        }
 
         // Save Mappings
         SaveMappings(SqlTrx);
