@@ -65,9 +65,9 @@ namespace WELVOLIA.Common
       _sb.AppendLine("          , PNF_FLAG_COUNT                                                  ");
       _sb.AppendLine("          , PNF_FLAG_COUNT_EXCLUDED                                         ");
       _sb.AppendLine("     FROM   PLAYER_NOTIFICATION_CONFIGURATION                               ");
-      // The LEFT JOIN yields one row per flag row, so a rule with several flag rows appears
-      // several times in the list. Flags are reloaded per rule by ReadAlarmFlags, and the joined
-      // PNF columns are not read.
+      // The LEFT JOIN yields one row per flag row, so a rule with several flag rows appears on
+      // several rows; only its first row is added to the list. Flags are reloaded per rule by
+      // ReadAlarmFlags, and the joined PNF columns are not read.
       _sb.AppendLine("LEFT JOIN   PLAYER_NOTIFICATION_FLAGS                                       ");
       _sb.AppendLine("       ON   PNC_ID = PNF_PLAYER_NOTIFICATION_CONFIGURATION_ID               ");
       _sb.AppendLine("    WHERE   PNC_ACTIVE = 1                                                  ");
@@ -84,6 +84,12 @@ namespace WELVOLIA.Common
 
               while (_sql_reader.Read())
               {
+                Int64 _row_id = _sql_reader.GetInt64(0);
+                if (m_list.Exists(x => x.Id == _row_id))
+                {
+                  continue;
+                }
+
                 _player_notification_configuration = new PlayerNotificationConfiguration();
 
                 // Overwritten from column 8 below; the query already limits rows to active rules.
