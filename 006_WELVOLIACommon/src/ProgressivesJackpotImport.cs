@@ -59,6 +59,7 @@ namespace WELVOLIA.Common
       _eArg.Row_count = 0;
       _eArg.Pending_rows = 0;
       WriteLog(_eArg.Message);
+      if (OnRowUpdated != null)
         OnRowUpdated(this, _eArg);
      }
 
@@ -71,7 +72,8 @@ namespace WELVOLIA.Common
       _eArg.Row_count = 0;
       _eArg.Pending_rows = 0;
       WriteLog(_eArg.Message);
-      OnRowUpdated(this, _eArg);
+      if (OnRowUpdated != null)
+        OnRowUpdated(this, _eArg);
     }
 
     /// <summary>
@@ -245,7 +247,17 @@ namespace WELVOLIA.Common
           // row.
           for (int idxAmount = 1; idxAmount <= _numAmounts - 1; ++idxAmount)
           {
-            if (!ValidateLevelsAmount(_dr_Rows[idxAmount - 1], Decimal.Parse(_amounts[idxAmount]), idx_row, out _warning, out _warningMessage))
+            Decimal _amount_value;
+
+            if (!Decimal.TryParse(_amounts[idxAmount], out _amount_value))
+            {
+              _warning = true;
+              _warningMessage = "\r\n" + Resource.String("STR_PGR_IMPORT_LINE_ERROR", (idx_row + 1).ToString());
+              _warningMessage = _warningMessage + "\r\n" + Resource.String("STR_PGR_IMPORT_ERROR_AMOUNTS_LEVELS", _dr_Rows[idxAmount - 1][1], _dr_Rows[idxAmount - 1][4]);
+              break;
+            }
+
+            if (!ValidateLevelsAmount(_dr_Rows[idxAmount - 1], _amount_value, idx_row, out _warning, out _warningMessage))
             {
               // Levels already added from this line stay accepted. Levels after the failing one
               // are not checked.
@@ -331,7 +343,8 @@ namespace WELVOLIA.Common
                         + WGDB.Now
                         + "\r\n";
         WriteLog(_eArg.Message);
-        OnRowUpdated(this, _eArg);
+        if (OnRowUpdated != null)
+          OnRowUpdated(this, _eArg);
         // Cleared after each event so that the next event carries only its own line.
         _eArg.Message = string.Empty;
 
@@ -364,7 +377,8 @@ namespace WELVOLIA.Common
                           + "\r\n"
                           + Resource.String("STR_PGR_IMPORT_LEVEL_UPDATED", _dr["PGL_CODE"], _dr["PGL_LEVEL_ID"], _dr["PGL_AMOUNT"], _dr["PGL_AMOUNT_OLD"]);
             WriteLog(_eArg.Message);
-            OnRowUpdated(this, _eArg);
+            if (OnRowUpdated != null)
+              OnRowUpdated(this, _eArg);
             _eArg.Message = string.Empty;
           }
           catch (Exception)
@@ -373,14 +387,16 @@ namespace WELVOLIA.Common
             _sb.AppendLine(Resource.String("STR_GTPS_IMPORT_PLAY_SESSIONS_INFO", _dr[0], _dr[1], _dr[2]));
             _eArg.Pending_rows--;
             WriteLog(_sb.ToString());
-            OnRowUpdated(this, _eArg);
+            if (OnRowUpdated != null)
+              OnRowUpdated(this, _eArg);
           }
         }
 
         _eArg.Message = _eArg.Message + "\r\n\r\n" + Resource.String("STR_PGR_IMPORT_IMPORTED_END") + "\r\n";
         _eArg.Message = _eArg.Message + Resource.String("STR_PGR_IMPORT_SEPARATOR");
         WriteLog(_eArg.Message);
-        OnRowUpdated(this, _eArg);
+        if (OnRowUpdated != null)
+          OnRowUpdated(this, _eArg);
       }
       catch (Exception _e)
       {
@@ -404,7 +420,8 @@ namespace WELVOLIA.Common
         _eArg.Pending_rows = 0;
 
         WriteLog(_eArg.Message);
-        OnRowUpdated(this, _eArg);
+        if (OnRowUpdated != null)
+          OnRowUpdated(this, _eArg);
       }
     }
 
@@ -482,6 +499,7 @@ namespace WELVOLIA.Common
       _sb.AppendLine(" INNER JOIN   PROGRESSIVES PGS                                ");
       _sb.AppendLine("         ON   PGS.PGS_PROGRESSIVE_ID = PGL.PGL_PROGRESSIVE_ID ");
       _sb.AppendLine("      WHERE   ISNULL( PGL_DELETE, 0 ) = 0                     ");
+      _sb.AppendLine("   ORDER BY   PGL.PGL_PROGRESSIVE_ID, PGL.PGL_LEVEL_ID        ");
 
       return _sb.ToString();
     }

@@ -225,6 +225,18 @@ namespace WELVOLIA.Tests
     // The hourly coin in mail (MailingInstance CoinInReport): its HTML is the template of the resources with the
     // period, the column headers and one row a site from the statistics; the summary row (site 9999) shows no last
     // reported date, a site without a name takes the site name of the general params, the take out % is rounded.
+    // Progressives import (issue 43): with no handler on its row event, a read error is still
+    // written to the log instead of throwing.
+    [Fact]
+    public void ProgressivesImport_LogsAReadErrorWithNoHandlerSubscribed()
+    {
+      String _log = NewFile("import.log");
+
+      new ProgressivesJackpotImport(_log).setErrorEvent();
+
+      Assert.True(File.Exists(_log));
+    }
+
     [Fact]
     public void CoinInReport_BuildsTheMailHtmlFromTheSiteStatistics()
     {
