@@ -733,7 +733,7 @@ namespace WELVOLIA.Common
         _sql_str.AppendLine("              , @pImageOpened3                                ");
         _sql_str.AppendLine("              , @pRequestPin  )                               ");
         // SCOPE_IDENTITY returns the identity created by this INSERT in this scope. The output
-        // parameter is added but its value is never read back into Id.
+        // parameter is read back into Id after a successful insert.
         _sql_str.AppendLine(" SET     @pPromoGameID = SCOPE_IDENTITY()                       ");
 
         using (_sql_cmd = new SqlCommand(_sql_str.ToString(), SqlTrx.Connection, SqlTrx))
@@ -769,6 +769,7 @@ namespace WELVOLIA.Common
           // and returns false.
           if (_sql_cmd.ExecuteNonQuery() == 1)
           {
+            this.Id = Convert.ToInt64(_sqlparam.Value);
             return true;
           }
           
