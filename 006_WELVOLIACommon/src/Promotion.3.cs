@@ -507,6 +507,8 @@ namespace WELVOLIA.Common
 
                         // Delete current promotion from the table (is not anymore available).
                         _candidate_promo_table.Select("PM_PROMOTION_ID = " + _promotion_id)[0].Delete();
+
+                        continue;
                     }
 
                     #region Calculate rechares
