@@ -595,7 +595,7 @@ namespace WELVOLIA.Common
 
       using (DB_TRX _db_trx = new DB_TRX())
       {
-        return Promotion.ValidatePromotion ( AccountId, PromoId, VirtualMode, InputAmount, 0, true, _db_trx.SqlTransaction, out _reward, out _won_lock, out _unitary_reward, out _spent_used, ref _qty_for_min_cash_in);
+        return Promotion.ValidatePromotion ( AccountId, PromoId, VirtualMode, InputAmount, NumTokens, ValidateAmount, _db_trx.SqlTransaction, out _reward, out _won_lock, out _unitary_reward, out _spent_used, ref _qty_for_min_cash_in);
       }
     }
     
