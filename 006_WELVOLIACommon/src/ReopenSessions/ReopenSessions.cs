@@ -273,6 +273,11 @@ namespace WELVOLIA.Common.ReopenSessions
             }
           }
         }
+
+        if (!_ok)
+        {
+          break;
+        }
       }
       return _ok;
     }
