@@ -489,8 +489,8 @@ namespace WELVOLIA.Common
 
     private double GetQuantity(DataRow Row)
     {
-      double _quantity = (double)GetRowValue(Row[10]);
-      double _amount = (double)GetRowValue(Row[15]);
+      double _quantity = Convert.ToDouble(GetRowValue(Row[10]));
+      double _amount = Convert.ToDouble(GetRowValue(Row[15]));
 
       // Every branch returns the value of column 15. Column 10 is used only in the comparisons.
       if (_amount < _quantity)
