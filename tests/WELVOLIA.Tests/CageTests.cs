@@ -45,6 +45,49 @@ namespace WELVOLIA.Tests
       TestGeneralParams.Set(new Dictionary<String, String> { { "Cage.ShowDenominations", null } });
     }
 
+    // A movement's detail row, whose CMD_QUANTITY is an int column, fills the counted quantity and total of its
+    // denomination in the cage's grid.
+    [Fact]
+    public void MovementDetailRowFillsTheCountOfItsDenomination()
+    {
+      System.Reflection.BindingFlags _flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+      Cage_gui _gui = new Cage_gui();
+      DataTable _grid = new DataTable();
+      DataTable _details = new DataTable();
+      Object[] _args;
+
+      // The grid as InitCurrencyData builds it: QUANTITY and CASHIER_QUANTITY are Int32.
+      _grid.Columns.Add("ISO_CODE", typeof(String));
+      _grid.Columns.Add("DENOMINATION", typeof(Decimal));
+      _grid.Columns.Add("TYPE", typeof(Int32));
+      foreach (String _column in new[] { "CHIP_COLOR", "CHIP_SET_NAME", "CHIP_NAME", "CHIP_DRAWING", "CHIP_ID", "CHIP_SET_ID", "DENOMINATION_WITH_SIMBOL" })
+      {
+        _grid.Columns.Add(_column, typeof(String));
+      }
+      _grid.Columns.Add("QUANTITY", typeof(Int32));
+      _grid.Columns.Add("TOTAL", typeof(Decimal));
+      _grid.Columns.Add("TOTAL_WITH_SIMBOL", typeof(String));
+      _grid.Columns.Add("CASHIER_QUANTITY", typeof(Int32));
+      _grid.Columns.Add("CASHIER_TOTAL", typeof(Decimal));
+      _grid.Columns.Add("QUANTITY_DIFFERENCE", typeof(String));
+      _grid.Columns.Add("TOTAL_DIFFERENCE", typeof(Decimal));
+      _grid.Rows.Add("EUR", 20m, (Int32)CageCurrencyType.Bill);
+      typeof(Cage_gui).GetField("TableCurrencies", _flags).SetValue(_gui, _grid);
+
+      // The columns of the detail query of ReadMovementDetail: three notes of 20.
+      _details.Columns.Add("ISO_CODE", typeof(String));
+      _details.Columns.Add("DENOMINATION", typeof(Decimal));
+      _details.Columns.Add("QUANTITY", typeof(Int32));
+      _details.Columns.Add("TYPE", typeof(Int32));
+      _details.Columns.Add("CMD_CHIP_ID", typeof(Int64));
+      _details.Columns.Add("CMD_CAGE_CURRENCY_TYPE", typeof(Int32));
+      _args = new Object[] { _details.Rows.Add("EUR", 20m, 3, (Int32)CageCurrencyType.Bill, DBNull.Value, (Int32)CageCurrencyType.Bill), false };
+      typeof(Cage_gui).GetMethod("SetRowMoneyValue", _flags).Invoke(_gui, _args);
+
+      Assert.Equal(3, _grid.Rows[0]["QUANTITY"]);
+      Assert.Equal(60m, _grid.Rows[0]["TOTAL"]);
+    }
+
     [Fact]
     public void ClosingDayReportTotalsStocksMovementsAndCustomConcepts()
     {

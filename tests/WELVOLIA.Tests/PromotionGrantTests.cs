@@ -217,6 +217,37 @@ namespace WELVOLIA.Tests
       Assert.Equal(_after_opening, _done);
     }
 
+    [Fact]
+    public void Buckets_DeviceVisibilityIsClearedAsWellAsSet()
+    {
+      UInt64 _visible;
+      UInt64 _hidden;
+
+      // Visible on the cashier and on the Promobox, then hidden from the cashier alone.
+      _visible = Buckets.SetDeviceVisibility(0, Bralavia.Constants.Legacy.Buckets.BucketVisibility.Cashier, true);
+      _visible = Buckets.SetDeviceVisibility(_visible, Bralavia.Constants.Legacy.Buckets.BucketVisibility.Promobox, true);
+      _hidden = Buckets.SetDeviceVisibility(_visible, Bralavia.Constants.Legacy.Buckets.BucketVisibility.Cashier, false);
+      Assert.False(Buckets.ReadDeviceVisibility((Int64)_hidden, Bralavia.Constants.Legacy.Buckets.BucketVisibility.Cashier));
+      Assert.True(Buckets.ReadDeviceVisibility((Int64)_hidden, Bralavia.Constants.Legacy.Buckets.BucketVisibility.Promobox));
+    }
+
+    [Fact]
+    public void Pyramization_TheLastPointOfAHundredIsDrawn()
+    {
+      Pyramization _pyramid;
+      Boolean _last_drawn;
+
+      // Points 1 to 99 pay nothing; point 100, the last level, pays a fixed 7.
+      _pyramid = new Pyramization(100m, "<Levels><Level><Probability>99</Probability><Fix>0</Fix><Pct>0</Pct></Level>"
+                                      + "<Level><Probability>1</Probability><Fix>7</Fix><Pct>0</Pct></Level></Levels>");
+      _last_drawn = false;
+      for (Int32 _draw = 0; _draw < 3000 && !_last_drawn; _draw++)
+      {
+        _last_drawn = _pyramid.Calculate() == 7m;
+      }
+      Assert.True(_last_drawn);
+    }
+
     // The voucher parameters of each operation: a multisite center takes its defaults without reading the database.
     private static void LoadCenterVoucherParams()
     {
