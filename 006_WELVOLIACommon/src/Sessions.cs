@@ -198,11 +198,19 @@ namespace WELVOLIA.Common
         {
           sql_command.Parameters.Add("@tax_a_pct", SqlDbType.Decimal).Value = decimalVal;
         }
+        else
+        {
+          sql_command.Parameters.Add("@tax_a_pct", SqlDbType.Decimal).Value = DBNull.Value;
+        }
 
         value = Misc.ReadGeneralParams("Cashier", "Split.B.Tax.Pct");
         if (value != null && Decimal.TryParse(Format.DBNumberToLocalNumber(value), out decimalVal))
         {
           sql_command.Parameters.Add("@tax_b_pct", SqlDbType.Decimal).Value = decimalVal;
+        }
+        else
+        {
+          sql_command.Parameters.Add("@tax_b_pct", SqlDbType.Decimal).Value = DBNull.Value;
         }
 
         if (WorkingDay != DateTime.MinValue)
