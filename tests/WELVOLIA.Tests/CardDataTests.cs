@@ -222,5 +222,23 @@ namespace WELVOLIA.Tests
         TestGeneralParams.Set(new Dictionary<String, String> { { "MultiSite.IsCenter", null } });
       }
     }
+
+    // A holder's player tracking data cloned (as the account edit does before saving) keeps the third address's
+    // federal entity and the Facebook account.
+    [Fact]
+    public void PlayerTrackingCloneKeepsTheThirdAddressStateAndFacebook()
+    {
+      CardData.PlayerTrackingData _data;
+      CardData.PlayerTrackingData _copy;
+
+      _data = new CardData.PlayerTrackingData();
+      _data.HolderThirdAddressFedEntity = 9;
+      _data.HolderFacebook = "holder.fb";
+
+      _copy = (CardData.PlayerTrackingData)_data.Clone();
+
+      Assert.Equal(9, _copy.HolderThirdAddressFedEntity);
+      Assert.Equal("holder.fb", _copy.HolderFacebook);
+    }
   }
 }

@@ -178,6 +178,30 @@ namespace WELVOLIA.Tests
       Assert.Equal(0m, _re.Decimal + _nr.Decimal);
     }
 
+    // Prize taxes in kind that add up to 100 % (60 + 40) leave no net to gross a prize up to: AddPrizeUNR refuses
+    // them at once instead of searching for a gross for ever.
+    [Fact]
+    public void CashDeskDraw_PrizeTaxesInKindOfAHundredPercentAreRefused()
+    {
+      System.Threading.Tasks.Task<Boolean> _added;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.Tax.OnPrizeInKind.1.Pct", "60" },
+                                                             { "Cashier.Tax.OnPrizeInKind.2.Pct", "40" }, { "Cashier.Tax.OnPrizeInKind.3.Pct", "0" } });
+
+      _added = System.Threading.Tasks.Task.Run(() =>
+      {
+        Currency _gross;
+        Currency _tax1;
+        Currency _tax2;
+        Currency _tax3;
+
+        return CashDeskDrawBusinessLogic.AddPrizeUNR(true, 60, out _gross, out _tax1, out _tax2, out _tax3);
+      });
+
+      Assert.True(_added.Wait(10000));
+      Assert.False(_added.Result);
+    }
+
     // The last moment of a draw's activation (DrawScheduleList.GetLastActivationDate over its DrawSchedule): the
     // last selected weekday on or before the period's end, at its closing time; a weekday that never falls in the
     // range leaves the start day, and closing time 0 means the whole day.
