@@ -101,6 +101,30 @@ namespace WELVOLIA.Tests
       Assert.Empty(new DrawOfferXmlMapper().MapDrawOfferListFromXml(null));
     }
 
+    // Cash-in conditions of a draw (DrawOfferCashInConditionList) read from the XML the draw stores: the
+    // list holds the conditions loaded, not those added before the load.
+    [Fact]
+    public void DrawCashInConditions_ListHoldsTheConditionsLoadedFromXml()
+    {
+      DrawOfferCashInConditionList _stored;
+      DrawOfferCashInConditionList _loaded;
+
+      _stored = new DrawOfferCashInConditionList();
+      _stored.AddCashInCondition(2, 50m, 10, 0, 150, false);
+      _stored.AddCashInCondition(3, 40m, 0, 5, 0, true);
+
+      _loaded = new DrawOfferCashInConditionList();
+      _loaded.AddCashInCondition(1, 10m, 0, 0, 0, false);
+      _loaded.FromXml(_stored.ToXml());
+
+      Assert.Equal(2, _loaded.ToList().Count);
+      Assert.Equal(2, _loaded.ToList()[0].Level_Id);
+      Assert.Equal(50m, _loaded.ToList()[0].Number_Price);
+      Assert.Equal(150, _loaded.ToList()[0].Min_Cash_In);
+      Assert.True(_loaded.ToList()[1].First_Cash_In);
+      Assert.Equal(_stored.ToList()[1].Key, _loaded.ToList()[1].Key);
+    }
+
     // Draw schedules (DrawScheduleList over its DrawSchedule periods, as Draws.GetPosStudyPeriod reads them):
     // the first period whose earning or activation window (dates, weekday mask, time range) holds the
     // moment gives it; outside every window the period it falls between still gives its id.

@@ -221,6 +221,31 @@ namespace WELVOLIA.Tests
       Assert.Equal(new DateTime(2024, 4, 11), _list[1].ExclusionEndDate);
     }
 
+    // A date column of an XML template is read in the template's input date format (here yyyyMMdd,
+    // which no culture's own parsing takes).
+    [Fact]
+    public void ExtendedBarredListFromXmlTemplateReadsDatesInTheTemplateFormat()
+    {
+      ExcelBarredListRulesFromXml _rules = new ExcelBarredListRulesFromXml(new BlackListFileType { XmlTemplate = BarredListTemplate(true).Replace("yyyy-MM-dd", "yyyyMMdd") });
+
+      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook();
+      SpreadsheetGear.IRange _cells = _book.Worksheets[0].Cells;
+      String[] _row = { "Luis", "Perez", "19800506", "20240401", "20240411", "Court", "", "10", "A" };
+      for (Int32 _col = 0; _col < _row.Length; _col++)
+      {
+        _cells[0, _col].Value = "Column" + _col;
+        _cells[1, _col].Value = _row[_col];
+      }
+
+      IList<BarredList> _list = _rules.GetData(_book, new ImportEventArgs(), (ImportEventArgs Args) => { });
+      _book.Close();
+
+      Assert.Single(_list);
+      Assert.Equal(new DateTime(1980, 5, 6), _list[0].BirthDate);
+      Assert.Equal(new DateTime(2024, 4, 1), _list[0].ExclusionStartDate);
+      Assert.Equal(new DateTime(2024, 4, 11), _list[0].ExclusionEndDate);
+    }
+
     // A barred-list entry: an account whose primary document is empty still matches on its
     // secondary document, and an item built with the types table takes the list type name and
     // message from that table's row, not from the person's names.

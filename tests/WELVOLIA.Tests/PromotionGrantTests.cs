@@ -494,6 +494,32 @@ namespace WELVOLIA.Tests
       Assert.Equal(0, _grouped.TotalNumbers(1, _today));
     }
 
+    // Grouping the days of a draw sums their POS pending numbers too, so the grouped total takes off the
+    // past POS pending numbers of every day, not only those of the first day.
+    [Fact]
+    public void DrawNumbers_GroupedByDrawSumThePosPendingNumbersOfEveryDay()
+    {
+      DrawTicket _draw;
+      DrawNumberList _list;
+      DrawNumberList _grouped;
+      DateTime _today;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "BralaviaGUI.ClosingTime", "8" } });
+      _today = WELVOLIA.CommonA.Misc.TodayOpening();
+      _draw = new DrawTicket { DrawId = 1, DrawName = "March draw" };
+
+      _list = new DrawNumberList();
+      _list.Update(_draw, _today.AddDays(-1), 2, 2, 5, 0);
+      _list.Update(_draw, _today, 3, 3, 4, 0);
+      _list[1].PosPendingPast = 2;
+      _list[1].PosPendingToday = 1;
+
+      _grouped = _list.GroupByDraw();
+      Assert.Equal(2, _grouped[0].PosPendingPast);
+      Assert.Equal(1, _grouped[0].PosPendingToday);
+      Assert.Equal(7, _grouped.TotalNumbers(1, _today.AddDays(-1)));
+    }
+
     [Fact]
     public void Tournament_EnrollOnlyInItsInscriptionWindowAndRebuyOnlyDuringTheEvent()
     {
