@@ -207,12 +207,14 @@ namespace WELVOLIA.Common
         instruction += String.IsNullOrWhiteSpace(instruction) ? entry.Value.ColumnName : ", " + entry.Value.ColumnName;
       }
 
-      // The column list always ends with origin and id type, which must match the order of values
-      // produced by GetSqlParams.
+      // The column list always ends with origin and, unless Type is given, id type, which must
+      // match the order of values produced by GetSqlParams.
       instruction = instruction + (String.IsNullOrWhiteSpace(instruction) ? "" : ",") + ("BKLF_ORIGIN");
-      // When Type is given, BLKF_ID_TYPE appears twice in the field list, once at the start and
-      // once at the end.
-      instruction = instruction + (String.IsNullOrWhiteSpace(instruction) ? "" : ",") + ("BLKF_ID_TYPE");
+      // When Type is given, BLKF_ID_TYPE already appears at the start of the field list.
+      if (!Type.HasValue)
+      {
+        instruction = instruction + (String.IsNullOrWhiteSpace(instruction) ? "" : ",") + ("BLKF_ID_TYPE");
+      }
       return instruction;
     }
 
@@ -238,7 +240,10 @@ namespace WELVOLIA.Common
         instruction += String.IsNullOrWhiteSpace(instruction) ? "@" + entry.Value.ColumnName : ", @" + entry.Value.ColumnName;
       }
       instruction = instruction + (String.IsNullOrWhiteSpace(instruction) ? "" : ",") + ((int)Origin).ToString();
-      instruction = instruction + (String.IsNullOrWhiteSpace(instruction) ? "" : ",") + IdType;
+      if (!Type.HasValue)
+      {
+        instruction = instruction + (String.IsNullOrWhiteSpace(instruction) ? "" : ",") + IdType;
+      }
 
       return instruction;
     }
@@ -298,10 +303,10 @@ namespace WELVOLIA.Common
                 } // if
                 else
                 {
-                  // A missing value is stored as NULL. Any other value that is neither a double
-                  // nor a date must be a string, or the cast throws and the field is reported as
-                  // invalid.
-                  returnvalue = CellValue == null ? (Object)DBNull.Value : DateTime.Parse((string)CellValue);
+                  // A missing or empty value is stored as NULL. Any other value that is neither a
+                  // double nor a date must be a string, or the cast throws and the field is
+                  // reported as invalid.
+                  returnvalue = (CellValue == null || CellValue.ToString().Length == 0) ? (Object)DBNull.Value : DateTime.Parse((string)CellValue);
                 } // else
               }  // else
 
@@ -320,10 +325,10 @@ namespace WELVOLIA.Common
             case SqlDbType.TinyInt:
               // SmallInt and TinyInt are parsed as Int32, so out-of-range values are rejected only
               // by the database at insert.
-              returnvalue = CellValue == null ? (Object)DBNull.Value : Int32.Parse(CellValue.ToString());
+              returnvalue = (CellValue == null || CellValue.ToString().Length == 0) ? (Object)DBNull.Value : Int32.Parse(CellValue.ToString());
               break;
             case SqlDbType.BigInt:
-              returnvalue = CellValue == null ? (Object)DBNull.Value : Int64.Parse(CellValue.ToString());
+              returnvalue = (CellValue == null || CellValue.ToString().Length == 0) ? (Object)DBNull.Value : Int64.Parse(CellValue.ToString());
               break;
             case SqlDbType.Binary:
             case SqlDbType.Bit:
