@@ -673,5 +673,16 @@ namespace WELVOLIA.Tests
         Assert.Equal("done", _response.Data);
       }
     }
+
+    // A terminal command whose data holds markup characters is still well-formed XML and gives the
+    // data back as sent.
+    [Fact]
+    public void GenericCommandDataWithMarkupReadsBackAsSent()
+    {
+      System.Xml.XmlDocument _doc = new System.Xml.XmlDocument();
+
+      _doc.LoadXml(GenericExecuteCommand.MakeXMLGenericExecuteCommand(TYPE_GENERIC_REQUEST.NOTIFY_WINNER, "a & b < c"));
+      Assert.Equal("a & b < c", _doc.DocumentElement["Data"].InnerText);
+    }
   }
 }

@@ -34,6 +34,16 @@ namespace WELVOLIA.Tests
       Assert.Equal(1, _import.Response.ErrorsDetails[0].RowNumber);
     }
 
+    // An optional number or date column whose element is present but empty is stored as NULL.
+    [Fact]
+    public void ListEmptyOptionalNumberOrDateElementIsNull()
+    {
+      OnuBlackListImport _import = new OnuBlackListImport();
+
+      Assert.Equal(DBNull.Value, _import.GetValueFromCell(new ColumnDefinition { Alias = "a", ColumnType = System.Data.SqlDbType.Int }, "", null));
+      Assert.Equal(DBNull.Value, _import.GetValueFromCell(new ColumnDefinition { Alias = "b", ColumnType = System.Data.SqlDbType.DateTime }, "", null));
+    }
+
     private static String WriteBarredListBook(Boolean WithAction)
     {
       SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook();

@@ -355,5 +355,26 @@ namespace WELVOLIA.Tests
       Assert.True(_instance.GiftBalance(1000m));
       Assert.Equal(900m, _instance.SpentPoints);
     }
+
+    // A service bought with points off the cashier costs only the whole units it gives.
+    [Fact]
+    public void GiftPointsBuyWholeServiceUnitsOnly()
+    {
+      Gift _gift;
+      CardData _card;
+      GiftInstance _instance;
+
+      _card = new CardData();
+      _card.PlayerTracking.TruncatedPoints = 1000m;
+      _gift = new Gift();
+      _gift.Source = Gifts.GiftSource.DRAWS;
+      _gift.Type = GIFT_TYPE.SERVICES;
+      _gift.Points = 300m;
+      _instance = new GiftInstance(_gift, _card);
+
+      Assert.True(_instance.GiftBalance(1000m));
+      Assert.Equal(3, _instance.NumUnits);
+      Assert.Equal(900m, _instance.SpentPoints);
+    }
   } // HandpaysTests
 }
