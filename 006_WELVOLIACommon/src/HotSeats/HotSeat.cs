@@ -291,8 +291,8 @@ namespace WELVOLIA.Common.HotSeats
     }
 
     /// <summary>
-    /// Replaces the single launch parameters row of the hot seat. Errors are only logged and not
-    /// returned, so DB_Insert and DB_Update go on to save flags even if this step failed.
+    /// Replaces the single launch parameters row of the hot seat. Errors are logged and rethrown,
+    /// so DB_Insert and DB_Update fail and their transaction is not committed.
     /// </summary>
     public void SaveHotSeatLaunchParameters(Int64 HotSeatId, SqlTransaction Trx)
     {
@@ -344,6 +344,7 @@ namespace WELVOLIA.Common.HotSeats
       {
         Log.Error(String.Format("Hotseat.SaveHotSeatLaunchParameters -> Hotseat ID: {0}", this.Id));
         Log.Error(_ex.Message);
+        throw;
       }
     }
 
