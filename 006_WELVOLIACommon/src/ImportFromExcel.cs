@@ -971,6 +971,10 @@ namespace WELVOLIA.Common
                   {
                     _last_name = _current_cell_value.ToString();
 
+                    for (var _k = 0; _k < 4; _k++)
+                    {
+                      _sql_cmd_ins.Parameters[MappedColumns[_current_col + _k].ColumnName].Value = DBNull.Value;
+                    }
                     for (_n = 0; _n <= _last_name.Split(' ').Length - 1; _n++)
                     {
 
