@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Text;
 using WELVOLIA.Common;
@@ -100,6 +101,23 @@ namespace WELVOLIA.Tests
         Assert.Equal(42, _read.SiteId);
         Assert.Equal(_card.ExternalCode, _read.ExternalCode);
         KeyboardMessageFilter.UnregisterHandler(_box, null);
+      }
+    }
+
+    [Fact]
+    public void KeyboardHandlerWithoutControlLetsOtherControlsRegister()
+    {
+      // A filter of its own, so the process-wide one that Init starts is left alone.
+      Type _filter_type = typeof(KeyboardMessageFilter);
+      Object _filter = Activator.CreateInstance(_filter_type, true);
+      Type _listener_type = _filter_type.GetNestedType("KbdMsgFilterListener", BindingFlags.NonPublic);
+      MethodInfo _push = _filter_type.GetMethod("PushHandler", BindingFlags.Instance | BindingFlags.NonPublic);
+      KbdMsgFilterHandler _handler = (KbdMsgEvent Event, Object Data) => { };
+
+      using (System.Windows.Forms.TextBox _box = new System.Windows.Forms.TextBox())
+      {
+        _push.Invoke(_filter, new Object[] { Activator.CreateInstance(_listener_type, BindingFlags.Instance | BindingFlags.NonPublic, null, new Object[] { null, BarcodeType.FilterAny, _handler, true }, null) });
+        _push.Invoke(_filter, new Object[] { Activator.CreateInstance(_listener_type, BindingFlags.Instance | BindingFlags.NonPublic, null, new Object[] { _box, BarcodeType.FilterAny, _handler, true }, null) });
       }
     }
 
