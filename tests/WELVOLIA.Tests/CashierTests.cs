@@ -147,6 +147,17 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void PrizeTaxYearListIsEmptyWhileNoPreviousYearIsSet()
+    {
+      // At the default of 0 years the list is empty, without building a query that has no SELECT.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "1099MiscIncomeTaxForm.NumberOfPreviousYear", "0" } });
+
+      DataTable _years = WELVOLIA.Common.IRS.PrizeTax.GetAvailableYears();
+
+      Assert.Equal(0, _years.Rows.Count);
+    }
+
+    [Fact]
     public void CageCountsCoinsWithTheBillsOfTheirCurrency()
     {
       CageDenominationsItems.CageDenominationsDictionary _stock = new CageDenominationsItems.CageDenominationsDictionary();
