@@ -353,9 +353,8 @@ namespace WELVOLIA.Common.GamingHall
           foreach (GamingHallTerminalRefill _terminal in TerminalsToRefill)
           {
 
-            _session_operation.BuildRefillTerminal(m_cashier_session, _terminal, m_is_refill_to_cashier, _db_trx.SqlTransaction);
-
-            _terminal.SetRefillOK = RefillTerminalThroughCashier(_terminal, _session_operation, _db_trx.SqlTransaction, out Result);
+            _terminal.SetRefillOK = _session_operation.BuildRefillTerminal(m_cashier_session, _terminal, m_is_refill_to_cashier, _db_trx.SqlTransaction)
+                                    && RefillTerminalThroughCashier(_terminal, _session_operation, _db_trx.SqlTransaction, out Result);
 
             if (_terminal.IsRefilledOK)
             {
@@ -407,9 +406,8 @@ namespace WELVOLIA.Common.GamingHall
         Currency _total_refill = 0;
         _total_refill += TerminalToRefill.DenominationsCollect.TotalCurrency;
 
-        _session_operation.BuildRefillTerminal(m_cashier_session, TerminalToRefill, m_is_refill_to_cashier, SqlTrx);
-
-        TerminalToRefill.SetRefillOK = RefillTerminalThroughKiosk(TerminalToRefill, _session_operation, SqlTrx, out Result);
+        TerminalToRefill.SetRefillOK = _session_operation.BuildRefillTerminal(m_cashier_session, TerminalToRefill, m_is_refill_to_cashier, SqlTrx)
+                                       && RefillTerminalThroughKiosk(TerminalToRefill, _session_operation, SqlTrx, out Result);
 
         if (!TerminalToRefill.IsRefilledOK)
         {
@@ -1816,8 +1814,7 @@ namespace WELVOLIA.Common.GamingHall
     /// until every terminal's money collection reaches PENDING. The window is measured from the
     /// first pass: with the 10-second limit, the deadline is start + 10 s and each pass refreshes
     /// only the current time. A terminal that becomes PENDING gets its cashier movement, meters and
-    /// meter deltas written on that pass and again on every later pass while others are still
-    /// outstanding.
+    /// meter deltas written on that pass only, and is counted as processed on later passes.
     /// </summary>
     private void ValidateChangeStacker(ref List<GamingHallTerminalCollect> Terminals, ref List<GamingHallTerminalCollect> TerminalsWithError, long OperationId, SqlTransaction SqlTrx)
     {
@@ -1825,15 +1822,23 @@ namespace WELVOLIA.Common.GamingHall
       DateTime _diff_datetime = _start_datetime.AddSeconds(MAX_TIME_SECONDS_TO_VALIDATE_CHANGE_STACKER);
       // The deadline stays fixed while _start_datetime moves forward each pass. The loop ends when
       // the current time passes the deadline or when every terminal has been processed.
+      List<GamingHallTerminalCollect> _confirmed = new List<GamingHallTerminalCollect>();
       while (_diff_datetime > _start_datetime)
       {
         int _processed_terminals = 0;
         foreach (GamingHallTerminalCollect _terminal in Terminals)
         {
+          if (_confirmed.Contains(_terminal))
+          {
+            _processed_terminals++;
+            continue;
+          }
+
           _terminal.IsStackerChangedOK = IsProcesed(_terminal.MoneyCollectionId, SqlTrx);
 
           if (_terminal.IsStackerChangedOK)
           {
+            _confirmed.Add(_terminal);
             InsertCashierMovements(CASHIER_MOVEMENT.MONEY_COLLECTION_FORCED_CASHIER_SESSION_CLOSED, OperationId, m_cashier_session, SqlTrx);
             _processed_terminals++;
 
@@ -1842,8 +1847,8 @@ namespace WELVOLIA.Common.GamingHall
           }
         }
 
-        // Counts only terminals seen as processed in this pass. With 3 terminals of which 2 are
-        // PENDING, the loop sleeps and checks all 3 again.
+        // Counts the terminals processed in this pass or an earlier one. With 3 terminals of which
+        // 2 are PENDING, the loop sleeps and checks the third again.
         if (Terminals.Count == _processed_terminals)
         {
           break;
