@@ -253,13 +253,17 @@ namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Services
       _log_builder.AppendLine($"  Result: {{ Type:'{ typeof(int) }', Value:'{ callResult }'}},");
 
       _context.StatusMachine = _returnStatus;
-      // DenomiCount is set from the array taken before the call; the out value from the second
-      // conversion below is discarded.
+      // DenomiCount is set from the array taken before the call, and replaced below by the
+      // array the device returned when that one converts.
       _context.DenomiCount = denomiCountArrayInt;
 
       // Logs the array the device returned, or "null", or "object_no_casting" if it is not an int
       // array.
       _log_builder.AppendLine($"  Param2Out: {{ Modifier:'RefOut', Type:'{ typeof(object) }', Name:'lpsaryDnmCount', Value:'{ ConvertObjectArrayIntToString(value, out denomiCountArrayInt) }'}},");
+      if (denomiCountArrayInt != null)
+      {
+        _context.DenomiCount = denomiCountArrayInt;
+      }
       _log_builder.AppendLine($"  Param3Out: {{ Modifier:'RefOut', Type:'{ typeof(int) }', Name:'statusMachine', Value:'{ _context.StatusMachine }'}}");
       
       return callResult;
