@@ -361,6 +361,28 @@ namespace WELVOLIA.Tests
       Assert.Equal(20m, _currencies[0].Denomination);
     }
 
+    // Note counter counts (issue 43): the counts the device hands back through the ref variant reach the
+    // context, not the zeroed buffer sent in.
+    [Fact]
+    public void GloryCounterCountsAreTheOnesTheDeviceReturned()
+    {
+      CommPointContext _context = new CommPointContext(new WELVOLIA.Common.NoteScanner.Scanners.Glory.Services.LoggerService(new StringBuilder()));
+
+      _context.LoggerService.Call("GetDenomiCount", (Int32 Handle, ref Object Counts, ref Int32 State) => { Counts = new Int32[] { 5, 0, 2 }; return 0; });
+
+      Assert.Equal(new Int32[] { 5, 0, 2 }, (Int32[])_context.DenomiCount);
+    }
+
+    [Fact]
+    public void KisanCounterCountsAreTheOnesTheDeviceReturned()
+    {
+      KisanContext _context = new KisanContext(new KisanLogger(new StringBuilder()));
+
+      _context.LoggerService.Call("GetDenomiCount", (Int32 Handle, ref Object Counts, ref Int32 State) => { Counts = new Int32[] { 5, 0, 2 }; return 0; });
+
+      Assert.Equal(new Int32[] { 5, 0, 2 }, (Int32[])_context.DenomiCount);
+    }
+
     // Alarm patterns (issue 41): an alarm that a NO_ORDER pattern already open for its terminal would start again
     // still starts the other patterns that begin with it.
     [Fact]
