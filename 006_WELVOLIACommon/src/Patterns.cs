@@ -1025,6 +1025,13 @@ namespace WELVOLIA.Common
                   }
                 }
 
+                // Only the first empty slot may be filled, so elements must arrive in pattern order.
+                _value_position = System.Array.IndexOf(_pending.element_values, (Int64)0);
+                if (_value_position == -1 || _pending.pattern_elements[_value_position] != Code)
+                {
+                  continue;
+                }
+
                 Int64[] _values;
                 _values = new Int64[0];
 
@@ -1623,12 +1630,16 @@ namespace WELVOLIA.Common
                 using (DB_TRX _db_trx = new DB_TRX())
                 {
                     IUserLoginController _user_login_controller = new UserLoginController(Log.GetLogger());
-                    // The user name is the part of the identifier name before '@'. Substring
-                    // throws if the name has no '@'.
-                    ResponseDto<UserInfoDto> _user_data = _user_login_controller.UserLoginBusinessLogic.GetUserInfoInDb(Pattern.element_identifier_name.Substring(0, Pattern.element_identifier_name.IndexOf('@')), _db_trx.SqlTransaction);
+                    // The user name is the part of the identifier name before '@'. Names
+                    // without '@' are not looked up.
+                    Int32 _at_index = Pattern.element_identifier_name.IndexOf('@');
+                    if (_at_index >= 0)
+                    {
+                        ResponseDto<UserInfoDto> _user_data = _user_login_controller.UserLoginBusinessLogic.GetUserInfoInDb(Pattern.element_identifier_name.Substring(0, _at_index), _db_trx.SqlTransaction);
 
-                    if (_user_data.Success)
-                        _user = _user_data.DataOut.FullName;
+                        if (_user_data.Success)
+                            _user = _user_data.DataOut.FullName;
+                    }
                 }
 
                 _body.AppendLine(String.Format(Resource.String("ALARM_BLACK_LIST_BODY"), _cardData.PlayerTracking.HolderName, _user));

@@ -422,6 +422,44 @@ namespace WELVOLIA.Tests
       Assert.Equal(new Int64[] { 51, 0 }, _open["2-7-51"].element_values);
     }
 
+    // Alarm patterns (issue 43): in an ordered, non-consecutive pattern a later element that comes
+    // before an earlier one does not fill its slot, so the pattern can't complete out of order.
+    [Fact]
+    public void OrderedPatternIgnoresAnElementThatComesBeforeItsTurn()
+    {
+      Dictionary<Int64, PatternTemplate> _templates;
+      Dictionary<String, PendingPattern> _open;
+      Stack<String> _ordered;
+      PendingPattern _pending;
+      System.Data.DataTable _alarms;
+      DateTime _now;
+
+      _now = DateTime.Now;
+      _templates = new Dictionary<Int64, PatternTemplate>();
+      _templates.Add(1, new PatternTemplate { pattern_id = 1, pattern_type = Patterns.PATTERN_TYPE.NO_CONSECUTIVE_WITH_ORDER, pattern_elements = new Int64[] { 100, 200, 300 }, life_time = 60 });
+
+      _pending = new PendingPattern { pattern_id = 1, pattern_type = (Int32)Patterns.PATTERN_TYPE.NO_CONSECUTIVE_WITH_ORDER, pattern_elements = new Int64[] { 100, 200, 300 },
+                                      element_values = new Int64[] { 50, 0, 0 }, element_identifier = 7, first_element_time = _now, last_element_time = _now };
+      _pending.State = (Int32)Patterns.PATTERN_STATE.CREATED;
+      _pending.CreateKey(1, 7, 50);
+      _open = new Dictionary<String, PendingPattern> { { _pending.Key, _pending } };
+
+      _alarms = new System.Data.DataTable();
+      _alarms.Columns.Add("ALARM_ID", typeof(Int64));
+      _alarms.Columns.Add("ELEMENT_IDENTIFIER", typeof(Int64));
+      _alarms.Columns.Add("ELEMENT_IDENTIFIER_NAME", typeof(String));
+      _alarms.Columns.Add("ALARM_CODE", typeof(Int32));
+      _alarms.Columns.Add("ALARM_DATETIME", typeof(DateTime));
+      _alarms.Rows.Add(51L, 7L, "Terminal 7", 300, _now);
+      _alarms.Rows.Add(52L, 7L, "Terminal 7", 200, _now);
+
+      _ordered = null;
+      Assert.True(Patterns.PatternLookUp(_alarms, _templates, ref _open, ref _ordered));
+
+      Assert.Equal(new Int64[] { 50, 52, 0 }, _pending.element_values);
+      Assert.Equal((Int32)Patterns.PATTERN_STATE.CREATED, _pending.State);
+    }
+
     [Fact]
     public void MetersOfAFormattedMessageAndOfConsecutiveDenominatedRowsAreAllKept()
     {
