@@ -343,7 +343,7 @@ namespace WELVOLIA.Common
          _query.AppendLine(" UPDATE   PLAYER_LEVEL_ICONS    ");
          _query.AppendLine("    SET   PLI_NAME    = @pName  ");
          _query.AppendLine("        , PLI_INDEX   = @pIndex ");
-         _query.AppendLine("        , PLI_LEVEL   = @pNivel ");
+         _query.AppendLine("        , PLI_LEVEL   = PLI_LEVEL ");
          _query.AppendLine("        , PLI_NLS_ID  = @pNLSId ");
          _query.AppendLine("  WHERE   PLI_ID      = @pId    ");
 
