@@ -442,7 +442,7 @@ namespace WELVOLIA.Common
       _sql_txt.AppendLine("   DECLARE @new_id AS BIGINT                                                                                              ");
       // New image ids start above 10000 and follow the current maximum. For example, an empty
       // table or a maximum of 42 gives 10001, and a maximum of 10005 gives 10006.
-      _sql_txt.AppendLine("   SELECT @new_id = (CASE WHEN MAX(CIM_IMAGE_ID) < 10000 THEN 10000 ELSE MAX(CIM_IMAGE_ID) END) + 1 FROM SELLEVAN_IMAGES       ");
+      _sql_txt.AppendLine("   SELECT @new_id = (CASE WHEN ISNULL(MAX(CIM_IMAGE_ID), 0) < 10000 THEN 10000 ELSE MAX(CIM_IMAGE_ID) END) + 1 FROM SELLEVAN_IMAGES       ");
       _sql_txt.AppendLine("   INSERT INTO SELLEVAN_IMAGES (CIM_IMAGE_ID, CIM_NAME, CIM_RESOURCE_ID, CIM_EXPECTED_W, CIM_EXPECTED_H, CIM_RESOURCE_NAME)    ");
       _sql_txt.AppendLine("                   VALUES (@new_id  ,                                                                                     ");
       // Name and resource file name are both built from the new id. For id 10001 with extension
