@@ -33,7 +33,10 @@ namespace WELVOLIA.Common.BucketsBusinessLogic.Factories
         // session.
         var inputGetById = input1;
 
-        Cashier.GetCashierSessionById(input1.CashierSessionId, out inputGetById, dbTrx.SqlTransaction);
+        if (!Cashier.GetCashierSessionById(input1.CashierSessionId, out inputGetById, dbTrx.SqlTransaction))
+        {
+          inputGetById = input1;
+        }
 
         cashierSessionInfoInput1 = WELVOLIA.Common.OperationsBusiness.OperationsMapper.Map(input1);
         cashierSessionInfoInput2GetById = WELVOLIA.Common.OperationsBusiness.OperationsMapper.Map(inputGetById);
