@@ -33,7 +33,10 @@ namespace WELVOLIA.Common.BucketsFactory
                 // is.
                 if (!WELVOLIA.CommonA.Misc.IsMultisiteCenter())
                 {
-                    Cashier.GetCashierSessionById(cashierSessionInfo.CashierSessionId, out cashierSessionInfo2, dbTrx.SqlTransaction);
+                    if (!Cashier.GetCashierSessionById(cashierSessionInfo.CashierSessionId, out cashierSessionInfo2, dbTrx.SqlTransaction))
+                    {
+                        cashierSessionInfo2 = cashierSessionInfo;
+                    }
                 }
                 
                 cashierSessionInfoDtoInput1 = OperationsMapper.Map(cashierSessionInfo);
