@@ -8,8 +8,9 @@ namespace Bralavia.Constants.Legacy.GamingTablesTournament
     OK = 1,
     NOT_FOUND = 2,
     ERROR = 999,
-    DB_OK = 3,
-    OPERATION_OK = 4,
-    OPERATION_ERROR = 5
+    // The business and prize logic test the DAOs' OK and ERROR under these names.
+    DB_OK = OK,
+    OPERATION_OK = OK,
+    OPERATION_ERROR = ERROR
   }
 }
