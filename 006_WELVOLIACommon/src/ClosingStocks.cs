@@ -343,8 +343,8 @@ namespace WELVOLIA.Common
 
         /// <summary>
         /// Merges all dictionary items into one table and then computes fills and credits. Rows of
-        /// type -2 and -1 are collapsed into a single row each whose TOTAL is the running sum of
-        /// their positive totals.
+        /// type -2 and -1 are collapsed, per item, into a single row each whose TOTAL is the running
+        /// sum of their positive totals.
         /// </summary>
         public void ValidateClosingStock(CageDenominationsItems.CageDenominationsDictionary CurrenciesStockByUser, string IsoCodeColumnName, string DenominationColumnName, string TypeColumnName, string ChipIdColumnName, string QuantityColumnName, string TotalColumnName)
         {
@@ -368,6 +368,10 @@ namespace WELVOLIA.Common
 
             foreach (System.Collections.Generic.KeyValuePair<CageDenominationsItems.CageDenominationKey, CageDenominationsItems.CageDenominationsItem> _pair in CurrenciesStockByUser)
             {
+                // Each item is one currency and type, so its running sums start again.
+                _value = 0;
+                _value_u = 0;
+
                 if(_currencies_stocks_by_user == null)
                 {
                     _currencies_stocks_by_user = _pair.Value.ItemAmounts.Clone();
@@ -487,7 +491,7 @@ namespace WELVOLIA.Common
                                       {
                                           _new_total_m_c = Decimal.Parse(_rows[0][TotalColumnName].ToString());
                                       }
-                                      _new_total_m_f = Decimal.Parse(_row_con[TotalColumnName].ToString());
+                                      _new_total_m_f = string.IsNullOrEmpty(_row_con[TotalColumnName].ToString()) ? 0 : Decimal.Parse(_row_con[TotalColumnName].ToString());
 
                                       _rows[0][TotalColumnName] = _new_total_m_c - _new_total_m_f;
                               }
@@ -533,7 +537,7 @@ namespace WELVOLIA.Common
                                           _new_total_m_c = decimal.Parse(_rows[0][TotalColumnName].ToString());
                                       }
                                       
-                                      _new_total_m_f = decimal.Parse(_row_fil[TotalColumnName].ToString());
+                                      _new_total_m_f = string.IsNullOrEmpty(_row_fil[TotalColumnName].ToString()) ? 0 : decimal.Parse(_row_fil[TotalColumnName].ToString());
 
                                       _rows[0][TotalColumnName] = _new_total_m_c + _new_total_m_f;
                                   }
