@@ -45,6 +45,7 @@ namespace WELVOLIA.Common
       IPAddress[] _ip_address;
       String[] _ip_str;
       String _str;
+      Int32 _second_octet;
 
       _ip_address = Dns.GetHostAddresses(Dns.GetHostName());
 
@@ -54,9 +55,9 @@ namespace WELVOLIA.Common
       {
         _str = _ip_address[i].ToString();
         _ip_str = _str.Split('.');
-        // The check looks only at the first two octets as text, so "172.16.x.x" matches but
-        // "172.17.x.x" does not. An IPv6 address has no '.', so it never matches the first octet.
-        if (_ip_str[0] == "10" || _ip_str[0] == "172" && _ip_str[1] == "16" || _ip_str[0] == "192" && _ip_str[1] == "168")
+        // The check looks only at the first two octets, so "172.16.x.x" to "172.31.x.x" match.
+        // An IPv6 address has no '.', so it never matches the first octet.
+        if (_ip_str[0] == "10" || _ip_str[0] == "172" && Int32.TryParse(_ip_str[1], out _second_octet) && _second_octet >= 16 && _second_octet <= 31 || _ip_str[0] == "192" && _ip_str[1] == "168")
         {
           // Private IP Address
           return _str;
@@ -77,6 +78,7 @@ namespace WELVOLIA.Common
       IPAddress[] _ip_address;
       String[] _ip_str;
       String _str;
+      Int32 _second_octet;
 
       _ip_address = Dns.GetHostAddresses(Dns.GetHostName());
 
@@ -88,7 +90,7 @@ namespace WELVOLIA.Common
         // The scan runs forward, so the first IPv4 address that is not loopback, link-local
         // (169.254) or private is returned.
         if (_ip.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(_ip) && (_ip_str[0] != "169" || _ip_str[1] != "254") &&
-            _ip_str[0] != "10" && (_ip_str[0] != "172" || _ip_str[1] != "16") && (_ip_str[0] != "192" || _ip_str[1] != "168"))
+            _ip_str[0] != "10" && !(_ip_str[0] == "172" && Int32.TryParse(_ip_str[1], out _second_octet) && _second_octet >= 16 && _second_octet <= 31) && (_ip_str[0] != "192" || _ip_str[1] != "168"))
         {
           // Public IP Address
           return _str;
