@@ -684,7 +684,7 @@ namespace WELVOLIA.Common
 			{
 				devolution = (Currency)Math.Min((decimal)prize, Math.Max(0m, (decimal)MaxDevolution));
 			}
-			else if (WELVOLIA.CommonA.Misc.PrizeComputationWithoutDevolution() || m_promotion_with_taxes)
+			else if (WELVOLIA.CommonA.Misc.PrizeComputationWithoutDevolution() || m_promotion_with_taxes || IsTournamentPrizePayout)
 			{
 				devolution = (Currency)decimal.Zero;
 			}
