@@ -33,17 +33,18 @@ namespace Bralavia.Database
       IPAddress[] addresses;
       string localIp;
       string[] ipTokens;
+      int secondOctet;
 
       addresses = Dns.GetHostAddresses(Dns.GetHostName());
-      // Walks the list from the end, so the last matching address wins. The checks compare text
-      // tokens, so "172.16" matches but "172.17" does not.
+      // Walks the list from the end, so the last matching address wins. "172.16" to "172.31"
+      // match.
       for (int i = addresses.Length - 1; i >= 0; i--)
       {
         localIp = addresses[i].ToString();
         ipTokens = localIp.Split('.');
 
         if (ipTokens[0] == "10" ||
-            ipTokens[0] == "172" && ipTokens[1] == "16"  ||
+            ipTokens[0] == "172" && int.TryParse(ipTokens[1], out secondOctet) && secondOctet >= 16 && secondOctet <= 31 ||
             ipTokens[0] == "192" && ipTokens[1] == "168")
         {
           return localIp;
@@ -58,6 +59,7 @@ namespace Bralavia.Database
       IPAddress[] addresses;
       string localIp;
       string[] ipTokens;
+      int secondOctet;
 
       addresses = Dns.GetHostAddresses(Dns.GetHostName());
       // Returns the first IPv4 address that is not loopback, link-local (169.254) or in the listed
@@ -70,7 +72,7 @@ namespace Bralavia.Database
         if (addr.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addr) &&
             !(ipTokens[0] == "169" && ipTokens[1] == "254") &&
             ipTokens[0] != "10" &&
-            !(ipTokens[0] == "172" && ipTokens[1] == "16") &&
+            !(ipTokens[0] == "172" && int.TryParse(ipTokens[1], out secondOctet) && secondOctet >= 16 && secondOctet <= 31) &&
             !(ipTokens[0] == "192" && ipTokens[1] == "168"))
         {
           return localIp;
