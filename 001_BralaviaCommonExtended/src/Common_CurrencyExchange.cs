@@ -761,8 +761,9 @@ namespace Bralavia.CommonExtended
     {
       get
       {
-        // Any entry with code "X02" counts as a chip whatever its type; a null code throws here.
-        return this.IsoCode.Equals("X02")
+        // Any entry with code "X02" counts as a chip whatever its type; a null code does not
+        // match it, and the type checks still apply.
+        return this.IsoCode == "X02"
                 || this.Type.Equals(CurrencyExchangeType.CASINO_CHIP)
                 || this.Type.Equals(CurrencyExchangeType.CHIPS_SALE)
                 || this.Type.Equals(CurrencyExchangeType.CHIPS_SALE_NON_REDEEMABLE)
