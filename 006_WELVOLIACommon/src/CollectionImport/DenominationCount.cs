@@ -5,6 +5,7 @@ namespace WELVOLIA.Common.CollectionImport
     /// <summary>
     /// One note value and how many were counted; both start at zero.
     /// </summary>
+    [Serializable]
     public class DenominationCount
     {
         //Members 
