@@ -94,6 +94,26 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void TournamentPrizePayoutReturnsNoDepositSoTheWholeAmountIsPrize()
+    {
+      // Prizes are otherwise computed with devolution.
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.PrizeComputationMode", "0" } });
+      try
+      {
+        DevolutionPrizeParts _parts = new DevolutionPrizeParts(false, OperationCode.GAMING_TABLES_TOURNAMENT_PRIZE_PAYMENT);
+
+        // A tournament prize of 1000 with a 400 deposit allowance: nothing goes back as deposit.
+        _parts.Compute(1000m, 400m, false, false);
+        Assert.Equal(0m, (Decimal)_parts.Devolution);
+        Assert.Equal(1000m, (Decimal)_parts.Prize);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.PrizeComputationMode", null } });
+      }
+    }
+
+    [Fact]
     public void BankCardIsReadFromTheFirstTrackOfItsStripe()
     {
       // The TPV/bank card payments read the card from its stripe: the first track must be a bank track ('B'),

@@ -81,6 +81,17 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void WelvoliaConfigurationFileReadsTheDefaultOfATagItsFileLacks()
+    {
+      String _file = TempFile("Service.cfg");
+
+      File.WriteAllText(_file, "<Config><Server>localhost</Server></Config>");
+      Assert.True(WELVOLIA.Common.ConfigurationFile.Init(_file, "<Config><Port>13001</Port><Server>default</Server></Config>"));
+      Assert.Equal("localhost", WELVOLIA.Common.ConfigurationFile.GetSetting("Server"));
+      Assert.Equal("13001", WELVOLIA.Common.ConfigurationFile.GetSetting("Port"));
+    }
+
+    [Fact]
     public void GeneralParamsReadWithDefaultsAndClampedToTheirRanges()
     {
       TestGeneralParams.Set(new Dictionary<String, String>

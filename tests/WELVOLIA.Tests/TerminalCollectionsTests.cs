@@ -4,6 +4,7 @@ using Bralavia.Constants.Legacy;
 using Bralavia.Enums;
 using Bralavia.Vouchers.Application.VoucherBusinessLogics;
 using WELVOLIA.Common;
+using WELVOLIA.Common.CollectionImport;
 using WELVOLIA.Common.GamingHall;
 using WELVOLIA.Common.TITO;
 using WELVOLIA.Common.VoucherBusinessLogic.Factories;
@@ -133,6 +134,29 @@ namespace WELVOLIA.Tests
 
       Assert.True(_covered.CanWithdrawMoney);
       Assert.False(_short.CanWithdrawMoney);
+    }
+
+    [Fact]
+    public void RemovingTheSoftCountsOfACollectionTakesThemOutOfTheImportTotals()
+    {
+      ImportedSoftCounts _import;
+      SoftCount _count;
+
+      // Collections 7 and 8 each counted two 50 bills and a 20 ticket.
+      _import = new ImportedSoftCounts();
+      for (Int64 _collection_id = 7; _collection_id <= 8; _collection_id++)
+      {
+        _count = new SoftCount();
+        _count.m_target_collection_id = _collection_id;
+        _count.AddBillDenomination(new DenominationCount { Denomination = 50m, Count = 2 });
+        _count.AddTicket(new ImportedTicketNumber { TicketId = _collection_id, Amount = 20m });
+        Assert.True(_import.AddSoftCount(_count, _collection_id.ToString()));
+      }
+
+      _import.RemoveSoftCountByCollectionId(new List<Int64> { 7 });
+
+      Assert.Equal(100m, _import.m_total_bills);
+      Assert.Equal(20m, _import.m_total_tickets);
     }
   }
 }
