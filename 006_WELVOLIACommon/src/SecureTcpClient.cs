@@ -345,8 +345,8 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// Runs on an authentication pool worker. It authenticates the stream, starts the first read
-    /// and only then registers the client; any failure removes and closes it.
+    /// Runs on an authentication pool worker. It authenticates the stream, registers the client
+    /// and only then starts the first read; any failure removes and closes it.
     /// </summary>
     internal static void SecureTcpClientAuthenticateServer(object SecureTcpClient)
     {
@@ -371,10 +371,10 @@ namespace WELVOLIA.Common
         _readable_stream.ReadTimeout = _secure_tcp_client.m_tcp_client.ReceiveTimeout;
         _readable_stream.WriteTimeout = _secure_tcp_client.m_tcp_client.SendTimeout;
 
-        // The first read is started before ClientConnected, so data can arrive before the client
-        // is in the clients list.
-        _readable_stream.BeginRead(_secure_tcp_client.m_rcv_buffer, 0, _secure_tcp_client.MaxToBeRead, new AsyncCallback(ReadCallback), _secure_tcp_client);
+        // The client is in the clients list before the first read starts, so the XML thread sees
+        // a message that arrives at once.
         _secure_tcp_server.ClientConnected(_secure_tcp_client);
+        _readable_stream.BeginRead(_secure_tcp_client.m_rcv_buffer, 0, _secure_tcp_client.MaxToBeRead, new AsyncCallback(ReadCallback), _secure_tcp_client);
 
         _ok = true;
       }
