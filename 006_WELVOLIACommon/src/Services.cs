@@ -372,7 +372,10 @@ namespace WELVOLIA.Common
       }
 
       // When ExecuteReader throws before assigning, _reader is still null here.
-      _reader.Close();
+      if (_reader != null)
+      {
+        _reader.Close();
+      }
       _reader = null;
 
       return _status;
@@ -504,7 +507,7 @@ namespace WELVOLIA.Common
 
               while (_sql_reader.Read())
               {
-                _ip_address = _sql_reader.GetString(1);
+                _ip_address = _sql_reader.IsDBNull(1) ? null : _sql_reader.GetString(1);
                 if (!IsAValidIP(_ip_address))
                 {
                   // If IP is null or 0.0.0.0 then add MACHINE NAME
