@@ -19,10 +19,9 @@ namespace WELVOLIA.Common.ServicesInstaller
     #region Constructor
 
     /// <summary>
-    /// This constructor only stores the name and leaves both installers null. A subclass that calls
-    /// it, and not the parameterless one, fails with a null reference in the handlers.
+    /// This constructor builds both installers through the parameterless one and stores the name.
     /// </summary>
-    public ProjectInstaller(String _serviceName)
+    public ProjectInstaller(String _serviceName) : this()
     {
       this.serviceName = _serviceName;
     }
