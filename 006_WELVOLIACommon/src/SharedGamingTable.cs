@@ -45,9 +45,9 @@ namespace WELVOLIA.Common
         {
           // All three parameters are always added even when unused by the query text.
           _cmd.Parameters.Add("@pFloorId", System.Data.SqlDbType.NVarChar).Value = request.FloorId ?? "";
-          // Unlike the others, a null TableCode is passed as is; it is only used in the query when
+          // Like the others, a null TableCode is passed as empty; it is only used in the query when
           // non-empty.
-          _cmd.Parameters.Add("@pTableCode", System.Data.SqlDbType.NVarChar).Value = request.TableCode;
+          _cmd.Parameters.Add("@pTableCode", System.Data.SqlDbType.NVarChar).Value = request.TableCode ?? "";
           _cmd.Parameters.Add("@pGamingTableName", System.Data.SqlDbType.NVarChar).Value = request.Name ?? "";
 
           using (SqlDataReader _data_reader = _cmd.ExecuteReader())
