@@ -92,13 +92,14 @@ namespace WELVOLIA.Common
     #region Constructors
     public TPVRechargesPayment() : base() { }
     /// <summary>
-    /// Status is not copied from rechargeData, so it keeps its default value until it is set.
+    /// Status is copied from rechargeData together with the other fields.
     /// </summary>
     public TPVRechargesPayment(TPVRechargeData rechargeData)
     {
       this.OperationId = rechargeData.OperationId;
       this.AccountId = rechargeData.AccountId;
       this.Amount = rechargeData.Amount;
+      this.Status = rechargeData.Status;
       this.AuthCode = rechargeData.AuthCode;
       this.CreditCardLastNumber = rechargeData.CreditCardLastNumber;
       this.Date = rechargeData.Date;
