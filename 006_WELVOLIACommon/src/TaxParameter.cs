@@ -115,6 +115,7 @@ namespace WELVOLIA.Common
       _n.TaxName = TaxName;
       _n.TaxPct = TaxPct;
       _n.PrizeThreshold = PrizeThreshold;
+      _n.TaxRoundingMode = TaxRoundingMode;
       _n.TaxAmount = TaxAmount;
       _n.TaxAmountApplied = TaxAmountApplied;
       _n.TaxBase = TaxBase;
