@@ -1421,7 +1421,16 @@ namespace WELVOLIA.Common
       {
         Log.Exception(_ex);
 
-        SourceTable = _back;
+        if (_back != null)
+        {
+          for (int _idx = SourceTable.Columns.Count - 1; _idx >= 0; _idx--)
+          {
+            if (!_back.Columns.Contains(SourceTable.Columns[_idx].ColumnName))
+            {
+              SourceTable.Columns.RemoveAt(_idx);
+            }
+          }
+        }
 
         return false;
       }
