@@ -1627,10 +1627,9 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// Counts Reserved rows on the terminal whose start falls inside a window starting at
-    /// StartDate. GUI reservations use their own RTT_MINUTES_RESERVE as the window length, and
-    /// player reservations use RTT_MAX_MINUTES. With StartDate 10:00 and a 30-minute row, starts
-    /// from 10:00 up to 10:29:59 match. IsBusy stays true when the query fails.
+    /// Counts Reserved rows on the terminal whose period overlaps StartDate to EndDate. GUI
+    /// reservations last their own RTT_MINUTES_RESERVE, and player reservations last
+    /// RTT_MAX_MINUTES. IsBusy stays true when the query fails.
     /// </summary>
     public static Boolean CheckExistReserveTerminalInDate(Int64 ReserveId, Int32 TerminalId, System.DateTime StartDate, System.DateTime EndDate, SqlTransaction SqlTrx, out Boolean IsBusy)
     {
@@ -1643,11 +1642,11 @@ namespace WELVOLIA.Common
         _sb.Append(" SELECT   COUNT(1)                                                               ");
         _sb.Append("   FROM   RESERVED_TERMINAL_TRANSACTION                                          ");
         _sb.Append("  WHERE   RTT_TERMINAL_ID = @pTerminalID                                         ");
-        _sb.Append("    AND ( (RTT_START_RESERVED >= @pStartDate                                     ");
-        _sb.Append("    AND   RTT_START_RESERVED < DATEADD(MINUTE, RTT_MINUTES_RESERVE, @pStartDate) ");
+        _sb.Append("    AND ( (RTT_START_RESERVED < @pEndDate                                        ");
+        _sb.Append("    AND   DATEADD(MINUTE, RTT_MINUTES_RESERVE, RTT_START_RESERVED) > @pStartDate ");
         _sb.Append("    AND   RTT_TYPE = @pTypeGUI )                                                 ");
-        _sb.Append("     OR ( RTT_START_RESERVED >= @pStartDate                                      ");
-        _sb.Append("    AND   RTT_START_RESERVED < DATEADD(MINUTE, RTT_MAX_MINUTES, @pStartDate)     ");
+        _sb.Append("     OR ( RTT_START_RESERVED < @pEndDate                                         ");
+        _sb.Append("    AND   DATEADD(MINUTE, RTT_MAX_MINUTES, RTT_START_RESERVED) > @pStartDate     ");
         _sb.Append("    AND   RTT_TYPE = @pTypeTerminal ))                                           ");
         _sb.Append("    AND   RTT_STATUS = @pStatus                                                  ");
 
@@ -1664,6 +1663,7 @@ namespace WELVOLIA.Common
 
           _cmd.Parameters.Add("@pTerminalID", SqlDbType.Int).Value = TerminalId;
           _cmd.Parameters.Add("@pStartDate", SqlDbType.DateTime).Value = StartDate;
+          _cmd.Parameters.Add("@pEndDate", SqlDbType.DateTime).Value = EndDate;
           _cmd.Parameters.Add("@pTypeGUI", SqlDbType.Int).Value = WELVOLIA.Common.ReservedTerminal.ReserveType.GUIUser;
           _cmd.Parameters.Add("@pTypeTerminal", SqlDbType.Int).Value = WELVOLIA.Common.ReservedTerminal.ReserveType.PlayerOnTerminal;
           _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = WELVOLIA.Common.ReservedTerminal.ReservedStatusType.Reserved;
@@ -1673,8 +1673,8 @@ namespace WELVOLIA.Common
             _cmd.Parameters.Add("@pReserveId", SqlDbType.BigInt).Value = ReserveId;
           }
 
-          // IsBusy is set only when exactly one row matches; any other count leaves it false.
-          IsBusy = (int)_cmd.ExecuteScalar() == 1 ? true : false;
+          // IsBusy is set when at least one row matches; a count of zero leaves it false.
+          IsBusy = (int)_cmd.ExecuteScalar() > 0 ? true : false;
         }
 
         return true;
