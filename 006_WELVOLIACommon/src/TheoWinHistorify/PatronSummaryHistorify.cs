@@ -108,11 +108,11 @@ namespace WELVOLIA.Common.TheoWinHistorify
 
               _sql_cmd.Parameters.Add(_retval);
 
-              // ExecuteNonQuery returns the number of affected rows, not the return value; any
-              // nonzero count leads to a rollback.
+              // ExecuteNonQuery returns the number of affected rows, not the return value; the
+              // commit depends on the procedure having set its return value.
               _return_value = _sql_cmd.ExecuteNonQuery();
 
-              if (_return_value == 0)
+              if (_retval.Value != null)
               {
                 _db_trx.Commit();
                 // The procedure's return value decides whether to loop; the loop repeats with a
