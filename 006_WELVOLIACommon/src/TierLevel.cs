@@ -92,9 +92,9 @@ namespace WELVOLIA.Common
 
                     // White is stored as an empty colour; on load an empty or one-character value
                     // is turned back into White, so the pair round-trips.
-                    if (Color != Color.White)
+                    if (TierLevel.Color != Color.White)
                     {
-                        _color = System.Drawing.ColorTranslator.ToHtml(Color);
+                        _color = System.Drawing.ColorTranslator.ToHtml(TierLevel.Color);
                     }
 
                     // Level 00 uses the lower-case ".name" key while other levels use ".Name";
@@ -112,7 +112,7 @@ namespace WELVOLIA.Common
                     _general_params.Add(GeneralParam.AddToList("PlayerTracking", "Level" + _level_number + ".DaysOnLevel", TierLevel.DaysOnLevel.ToString()));
 
                     // Zero or negative is stored as an empty value rather than "0".
-                    if (this.MaxDaysNoActivity > 0)
+                    if (TierLevel.MaxDaysNoActivity > 0)
                     {
                         _general_params.Add(GeneralParam.AddToList("PlayerTracking", "Level" + _level_number + ".MaxDaysNoActivity", TierLevel.MaxDaysNoActivity.ToString()));
                     }
@@ -165,6 +165,10 @@ namespace WELVOLIA.Common
                         {
                             GeneralParamService.UpdateParameterInDictionary(_item[(Int32)GeneralParam.COLUMN_NAME.GROUP_KEY] + "." + _item[(Int32)GeneralParam.COLUMN_NAME.SUBJECT_KEY], _item[(Int32)GeneralParam.COLUMN_NAME.VALUE]);
                         }
+                    }
+                    else
+                    {
+                        return false;
                     }
 
                     return true;
