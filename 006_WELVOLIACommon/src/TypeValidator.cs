@@ -57,7 +57,7 @@ namespace WELVOLIA.Common
         public static String ValidateLengthString(String Value, String Field)
         {
             int MAX_LENGHT = 255;
-            if (Value.Length > MAX_LENGHT)
+            if (Value != null && Value.Length > MAX_LENGHT)
             {
                 throw new FormatException(Resource.String("STR_WS_DATA_ERROR_INCORRECT_STRING_LENGHT", Field));
             }
