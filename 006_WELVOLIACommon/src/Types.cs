@@ -78,10 +78,10 @@ namespace WELVOLIA.Common
     {
       SinglePrizeCategory _copy;
 
-      // Only the prize type is passed on, so the copy's credit type is derived again through the
-      // mapping; a category built from WINNER_PARTICIPATING_CASH or NOT_WINNER_NR1_CASH_TAX_1
-      // comes back as WINNER_RE_CASH or NOT_WINNER_NR2_CASH.
+      // The prize type is passed on and the credit type is then taken over as is, so a category
+      // built from WINNER_PARTICIPATING_CASH or NOT_WINNER_NR1_CASH_TAX_1 keeps that credit type.
       _copy = new SinglePrizeCategory(m_fixed, m_percent, m_percent_probability, m_prize_id, m_prize_type, m_is_winner_type);
+      _copy.m_credit_type = m_credit_type;
       _copy.m_position = position;
 
       return _copy;
