@@ -402,7 +402,7 @@ namespace WELVOLIA.Common
                             m_pin_expires       = _reader[9] == DBNull.Value ? (DateTime?)null    : (DateTime?)_reader[9];
                             m_pin_errors        = _reader[10] == DBNull.Value ? 0 : Convert.ToInt32(_reader[10]);
 
-                            m_status            = string.IsNullOrEmpty(m_pin.Trim()) ? UserCardStatus.Ok : UserCardStatus.PinUndefined ;
+                            m_status            = string.IsNullOrEmpty(m_pin.Trim()) ? UserCardStatus.PinUndefined : UserCardStatus.Ok ;
 
                             return true;
                         } //sqldatareader
