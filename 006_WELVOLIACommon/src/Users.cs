@@ -916,9 +916,9 @@ namespace WELVOLIA.Common
       _now = WGDB.Now;
 
       // Elapse seconds are subtracted from the last action, so the span grows by that much; e.g. a
-      // 60 minute timeout with Elapse 60 expires one minute earlier. LastAction is converted to
-      // local time before comparing with the database clock.
-      _span = _now.Subtract(LastAction.ToLocalTime().Subtract(new TimeSpan(0, 0, Elapse)));
+      // 60 minute timeout with Elapse 60 expires one minute earlier. A UTC LastAction is converted
+      // to local time before comparing with the database clock.
+      _span = _now.Subtract((LastAction.Kind == DateTimeKind.Utc ? LastAction.ToLocalTime() : LastAction).Subtract(new TimeSpan(0, 0, Elapse)));
       
       Log.Message("LastAction: " + LastAction);
       Log.Message("LastAction.ToUniversalTime(): " + LastAction.ToLocalTime());
