@@ -9,6 +9,7 @@ namespace Microsoft.Office.Interop.Excel
     Boolean DisplayAlerts { get; set; }
     Boolean Visible { get; set; }
     String Version { get; }
+    void Quit();
   } // Application
 
   public interface Border
@@ -40,5 +41,10 @@ namespace Microsoft.Office.Interop.Excel
     {
       get { throw NotInstalled.Error("Excel.Application"); }
     }
+
+    public virtual void Quit()
+    {
+      throw NotInstalled.Error("Excel.Application");
+    } // Quit
   } // ApplicationClass
 }

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Win32;
+using System.Runtime.InteropServices;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace WELVOLIA.Common.Utilities.Extensions
@@ -27,6 +28,8 @@ namespace WELVOLIA.Common.Utilities.Extensions
         Excel.Application ExcelApp = new Excel.ApplicationClass();
         ExcelApp.Visible = false;
         result = ExcelApp.Version.ToString();
+        ExcelApp.Quit();
+        Marshal.ReleaseComObject(ExcelApp);
         switch (result)
         {
           case "7.0":
