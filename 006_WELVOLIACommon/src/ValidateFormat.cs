@@ -143,7 +143,7 @@ namespace WELVOLIA.Common
       var _numero_char = Dni.Substring(0, 8);
       var _letra_char  = Dni[8];
 
-      if (!Int32.TryParse(_numero_char, out _numero))
+      if (!Int32.TryParse(_numero_char, out _numero) || _numero < 0)
       {
         return false;
       }
