@@ -702,9 +702,8 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+        throw;
       }
-
-      return _voucherList;
 
     } // CashOut
 
