@@ -111,9 +111,8 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
             VoucherInformation.SubstractParticipationAmount =  Accounts.SubtractParticipationInDraw(null, cashDeskId);
             VoucherInformation.PrizeMode = CashDeskDrawBusinessLogic.GetPrizeMode(Convert.ToInt16(cashDeskId));
             VoucherInformation.CashDeskDrawResult = null;
-            // Convert.ToInt16(null) returns 0, so the price is looked up for draw 0, not for
-            // cashDeskId as on the line before.
-            VoucherInformation.ParticipationPrice = CashDeskDrawBusinessLogic.GetParticipationPrice(Convert.ToInt16(null));
+            // The price is looked up for cashDeskId, as on the line before.
+            VoucherInformation.ParticipationPrice = CashDeskDrawBusinessLogic.GetParticipationPrice(Convert.ToInt16(cashDeskId));
 
             return VoucherInformation;
         }
