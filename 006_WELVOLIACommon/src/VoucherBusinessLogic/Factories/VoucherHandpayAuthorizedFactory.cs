@@ -65,10 +65,9 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
       };
 
       inputParams.TotalRedeemed = hPAmountsCalculated.CashRedeem.TotalRedeemed;
-      // CardData is never set by the initializer above, so this block always runs. It loads the
-      // account outside the caller's transaction and reads handpay.Card before the null check
-      // further down.
-      if (inputParams.CardData == null)
+      // CardData is never set by the initializer above, so this block runs whenever the handpay
+      // has a card. It loads the account outside the caller's transaction.
+      if (inputParams.CardData == null && handpay.Card != null)
       {
         CardData cd = new CardData();
         CardData.DB_CardGetAllData(handpay.Card.AccountId, cd, false);
