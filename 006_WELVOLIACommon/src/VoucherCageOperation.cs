@@ -277,8 +277,7 @@ namespace WELVOLIA.Common
 
           base.SetParameterValue("@VOUCHER_DENOMINATION_CHIPS", _denominations.ToString());
 
-          _text = Resource.String("STR_VOUCHER_CARD_REDEEM_TOTAL");
-          base.AddString("STR_VOUCHER_CASH_CHIPS_TOTAL", _text);
+          base.AddString("STR_VOUCHER_CASH_CHIPS_TOTAL", Resource.String("STR_VOUCHER_CARD_REDEEM_TOTAL"));
 
           // Cash chips from a foreign currency are totalled as a whole count; other entries as
           // currency.
