@@ -251,7 +251,7 @@ namespace WELVOLIA.Common
               _balanceCurr = CashierSessionStats.currencies_balance[_diff.Key];
             }
             this.SetParameterValue("@VOUCHER_CASHDESK_CLOSE_DIFFERENCE_EXPECTED", Currency.Format(_balanceCurr, _iso_code));
-            this.SetParameterValue("@VOUCHER_CASH_DESK_CLOSE_COLLECTED", Currency.Format(CashierSessionStats.collected[_diff.Key], _iso_code));
+            this.SetParameterValue("@VOUCHER_CASH_DESK_CLOSE_COLLECTED", Currency.Format(CashierSessionStats.collected.ContainsKey(_diff.Key) ? CashierSessionStats.collected[_diff.Key] : 0, _iso_code));
             // Unlike the branches above, this one keeps the sign of the difference.
             this.SetParameterValue("@VOUCHER_DIFFERENCE", Currency.Format(_diff.Value, _iso_code));
           }
