@@ -168,8 +168,8 @@ namespace WELVOLIA.Common
           {
             this.AddString("VOUCHER_CASH_DESK_OPEN_BALANCE_INITIAL", "");
             this.AddString("VOUCHER_CASH_DESK_OPEN_AMOUNT", "");
-            // AddCurrency uses the default currency format, not this IsoCode.
-            this.AddCurrency("VOUCHER_CASH_DESK_OPEN_BALANCE_FINAL", Amount);
+            // Formatted with this IsoCode, like the fill-in rows.
+            this.AddString("VOUCHER_CASH_DESK_OPEN_BALANCE_FINAL", Currency.Format(Amount, IsoType.IsoCode));
           }
         }
         else
