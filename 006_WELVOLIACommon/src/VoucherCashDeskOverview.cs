@@ -742,6 +742,7 @@ namespace WELVOLIA.Common
             _str_total_pending = "";
             break;
           case GU_USER_TYPE.SYS_TITO:
+            _str_total_pending = "";
             if (WELVOLIA.CommonA.Misc.IsMexicoRouteEnabled())
             {
               _str_pending = Resource.String("STR_VOUCHER_STACKER_PENDING");
