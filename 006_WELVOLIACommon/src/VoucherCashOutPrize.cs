@@ -142,10 +142,11 @@ namespace WELVOLIA.Common
       }
 
       // With the waiver enabled, the devolution line shows the negated deductions and the custody
-      // row is never filled in.
+      // row is left out.
       if (Tax.EnableTitoTaxWaiver(true))
       { 
         this.AddCurrency("VOUCHER_CARD_CASH_OUT_DEVOLUTION", _totalServiceCharge);
+        this.SetParameterValue("@VOUCHER_CARD_ADD_CUSTODY", "");
       }
       else
       {
