@@ -214,10 +214,12 @@ namespace WELVOLIA.Common
         SetParameterValue("@STR_VOUCHER_ROUNDED_AMOUNT", Resource.String("STR_VOUCHER_CASH_CHIPS_ACCUMULATED_CONSUMED"));
         SetParameterValue("@VOUCHER_ROUNDED_AMOUNT", Currency.Format(ChipsOperation.DevolutionRoundingSaleChips, CurrencyExchange.GetNationalCurrency()));
       }
-      // These assignments run after the rounding block and so overwrite any rounding values it
-      // set.
-      SetParameterValue("@STR_VOUCHER_ROUNDED_AMOUNT", "");
-      SetParameterValue("@VOUCHER_ROUNDED_AMOUNT", "");
+      else
+      {
+        // Otherwise the rounding values are left empty.
+        SetParameterValue("@STR_VOUCHER_ROUNDED_AMOUNT", "");
+        SetParameterValue("@VOUCHER_ROUNDED_AMOUNT", "");
+      }
     } 
   }
 }
