@@ -96,7 +96,8 @@ public static class WCPPlayerPinRequest
 
       // Save and win processes do not reuse a previous Pin login
       if ((sourceProcess == RequestPin.SourceProcess.RechargeSaveAndWin)
-          || (sourceProcess == RequestPin.SourceProcess.CashierSaveAndWin ))
+          || (sourceProcess == RequestPin.SourceProcess.CashierSaveAndWin )
+          || (sourceProcess == RequestPin.SourceProcess.CashierSaveAndWinMb))
         return false;
 
       // All reads and writes of accountsLogged go through syncLock; Dictionary is not safe for
