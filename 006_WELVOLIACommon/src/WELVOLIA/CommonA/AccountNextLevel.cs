@@ -66,8 +66,7 @@ namespace WELVOLIA.CommonA
         }
       }
 
-      // The result is ignored here. On failure the fields still hold whatever SetLevel worked out
-      // from the -1 defaults.
+      // The result is ignored here. On failure the fields are left as they were.
       DB_ReadNextLevel(AccountId, SqlTrx);
     }
 
@@ -158,9 +157,9 @@ namespace WELVOLIA.CommonA
       _next_level_id = Math.Max(0, Math.Min(CurrentLevelId + 1, _tier_level.DefinedLevels));
       _next_level_name = _levels_list[_next_level_id].Name;
       _max_level_name = _levels_list[_tier_level.DefinedLevels].Name;
-      // ToArgb keeps the alpha byte and "X6" only sets a minimum width. So opaque red (0xFFFF0000)
-      // becomes "#FFFF0000", eight digits rather than six.
-      _tier_level_color = _levels_list[_next_level_id].Color.ToArgb();
+      // The alpha byte is masked off before formatting, so opaque red (0xFFFF0000) becomes
+      // "#FF0000", six digits.
+      _tier_level_color = _levels_list[_next_level_id].Color.ToArgb() & 0xFFFFFF;
       _level_tier_color = "#" + _tier_level_color.ToString("X6");
       // At the top tier the next level equals the current one, so nothing is left to reach.
       if (CurrentLevelId == _next_level_id)
@@ -188,8 +187,8 @@ namespace WELVOLIA.CommonA
       this.LevelTierColor = _level_tier_color;
     }
     /// <summary>
-    /// Returns true only when a row is read. The finally block always calls SetLevel, even after no
-    /// row or an exception, so the fields then come from the -1 defaults.
+    /// Returns true only when a row is read. The finally block calls SetLevel only when a level id
+    /// was read, so after no row or an early exception the fields are left as they were.
     /// </summary>
     private bool DB_ReadNextLevel(Int64 AccountId, SqlTransaction SqlTrx)
     {
@@ -239,7 +238,10 @@ namespace WELVOLIA.CommonA
       }
       finally
       {
-        SetLevel(_points_generated, _points_disc, _current_level_id);
+        if (_current_level_id != -1)
+        {
+          SetLevel(_points_generated, _points_disc, _current_level_id);
+        }
       }
     }
   }
