@@ -165,8 +165,7 @@ namespace WELVOLIA.CommonA.BonusingGames
         }
 
         // Continues when at least one bet amount still fits both the daily and the monthly totals.
-        // Here the limits are compared without a "greater than zero" test, so a limit of 0 blocks
-        // every positive bet. DrawManagement treats a limit of 0 as no limit.
+        // As in DrawManagement, a limit of 0 means no limit.
         if (!IsBetLimitReached(CurrentRedeemptionPoints, GameData, GameAmountsResponse.AmountsEntity, _AccountLimits))
         {
           return ResponseMessageGetAmounts.BetLimitReached;
@@ -258,8 +257,8 @@ namespace WELVOLIA.CommonA.BonusingGames
 
             GameData.GenderFilter = (Int32)_ds.Tables[0].Rows[0][15];
             GameData.LevelFilter = (Int32)_ds.Tables[0].Rows[0][16];
-            // A NULL limit becomes 0. A 0 limit is read differently by the amounts checks and by
-            // DrawManagement.
+            // A NULL limit becomes 0, which the amounts checks and DrawManagement treat as no
+            // limit.
             GameData.DailyLimit = !_ds.Tables[0].Rows[0].IsNull(17) ? (Decimal)_ds.Tables[0].Rows[0][17] : 0;
             GameData.MonthlyLimit = !_ds.Tables[0].Rows[0].IsNull(18) ? (Decimal)_ds.Tables[0].Rows[0][18] : 0;
             // Bet amounts come back as decimals and are cast to Int64, which drops any fraction:
@@ -360,16 +359,16 @@ namespace WELVOLIA.CommonA.BonusingGames
       try
       {
         GameAmountsData.Amounts.Clear();
-        Boolean _can_play_bet = GameData.BetAmount1 > 0 && AccountRedeemptionPoints >= GameData.BetAmount1 && (AccountLimits.WorkingDayLimit + GameData.BetAmount1) <= GameData.DailyLimit && (AccountLimits.MonthLimit + GameData.BetAmount1) <= GameData.MonthlyLimit;
+        Boolean _can_play_bet = GameData.BetAmount1 > 0 && AccountRedeemptionPoints >= GameData.BetAmount1 && (GameData.DailyLimit <= 0 || (AccountLimits.WorkingDayLimit + GameData.BetAmount1) <= GameData.DailyLimit) && (GameData.MonthlyLimit <= 0 || (AccountLimits.MonthLimit + GameData.BetAmount1) <= GameData.MonthlyLimit);
         GameAmountsData.Amounts.Add(new WELVOLIA.Common.BonusingGames.Persistence.AmountsData(GameData.BetAmount1, _can_play_bet ? 1 : 0));
 
-        _can_play_bet = GameData.BetAmount2 > 0 && AccountRedeemptionPoints >= GameData.BetAmount2 && (AccountLimits.WorkingDayLimit + GameData.BetAmount2) <= GameData.DailyLimit && (AccountLimits.MonthLimit + GameData.BetAmount2) <= GameData.MonthlyLimit;
+        _can_play_bet = GameData.BetAmount2 > 0 && AccountRedeemptionPoints >= GameData.BetAmount2 && (GameData.DailyLimit <= 0 || (AccountLimits.WorkingDayLimit + GameData.BetAmount2) <= GameData.DailyLimit) && (GameData.MonthlyLimit <= 0 || (AccountLimits.MonthLimit + GameData.BetAmount2) <= GameData.MonthlyLimit);
         GameAmountsData.Amounts.Add(new WELVOLIA.Common.BonusingGames.Persistence.AmountsData(GameData.BetAmount2, _can_play_bet ? 1 : 0));
 
-        _can_play_bet = GameData.BetAmount3 > 0 && AccountRedeemptionPoints >= GameData.BetAmount3 && (AccountLimits.WorkingDayLimit + GameData.BetAmount3) <= GameData.DailyLimit && (AccountLimits.MonthLimit + GameData.BetAmount3) <= GameData.MonthlyLimit;
+        _can_play_bet = GameData.BetAmount3 > 0 && AccountRedeemptionPoints >= GameData.BetAmount3 && (GameData.DailyLimit <= 0 || (AccountLimits.WorkingDayLimit + GameData.BetAmount3) <= GameData.DailyLimit) && (GameData.MonthlyLimit <= 0 || (AccountLimits.MonthLimit + GameData.BetAmount3) <= GameData.MonthlyLimit);
         GameAmountsData.Amounts.Add(new WELVOLIA.Common.BonusingGames.Persistence.AmountsData(GameData.BetAmount3, _can_play_bet ? 1 : 0));
 
-        _can_play_bet = GameData.BetAmount4 > 0 && AccountRedeemptionPoints >= GameData.BetAmount4 && (AccountLimits.WorkingDayLimit + GameData.BetAmount4) <= GameData.DailyLimit && (AccountLimits.MonthLimit + GameData.BetAmount4) <= GameData.MonthlyLimit;
+        _can_play_bet = GameData.BetAmount4 > 0 && AccountRedeemptionPoints >= GameData.BetAmount4 && (GameData.DailyLimit <= 0 || (AccountLimits.WorkingDayLimit + GameData.BetAmount4) <= GameData.DailyLimit) && (GameData.MonthlyLimit <= 0 || (AccountLimits.MonthLimit + GameData.BetAmount4) <= GameData.MonthlyLimit);
         GameAmountsData.Amounts.Add(new WELVOLIA.Common.BonusingGames.Persistence.AmountsData(GameData.BetAmount4, _can_play_bet ? 1 : 0));
 
         return true;
@@ -418,16 +417,16 @@ namespace WELVOLIA.CommonA.BonusingGames
       try
       {
         // Bet1
-        if ((AccountLimits.WorkingDayLimit + GameData.BetAmount1) > GameData.DailyLimit || (AccountLimits.MonthLimit + GameData.BetAmount1) > GameData.MonthlyLimit)
+        if ((GameData.DailyLimit > 0 && (AccountLimits.WorkingDayLimit + GameData.BetAmount1) > GameData.DailyLimit) || (GameData.MonthlyLimit > 0 && (AccountLimits.MonthLimit + GameData.BetAmount1) > GameData.MonthlyLimit))
         {
           // Bet2        
-          if ((AccountLimits.WorkingDayLimit + GameData.BetAmount2) > GameData.DailyLimit || (AccountLimits.MonthLimit + GameData.BetAmount2) > GameData.MonthlyLimit)
+          if ((GameData.DailyLimit > 0 && (AccountLimits.WorkingDayLimit + GameData.BetAmount2) > GameData.DailyLimit) || (GameData.MonthlyLimit > 0 && (AccountLimits.MonthLimit + GameData.BetAmount2) > GameData.MonthlyLimit))
           {
             // Bet3
-            if ((AccountLimits.WorkingDayLimit + GameData.BetAmount3) > GameData.DailyLimit || (AccountLimits.MonthLimit + GameData.BetAmount3) > GameData.MonthlyLimit)
+            if ((GameData.DailyLimit > 0 && (AccountLimits.WorkingDayLimit + GameData.BetAmount3) > GameData.DailyLimit) || (GameData.MonthlyLimit > 0 && (AccountLimits.MonthLimit + GameData.BetAmount3) > GameData.MonthlyLimit))
             {
               // Bet4
-              if ((AccountLimits.WorkingDayLimit + GameData.BetAmount4) > GameData.DailyLimit || (AccountLimits.MonthLimit + GameData.BetAmount4) > GameData.MonthlyLimit)
+              if ((GameData.DailyLimit > 0 && (AccountLimits.WorkingDayLimit + GameData.BetAmount4) > GameData.DailyLimit) || (GameData.MonthlyLimit > 0 && (AccountLimits.MonthLimit + GameData.BetAmount4) > GameData.MonthlyLimit))
               {
                 return false;
               }
