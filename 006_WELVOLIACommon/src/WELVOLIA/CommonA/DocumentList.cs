@@ -57,7 +57,27 @@ namespace WELVOLIA.CommonA
       }
 
       // Check properties
-      return GetHashCode() == other.GetHashCode();
+      if (!String.Equals(Name, other.Name))
+      {
+        return false;
+      }
+
+      byte[] _my_content = Content;
+      byte[] _other_content = other.Content;
+      if (ReferenceEquals(_other_content, null) || _my_content.Length != _other_content.Length)
+      {
+        return false;
+      }
+
+      for (int _idx = 0; _idx < _my_content.Length; _idx++)
+      {
+        if (_my_content[_idx] != _other_content[_idx])
+        {
+          return false;
+        }
+      }
+
+      return true;
     }
 
     public override int GetHashCode()
@@ -66,7 +86,7 @@ namespace WELVOLIA.CommonA
 
       if (_content != null)
       {
-        hash = hash * 31 + _content.GetHashCode();
+        hash ^= _content.Length;
       }
       
       if (_name != null)
@@ -116,7 +136,7 @@ namespace WELVOLIA.CommonA
             {
               _num_read = _decomp_stream.Read(_aux_buffer, 0, _aux_buffer.Length);
               _dest_stream.Write(_aux_buffer, 0, _num_read);
-            } while (_num_read == _aux_buffer.Length);
+            } while (_num_read > 0);
 
             _decomp_stream.Close();
           }
