@@ -681,11 +681,10 @@ namespace WELVOLIA.CommonA.GamingHall
           using (SqlDataReader _sql_rd_details = _sql_cmd_details.ExecuteReader())
           {
             String nationalCurrency = CurrencyExchange.GetNationalCurrency();
-            // The first test adds nothing, because the second one already requires the
-            // hardcoded-denomination type. Only that type reads the stored quantity column as
-            // Quantity; every other type reads it as Total. This matches how the insert stored it.
-            Boolean _isShowQuantity = (TerminalCollectionType != CollectionType.COLLECTION_BY_BILL_TITO_TICKET_QUANTITY
-                                      && TerminalCollectionType == CollectionType.COLLECTION_HARCODED_DENOMINATION);
+            // Either hardcoded-denomination type reads the stored quantity column as Quantity;
+            // every other type reads it as Total. This matches how the insert stored it.
+            Boolean _isShowQuantity = (TerminalCollectionType == CollectionType.COLLECTION_BY_BILL_HARCODED_DENOMINATION_TITO_TICKET_QUANTITY
+                                      || TerminalCollectionType == CollectionType.COLLECTION_HARCODED_DENOMINATION);
 
             while (_sql_rd_details.Read())
             {
