@@ -65,6 +65,10 @@ namespace WELVOLIA.CommonA.GamingHall
 
         foreach (DataRow _dr in dt.Rows)
         {
+          if (_dr.IsNull("HV_VENUE_ID"))
+          {
+            continue;
+          }
           ListVenues.Add(Int64.Parse(_dr["HV_VENUE_ID"].ToString()));
         }
 
