@@ -318,12 +318,13 @@ namespace WELVOLIA.CommonA.GamingHall
             return true;
           }
 
+          _terminal_ids.AddRange(TerminalsRefill.ConvertAll(t => t.TerminalId));
+
           if (GamingHallBL.IsRefillToCashier())
           {
             foreach (var terminal in TerminalsRefill)
             {
               _total_terminals += terminal.DenominationsCollect.Total;
-              _terminal_ids.Add(terminal.TerminalId);
             }
 
             // Called with a zero amount, and its return value is used as the session balance. A
