@@ -149,9 +149,9 @@ namespace WELVOLIA.CommonA.GamingHall
 
           _sql_cmd.Parameters.Add("@RouteVenueId", SqlDbType.NVarChar).Value = RouteVenueId;
 
-          // True only when exactly one row is deleted; zero or several matching rows give false,
-          // and any rows already deleted stay in the caller's transaction.
-          if (_sql_cmd.ExecuteNonQuery() == 1)
+          // True when one or more rows are deleted (a venue can be on several routes); zero
+          // matching rows give false.
+          if (_sql_cmd.ExecuteNonQuery() >= 1)
           {
             return true;
           }
