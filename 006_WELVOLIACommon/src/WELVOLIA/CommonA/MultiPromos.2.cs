@@ -205,6 +205,7 @@ namespace WELVOLIA.CommonA
                                    out _initial_balance))
         {
           Output.SetError(StartSessionStatus.Error, "Trx_GetAmountWithoutCents >> Get amount without cents (Redeemable) failed. ");
+          return false;
         }
 
         _points = _au.FinalPoints;
