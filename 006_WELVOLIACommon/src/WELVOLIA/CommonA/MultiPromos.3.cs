@@ -506,9 +506,9 @@ namespace WELVOLIA.CommonA
                                             {
                                                 // The redeemable deltas are replaced by the machine
                                                 // meters only when the session has no non-redeemable
-                                                // balance or activity, so nothing is moved between
-                                                // parts.
-                                                if (_inSession_params.Balance.TotalNotRedeemable == 0 && _inSession_params.DeltaPlayedNr == 0 && _inSession_params.DeltaWonNr == 0)
+                                                // or promo-redeemable balance and no non-redeemable
+                                                // activity, so nothing is moved between parts.
+                                                if (_inSession_params.Balance.TotalNotRedeemable == 0 && _inSession_params.Balance.PromoRedeemable == 0 && _inSession_params.DeltaPlayedNr == 0 && _inSession_params.DeltaWonNr == 0)
                                                 {
                                                     _sb_ebox_h14.AppendLine("---  FIX Played & Won RE ");
                                                     _inSession_params.DeltaPlayedRe = Input.Meters.PlayedAmount;
@@ -518,8 +518,7 @@ namespace WELVOLIA.CommonA
 
                                                     // Puts the whole reported balance in the redeemable
                                                     // part. This assumes the other parts are already
-                                                    // zero, which the condition above checks only for
-                                                    // non-redeemable.
+                                                    // zero, which the condition above checks.
                                                     _balance_to_account.Redeemable = _balance;
                                                     _to_sec_balance = new WELVOLIA.Common.MultiPromos.AccountBalance(_balance_to_account);
 
