@@ -440,7 +440,7 @@ namespace WELVOLIA.CommonA
         // GamingDay is the opening date formatted as an 8-digit yyyyMMdd integer.
         Bralavia.Buckets.Application.BusinessLayer.Dtos.BucketsUpdateResponseDto _bucketResults = _bucketsController.BucketsBusinessLogic.UpdateCustomerBucketLoyalty(new Bralavia.Buckets.Application.BusinessLayer.Dtos.UpdateCustomerBucketRequestDto
         {
-          AccountId = AccountId,
+          AccountId = AccountInfo.AccountId,
           BucketId = (Bralavia.Constants.Legacy.Buckets.BucketId)BUCKET_PT,
           InitialValue = null,
           Value = PointsToAdd,
@@ -453,9 +453,9 @@ namespace WELVOLIA.CommonA
 
         _log_message = _bucketResults.LogMessage;
 
-        // A failed bucket update aborts only when the call was made with an explicit AccountId.
-        // Lookups by track data pass 0 here and ignore the status.
-        if (AccountId > 0 && !_bucketResults.Status)
+        // A failed bucket update aborts the call for the found account, whether it was given by
+        // AccountId or found by track data.
+        if (AccountInfo.AccountId > 0 && !_bucketResults.Status)
 
         {
           AccountInfo.ErrorMessage = String.Format("Trx_UpdateAccountBalance.UpdateCustomerBucket: AccountId={0}, BucketId={1}, PointsToAdd={2}",
