@@ -737,9 +737,9 @@ namespace WELVOLIA.CommonA
 
       foreach (DataRow _account_promo_row in Params.AccountPromotion.Rows)
       {
-        // Convert.ToBoolean and Convert.ToInt32 turn a DBNull into false or 0. Rows without a lock
+        // A DBNull lock flag counts as false. Rows without a lock
         // are left as they are.
-        if (Convert.ToBoolean(_account_promo_row["ACP_LOCK_ENABLED"]))
+        if (!_account_promo_row.IsNull("ACP_LOCK_ENABLED") && Convert.ToBoolean(_account_promo_row["ACP_LOCK_ENABLED"]))
         {
           decimal _average_bet;
 
