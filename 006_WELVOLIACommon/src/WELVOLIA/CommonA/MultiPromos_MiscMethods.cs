@@ -379,7 +379,7 @@ namespace WELVOLIA.CommonA
 
               _da.UpdateCommand.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = InSessionParameters.AccountId;
               _da.UpdateCommand.Parameters.Add("@pStatusActive", SqlDbType.Int).Value = 2;
-              _da.UpdateCommand.Parameters.Add("@pPlaySessionId", SqlDbType.BigInt).Value = InSessionParameters.PlaySessionId; 
+              _da.UpdateCommand.Parameters.Add("@pPlaySessionId", SqlDbType.BigInt).Value = InSessionParameters.PlaySessionId == long.MinValue ? -1 : InSessionParameters.PlaySessionId; 
 
               // Do not update rows
               _da.UpdateCommand.UpdatedRowSource = UpdateRowSource.None;
