@@ -97,9 +97,10 @@ namespace WELVOLIA.CommonA
 
     public static void Init()
     {
-      // The thread is not marked as background, so it keeps running until the process ends.
+      // The thread is marked as background, so it does not keep the process alive.
       m_thread = new Thread(ExploitTerminalSELLEVANMessagesThread);
       m_thread.Name = "ExploitTerminalSELLEVANMessagesThread";
+      m_thread.IsBackground = true;
       m_thread.Start();
     }
 
@@ -283,10 +284,12 @@ namespace WELVOLIA.CommonA
           // Steps:
           //        1. Read SELLEVAN Messages
           _time_start = Environment.TickCount;
-          // On a read failure the table is left empty, so processing removes every message.
+          // On a read failure the current table is kept until the next pass.
           if (!ReadSELLEVANMessages(out _msg_data_all))
           {
             Log.Warning("Thread SELLEVANMessages. Exception in function: ReadSELLEVANMessages");
+
+            continue;
           }
           // The timing array has two slots, one for each step.
           _time_arr[_num_steps] = Tools.GetElapsedTicks(_time_start);
