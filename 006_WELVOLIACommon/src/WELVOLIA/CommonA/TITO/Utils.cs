@@ -443,6 +443,8 @@ namespace WELVOLIA.CommonA.TITO
           }
         }
 
+        _devolution_pre_paid = _devolution_pre_paid + (Currency)TotalAmount.PromoRedeemable;
+
         _sb = new StringBuilder();
         _sb.AppendLine("UPDATE   ACCOUNTS ");
         // This runs even when nothing is credited below. A zero MaxDevolution leaves the column
@@ -462,9 +464,9 @@ namespace WELVOLIA.CommonA.TITO
           }
         }
 
-        // When only the prepaid part is positive and no cash or non-redeemable amount is present,
-        // no balance is added. FinalBalance then stays zero.
-        if ((Currency)_devolution > 0 || (Currency)_promo_not_redeemable > 0)
+        // When no cash, prepaid or non-redeemable amount is present, no balance is added.
+        // FinalBalance then stays zero.
+        if ((Currency)_devolution > 0 || (Currency)_devolution_pre_paid > 0 || (Currency)_promo_not_redeemable > 0)
         {
           // Add Balance
           _ab = new Common.MultiPromos.AccountBalance(_devolution, _devolution_pre_paid, _promo_not_redeemable);
