@@ -209,7 +209,13 @@ namespace WELVOLIA.CommonA
         using (SqlCommand _db_cmd = new SqlCommand("SELECT TOP 1 DOC_DATA FROM DOCUMENTS WHERE DOC_TYPE = @pDocumentType", Trx.Connection, Trx))
         {
           _db_cmd.Parameters.Add("@pDocumentType", SqlDbType.Int).Value = DocumentType;
-          _buffer = (Byte[])_db_cmd.ExecuteScalar();
+          _buffer = _db_cmd.ExecuteScalar() as Byte[];
+        }
+        if (_buffer == null)
+        {
+          Misc.WriteLog(string.Format("Documents.Load - END - FALSE"), Log.Type.Message);
+
+          return false;
         }
         System.IO.File.WriteAllBytes(FileName, _buffer);
 
