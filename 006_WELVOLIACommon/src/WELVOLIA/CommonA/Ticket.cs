@@ -81,6 +81,8 @@ namespace WELVOLIA.CommonA
           _ticket_data.Cur_1 = "";
       }
       _ticket_data.LastActionTerminalType = Ticket.LastActionTerminalType;
+      _ticket_data.TransactionId = Ticket.TransactionId;
+      _ticket_data.AccountOperationId = Ticket.AccountOperationId;
 
       return _ticket_data;
     }
@@ -98,12 +100,12 @@ namespace WELVOLIA.CommonA
 
     public bool DB_CreateTicket(SqlTransaction SqlTrx, String CardTrackData, Boolean UpdateAccount, Ticket.ENUM_PAYMENT_TYPE m_payment_type, Decimal InitialBalance, CashierMovementsTable CashierMovements, AccountMovementsTable AccountMovements, Boolean IsSwap = false)
     { 
-      return DB_CreateTicket(SqlTrx, CardTrackData, UpdateAccount, Ticket.ENUM_PAYMENT_TYPE.NONE, InitialBalance, CashierMovements, AccountMovements, true, null, IsSwap);
+      return DB_CreateTicket(SqlTrx, CardTrackData, UpdateAccount, m_payment_type, InitialBalance, CashierMovements, AccountMovements, true, null, IsSwap);
     }
 
     public bool DB_CreateTicket(SqlTransaction SqlTrx, String CardTrackData, Boolean UpdateAccount, Ticket.ENUM_PAYMENT_TYPE m_payment_type, Decimal InitialBalance, CashierMovementsTable CashierMovements, AccountMovementsTable AccountMovements, Ticket TicketGeneratedOnLPS, Boolean IsSwap = false)
     {
-      return DB_CreateTicket(SqlTrx, CardTrackData, UpdateAccount, Ticket.ENUM_PAYMENT_TYPE.NONE, InitialBalance, CashierMovements, AccountMovements, true, TicketGeneratedOnLPS, IsSwap, null);
+      return DB_CreateTicket(SqlTrx, CardTrackData, UpdateAccount, m_payment_type, InitialBalance, CashierMovements, AccountMovements, true, TicketGeneratedOnLPS, IsSwap, null);
     }
 
     public bool DB_CreateTicket(SqlTransaction SqlTrx, String CardTrackData, Boolean UpdateAccount, Ticket.ENUM_PAYMENT_TYPE m_payment_type, Decimal InitialBalance, CashierMovementsTable CashierMovements, AccountMovementsTable AccountMovements, Boolean TicketMustBePrinted, Ticket TicketGeneratedOnLPS, Boolean IsSwap, string request = null )
@@ -1215,9 +1217,9 @@ namespace WELVOLIA.CommonA
     {
       DataTable _tickets;
       _tickets = new DataTable();
-      // The condition compares against the decrypted validation number alias returned by
-      // LoadTicketsByCondition.
-      LoadTicketsByCondition(String.Format("TI_VALIDATION_NUMBER = {0}", ValidationNumber), ref _tickets, Trx);
+      // The condition compares the stored encrypted column, so the number is encrypted before
+      // comparing.
+      LoadTicketsByCondition(String.Format("TI_VALIDATION_NUMBER = DBO.ENCRYPT({0})", ValidationNumber), ref _tickets, Trx);
 
       if (_tickets.Rows.Count > 0)
       {
@@ -1345,6 +1347,7 @@ namespace WELVOLIA.CommonA
       _ticket.CreatedTerminalName = (String)_row["TERMINAL_NAME"];
       _ticket.CreatedTerminalType = (Int32)_row["TI_CREATED_TERMINAL_TYPE"];
       _ticket.TransactionId = (Int64)_row["TI_TRANSACTION_ID"];
+      _ticket.AccountOperationId = (Int64)_row["TI_ACCOUNT_OPERATION_ID"];
       _ticket.CreatedPlaySessionId = (Int64)_row["TI_CREATED_PLAY_SESSION_ID"];
       if (_row["TI_EXPIRATION_DATETIME"] != null && _row["TI_EXPIRATION_DATETIME"] != DBNull.Value)
       {
@@ -1832,7 +1835,7 @@ namespace WELVOLIA.CommonA
     /// </summary>   
     public static bool IsPaymentTicket(Int64 HandpayId, SqlTransaction SqlTrx)
     {
-      Boolean _return = true;
+      Boolean _return = false;
       StringBuilder _sb;
 
       try
