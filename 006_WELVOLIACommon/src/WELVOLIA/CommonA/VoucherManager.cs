@@ -393,7 +393,7 @@ namespace WELVOLIA.CommonA
         foreach (DataRow _row in Vouchers.Rows)
         {
           _id      = (Int64)_row[0];
-          _voucher = (String)_row[1];
+          _voucher = _row[1] as String;
 
           if (!String.IsNullOrEmpty(_voucher))
           {
