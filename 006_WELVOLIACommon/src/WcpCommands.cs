@@ -330,14 +330,23 @@ namespace WELVOLIA.Common
           }
         }
         // On expiry the row is marked Timeout unless it is already Done. A successful update means
-        // the request really timed out, so false is returned. A failed update means the reply
-        // arrived at the last moment, so true is returned.
+        // the request really timed out, so false is returned. When the update does not succeed the
+        // reply is read again, and true is returned only if it is Done.
         if (UpdateCreditWcpCommandResponse(CmdId, GetCreditStatus.Timeout, GetCreditStatus.Done, false))
         {
           return false;
         }
 
-        return true;
+        using (DB_TRX _db_trx = new DB_TRX())
+        {
+          using (SqlCommand _command = new SqlCommand(_sb.ToString(), _db_trx.SqlTransaction.Connection, _db_trx.SqlTransaction))
+          {
+            _command.Parameters.Add("@pCommandId", SqlDbType.BigInt).Value = CmdId;
+            _response = _command.ExecuteScalar();
+          }
+        }
+
+        return (_response is String) && (String)_response == GetCreditStatus.Done.ToString();
 
       }
       catch (Exception _ex)
