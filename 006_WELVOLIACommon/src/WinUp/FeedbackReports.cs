@@ -83,7 +83,7 @@ namespace WELVOLIA.Common.WinUp
             
             if(IniDate != DateTime.MinValue) 
             {
-                sb.AppendLine(" MF.SEND_DATE >= DATEADD(DAY, -2, @pIniDateRange) AND ");
+                sb.AppendLine(" MF.SEND_DATE >= @pIniDateRange AND ");
             }
 
             if (FinDate != DateTime.MaxValue)
