@@ -289,8 +289,9 @@ namespace WELVOLIA.Common
       }
       catch (Exception _ex)
       {
-        // Errors are only logged, so the out values may hold partial sums.
+        // Errors are logged and passed on to the caller.
         Log.Exception(_ex);
+        throw;
       }
     }
 
