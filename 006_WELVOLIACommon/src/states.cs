@@ -12,6 +12,9 @@ namespace WELVOLIA.Common
   {
     private static DataTable m_states;
     private static int m_tick_read;
+    private static DataTable m_other_states;
+    private static string m_other_iso_code;
+    private static int m_other_tick_read;
 
 
     internal static DataTable CloneTable()
@@ -123,14 +126,45 @@ namespace WELVOLIA.Common
         Log.Exception(_ex);
       }
     }
+    private static DataTable LoadOtherStates(string countryIsoCode)
+    {
+      DataTable _states = m_other_states;
+      if (_states != null &&
+        m_other_iso_code == countryIsoCode &&
+        Tools.GetElapsedTicks(m_other_tick_read) < 300000)
+      {
+        return _states;
+      }
+
+      if (!GetStates(out _states, countryIsoCode, false))
+      {
+        return null;
+      }
+
+      m_other_states = _states;
+      m_other_iso_code = countryIsoCode;
+      m_other_tick_read = Tools.GetTickCount();
+
+      return _states;
+    }
     public static String StateName(Int32 StateId, string countryIsoCode = null)
     {
-      LoadStates(countryIsoCode);
+      DataTable _states;
+      if (String.IsNullOrEmpty(countryIsoCode) ||
+        String.Equals(countryIsoCode, Resource.CountryISOCode2, StringComparison.OrdinalIgnoreCase))
+      {
+        LoadStates();
+        _states = m_states;
+      }
+      else
+      {
+        _states = LoadOtherStates(countryIsoCode);
+      }
 
-      if (m_states == null)
+      if (_states == null)
         return string.Empty;
 
-      DataRow[] _rows = m_states.Select("FS_STATE_ID = " + StateId.ToString());
+      DataRow[] _rows = _states.Select("FS_STATE_ID = " + StateId.ToString());
       if (_rows != null && _rows.Length > 0)
       {
         return (string)_rows[0]["FS_NAME"];
