@@ -69,12 +69,15 @@ namespace WELVOLIA.Common
     }
 
     /// <summary>
-    /// When used directly, this constructor sets only the validator and leaves the typed-character
-    /// stack null.
+    /// When used directly, this constructor sets the validator and starts with an empty
+    /// typed-character stack.
     /// </summary>
     public uc_auto_combobox (ICustomFormatValidable CustomFormatValidator) : base()
     {
       this.m_format_validator = CustomFormatValidator;
+      this.m_prev_match_item  = int.MinValue;
+      this.m_typped_chars     = new Stack<char>();
+      this.ClearTyppedText();
     }
 
     public void SetDrawMode(DrawMode value)
@@ -347,7 +350,7 @@ namespace WELVOLIA.Common
       if (this.DroppedDown && this.SelectedIndex != -1)
       {
         // Allow search again when the user chooses a new value
-        m_typped_text = "";
+        ClearTyppedText();
       }
     }
 
