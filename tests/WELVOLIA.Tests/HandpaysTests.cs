@@ -376,5 +376,26 @@ namespace WELVOLIA.Tests
       Assert.Equal(3, _instance.NumUnits);
       Assert.Equal(900m, _instance.SpentPoints);
     }
+
+    // A base ticket the cashier discards is copied first: the copy keeps the ticket's transaction and
+    // account operation, which the discard writes back to the ticket row.
+    [Fact]
+    public void DiscardedBaseTicketKeepsItsTransactionAndAccountOperation()
+    {
+      WELVOLIA.Common.Ticket _ticket;
+      WELVOLIA.CommonA.Ticket _copy;
+
+      _ticket = new WELVOLIA.Common.Ticket();
+      _ticket.TicketID = 31;
+      _ticket.Status = TITO_TICKET_STATUS.VALID;
+      _ticket.TransactionId = 4500;
+      _ticket.AccountOperationId = 7200;
+
+      _copy = WELVOLIA.CommonA.Ticket.MapTicket(_ticket);
+
+      Assert.Equal(31L, _copy.TicketID);
+      Assert.Equal(4500L, _copy.TransactionId);
+      Assert.Equal(7200L, _copy.AccountOperationId);
+    }
   } // HandpaysTests
 }
