@@ -146,9 +146,9 @@ namespace WELVOLIA.Common.TheoWinHistorify
               // and the loop runs again after a one-second pause.
               iRetVal = (int)_retval.Value;
 
-              // A nonzero row count is still committed when the return value is positive. Only a
-              // nonzero count together with a return value of 0 or less is rolled back.
-              if (_return_value == 0 || iRetVal > 0)
+              // The row count is not looked at: a return value of 0 or more is committed, and only
+              // a negative one is rolled back.
+              if (iRetVal >= 0)
               {
                 _db_trx.Commit();
                 Log.Message(String.Format("SP_theo_win_calculationV2 returned: {0}, Elapsed time: {1} ms",
