@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using SpreadsheetGear;
 using WELVOLIA.Common.Entrances.Enums;
@@ -111,6 +112,11 @@ namespace WELVOLIA.Common
         // The name is passed by ref so this call can change it. It runs before the folder is
         // prepended, so only the bare file name is in play here.
         Constants.SetFileExtensionAndMaxRows(_excelApp, ref _file_name_path);
+        if (_excelApp != null)
+        {
+          _excelApp.Quit();
+          Marshal.ReleaseComObject(_excelApp);
+        }
 
         // Workbook creation.
         _workbook = Factory.GetWorkbook();
