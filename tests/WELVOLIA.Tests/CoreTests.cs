@@ -695,5 +695,21 @@ namespace WELVOLIA.Tests
       _doc.LoadXml(GenericExecuteCommand.MakeXMLGenericExecuteCommand(TYPE_GENERIC_REQUEST.NOTIFY_WINNER, "a & b < c"));
       Assert.Equal("a & b < c", _doc.DocumentElement["Data"].InnerText);
     }
+
+    // A missing value given to the length validator gets the format error of an empty field.
+    [Fact]
+    public void LengthValidatorGivesTheFormatErrorForAMissingValue()
+    {
+      Assert.Throws<FormatException>(() => TypeValidator.ValidateLengthString(null, "Name"));
+    }
+
+    // With the DNI check on, a DNI with a leading minus sign is refused; a right one still passes.
+    [Fact]
+    public void DniWithALeadingMinusSignIsRefused()
+    {
+      TestGeneralParams.Set(new Dictionary<String, String> { { "Features.ValidateDNI", "1" } });
+      Assert.True(ValidateFormat.ManagementCheckDocumentIdentifier(Bralavia.Constants.Legacy.ACCOUNT_HOLDER_ID_TYPE.ORDINARY_TAX_IDENTIFIER, "12345678Z"));
+      Assert.False(ValidateFormat.ManagementCheckDocumentIdentifier(Bralavia.Constants.Legacy.ACCOUNT_HOLDER_ID_TYPE.ORDINARY_TAX_IDENTIFIER, "-1234567X"));
+    }
   }
 }
