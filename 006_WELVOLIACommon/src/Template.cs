@@ -43,8 +43,8 @@ namespace WELVOLIA.Common
       public System.Drawing.Image Image { get { return m_image; } set { m_image = value; } }
 
       /// <summary>
-      /// Re-encodes the image in its original format each time it is read. GetBuffer may return
-      /// trailing unused bytes beyond the real length.
+      /// Re-encodes the image in its original format each time it is read. ToArray returns only the
+      /// bytes written.
       /// </summary>
       public Byte[] BytesImg
       {
@@ -53,7 +53,7 @@ namespace WELVOLIA.Common
           using (System.IO.MemoryStream _ms_cache = new System.IO.MemoryStream())
           {
             m_image.Save(_ms_cache, m_image.RawFormat);
-            return _ms_cache.GetBuffer();
+            return _ms_cache.ToArray();
           }
         }
       }
