@@ -508,5 +508,68 @@ namespace WELVOLIA.Tests
         Assert.True(_period.IsDataTableModified(_table));
       }
     }
+
+    // The auto combo typed into (issue 45): a key pressed as the keyboard sends it; true when the combo
+    // refused it (no item starts with what was typed).
+    private class TypingCombo : uc_auto_combobox
+    {
+      public TypingCombo() : base() { }
+
+      public TypingCombo(ICustomFormatValidable Validator) : base(Validator) { }
+
+      public Boolean Type(Char Key)
+      {
+        KeyPressEventArgs _key;
+
+        _key = new KeyPressEventArgs(Key);
+        OnKeyPress(_key);
+
+        return _key.Handled;
+      }
+
+      public void Pick(Int32 Index)
+      {
+        this.DroppedDown = true;
+        this.SelectedIndex = Index;
+        OnSelectionChangeCommitted(EventArgs.Empty);
+      }
+    }
+
+    // Letters only, one character at a time, as the combo hands each key to its validator.
+    private class LettersOnly : ICustomFormatValidable
+    {
+      public String Text { get; set; }
+
+      public Boolean ValidateFormat()
+      {
+        return Char.IsLetter(Text, 0);
+      }
+    }
+
+    // Built with a format validator, the combo takes a key that starts a listed item.
+    [Fact]
+    public void AutoCombo_WithAValidatorTakesATypedKey()
+    {
+      using (TypingCombo _combo = new TypingCombo(new LettersOnly()))
+      {
+        _combo.Items.AddRange(new Object[] { "Alpha", "Beta" });
+
+        Assert.False(_combo.Type('B'));
+      }
+    }
+
+    // After an item is picked from the list, typing starts a new search.
+    [Fact]
+    public void AutoCombo_TypingAfterAPickStartsANewSearch()
+    {
+      using (TypingCombo _combo = new TypingCombo())
+      {
+        _combo.Items.AddRange(new Object[] { "Alpha", "Beta" });
+
+        Assert.False(_combo.Type('A'));
+        _combo.Pick(0);
+        Assert.False(_combo.Type('B'));
+      }
+    }
   }
 }
