@@ -371,5 +371,102 @@ namespace WELVOLIA.Tests
       Assert.Contains("Blackjack 1", _html);
       Assert.Contains("250", _html);
     }
+
+    [Fact]
+    public void CashDeskCloseUnbalanced_ChipsShortWithNothingCollectedPrintsZeroCollected()
+    {
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      CurrencyIsoType _chips;
+      String _html;
+
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      // A session that expected 500 in casino chips of which nothing was counted: a difference, no collected entry.
+      _chips = new CurrencyIsoType("X01", Bralavia.Enums.CurrencyExchangeType.CASINO_CHIP_COLOR);
+      _stats = new Cashier.TYPE_CASHIER_SESSION_STATS();
+      _stats.currencies_balance = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
+      _stats.currencies_balance.Add(_chips, 500m);
+      _stats.collected = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
+      _stats.collected_diff = new SortedDictionary<CurrencyIsoType, Decimal>(new CurrencyIsoType.SortComparer());
+      _stats.collected_diff.Add(_chips, -500m);
+
+      _html = new VoucherCashDeskCloseUnbalanced(_stats, PrintMode.Preview, null).VoucherHTML;
+      Assert.Contains(Currency.Format(500m, "X01"), _html);
+      Assert.Contains(Currency.Format(0m, "X01"), _html);
+      Assert.Contains(Currency.Format(-500m, "X01"), _html);
+    }
+
+    [Fact]
+    public void CageFillOut_PrintsTheSectionOfEveryCurrency()
+    {
+      CageDenominationsItems.CageDenominationsDictionary _amounts;
+      String _html;
+
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      // A fill-out of two notes of 500 pesos and three notes of 100 dollars.
+      _amounts = new CageDenominationsItems.CageDenominationsDictionary();
+      _amounts.Add("MXN", Bralavia.Enums.CageCurrencyType.Bill, NewCageBills("MXN", 500m, 2));
+      _amounts.Add("USD", Bralavia.Enums.CageCurrencyType.Bill, NewCageBills("USD", 100m, 3));
+
+      _html = new VoucherCageFillInFillOutBody(Bralavia.Enums.CASHIER_MOVEMENT.FILLER_OUT, _amounts).VoucherHTML;
+      Assert.Contains(((Currency)1000m).ToString(false), _html);
+      Assert.Contains(((Currency)300m).ToString(false), _html);
+    }
+
+    // One cage entry of bills: Units notes of Denomination.
+    private static CageDenominationsItems.CageDenominationsItem NewCageBills(String IsoCode, Decimal Denomination, Int32 Units)
+    {
+      CageDenominationsItems.CageDenominationsItem _item;
+
+      _item = new CageDenominationsItems.CageDenominationsItem();
+      _item.ItemAmounts = new System.Data.DataTable();
+      _item.ItemAmounts.Columns.Add("ISO_CODE", typeof(String));
+      _item.ItemAmounts.Columns.Add("DENOMINATION", typeof(Decimal));
+      _item.ItemAmounts.Columns.Add("CURRENCY_TYPE", typeof(String));
+      _item.ItemAmounts.Columns.Add("UN", typeof(Int32));
+      _item.ItemAmounts.Columns.Add("TOTAL", typeof(Decimal));
+      _item.ItemAmounts.Rows.Add(IsoCode, Denomination, Resource.String("STR_VOUCHER_CARD_HANDPAY_SESSION_CURRENCY_TYPE_BILL"), Units, Denomination * Units);
+      _item.TotalUnits = Units;
+      _item.TotalAmount = Denomination * Units;
+
+      return _item;
+    }
+
+    [Fact]
+    public void CashDeskOverview_OfTheTitoSystemUserHidesTheCashOverRowOutsideTitoMode()
+    {
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      VoucherCashDeskOverview.ParametersCashDeskOverview _params;
+      String _overview;
+
+      LoadCenterVoucherParams();
+
+      // The TITO system user's session outside TITO mode, with a cash over of 777.
+      _stats = new Cashier.TYPE_CASHIER_SESSION_STATS();
+      _stats.total_cash_in = 5000m;
+      _stats.total_cash_over = 777m;
+      _stats.final_balance = 5000m;
+      _params = new VoucherCashDeskOverview.ParametersCashDeskOverview();
+      _params.UserType = Bralavia.Enums.GU_USER_TYPE.SYS_TITO;
+      _overview = new VoucherCashDeskOverview(_stats, PrintMode.Preview, _params, null).VoucherHTML;
+
+      Assert.Matches("<div class=\"hidden\">\\s*<div></div>\\s*<div>[^<]*777[^<]*</div>\\s*</div>", _overview);
+    }
+
+    [Fact]
+    public void CashDeskOpen_PrintsAForeignCurrencysBalanceWithItsIsoCode()
+    {
+      String _html;
+
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      // A cash desk opened with 500 dollars.
+      _html = new VoucherCashDeskOpenBody(Bralavia.Enums.CASHIER_MOVEMENT.OPEN_SESSION, new CurrencyIsoType("USD", Bralavia.Enums.CurrencyExchangeType.CURRENCY), 0m, 500m).VoucherHTML;
+      Assert.Contains(Currency.Format(500m, "USD"), _html);
+    }
   }
 }
