@@ -123,7 +123,7 @@ namespace WELVOLIA.Common
 
 
         // With gaming day enabled, a MinValue working day is rejected before anything is written.
-        // Without it, @pGamingDay is added only when a real date was passed.
+        // Without it, @pGamingDay is NULL when no real date was passed.
         if (WELVOLIA.CommonA.Misc.IsGamingDayEnabled())
         {
           if (WorkingDay == DateTime.MinValue)
@@ -216,6 +216,10 @@ namespace WELVOLIA.Common
         if (WorkingDay != DateTime.MinValue)
         {
           sql_command.Parameters.Add("@pGamingDay", SqlDbType.DateTime).Value = WorkingDay;
+        }
+        else
+        {
+          sql_command.Parameters.Add("@pGamingDay", SqlDbType.DateTime).Value = DBNull.Value;
         }
 
         //Venue Id
@@ -421,9 +425,8 @@ namespace WELVOLIA.Common
 
           if (Misc.IsGamingHallModeEnabled())
           {
-            // The session id is passed where a user id is expected. int.Parse throws once the id
-            // exceeds Int32.MaxValue, and the outer catch then returns false.
-            Boolean isCollector = GamingHallBL.isCollector(int.Parse(cs_session_id.ToString()));
+            // The collector check is made for the user opening the session.
+            Boolean isCollector = GamingHallBL.isCollector(user_id);
             decimal partialAmountCollector;
             // verify, if it is a collector
             if (isCollector)
@@ -572,7 +575,7 @@ namespace WELVOLIA.Common
           _VenueId = Cashier.GetVenueIdFromCashierTerminal(TerminalId, Trx);
 
           // check that the session it is not been to open in a different venue from the latest closed session
-          if (!CanOpenCloseCashSessionInVenue(UserId, TerminalId, venue_id, Trx))
+          if (!CanOpenCloseCashSessionInVenue(UserId, TerminalId, _VenueId, Trx))
           {
             String audit_text = Resource.String("STR_CASHIER_LOCATIN_CHANGED_DURING_SESSION");
             Auditor.Audit(Bralavia.Constants.Legacy.ENUM_GUI.CASHIER_SESSION, UserId, UserName, Environment.MachineName, 4, 5107, audit_text, "", "", "", "");
@@ -928,6 +931,7 @@ namespace WELVOLIA.Common
                                                           "  AND AM_TYPE IN (@Handpay, @HandpayCancellation, @ManualHandpay, @ManualHandpayCancellation)" +
                                                           "  AND DATEADD(MINUTE, @CancelTimePeriod, AM_DATETIME) >= GETDATE()" +
                                                           "  AND HP_TYPE NOT IN(@ManualProgressiveHandPay, @SiteJackPot)" +
+                                                          "  ORDER BY AM_MOVEMENT_ID DESC" +
                                                           " "
                                                           , SqlTrx.Connection, SqlTrx))
         {
