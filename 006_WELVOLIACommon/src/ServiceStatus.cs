@@ -136,7 +136,11 @@ namespace WELVOLIA.Common
               //
               if (_trx != null && _trx.Connection != null)
               {
-                _trx.Rollback();
+                try
+                {
+                  _trx.Rollback();
+                }
+                catch { }
               }
               // *****************************************************************
 
