@@ -429,7 +429,7 @@ namespace Bralavia.CommonExtended
               {
                 String _ip_address;
 
-                _ip_address = _reader.GetString(1);
+                _ip_address = _reader.IsDBNull(1) ? null : _reader.GetString(1);
 
                 if (!IsAValidIP(_ip_address))
                 {
@@ -581,7 +581,8 @@ namespace Bralavia.CommonExtended
                 {
                   if (_sql_trx.Connection != null)
                   {
-                    _sql_trx.Rollback();
+                    try { _sql_trx.Rollback(); }
+                    catch { }
                   }
                 }
 
