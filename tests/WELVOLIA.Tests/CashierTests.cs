@@ -373,5 +373,20 @@ namespace WELVOLIA.Tests
         TestGeneralParams.Set(new Dictionary<String, String> { { "Cashier.TaxCustody.Mode", _old_mode } });
       }
     }
+
+    // Issue 45: a tax cloned for each ticket keeps the rounding mode of the tax it was cloned from.
+    [Fact]
+    public void ClonedPrizeTaxRoundsByTheModeOfItsTax()
+    {
+      TaxParameter _tax = new TaxParameter();
+      _tax.TaxPct = 0.16m;
+      _tax.TaxRoundingMode = eRoundMode.ROUND_UP;
+      _tax.TaxAmount = 16.2m;
+
+      TaxParameter _clone = _tax.Clone();
+      TaxParameters.RoundTax(ref _clone);
+
+      Assert.Equal(17m, (Decimal)_clone.TaxAmountRounded);
+    }
   }
 }
