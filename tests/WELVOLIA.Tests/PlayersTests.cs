@@ -422,5 +422,27 @@ namespace WELVOLIA.Tests
       WCPPlayerPinRequest.RemoveAccountLogged(901);
       Assert.False(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.TransferCredit, 901, "", out _code, out _message));
     }
+
+    // The mobile-bank Save and Win asks the PIN even right after a good login, as the cashier's does.
+    // The switches are those of the test above: the PIN settings are read again only every 30 s.
+    [Fact]
+    public void PlayerRequestPinOfMobileBankSaveAndWinIsAskedWhileLoggedIn()
+    {
+      WCP_ResponseCodes _code;
+      String _message;
+
+      TestGeneralParams.Set(new Dictionary<String, String>
+      {
+        { "DisplayTouch.RequestPin", "1" },
+        { "DisplayTouch.RequestPin.AccountInfo", "0" },
+        { "DisplayTouch.RequestPin.TransferCredit", "1" },
+        { "DisplayTouch.RequestPin.ValidPinTimeOut", "5" },
+      });
+
+      WCPPlayerPinRequest.InsertAccountLogged(902);
+      Assert.False(WCPPlayerPinRequest.ValidatePin(WELVOLIA.Common.Enums.RequestPin.SourceProcess.CashierSaveAndWinMb, 902, "", out _code, out _message));
+      Assert.Equal(WCP_ResponseCodes.WCP_RC_PLAYER_REQUESTED_PIN, _code);
+      WCPPlayerPinRequest.RemoveAccountLogged(902);
+    }
   }
 }

@@ -168,5 +168,28 @@ namespace WELVOLIA.Tests
       Assert.Equal(Resource.String("STR_UC_CARD_CARD_HOLDER_ANONYMOUS") + " = 0", _audits[1]);
       Assert.Equal("Gold = 250", _audits[3]);
     }
+
+    // The next tier's colour is given as "#RRGGBB", six digits, without the alpha byte.
+    [Fact]
+    public void AccountNextLevel_GivesTheNextTierColourInSixDigits()
+    {
+      SetThreeTiers();
+      TestGeneralParams.Set(new Dictionary<String, String>
+      {
+        { "PlayerTracking.Levels.DaysCountingPoints", "30" },
+        { "PlayerTracking.Level02.TierColor", "#FF0000" },
+      });
+
+      WELVOLIA.CommonA.AccountNextLevel _next = new WELVOLIA.CommonA.AccountNextLevel();
+      _next.SetLevel(100, 0, 1);
+
+      Assert.Equal("Gold", _next.LevelName);
+      Assert.Equal("#FF0000", _next.LevelTierColor);
+      TestGeneralParams.Set(new Dictionary<String, String>
+      {
+        { "PlayerTracking.Levels.DaysCountingPoints", null },
+        { "PlayerTracking.Level02.TierColor", null },
+      });
+    }
   }
 }

@@ -267,6 +267,18 @@ namespace WELVOLIA.Tests
       Assert.Contains("<td style=\"text-align:right\">80</td>", _html);
     }
 
+    // Two documents of the same name and bytes are equal, whichever arrays hold them; another name or
+    // other bytes are not.
+    [Fact]
+    public void ReadOnlyDocuments_AreEqualByNameAndBytes()
+    {
+      WELVOLIA.CommonA.ReadOnlyDocument _doc = new WELVOLIA.CommonA.ReadOnlyDocument("a.txt", new Byte[] { 1, 2, 3 });
+
+      Assert.True(_doc.Equals(new WELVOLIA.CommonA.ReadOnlyDocument("a.txt", new Byte[] { 1, 2, 3 })));
+      Assert.False(_doc.Equals(new WELVOLIA.CommonA.ReadOnlyDocument("b.txt", new Byte[] { 1, 2, 3 })));
+      Assert.False(_doc.Equals(new WELVOLIA.CommonA.ReadOnlyDocument("a.txt", new Byte[] { 1, 2, 4 })));
+    }
+
     // Adds the given "Group.Subject" values to the process-wide general params (keeping the others), and the
     // English texts of the resources (no database).
 
