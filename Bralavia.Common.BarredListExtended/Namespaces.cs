@@ -1,5 +1,5 @@
-// The namespaces that first-commit files name in a using line and that hold no type, so those
-// directives resolve; a type that turns out to be needed gets its own file in its namespace folder.
+// Namespaces that files of this library name in a using line but that hold no type; they are
+// declared empty here so those using directives resolve.
 
 namespace Bralavia.Common.BarredListExtended.Model
 {
