@@ -495,7 +495,7 @@ namespace Bralavia.Enums
     TAX_CUSTODY = 611,
     TITO_TICKET_PROMOBOX_PRINTED_PROMO_NOT_REDEEMABLE = 612,
     TITO_TICKET_PROMOBOX_PRINTED_PROMO_REDEEMABLE = 613,
-    // 614 on: named by the 005 CashierSessionsReports.FillCashierSessionDataFromDt (joined); no number for them in the code, so numbered in order,
+    // 614 on: named by the 005 CashierSessionsReports.FillCashierSessionDataFromDt; no number for them in the code, so numbered in order,
     // leaving out the numbers the 006 CashierSessionsReports.MovementsWithoutActions gives movements that count in no total (807 on: the names moved off them)
     ACCOUNT_ADD_BLACKLIST = 614,
     ACCOUNT_REMOVE_BLACKLIST = 615,

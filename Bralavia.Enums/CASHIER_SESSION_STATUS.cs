@@ -1,4 +1,4 @@
-// Status of a cashier session (CS_STATUS); joined from 005 WELVOLIA.Common.Enums.cs, whose numbers are kept.
+// Status of a cashier session (CS_STATUS); numbered as in 005 WELVOLIA.Common.Enums.cs.
 namespace Bralavia.Enums
 {
   public enum CASHIER_SESSION_STATUS

@@ -1,5 +1,5 @@
 // AccountMovementsBusinessLogic: the configuration of the account movements that changes of the holder
-// data write, read by the first commit's WELVOLIA.Common.AccountMovements.AccountMovementBusiness (with
+// data write, read by WELVOLIA.Common.AccountMovements.AccountMovementBusiness (with
 // the two hidden scanned-document rows after each document when asked).
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // IdentificationTypesBusinessLogic: the identification (document) types an account holder can show,
-// through the first commit's WELVOLIA.Common.IdentificationTypes (IDENTIFICATION_TYPES and its general
+// through WELVOLIA.Common.IdentificationTypes (IDENTIFICATION_TYPES and its general
 // parameters).
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // BucketsBusinessLogic: the work on customer buckets (CUSTOMER_BUCKET, BUCKETS) inside the caller's
-// transaction, through the first commit's bucket routines (WELVOLIA.Common.BucketsUpdate, Buckets)
+// transaction, through the bucket routines (WELVOLIA.Common.BucketsUpdate, Buckets)
 // and the movement writers the requests carry.
 using System;
 using System.Collections.Generic;

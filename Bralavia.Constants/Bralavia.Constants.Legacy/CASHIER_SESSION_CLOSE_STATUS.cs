@@ -1,4 +1,4 @@
-// Result of closing a cashier session; joined from 005 WELVOLIA.Common.Enums.cs, whose numbers are kept.
+// Result of closing a cashier session; numbered as in 005 WELVOLIA.Common.Enums.cs.
 namespace Bralavia.Constants.Legacy
 {
   public enum CASHIER_SESSION_CLOSE_STATUS

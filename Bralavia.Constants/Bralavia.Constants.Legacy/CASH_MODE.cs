@@ -1,4 +1,4 @@
-// How a redeem pays out; joined from 005 WELVOLIA.Common.Enums.cs, whose numbers are kept.
+// How a redeem pays out; numbered as in 005 WELVOLIA.Common.Enums.cs.
 namespace Bralavia.Constants.Legacy
 {
   public enum CASH_MODE

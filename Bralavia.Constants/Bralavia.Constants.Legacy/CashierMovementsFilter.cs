@@ -1,4 +1,4 @@
-// Which cashier movements a session read takes; joined from 005 WELVOLIA.Common.Enums.cs, whose numbers are kept (they start at 1).
+// Which cashier movements a session read takes; numbered as in 005 WELVOLIA.Common.Enums.cs (from 1).
 // The public reads of Cashier.cs name four filters by their older names; each is the filter of the same read that
 // Cashier.2.cs switches on, so it shares its number.
 namespace Bralavia.Constants.Legacy

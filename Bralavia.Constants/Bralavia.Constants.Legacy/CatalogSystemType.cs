@@ -1,4 +1,4 @@
-// System type of a catalog (CAT_SYSTEM_TYPE); joined from the copy in 005 Catalog.cs, whose numbers are kept.
+// System type of a catalog (CAT_SYSTEM_TYPE); numbered as the copy in 005 Catalog.cs.
 namespace Bralavia.Constants.Legacy
 {
   public enum CatalogSystemType

@@ -1,4 +1,4 @@
-// Tax types (joined from the copy in 005 CashDeskDrawBusinessLogic.cs, whose numbers are kept).
+// Tax types (numbered as the copy in 005 CashDeskDrawBusinessLogic.cs).
 namespace Bralavia.Constants.Legacy
 {
   public enum ENUM_TAX_TYPE

@@ -1,4 +1,4 @@
-// Kind of withholding evidence document; joined from 005 CashierDocs.cs, whose numbers are kept.
+// Kind of withholding evidence document; numbered as in 005 CashierDocs.cs.
 namespace Bralavia.Constants.Legacy
 {
   public enum EVIDENCE_TYPE

@@ -1,4 +1,4 @@
 // The code writes "Legacy.ENUM_CARDDATA_FIELD", "Legacy.PLAYER_DATA_TO_CHECK", ... with only "using Bralavia.Constants;"
-// (RequiredData.cs, Accounts.2.cs, Cashier.cs, HotSeat.cs, ...); this alias makes that name the namespace
+// (RequiredData.cs, Cashier.cs, HotSeat.cs, ...); this alias makes that name the namespace
 // Bralavia.Constants.Legacy everywhere.
 global using Legacy = Bralavia.Constants.Legacy;

@@ -1,5 +1,5 @@
-// CustomerAddressDto: an address of a customer. Its XML (CURD_DATA of an address detail) has the shape of the
-// first commit's Entrances.Entities.CustomerAddress, which reads the same rows: <address> with <type> (the
+// CustomerAddressDto: an address of a customer. Its XML (CURD_DATA of an address detail) has the shape of
+// Entrances.Entities.CustomerAddress, which reads the same rows: <address> with <type> (the
 // address type as a number), <street>, <cp>, <number>, <colony>, <delegation>, <city>, <country>, <federalentity>.
 using System;
 using System.Xml.Serialization;

@@ -1,5 +1,5 @@
 // CustomerAccountsBusinessLogic: the accounts of a customer (CUSTOMER_ACCOUNTS) and the documents an
-// account holds (CUSTOMER_RECORD_DETAILS), through the first commit's WELVOLIA.Common.CustomerAccounts.
+// account holds (CUSTOMER_RECORD_DETAILS), through WELVOLIA.Common.CustomerAccounts.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

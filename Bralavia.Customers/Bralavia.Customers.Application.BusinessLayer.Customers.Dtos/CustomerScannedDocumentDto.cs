@@ -1,5 +1,5 @@
 // CustomerScannedDocumentDto: a scanned document of a customer. Its XML (CURD_DATA of the scanned document
-// detail) has the shape of the first commit's Entrances.Entities.CustomerScannedDocument: <document> with
+// detail) has the shape of Entrances.Entities.CustomerScannedDocument: <document> with
 // <type>, <type_description>, <scanned_date> (yyyyMMdd) and IssuedDate; the SQL of CustomerAccount and
 // BarredListBlock reads the document type from <type>. The other members travel in their own columns.
 using System;

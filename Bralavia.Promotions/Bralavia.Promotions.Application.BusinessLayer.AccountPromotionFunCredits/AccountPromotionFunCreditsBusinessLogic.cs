@@ -1,5 +1,5 @@
 // AccountPromotionFunCreditsBusinessLogic: the fun credits an account holds in its promotions, through
-// the first commit's WELVOLIA.Common.AccountPromotionFunCredits.
+// WELVOLIA.Common.AccountPromotionFunCredits.
 using System;
 using System.Data.SqlClient;
 using Bralavia.Domain.BusinessLayer.Dtos;

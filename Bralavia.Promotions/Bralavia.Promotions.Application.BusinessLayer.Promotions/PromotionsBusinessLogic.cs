@@ -1,6 +1,6 @@
 // PromotionsBusinessLogic: the work on the promotions (PROMOTIONS), through WGDB and DB_TRX.
-// GetPeriods: the period a promotion studies the account's play and recharges over, from the columns the first
-// commit's SQL names on PROMOTIONS: its dates (PM_DATE_START / PM_DATE_FINISH) and its two day schedules
+// GetPeriods: the period a promotion studies the account's play and recharges over, from the columns the
+// library's SQL names on PROMOTIONS: its dates (PM_DATE_START / PM_DATE_FINISH) and its two day schedules
 // (PM_SCHEDULE1_TIME_FROM/TO, PM_SCHEDULE2_ENABLED, PM_SCHEDULE2_TIME_FROM/TO, seconds from midnight, as
 // Promotion.ReadPromotionData reads them). No column holds a second study period or an accumulated mode: both are off.
 // A promotion that is not found gives success with no data (the callers then use the plain hour window).
