@@ -1,5 +1,5 @@
 // CurrencyExchangeType: the kind of a currency exchange entry (CURRENCY_EXCHANGE.CE_TYPE: 0 is the currency itself), also the kind of a currency/iso pair.
-// The chip kinds are 1001 RE, 1002 NR (NRE, the name Cashier.6.cs pairs with ChipsNoRedimible), 1003 COLOR, the numbers of
+// The chip kinds are 1001 RE, 1002 NR (NRE, the name Cashier pairs with ChipsNoRedimible), 1003 COLOR, the numbers of
 // CageCurrencyType's chips: 005 VoucherGamingTableSessionOverview casts a summary header's type ("U.S.D 1001") to this enum
 // for FeatureChips.GetChipTypeDescription and counts the 1003 (color chips) column in units.
 namespace Bralavia.Enums

@@ -1,6 +1,6 @@
 // Which cashier movements a session read takes; numbered as in 005 WELVOLIA.Common.Enums.cs (from 1).
 // The public reads of Cashier.cs name four filters by their older names; each is the filter of the same read that
-// Cashier.2.cs switches on, so it shares its number.
+// Cashier switches on internally, so it shares its number.
 namespace Bralavia.Constants.Legacy
 {
   public enum CashierMovementsFilter
