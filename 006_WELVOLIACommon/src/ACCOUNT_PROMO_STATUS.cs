@@ -27,8 +27,8 @@ namespace WELVOLIA.Common
         NOT_GRANTED_EXPIRED_RECALCULATE = 18,
         GRANTED_EXPIRED_RECALCULATE = 19,
         ACTIVE_ON_OTHERSITE = 20,
-        // The names the newer code also uses for the same states (CANCELED for CANCELLED, ACP_ prefixed);
-        // an awarded promotion cancelled is one never added to the balance; PENDING is new, next in order.
+        // Other names callers use for the same states (CANCELED for CANCELLED, ACP_ prefixed);
+        // an awarded promotion cancelled is one never added to the balance.
         CANCELED_NOT_ADDED = CANCELLED_NOT_ADDED,
         CANCELED = CANCELLED,
         CANCELED_BY_PLAYER = CANCELLED_BY_PLAYER,
@@ -45,11 +45,11 @@ namespace WELVOLIA.Common
         ACP_PENDING_DRAW = PENDING_DRAW,
         ACP_BOUGHT = BOUGHT,
         PENDING = 21,
-        // The states MultiPromos.Trx_AccountPromotionsAction sets (activation request, account redeem), next in order.
+        // The states MultiPromos.Trx_AccountPromotionsAction sets (activation request, account redeem).
         PENDING_ACTIVATION = 22,
         USED = 23,
         // The numbers the terminal draw compares with ACP_PROMO_TYPE to find its cover coupon (2) and leave out
-        // the covered promotion (11), as the 005 Accounts.CashIn wrote them ("ACP_PROMO_TYPE = 2", "<> 11").
+        // the covered promotion (11), the same filters Accounts.DB_Recharge writes ("ACP_PROMO_TYPE = 2", "<> 11").
         CALCULATED = 2,
         COVERED = 11,
 

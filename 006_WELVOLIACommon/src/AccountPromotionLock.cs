@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
-// using WELVOLIA.Common.AccountPromotionLockData.Persistence; (mend: AccountPromotionLockData is the class WELVOLIA.Common.AccountPromotionLockData, a namespace of that name cannot stand beside it)
 using WELVOLIA.CommonA;
 using Bralavia.Database;
 using Bralavia.Enums;

@@ -12,7 +12,7 @@ namespace Bralavia.Constants.Legacy.Buckets
     FromToRange         = 5,
     Undefined           = 6,
     WithZeros           = 7,
-    // The names the bucket gaming day validation uses for the same results; Levels is new, next in order.
+    // The names the bucket gaming day validation and service use for these results; Levels has no other name.
     IsValid               = OK,
     FromToOverlaped       = OverlapSequence,
     FromToGap             = GapSequence,

@@ -40,18 +40,13 @@ using Bralavia.CommonExtended.Constants;
 using Bralavia.GamingHall.Application.Controllers.Interfaces;
 using Bralavia.GamingHall.Application.Controllers;
 using Bralavia.Drawings.Application.Controllers;
-//using Bralavia.CommonExtended.Services.Interfaces; // Bralavia.CommonExtended.Services is a class (001 DB_Common.cs); no type of this namespace is used
 using System.Reflection.Emit;
 using Bralavia.Core.Crypto.Builder;
 using Bralavia.CommonExtended.Encryption.Interfaces;
 using Bralavia.Taxes.Application.Controllers;
 using Bralavia.Taxes.Application.Controllers.Interfaces;
-//using Bralavia.CommonExtended.Services.Dtos.VoucherProvider; // Bralavia.CommonExtended.Services is a class (001 DB_Common.cs); no type of this namespace is used
-//using Bralavia.CommonExtended.Services.Dtos.NickNames; // Bralavia.CommonExtended.Services is a class (001 DB_Common.cs); no type of this namespace is used
 using Custom = WELVOLIA.Common.Entrances.BlackList.Custom;
-//using Bralavia.CommonExtended.Services.Dtos.ExtendedMevaData; // Bralavia.CommonExtended.Services is a class (001 DB_Common.cs); no type of this namespace is used
 using Bralavia.Core.Crypto.Services.FileHash;
-//using Bralavia.CommonExtended.Services.Dtos.Drawings; // Bralavia.CommonExtended.Services is a class (001 DB_Common.cs); no type of this namespace is used
 using Bralavia.Core.Crypto.Services.EmbeddedFileHash;
 using Bralavia.CommonExtended.Dtos.GamingTable;
 using Bralavia.CommonExtended.Extensions;
@@ -62,7 +57,6 @@ using Bralavia.CommonExtended.Extensions.Common;
 using Bralavia.Domain.Dtos.QueryResult;
 using Bralavia.Domain.Exceptions.Base.Interfaces;
 using Bralavia.Domain.Services.CurrencyDetailsTranslator;
-//using CommonExtendedServicesDtos = Bralavia.CommonExtended.Services.Dtos; // Bralavia.CommonExtended.Services is a class (001 DB_Common.cs); alias unused
 using Bralavia.Domain.Extensions.Service;
 using Bralavia.Vouchers.Application;
 using Bralavia.Core.Crypto.Dtos;

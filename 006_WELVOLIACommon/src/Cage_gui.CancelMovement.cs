@@ -84,7 +84,7 @@ namespace WELVOLIA.Common
             RECOLECT_MASSIVE = 11,
             TEMPLATE_MAINTENANCE = 12,
             CANCEL_MOVEMENT_FROM_GAMINGTABLES = 13,
-            RECOLECT_ALL = 14, // NEW_COLLECTION_GUI.cage.cs names it; next in order
+            RECOLECT_ALL = 14, // used by NEW_COLLECTION_GUI.cage.cs
         }
 
         public struct TYPE_NEW_COLLECTION
