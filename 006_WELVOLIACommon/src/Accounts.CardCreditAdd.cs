@@ -105,7 +105,7 @@ namespace WELVOLIA.Common
           {
             if (ExchangeResult != null && ExchangeResult.InType == CurrencyExchangeType.CARD)
             {
-              _comission = (Int64)((Decimal)ExchangeResult.Comission * 100);
+              _comission = (Int64)(ExchangeResult.Comission * 100);
             }
           }
 

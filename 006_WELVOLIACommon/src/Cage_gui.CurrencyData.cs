@@ -503,7 +503,7 @@ namespace WELVOLIA.Common
 
                         // A -100 row that is not a chip type gets the amounts label. Other
                         // negative rows get their currency description.
-                        if (!FeatureChips.IsCurrencyExchangeTypeChips((CurrencyExchangeType)_cs[2]) && (_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] != DBNull.Value) && ((decimal)_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] == -100))
+                        if (!FeatureChips.IsCurrencyExchangeTypeChips((CurrencyExchangeType)_cs[(int)DT_COLUMN_CURRENCY.CURRENCY_TYPE]) && (_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] != DBNull.Value) && ((decimal)_cs[(int)DT_COLUMN_CURRENCY.DENOMINATION] == -100))
                         {
                             _cs[(int)DT_COLUMN_CURRENCY.DENOMINATION_WITH_SIMBOL] = _arg_denominations.PadLeft(_arg_denominations.Length + m_white_spaces);
                             m_white_spaces++;
