@@ -46,7 +46,7 @@ namespace Bralavia.Constants.Legacy
     PAY_HANDPAY = 2,
     // A withdrawal of an OCL credit line.
     CreditLines = 3,
-    // The names the redeem uses: a plain redeem, a chips sale (chips bought with the cash out); a cash desk draw prize is new, next in order.
+    // The names the redeem uses: a plain redeem, a chips sale (chips bought with the cash out); a cash desk draw prize, numbered next.
     REDEEM = DEFAULT,
     CHIPS_SALE = CHIPS_PURCHASE_WITH_CASHOUT,
     CASH_DESK_DRAW = 4,
@@ -64,7 +64,7 @@ namespace Bralavia.Constants.Legacy
     STATEMENT_LOGO = 6,
     STATEMENT_PDF = 7,
     JACKPOT_KIOSK = 8,
-    // The win/loss statement PDF of an account and its template (WinLossStatement.cs); no number in the code
+    // The win/loss statement PDF of an account and its template (WinLossStatement.cs); nothing in the code fixes their numbers
     WIN_LOSS_STATEMENT = 9,
     WIN_LOSS_STATEMENT_TEMPLATE = 10,
     // Names Witholding.cs and PaymentOrder.cs use: the withholding document and its signature, the payment
@@ -129,7 +129,7 @@ namespace Bralavia.Constants.Legacy
     /// </summary>
     MASK_TAX = 0x0F,            // 0000 1111b
 
-    // States that Handpays (006) also names
+    // States that Handpays also names
     CANCELED = 0x0100,
     CURRENTEOD = 0x0200,
     ERROR = 0x0400,

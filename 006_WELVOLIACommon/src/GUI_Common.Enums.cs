@@ -35,7 +35,7 @@ namespace Bralavia.Constants.Legacy
     EMAIL = 1,
     MAILING_ADDRESS = 2,
     TEXTING = 3,
-    // The names CardData uses; a call is new, next in order.
+    // The names CardData uses; a call is numbered next.
     CM_NONE = NO_PREFERENCE,
     CM_EMAIL = EMAIL,
     CM_MAILING_ADDRESS = MAILING_ADDRESS,
@@ -79,7 +79,7 @@ namespace Bralavia.Constants.Legacy
     None,
     Recharge,
     Redeem,
-    // The name 006 AccountsRedeem gives the redeem direction (005 passes Redeem at the same call).
+    // The name AccountsRedeem gives the redeem direction.
     FROM_CARD_TO_EXTERNAL = Redeem
   }
 

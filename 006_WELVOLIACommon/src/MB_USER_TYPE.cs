@@ -13,7 +13,7 @@ namespace WELVOLIA.Common
     SYS_TITO     = 4 ,
     // The system user (SofCountData: the mobile bank of a soft count deposit made by no acceptor or TITO user)
     SYS_SYSTEM   = 5 ,
-    // Cage_gui.5.cs (the mobile bank a cage cash deposit goes to): numbered in order, nothing gives their numbers
+    // Cage_gui (the mobile bank a cage cash deposit goes to): numbered in order, nothing gives their numbers
     PLAYER       = 6 ,
     GAMING_HALL  = 7 ,
     SYS_CASHIER  = 8 ,

@@ -19,7 +19,7 @@ namespace WELVOLIA.Common.ExternalPaymentAndSaleValidation
     /// </summary>
     MODE_EXPED = 1,
     /// <summary>
-    /// The name 006 AccountsRedeem tests for the enabled validation (EXPED is the only enabled mode).
+    /// The name AccountsRedeem tests for the enabled validation (EXPED is the only enabled mode).
     /// </summary>
     InEnabled = MODE_EXPED
   } 

@@ -8,10 +8,10 @@ namespace WELVOLIA.Common.Entrances.Enums
     Lite,
     TicketOnly,
     TicketWithPrice,
-    // Modes the 006 callers name (Entrance.AllowVoucherReceptionBarcode): no number in the code, in order.
+    // Modes Entrance.AllowVoucherReceptionBarcode names; numbered in order, nothing in the code fixes their numbers.
     ALL,
     VOLUNTARY,
-    // 006 VoucherCashDeskOverview tests ENTRANCES where the 005 copy tests TicketWithPrice.
+    // The name VoucherCashDeskOverview tests for TicketWithPrice.
     ENTRANCES = TicketWithPrice
   }
 }

@@ -10,7 +10,7 @@ namespace WELVOLIA.Common.Entrances.Enums
     DAILY_INVITATION,
     SEMIANNUAL_INVITATION,
     OTHER,
-    // The methods 006 Entrance.AddEntrance records (numbered in order after the first ones): a paid ticket in
+    // The methods Entrance.AddEntrance records (numbered in order after the ones above): a paid ticket in
     // a foreign currency, by card for more than one gaming day (credit) or for one (debit), and any other.
     CURRENCY,
     CARD_CREDIT,
