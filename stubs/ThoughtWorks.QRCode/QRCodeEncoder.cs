@@ -1,5 +1,5 @@
 // Replacement for ThoughtWorks.QRCode.Codec.QRCodeEncoder: encodes a text as a QR code bitmap,
-// handing on to QRCoder. Promotion.5.cs and VoucherCashDeskOverview.cs import this namespace; the
+// handing on to QRCoder. Promotion.ReadPromotionData.cs and VoucherCashDeskOverview.cs import this namespace; the
 // entry point kept is the library's own, Encode(text) with its scale and error correction level.
 using System;
 using System.Drawing;

@@ -94,7 +94,7 @@ namespace WELVOLIA.Common
             PROMOTION_GENDER_FILTER_NOT_SET = 0,
             PROMOTION_GENDER_FILTER_MEN = 1,
             PROMOTION_GENDER_FILTER_WOMEN = 2,
-            ALL_GENDERS = PROMOTION_GENDER_FILTER_NOT_SET, // the name CheckPromotionApplicable (Promotion.2.cs) uses for "no gender filter"
+            ALL_GENDERS = PROMOTION_GENDER_FILTER_NOT_SET, // the name CheckPromotionApplicable uses for "no gender filter"
         };
 
         public enum PROMOTION_BIRTHDAY_FILTER
@@ -104,7 +104,7 @@ namespace WELVOLIA.Common
             PROMOTION_BIRTHDAY_FILTER_WHOLE_MONTH = 2,
             PROMOTION_BIRTHDAY_FILTER_AGE_INCLUDED = 3,
             PROMOTION_BIRTHDAY_FILTER_AGE_EXCLUDED = 4,
-            PROMOTION_BIRTHDAY_FILTER_NONE = PROMOTION_BIRTHDAY_FILTER_NOT_SET, // the name Promotion.2.cs uses for "no birthday filter"
+            PROMOTION_BIRTHDAY_FILTER_NONE = PROMOTION_BIRTHDAY_FILTER_NOT_SET, // the name CheckPromotionApplicable uses for "no birthday filter"
         };
 
         public enum PROMOTION_CREATED_ACCOUNT_FILTER
@@ -114,7 +114,7 @@ namespace WELVOLIA.Common
             PROMOTION_CREATED_ACCOUNT_FILTER_WORKING_DAYS_INCLUDED = 2,
             PROMOTION_CREATED_ACCOUNT_FILTER_ANNIVERSARY_WHOLE_MONTH = 3,
             PROMOTION_CREATED_ACCOUNT_FILTER_ANNIVERSARY_DAY_ONLY = 4,
-            CREATED_ACCOUNT_FILTER_NONE = PROMOTION_CREATED_ACCOUNT_FILTER_NOT_SET, // the name Promotion.2.cs uses for "no filter"
+            CREATED_ACCOUNT_FILTER_NONE = PROMOTION_CREATED_ACCOUNT_FILTER_NOT_SET, // the name CheckPromotionApplicable uses for "no filter"
         };
 
         /// <summary>
