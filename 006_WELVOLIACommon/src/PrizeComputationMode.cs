@@ -9,8 +9,8 @@ namespace WELVOLIA.Common
     KeepCountingInitialCashIn = 1,
     WithoutDevolution = 2,
     KeepCountingForever = 3,
-    // The names the 006 callers use (005 SumLastHoursCashIn / DB_CardCreditRedeem test the same modes under the
-    // older names; mode 4 is the account-level bucket logic of the PrizeComputationMode4_ methods).
+    // The names the callers use for the same modes; mode 4 is the account-level bucket logic of the
+    // PrizeComputationMode4_ methods.
     DoNotAddPromoNR = KeepCountingInitialCashIn,
     KeepDevolution = KeepCountingForever,
     AccountLevel = 4,

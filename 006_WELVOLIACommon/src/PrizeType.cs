@@ -12,7 +12,7 @@ namespace WELVOLIA.Common
     UNR = 4,
     ReInKind = 5,
     Points = 6,
-    // ACP_PRIZE_TYPE of a prize in kind whose taxes go to the account (1) or to the site (2), as 005 numbers them.
+    // ACP_PRIZE_TYPE of a prize in kind whose taxes go to the account (1) or to the site (2).
     CustomerPrizeTaxes = 1,
     TaxReturningOnRedeem = 1,
     CountRPrize = 2,

@@ -167,7 +167,7 @@ namespace WELVOLIA.Common
             PROMOTION_OK = 0,
             PROMOTION_OK_MODIFIED_AMOUNTS = 1,
             PROMOTION_REDUCED_REWARD = 2,
-            PROMOTION_NO_LAST_DATE = 3, // applicable, as OK; next in order
+            PROMOTION_NO_LAST_DATE = 3, // applicable, as OK
 
             // Negative
             PROMOTION_GENERIC_ERROR = -1,

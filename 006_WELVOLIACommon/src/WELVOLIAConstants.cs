@@ -277,8 +277,8 @@ namespace WELVOLIA.Common
         UPDATE_ON_RECHARGE = 2,
         UPDATE_ON_REDEEM = 3,
         RESET_ON_RECHARGE = 4,
-        // The names the newer callers use, on the 005 numbers of the same steps (AccountPromotion.2/.5:
-        // REFUND then RECHARGE where 005 wrote UPDATE_ON_REDEEM then RESET_ON_REDEEM with the same amounts)
+        // The names the callers use for the same steps: REFUND for UPDATE_ON_REDEEM and RECHARGE for
+        // RESET_ON_REDEEM, with the same amounts
         REFUND = UPDATE_ON_REDEEM,
         RECHARGE = RESET_ON_REDEEM,
         PROMOCIONALES_NO_REDIMIBLES_AL_RECARGAR_SALDO_REAL = SET_ON_FIRST_NR_PROMOTION,

@@ -11,7 +11,7 @@ namespace Bralavia.Vouchers.Application.Common.Enums.SharedDefinitions
     VoucherCardHolderSignCard = 5,
     CardReplacement = 6,
     C2goCardReplacement = 7,
-    BANK_MOVEMENTS = 8, // the voucher mode (Cashier.Voucher Mode) VoucherCurrencyCashSummary compares it with: 8 in its 005 copy
+    BANK_MOVEMENTS = 8, // the voucher mode (Cashier.Voucher Mode) VoucherCurrencyCashSummary compares it with
     MobileBankCardChangeBalance = 9,
     JackpotAmpliationMarker = 10,
     CorrectionConstanciaJackpotMarker = 11,

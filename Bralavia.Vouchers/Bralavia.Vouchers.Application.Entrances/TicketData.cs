@@ -4,7 +4,7 @@ using WELVOLIA.Common;
 namespace Bralavia.Vouchers.Application.Entrances
 {
   // Voucher model: ticket data, as the voucher code fills and reads it. The reception's entrance
-  // (006 Entrance.RecordEntry) copies these into its CUSTOMER_ENTRANCES row (CUE_TICKET_ENTRY_*,
+  // (Entrance.RecordEntry) copies these into its CUSTOMER_ENTRANCES row (CUE_TICKET_ENTRY_*,
   // voucher, coupon, invoice number) and takes the expiration from the valid gaming days.
   public class TicketData
   {

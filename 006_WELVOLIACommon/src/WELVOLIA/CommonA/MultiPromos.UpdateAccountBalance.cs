@@ -304,7 +304,7 @@ namespace WELVOLIA.CommonA
             if (_is_c2Go)
             {
               _sql_cmd.Parameters.Add("@pWinTrackData", SqlDbType.NVarChar, 50).Value = ExternalTrackData;
-              _sql_cmd.Parameters.Add("@pCardType", SqlDbType.Int).Value = (Int32)WCP_CardTypes.CARD_TYPE_WIN_C2GO_WITHOUT_COMMUNICATION; // the type 006 CardData.2 LinkCard links a C2GO card's external track data with
+              _sql_cmd.Parameters.Add("@pCardType", SqlDbType.Int).Value = (Int32)WCP_CardTypes.CARD_TYPE_WIN_C2GO_WITHOUT_COMMUNICATION; // the type CardData passes to LinkCard when it links a C2GO card's external track data
             }
             else
             {
