@@ -9,6 +9,7 @@
 using System;
 using System.Data.SqlClient;
 using WELVOLIA.Common;
+using WELVOLIA.Common.PrintCommon;
 using WELVOLIA.CommonA;
 using Bralavia.Enums;
 

@@ -1,7 +1,0 @@
-using System.Data.SqlClient;
-using WELVOLIA.Common;
-using WELVOLIA.Common.PrintCommon;
-
-namespace WELVOLIA.Common
-{
-}
