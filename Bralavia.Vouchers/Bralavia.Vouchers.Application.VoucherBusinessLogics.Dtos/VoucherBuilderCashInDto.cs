@@ -12,7 +12,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public ENUM_DRAW_CONFIGURATION CashDeskId { get; set; }
     public InputDetails Details { get; set; }
     public System.Func<System.Int16, System.Boolean> EnabledCashDeskDraws { get; set; }
-    public object GetPrizeMode { get; set; }
+    public System.Func<System.Int16, PrizeMode> GetPrizeMode { get; set; }
     public System.Func<ENUM_DRAW_CONFIGURATION, System.Boolean> IsCashPrizeCashDeskDraw { get; set; }
     public JunketInformation JunketInfo { get; set; }
     public decimal ParticipationPrice { get; set; }
