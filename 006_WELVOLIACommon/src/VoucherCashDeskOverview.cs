@@ -1406,35 +1406,35 @@ namespace WELVOLIA.Common
       _str = Resource.String("STR_ACCOUNT_PAYMENT_ORDER_CASH_PAYMENT");
       // Cash payments are total cash out minus payment orders. For example, 1000 out with 300 in
       // orders prints 700, and the two rows add back to the total row.
-      string _v1 = ((Currency)CashierSessionStats.total_cash_out - CashierSessionStats.payment_orders).ToString();
+      string _cash_payments = ((Currency)CashierSessionStats.total_cash_out - CashierSessionStats.payment_orders).ToString();
       _sb.AppendLine("<tr> ");
       _sb.AppendLine("   <td class=\"sub-left\"> ");
       _sb.AppendLine("       " + _str);
       _sb.AppendLine("   </td> ");
       _sb.AppendLine("   <td class=\"right\"> ");
-      _sb.AppendLine("       " + _v1);
+      _sb.AppendLine("       " + _cash_payments);
       _sb.AppendLine("   </td> ");
       _sb.AppendLine("</tr> ");
 
       _str = Resource.String("STR_UC_BANK_CHECK_PAYMENTS");
-      string _v2 = CashierSessionStats.payment_orders.ToString();
+      string _payment_orders = CashierSessionStats.payment_orders.ToString();
       _sb.AppendLine("<tr> ");
       _sb.AppendLine("   <td class=\"sub-left\"> ");
       _sb.AppendLine("       " + _str);
       _sb.AppendLine("   </td> ");
       _sb.AppendLine("   <td class=\"right\"> ");
-      _sb.AppendLine("       " + _v2);
+      _sb.AppendLine("       " + _payment_orders);
       _sb.AppendLine("   </td> ");
       _sb.AppendLine("</tr> ");
 
       _str = Resource.String("STR_VOUCHER_CASH_DESK_CLOSE_MOV_SUMMARY_TOTAL");
-      string _v3 = CashierSessionStats.total_cash_out.ToString();
+      string _total_cash_out = CashierSessionStats.total_cash_out.ToString();
       _sb.AppendLine("<tr> ");
       _sb.AppendLine("   <td class=\"left\" style=\"border-top: solid 2px black\"> ");
       _sb.AppendLine("       " + _str);
       _sb.AppendLine("   </td> ");
       _sb.AppendLine("   <td class=\"right\" style=\"border-top: solid 2px black\"> ");
-      _sb.AppendLine("       " + _v3);
+      _sb.AppendLine("       " + _total_cash_out);
       _sb.AppendLine("   </td> ");
       _sb.AppendLine("</tr> ");
 

@@ -79,7 +79,7 @@ namespace WELVOLIA.CommonA
         Boolean _is_gamingHall_mode;
         Boolean _Trx_is_Client;
         Boolean _transfer_gamingHall_to_client;
-        Boolean _aux1;
+        Boolean _show_accounts_screen;
         _tito_in_site = false;
         _with_buckets = false;
         _is_gamingHall_mode = false;
@@ -93,15 +93,15 @@ namespace WELVOLIA.CommonA
         {
           _tito_in_site = (TransferMode == StartSessionTransferMode.SiteGM2SiteTITO || (TransferMode == StartSessionTransferMode.TransferCredit && BalanceToTransfer.TotalBalance != 0));
 
-          _aux1 = false;
+          _show_accounts_screen = false;
           Boolean.TryParse(
                  ReadGeneralParams("GamingHall", "ShowAccountsScreen", Trx) == "1" ? "true" : "false"
-               , out _aux1);
+               , out _show_accounts_screen);
 
           _is_gamingHall_mode = IsGamingHallModeEnabled(Trx);
 
           _gamingHall_Transfer = ((TransferMode == StartSessionTransferMode.BasicGM2SiteTITO) || _transfer_gamingHall_to_client) && 
-                                 (_site_multisite_member || (_is_gamingHall_mode && _aux1));   //  GamingHall to Site        
+                                 (_site_multisite_member || (_is_gamingHall_mode && _show_accounts_screen));   //  GamingHall to Site        
 
           if (_gamingHall_Transfer || (_site_multisite_member && _tito_in_site))
           {
