@@ -2,9 +2,8 @@ using System;
 
 namespace WELVOLIA.Common.TITO
 {
-  // Utils: the TITO mode checks that the code names as WELVOLIA.Common.TITO.Utils. IsTitoMode, IsMico2
-  // and IsMico3 come from 005_WELVOLIACommon/src/TITO/Utils.cs; the ticket address (Utils.2.cs) hands
-  // on to WELVOLIA.CommonA.TITO.Utils (006).
+  // Utils: the TITO mode checks that the code names as WELVOLIA.Common.TITO.Utils (IsTitoMode, IsMico2
+  // and IsMico3); the ticket address (Utils.TicketAddress.cs) hands on to WELVOLIA.CommonA.TITO.Utils.
   public partial class Utils
   {
     // True if the system is working in TITO mode: TITO, GamingHall or MICO2

@@ -1,5 +1,5 @@
-// SoundRepository's read of one sound by its id, which ISoundRepository asks and the first commit's
-// class lacks. Runs SoundSelectQueryString.SelectQueryById on the repository's transaction.
+// SoundRepository's read of one sound by its id, which ISoundRepository asks for. Runs
+// SoundSelectQueryString.SelectQueryById on the repository's transaction.
 using System;
 using WELVOLIA.Common.Sounds.SoundRepository.Queries;
 using System.Data;

@@ -8,7 +8,7 @@ using WELVOLIA.Common.Entrances.Enums;
 
 namespace WELVOLIA.Common
 {
-  // Misc, part 2 (part 1 is 005's Misc.cs): the helpers that code under WELVOLIA.Common reaches as
+  // Misc: the helpers that code under WELVOLIA.Common reaches as
   // "Misc." and that the older class lacks; they hand on to WELVOLIA.CommonA.Misc, which holds them.
   public static partial class Misc
   {

@@ -9,7 +9,7 @@ using WELVOLIA.Common;
 
 namespace WELVOLIA.CommonA
 {
-  // Misc, part 4: the small database look-ups the common code shares (terminals, games, terminal draw
+  // Misc: the small database look-ups the common code shares (terminals, games, terminal draw
   // recharges, software download locations).
   public static partial class Misc
   {

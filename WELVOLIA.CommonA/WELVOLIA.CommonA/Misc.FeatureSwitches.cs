@@ -6,7 +6,7 @@ using WELVOLIA.Common.Entrances.Enums;
 
 namespace WELVOLIA.CommonA
 {
-  // Misc, part 2: the features and modes that general params switch on or off.
+  // Misc: the features and modes that general params switch on or off.
   public static partial class Misc
   {
     #region Draws and promotions

@@ -10,7 +10,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.CommonA
 {
-  // Misc, part 3: text, XML, file and filter helpers.
+  // Misc: text, XML, file and filter helpers.
   public static partial class Misc
   {
     #region Text

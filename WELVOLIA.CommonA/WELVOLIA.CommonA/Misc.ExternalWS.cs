@@ -4,7 +4,7 @@ using WELVOLIA.Common.ExternalPaymentAndSaleValidation;
 
 namespace WELVOLIA.CommonA
 {
-  // Misc, part 5: the helpers that take types of other parts of the library (the cash desk overview
+  // Misc: the helpers that take types of other parts of the library (the cash desk overview
   // voucher, the external payment and sale validation), kept apart so the rest of Misc builds without them.
   public static partial class Misc
   {
