@@ -1,5 +1,4 @@
-// Accounts (members joined from 005): ExistsAccount (005 Accounts_class.cs), which the 006 callers use
-// and the 006 parts of Accounts lack.
+// Accounts: ExistsAccount, whether an account id is in ACCOUNTS.
 using System;
 using System.Data;
 using System.Data.SqlClient;

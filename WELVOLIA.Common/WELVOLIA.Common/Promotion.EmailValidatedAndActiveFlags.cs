@@ -1,5 +1,5 @@
-// Promotion (members joined from 005 Promotion.cs): ReadAccountDataEmailValidated and GetActiveFlags,
-// which the 006 parts of Promotion and their callers use and the 006 parts lack.
+// Promotion: ReadAccountDataEmailValidated and GetActiveFlags, which the other parts of Promotion and
+// their callers use.
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,8 +1,7 @@
-// Promotion (members joined from 005 Promotion.cs): GetApplicablePromotionList (both 005 overloads),
-// GetBestApplicablePromotionPerRecharge, Get_PromotionPctRecharge, ReadAccountData, ReadPromotionFlags,
-// ReadExpirationData, the multisite name, the level, gender, birthday and created-account
-// filters and the helpers they use, which the 006 parts of Promotion and their callers use and lack.
-// CaculateDataByTerminal and CheckPromotionApplicable are called in their 006 form.
+// Promotion: GetApplicablePromotionList (both overloads), GetBestApplicablePromotionPerRecharge,
+// Get_PromotionPctRecharge, ReadAccountData, ReadPromotionFlags, ReadExpirationData, the multisite name,
+// the level, gender, birthday and created-account filters and the helpers they use, which the other
+// parts of Promotion and their callers use.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -202,7 +201,7 @@ namespace WELVOLIA.Common
             continue;
           }
 
-          // The 006 CaculateDataByTerminal and CheckPromotionApplicable also give and take the coin in and points of the terminals, and the
+          // CaculateDataByTerminal and CheckPromotionApplicable also give and take the coin in and points of the terminals, and the
           // minimum cash in (the recharge itself here, as for the cash in); there are no unpromotioned recharges to check.
           CaculateDataByTerminal(remainingSpentPlayedPerTerminal, data, promoId, out spentForProvider, out playedForProvider, out Currency coininForProvider, out Currency pointsForProvider, SqlTrx);
 
@@ -343,7 +342,7 @@ namespace WELVOLIA.Common
         _str_sql.AppendLine("    FROM   PROMOTIONS                                             ");
         // GetPromotionTypeWhere wraps its ORs in parentheses so the ANDs that follow apply to
         // every type.
-        // The gift promotions (006 Promotions.GeneratePromotionsTypeGift...) are the ones PromotionsCreditTypeGift and
+        // The gift promotions (Promotions.GeneratePromotionsTypeGift...) are the ones PromotionsCreditTypeGift and
         // PromotionsCreditTypeGiftWithoutRequirement count: of any type, with no schedule, with or without requirements
         if (GiftPromotions)
         {
