@@ -16,7 +16,7 @@ namespace WELVOLIA.Common
     CREDIT = 10,
     DEBIT = 11,
     LIMIT_CHECK = 12,
-    // The names the 005 recharge (Accounts.DB_Recharge) gives the card subtypes.
+    // The names the recharge (Accounts.DB_Recharge) gives the card subtypes.
     CREDIT_CARD = CREDIT,
     DEBIT_CARD = DEBIT
   } // CurrencyExchangeSubType

@@ -1,4 +1,4 @@
-// A mobile bank card (joined from 005 MobileBank.cs, which stays out: older copy): the members its callers use.
+// A mobile bank card: the members its callers use.
 using System;
 
 namespace WELVOLIA.Common

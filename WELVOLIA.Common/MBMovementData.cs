@@ -1,4 +1,4 @@
-// One movement of a mobile bank card (joined from 005 MobileBank.cs).
+// One movement of a mobile bank card.
 using System;
 using Bralavia.Constants.Legacy;
 

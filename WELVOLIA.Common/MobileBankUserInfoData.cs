@@ -1,4 +1,4 @@
-// The user and mobile bank card data of a cashier user (joined from 005 MobileBankUserInfo.cs, which stays out: older copy).
+// The user and mobile bank card data of a cashier user.
 using System;
 
 namespace WELVOLIA.Common

@@ -187,7 +187,7 @@ namespace WELVOLIA.Common
     WinningsNoTax = 181,
     WithholdingTax5 = 182,
     StartCardSession = 183,
-    // The movements of the recharge (005 Accounts.DB_Recharge) and its cancellation; no number in the code, so in order.
+    // The movements of the recharge (Accounts.DB_Recharge) and its cancellation; no number in the code, so in order.
     CashInTax = 184,
     TaxCustody = 185,
     TaxProvisions = 186,

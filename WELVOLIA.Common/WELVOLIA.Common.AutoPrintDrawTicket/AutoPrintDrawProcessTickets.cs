@@ -14,9 +14,8 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common.AutoPrintDrawTicket
 {
-  // Moved into the build from 005 AutoPrintDrawTicket/AutoPrintDrawTickets.cs (that file stays out: its other
-  // classes are older copies); fitted to the 006 queue (m_queue_draw_tickets), ticket entry, status
-  // names and Draws.CommonGenerateTickets overload (not a PromoBox generation).
+  // Uses the AutoPrintDrawTickets queue (m_queue_draw_tickets), ticket entry, status names and the
+  // Draws.CommonGenerateTickets overload (not a PromoBox generation).
   /// <summary>
   /// Background producer. It finds recently active accounts, generates their draw tickets and puts
   /// pending-print tickets on the shared queue that the printer threads read from.
@@ -279,7 +278,7 @@ namespace WELVOLIA.Common.AutoPrintDrawTicket
       return false;
     }
 
-    // Queues the tickets still pending print for the printer threads (the name the 006 AutoPrintDrawTickets calls).
+    // Queues the tickets still pending print for the printer threads (the name AutoPrintDrawTickets calls).
     public static Boolean DrawTicketPendingPrintEnqueue()
     {
       return EnqueueDrawTickets();

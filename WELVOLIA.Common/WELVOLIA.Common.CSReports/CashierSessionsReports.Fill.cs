@@ -1,5 +1,5 @@
 // CashierSessionsReports (partial part): FillCashierSessionDataFromDt, the totals of a cashier session by concept
-// from its grouped movements (joined from 005 CSReports/CashierSessionsReports.cs, which takes two parameters).
+// from its grouped movements.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +38,7 @@ namespace WELVOLIA.Common.CSReports
 
         public static void FillCashierSessionDataFromDt(DataRow[] CashierMovementsGrouped, ref Cashier.TYPE_CASHIER_SESSION_STATS CashierSessionData, String FloorDualCurrency)
         {
-            // The floor's currency, when the caller gives one, stands where 005 compared with the national currency
+            // The floor's currency, when the caller gives one, stands in for the national currency
             String _main_currency = String.IsNullOrEmpty(FloorDualCurrency) ? CurrencyExchange.GetNationalCurrency() : FloorDualCurrency;
             Currency ch_split_concept = 0;
             Currency ch_split1 = 0;

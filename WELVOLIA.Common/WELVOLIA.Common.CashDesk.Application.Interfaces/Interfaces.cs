@@ -1,4 +1,4 @@
 namespace WELVOLIA.Common.CashDesk.Application.Interfaces
 {
-  // The namespace that 006's WELVOLIA/CommonA/TerminalDraw/TerminalDraw.cs names in a using line; nothing of it is used yet.
+  // The namespace that TerminalDraw.cs names in a using line; nothing of it is used yet.
 }

@@ -1,4 +1,4 @@
 namespace WELVOLIA.Common.CashDeskDraws.TITA
 {
-  // A namespace that first-commit files name in using lines (TypeValidator.cs, CurrencyDenomination.cs, ...).
+  // A namespace that files of the library name in using lines (TypeValidator.cs, CurrencyDenomination.cs, ...).
 }

@@ -1,4 +1,4 @@
-// Declares the namespace WELVOLIA.Common.Entrances.BaseClasses that first-commit files import; they use no type of it.
+// Declares the namespace WELVOLIA.Common.Entrances.BaseClasses that other files of the library import; they use no type of it.
 namespace WELVOLIA.Common.Entrances.BaseClasses
 {
   internal static class NamespaceDoc

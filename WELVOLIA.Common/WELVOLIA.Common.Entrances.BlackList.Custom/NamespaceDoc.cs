@@ -1,4 +1,4 @@
-// Declares the namespace WELVOLIA.Common.Entrances.BlackList.Custom that first-commit files import; they use no type of it.
+// Declares the namespace WELVOLIA.Common.Entrances.BlackList.Custom that other files of the library import; they use no type of it.
 namespace WELVOLIA.Common.Entrances.BlackList.Custom
 {
   internal static class NamespaceDoc

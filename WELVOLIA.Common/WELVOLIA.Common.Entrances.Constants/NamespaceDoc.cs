@@ -1,4 +1,4 @@
-// Declares the namespace WELVOLIA.Common.Entrances.Constants that first-commit files import; they use no type of it.
+// Declares the namespace WELVOLIA.Common.Entrances.Constants that other files of the library import; they use no type of it.
 namespace WELVOLIA.Common.Entrances.Constants
 {
   internal static class NamespaceDoc

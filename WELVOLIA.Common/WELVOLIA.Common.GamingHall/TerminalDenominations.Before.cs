@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-// TerminalDenominations, part for the MexicoRoute collections (CONVENTIONS rule 5: they use the gaming hall's
+// TerminalDenominations, part for the MexicoRoute collections (they use the gaming hall's
 // class): the denominations the terminal was expected to hold before it was counted.
 namespace WELVOLIA.Common.GamingHall
 {

@@ -1,5 +1,4 @@
-// Label of a report tool text in the GUI language: English (NLS09) or Spanish (NLS10). Moved from
-// 005 GenericReport/LanguageResources.cs (its NLS classes stand in 006 NLS09.cs/NLS10.cs).
+// Label of a report tool text in the GUI language: English (NLS09) or Spanish (NLS10).
 using WELVOLIA.Common;
 
 namespace WELVOLIA.Common.GenericReport

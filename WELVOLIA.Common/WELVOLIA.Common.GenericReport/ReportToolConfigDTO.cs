@@ -1,5 +1,5 @@
 // Configuration of one report tool report (a REPORT_TOOL_CONFIG row): menu, name, stored procedure,
-// sheets, filters, header and footer (from 005 GenericReport/ReportTool.cs).
+// sheets, filters, header and footer.
 using System;
 using Bralavia.Constants.Legacy;
 

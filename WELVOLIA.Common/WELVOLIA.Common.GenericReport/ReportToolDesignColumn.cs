@@ -1,5 +1,4 @@
-// One column of a report tool sheet: its code, label in the GUI language and format (from 005
-// GenericReport/ReportTool.cs).
+// One column of a report tool sheet: its code, label in the GUI language and format.
 namespace WELVOLIA.Common.GenericReport
 {
   public class ReportToolDesignColumn

@@ -1,5 +1,5 @@
 // One filter control of a report tool report: its control type, label, stored procedure parameter
-// and source of items (from 005 GenericReport/ReportTool.cs).
+// and source of items.
 namespace WELVOLIA.Common.GenericReport
 {
   public class ReportToolDesignFilter

@@ -1,5 +1,5 @@
 // The filters of a report tool report: type, controls, label and the variables shown in header and
-// footer (from 005 GenericReport/ReportTool.cs).
+// footer.
 using System;
 
 namespace WELVOLIA.Common.GenericReport

@@ -1,5 +1,4 @@
-// One sheet of a report tool report: its name in the GUI language and its columns (from 005
-// GenericReport/ReportTool.cs).
+// One sheet of a report tool report: its name in the GUI language and its columns.
 namespace WELVOLIA.Common.GenericReport
 {
   public class ReportToolDesignSheetsDTO

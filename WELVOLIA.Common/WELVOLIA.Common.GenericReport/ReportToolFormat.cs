@@ -1,4 +1,4 @@
-// Width, alignment and data type of a report tool column (from 005 GenericReport/ReportTool.cs).
+// Width, alignment and data type of a report tool column.
 using System;
 
 namespace WELVOLIA.Common.GenericReport

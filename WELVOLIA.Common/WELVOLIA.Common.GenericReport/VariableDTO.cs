@@ -1,4 +1,4 @@
-// A variable of a report tool header or footer (from 005 GenericReport/ReportTool.cs).
+// A variable of a report tool header or footer.
 using System;
 
 namespace WELVOLIA.Common.GenericReport

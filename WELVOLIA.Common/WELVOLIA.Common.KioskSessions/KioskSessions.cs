@@ -1,4 +1,4 @@
 namespace WELVOLIA.Common.KioskSessions
 {
-  // The namespace that 006's Misc.cs names in a using line.
+  // The namespace that Misc.cs names in a using line.
 }

@@ -10,7 +10,7 @@ namespace WELVOLIA.Common.MexicoRoute
   {
     //------------------------------------------------------------------------------
     // PURPOSE : The insert or update statement of the cage stock, for a cage vault.
-    //           The first commit's CAGE_STOCK and CHIPS_STOCK name no vault column (CGS_VAULT_ID stands in
+    //           The library's CAGE_STOCK and CHIPS_STOCK SQL names no vault column (CGS_VAULT_ID stands in
     //           CAGE_SESSIONS only), so the stock the statement moves is the one of all vaults.
     //
     public static String GetSqlCommandUpdateCageStock(Boolean FeatureChips_IsCurrencyExchangeTypeChips, Decimal CurDem, Cages.CageOperationType OperationType, Boolean IsCancellMovement, Int32 CageVaultId)

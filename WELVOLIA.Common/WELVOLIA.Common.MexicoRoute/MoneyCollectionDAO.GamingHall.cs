@@ -8,8 +8,8 @@ using Bralavia.Logger;
 using WELVOLIA.Common.GamingHall;
 
 // MoneyCollectionDAO, part for the gaming hall: the gaming hall's MoneyCollection (GamingHall/MoneyCollection.cs)
-// works on the same MONEY_COLLECTIONS rows through this DAO (CONVENTIONS rule 5: one DAO, the fullest, for both
-// copies), but with the gaming hall's MoneyCollectionInfo; these members read and update those rows for it.
+// works on the same MONEY_COLLECTIONS rows through this DAO (one DAO, the fullest, for both
+// classes), but with the gaming hall's MoneyCollectionInfo; these members read and update those rows for it.
 namespace WELVOLIA.Common.MexicoRoute
 {
   internal partial class MoneyCollectionDAO

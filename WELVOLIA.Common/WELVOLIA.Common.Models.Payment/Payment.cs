@@ -1,4 +1,4 @@
 namespace WELVOLIA.Common.Models.Payment
 {
-  // The namespace that 006's Handpays.7.cs names in a using line; nothing of it is used yet.
+  // The namespace that a part of Handpays names in a using line; nothing of it is used yet.
 }

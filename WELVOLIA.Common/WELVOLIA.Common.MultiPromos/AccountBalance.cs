@@ -30,7 +30,7 @@ namespace WELVOLIA.Common.MultiPromos
       this.PromoNotRedeemable = PromoNotRedeemable;
     } // AccountBalance
 
-    // A recharge's balance with the custody provision of its cash-in tax (005 Accounts.DB_Recharge).
+    // A recharge's balance with the custody provision of its cash-in tax (Accounts.DB_Recharge).
     public AccountBalance(Decimal Redeemable, Decimal PromoRedeemable, Decimal PromoNotRedeemable, Decimal CustodyProvision)
       : this(Redeemable, PromoRedeemable, PromoNotRedeemable, 0, false, 0, 0, CustodyProvision, 0, false)
     {

@@ -1,4 +1,4 @@
-// An error reported by the JetScan counter (moved from the 005 JetScanErrorProccesor.cs).
+// An error reported by the JetScan counter.
 using System;
 using Bralavia.Constants.Legacy;
 

@@ -1,5 +1,5 @@
-// PinPadTransactions (partial part): the pin pad's type and the account's level of a transaction, which the 006
-// vouchers and PinPadMapper read and the older 005 copy of the class lacks.
+// PinPadTransactions (part): the pin pad's type and the account's level of a transaction, which the
+// vouchers and PinPadMapper read.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -10,7 +10,7 @@ namespace WELVOLIA.Common.PinPad
 {
   public partial class PinPadTransactions
   {
-    // Members the 006 vouchers and PinPadMapper read (PinPadType, AccountLevel), not in this older copy:
+    // Members the vouchers and PinPadMapper read (PinPadType, AccountLevel):
     // read on first use from the pin pad of the transaction (PINPAD_CASHIER_TERMINALS) and its account (ACCOUNTS).
     private String m_pin_pad_type;
     private Int32? m_account_level;

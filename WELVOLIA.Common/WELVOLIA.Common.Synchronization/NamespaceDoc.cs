@@ -1,4 +1,4 @@
-// Declares the namespace WELVOLIA.Common.Synchronization that the 005 PIN pad terminal files import;
+// Declares the namespace WELVOLIA.Common.Synchronization that the PIN pad terminal files import;
 // they use no type of it.
 namespace WELVOLIA.Common.Synchronization
 {

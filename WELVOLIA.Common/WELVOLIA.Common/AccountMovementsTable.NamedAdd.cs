@@ -1,7 +1,7 @@
 // AccountMovementsTable (part): the Add that the bucket movement factories call with named arguments
-// (operation_id, account_id, ..., m_reason); it adds the row through the full Add of 006 (play
+// (operation_id, account_id, ..., m_reason); it adds the row through the full Add (play
 // session 0; DataBefore given so that the call reaches that Add and not this one). sys_terminal_id
-// is Int64 so that positional calls with an Int32 terminal keep binding to the 006 Add overloads.
+// is Int64 so that positional calls with an Int32 terminal keep binding to the other Add overloads.
 using System;
 using System.Data;
 using Bralavia.Enums;

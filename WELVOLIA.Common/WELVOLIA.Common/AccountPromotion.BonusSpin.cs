@@ -1,4 +1,4 @@
-// AccountPromotion (part): the bonus spin promotions (PM_TYPE BONUS_SPIN_REWARD / _PLAY / _CASHBACK) that the 006
+// AccountPromotion (part): the bonus spin promotions (PM_TYPE BONUS_SPIN_REWARD / _PLAY / _CASHBACK) that
 // AccountPromotionBusinessLogic.cs assigns and voids once per opening day (BonusSpinExpiration) and on demand
 // (AddNewAccountToPromotion):
 //  - GetTotalAssignedPromotion: what the promotion has given this month (the monthly credit of

@@ -1,5 +1,5 @@
 // Accounts (part): AddAccountFlag, one active unit of a flag given to an account (an ACCOUNT_FLAGS row valid from now,
-// with no end, the columns that the first commit's SQL reads: Promotion.GetActiveFlags, JunketsBusinessLogic), with
+// with no end, the columns that the library's other SQL reads: Promotion.GetActiveFlags, JunketsBusinessLogic), with
 // the promotion, user and draw that gave it (AF_PROMOTION_ID, AF_USER_ID, AF_DRAW_ID, named as AF_OPERATION_ID is).
 using System;
 using System.Data;

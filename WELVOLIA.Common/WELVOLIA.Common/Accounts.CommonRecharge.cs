@@ -1,4 +1,4 @@
-// Accounts.CommonRecharge (joined from 005 Accounts.4.cs, which 006 lacks): a cashier recharge of a card
+// Accounts.CommonRecharge: a cashier recharge of a card
 // with its error texts, the operation code it books and the DB_CardCreditAdd form it calls (no tokens).
 using System;
 using System.Data.SqlClient;

@@ -1,6 +1,6 @@
-// Accounts (joined from 005 Accounts.cs, which 006 lacks): DB_AddPromotion, the DB_CardCreditAdd of the
-// recharge input parameters that the 006 DB_CardCreditAdd and the OCL recharge call, and the DB_Recharge
-// overloads the gifts and promotions call; the 006 form carries the promotion tokens on to DB_Recharge.
+// Accounts: DB_AddPromotion, the DB_CardCreditAdd of the recharge input parameters that the other
+// DB_CardCreditAdd and the OCL recharge call, and the DB_Recharge overloads the gifts and promotions call;
+// the form with tokens carries the promotion tokens on to DB_Recharge.
 using System;
 using System.Collections;
 using System.Data;

@@ -1,5 +1,5 @@
-// Accounts.DB_Recharge (joined from 005 Accounts.2.cs, which 006 lacks): the recharge of an account, its
-// account and cashier movements, promotions, cash desk draw and vouchers; 006 hands it the promotion tokens.
+// Accounts.DB_Recharge: the recharge of an account, its account and cashier movements, promotions,
+// cash desk draw and vouchers; the callers hand it the promotion tokens.
 using System;
 using System.Collections;
 using System.Data;
@@ -1135,7 +1135,7 @@ namespace WELVOLIA.Common
             Bralavia.Constants.Legacy.CashDeskDraw.PrizeType _prize_category;
             _prize_category = OutputParameters.CashDeskDrawResult.m_prize_category.m_prize_type;
 
-            // The 006 cash prize categories: the not winner's (005 NoRedeemable) and the winner's (005 Redeemable).
+            // The cash prize categories: the not winner's (NoRedeemable) and the winner's (Redeemable).
             if (_prize_category != Bralavia.Constants.Legacy.CashDeskDraw.PrizeType.Cash_NotWinner)
             {
               //Conditional Cash Prize

@@ -1,4 +1,4 @@
-// Accounts.EvalOperationCode (joined from 005 Accounts.3.cs, which 006 lacks): the operation code of a
+// Accounts.EvalOperationCode: the operation code of a
 // promotion credited to an account, which DB_AddPromotion books.
 using System;
 using System.Data.SqlClient;

@@ -1,5 +1,5 @@
 // Accounts (part): ExistsAccount that also tells whether the account is anonymous (no user type or level 0, the
-// rule of the first commit's PrizeAwards query), as the bucket expiry (Buckets.cs) asks it. A missing account is
+// rule of the PrizeAwards query), as the bucket expiry (Buckets.cs) asks it. A missing account is
 // logged as a warning when LogMissing is set. The form with AnonymousExists, as FoodAndBeverage asks it, can leave
 // the anonymous accounts out.
 using System;

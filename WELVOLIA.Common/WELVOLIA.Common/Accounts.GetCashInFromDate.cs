@@ -1,6 +1,5 @@
-// Accounts.GetCashInFromDate (joined from 005 Accounts_class.cs, which 006 lacks): the cash-in
-// operations of an account from a date on, which the draws code reads (the 006 UndoStatus.None
-// for the 005 OperationUndoStatus.NONE).
+// Accounts.GetCashInFromDate: the cash-in operations of an account from a date on that are not
+// undone (UndoStatus.None), which the draws code reads.
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,7 +1,6 @@
-// Accounts (members joined from 005 Accounts.cs and Accounts_class.cs, which 006 callers use and the
-// 006 parts lack): the look-back window of a chips purchase with cash out, the major prize record of
+// Accounts: the look-back window of a chips purchase with cash out, the major prize record of
 // a cash desk draw, and the maximum devolution with the chips purchase flag (its devolution check is
-// the 006 WELVOLIA.CommonA.Misc one).
+// the WELVOLIA.CommonA.Misc one).
 using System;
 using System.Data.SqlClient;
 using Bralavia.Logger;

@@ -1,4 +1,4 @@
-// Accounts (member joined from 005 Accounts_class.cs): ReadAccountsSessionData, the account counts of the
+// Accounts: ReadAccountsSessionData, the account counts of the
 // mailing's cash information (created in the period, active 30/90/180 days, inactive).
 using System;
 using System.Data;

@@ -1,4 +1,4 @@
-// Accounts (member joined from 005 Accounts_class.cs): SumTodayCashIn, the cash-in of an account since
+// Accounts: SumTodayCashIn, the cash-in of an account since
 // today's opening.
 using System;
 using System.Data;

@@ -1,5 +1,5 @@
 // Accounts.TransferCreditAmounts: the amounts of a credit transfer between two accounts, as the
-// transfer voucher shows them (joined from the 005 copy of Accounts, which 006 lacks).
+// transfer voucher shows them.
 using System;
 
 namespace WELVOLIA.Common

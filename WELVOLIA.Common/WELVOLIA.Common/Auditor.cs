@@ -127,7 +127,7 @@ namespace WELVOLIA.Common
 
     // GUI_AUDIT: one row per line of the entry, the name first (GA_ITEM_ORDER 0) and then the fields in call
     // order, each with its text id and parameters; all rows of the entry share its GA_AUDIT_ID (the next one,
-    // taken under lock in the transaction), audit code, date, GUI, user and computer. The first commit's SQL
+    // taken under lock in the transaction), audit code, date, GUI, user and computer. The library's other SQL
     // names GA_AUDIT_ID, GA_AUDIT_CODE and GA_DATETIME; the other columns are named as those.
     private Boolean DB_Insert(ENUM_GUI GuiId, Int32 UserId, String UserName, String ComputerName,
                               Nullable<DateTime> AuditDateTime, SqlTransaction Trx)

@@ -1,4 +1,4 @@
-// CardData.DB_LinkCard (joined from 005 CardData.3.cs, which 006 lacks): links an external card
+// CardData.DB_LinkCard: links an external card
 // number to a user or account through the LinkCard procedure; UserCard calls it.
 using System;
 using System.Data;

@@ -1,5 +1,5 @@
 // CardData.UpdateJackpotNotifiedStatus: marks the handpay of a site jackpot as notified or pending
-// (joined from the 005 copy of CardData, which 006 lacks; HandPayCommon calls it).
+// (HandPayCommon calls it).
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -5,7 +5,7 @@ using System.Globalization;
 using Bralavia.Constants.Legacy;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
-// CashDeskDrawBusinessLogic, part joined from 005: the winner and complementary (loser) vouchers of a cash desk
+// CashDeskDrawBusinessLogic (part): the winner and complementary (loser) vouchers of a cash desk
 // draw, which the cashier's VoucherBuilder adds after a recharge's summary vouchers.
 namespace WELVOLIA.Common
 {

@@ -1,6 +1,6 @@
 using System;
 
-// CashDeskDrawBusinessLogic, part joined from 005: the titles of the cash desk draw's winner and loser vouchers,
+// CashDeskDrawBusinessLogic (part): the titles of the cash desk draw's winner and loser vouchers,
 // read from the draw's general params (VoucherDrawCashDesk prints them).
 namespace WELVOLIA.Common
 {

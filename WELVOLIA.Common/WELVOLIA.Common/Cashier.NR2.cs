@@ -1,5 +1,5 @@
 // Cashier NR2: the part of a recharge booked as non-redeemable 2, by the cashier's NR2 percentage
-// (m_nr2_pct_random_value, 006 Cashier.7.cs). ClearNR2 resets that percentage before a recharge that
+// (m_nr2_pct_random_value). ClearNR2 resets that percentage before a recharge that
 // must carry no NR2 (gaming tables tournament payments).
 using System;
 using Bralavia.Logger;

@@ -6,7 +6,7 @@ namespace WELVOLIA.Common
   public partial class Cashier
   {
     // TYPE_CASHIER_SESSION_STATS (partial part): the totals that CSReports.CashierSessionsReports.FillCashierSessionDataFromDt
-    // (joined from 005) fills from the grouped movements of the session, for the session reports and vouchers.
+    // fills from the grouped movements of the session, for the session reports and vouchers.
     public partial class TYPE_CASHIER_SESSION_STATS
     {
       public Currency a_refund_cards_usage;

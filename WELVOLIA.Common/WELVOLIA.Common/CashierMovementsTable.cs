@@ -132,7 +132,7 @@ namespace WELVOLIA.Common
     } // AddExchangeCreditLine
 
     //------------------------------------------------------------------------------
-    // PURPOSE: The movement of the currency exchange a recharge is paid with (005 Accounts.DB_Recharge): the
+    // PURPOSE: The movement of the currency exchange a recharge is paid with (Accounts.DB_Recharge): the
     //          amount in the currency and payment type it came in, the net amount in the national currency
     //          as aux amount, the tax as an amount that leaves with it, the operation's code as its detail.
     //

@@ -7,7 +7,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {
-  // WELVOLIA.Common.Currency (from 005 Format.cs): a money amount with its ISO code and culture formatting.
+  // WELVOLIA.Common.Currency: a money amount with its ISO code and culture formatting.
   public struct Currency: ICloneable
   {
 

@@ -1,6 +1,6 @@
 using System;
 
-// CurrencyIsoType, part added: 001 (Bralavia.CommonExtended.CurrencyIsoType) and 006 hold the same currency key
+// CurrencyIsoType (part): Bralavia.CommonExtended.CurrencyIsoType and this one hold the same currency key
 // (ISO code and exchange type); code of one side hands it to code of the other (the voucher factories, the cage and
 // gaming hall code), so each converts to the other with the same ISO code and type.
 namespace WELVOLIA.Common

@@ -2,8 +2,7 @@ using System;
 using System.IO;
 using Bralavia.Logger;
 
-// Email: an HTML report sent by mail, built like a voucher (joined from 005 Draw.cs, which stays out as an
-// older copy of DrawOffer, DrawOfferList and CoinInReport).
+// Email: an HTML report sent by mail, built like a voucher.
 namespace WELVOLIA.Common
 {
   public class Email : Voucher

@@ -6,7 +6,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {
-  // WELVOLIA.Common.Format (from 005 Format.cs): date, number and currency text helpers.
+  // WELVOLIA.Common.Format: date, number and currency text helpers.
   public class Format
   {
     public const string FEBRUARY_28 = "28/02";

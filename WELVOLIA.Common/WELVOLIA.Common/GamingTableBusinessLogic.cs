@@ -129,7 +129,7 @@ namespace WELVOLIA.Common
     //------------------------------------------------------------------------------
     // PURPOSE: Reads a seat of a table with its player and the play session not yet closed on it.
     //          The seat is always given back initialized, even when the read fails.
-    //          GT_SEATS has no seat id column in the first commit's SQL (GTS_GAMING_TABLE_ID, GTS_TERMINAL_ID,
+    //          GT_SEATS has no seat id column in the library's SQL (GTS_GAMING_TABLE_ID, GTS_TERMINAL_ID,
     //          GTS_ACCOUNT_ID): the seat is found by its play session (GTPS_SEAT_ID), and its GT_SEATS row
     //          (virtual terminal) by the table and the player's account. No open play session: false.
     //

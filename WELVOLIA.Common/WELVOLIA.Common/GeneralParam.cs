@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace WELVOLIA.Common
 {
-  // The part of GeneralParam (005 General_Param.cs) that holds the local payment system and venue
+  // The part of GeneralParam that holds the local payment system and venue
   // copies of the parameters, filled by GeneralParamDictionaryFactory and read by GeneralParamService.
   public static partial class GeneralParam
   {

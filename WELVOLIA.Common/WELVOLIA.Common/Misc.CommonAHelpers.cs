@@ -8,8 +8,8 @@ using WELVOLIA.Common.Entrances.Enums;
 
 namespace WELVOLIA.Common
 {
-  // Misc: the helpers that code under WELVOLIA.Common reaches as
-  // "Misc." and that the older class lacks; they hand on to WELVOLIA.CommonA.Misc, which holds them.
+  // Misc: the helpers that code under WELVOLIA.Common reaches as "Misc."; they hand on to
+  // WELVOLIA.CommonA.Misc, which holds them.
   public static partial class Misc
   {
     public static String ReadGeneralParams(String Group, String Subject, SqlTransaction Trx)

@@ -6,7 +6,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {
-  // WELVOLIA.Common.Number (from 005 Format.cs): a whole number shown with group separators.
+  // WELVOLIA.Common.Number: a whole number shown with group separators.
   public struct Number
   {
     Int64 m_value;

@@ -577,7 +577,7 @@ namespace WELVOLIA.Common
       return false;
     } // DB_UpdateMaxDevolution
 
-    // Joined from 005 OperationUndo.cs: whether the operation has a start or end card session
+    // Whether the operation has a start or end card session
     // account movement.
     private static Boolean HasTerminalDeskDrawPlaySession(Int64 OperationId, SqlTransaction Trx)
     {
@@ -603,7 +603,7 @@ namespace WELVOLIA.Common
       return _count > 0;
     } // HasTerminalDeskDrawPlaySession
 
-    // Joined from 005 OperationUndo.cs: the currency, amount and gaming table session of a chips
+    // The currency, amount and gaming table session of a chips
     // purchase or sale, from its first matching cashier movement; false when there is none.
     private static Boolean GetValuesToUndoChipsOperation(Int64 OperationId, out CurrencyIsoType IsoType, out Decimal IsoAmount, out Int64 GamingTableSessionId, SqlTransaction Trx)
     {

@@ -1,5 +1,5 @@
 // OperationUndo (part): the shorter UndoOperation overloads the callers use; they hand on to the
-// full UndoOperation of 006 OperationUndo.3.cs.
+// full UndoOperation.
 using System;
 using System.Collections;
 using System.Data.SqlClient;

@@ -1,4 +1,4 @@
-// OperationVoucherParams (005, part): the width of the voucher printer's paper, which the gaming hall's collection
+// OperationVoucherParams (part): the width of the voucher printer's paper, which the gaming hall's collection
 // vouchers give their parameters in place of a copy count.
 using System;
 

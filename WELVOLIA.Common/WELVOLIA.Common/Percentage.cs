@@ -6,7 +6,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {
-  // WELVOLIA.Common.Percentage (from 005 Format.cs): a fraction shown as a percentage.
+  // WELVOLIA.Common.Percentage: a fraction shown as a percentage.
   public struct Percentage
   {
     Decimal m_value;
@@ -25,7 +25,7 @@ namespace WELVOLIA.Common
       return rhs.m_value;
     }
 
-    // The same value as an amount (006 AccountsRedeem multiplies a tax percentage by the prize as Currency).
+    // The same value as an amount (AccountsRedeem multiplies a tax percentage by the prize as Currency).
     public static explicit operator Currency(Percentage rhs)
     {
       return (Currency)rhs.m_value;

@@ -6,7 +6,7 @@ using Bralavia.Logger;
 
 namespace WELVOLIA.Common
 {
-  // WELVOLIA.Common.Points (from 005 Format.cs): loyalty points shown without decimals.
+  // WELVOLIA.Common.Points: loyalty points shown without decimals.
   public struct Points : ICloneable
   {
     Decimal m_value;

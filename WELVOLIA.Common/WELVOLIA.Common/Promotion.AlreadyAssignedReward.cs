@@ -1,5 +1,5 @@
-// Promotion (part): CalculateAlreadyAssignedReward, the coin in and points that the 006 CheckPromotionApplicable
-// (Promotion.2.cs) takes off the input before its minimum and step checks, read from the rewards of the day.
+// Promotion (part): CalculateAlreadyAssignedReward, the coin in and points that CheckPromotionApplicable
+// takes off the input before its minimum and step checks, read from the rewards of the day.
 using System;
 using System.Data;
 using System.Data.SqlClient;

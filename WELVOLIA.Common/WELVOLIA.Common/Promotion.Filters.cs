@@ -1,7 +1,7 @@
-// Promotion (part): what the 006 CheckPromotionApplicable (Promotion.2.cs) and the activation (AccountPromotion.5.cs)
-// call and no part holds: the multisite dates with the assigned name, the flag filter with its all/any requirement
-// (PM_FLAG_REQUIRE: false = every required flag, the 005 rule; true = any one of them), the required flags met,
-// the awarded flags given to the account, the "no filter" names and PromotionType.MANUAL (Promotion.7).
+// Promotion (part): what CheckPromotionApplicable and the activation (AccountPromotion)
+// call: the multisite dates with the assigned name, the flag filter with its all/any requirement
+// (PM_FLAG_REQUIRE: false = every required flag; true = any one of them), the required flags met,
+// the awarded flags given to the account, the "no filter" names and PromotionType.MANUAL.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -27,7 +27,7 @@ namespace WELVOLIA.Common
     } // PromotionType
 
     // Holder levels as IsLevelSelected counts them, left to right in the 5-character level filter: the anonymous
-    // account (bit 0 of the filter) is the last character, 4 (the number 005 passed)
+    // account (bit 0 of the filter) is the last character, 4
     public enum ACCOUNT_HOLDER_LEVEL
     {
       ANONYMOUS = 4,
@@ -89,8 +89,8 @@ namespace WELVOLIA.Common
     } // GetMultiSitePromotionDates
 
     /// <summary>
-    /// The flag filter with its requirement: FlagRequireAny false asks every required flag at least PF_FLAG_COUNT times
-    /// (the rule of 005), true asks any one of them. No required flag always passes.
+    /// The flag filter with its requirement: FlagRequireAny false asks every required flag at least PF_FLAG_COUNT times,
+    /// true asks any one of them. No required flag always passes.
     /// </summary>
     public static Boolean CheckAccountFlagsPromoFilter(Int64 accountId, DataTable required, DataTable accountFlags, Boolean FlagRequireAny, SqlTransaction transaction)
     {
@@ -149,7 +149,7 @@ namespace WELVOLIA.Common
     } // CheckRequiredPromotionFlags
 
     /// <summary>
-    /// Gives the account each awarded flag PF_FLAG_COUNT times (one ACCOUNT_FLAGS row per unit, as 005 did).
+    /// Gives the account each awarded flag PF_FLAG_COUNT times (one ACCOUNT_FLAGS row per unit).
     /// </summary>
     public static Boolean AddFlagsToAccount(DataTable awardedFlags, Int64 accountId, Int64 promoId, Int64 userId, SqlTransaction transaction)
     {

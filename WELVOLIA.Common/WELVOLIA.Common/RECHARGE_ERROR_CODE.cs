@@ -15,7 +15,7 @@ namespace WELVOLIA.Common
     DRAW_NOT_SAVED = 8,
     DRAW_SERVER_NOT_AVAILABLE = 9,
     DRAW_UNHANDLED_ERROR = 10,
-    // The reasons the 005 recharge (Accounts.DB_Recharge) gives; no number in the code, so in order.
+    // The reasons the recharge (Accounts.DB_Recharge) gives; no number in the code, so in order.
     ERROR_NOTE_ACCEPTOR_WITH_CAGE_DISABLED = 11,
     ERROR_DAILY_RECHARGE_LIMIT_EXCEEDED = 12,
     ERROR_ACCOUNT_GLOBAL_MAX_ALLOWED_CASH_IN_COUNT_EXCEEDED = 13,
@@ -26,7 +26,7 @@ namespace WELVOLIA.Common
     ERROR_RECHARGE_WITH_WITHOLDING = 18,
     ERROR_RECHARGE_WITH_CASH_CLOSED = 19,
     ERROR_PRIZE_TOO_BIG = 20,
-    // The 005 recharge's names of the refusals GiftInstance explains (out of the gaming day, over the limit, AML).
+    // The recharge's names of the refusals GiftInstance explains (out of the gaming day, over the limit, AML).
     ERROR_RECHARGE_OUT_GAMING_DAY = OUT_GAMING_DAY,
     ERROR_RECHARGE_LIMIT_EXCEEDED = LIMIT_EXCEEDED,
     ERROR_AML_RECHARGE_NOT_AUTHORIZED = MAX_ALLOWED_RECHARGE_LIMIT_EXCEEDED,

@@ -6,7 +6,7 @@ using System.Resources;
 
 namespace WELVOLIA.Common
 {
-  // The part of Resource (005 Resource.cs) that gives every text of one culture, by name (EGMsImport
+  // The part of Resource that gives every text of one culture, by name (EGMsImport
   // looks the Excel column headers up among them).
   public static partial class Resource
   {

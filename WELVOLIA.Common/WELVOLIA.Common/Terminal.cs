@@ -35,8 +35,8 @@ namespace WELVOLIA.Common
       public String Position;
       public String MachineId;
       public Int32 HostId;
-      public Decimal PvPointsMultiplier;  // not read: no provider column for it in the first commit's SQL
-      public Boolean PvSiteJackpot;  // not read: no provider column for it in the first commit's SQL
+      public Decimal PvPointsMultiplier;  // not read: no provider column for it in the library's SQL
+      public Boolean PvSiteJackpot;  // not read: no provider column for it in the library's SQL
     } // TerminalInfo
 
     // CreditsPlayMode: the order in which a play spends the account's credits (MultiPromos.Trx_UpdatePlayedAndWon).

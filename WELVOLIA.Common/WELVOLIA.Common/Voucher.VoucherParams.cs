@@ -1,4 +1,4 @@
-// Voucher (005, part): the voucher's parameters as a property, which the gaming hall's collection vouchers set.
+// Voucher (part): the voucher's parameters as a property, which the gaming hall's collection vouchers set.
 using System;
 
 namespace WELVOLIA.Common

@@ -1,4 +1,4 @@
-// VoucherBuilder (part): the forms that take the voucher DTOs the 006 factories build (VoucherGiftRequestFactory,
+// VoucherBuilder (part): the forms that take the voucher DTOs the factories build (VoucherGiftRequestFactory,
 // VoucherGiftCancellationFactory, VoucherBuilderPromoLostFactory, VoucherBuilderUndoOperationFactory,
 // VoucherBuilderCashOutFactory), as GiftInstance, AccountsRedeem, the operation undo, handpays and tournament prizes
 // call them inside namespace WELVOLIA.Common; each hands its fields on to the VoucherBuilder method of the same job.

@@ -3,8 +3,8 @@ using System.Data;
 using System.Data.SqlClient;
 using Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic;
 
-// VoucherPromoLost, part added for the 006 cashier VoucherBuilder.PromoLost, which passes the operation id first;
-// the voucher is the 005 one, given the id (the voucher base takes the operation's code from it when the caller's is NOT_SET).
+// VoucherPromoLost (part): the form the cashier VoucherBuilder.PromoLost calls, which passes the operation id first;
+// the voucher is the usual one, given the id (the voucher base takes the operation's code from it when the caller's is NOT_SET).
 namespace WELVOLIA.Common
 {
   public partial class VoucherPromoLost

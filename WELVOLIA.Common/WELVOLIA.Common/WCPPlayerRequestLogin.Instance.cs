@@ -1,5 +1,5 @@
 // WCPPlayerRequestLogin (instance login): the kiosk login by track data and PIN that
-// WCPPlayerRequest calls on an instance (joined from the 005 copy, which 006 lacks).
+// WCPPlayerRequest calls on an instance.
 using System;
 
 namespace WELVOLIA.Common

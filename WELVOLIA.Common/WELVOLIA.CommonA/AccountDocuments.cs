@@ -1,6 +1,5 @@
 // AccountDocuments: the scanned documents of an account (AD_DATA of ACCOUNT_DOCUMENTS, a
-// compressed DocumentList) and whether the customer signed the reception agreement. Save and Load
-// are the 005 ones (005 AccountDocuments.cs, which stays out) on the 006 DocumentList.
+// compressed DocumentList) and whether the customer signed the reception agreement.
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,5 +1,5 @@
 // Misc (part): the split concept amount a recharge moves from split A to split B, and the tax custody
-// voucher mode of the recharge (005 Accounts.DB_Recharge and AmountInput call both).
+// voucher mode of the recharge (Accounts.DB_Recharge and AmountInput call both).
 using System;
 using WELVOLIA.Common;
 

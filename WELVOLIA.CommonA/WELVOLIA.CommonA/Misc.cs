@@ -8,7 +8,7 @@ using WELVOLIA.Common;
 namespace WELVOLIA.CommonA
 {
   // Misc: the shared helpers of the common library (general params, site modes, opening dates, logging).
-  // The members that the older WELVOLIA.Common.Misc (005) already holds hand on to it.
+  // The members that WELVOLIA.Common.Misc holds hand on to it.
   public static partial class Misc
   {
     // The kind of promotion asked for when promotions are assigned to an account.

@@ -1,4 +1,4 @@
-// MultiPromos (part): what a recharge (005 Accounts.DB_Recharge) does to the account's play session and
+// MultiPromos (part): what a recharge (Accounts.DB_Recharge) does to the account's play session and
 // promotions before it credits the money: the open session's played and won, and the promotions' withhold.
 using System;
 using System.Data;

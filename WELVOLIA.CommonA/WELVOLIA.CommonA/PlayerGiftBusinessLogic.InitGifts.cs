@@ -3,9 +3,9 @@ using System.Data;
 
 namespace WELVOLIA.CommonA
 {
-  // PlayerGiftBusinessLogic (gift tables part): the empty gift tables that GetPlayerGifts fills, joined from
-  // 005_WELVOLIACommon/src/PlayerGiftBusinessLogic.cs (the 006 class lacks it), with the columns of the 006
-  // AsignValuesToRow in its order and the names of the 006 gift query that the filter, the sort and Gift read.
+  // PlayerGiftBusinessLogic (gift tables part): the empty gift tables that GetPlayerGifts fills, with the
+  // columns of AsignValuesToRow in its order and the names of the gift query that the filter, the sort and
+  // Gift read.
   public static partial class PlayerGiftBusinessLogic
   {
     public static DataSet InitGifts()

@@ -1,4 +1,4 @@
-// Declares the namespace WELVOLIA.Entrances.BlackList.Model.GlobalBlacklist that first-commit files import; they use no type of it.
+// Declares the namespace WELVOLIA.Entrances.BlackList.Model.GlobalBlacklist that other files of the library import; they use no type of it.
 namespace WELVOLIA.Entrances.BlackList.Model.GlobalBlacklist
 {
   internal static class NamespaceDoc
