@@ -1,5 +1,5 @@
 // Cashier (part): the cashier session of a gaming terminal, through the cashier terminal bound to
-// it (CASHIER_TERMINALS.CT_TERMINAL_ID), as Cashier.7 finds it.
+// it (CASHIER_TERMINALS.CT_TERMINAL_ID), as the rest of Cashier finds it.
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,4 +1,4 @@
-// Reads the report tool configurations (ReportToolConfigService); MailingInstance.5.cs reads one
+// Reads the report tool configurations (ReportToolConfigService); MailingInstance reads one
 // report's configuration through it.
 using System;
 

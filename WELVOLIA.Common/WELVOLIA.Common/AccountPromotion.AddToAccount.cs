@@ -1,6 +1,6 @@
 // AccountPromotion (part): the public AddPromotionToAccount that the recharge, gift and point promotions
 // call: one new row of the promotion in the account promotions table, awarded or not, filled by the
-// private AddPromotionToAccount of AccountPromotion.3.cs.
+// private AddPromotionToAccount of AccountPromotion.
 using System;
 using System.Data;
 

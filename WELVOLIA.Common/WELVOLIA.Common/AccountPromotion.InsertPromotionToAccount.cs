@@ -1,7 +1,7 @@
 // AccountPromotion (part): InsertPromotionToAccount, what the cash desk draws (CashDeskDrawBusinessLogic) and the
 // terminal draw's promo game (TerminalDraw) call to put a promotion row for the account in the table of promotions
 // to insert, awarded or not, with the recharge's main promotion; the row is filled by the private
-// AddPromotionToAccount of AccountPromotion.3.cs. The terminal draw also gives the unique id of the row it stands for.
+// AddPromotionToAccount of AccountPromotion. The terminal draw also gives the unique id of the row it stands for.
 using System;
 using System.Data;
 

@@ -1,6 +1,6 @@
 // AccountPromotion (part): PromotionAction, what a system action does to one account promotion row, writing its
 // account and cashier movements and giving back the balance it moved. Nested in AccountPromotion, as its callers
-// name it (AccountsRedeem, TITO Utils: new AccountPromotion.PromotionAction(...); AccountPromotion.2 unqualified).
+// name it (AccountsRedeem, TITO Utils: new AccountPromotion.PromotionAction(...); AccountPromotion itself unqualified).
 using System;
 using System.Data;
 using System.Data.SqlClient;

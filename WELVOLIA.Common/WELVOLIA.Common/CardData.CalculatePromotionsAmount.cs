@@ -10,7 +10,7 @@ namespace WELVOLIA.Common
 {
   public partial class CardData
   {
-    // ACP_PROMO_TYPE of the cover coupons (the number CommonA multipromos.cs and 005 Accounts.2.cs give)
+    // ACP_PROMO_TYPE of the cover coupons (the number MultiPromos and Accounts.DB_Recharge give)
     private const Int32 PROMO_TYPE_COVER_COUPON = 2;
 
     /// <summary>

@@ -119,7 +119,7 @@ namespace WELVOLIA.Common
     } // ISO2ToCountryId
 
     // The ISO2 code of an ISO3 country code (USA -> US), from the framework's region list; empty
-    // when the code is unknown. (Added by players2: Handpays and the blacklist delegates call it.)
+    // when the code is unknown. (Handpays and the blacklist delegates call it.)
     public static String ISO3toISO2(String Iso3)
     {
       if (String.IsNullOrEmpty(Iso3))

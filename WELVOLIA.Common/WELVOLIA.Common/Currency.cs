@@ -99,7 +99,7 @@ namespace WELVOLIA.Common
       return new Currency { m_value = cur.m_value * (Decimal)integer };
     }
 
-    // new Currency(Amount): ProbabilityDraws, CardData.2, Promotion.2 build amounts this way.
+    // new Currency(Amount): ProbabilityDraws, CardData, Promotion build amounts this way.
     public Currency(Decimal Value)
     {
       m_value = Value;

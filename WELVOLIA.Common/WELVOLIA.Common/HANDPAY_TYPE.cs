@@ -1,7 +1,7 @@
 namespace WELVOLIA.Common
 {
-  // HANDPAY_TYPE: kind of a handpay (HANDPAYS.HP_TYPE). The members and numbers of the 005 copy
-  // (005_WELVOLIACommon/src/HANDPAY_TYPE.cs) are kept; the names that 006 adds follow them.
+  // HANDPAY_TYPE: kind of a handpay (HANDPAYS.HP_TYPE). The members and numbers of the older copy
+  // of HANDPAY_TYPE are kept; the names that the newer code adds follow them.
   // HANDPAY (10), PROGRESSIVE_JP (30), CANCELLED_PROMOTION (999), MANUAL_PROMOTION (1000) and
   // MANUAL_TOWIN_ADJUSTMENT (1001) take the numbers PaymentTicket's comments give them.
   public enum HANDPAY_TYPE
@@ -38,7 +38,7 @@ namespace WELVOLIA.Common
     MANUAL_HANDPAY_JACKPOT = MANUAL_JACKPOT,
     MANUAL_OTHER = MANUAL_OTHERS,
 
-    // Kinds that only 006 names
+    // Kinds that only the newer code names
     NONE = -2,
     NO_TYPE = -1,
     CALL_ATTENDANT = 3,

@@ -1,7 +1,7 @@
 // Type of a mailing programming (MAILING_PROGRAMMING.MP_TYPE / MAILING_INSTANCES.MI_TYPE). Numbers
 // from the comments of Mailing.cs's switch ("STATISTICS: // 1", "EMAIL_VALIDATION: // 17", ...);
 // the second names of one report share its number; report tool mailings are REPORT_TOOL + report id
-// (MailingInstance.5.cs: m_type - 100), below REPORT_TOOL_LIMIT.
+// (MailingInstance: m_type - 100), below REPORT_TOOL_LIMIT.
 namespace WELVOLIA.Common
 {
   public enum MAILING_PROGRAMMING_TYPE

@@ -1,6 +1,6 @@
 // OperationCode: the code of an account operation (ACCOUNT_OPERATIONS.AO_CODE), also the key of the operation voucher parameters.
-// 13 to 16 are the gaming-table (chips) operations: 006 Cashier.2.cs splits its cage report with ao_code IN (13,14,15,16),
-// the chips operations 006 FlashReport.cs names (sale, purchase, sale with recharge, purchase total cash out); the rest in order.
+// 13 to 16 are the gaming-table (chips) operations: the Cashier cage report splits with ao_code IN (13,14,15,16),
+// the chips operations FlashReport.cs names (sale, purchase, sale with recharge, purchase total cash out); the rest in order.
 namespace WELVOLIA.Common
 {
   public enum OperationCode

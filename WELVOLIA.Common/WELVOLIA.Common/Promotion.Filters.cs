@@ -20,7 +20,7 @@ namespace WELVOLIA.Common
       PROMOTION_AGE_FILTER_ALL = 0,
     } // PROMOTION_AGE_FILTER
 
-    // The promotion kind as Promotion.7 names it in its PM_TYPE parameter (the number of PROMOTION_TYPE.MANUAL)
+    // The promotion kind as Promotion names it in its PM_TYPE parameter (the number of PROMOTION_TYPE.MANUAL)
     public enum PromotionType
     {
       MANUAL = 0,

@@ -1,4 +1,4 @@
-// Promotion.LogPromotionMessage: the trace of how a promotion is checked and applied (Promotion.2.cs
+// Promotion.LogPromotionMessage: the trace of how a promotion is checked and applied (Promotion
 // writes every step of CheckPromotionApplicable with it), sent to the log as a message.
 using System;
 using Bralavia.Logger;

@@ -1,5 +1,5 @@
 // Promotion (part): the account's play and recharges a promotion is measured against, over the window a
-// PeriodOfStudyDateFilter gives (promotion.6 and Promotion.3 build it): from LowerLimit (today's opening less the
+// PeriodOfStudyDateFilter gives (Promotion builds it): from LowerLimit (today's opening less the
 // configured hours) or, with the period of study on, inside the study period(s) (and from LowerLimit too unless the
 // period is accumulated), in the day schedule(s) when they are set (a schedule whose start equals its end is the
 // whole day).
@@ -7,7 +7,7 @@
 // callers read by position: 0 TERMINAL_ID, 1 SPENT_REMAINING, 2 PLAYED_AMOUNT, 3 POINTS_AMOUNT, 4 DELTA_SPENT_USED (0,
 // set by UpdateSpentUsedInPromotion), 5 PLAY_SESSION_ID (0 per terminal), 6 PROVIDER_ID, 7 GT_PLAYED_AMOUNT (the played
 // of sessions held at gaming tables, GT_PLAY_SESSIONS). PLAYED_AMOUNT is the played of the other sessions.
-// GetLastUnpromotionedRecharges: the 005 query of the recharges not yet promoted (after the last promoted operation and
+// GetLastUnpromotionedRecharges: the query of the recharges not yet promoted (after the last promoted operation and
 // the last cash out), in the window, without the operation being promoted now; the total and the smallest recharge.
 using System;
 using System.Data;

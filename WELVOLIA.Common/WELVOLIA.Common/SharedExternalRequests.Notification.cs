@@ -1,5 +1,5 @@
 // SharedExternalRequests (part): the form of the pending notification call that the handpay authorization
-// (Handpays.5.cs) appends to its HANDPAYS statement, naming the handpay status and what the notification returns.
+// (Handpays) appends to its HANDPAYS statement, naming the handpay status and what the notification returns.
 using System;
 using System.Text;
 

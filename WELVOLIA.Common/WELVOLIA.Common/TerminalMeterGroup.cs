@@ -1,5 +1,5 @@
-// TerminalMeterGroup: holds the ResultCode that ITerminalMeterGroup.UpdateMeters returns; it stands so that
-// ITerminalMeterGroup.cs compiles (nothing implements the interface), its codes the plain OK and ERROR in order.
+// TerminalMeterGroup: holds the ResultCode that ITerminalMeterGroup.UpdateMeters returns; nothing implements
+// the interface, so its codes are the plain OK and ERROR in order.
 namespace WELVOLIA.Common
 {
   public class TerminalMeterGroup

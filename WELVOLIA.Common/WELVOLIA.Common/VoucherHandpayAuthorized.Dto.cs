@@ -1,5 +1,5 @@
 // VoucherHandpayAuthorized (part): the voucher built from the DTO that VoucherHandpayAuthorizedFactory fills, as the
-// handpay authorization (Handpays.5.cs) makes it, with the local payment system's voucher id where it printed it.
+// handpay authorization (Handpays) makes it, with the local payment system's voucher id where it printed it.
 using System;
 using System.Data.SqlClient;
 

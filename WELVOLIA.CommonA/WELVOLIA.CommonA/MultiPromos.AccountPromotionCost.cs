@@ -1,6 +1,6 @@
 // MultiPromos (part): Trx_AccountPromotionCost, the account's promotion cost base (ACCOUNTS.AC_PROMO_INI_RE_BALANCE,
-// the redeemable balance that the non-redeemable promotions are measured against; AccountPromotion.2 reads it back,
-// TITO Utils lowers it on a withdrawal). The steps come from the callers: a recharge adds to it (005 Accounts.2:
+// the redeemable balance that the non-redeemable promotions are measured against; AccountPromotion reads it back,
+// TITO Utils lowers it on a withdrawal). The steps come from the callers: a recharge adds to it (Accounts.DB_Recharge:
 // "the cost grows by split A") or resets it, a redeem lowers it by the refund then resets it to what is left, the
 // first non-redeemable promotion sets it to the redeemable balance held before.
 using System;
