@@ -1,4 +1,4 @@
-// Cashier (partial part): the pin pad settings PinPadExtern reads: the pin pad enabled flag and whether the
+// Cashier (part): the pin pad settings PinPadExtern reads: the pin pad enabled flag and whether the
 // cashier terminal drives an external pin pad (PINPAD_CASHIER_TERMINALS).
 using System;
 using System.Collections.Generic;

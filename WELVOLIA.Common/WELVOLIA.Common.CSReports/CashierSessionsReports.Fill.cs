@@ -1,4 +1,4 @@
-// CashierSessionsReports (partial part): FillCashierSessionDataFromDt, the totals of a cashier session by concept
+// CashierSessionsReports (part): FillCashierSessionDataFromDt, the totals of a cashier session by concept
 // from its grouped movements.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// PinPadTransactions (partial part): whether the selected cashier sessions had pin-pad operations, counting only the
+// PinPadTransactions (part): whether the selected cashier sessions had pin-pad operations, counting only the
 // sessions of the given venues (a comma-separated list of venue ids), as the session report filtered by venue asks.
 using System;
 using System.Collections.Generic;

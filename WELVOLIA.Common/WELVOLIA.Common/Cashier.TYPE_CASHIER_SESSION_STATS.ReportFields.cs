@@ -5,7 +5,7 @@ namespace WELVOLIA.Common
 {
   public partial class Cashier
   {
-    // TYPE_CASHIER_SESSION_STATS (partial part): the totals that CSReports.CashierSessionsReports.FillCashierSessionDataFromDt
+    // TYPE_CASHIER_SESSION_STATS (part): the totals that CSReports.CashierSessionsReports.FillCashierSessionDataFromDt
     // fills from the grouped movements of the session, for the session reports and vouchers.
     public partial class TYPE_CASHIER_SESSION_STATS
     {

@@ -1,4 +1,4 @@
-// CurrencyExchange (partial part): the per-currency amounts of a cashier session (CurrencyIsoType keys) in the order
+// CurrencyExchange (part): the per-currency amounts of a cashier session (CurrencyIsoType keys) in the order
 // of the currency configuration, as FillCashierSessionDataFromDt keeps the session balance.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The mailing report writers of ExcelConversion (partial part): each writes the data set of one
+// The mailing report writers of ExcelConversion (part): each writes the data set of one
 // report into a workbook through the SpreadsheetGear replacement: the report's title, the header
 // rows the mailing gives (site, generated, ...), its period, then every table of the data set with
 // a row of column names above its rows.

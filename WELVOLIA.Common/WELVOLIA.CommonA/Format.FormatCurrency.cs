@@ -1,4 +1,4 @@
-// Format (partial part): an amount as text the way the Currency struct writes it, with or without the currency
+// Format (part): an amount as text the way the Currency struct writes it, with or without the currency
 // symbol (the gift names PlayerGiftBusinessLogic builds for a points redemption).
 using System;
 using WELVOLIA.Common;

@@ -55,7 +55,7 @@ namespace WELVOLIA.CommonA
     // Prize computation mode 2 (WithoutDevolution) of Cashier.PrizeComputationMode.
     public static Boolean PrizeComputationWithoutDevolution()
     {
-      return GeneralParam.GetInt32("Cashier", "PrizeComputationMode", 0) == 2;
+      return GeneralParam.GetInt32("Cashier", "PrizeComputationMode", 0) == (Int32)PrizeComputationMode.WithoutDevolution;
     } // PrizeComputationWithoutDevolution
 
     public static PlayModeState PlayMode()
