@@ -1,7 +1,7 @@
 // Constants of the KisanNewton30 note counter: the codes of the commands the scanner sends.
-// The first commit names these constants only (CONST_KISAN.COMMANDS.X_CODE passed to SendCommand); no comment, constant or
-// 005 copy gives their values or the counter's frame, so the codes are one letter each in the order of their names, and the
-// frame marks are those of the code's other serial counter (005 JetScan4091: STX 0x02, ETX 0x03, ACK 0x06, NACK 0x15).
+// The code names these constants only (CONST_KISAN.COMMANDS.X_CODE passed to SendCommand); no comment, constant or
+// older copy gives their values or the counter's frame, so the codes are one letter each in the order of their names, and the
+// frame marks are those of the code's other serial counter (JetScan4091: STX 0x02, ETX 0x03, ACK 0x06, NACK 0x15).
 namespace WELVOLIA.Common.NoteScanner.Scanners.KisanNewton30.Constants
 {
   public static class CONST_KISAN

@@ -5,7 +5,7 @@ using WELVOLIA.Common.ExternalPaymentAndSaleValidation;
 namespace WELVOLIA.CommonA
 {
   // Misc: the helpers that take types of other parts of the library (the cash desk overview
-  // voucher, the external payment and sale validation), kept apart so the rest of Misc builds without them.
+  // voucher, the external payment and sale validation).
   public static partial class Misc
   {
     // The last request and answer of the external payment and sale validation web service.
