@@ -3,7 +3,7 @@ using System;
 namespace WELVOLIA.Common.EGMMeterAdjustment
 {
   // EGMSasMetersHistoryAdjustment: the adjustments a meters history record carries, one bit each. The bits of
-  // the 005 copy (nested in 005 EGMMeterAdjustmentCommon) are kept, NEW_METERS_TIME being its NEW_METERS;
+  // the older copy (nested in the older EGMMeterAdjustmentCommon) are kept, NEW_METERS_TIME being its NEW_METERS;
   // the kinds it lacks take the next bits in order.
   [Flags]
   public enum EGMSasMetersHistoryAdjustment

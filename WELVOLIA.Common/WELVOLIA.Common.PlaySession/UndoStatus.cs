@@ -1,4 +1,4 @@
-// UndoStatus: undo state of the operations a draw counts (the draw factories ask for None, the 005 UndoStatus number).
+// UndoStatus: undo state of the operations a draw counts (the draw factories ask for None, the older UndoStatus number).
 namespace WELVOLIA.Common.PlaySession
 {
   public enum UndoStatus

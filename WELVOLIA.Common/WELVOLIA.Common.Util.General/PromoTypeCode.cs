@@ -1,5 +1,5 @@
 // PromoTypeCode: the PM_TYPE codes of the promotions an account's promotion query (in Promotion) names,
-// taken from PROMOTION_TYPE (its 005 numbers: manual 0, preassigned 9, multisite 110, multisite preassigned 111).
+// taken from PROMOTION_TYPE (its older numbers: manual 0, preassigned 9, multisite 110, multisite preassigned 111).
 using System;
 using PROMOTION_TYPE = Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE;
 

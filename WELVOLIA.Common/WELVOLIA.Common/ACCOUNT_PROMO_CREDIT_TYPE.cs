@@ -3,7 +3,7 @@
 // ACP_CREDIT_TYPE with; the other names the callers use follow in order. Names that stand for one
 // credit share its number: the cash desk draw's credits (Types.cs) are the ones its prize switch
 // (CalculateCashDeskDrawPrize) pays, and that switch's RE_Restricted and Credit are the REDEEMABLE
-// and REDEEMABLE_IN_KIND of its 005 copy.
+// and REDEEMABLE_IN_KIND of its older copy.
 namespace WELVOLIA.Common
 {
   public enum ACCOUNT_PROMO_CREDIT_TYPE

@@ -16,7 +16,7 @@ namespace WELVOLIA.Common
     /// operations) of today's gaming day and gives in Level the highest level whose limit the total
     /// reaches: general params AntiMoneyLaundering / Recharge. or Prize. + Identification.Warning.Limit,
     /// Report.Warning.Limit, Identification.Limit, Report.Limit, MaxAllowed.Limit (0 = not set).
-    /// Report is true when the direction is under control (any of its limits set), as 005 names it
+    /// Report is true when the direction is under control (any of its limits set), as the older code names it
     /// "enabled"; Identified when the holder's anti money laundering data is complete. False only when
     /// the account can't be read.
     /// </summary>

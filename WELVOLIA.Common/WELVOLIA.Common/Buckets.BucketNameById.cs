@@ -1,5 +1,5 @@
 // Buckets (part): GetBucketNameByType for a customer bucket id, as BucketsForm.GetBucketName asks it: the bucket id is
-// taken to the bucket type of the same name (the 005 copy numbered both alike) and named by GetBucketNameByType; an id
+// taken to the bucket type of the same name (the older copy numbered both alike) and named by GetBucketNameByType; an id
 // with no type of its name is named as the unknown type.
 using Bralavia.Constants.Legacy.Buckets;
 

@@ -1,6 +1,6 @@
 namespace WELVOLIA.Common
 {
-  // Part of a cashier voucher that general params set per voucher type (numbers as in 005 WELVOLIA.Common.Enums.cs).
+  // Part of a cashier voucher that general params set per voucher type (numbers as in the older WELVOLIA.Common.Enums.cs).
   public enum CashierVoucherField
   {
     Header = 0,

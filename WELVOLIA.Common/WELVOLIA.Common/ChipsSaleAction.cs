@@ -3,7 +3,7 @@ namespace WELVOLIA.Common
 {
   public enum ChipsSaleAction
   {
-    // Number kept from the 005 copy of GetHourlyScoreReport (@pChipRE = CageCurrencyType.ChipsRedimible, 1001)
+    // The number the older GetHourlyScoreReport uses (@pChipRE = CageCurrencyType.ChipsRedimible, 1001)
     ChipPurchase = (System.Int32)Bralavia.Enums.CageCurrencyType.ChipsRedimible,
   } // ChipsSaleAction
 }

@@ -1,6 +1,6 @@
 // Countries: the countries of the current language (COUNTRIES: CO_COUNTRY_ID, CO_NAME, CO_ADJECTIVE,
 // CO_ISO2), read once and kept; the holder data lists them and looks a country up by id or by its
-// ISO2 code. GetCountryInfo gives name, adjective (nationality) and ISO2 in that order, as the 005
+// ISO2 code. GetCountryInfo gives name, adjective (nationality) and ISO2 in that order, as the older
 // CardData.CountriesString and NationalitiesString read them.
 using System;
 using System.Data;

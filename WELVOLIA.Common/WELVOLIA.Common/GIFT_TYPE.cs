@@ -1,4 +1,4 @@
-// GIFT_TYPE: the kind of a gift (GI_TYPE of GIFTS). The five kinds of the 005 copy keep their
+// GIFT_TYPE: the kind of a gift (GI_TYPE of GIFTS). The five kinds of the older copy keep their
 // numbers (OBJECT 0, NOT_REDEEMABLE_CREDIT 1, DRAW_NUMBERS 2, SERVICES 3, REDEEMABLE_CREDIT 4,
 // UNKNOWN 999); the other names the callers use for them stand for the same numbers (the ones
 // ending in _0 ... _4 and _999 carry their number), the kinds only the newer code names follow

@@ -10,7 +10,7 @@ namespace WELVOLIA.Common
 {
   public static class Occupation
   {
-    // AC_HOLDER_GENDER of the holders (005 Reports.cs: 1 male, 2 female)
+    // AC_HOLDER_GENDER of the holders (Reports.cs: 1 male, 2 female)
     private const Int32 GENDER_MALE = 1;
     private const Int32 GENDER_FEMALE = 2;
 

@@ -1,5 +1,5 @@
 // PinPadTransaction: the states a PIN pad transaction is stored with in PINPAD_TRANSACTIONS.PT_STATUS
-// (the 005 PinPadTransactions writes its MetaTransaction.STATUS there: APPROVED = 1).
+// (the older PinPadTransactions writes its MetaTransaction.STATUS there: APPROVED = 1).
 namespace WELVOLIA.Common
 {
   public static class PinPadTransaction

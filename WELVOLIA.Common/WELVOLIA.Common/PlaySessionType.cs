@@ -6,13 +6,13 @@ namespace WELVOLIA.Common
   {
     CASHDESK_DRAW = 1,
     CARDSESSION_PROMOGAME = 2,
-    // The names the draw code, flash report and statistics use (005 CashDeskDrawBusinessLogic sets DRAW
+    // The names the draw code, flash report and statistics use (CashDeskDrawBusinessLogic sets DRAW
     // for the cash desk draw's session, TERMINAL_DRAW for the terminal draw's); the recharge of a terminal
     // draw is a session kind of its own.
     DRAW = CASHDESK_DRAW,
     TERMINAL_DRAW = CARDSESSION_PROMOGAME,
     TERMINAL_DRAW_RECHARGE = 3,
-    // The kinds the account and undo code names (CardData: BINGO, 005 CardData: MONEY_CONTEST;
+    // The kinds the account and undo code names (CardData: BINGO, the older CardData: MONEY_CONTEST;
     // OperationUndo: IN_GAME_UP, WIN); numbered in order.
     BINGO = 4,
     MONEY_CONTEST = 5,

@@ -1,4 +1,4 @@
-// TITA_TERMINAL_STATUS: the status of a terminal (TE_STATUS), numbered as 005 TerminalStatus; the web game draws ask for the active ones.
+// TITA_TERMINAL_STATUS: the status of a terminal (TE_STATUS), numbered as the older TerminalStatus; the web game draws ask for the active ones.
 namespace WELVOLIA.Common
 {
   public enum TITA_TERMINAL_STATUS

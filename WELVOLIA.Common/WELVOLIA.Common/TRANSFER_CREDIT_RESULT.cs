@@ -1,5 +1,5 @@
 // TRANSFER_CREDIT_RESULT: the result of transferring credit from one account to another. The numbers
-// are those of the 005 copy (nested in 005 Accounts), under the names the newer code uses.
+// are those of the older copy (nested in the older Accounts), under the names the newer code uses.
 namespace WELVOLIA.Common
 {
   public enum TRANSFER_CREDIT_RESULT

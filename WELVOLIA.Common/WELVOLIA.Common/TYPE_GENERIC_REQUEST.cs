@@ -1,5 +1,5 @@
 // TYPE_GENERIC_REQUEST: the kind of a generic command queued for a terminal. The newer code calls the
-// 005 names UNKNOWN and EDRAWING_NOTIFICATION_WINNER by NONE and NOTIFY_WINNER; both names are kept.
+// older names UNKNOWN and EDRAWING_NOTIFICATION_WINNER by NONE and NOTIFY_WINNER; both names are kept.
 namespace WELVOLIA.Common
 {
   public enum TYPE_GENERIC_REQUEST
