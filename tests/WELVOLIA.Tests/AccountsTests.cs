@@ -11,7 +11,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Accounts and customers (issue 4): the reasons a C2GO unlock leaves, and the configuration of the
+  // Accounts and customers: the reasons a C2GO unlock leaves, and the configuration of the
   // account movements that holder data changes write.
   public class AccountsTests
   {
@@ -96,7 +96,7 @@ namespace WELVOLIA.Tests
     }
   }
 
-  // Customer preferences and card price levels (issue 4): the preference lists of the reception, and
+  // Customer preferences and card price levels: the preference lists of the reception, and
   // the card prices of each level read from the cashier's general params.
   [Collection("Core")]
   public class CustomerPreferencesAndCardPriceTests

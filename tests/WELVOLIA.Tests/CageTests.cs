@@ -12,8 +12,8 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Cage, reopened sessions, the CountR kiosk and the undo of an operation (issue 22, second half), through the
-  // first commit's own code where it runs without SQL Server: the labels of a cage movement's amounts, the totals
+  // Cage, reopened sessions, the CountR kiosk and the undo of an operation, through the
+  // library's own code where it runs without SQL Server: the labels of a cage movement's amounts, the totals
   // of the cage's closing day report, and the rules by which a reopen, a kiosk close and an undo are refused.
   [Collection("Core")]
   public class CageTests

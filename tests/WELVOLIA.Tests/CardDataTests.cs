@@ -19,7 +19,7 @@ using VoucherInformationBase = Bralavia.Vouchers.Application.VoucherInformationB
 
 namespace WELVOLIA.Tests
 {
-  // Accounts and card data (issue 21): the redeem's amounts with the external control check, the block and unblock
+  // Accounts and card data: the redeem's amounts with the external control check, the block and unblock
   // of an account, the recharge, the card track data, and the redeem's cash-out vouchers, each as far as it goes
   // without a database.
   [Collection("Core")]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Cashier sessions (issue 22): the session stats the reports and the close build from the session's grouped
+  // Cashier sessions: the session stats the reports and the close build from the session's grouped
   // movements (its deposits, withdraws, balance per currency and final balance); the renewal of a mobile bank's
   // sales limit by a deposit.
   [Collection("Core")]

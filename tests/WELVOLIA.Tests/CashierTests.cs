@@ -9,7 +9,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Cashier, taxes and operations (issue 6): the split of the cashier amounts between companies and the TITO tax
+  // Cashier, taxes and operations: the split of the cashier amounts between companies and the TITO tax
   // waiver, as the prize computation (DevolutionPrizeParts) takes them, the tax custody and the cashier's cards.
   [Collection("Core")]
   public class CashierTests
@@ -374,7 +374,7 @@ namespace WELVOLIA.Tests
       }
     }
 
-    // Issue 45: a tax cloned for each ticket keeps the rounding mode of the tax it was cloned from.
+    // A tax cloned for each ticket keeps the rounding mode of the tax it was cloned from.
     [Fact]
     public void ClonedPrizeTaxRoundsByTheModeOfItsTax()
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // The core of the common library (issue 3): configuration file, general params, formatting of
+  // The core of the common library: configuration file, general params, formatting of
   // amounts and points, CRC16-CCITT.
   [Collection("Core")]
   public class CoreTests
@@ -504,7 +504,7 @@ namespace WELVOLIA.Tests
       Assert.Equal("Contraseña-Café", _read);
     }
 
-    // Currency without symbols (issue 41): with three decimals a fraction that starts with two zeros keeps its
+    // Currency without symbols: with three decimals a fraction that starts with two zeros keeps its
     // separator and digits; a whole amount with two decimals still drops its ".00".
     [Fact]
     public void CurrencyWithoutSymbolsKeepsAFractionStartingWithTwoZeros()
@@ -528,7 +528,7 @@ namespace WELVOLIA.Tests
       }
     }
 
-    // Commands made with no transaction (issue 41): with no transaction passed and no ambient one, the command
+    // Commands made with no transaction: with no transaction passed and no ambient one, the command
     // still carries the query it was given.
     [Fact]
     public void CommandMadeWithoutTransactionKeepsItsQuery()

@@ -345,7 +345,7 @@ namespace WELVOLIA.Tests
       Assert.True(WELVOLIA.Common.PinPad.PinPadExtern.SaveTPVRechargePinPadExtern(null, 77, null));
     }
 
-    // Note counter settings (issue 41): a denominations entry missing a value, such as its limit, is left out and
+    // Note counter settings: a denominations entry missing a value, such as its limit, is left out and
     // the other entries still load.
     [Fact]
     public void NoteCounterDenominationMissingAValueIsLeftOut()
@@ -361,7 +361,7 @@ namespace WELVOLIA.Tests
       Assert.Equal(20m, _currencies[0].Denomination);
     }
 
-    // Note counter counts (issue 43): the counts the device hands back through the ref variant reach the
+    // Note counter counts: the counts the device hands back through the ref variant reach the
     // context, not the zeroed buffer sent in.
     [Fact]
     public void GloryCounterCountsAreTheOnesTheDeviceReturned()
@@ -383,7 +383,7 @@ namespace WELVOLIA.Tests
       Assert.Equal(new Int32[] { 5, 0, 2 }, (Int32[])_context.DenomiCount);
     }
 
-    // Alarm patterns (issue 41): an alarm that a NO_ORDER pattern already open for its terminal would start again
+    // Alarm patterns: an alarm that a NO_ORDER pattern already open for its terminal would start again
     // still starts the other patterns that begin with it.
     [Fact]
     public void AlarmStartsTheOtherPatternsWhenANoOrderOneIsAlreadyOpen()
@@ -422,7 +422,7 @@ namespace WELVOLIA.Tests
       Assert.Equal(new Int64[] { 51, 0 }, _open["2-7-51"].element_values);
     }
 
-    // Alarm patterns (issue 43): in an ordered, non-consecutive pattern a later element that comes
+    // Alarm patterns: in an ordered, non-consecutive pattern a later element that comes
     // before an earlier one does not fill its slot, so the pattern can't complete out of order.
     [Fact]
     public void OrderedPatternIgnoresAnElementThatComesBeforeItsTurn()

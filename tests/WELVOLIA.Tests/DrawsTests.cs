@@ -7,7 +7,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Draws (issue 8): the certified random number generator of the cash desk draw, the ticket codes of the
+  // Draws: the certified random number generator of the cash desk draw, the ticket codes of the
   // terminal draws, a draw's offers and schedules, and the prize of a cash desk draw.
   [Collection("Core")]
   public class DrawsTests

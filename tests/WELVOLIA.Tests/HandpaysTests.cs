@@ -9,7 +9,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Handpays, jackpots, play sessions, TITO tickets and gifts (issue 24): a handpay's authorization, payment
+  // Handpays, jackpots, play sessions, TITO tickets and gifts: a handpay's authorization, payment
   // and cancellation, its payment ticket and the undo of a cancelled one, a jackpot's award flags, viewer and
   // award without a handpay, the start and end of a TITO play session, a TITO ticket split by the limit and
   // printed, the machine's create-ticket message, and a gift's points turned into units and credits.

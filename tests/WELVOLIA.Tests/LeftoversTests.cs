@@ -10,8 +10,8 @@ using PrintMode = Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogi
 
 namespace WELVOLIA.Tests
 {
-  // Leftovers (issue 26): the short and over of bank cards that the pin pad conciliation hides (the cash desk
-  // overview's factory), and the WCP play report message of 005 now built (written to its XML and read back,
+  // The short and over of bank cards that the pin pad conciliation hides (the cash desk
+  // overview's factory), and the WCP play report message (written to its XML and read back,
   // with the payout forms older terminals send).
   [Collection("Core")]
   public class LeftoversTests

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Players (issue 13): handpay states, jackpot contribution and winners, TITO validation numbers, the
+  // Players: handpay states, jackpot contribution and winners, TITO validation numbers, the
   // terminal's remote control and kiosk requests, ELP01 rows, the OCL, IFS, SCLM and PlaySafe messages and
   // software validations.
   [Collection("Core")]

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Promotions, gifts, draws and tournaments (issue 25), the parts that run without SQL Server: a promotion's rules
+  // Promotions, gifts, draws and tournaments, the parts that run without SQL Server: a promotion's rules
   // and the activation of its grant to an account, the customer buckets emptied once per gaming day, the vouchers
   // of a payment with points and of its cancellation, a gift's request, the draw numbers a cash-in earns and the
   // draw's filters, and the dates in which a gaming tables tournament takes enrollments and rebuys.

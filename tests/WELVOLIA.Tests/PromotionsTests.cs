@@ -7,7 +7,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Promotions, points and buckets (issue 5): the levels of a gaming day bucket.
+  // Promotions, points and buckets: the levels of a gaming day bucket.
   public class PromotionsTests
   {
     private static BucketGamingDayLevel Level(Decimal Percentage, Decimal FromRange, Decimal ToRange)
@@ -69,7 +69,7 @@ namespace WELVOLIA.Tests
     }
   }
 
-  // Promotions (issue 5), the rules that run without SQL Server: the tiers, levels and gifts by level read from the
+  // Promotions, the rules that run without SQL Server: the tiers, levels and gifts by level read from the
   // general params.
   [Collection("Core")]
   public class PromotionsRulesTests
@@ -146,7 +146,7 @@ namespace WELVOLIA.Tests
       Assert.Equal(Resource.String("STR_UC_CARD_CARD_HOLDER_ANONYMOUS"), _copy.Description(0));
     }
 
-    // Tiers and levels (issue 41): with the anonymous level first, a level's value is read from its own row, and the
+    // Tiers and levels: with the anonymous level first, a level's value is read from its own row, and the
     // audit keeps the enabled flag first, then one entry per row.
     [Fact]
     public void LevelsList_WithTheAnonymousLevelReadsEachLevelsOwnRow()

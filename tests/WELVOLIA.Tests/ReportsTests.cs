@@ -13,7 +13,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Reports, documents, imports and mailing (issue 10): the document templates. A PDF form filled from
+  // Reports, documents, imports and mailing: the document templates. A PDF form filled from
   // its template (TemplatePDF), an Excel template filled and read back (TemplateExcel, through the
   // SpreadsheetGear replacement on NPOI), and the Word template and Office version check against the
   // Office stand-in (Office is not installed: the code's own checks answer so).
@@ -225,7 +225,7 @@ namespace WELVOLIA.Tests
     // The hourly coin in mail (MailingInstance CoinInReport): its HTML is the template of the resources with the
     // period, the column headers and one row a site from the statistics; the summary row (site 9999) shows no last
     // reported date, a site without a name takes the site name of the general params, the take out % is rounded.
-    // Progressives import (issue 43): with no handler on its row event, a read error is still
+    // Progressives import: with no handler on its row event, a read error is still
     // written to the log instead of throwing.
     [Fact]
     public void ProgressivesImport_LogsAReadErrorWithNoHandlerSubscribed()

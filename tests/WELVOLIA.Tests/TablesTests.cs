@@ -10,7 +10,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Gaming tables and terminals (issue 12): the colour combo of the table design drawn on screen (under
+  // Gaming tables and terminals: the colour combo of the table design drawn on screen (under
   // Xvfb), the colours of a table design written to and read from its XML, and a terminal reservation taken.
   public class TablesTests
   {
@@ -492,7 +492,7 @@ namespace WELVOLIA.Tests
       Assert.Equal(new String[] { "Provider: Prov A", "Terminal: T5" }, _list.AuditStringList(_prefixes));
     }
 
-    // EGM meter adjustment by period (issue 41): a compared meter that was null and is now given a value is a
+    // EGM meter adjustment by period: a compared meter that was null and is now given a value is a
     // change, not an error read as "no change".
     [Fact]
     public void EgmMeterAdjustmentByPeriod_AValueGivenToANullMeterIsAChange()
@@ -509,7 +509,7 @@ namespace WELVOLIA.Tests
       }
     }
 
-    // The auto combo typed into (issue 45): a key pressed as the keyboard sends it; true when the combo
+    // The auto combo typed into: a key pressed as the keyboard sends it; true when the combo
     // refused it (no item starts with what was typed).
     private class TypingCombo : uc_auto_combobox
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace WELVOLIA.Tests
 {
-  // Terminal collections (issue 23), the parts that run without SQL Server: the total a terminal's meters moved
+  // Terminal collections, the parts that run without SQL Server: the total a terminal's meters moved
   // during its collection, the collect detail voucher, the check before a hopper refill and the amount rule of a
   // money withdrawal.
   [Collection("Core")]

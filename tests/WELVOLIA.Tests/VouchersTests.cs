@@ -12,7 +12,7 @@ using PrintMode = Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogi
 
 namespace WELVOLIA.Tests
 {
-  // Vouchers and printing (issues 7 and 29), the parts that run without SQL Server: the header, footer and print
+  // Vouchers and printing, the parts that run without SQL Server: the header, footer and print
   // flag the voucher business logic gives a voucher type, the pending draw-ticket list of the auto print threads,
   // and vouchers built in Preview (a multisite center takes the per-operation voucher parameters' defaults
   // without the database): the terminals' withdraw and refill rows, the handpay authorization, the cash desk
