@@ -2,7 +2,7 @@ using System;
 
 namespace Bralavia.CommonExtended
 {
-  // The delegate type of Currency.FormatGetFormattedDecimalsDelegate (from 005 Format.cs), part of 001's Format.
+  // The type of Currency.FormatGetFormattedDecimalsDelegate: the decimals an amount in that ISO code is shown with.
   public partial class Format
   {
     public delegate int GetFormattedDecimalsDelegate(string IsoCode);

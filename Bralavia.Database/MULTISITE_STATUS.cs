@@ -1,7 +1,7 @@
 namespace Bralavia.Database
 {
-  // The multisite state of this site (from 005 WGDB.cs), as WGDB.GetMultiSiteStatus reads it. The
-  // names the newer code uses stand beside 005's with the same numbers.
+  // The multisite state of this site, as WGDB.GetMultiSiteStatus reads it. CONNECTED, CONNECTION_ALIVE,
+  // CONNECTION_KO and OPEN are other names for the same numbers.
   public enum MULTISITE_STATUS
   {
     UNKNOWN          = 0,

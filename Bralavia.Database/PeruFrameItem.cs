@@ -2,7 +2,7 @@ using System;
 
 namespace Bralavia.Database
 {
-  // One field of a Peru report frame (from 005 PeruFrameCreator.cs): its label, short name and length in bytes.
+  // One field of a Peru report frame: its label, short name and length in bytes.
   class PeruFrameItem
   {
     internal String m_contenido;

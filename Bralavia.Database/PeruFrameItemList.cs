@@ -3,8 +3,7 @@ using System.Collections.Generic;
 
 namespace Bralavia.Database
 {
-  // The fields of a Peru report frame in order (from 005 PeruFrameCreator.cs); HeaderEnd marks
-  // where the header ends.
+  // The fields of a Peru report frame in order; HeaderEnd marks where the header ends.
   class PeruFrameItemList : List<PeruFrameItem>
   {
     private Int32 m_header_length;

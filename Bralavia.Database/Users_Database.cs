@@ -13,8 +13,8 @@ using WELVOLIA.Common;
 
 namespace Bralavia.Database
 {
-  // The session of the user logged in to this process, kept in GUI_USERS (005's Users under the name
-  // the newer code calls): login, logout, last action and the session timeout check.
+  // The session of the user logged in to this process, kept in GUI_USERS: login, logout, last action
+  // and the session timeout check.
   public static class Users_Database
   {
     public enum EXIT_CODE

@@ -1,5 +1,5 @@
-// CashierInfo (partial part): the default expiration of a customer's reception record (joined from the 005
-// copy in Entrances/Customers.cs, which the 006 Customers now asks of CashierInfo).
+// CashierInfo.GetDefaultExpirationDate (part of CashierInfo): the default expiration of a customer's reception
+// record, which Customers asks of CashierInfo.
 namespace Bralavia.CommonExtended
 {
   using System;

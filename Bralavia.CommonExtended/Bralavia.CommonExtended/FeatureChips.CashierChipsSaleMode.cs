@@ -1,4 +1,4 @@
-// FeatureChips.CashierChipsSaleMode (partial part of 001 FeatureChips): whether the cashier sells chips
+// FeatureChips.CashierChipsSaleMode (part of FeatureChips): whether the cashier sells chips
 // (general param GamingTables / Cashier.Mode) with the chips feature on.
 using System;
 using WELVOLIA.Common;

@@ -1,4 +1,4 @@
-// FeatureChips.Chips (partial part of 001 FeatureChips): the chips of the CHIPS table, with their chip set
+// FeatureChips.Chips (part of FeatureChips): the chips of the CHIPS table, with their chip set
 // (CHIPS_SETS_CHIPS) and their stock (CHIPS_STOCK), looked up by chip id.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// FeatureChips.ChipsOperation (partial part of 001 FeatureChips): one chips sale or purchase of a cashier
+// FeatureChips.ChipsOperation (part of FeatureChips): one chips sale or purchase of a cashier
 // session, with the chip units it moved (CM_CHIP_ID / CM_AUX_AMOUNT of its CASHIER_MOVEMENTS rows).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// FeatureChips.ChipsSets (partial part of 001 FeatureChips): the chip sets of CHIPS_SETS, the set a chip
+// FeatureChips.ChipsSets (part of FeatureChips): the chip sets of CHIPS_SETS, the set a chip
 // belongs to (CHIPS_SETS_CHIPS) and the currencies a gaming table accepts through its chip sets.
 using System;
 using System.Data;

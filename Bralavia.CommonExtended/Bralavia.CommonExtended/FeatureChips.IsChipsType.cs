@@ -1,4 +1,4 @@
-// FeatureChips.IsChipsType(CageCurrencyType) (partial part of 001 FeatureChips): the cage-currency-type form
+// FeatureChips.IsChipsType(CageCurrencyType) (part of FeatureChips): the cage-currency-type form
 // that ClosingStocks, CageStock and CashierSessionsReports call; the same rule as IsCageCurrencyTypeChips.
 using System;
 using Bralavia.Enums;

@@ -1,4 +1,4 @@
-// FeatureChips.IsIntegratedChipAndCreditOperations (partial part of 001 FeatureChips): whether chips are
+// FeatureChips.IsIntegratedChipAndCreditOperations (part of FeatureChips): whether chips are
 // bought and sold against the player's account credit (chips sale with recharge, chips purchase with cash out).
 using System;
 

@@ -4,7 +4,7 @@ namespace WxB
 {
   public enum SAS_ACCOUNTING
   {
-    // 32768: the status the 005 copy of UseJackpotTaxes(handpayType, handpayStatus) excludes at this place.
+    // 32768: the handpay status that UseJackpotTaxes(handpayType, handpayStatus) excludes.
     CONFIRMED = 32768
   } // SAS_ACCOUNTING
 }
