@@ -135,7 +135,7 @@ namespace Bralavia.Database
     {
       if (Enum.IsDefined(typeof(AlarmCode), (Int32)Code))
       {
-        return ((AlarmCode)(Int32)Code).ToString();
+        return ((AlarmCode)Code).ToString();
       }
 
       return "0x" + Code.ToString("X");
