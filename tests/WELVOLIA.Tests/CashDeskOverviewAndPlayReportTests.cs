@@ -14,7 +14,7 @@ namespace WELVOLIA.Tests
   // overview's factory), and the WCP play report message (written to its XML and read back,
   // with the payout forms older terminals send).
   [Collection("Core")]
-  public class LeftoversTests
+  public class CashDeskOverviewAndPlayReportTests
   {
     [Fact]
     public void CashDeskOverviewHidesTheShortAndOverOfBankCardsThePinPadConciliates()
