@@ -91,7 +91,7 @@ namespace Bralavia.Enums
     CASH_OVER = 87,
     CASH_OVER_SPLIT2 = 88,
     CASH_RESERVATION = 89,
-    // No number in the code; 90 is a cashier movement of its own in CashierSessionsReports.2 (a case of
+    // No number in the code; 90 is a cashier movement of its own in CashierSessionsReports (a case of
     // the movements list, apart from this one), so it takes the first free number after the list.
     CASH_RESERVATION_CANCELLATION = 464,
     CHANGE_STACKER_CONTENTS = 91,
@@ -496,7 +496,7 @@ namespace Bralavia.Enums
     TITO_TICKET_PROMOBOX_PRINTED_PROMO_NOT_REDEEMABLE = 612,
     TITO_TICKET_PROMOBOX_PRINTED_PROMO_REDEEMABLE = 613,
     // 614 on: named by the 005 CashierSessionsReports.FillCashierSessionDataFromDt; no number for them in the code, so numbered in order,
-    // leaving out the numbers the 006 CashierSessionsReports.MovementsWithoutActions gives movements that count in no total (807 on: the names moved off them)
+    // leaving out the numbers CashierSessionsReports.MovementsWithoutActions gives movements that count in no total (807 on: the names moved off them)
     ACCOUNT_ADD_BLACKLIST = 614,
     ACCOUNT_REMOVE_BLACKLIST = 615,
     BILL_IN_EXCHANGE_DUAL_CURRENCY = 616,

@@ -18,7 +18,7 @@ namespace Bralavia.Enums
     CASH = 9,
     CASINOCHIP = 10,
     CASINOCHIPS = 11,
-    CASINOCHIP_COLOR = CASINO_CHIP_COLOR, // the 006 names of the same chips
+    CASINOCHIP_COLOR = CASINO_CHIP_COLOR, // the newer names of the same chips
     CASINOCHIP_NR = CASINO_CHIP_NR,
     CASINOCHIP_RE = CASINO_CHIP_RE,
     CASINO_CHIP = 15,
@@ -40,7 +40,7 @@ namespace Bralavia.Enums
     CLIENT2CLIENT = 31,
     COUPON = 32,
     CREDITCARD = 33,
-    CREDITLINE = CREDIT_LINE, // the credit line entry 001 CurrencyExchange names CREDIT_LINE (CE_TYPE filter, description)
+    CREDITLINE = CREDIT_LINE, // the credit line entry the CommonExtended CurrencyExchange names CREDIT_LINE (CE_TYPE filter, description)
     CREDIT_CARD = 35,
     CREDIT_LINE = 36,
     ELECTRONIC_TRANSFER = 37,

@@ -1,6 +1,6 @@
 // Status of a cage movement (CGM_STATUS); Sent is the 0 the pending-movement SQL reads. The names the code gives one status
 // share its number: Cage_gui writes CANCELED where Cage.cs writes and reads Canceled; NEW_COLLECTION_GUI reads
-// OK_WITH_*_IMBALANCE, which 005 SofCountData writes as Ok*Imbalance and 006 as ClosedWith(Denomination)Differences.
+// OK_WITH_*_IMBALANCE, which the older SofCountData writes as Ok*Imbalance and Cage_gui as ClosedWith(Denomination)Differences.
 namespace Bralavia.Constants.Legacy.Cages
 {
   public enum CageStatus

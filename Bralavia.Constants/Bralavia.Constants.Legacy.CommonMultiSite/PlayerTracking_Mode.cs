@@ -1,5 +1,5 @@
 // PlayerTracking_Mode: the player tracking mode of a site (general param MultiSite / PlayerTracking.Mode); the
-// numbers are those of the 006 PlayerTracking_Mode (Enums.cs), which CommonMultiSite.GetPlayerTrackingMode names
+// numbers are those of the PlayerTracking_Mode (Enums.cs), which CommonMultiSite.GetPlayerTrackingMode names
 // under Bralavia.Constants.Legacy.CommonMultiSite.
 namespace Bralavia.Constants.Legacy.CommonMultiSite
 {

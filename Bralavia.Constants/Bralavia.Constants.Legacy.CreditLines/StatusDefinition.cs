@@ -2,7 +2,7 @@ namespace Bralavia.Constants.Legacy.CreditLines
 {
   // StatusDefinition: state of a credit line (CREDIT_LINES.CL_STATUS). Moved from
   // 005_WELVOLIACommon/src/CreditLines/CreditLineStatusDefinitions.cs with its numbers; Pending is the
-  // name 006 gives PendingApproval.
+  // name the newer code gives PendingApproval.
   public enum StatusDefinition
   {
     None = 0,

@@ -1,4 +1,4 @@
-// Which identifier of a soft count file row names the machine (numbers of 006 CollectionImport.ImportId).
+// Which identifier of a soft count file row names the machine (numbers of CollectionImport.ImportId).
 namespace Bralavia.Constants.Legacy.FileCollection
 {
   public enum ImportId

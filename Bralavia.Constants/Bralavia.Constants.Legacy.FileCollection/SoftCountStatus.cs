@@ -1,5 +1,5 @@
 // Status of a soft count (SOFT_COUNTS.SC_STATUS): imported, then pending collection, collected or
-// deleted (numbers of 006 CollectionImport.SoftCountStatus: Incomplete 0, PendingCollection 1, ...).
+// deleted (numbers of CollectionImport.SoftCountStatus: Incomplete 0, PendingCollection 1, ...).
 namespace Bralavia.Constants.Legacy.FileCollection
 {
   public enum SoftCountStatus

@@ -1,5 +1,5 @@
 // AlarmCode: code of an alarm (ALARMS.AL_ALARM_CODE). Moved from 005_WELVOLIACommon/src/AlarmCode.cs with its numbers;
-// the names that 006 adds close the list, numbered in their families where free.
+// the names that the newer code adds close the list, numbered in their families where free.
 namespace Bralavia.Constants.Legacy
 {
   /// <summary>
@@ -260,7 +260,7 @@ namespace Bralavia.Constants.Legacy
     CountR_Custom_Event = 0x500500,
     Gaming_Tables_Tournaments_Manually_Started = 0x120000,
     Gaming_Tables_Tournaments_Manually_Finished = 0x120001,
-    // Names that 006 adds
+    // Names that the newer code adds
     None = Unknown,
     User_BadBet = 0x40016,
     User_BillInTax_Config = 0x40017,

@@ -11,6 +11,6 @@ namespace Bralavia.Constants.Legacy
     CashPrize = 2,
     Sorter = 3,
     TaxInclusive = 4,
-    WITHOUT_HANDPAY = 5, // (in order) the mode in which the cash-in split is not grossed up (006 Accounts.SumLastHoursCashIn)
+    WITHOUT_HANDPAY = 5, // (in order) the mode in which the cash-in split is not grossed up (Accounts.SumLastHoursCashIn)
   } // PrizeMode
 }

@@ -113,7 +113,7 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
             }
           }
         }
-        // No record is not a failure: DataOut stays null (the 006 callers check it, as 005 returned null).
+        // No record is not a failure: DataOut stays null (the callers check it, as the older copy returned null).
         _response.Success = true;
       }
       catch (Exception _ex)
@@ -259,8 +259,8 @@ namespace Bralavia.Customers.Application.BusinessLayer.Customers
       _customer = new AccountsReceptionDto { AccountId = CustomerId, DocumentTypes = new Dictionary<Int32, String>() };
       _sb = new StringBuilder();
       // The other document types are details 6000 + the document type holding the number in CURD_DATA,
-      // encrypted with the detail type as DB_InsertRecordDetail writes it (BuildRecordDetails; the 005/006
-      // BuildAccountsReception reads them back the same way).
+      // encrypted with the detail type as DB_InsertRecordDetail writes it (BuildRecordDetails; both copies of
+      // BuildAccountsReception read them back the same way).
       _sb.AppendLine("SELECT   CURD_TYPE - 6000, dbo.DecryptDocumentNumber(CUR_CUSTOMER_ID, CURD_TYPE, CURD_DATA) ");
       _sb.AppendLine("  FROM   CUSTOMER_RECORDS                                               ");
       _sb.AppendLine(" INNER JOIN CUSTOMER_RECORD_DETAILS ON CURD_RECORD_ID = CUR_RECORD_ID   ");

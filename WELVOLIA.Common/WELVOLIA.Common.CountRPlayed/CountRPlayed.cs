@@ -1,4 +1,4 @@
 namespace WELVOLIA.Common.CountRPlayed
 {
-  // The namespace that 002's DataBase.cs names in a using line; no type of it is used.
+  // The namespace that DataBase.cs names in a using line; no type of it is used.
 }
