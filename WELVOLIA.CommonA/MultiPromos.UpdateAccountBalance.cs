@@ -20,13 +20,7 @@ namespace WELVOLIA.CommonA
     //
     // Payment method related constants
     //
-    // private const int DB_ACP_EXPIRATION = 10; (declared in multipromos.cs, the same class)
-    // private const int DB_ACP_OPERATION_ID = 11; (declared in multipromos.cs, the same class)
-    // private const int DB_ACP_CASH_IN = 12; (declared in multipromos.cs, the same class)
-    // private const int DB_ACP_POINTS = 13; (declared in multipromos.cs, the same class)
-    // private const int DB_ACP_PLAY_SESSION_ID = 14; (declared in multipromos.cs, the same class)
-    // private const int DB_PM_PROMOGAME_ID = 15; (declared in multipromos.cs, the same class)
-    // private const int DB_ACP_CREDIT_TYPE = 16; (declared in multipromos.cs, the same class)
+    // DB_ACP_EXPIRATION to DB_ACP_CREDIT_TYPE (10 to 16) are declared in multipromos.cs.
 
     #endregion
 
