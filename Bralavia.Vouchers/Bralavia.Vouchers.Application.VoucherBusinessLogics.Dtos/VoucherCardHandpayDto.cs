@@ -11,8 +11,8 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherCardHandpayDto : VoucherInformation
   {
     public bool AutomaticPayment { get; set; }
-    public Func4<Int64, Int32, Boolean, Boolean, String> FormatValidationNumber { get; set; }
-    public Func5<Decimal, Boolean, Boolean, Boolean, Boolean, OperationCode, ENUM_TAX_TYPE, Int32, String> GetTaxesHtml { get; set; }
+    public System.Func<Int64, Int32, Boolean, Boolean, String> FormatValidationNumber { get; set; }
+    public System.Func<Decimal, Boolean, Boolean, Boolean, Boolean, OperationCode, ENUM_TAX_TYPE, Int32, String> GetTaxesHtml { get; set; }
     public long HandPayId { get; set; }
     public VoucherCardHandpayInputParams InputParams { get; set; }
     public string TerminalReportProviderColumnName { get; set; }

@@ -7,7 +7,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherChipsSwapWithTicketTitoDto : VoucherInformation
   {
     public ChipsInformation ChipsInformation { get; set; }
-    public Func4<System.Int64, System.Int32, System.Boolean, System.Boolean, System.String> FormatValidationNumber { get; set; }
+    public System.Func<System.Int64, System.Int32, System.Boolean, System.Boolean, System.String> FormatValidationNumber { get; set; }
     public bool IsDealerCopy { get; set; }
     public System.Func<System.Int64, WELVOLIA.CommonA.Ticket> LoadTicket { get; set; }
     public Bralavia.Vouchers.Application.Structs.CommonDefinitions.TypeSplits Splits { get; set; }

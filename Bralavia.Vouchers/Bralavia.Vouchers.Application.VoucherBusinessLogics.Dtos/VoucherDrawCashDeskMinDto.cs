@@ -9,7 +9,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
     public Bralavia.Vouchers.Application.CashdeskDrawResult CashDeskDrawResult { get; set; }
     public ENUM_DRAW_CONFIGURATION CashDeskId { get; set; }
     public bool ComplementaryVoucher { get; set; }
-    public Func6<short, string> GetCashDeskPostfij { get; set; }
-    public Func6<short, PrizeMode> GetPrizeMode { get; set; }
+    public System.Func<short, string> GetCashDeskPostfij { get; set; }
+    public System.Func<short, PrizeMode> GetPrizeMode { get; set; }
   } // VoucherDrawCashDeskMinDto
 }

@@ -4,7 +4,7 @@ namespace Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos
   public class VoucherReceptionDto : VoucherReceptionBase
   {
     public string Coupon { get; set; }
-    public Bralavia.Vouchers.Application.Func3<long, string> GetExternalCode { get; set; }
+    public System.Func<long, string> GetExternalCode { get; set; }
     public JunketInformation JunketInformation { get; set; }
   } // VoucherReceptionDto
 }

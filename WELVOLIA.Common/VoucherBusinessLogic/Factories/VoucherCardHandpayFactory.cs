@@ -17,7 +17,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
     /// <summary>
     /// Short overload: operation id 0 and automaticPayment false.
     /// </summary>
-    public VoucherCardHandpayDto Create(PrintMode printMode, OperationCode operationCode, VoucherCardHandpayInputParams voucherCardHandpayInputParams, long handpayId, Func4<Int64, Int32, Boolean, Boolean, String> formatValidationNumber, Func5<Decimal, Boolean, Boolean, Boolean, Boolean, OperationCode, ENUM_TAX_TYPE, Int32, String> getTaxesHtml, string terminalReportProviderColumnName, SqlTransaction sqlTransaction)
+    public VoucherCardHandpayDto Create(PrintMode printMode, OperationCode operationCode, VoucherCardHandpayInputParams voucherCardHandpayInputParams, long handpayId, System.Func<Int64, Int32, Boolean, Boolean, String> formatValidationNumber, System.Func<Decimal, Boolean, Boolean, Boolean, Boolean, OperationCode, ENUM_TAX_TYPE, Int32, String> getTaxesHtml, string terminalReportProviderColumnName, SqlTransaction sqlTransaction)
     {
       return Create(0, printMode, operationCode, voucherCardHandpayInputParams, false, handpayId, formatValidationNumber, getTaxesHtml, terminalReportProviderColumnName, sqlTransaction);
     }
@@ -26,7 +26,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
     /// Unlike the cancellation factory, this one takes the provider column name ready made from the
     /// caller.
     /// </summary>
-    public VoucherCardHandpayDto Create(long operationId, PrintMode printMode, OperationCode operationCode, VoucherCardHandpayInputParams voucherCardHandpayInputParams, bool automaticPayment, long handpayId, Func4<Int64, Int32, Boolean, Boolean, String> formatValidationNumber, Func5<Decimal, Boolean, Boolean, Boolean, Boolean, OperationCode, ENUM_TAX_TYPE, Int32, String> getTaxesHtml, string terminalReportProviderColumnName, SqlTransaction sqlTransaction)
+    public VoucherCardHandpayDto Create(long operationId, PrintMode printMode, OperationCode operationCode, VoucherCardHandpayInputParams voucherCardHandpayInputParams, bool automaticPayment, long handpayId, System.Func<Int64, Int32, Boolean, Boolean, String> formatValidationNumber, System.Func<Decimal, Boolean, Boolean, Boolean, Boolean, OperationCode, ENUM_TAX_TYPE, Int32, String> getTaxesHtml, string terminalReportProviderColumnName, SqlTransaction sqlTransaction)
     {
       base.Create(operationId, printMode, operationCode, sqlTransaction);
 

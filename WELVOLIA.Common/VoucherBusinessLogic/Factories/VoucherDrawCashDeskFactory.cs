@@ -15,7 +15,7 @@ using VoucherBusinessLogicMappers = WELVOLIA.Common.VoucherBusinessLogic.Mappers
 namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
 {
   /// <summary>
-  /// Fills a cash-desk draw voucher. The Func6 arguments are kept as delegates keyed by a short, so
+  /// Fills a cash-desk draw voucher. The Func arguments are kept as delegates keyed by a short, so
   /// titles, postfix and prize mode are looked up only when the voucher is rendered.
   /// </summary>
   public sealed class VoucherDrawCashDeskFactory : VoucherInformationFactory<VoucherDrawCashDeskDto>
@@ -27,7 +27,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
       resultMapper = new WELVOLIA.Common.VoucherBusinessLogic.Mappers.ResultMapper();
     }
 
-    public VoucherDrawCashDeskDto Create(PrintMode mode, string[] voucherAccountInfo, Result cashDeskDrawResult, bool complementaryVoucher, ENUM_DRAW_CONFIGURATION cashDeskId, Func6<short, string> getCashDeskPostfij, Func6<short, PrizeMode> getPrizeMode, Func6<short, string> getCashDeskDrawVoucherComplementaryTitle, Func6<short, string> getCashDeskDrawVoucherTitle, SqlTransaction sqlTransaction)
+    public VoucherDrawCashDeskDto Create(PrintMode mode, string[] voucherAccountInfo, Result cashDeskDrawResult, bool complementaryVoucher, ENUM_DRAW_CONFIGURATION cashDeskId, System.Func<short, string> getCashDeskPostfij, System.Func<short, PrizeMode> getPrizeMode, System.Func<short, string> getCashDeskDrawVoucherComplementaryTitle, System.Func<short, string> getCashDeskDrawVoucherTitle, SqlTransaction sqlTransaction)
     {
       // This overload of the base Create takes no operation id, so the draw voucher is not tied to
       // an operation.

@@ -27,7 +27,7 @@ namespace WELVOLIA.Common.VoucherBusinessLogic.Factories
     /// receipt is produced.
     /// </summary>
     public VoucherReceptionDto Create(long operationId, Bralavia.Vouchers.Application.Common.Enums.VoucherBusinessLogic.PrintMode mode, CashierVoucherType cashierVoucherType, string[] voucherAccountInfo, long accountId, Currency[] amount, CurrencyExchangeResult exchangeResult, TicketData ticketData, int validGamingDays, string coupon,
-      Bralavia.Vouchers.Application.Func3<long, string> getExternalCode, JunketsBusinessLogic junketsBusinessLogic, SqlTransaction sqlTransaction)
+      System.Func<long, string> getExternalCode, JunketsBusinessLogic junketsBusinessLogic, SqlTransaction sqlTransaction)
     {
       // Sets the shared reception fields, including amounts, exchange result, ticket and valid
       // gaming days, before the fields specific to this receipt.
