@@ -16,8 +16,8 @@ namespace WELVOLIA.Common
     {
       ConnectionOptions _co = new ConnectionOptions();
 
-      _co.Username = "YOUR_DOMAIN\\YOUR_USER";
-      _co.Password = "YOUR_PASSWORD";
+      _co.Username = Environment.GetEnvironmentVariable("BRALAVIA_WMI_USERNAME") ?? "YOUR_DOMAIN\\YOUR_USER";
+      _co.Password = Environment.GetEnvironmentVariable("BRALAVIA_WMI_PASSWORD") ?? "YOUR_PASSWORD";
       
       ManagementScope _ms = new ManagementScope("\\\\wmi-host.example\\root\\cimv2",_co); 
       _ms.Connect();

@@ -10,8 +10,8 @@ namespace WELVOLIA.Common
       string _end_result = "";
 
       ConnectionOptions _conn_options = new ConnectionOptions();
-      _conn_options.Username = @"EXAMPLEDOMAIN\Administrator";
-      _conn_options.Password = "<password>";
+      _conn_options.Username = Environment.GetEnvironmentVariable("BRALAVIA_WMI_USERNAME") ?? @"EXAMPLEDOMAIN\Administrator";
+      _conn_options.Password = Environment.GetEnvironmentVariable("BRALAVIA_WMI_PASSWORD") ?? "<password>";
 
       ManagementScope _man_scope = new ManagementScope(@"\\wmihost.example\root\cimv2", _conn_options);
       _man_scope.Connect();
