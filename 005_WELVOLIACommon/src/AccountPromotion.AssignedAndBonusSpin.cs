@@ -136,11 +136,12 @@ namespace WELVOLIA.Common
           // Gets the current limit
           _monthlyCash = (Reward + AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id));
         }
+        else
+        {
+          _monthlyCash = AssignedAmount;
+        }
 
-        _monthlyCash = AssignedAmount;
-
-        // At this point _monthlyCash always equals AssignedAmount. Example: a limit of 1000 with
-        // 950 assigned leaves 50.
+        // Example: a limit of 1000 with 950 assigned leaves 50.
         Decimal _remaining = _account_promotion.global_monthly_limit - _monthlyCash;
 
         //check remaining limit
