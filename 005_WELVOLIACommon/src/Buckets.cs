@@ -999,10 +999,9 @@ namespace WELVOLIA.Common
             {
               while (_sql_reader.Read())
               {
-                // Only rows for Comp3_Credit_RE are kept, so callers get a list with at most that
-                // bucket and GetBucketByProfile falls back to a default BucketProfile for every
-                // other bucket id.
-                if((Int64)_sql_reader[0] == (Int64)Buckets.BucketId.Comp3_Credit_RE)
+                // The two ranking-level buckets are left out; GetBucketByProfile falls back to a
+                // default BucketProfile for them.
+                if((Int64)_sql_reader[0] != (Int64)Buckets.BucketId.RankingLevelPoints_Generated && (Int64)_sql_reader[0] != (Int64)Buckets.BucketId.RankingLevelPoints_Discretional)
                 {
                   _bucket = new BucketProfile();
 
