@@ -1339,7 +1339,7 @@ namespace WELVOLIA.Common.Entrances
 
 
         // This runs in its own transaction. Its result is not checked.
-        DB_UpdateActiveRecordDetails(_record_detail);
+        DB_UpdateActiveRecordDetails(_record_detail, document.DocumentTypeId);
 
         var _child_doc = DB_GetChildrenRecordDetails(_record_detail.RecordDetailId);
         if (_child_doc != null && _child_doc.Count > 0)
@@ -1849,9 +1849,10 @@ namespace WELVOLIA.Common.Entrances
     /// <summary>
     /// The leading SELECT resolves the customer and its main holder-id type, which key the
     /// encryption. The ACCOUNTS updates then copy the encrypted number into each holder-id column
-    /// whose type matches that key.
+    /// whose type matches DocumentTypeId, the type of the document; with no DocumentTypeId none is
+    /// touched.
     /// </summary>
-    private static Boolean DB_UpdateRecordDetails(CustomerRecordDetail recordDetail, SqlTransaction SqlTrx)
+    private static Boolean DB_UpdateRecordDetails(CustomerRecordDetail recordDetail, SqlTransaction SqlTrx, Int32? DocumentTypeId)
     {
       var _sb = new StringBuilder();
 
@@ -1885,13 +1886,13 @@ namespace WELVOLIA.Common.Entrances
 
       // Update ID document in customer entity
       _sb.AppendLine("  UPDATE ACCOUNTS SET ac_holder_id = dbo.EncryptDocumentNumber(@AccountId, @DocumentType, @pDocNumber) ");
-      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @DocumentType = ac_holder_id_type ");
+      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @pDocumentTypeId = ac_holder_id_type ");
       _sb.AppendLine("  UPDATE ACCOUNTS SET ac_holder_id1 = dbo.EncryptDocumentNumber(@AccountId, @DocumentType, @pDocNumber) ");
-      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @DocumentType = ac_holder_id1_type ");
+      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @pDocumentTypeId = ac_holder_id1_type ");
       _sb.AppendLine("  UPDATE ACCOUNTS SET ac_holder_id2 = dbo.EncryptDocumentNumber(@AccountId, @DocumentType, @pDocNumber) ");
-      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @DocumentType = ac_holder_id2_type ");
+      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @pDocumentTypeId = ac_holder_id2_type ");
       _sb.AppendLine("  UPDATE ACCOUNTS SET ac_holder_id3 = dbo.EncryptDocumentNumber(@AccountId, @DocumentType, @pDocNumber) ");
-      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @DocumentType = ac_holder_id3_type ");
+      _sb.AppendLine("  WHERE ac_account_id = @AccountId AND @pDocumentTypeId = ac_holder_id3_type ");
 
       try
       {
@@ -1947,6 +1948,15 @@ namespace WELVOLIA.Common.Entrances
           }
 
           _cmd.Parameters.Add("@pRecordDetailId", SqlDbType.BigInt).Value = recordDetail.RecordDetailId;
+
+          if (DocumentTypeId != null)
+          {
+            _cmd.Parameters.Add("@pDocumentTypeId", SqlDbType.Int).Value = DocumentTypeId;
+          }
+          else
+          {
+            _cmd.Parameters.Add("@pDocumentTypeId", SqlDbType.Int).Value = DBNull.Value;
+          }
 
           if (recordDetail.DetailParentId != null)
           {
@@ -2256,7 +2266,7 @@ namespace WELVOLIA.Common.Entrances
       }
     } // DB_GetActiveRecordDetails
 
-    private static Boolean DB_UpdateActiveRecordDetails(CustomerRecordDetail recordDetails)
+    private static Boolean DB_UpdateActiveRecordDetails(CustomerRecordDetail recordDetails, Int32? DocumentTypeId = null)
     {
       try
       {
@@ -2264,7 +2274,7 @@ namespace WELVOLIA.Common.Entrances
         {
           // The commit happens only if rows were updated. The method returns true either way;
           // failures inside DB_UpdateRecordDetails are logged and leave it uncommitted.
-          if (DB_UpdateRecordDetails(recordDetails, _db_trx.SqlTransaction))
+          if (DB_UpdateRecordDetails(recordDetails, _db_trx.SqlTransaction, DocumentTypeId))
           {
             _db_trx.Commit();
           }
