@@ -174,9 +174,11 @@ namespace WELVOLIA.Common.GamingHall
               CageCurrencyType _currency_type_cs = (CageCurrencyType)_row_cage_stock["CURRENCY_TYPE"];
               Decimal _cage_stock_quantity = Format.ParseCurrency(_row_cage_stock["QUANTITY"].ToString());
               if (_iso_code == _iso_code_cs && _value_currency_type == _currency_type_cs &&
-                ((_dem_value == _denomination_cs && !FeatureChips.IsChipsType(_currency_type_cs)) || (_chip_id == _chip_id_cs && FeatureChips.IsChipsType(_currency_type_cs))))
+                ((_dem_value == _denomination_cs && !FeatureChips.IsChipsType(_currency_type_cs)) || (_dem_value == _denomination_cs && FeatureChips.IsChipsType(_currency_type_cs))))
               {
                 _currency_stock_found = true;
+                // A chip match takes its chip id from the stock row.
+                _chip_id = _chip_id_cs;
                 if (MovementType == CASHIER_MOVEMENT.FILLER_IN)
                 {
                   // When the stock is lower than the movement, the deficit flag stays false and
