@@ -203,8 +203,8 @@ namespace WELVOLIA.Common.OCL.Implementation
           case (int)OCLSiteRequest_Type.ACCOUNT_UPDATE_PIN:
 
             _site_request = new OCLSiteRequest_UpdatePin(Convert.ToInt64(RequestDr[SQL_COLUMN_REQUEST_ID]),
-                                                         Convert.ToInt64(RequestDr[SQL_COLUMN_TRANSACTION_SEQUENCE]),
                                                          Convert.ToInt64(RequestDr[SQL_COLUMN_ACCOUNT_ID]),
+                                                         Convert.ToInt64(RequestDr[SQL_COLUMN_TRANSACTION_SEQUENCE]),
                                                          (OCLSiteRequest_Type)Convert.ToInt16(RequestDr[SQL_COLUMN_OCR_TYPE]),
                                                          (OCLSiteRequest_Status)Convert.ToInt16(RequestDr[SQL_COLUMN_OCR_STATUS]),
                                                          Convert.ToDateTime(RequestDr[SQL_COLUMN_CREATED]),
