@@ -168,7 +168,7 @@ namespace WELVOLIA.Common
        
         // Adds two rows: the applied rate per unit of the input currency, and its value in
         // national currency.
-        SetParameterValue("@VOUCHER_CHANGE_APPLIED", "<tr>" + "<td align=\"left\" >" + _currency_exchange + " " + ExchangeResult.InCurrencyCode + ":</td>" + "<td align=\"right\" >" + WELVOLIA.CommonA.CurrencyExchange.ChangeRateFormat(ExchangeResult.ChangeRate) + " " + _currency_national + "</td>" + "</tr>" + "<tr>" + "<td align=\"left\" >" + Resource.String("STR_FRM_AMOUNT_INPUT_EQUALS") + "</td>" + "<td align=\"right\" >" + Currency.Format(ExchangeResult.InAmount, _currency_national) + "</td>" + "</tr>");
+        SetParameterValue("@VOUCHER_CHANGE_APPLIED", "<tr>" + "<td align=\"left\" >" + _currency_exchange + " " + ExchangeResult.InCurrencyCode + ":</td>" + "<td align=\"right\" >" + WELVOLIA.CommonA.CurrencyExchange.ChangeRateFormat(ExchangeResult.ChangeRate) + " " + _currency_national + "</td>" + "</tr>" + "<tr>" + "<td align=\"left\" >" + Resource.String("STR_FRM_AMOUNT_INPUT_EQUALS") + "</td>" + "<td align=\"right\" >" + Currency.Format(ExchangeResult.GrossAmount, _currency_national) + "</td>" + "</tr>");
       }
 
       if (!String.IsNullOrEmpty(_rounding))

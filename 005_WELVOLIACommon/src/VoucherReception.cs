@@ -160,7 +160,7 @@ namespace WELVOLIA.Common
                 _formated_aux1 = Resource.String("STR_VOUCHER_APPLIED_EXCHANGE");
 
                 SetParameterValue("@VOUCHER_CHANGE_APPLIED", "<tr><td align=\"left\" >" + _formated_aux1 + " " + ExchangeResult.InCurrencyCode + ":</td><td align=\"right\" >" + CurrencyExchange.ChangeRateFormat(ExchangeResult.ChangeRate) + " " + _national_currency + "</td></tr>" +
-                                                                       "<tr><td align=\"left\" >" + Resource.String("STR_FRM_AMOUNT_INPUT_EQUALS") + "</td><td align=\"right\" >" + Currency.Format(ExchangeResult.InAmount, _national_currency) + "</td></tr>");
+                                                                       "<tr><td align=\"left\" >" + Resource.String("STR_FRM_AMOUNT_INPUT_EQUALS") + "</td><td align=\"right\" >" + Currency.Format(ExchangeResult.GrossAmount, _national_currency) + "</td></tr>");
             }
 
             // The difference row appears only when a difference was formatted; otherwise the

@@ -468,5 +468,26 @@ namespace WELVOLIA.Tests
       _html = new VoucherCashDeskOpenBody(Bralavia.Enums.CASHIER_MOVEMENT.OPEN_SESSION, new CurrencyIsoType("USD", Bralavia.Enums.CurrencyExchangeType.CURRENCY), 0m, 500m).VoucherHTML;
       Assert.Contains(Currency.Format(500m, "USD"), _html);
     }
+
+    [Fact]
+    public void Reception_PaidInAForeignCurrencyPrintsItsEquivalentInNationalCurrency()
+    {
+      CurrencyExchangeResult _exchange;
+      String _html;
+
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      // An entrance of 10 dollars at 18.5 pesos the dollar.
+      _exchange = new CurrencyExchangeResult();
+      _exchange.InCurrencyCode = "USD";
+      _exchange.InAmount = 10m;
+      _exchange.ChangeRate = 18.5m;
+      _exchange.GrossAmount = 185m;
+      _exchange.WasForeingCurrency = true;
+
+      _html = new VoucherReception(new String[] { "Account 42" }, CashierVoucherType.Entrance, 42, new Currency[] { 10m, 10m, 0m }, _exchange, "", 1, PrintMode.Preview, null).VoucherHTML;
+      Assert.Contains(Resource.String("STR_FRM_AMOUNT_INPUT_EQUALS") + "</td><td align=\"right\" >" + Currency.Format(185m, "MXN"), _html);
+    }
   }
 }
