@@ -782,6 +782,32 @@ namespace WELVOLIA.Common
 
 
       // Get DataSet with all users
+      try
+      {
+        _conn_str = new SqlConnectionStringBuilder
+        {
+          ConnectTimeout      = 30,
+          DataSource          = m_server_1,
+          FailoverPartner     = m_server_2,
+          InitialCatalog      = "WGDB_" + ClientId.ToString("000"),
+          IntegratedSecurity  = false,
+          UserID              = "wgroot_" + ClientId.ToString("000"),
+          Password            = NewWgRootPwd
+        }.ConnectionString;
+
+        using (_conn = new SqlConnection(_conn_str))
+        {
+          ds = new DataSet();
+          ds.Tables.Add();
+          ds.Tables.Add();
+          new SqlDataAdapter("SELECT * FROM DB_USERS", _conn).Fill(ds.Tables[1]);
+        }
+      }
+      catch (Exception _ex)
+      {
+        throw new Exception("Passwords not updated: " + _ex.Message);
+      }
+
       _username = "wgroot_" + ClientId.ToString("000");
       _rows = ds.Tables[1].Select("du_username = '" + _username + "'");
       if (_rows.Length == 0)
