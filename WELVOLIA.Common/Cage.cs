@@ -2874,8 +2874,8 @@ namespace WELVOLIA.Common
         switch (MovType)
         {
           case PENDING_CAGE_MOVEMENTS:
-            _sb.AppendLine("    WHERE  (CGM_STATUS = @pStatusSent AND CGM_TYPE = @pRequestOp)");
-            _sb.AppendLine("    OR (CGM_STATUS = @pStatusSent AND CGM_TYPE IN (@pFromCashier, @pFromGamingTable, @pFromCashierClosing, @pFromGamingTableClosing, @pFromGamingTableDropbox, @pFromGamingTableDropboxWithExpected, @pFromCashierTips, @pFromGamingTableTips, @pFromGamingTableTax))");
+            _sb.AppendLine("    WHERE  ((CGM_STATUS = @pStatusSent AND CGM_TYPE = @pRequestOp)");
+            _sb.AppendLine("    OR (CGM_STATUS = @pStatusSent AND CGM_TYPE IN (@pFromCashier, @pFromGamingTable, @pFromCashierClosing, @pFromGamingTableClosing, @pFromGamingTableDropbox, @pFromGamingTableDropboxWithExpected, @pFromCashierTips, @pFromGamingTableTips, @pFromGamingTableTax)))");
             break;
 
           case PENDING_CUSTOMER_MOVEMENTS:
