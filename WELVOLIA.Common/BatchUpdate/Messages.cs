@@ -110,12 +110,13 @@ namespace WELVOLIA.Common.BatchUpdate
         m_dt_messages = new DataTable("MESSAGES");
         m_dt_messages.Columns.Add("MESSAGE_ID", Type.GetType("System.Int64"));
         m_dt_messages.Columns.Add("TERMINAL_ID", Type.GetType("System.Int32"));
-        // SESSION_ID is unique among the queued rows, so a second message for the same session
-        // before it is cleared makes AddMessage return false.
-        m_dt_messages.Columns.Add("SESSION_ID", Type.GetType("System.Int64")).Unique = true;
+        m_dt_messages.Columns.Add("SESSION_ID", Type.GetType("System.Int64"));
         m_dt_messages.Columns.Add("SEQUENCE_ID", Type.GetType("System.Int64"));
         m_dt_messages.Columns.Add("TOWARDS_TO_TERMINAL", Type.GetType("System.Boolean"));
         m_dt_messages.Columns.Add("MESSAGE", Type.GetType("System.String"));
+        // A message is unique by session, sequence and direction, so the same message added again
+        // makes AddMessage return false.
+        m_dt_messages.Constraints.Add(new UniqueConstraint(new DataColumn[] { m_dt_messages.Columns[COLUMN_SESSION_ID], m_dt_messages.Columns[COLUMN_SEQUENCE_ID], m_dt_messages.Columns[COLUMN_TOWARDS_TO_TERMINAL] }));
 
         m_dt_messages.Columns[0].AutoIncrement = true;
         // Local ids count down from -1, so they cannot collide with positive database identities
@@ -269,7 +270,7 @@ namespace WELVOLIA.Common.BatchUpdate
         }
 
         // After AcceptChanges the rows are Unchanged and no longer picked up, but they are never
-        // removed. Their SESSION_ID values stay and keep blocking duplicates.
+        // removed. Their keys stay and keep blocking duplicates.
         m_dt_messages.AcceptChanges();
       }
       finally

@@ -128,6 +128,21 @@ namespace WELVOLIA.Tests
       Assert.StartsWith("<SPACE>", _xml);
     }
 
+    // Batch update of terminal messages: a session's next message (a new sequence id) and the reply
+    // to a message (same sequence, towards the terminal) are queued; the same message again is not.
+    [Fact]
+    public void BatchMessagesOfOneSessionAreQueuedBySequenceAndDirection()
+    {
+      WELVOLIA.Common.BatchUpdate.Messages.Init("WCP");
+      // No database here: the thread that inserts the queue is stopped.
+      ((System.Threading.Thread)typeof(WELVOLIA.Common.BatchUpdate.Messages).GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Abort();
+
+      Assert.True(WELVOLIA.Common.BatchUpdate.Messages.AddMessage(7, 9001, 1, false, "<a/>"));
+      Assert.True(WELVOLIA.Common.BatchUpdate.Messages.AddMessage(7, 9001, 1, true, "<b/>"));
+      Assert.True(WELVOLIA.Common.BatchUpdate.Messages.AddMessage(7, 9001, 2, false, "<c/>"));
+      Assert.False(WELVOLIA.Common.BatchUpdate.Messages.AddMessage(7, 9001, 2, false, "<c/>"));
+    }
+
     // ELP01 query points reply: the points, status, lines and display time written by ToXml are read back.
     [Fact]
     public void Elp01QueryPointsReplyKeepsItsPoints()
