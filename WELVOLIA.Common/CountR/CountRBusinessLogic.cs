@@ -47,6 +47,7 @@ namespace WELVOLIA.Common.CountR
     /// </summary>
     private static Int64 m_out_operationID = 0;
     public const int CLOSE_KIOSK_SESSION_RETRIES = 0;
+    [ThreadStatic]
     public static WELVOLIA.CommonA.Ticket m_current_ticket;
     private static IOperationsController operationsController = OperationsBusiness.InsertOperationFactory.GetOperationsController(Log.GetLogger());
 
@@ -1215,7 +1216,7 @@ namespace WELVOLIA.Common.CountR
 
         // Database Insert CountRTransaction
         CountRTransaction _countR_transaction = new CountRTransaction();
-        // m_current_ticket is static and holds the ticket issued by the latest call.
+        // m_current_ticket is per thread and holds the ticket this call just issued.
         _countR_transaction.OperationId = m_out_operationID;
         _countR_transaction.NewTicketId = m_current_ticket.TicketID;
         _countR_transaction.NewTicketAmount = m_current_ticket.Amount;
