@@ -240,7 +240,7 @@ namespace WELVOLIA.Common.Entrances
           }
           else
           {
-            // The new visit takes a snapshot of the VIP flag, level and gender from the account's
+            // The new visit takes a snapshot of the VIP flag, level, age and gender from the account's
             // personal data at entrance time.
             int venueId = VenueId;
             CardData _card_data = new CardData();
@@ -258,6 +258,7 @@ namespace WELVOLIA.Common.Entrances
               GamingDay = int.Parse(Misc.TodayOpening().ToString("yyyyMMdd")),
               IsVip = _card_data.PlayerTracking.HolderIsVIP,
               Level = (Int16)_card_data.PlayerTracking.CardLevel,
+              Age = _card_data.PlayerTracking.HolderBirthDate == DateTime.MinValue ? (SByte)0 : (SByte)((WGDB.Now - _card_data.PlayerTracking.HolderBirthDate).TotalDays / DAYS_IN_YEAR),
               Gender = (SByte)_card_data.PlayerTracking.HolderGender,
               VenueId = venueId
             };
