@@ -37,7 +37,7 @@ namespace WELVOLIA.Common.ExternalPaymentAndSaleValidation
                                 , TipoOperacion OperationType // 7. Operation Type
                                 , TipoLineaNegocio BusinessLineType   // 8. Business Line Type
                                 , Int32 SiteId           // 9. Site Id
-                                , Int64? EvoId           // 10. Generated EvoId
+                                , ref Int64? EvoId       // 10. Generated EvoId
                                 , SqlTransaction Trx      // 11. Sql Transaction
                                 , Decimal NetAmountSplitA     // 12. Net Amount SplitA; if it is a payment, it is set to DBNull
                                 , Decimal NetAmountSplitB     // 13. Net Amount SplitB; if it is a payment, it is set to DBNull
@@ -47,7 +47,7 @@ namespace WELVOLIA.Common.ExternalPaymentAndSaleValidation
     {
       SqlParameter _param;
 
-      // EvoId is a by-value parameter, so the identity read back below never reaches the caller.
+      // EvoId is passed by reference, so the identity read back below reaches the caller.
       EvoId = -1;
 
       try
@@ -203,7 +203,7 @@ namespace WELVOLIA.Common.ExternalPaymentAndSaleValidation
                        , _operation_type
                        , _business_line_type
                        , _site_id
-                       , OutputParams.ExternalValidationOperationId
+                       , ref OutputParams.ExternalValidationOperationId
                        , Trx
                        , _net_amount_split_a
                        , _net_amount_split_b
