@@ -552,7 +552,7 @@ namespace WELVOLIA.Common.GamingHall
             }
           }
 
-          return false;
+          return _db_trx.Commit();
         }
       }
       catch (Exception _ex)
