@@ -662,6 +662,7 @@ namespace WELVOLIA.Common
                     foreach (DataRow _row in GamingTablePlaySessionsToImport.Rows)
                     {
                         _imported = true;
+                        _iso_code_isEmpty = false;
                         _new_play_session = _dt_new_play_session.NewRow();
 
                         // Show progress each ROWS_FOR_EVENTS processed
@@ -708,7 +709,6 @@ namespace WELVOLIA.Common
                             // reflects only the column that stopped the loop, or the last column.
                             _warning_row = false;
                             _warning_message = String.Empty;
-                            _iso_code_isEmpty = false;
 
                             // Each column is validated by its position in the spreadsheet, not by
                             // its header text.
