@@ -509,6 +509,34 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // Tournament amounts split before the movements are written (no database here, so the write
+    // itself fails): a new enrollment gives the increment prize amount to the prize, a rebuy its
+    // percentage of the rebuy price; the house keeps the rest.
+    [Fact]
+    public void TournamentEnrollment_GivesTheIncrementAmountAndARebuyItsPercentage()
+    {
+      WELVOLIA.Common.GamingTablesTournament.Entities.eGamingTablesTournament _tournament;
+      WELVOLIA.Common.GamingTablesTournament.Entities.eGamingTablesTournamentEnrollament _enrollment;
+      String _message;
+
+      _tournament = new WELVOLIA.Common.GamingTablesTournament.Entities.eGamingTablesTournament();
+      _tournament.AdmissionAmount = 200m;
+      _tournament.IncrementPrizeAmount = 50m;
+      _tournament.RebuyAmount = 100m;
+      _tournament.RebuyPctContribution = 25m;
+      _enrollment = new WELVOLIA.Common.GamingTablesTournament.Entities.eGamingTablesTournamentEnrollament();
+
+      new WELVOLIA.Common.GamingTablesTournament.Classes.GamingTablesTournamentMovementsBusinessLogic().CreateTournamentMovementsForOperation(
+        Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION.NEW_ENROLLMENT, _tournament, _enrollment, 1, DateTime.Now, null, out _message, null);
+      Assert.Equal(50m, _enrollment.PrizeContribution);
+      Assert.Equal(150m, _enrollment.AdmissionCharge);
+
+      new WELVOLIA.Common.GamingTablesTournament.Classes.GamingTablesTournamentMovementsBusinessLogic().CreateTournamentMovementsForOperation(
+        Bralavia.Constants.Legacy.GamingTablesTournament.GAMING_TABLES_TOURNAMENT_OPERATION.REBUY, _tournament, _enrollment, 1, DateTime.Now, null, out _message, null);
+      Assert.Equal(25m, _enrollment.PrizeContribution);
+      Assert.Equal(75m, _enrollment.AdmissionCharge);
+    }
+
     // The auto combo typed into: a key pressed as the keyboard sends it; true when the combo
     // refused it (no item starts with what was typed).
     private class TypingCombo : uc_auto_combobox

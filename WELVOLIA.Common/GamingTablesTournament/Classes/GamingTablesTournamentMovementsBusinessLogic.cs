@@ -404,7 +404,7 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
     }
 
     /// <summary>
-    /// Splits the price into prize contribution and house charge. Example: a price of 200 with a 25
+    /// Splits the price into prize contribution and house charge. Example: a rebuy price of 200 with a 25
     /// percent contribution gives 50 to the prize pool and 150 as charge. Errors are logged and
     /// reported as false, never thrown.
     /// </summary>
@@ -439,8 +439,9 @@ namespace WELVOLIA.Common.GamingTablesTournament.Classes
         if (Enrollment != null)
         {
           Enrollment.AdmissionPrice = _admission_price;
-          // The contribution value is read as a percentage, so it is divided by 100.
-          Enrollment.PrizeContribution = Enrollment.AdmissionPrice * _admission_contribution / 100;
+          // A new enrollment adds the tournament's increment prize amount as it is; the rebuy
+          // contribution is read as a percentage, so it is divided by 100.
+          Enrollment.PrizeContribution = Operation == GAMING_TABLES_TOURNAMENT_OPERATION.NEW_ENROLLMENT ? _admission_contribution : Enrollment.AdmissionPrice * _admission_contribution / 100;
           // Charge is the remainder, so charge plus contribution always equals the price.
           Enrollment.AdmissionCharge = Enrollment.AdmissionPrice - Enrollment.PrizeContribution;
         }
