@@ -593,6 +593,7 @@ namespace WELVOLIA.Common.GamingHall
         if (!_result.Success)
         {
           Log.Message(String.Format("Error on InsertCashierCollectRefillMovement: Error getting an OperationId for the CashierSessionId {0}", CashierSessionInfo.CashierSessionId));
+          return false;
         }
 
         foreach (GamingHallTerminalWithdrawMoney _terminal in TerminalsToProcess)
