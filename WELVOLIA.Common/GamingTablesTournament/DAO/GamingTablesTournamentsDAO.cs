@@ -31,9 +31,8 @@ namespace WELVOLIA.Common.GamingTablesTournament.DAO
     {
         #region Private variables
         /// <summary>
-        /// Cached list of enabled tables, filled lazily by GetGamingTables. Once set, later
-        /// ReadTournament calls on the same instance reuse it and do not read the tables of a
-        /// different tournament again.
+        /// List of enabled tables, filled by GetGamingTables. ReadTournament clears it on every
+        /// read, so each tournament gets its own tables.
         /// </summary>
         private List<eGamingTablesTournamentGameTableInfo> m_TablesGroups;
         #endregion
@@ -81,9 +80,10 @@ namespace WELVOLIA.Common.GamingTablesTournament.DAO
                             return GAMING_TABLES_TOURNAMENT_OPERATION_RESULT.ERROR;
                         }
 
-                    // Tables are loaded only on the first read with ids. The reader is already
+                    // Tables are loaded on every read with ids. The reader is already
                     // disposed here, so the connection is free for the next command.
-                    if (m_TablesGroups == null && _tables_groups_ids.Count > 0)
+                    m_TablesGroups = null;
+                    if (_tables_groups_ids.Count > 0)
                     {
                         GetGamingTables(_tables_groups_ids, SqlTrx);
                     }
