@@ -1684,11 +1684,11 @@ namespace WELVOLIA.CommonA
 
       _gf_red_cred.Type = GIFT_TYPE.NO_REDEEMABLE;
 
-      CanRedeemableCredit = _gf_red_cred.CheckGiftRequest(Card, false, out _err_msg);
+      CanNoRedeemableCredit = _gf_red_cred.CheckGiftRequest(Card, false, out _err_msg);
 
       _gf_red_cred.Type = GIFT_TYPE.RECHARGE_REQUEST;
 
-      CanNoRedeemableCredit = _gf_red_cred.CheckGiftRequest(Card, false, out _err_msg);
+      CanRedeemableCredit = _gf_red_cred.CheckGiftRequest(Card, false, out _err_msg);
     }
 
     /// <summary>

@@ -459,5 +459,28 @@ namespace WELVOLIA.Tests
       Assert.Equal(WCP_ResponseCodes.WCP_RC_PLAYER_REQUESTED_PIN, _code);
       WCPPlayerPinRequest.RemoveAccountLogged(902);
     }
+
+    // The gift catalogue's credit checks (PlayerGiftBusinessLogic.CanRequestCredit): the redeemable one is that of a
+    // recharge request gift, the non-redeemable one that of a non-redeemable credit gift, which also needs the
+    // account's non-redeemable balance (no database here, so it is refused).
+    [Fact]
+    public void GiftCreditChecksEachFollowTheirOwnGiftType()
+    {
+      Object[] _args;
+
+      TestGeneralParams.Set(new Dictionary<String, String> { { "ManualPromotions.OnlyWhenTotalNotRedeemableBalanceIsZero", "1" } });
+      try
+      {
+        _args = new Object[] { new CardData(), null, null };
+        typeof(WELVOLIA.CommonA.PlayerGiftBusinessLogic).GetMethod("CanRequestCredit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, _args);
+
+        Assert.True((Boolean)_args[1]);
+        Assert.False((Boolean)_args[2]);
+      }
+      finally
+      {
+        TestGeneralParams.Set(new Dictionary<String, String> { { "ManualPromotions.OnlyWhenTotalNotRedeemableBalanceIsZero", null } });
+      }
+    }
   }
 }
