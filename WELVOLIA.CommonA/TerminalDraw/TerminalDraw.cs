@@ -763,11 +763,11 @@ namespace WELVOLIA.CommonA.TerminalDraw
 
           if (Draw == ENUM_DRAW_CONFIGURATION.TERMINAL)
           {
-            _cmd.Parameters.Add("@pNumberOfDraws", SqlDbType.Int).Value = GetCashierDrawGroups();
+            _cmd.Parameters.Add("@pNumberOfDraws", SqlDbType.Int).Value = GetTerminalDrawGroups();
           }
           else
           {
-            _cmd.Parameters.Add("@pNumberOfDraws", SqlDbType.Int).Value = GetTerminalDrawGroups();
+            _cmd.Parameters.Add("@pNumberOfDraws", SqlDbType.Int).Value = GetCashierDrawGroups();
           }
 
           using (SqlDataAdapter _da = new SqlDataAdapter(_cmd))
