@@ -297,7 +297,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
     /// </summary>
     public static Boolean GetPendingTerminalDrawRechargesByAccount(Int64 AccountId, Int64 GameId, Int64 OperationId, Boolean IsBuffet, out TerminalDrawAccountEntity TerminalDrawRechargeList, SqlTransaction SqlTrx, ENUM_DRAW_CONFIGURATION Draw = ENUM_DRAW_CONFIGURATION.CASHIER)
     {
-      return GetPendingTerminalDrawRechargesByAccount(AccountId, GameId, OperationId, IsBuffet, out TerminalDrawRechargeList, ENUM_DRAW_CONFIGURATION.CASHIER, SqlTrx);
+      return GetPendingTerminalDrawRechargesByAccount(AccountId, GameId, OperationId, IsBuffet, out TerminalDrawRechargeList, Draw, SqlTrx);
     }
 
     /// <summary>
@@ -308,7 +308,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
       using (DB_TRX _trx = new DB_TRX())
       {
         // The transaction is never committed, so it serves only as a read context.
-        return GetPendingTerminalDrawRechargesByAccount(AccountId, GameId, OperationId, IsBuffet, out TerminalDrawRechargeList, ENUM_DRAW_CONFIGURATION.CASHIER, _trx.SqlTransaction, false);
+        return GetPendingTerminalDrawRechargesByAccount(AccountId, GameId, OperationId, IsBuffet, out TerminalDrawRechargeList, Draw, _trx.SqlTransaction, false);
       }
     }
 
