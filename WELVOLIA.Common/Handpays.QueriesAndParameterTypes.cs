@@ -65,9 +65,9 @@ namespace WELVOLIA.Common
         using (SqlCommand _sql_cmd = new SqlCommand(_sb.ToString(), Trx.Connection, Trx))
         {
           _sql_cmd.Parameters.Add("@pHandpayPaidAmount", SqlDbType.Money).Value = HandpayPaidAmount;
-          // The added amount is bound only for JACKPOT and is zero for every other type. For those
-          // types the CASE branches add 0, so only PS_HANDPAYS_PAID_AMOUNT changes.
-          _sql_cmd.Parameters.Add("@pHandpayAmount", SqlDbType.Money).Value = (HandpayType == HANDPAY_TYPE.JACKPOT) ? AddHandpaysAmount : 0.00m;
+          // The added amount is bound only for JACKPOT and CANCELLED_CREDITS and is zero for every other
+          // type. For those types the CASE branches add 0, so only PS_HANDPAYS_PAID_AMOUNT changes.
+          _sql_cmd.Parameters.Add("@pHandpayAmount", SqlDbType.Money).Value = (HandpayType == HANDPAY_TYPE.JACKPOT || HandpayType == HANDPAY_TYPE.CANCELLED_CREDITS) ? AddHandpaysAmount : 0.00m;
           _sql_cmd.Parameters.Add("@pPlaySessionID", SqlDbType.BigInt).Value = PlaySessionId;
           _sql_cmd.Parameters.Add("@pHandpayType", SqlDbType.Int).Value = (Int32)HandpayType;
 
