@@ -336,11 +336,12 @@ namespace WELVOLIA.Common
       }
       catch (Exception _ex)
       {
-        // An exception here still falls through to return true with PreviousStatus -1. Only a
-        // missing row returns false.
+        // An exception, like a missing row, returns false with PreviousStatus -1.
         PreviousStatus = -1;
 
         Log.Exception(_ex);
+
+        return false;
       }
 
       return true;

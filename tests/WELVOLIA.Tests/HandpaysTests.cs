@@ -120,6 +120,16 @@ namespace WELVOLIA.Tests
       Assert.Contains("PROV", _error);
     }
 
+    // The previous status cannot be saved (here no transaction reaches the database): failure, not a status
+    [Fact]
+    public void HandpayPreviousStatusThatCannotBeSavedIsAFailure()
+    {
+      Int32 _previous_status;
+
+      Assert.False(Handpays.UpdatePreviousStatus(1, null, out _previous_status));
+      Assert.Equal(-1, _previous_status);
+    }
+
     [Fact]
     public void JackpotSavesTheFlagsItCountsAndThoseMarkedDeleted()
     {
