@@ -143,11 +143,9 @@ namespace WELVOLIA.Common
           _sql_cmd.Parameters.Add("@Amount_To_Bet", SqlDbType.Money).Value = NetAmount.SqlMoney;
           _sql_cmd.Parameters.Add("@OperationId", SqlDbType.BigInt).Value = OperationId;
 
-          // The output @Id is read once the reader is disposed and the batch has finished.
-          using (SqlDataReader _reader = _sql_cmd.ExecuteReader())
-          {
-            this.Id = (Int64)_param_id.Value;
-          }
+          // The output @Id is read once the batch has finished.
+          _sql_cmd.ExecuteNonQuery();
+          this.Id = (Int64)_param_id.Value;
 
           switch (Source)
           {
