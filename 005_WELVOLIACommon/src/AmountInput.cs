@@ -1392,9 +1392,8 @@ namespace WELVOLIA.Common
                                       Deductions = 0
                                     };
 
-          // This dereferences m_handpay, which is null when the method took the ticket payment
-          // path above.
-          VoucherCardHandpay _voucher_card_handpay = new VoucherCardHandpay(_params, OperationCode.NOT_SET, sql_trx, m_handpay.HandpayId);
+          // m_handpay is null when the method took the ticket payment path above: no handpay id (-1).
+          VoucherCardHandpay _voucher_card_handpay = new VoucherCardHandpay(_params, OperationCode.NOT_SET, sql_trx, m_handpay != null ? m_handpay.HandpayId : -1);
 
           _voucher_list.Add(_voucher_card_handpay);
         }
