@@ -524,9 +524,12 @@ namespace WELVOLIA.Common
 
           foreach (long item in TicketList)
           {
-            // Each result overwrites the last. Only the final ticket's outcome is returned, and an
-            // earlier failure is lost unless an exception is thrown.
+            // The first ticket that cannot be undone stops the loop and is returned as the failure.
             _is_ok = WELVOLIA.CommonA.Ticket.UndoTicket(item, out tick_status, Trx);
+            if (!_is_ok)
+            {
+              break;
+            }
           }
         }
         else

@@ -130,6 +130,13 @@ namespace WELVOLIA.Tests
       Assert.Equal(-1, _previous_status);
     }
 
+    // A partial ticket that cannot be undone (ticket 31 here) fails the whole undo, even when a later one needs nothing
+    [Fact]
+    public void HandpayPartialTicketsUndoFailsWhenAnEarlierTicketFails()
+    {
+      Assert.False(Handpays.NullifyHandpayPartialsTIcket(new List<Int64> { 31, 0 }, null));
+    }
+
     [Fact]
     public void JackpotSavesTheFlagsItCountsAndThoseMarkedDeleted()
     {
