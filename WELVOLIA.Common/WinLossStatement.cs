@@ -1245,16 +1245,22 @@ namespace WELVOLIA.Common
     {
       WELVOLIA.CommonA.DocumentList _pdfs_documents;
       String _temp_fullpath;
+      Boolean _marked_printed;
+      Boolean _printed;
+      WinLossStatementStatusPrint _print_prev;
       
       _pdfs_documents = null;
       _temp_fullpath = String.Empty;
+      _marked_printed = false;
+      _printed = false;
 
       try
       {
         // The order of steps matters. The statement is marked printed first, then the PDF is
         // loaded or built, saved to the temp folder and printed. Only then are the document id and
         // print data stored. If any step fails, the rest are skipped and false is returned.
-        if (UpdateWinLossStatementStatusPrint(Statement)
+        _marked_printed = UpdateWinLossStatementStatusPrint(Statement);
+        if (_marked_printed
           && GetWinLossStatementPdfDocument(ref Statement, ref _pdfs_documents))
         {
           _temp_fullpath = Path.GetTempPath();
@@ -1263,7 +1269,8 @@ namespace WELVOLIA.Common
 
           // The file path is the temp folder plus the document name. The document list must hold
           // at least one document here.
-          if (PrintWinLossStatementPdfDocument(_temp_fullpath + _pdfs_documents[0].Name, PrinterName)
+          _printed = PrintWinLossStatementPdfDocument(_temp_fullpath + _pdfs_documents[0].Name, PrinterName);
+          if (_printed
             && UpdateWinLossStatementDocumentId(Statement))
           {
             return true;
@@ -1273,6 +1280,16 @@ namespace WELVOLIA.Common
       catch (Exception _ex)
       {
         Log.Exception(_ex);
+      }
+
+      // Marked printed but nothing printed: the previous print flag is put back, so the statement
+      // is selected for printing again.
+      if (_marked_printed && !_printed)
+      {
+        _print_prev = Statement.StatusPrintPrev;
+        Statement.StatusPrintPrev = Statement.StatusPrint;
+        Statement.StatusPrint = _print_prev;
+        UpdateWinLossStatementStatusPrint(Statement);
       }
 
       return false;
