@@ -74,9 +74,8 @@ namespace WELVOLIA.Common.WinUp
 
       if (IniDate != DateTime.MinValue)
       {
-        // The lower bound is moved back two days, so rows up to 48 hours before InitialDate are
-        // included.
-        _builder.AppendLine(" MF.SEND_DATE >= DATEADD(DAY, -2, @pIniDateRange) AND ");
+        // The lower bound is inclusive.
+        _builder.AppendLine(" MF.SEND_DATE >= @pIniDateRange AND ");
       }
 
       if (FinDate != DateTime.MaxValue)
