@@ -134,7 +134,7 @@ namespace WELVOLIA.Common
         if (AssignedAmount == 0)
         {
           // Gets the current limit
-          _monthlyCash = (Reward + AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id));
+          _monthlyCash = AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id);
         }
         else
         {
@@ -921,16 +921,11 @@ namespace WELVOLIA.Common
           // This keeps a running assigned amount for each promotion, and it resets whenever the
           // promotion id changes. A promotion's rows therefore accumulate only while they arrive
           // one after another. Example, with rewards 10, 20 and 30 for one promotion: the first
-          // call passes 0, then the total becomes 10; the second call passes 30; the third passes
-          // 60. From the second row on, the amount passed already includes the current row's
-          // reward.
+          // call passes 0, the second passes 10 and the third passes 30, the rewards of the rows
+          // before it.
           if (_promo_id != _last_promo_id)
           {
             _assigned = 0;
-          }
-          else
-          {
-            _assigned += _reward;
           }
 
           _last_promo_id = _promo_id;
@@ -939,12 +934,9 @@ namespace WELVOLIA.Common
           // are therefore not undone by a failure later in this loop.
           AccountPromotion.AddNewAccountToPromotion(_account_id, _last_promo_id, _reward, _account_level, Promotion.PROMOTION_TYPE.BONUS_SPIN_REWARD, _assigned, true, true);
 
-          // After the first row of a promotion, the total is seeded with that row's reward,
-          // because that call was passed 0.
-          if (_assigned == 0)
-          {
-            _assigned = _reward;
-          }
+          // The row's reward joins the total only after its call, so the next row is checked
+          // against the rewards before it.
+          _assigned += _reward;
         }
       }
       catch (Exception _ex)
