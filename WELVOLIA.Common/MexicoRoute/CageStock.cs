@@ -270,8 +270,8 @@ namespace WELVOLIA.Common.MexicoRoute
             return false;
           }
 
-          // Unmatched deposits become inserts. For chips, the denomination value is stored in
-          // CHSK_CHIP_ID.
+          // Unmatched deposits become inserts. A chip takes its chip id from CHIPS, by ISO code,
+          // denomination and chip type; with no such chip nothing is written and the call fails.
           if (!_founded)
           {
             if (!FeatureChips.IsChipsType(_ct))
@@ -286,8 +286,21 @@ namespace WELVOLIA.Common.MexicoRoute
             }
             else
             {
+              using (SqlCommand _cmd_chip = new SqlCommand("SELECT TOP 1 CH_CHIP_ID FROM CHIPS WHERE CH_ISO_CODE = @pIsoCode AND CH_DENOMINATION = @pDenomination AND CH_CHIP_TYPE = @pChipType", Trx.Connection, Trx))
+              {
+                _cmd_chip.Parameters.Add("@pIsoCode", SqlDbType.NVarChar, 3).Value = _iso_cage;
+                _cmd_chip.Parameters.Add("@pDenomination", SqlDbType.Money).Value = _dec;
+                _cmd_chip.Parameters.Add("@pChipType", SqlDbType.Int).Value = (Int32)_ct;
+                Object _chp_new = _cmd_chip.ExecuteScalar();
+                if (_chp_new == null)
+                {
+                  return false;
+                }
+                _chip_id = (Int64)_chp_new;
+              }
+
               DataRow _dr_update = _dtUpdateStockChips.NewRow();
-              _dr_update["CHSK_CHIP_ID"] = _dec;
+              _dr_update["CHSK_CHIP_ID"] = _chip_id;
               _dr_update["CHSK_QUANTITY"] = _new_quantity;
               _dr_update["ROW_ACTION"] = 2; // Added
               _dtUpdateStockChips.Rows.Add(_dr_update);
@@ -341,8 +354,7 @@ namespace WELVOLIA.Common.MexicoRoute
           // INSERT - UPDATE
           using (SqlCommand _sql_cmd_update_c = new SqlCommand(_sb_update_chips_stock.ToString(), Trx.Connection, Trx))
           {
-            // The insert sends the chip id as Decimal, because new chip rows take the denomination
-            // as their id.
+            // The insert sends the chip id as Decimal; the ids it carries are whole chip ids.
             _sql_cmd_update_c.Parameters.Add("@pQuantity", SqlDbType.Int).SourceColumn = "CHSK_QUANTITY";
             _sql_cmd_update_c.Parameters.Add("@pChipId", SqlDbType.Decimal).SourceColumn = "CHSK_CHIP_ID";
 

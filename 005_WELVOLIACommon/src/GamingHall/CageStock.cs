@@ -242,9 +242,23 @@ namespace WELVOLIA.Common.GamingHall
               }
               else
               {
+                // A chip takes its chip id from CHIPS, by ISO code, denomination and chip type;
+                // with no such chip nothing is written and the call fails.
+                using (SqlCommand _sql_chip = new SqlCommand("SELECT TOP 1 CH_CHIP_ID FROM CHIPS WHERE CH_ISO_CODE = @pIsoCode AND CH_DENOMINATION = @pDenomination AND CH_CHIP_TYPE = @pChipType", Trx.Connection, Trx))
+                {
+                  _sql_chip.Parameters.Add("@pIsoCode", SqlDbType.NVarChar, 3).Value = _iso_code;
+                  _sql_chip.Parameters.Add("@pDenomination", SqlDbType.Money).Value = _denomination;
+                  _sql_chip.Parameters.Add("@pChipType", SqlDbType.Int).Value = (Int32)_ctu;
+                  Object _chip_found = _sql_chip.ExecuteScalar();
+                  if (_chip_found == null)
+                  {
+                    return false;
+                  }
+                  _chip_id = (Int64)_chip_found;
+                }
+
                 DataRow _temp = _temp_updated_chips_stock.NewRow();
-                // The chip insert stores the denomination in CHSK_CHIP_ID.
-                _temp["CHSK_CHIP_ID"] = _denomination;
+                _temp["CHSK_CHIP_ID"] = _chip_id;
                 _temp["CHSK_QUANTITY"] = _temp_update_quantity;
                 _temp["ROW_ACTION"] = 2; // Insert
                 _temp_updated_chips_stock.Rows.Add(_temp);
