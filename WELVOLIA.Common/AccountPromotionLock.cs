@@ -653,11 +653,11 @@ namespace WELVOLIA.Common
         _sb.AppendLine("SELECT	      ACP_UNIQUE_ID                                   ");
         _sb.AppendLine("FROM	      ACCOUNT_PROMOTIONS                              ");
         _sb.AppendLine("  INNER JOIN  PROMOTIONS P ON PM_PROMOTION_ID = ACP_PROMO_ID  ");
-        // Null expiration, finish or activation dates make their conditions pass or fail as
-        // GETDATE() compares with itself. A null activation passes, while null expiration or
-        // finish compare strict "<" with equal values.
-        _sb.AppendLine("WHERE         GETDATE() <  ISNULL(ACP_EXPIRATION, GETDATE())  ");
-        _sb.AppendLine("          AND GETDATE() <  ISNULL(PM_DATE_FINISH, GETDATE())  ");
+        // Null expiration, finish or activation dates make their conditions pass: a null
+        // activation compares GETDATE() with itself, a null expiration or finish stands a day
+        // ahead of it.
+        _sb.AppendLine("WHERE         GETDATE() <  ISNULL(ACP_EXPIRATION, GETDATE() + 1)  ");
+        _sb.AppendLine("          AND GETDATE() <  ISNULL(PM_DATE_FINISH, GETDATE() + 1)  ");
         _sb.AppendLine("          AND GETDATE() >= ISNULL(ACP_ACTIVATION, GETDATE())  ");
         _sb.AppendLine("          AND ACP_STATUS       = @pStatusActive               ");
         _sb.AppendLine("          AND ACP_LOCK_ENABLED = @pLockEnabled                ");
