@@ -76,15 +76,15 @@ namespace WELVOLIA.Common.CardPrint
     }
 
     /// <summary>
-    /// Items are deleted through a separate DB_TRX that commits on its own. A later failure
-    /// deleting the template therefore does not restore the items.
+    /// Items and template are deleted in one DB_TRX, so a failure deleting the template also
+    /// keeps the items.
     /// </summary>
     public bool DeleteCardTemplateAndRelatedItems(long TemplateID)
     {
       CardPrintBusinessLogic BLLogic = new CardPrintBusinessLogic();
       using (DB_TRX DB_Trx = new DB_TRX())
       {
-        if (!BLLogic.DeleteItemCardFromTemplateID(TemplateID))
+        if (!BLLogic.DeleteItemCardFromTemplateID(TemplateID, DB_Trx.SqlTransaction))
         {
           return false;
         }

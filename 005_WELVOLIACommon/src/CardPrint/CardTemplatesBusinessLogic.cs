@@ -109,16 +109,15 @@ namespace WELVOLIA.Common.CardPrint
     /// </summary>
     public Boolean DeleteCardTemplateAndRelatedItems(Int64 TemplateID)
     {
-      // The items are deleted through their own overload, which opens and commits its own
-      // transaction. They stay deleted even if the later template delete fails and this
-      // transaction is rolled back.
+      // The items are deleted in this same transaction, so they stay if the later template
+      // delete fails and this transaction is rolled back.
       CardPrintBusinessLogic _card_print = new CardPrintBusinessLogic();
 
       using (DB_TRX _db_trx = new DB_TRX())
       {
 
         // Items go first, before their template is removed.
-        if (!_card_print.DeleteItemCardFromTemplateID(TemplateID))
+        if (!_card_print.DeleteItemCardFromTemplateID(TemplateID, _db_trx.SqlTransaction))
         {
           return false;
         }
