@@ -76,7 +76,7 @@ namespace WELVOLIA.Common
 
         } // ReceiveTransfer
 
-        public static Collection<CashierTransferReceive> GetPendingTransfers(Int64 IdCashierSession)
+        public static Collection<CollectorTransferReceive> GetPendingTransfers(Int64 IdCashierSession)
         {
             using (DB_TRX _db_trx = new DB_TRX())
             {
@@ -88,10 +88,10 @@ namespace WELVOLIA.Common
         /// Returns null, not an empty collection, when no transfer is pending or the query throws,
         /// so callers must check for null.
         /// </summary>
-        private static Collection<CashierTransferReceive> GetPendingTransfersInternal(Int64 IdCashierSession, SqlTransaction SqlTrx)
+        private static Collection<CollectorTransferReceive> GetPendingTransfersInternal(Int64 IdCashierSession, SqlTransaction SqlTrx)
         {
-            CashierTransferReceive _transfer;
-            Collection<CashierTransferReceive> _collection;
+            CollectorTransferReceive _transfer;
+            Collection<CollectorTransferReceive> _collection;
 
             _collection = null;
 
@@ -117,11 +117,11 @@ namespace WELVOLIA.Common
                         {
                             // Each pending transfer is built through its own constructor, which
                             // opens a separate DB_TRX and reads the row outside SqlTrx.
-                            _transfer = new CashierTransferReceive((Int64)_reader[0]);
+                            _transfer = new CollectorTransferReceive((Int64)_reader[0]);
 
                             if (_collection == null)
                             {
-                                _collection = new Collection<CashierTransferReceive>();
+                                _collection = new Collection<CollectorTransferReceive>();
                             }
 
                             _collection.Add(_transfer);
