@@ -126,7 +126,7 @@ namespace WELVOLIA.Common
       if (ExchangeResult.WasForeingCurrency)
       {
         AddString("VOUCHER_IN_AMOUNT", Currency.Format(ExchangeResult.InAmount, ExchangeResult.InCurrencyCode));
-        AddString("VOUCHER_TOTAL_AMOUNT", Currency.Format(ExchangeResult.InAmount, NationalCurrency));
+        AddString("VOUCHER_TOTAL_AMOUNT", Currency.Format(ExchangeResult.GrossAmount, NationalCurrency));
       }
       else
       {

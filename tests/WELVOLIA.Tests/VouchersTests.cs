@@ -489,5 +489,34 @@ namespace WELVOLIA.Tests
       _html = new VoucherReception(new String[] { "Account 42" }, CashierVoucherType.Entrance, 42, new Currency[] { 10m, 10m, 0m }, _exchange, "", 1, PrintMode.Preview, null).VoucherHTML;
       Assert.Contains(Resource.String("STR_FRM_AMOUNT_INPUT_EQUALS") + "</td><td align=\"right\" >" + Currency.Format(185m, "MXN"), _html);
     }
+
+    [Fact]
+    public void PinPadCardPayment_InAForeignCurrencyTotalsItsEquivalentInNationalCurrency()
+    {
+      CurrencyExchangeResult _exchange;
+      WELVOLIA.Common.PinPad.PinPadOutput _output;
+      Type _voucher_type;
+      String _html;
+
+      LoadCenterVoucherParams();
+      TestGeneralParams.Set(new Dictionary<String, String> { { "RegionalOptions.CurrencyISOCode", "MXN" } });
+
+      // A card payment of 10 dollars at 18.5 pesos the dollar, through a Banorte pin pad.
+      _exchange = new CurrencyExchangeResult();
+      _exchange.InCurrencyCode = "USD";
+      _exchange.InAmount = 10m;
+      _exchange.ChangeRate = 18.5m;
+      _exchange.GrossAmount = 185m;
+      _exchange.WasForeingCurrency = true;
+      _output = new WELVOLIA.Common.PinPad.PinPadOutput();
+      _output.PinPadTransaction.PinPadType = "BANORTE";
+      _output.ExpirationDate = "2612";
+
+      // The receipt's class is internal to the library.
+      _voucher_type = typeof(CurrencyExchangeResult).Assembly.GetType("WELVOLIA.Common.VoucherCardAddPinPadTransaction");
+      _html = ((WELVOLIA.CommonA.Voucher)Activator.CreateInstance(_voucher_type, new Object[] { _exchange, "MXN", PrintMode.Preview, false, _output, null,
+                                                                                                 Enum.ToObject(_voucher_type.GetNestedType("VoucherPinPadCopyType"), 0) })).VoucherHTML;
+      Assert.Contains("<div>" + Currency.Format(185m, "MXN") + "</div>", _html);
+    }
   }
 }
