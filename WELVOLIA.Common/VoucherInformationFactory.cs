@@ -141,11 +141,9 @@ namespace WELVOLIA.Common
         systemUserName = String.Empty;
       }
 
-      // UserInfo is built here only if missing, because this runs before the main Create fills it.
-      if(this.VoucherInformation.UserInfo == null)
-      {
-        this.CreateUserInfo(Cashier.IsUserGamingTable(CommonCashierInformation.CashierSessionInfo(), sqlTransaction));
-      }
+      // UserInfo is built here for the current user on every call, because this runs before the main
+      // Create fills it and a reused factory would otherwise keep the previous call's user.
+      this.CreateUserInfo(Cashier.IsUserGamingTable(CommonCashierInformation.CashierSessionInfo(), sqlTransaction));
 
       // CurrentIsoCodeIsNacional.Value throws InvalidOperationException when that nullable flag
       // has no value.

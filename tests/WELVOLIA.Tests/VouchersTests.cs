@@ -266,6 +266,37 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void VoucherFactory_CreatingAgainAfterAnotherCashierLogsInNamesTheNewCashier()
+    {
+      VoucherTerminalsRefillFactory _factory;
+      Bralavia.Vouchers.Application.VoucherBusinessLogics.Dtos.VoucherTerminalsRefillDto _information;
+      Int64 _session_id = CommonCashierInformation.SessionId;
+      Int32 _user_id = CommonCashierInformation.UserId;
+      String _user_name = CommonCashierInformation.UserName;
+      Int32 _terminal_id = CommonCashierInformation.TerminalId;
+      String _terminal_name = CommonCashierInformation.TerminalName;
+
+      LoadCenterVoucherParams();
+
+      // One factory builds a voucher for cashier 41, then, after cashier 42 logs in on the same terminal, another.
+      _factory = new VoucherTerminalsRefillFactory();
+      try
+      {
+        CommonCashierInformation.SetCashierInformation(0, 41, "ann", 3, "CASHIER-3");
+        _factory.Create(0, PrintMode.Preview, OperationCode.CASHIER_REFILL, CashierVoucherType.TERMINAL_FILLER, null);
+        CommonCashierInformation.SetCashierInformation(0, 42, "bob", 3, "CASHIER-3");
+        _information = _factory.Create(0, PrintMode.Preview, OperationCode.CASHIER_REFILL, CashierVoucherType.TERMINAL_FILLER, null);
+
+        Assert.Equal(42, _information.CashierInformation.UserInfo.Id);
+        Assert.Equal("bob", _information.CashierInformation.UserInfo.Name);
+      }
+      finally
+      {
+        CommonCashierInformation.SetCashierInformation(_session_id, _user_id, _user_name, _terminal_id, _terminal_name);
+      }
+    }
+
+    [Fact]
     public void AutoPrintOfDrawTickets_KnowsAPendingTicketByItsDrawTicketId()
     {
       List<AutoPrintVoucherTickets> _pending;
