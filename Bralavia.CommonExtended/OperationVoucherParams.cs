@@ -178,6 +178,8 @@ namespace Bralavia.CommonExtended
               || _optional[_oc].Print != m_operation_voucher_params[_oc].Print
               || _optional[_oc].PrintCopy != m_operation_voucher_params[_oc].PrintCopy
               || _optional[_oc].Reprint != m_operation_voucher_params[_oc].Reprint
+              || _optional[_oc].Question != m_operation_voucher_params[_oc].Question
+              || _optional[_oc].QuestionEnabled != m_operation_voucher_params[_oc].QuestionEnabled
               || _optional[_oc].Category != m_operation_voucher_params[_oc].Category)
           {
             Changed = true;

@@ -427,7 +427,7 @@ namespace WELVOLIA.CommonA
 
     /// <summary>
     /// Changed is true when the cache is empty, a code was added or removed, or Generate, Print,
-    /// PrintCopy, Reprint or Category differ. Title and content changes alone leave Changed false.
+    /// PrintCopy, Reprint, the title and content question or Category differ.
     /// </summary>
     private static Boolean LoadOperationVoucherParameters(out OperationVoucherDictionary OperationVoucherDic
                                                          , out Boolean Changed)
@@ -474,6 +474,8 @@ namespace WELVOLIA.CommonA
               || (_operation_voucher_params[_operation_code].Print != m_operation_voucher_params[_operation_code].Print)
               || (_operation_voucher_params[_operation_code].PrintCopy != m_operation_voucher_params[_operation_code].PrintCopy)
               || (_operation_voucher_params[_operation_code].Reprint != m_operation_voucher_params[_operation_code].Reprint)
+              || (_operation_voucher_params[_operation_code].Question != m_operation_voucher_params[_operation_code].Question)
+              || (_operation_voucher_params[_operation_code].QuestionEnabled != m_operation_voucher_params[_operation_code].QuestionEnabled)
               || (_operation_voucher_params[_operation_code].Category != m_operation_voucher_params[_operation_code].Category))
           {
             Changed = true;

@@ -266,6 +266,28 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void OperationVoucherParams_AReloadTakesAChangedTitleAndContentQuestion()
+    {
+      WELVOLIA.Common.OperationVoucherParams.VoucherParameters _cached;
+
+      LoadCenterVoucherParams();
+
+      // The cache holds a question (title and content) that the parameters no longer have: a center reads none.
+      _cached = WELVOLIA.CommonA.OperationVoucherParams.GetDictionary()[OperationCode.NOT_SET];
+      _cached.Question = true;
+      try
+      {
+        LoadCenterVoucherParams();
+
+        Assert.False(WELVOLIA.CommonA.OperationVoucherParams.GetDictionary()[OperationCode.NOT_SET].Question);
+      }
+      finally
+      {
+        _cached.Question = false;
+      }
+    }
+
+    [Fact]
     public void VoucherFactory_CreatingAgainAfterAnotherCashierLogsInNamesTheNewCashier()
     {
       VoucherTerminalsRefillFactory _factory;
