@@ -8,8 +8,8 @@ using System.Data.SqlClient;
 namespace WELVOLIA.Common
 {
   /// <summary>
-  /// Cash-out slip for the second company's split; only the CASH_OUT movement type produces a
-  /// voucher body.
+  /// Cash-out slip for the second company's split; the CASH_OUT movement type and the card deposit
+  /// (CHIP_SALE_CARD_COMPANY_B, which the cash-out builder passes) produce a voucher body.
   /// </summary>
   public class VoucherCashOutCompanyB : WELVOLIA.CommonA.Voucher
   {
@@ -41,6 +41,7 @@ namespace WELVOLIA.Common
       switch (MovementType)
       {
         case Bralavia.Enums.CASHIER_MOVEMENT.CASH_OUT:
+        case Bralavia.Enums.CASHIER_MOVEMENT.CHIP_SALE_CARD_COMPANY_B:
 
           //No se imprime la retencion 
           LoadVoucher("Voucher.B.CashOut");

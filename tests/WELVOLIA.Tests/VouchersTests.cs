@@ -219,6 +219,28 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // The cash-out builder hands company B's card deposit voucher the movement CHIP_SALE_CARD_COMPANY_B.
+    [Fact]
+    public void CashOut_CardDepositToCompanyBPrintsCompanyBsVoucherBody()
+    {
+      TYPE_SPLITS _splits;
+      TYPE_CASH_REDEEM _company_b;
+      String _html;
+
+      LoadCenterVoucherParams();
+      _splits = new TYPE_SPLITS();
+      _splits.company_b = new TYPE_SPLIT_ELEMENT { name = "Cards", header = "", footer = "", cash_out_voucher_title = "Card deposit" };
+      _company_b = new TYPE_CASH_REDEEM();
+      _company_b.is_deposit = true;
+      _company_b.card_deposit = 30m;
+
+      _html = new VoucherCashOutCompanyB(new String[] { "Account 42" }, _splits, _company_b, Bralavia.Enums.CASHIER_MOVEMENT.CHIP_SALE_CARD_COMPANY_B,
+                                         OperationCode.CASH_OUT, PrintMode.Preview, null).VoucherHTML;
+      Assert.Contains("Card deposit", _html);
+      Assert.Contains("30", _html);
+      Assert.DoesNotContain("@VOUCHER_CARD_CASH_OUT", _html);
+    }
+
     [Fact]
     public void VoucherBusinessLogic_PicksTheHeaderAndFooterOfTheVoucherTypeAndThePrintFlag()
     {
