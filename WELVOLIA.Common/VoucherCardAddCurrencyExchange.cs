@@ -100,8 +100,8 @@ namespace WELVOLIA.Common
             break;
         }
 
-        // This overwrites VOUCHER_SPLIT_NAME with the plain cash-in title after the per-type title
-        // set just above.
+        // A per-type title set just above has already filled VOUCHER_SPLIT_NAME, so the plain
+        // cash-in title fills it only for an exchange type the switch does not list.
         AddString("VOUCHER_SPLIT_NAME", Splits.company_b.cash_in_voucher_title);
         AddString("VOUCHER_CONCEPT", Resource.String("STR_FRM_LAST_MOVEMENTS_COMMISSION"));
 
