@@ -256,6 +256,38 @@ namespace WELVOLIA.Tests
       Assert.Equal(new DateTime(2024, 4, 11), _list[0].ExclusionEndDate);
     }
 
+    // A row of an XML template whose cell can't be read into its property (days that are not a
+    // number) is an error, not a half-filled entry of the list to import.
+    [Fact]
+    public void ExtendedBarredListFromXmlTemplateCountsARowItCannotReadAsAnError()
+    {
+      ExcelBarredListRulesFromXml _rules = new ExcelBarredListRulesFromXml(new BlackListFileType { XmlTemplate = BarredListTemplate(true) });
+
+      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook();
+      SpreadsheetGear.IRange _cells = _book.Worksheets[0].Cells;
+      String[][] _rows =
+      {
+        new String[] { "Name", "Surname", "Birth", "From", "To", "Type", "Reason", "Days", "Action" },
+        new String[] { "Luis", "Perez", "1980-05-06", "2024-04-01", "2024-04-11", "Self", "", "ten", "A" },
+        new String[] { "Ana", "Lopez", "2000-01-31", "2024-02-01", "2024-03-02", "Self", "", "30", "A" },
+      };
+      for (Int32 _row = 0; _row < _rows.Length; _row++)
+      {
+        for (Int32 _col = 0; _col < _rows[_row].Length; _col++)
+        {
+          _cells[_row, _col].Value = _rows[_row][_col];
+        }
+      }
+
+      ImportEventArgs _args = new ImportEventArgs();
+      IList<BarredList> _list = _rules.GetData(_book, _args, (ImportEventArgs Args) => { });
+      _book.Close();
+
+      Assert.Single(_list);
+      Assert.Equal("Ana", _list[0].FirstName);
+      Assert.Equal(1, _args.ProcessedErrors);
+    }
+
     // A barred-list entry: an account whose primary document is empty still matches on its
     // secondary document, and an item built with the types table takes the list type name and
     // message from that table's row, not from the person's names.

@@ -112,7 +112,12 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
         for ( Int32 i = templateXml.FileList.FirstPositionData; i < cells.RowCount; i++ )
         {
           BarredList barred = BarredListFactory.Create();
-          SetProperties( barred, i, cells, templateXml );
+          // A row whose cells can't all be mapped is counted as an error and not imported.
+          if (!SetProperties( barred, i, cells, templateXml ))
+          {
+            response.ProcessedErrors++;
+            continue;
+          }
           // The barred entry is completed before the duplicate test, so Contains compares finished
           // values. Each repeated row adds one warning instead of an entry.
           barred.Set();
@@ -130,7 +135,7 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
       return barreds;
     }
 
-    private void SetProperties(BarredList barred, int row, IRange range, BarredListXmlMapping templateXml)
+    private Boolean SetProperties(BarredList barred, int row, IRange range, BarredListXmlMapping templateXml)
     {
       try
       {
@@ -224,11 +229,15 @@ namespace WELVOLIA.Common.Entrances.BarredListExtended
               barred.Set(property.Name, (String.IsNullOrEmpty(value?.ToString())) ? field.DefaultValue : value);
           }
         }
+
+        return true;
       }
       catch(Exception ex)
       {
         Log.Exception(ex);
       }
+
+      return false;
     }
 
     /// <summary>
