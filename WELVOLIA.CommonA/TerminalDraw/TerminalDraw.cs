@@ -126,7 +126,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
                                                        Buffet Buffet = null)
     {
 
-      return GenerateTerminalDrawRecharge(OperationId, AccountId, SplitA, SplitB, 0, 1, PromoGame.GameType.Welcome, 0, out RechargeErrorCode, out ErrorMessage, Trx, null);
+      return GenerateTerminalDrawRecharge(OperationId, AccountId, SplitA, SplitB, 0, 1, PromoGame.GameType.Welcome, 0, out RechargeErrorCode, out ErrorMessage, Trx, Buffet);
 
     }
 
