@@ -213,8 +213,7 @@ namespace WELVOLIA.Common.HotSeats
     /// </summary>
     internal override Boolean DB_Save(SqlTransaction SqlTrx)
     {
-      // Save returns the result of the flags or of the update. The insert result itself does not
-      // decide the outcome.
+      // Save returns the result of the insert and its flags, or of the update.
       if (!this.Save(SqlTrx))
       {
         return false;
