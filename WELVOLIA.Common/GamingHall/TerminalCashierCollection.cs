@@ -365,7 +365,10 @@ namespace WELVOLIA.Common.GamingHall
             {
               TerminalsWithError.Add(_terminal);
 
+              // The cashier refill above was booked for every terminal's amount, so one failed
+              // terminal rolls back and ends the whole batch.
               _db_trx.SqlTransaction.Rollback();
+              return false;
             }
           }
 
