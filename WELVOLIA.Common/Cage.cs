@@ -3529,10 +3529,9 @@ namespace WELVOLIA.Common
                 _chip_id = (Int64)Row_dt_Aux[12];
               }
 
-              // The second test checks column 9 for emptiness but parses column 10, so a row with
-              // an empty UN is never kept.
+              // A row is kept when UN or TOTAL parses to a positive value.
               if ((Row_dt_Aux[9].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[9].ToString()) > 0) ||
-              (Row_dt_Aux[9].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[10].ToString().Trim()) > 0))
+              (Row_dt_Aux[10].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[10].ToString().Trim()) > 0))
               {
                 StringBuilder _sb_update = new StringBuilder();
                 _sb_update.AppendLine("   INSERT INTO   CAGE_MOVEMENT_DETAILS      ");
@@ -4416,7 +4415,7 @@ namespace WELVOLIA.Common
               }
 
               if ((Row_dt_Aux[9].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[9].ToString()) > 0) ||
-              (Row_dt_Aux[9].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[10].ToString().Trim()) > 0))
+              (Row_dt_Aux[10].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[10].ToString().Trim()) > 0))
               {
                 DataRow _dr = _dt_cage_amounts.NewRow();
 
@@ -4636,7 +4635,7 @@ namespace WELVOLIA.Common
               }
 
               if ((Row_dt_Aux[9].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[9].ToString()) > 0) ||
-              (Row_dt_Aux[9].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[10].ToString().Trim()) > 0))
+              (Row_dt_Aux[10].ToString() != "" && Format.ParseCurrency(Row_dt_Aux[10].ToString().Trim()) > 0))
               {
                 DataRow _dr = _dt_cage_amounts.NewRow();
 
