@@ -66,16 +66,17 @@ namespace WELVOLIA.Common.MexicoRoute
         _datetime_str = _datetime.ToString("dd/MM/yyyy HH:mm:ss");
 
         Decimal _before_bills_amount;
-        // Loads the expected amounts for this collection id; the loop below adds up their Totals
-        // to get the amount the counted bills are checked against.
+        // Loads the expected amounts for this collection id; the loop below adds up their bill
+        // Totals to get the amount the counted bills are checked against.
         Terminal.DenominationsCollect.LoadDenominationsBefore(CollectionId);
         _before_bills_amount = 0;
-        // Adds up every item in DenominationsBefore, whatever its currency type, while the check
-        // below counts bills only. If coins are expected, a collection can show as unbalanced even
-        // though all the bills match.
+        // Adds up the bills in DenominationsBefore only, as the check below counts bills only.
         foreach (TerminalCurrencyItem _before_item in Terminal.DenominationsCollect.DenominationsBefore)
         {
-          _before_bills_amount += _before_item.Total;
+          if (_before_item.CageCurrencyType == Bralavia.Enums.CageCurrencyType.Bill)
+          {
+            _before_bills_amount += _before_item.Total;
+          }
         }
 
         // Unbalanced is the default; the status changes to balanced only when the bill total

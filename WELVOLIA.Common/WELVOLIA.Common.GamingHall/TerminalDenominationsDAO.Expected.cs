@@ -15,11 +15,12 @@ namespace WELVOLIA.Common.GamingHall
   partial class TerminalDenominationsDAO
   {
     /// <summary>
-    /// The expected denominations (MONEY_COLLECTION_DETAILS.MCD_NUM_EXPECTED), read in a transaction of its own.
+    /// The expected denominations (MONEY_COLLECTION_DETAILS.MCD_NUM_EXPECTED) with their cage currency type (bill
+    /// or coin), read in a transaction of its own.
     /// </summary>
     public List<TerminalCurrencyItem> GetDenominationsExpected(long? Money_collection_Id)
     {
-      return ReadDenominations("SELECT MCD_FACE_VALUE, MCD_NUM_EXPECTED FROM MONEY_COLLECTION_DETAILS " +
+      return ReadDenominations("SELECT MCD_FACE_VALUE, MCD_NUM_EXPECTED, ISNULL(MCD_CAGE_CURRENCY_TYPE, 0) FROM MONEY_COLLECTION_DETAILS " +
                                "WHERE MCD_COLLECTION_ID = @pMoneyCollection AND MCD_NUM_EXPECTED IS NOT NULL", Money_collection_Id);
     } // GetDenominationsExpected
 
@@ -62,6 +63,11 @@ namespace WELVOLIA.Common.GamingHall
                 _currency.Total = _quantity;
               }
               _currency.TerminalCashDirection = TerminalCashDirection.INPUT;
+              // A query that gives the cage currency type as third column keeps coins apart from bills.
+              if (_data_reader.FieldCount > 2)
+              {
+                _currency.CageCurrencyType = (CageCurrencyType)Convert.ToInt32(_data_reader[2]);
+              }
 
               _list.Add(_currency);
             }
