@@ -611,15 +611,17 @@ namespace WELVOLIA.Common
           _count_currency++;
 
           // National-currency drop is added as is. Foreign drop is converted first through
-          // ApplyExchange, and its GrossAmount is added.
+          // ApplyExchange at the rate read for the table's currency, and its GrossAmount is added.
           if (_gt_data.iso_code == _national_currency)
           {
             _cajon_result += _gt_data.total_drop;
           }
           else
           {
-            WELVOLIA.CommonA.CurrencyExchange _currency_exchage = new WELVOLIA.CommonA.CurrencyExchange();
+            WELVOLIA.CommonA.CurrencyExchange _currency_exchage;
             CurrencyExchangeResult _result_exchange = new CurrencyExchangeResult();
+
+            WELVOLIA.CommonA.CurrencyExchange.ReadCurrencyExchange(Bralavia.Enums.CurrencyExchangeType.CURRENCY, _gt_data.iso_code, out _currency_exchage);
 
             _currency_exchage.ApplyExchange((Decimal)_gt_data.total_drop, out _result_exchange);
             _cajon_result += _result_exchange.GrossAmount;
