@@ -1157,7 +1157,7 @@ namespace WELVOLIA.Common
     //
     // RETURNS:
     //  True si it was successful        
-    public static Boolean GetReportDataTable(DataTable SourceTable, ReportType Type)
+    public static Boolean GetReportDataTable(ref DataTable SourceTable, ReportType Type)
     {
       // False is returned before the table is touched when no terminal data is loaded.
       if (m_terminal_data == null || m_terminal_data.Rows.Count == 0)
@@ -1169,8 +1169,9 @@ namespace WELVOLIA.Common
       DataTable _back = null;
       DataRow _row;
 
-      // A null table means "all cached terminals". Rows are then filled by position, so row N of
-      // the built table corresponds to row N of m_terminal_data.
+      // A null table means "all cached terminals": a new table is built and handed back to the
+      // caller. Rows are then filled by position, so row N of the built table corresponds to row N
+      // of m_terminal_data.
       _new = (SourceTable == null);
 
       if (_new)

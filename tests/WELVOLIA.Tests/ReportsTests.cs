@@ -267,6 +267,39 @@ namespace WELVOLIA.Tests
       Assert.Contains("<td style=\"text-align:right\">80</td>", _html);
     }
 
+    // The terminal report columns of every cached terminal: with no table of its own the caller gets back a
+    // new one, a row per terminal with its provider columns.
+    [Fact]
+    public void TerminalReport_BuildsATableOfEveryCachedTerminalForANullTable()
+    {
+      System.Reflection.FieldInfo _cache = typeof(TerminalReport).GetField("m_terminal_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+      DataTable _terminals = new DataTable();
+      DataTable _table = null;
+
+      foreach (String _column in new String[] { "te_terminal_id", "pv_name", "te_vendor_id", "te_name", "te_floor_id", "te_iso_code" })
+      {
+        _terminals.Columns.Add(_column, typeof(String));
+      }
+      _terminals.Columns.Add("te_sas_accounting_denom", typeof(Decimal));
+      _terminals.Rows.Add("15", "Provider A", "Vendor A", "EGM-015", "F1", "EUR", 0.01m);
+      _terminals.Rows.Add("16", "Provider B", "Vendor B", "EGM-016", "F2", "EUR", DBNull.Value);
+      _cache.SetValue(null, _terminals);
+      try
+      {
+        Assert.True(TerminalReport.GetReportDataTable(ref _table, ReportType.Provider));
+
+        Assert.NotNull(_table);
+        Assert.Equal(2, _table.Rows.Count);
+        Assert.Equal("16", _table.Rows[1]["te_terminal_id"]);
+        Assert.Equal("EGM-016", _table.Rows[1]["te_name"]);
+        Assert.Equal("Provider A", _table.Rows[0]["pv_name"]);
+      }
+      finally
+      {
+        _cache.SetValue(null, new DataTable());
+      }
+    }
+
     // Two documents of the same name and bytes are equal, whichever arrays hold them; another name or
     // other bytes are not.
     [Fact]
