@@ -439,7 +439,7 @@ namespace WELVOLIA.Common
       return _data;
     }
 
-    public static Boolean GetReportDataTable(DataTable SourceTable, ReportType Type)
+    public static Boolean GetReportDataTable(ref DataTable SourceTable, ReportType Type)
     {
       if ( m_terminal_data == null || m_terminal_data.Rows.Count == 0 )
       {
@@ -451,9 +451,9 @@ namespace WELVOLIA.Common
       DataTable _data_backup;
 
       _data_backup = null;
-      // With a null source, a new table is filled from every cached row, and later rows are
-      // written by index. With a supplied source, rows are matched by terminal id, plus site id in
-      // the center setup.
+      // With a null source, a new table is filled from every cached row and handed back to the
+      // caller, and later rows are written by index. With a supplied source, rows are matched by
+      // terminal id, plus site id in the center setup.
       _empty_source = (SourceTable == null);
 
       if ( _empty_source )
