@@ -1837,14 +1837,14 @@ namespace WELVOLIA.Common
       if (WELVOLIA.CommonA.Misc.IsGamingHallModeEnabled())
       {
         // Gaming hall totals subtract cancellations from handpays. Outside gaming hall, ticket
-        // payments are added in and ticket cancellations are also added, not subtracted.
+        // payments are added in and ticket cancellations are subtracted as well.
         AddCurrency("VOUCHER_TOTAL_HANDPAYS", true, CashierSessionStats.handpay_payment - CashierSessionStats.handpay_canceled);
       }
       else
       {
-        // For example, 100 handpay + 40 ticket - 10 cancelled + 5 ticket cancellation gives 135.
+        // For example, 100 handpay + 40 ticket - 10 cancelled - 5 ticket cancellation gives 125.
         AddCurrency("VOUCHER_TOTAL_HANDPAYS", false, CashierSessionStats.handpay_payment + CashierSessionStats.handpay_ticket_payment_gross_amount
-                                                    - CashierSessionStats.handpay_canceled + CashierSessionStats.handpay_ticket_payment_gross_amount_cancelation);
+                                                    - CashierSessionStats.handpay_canceled - CashierSessionStats.handpay_ticket_payment_gross_amount_cancelation);
       }
 
       // In TV mode promotion amounts print without a currency symbol.

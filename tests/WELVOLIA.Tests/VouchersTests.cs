@@ -511,6 +511,26 @@ namespace WELVOLIA.Tests
     }
 
     [Fact]
+    public void CashDeskOverview_TakesTheTicketHandpayCancellationsOffTheHandpayTotal()
+    {
+      Cashier.TYPE_CASHIER_SESSION_STATS _stats;
+      String _overview;
+
+      LoadCenterVoucherParams();
+
+      // Outside gaming hall mode: 100 of handpays and 40 paid by ticket, 10 of handpays and 5 of ticket
+      // handpays cancelled (the cancellation row shows 15): 125 in all.
+      _stats = new Cashier.TYPE_CASHIER_SESSION_STATS();
+      _stats.handpay_payment = 100m;
+      _stats.handpay_ticket_payment_gross_amount = 40m;
+      _stats.handpay_canceled = 10m;
+      _stats.handpay_ticket_payment_gross_amount_cancelation = 5m;
+      _overview = new VoucherCashDeskOverview(_stats, PrintMode.Preview, new VoucherCashDeskOverview.ParametersCashDeskOverview(), null).VoucherHTML;
+
+      Assert.Matches("<div>[^<]*\\b15</div>\\s*<div>[^<]*\\b125</div>", _overview);
+    }
+
+    [Fact]
     public void CashDeskOverview_OfTheTitoSystemUserHidesTheCashOverRowOutsideTitoMode()
     {
       Cashier.TYPE_CASHIER_SESSION_STATS _stats;
