@@ -366,9 +366,9 @@ namespace WELVOLIA.Common
           Statement.ChipsInAmount = (Decimal)_table.Rows[0]["WLS_CHIPS_IN_AMOUNT"];
           Statement.ChipsOutAmount = (Decimal)_table.Rows[0]["WLS_CHIPS_OUT_AMOUNT"];
           Statement.BuyInAmount = (Decimal)_table.Rows[0]["WLS_BUY_IN_AMOUNT"];
-          // Here net win/loss is played minus won. For example, 1000 played and 700 won gives 300.
-          // Jackpot is not included in this figure.
-          Statement.NetWinLoss = Statement.PlayedAmount - Statement.WonAmount;
+          // Net win/loss is won plus jackpot minus played, as in the other readers. For example,
+          // 1000 played, 700 won and 100 jackpot gives -200.
+          Statement.NetWinLoss = Statement.WonAmount + Statement.JackpotAmount - Statement.PlayedAmount;
 
           if (_table.Rows[0]["WLS_DOCUMENT_ID"] != DBNull.Value)
           {
