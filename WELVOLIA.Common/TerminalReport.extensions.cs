@@ -1179,13 +1179,18 @@ namespace WELVOLIA.Common
         SourceTable = new DataTable();
         SourceTable.Columns.Add(MAP_COL_TERMINAL_ID);
 
+        if (m_is_center)
+        {
+          SourceTable.Columns.Add(MAP_COL_SITE_ID);
+        }
+
         foreach (DataRow _terminal in m_terminal_data.Rows)
         {
-          SourceTable.Rows.Add(_terminal[MAP_COL_TERMINAL_ID]);
+          _row = SourceTable.Rows.Add(_terminal[MAP_COL_TERMINAL_ID]);
 
           if (m_is_center)
           {
-            SourceTable.Rows.Add(_terminal[MAP_COL_SITE_ID]);
+            _row[MAP_COL_SITE_ID] = _terminal[MAP_COL_SITE_ID];
           }
         }
       }

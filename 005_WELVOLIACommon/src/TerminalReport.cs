@@ -461,13 +461,18 @@ namespace WELVOLIA.Common
         SourceTable = new DataTable();
         SourceTable.Columns.Add(MAP_COL_TERMINAL_ID);
 
+        if ( m_is_center )
+        {
+          SourceTable.Columns.Add(MAP_COL_SITE_ID);
+        }
+
         foreach ( DataRow _report_row in m_terminal_data.Rows )
         {
-          SourceTable.Rows.Add(_report_row[MAP_COL_TERMINAL_ID]);
+          _row_data = SourceTable.Rows.Add(_report_row[MAP_COL_TERMINAL_ID]);
 
           if ( m_is_center )
           {
-            SourceTable.Rows.Add(_report_row[MAP_COL_SITE_ID]);
+            _row_data[MAP_COL_SITE_ID] = _report_row[MAP_COL_SITE_ID];
           }
         }
       }

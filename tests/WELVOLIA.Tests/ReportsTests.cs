@@ -300,6 +300,41 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // In a multisite center each cached terminal gives one row of the table built for a null table, with its
+    // site beside its terminal id, so the columns filled by position stay on its row.
+    [Fact]
+    public void TerminalReport_BuildsOneRowPerTerminalWithItsSiteInACenter()
+    {
+      System.Reflection.BindingFlags _static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+      System.Reflection.FieldInfo _cache = typeof(TerminalReport).GetField("m_terminal_data", _static);
+      System.Reflection.FieldInfo _center = typeof(TerminalReport).GetField("m_is_center", _static);
+      DataTable _terminals = new DataTable();
+      DataTable _table = null;
+
+      foreach (String _column in new String[] { "te_terminal_id", "te_site_id", "pv_name", "te_vendor_id", "te_name", "te_floor_id", "te_iso_code" })
+      {
+        _terminals.Columns.Add(_column, typeof(String));
+      }
+      _terminals.Columns.Add("te_sas_accounting_denom", typeof(Decimal));
+      _terminals.Rows.Add("15", "3", "Provider A", "Vendor A", "EGM-015", "F1", "EUR", 0.01m);
+      _terminals.Rows.Add("15", "4", "Provider B", "Vendor B", "EGM-415", "F2", "EUR", DBNull.Value);
+      _cache.SetValue(null, _terminals);
+      _center.SetValue(null, true);
+      try
+      {
+        Assert.True(TerminalReport.GetReportDataTable(ref _table, ReportType.Provider));
+
+        Assert.Equal(2, _table.Rows.Count);
+        Assert.Equal("4", _table.Rows[1]["te_site_id"]);
+        Assert.Equal("EGM-415", _table.Rows[1]["te_name"]);
+      }
+      finally
+      {
+        _center.SetValue(null, false);
+        _cache.SetValue(null, new DataTable());
+      }
+    }
+
     // Two documents of the same name and bytes are equal, whichever arrays hold them; another name or
     // other bytes are not.
     [Fact]
