@@ -108,6 +108,7 @@ namespace Bralavia.CommonExtended
         Thread _me = new Thread(GeneralParamsThread);
         // Identify the thread for logging (all Windows versions don't access to the Thread.Name property)
         _me.Name = "GeneralParamsThread";
+        _me.IsBackground = true;
         _me.Start();
       }
 

@@ -143,8 +143,9 @@ namespace WELVOLIA.Common
       {
         Thread _thread = new Thread(GeneralParamsThread);
         _thread.Name = "GeneralParamsThread";
-        // A foreground thread with an endless loop, so it keeps the process alive until it is
-        // killed.
+        // A background thread: its endless loop does not keep the process alive when the process
+        // ends.
+        _thread.IsBackground = true;
         _thread.Start();
       }
 

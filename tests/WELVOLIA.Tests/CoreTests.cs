@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text;
 using System.Threading;
 using Bralavia.Database;
@@ -593,6 +596,50 @@ namespace WELVOLIA.Tests
       {
         TestGeneralParams.Set(new Dictionary<String, String> { { "CoreTests.Reloaded", null } });
       }
+    }
+
+    // Runs a program whose Main is the given body (the code of each start it calls): true when the program ends on
+    // its own (within 30 s) once its Main returns; a program still running then is killed.
+    private static Boolean ProgramEndsWhenItsMainReturns(Action<ILGenerator> Body)
+    {
+      String _dir = Path.GetDirectoryName(TempFile("Program.exe"));
+      AssemblyBuilder _assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Program"), AssemblyBuilderAccess.Save, _dir);
+      TypeBuilder _type = _assembly.DefineDynamicModule("Program", "Program.exe").DefineType("Program", TypeAttributes.Public);
+      MethodBuilder _main = _type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+      ILGenerator _il = _main.GetILGenerator();
+      Body(_il);
+      _il.Emit(OpCodes.Ret);
+      _type.CreateType();
+      _assembly.SetEntryPoint(_main, PEFileKinds.ConsoleApplication);
+      _assembly.Save("Program.exe");
+
+      ProcessStartInfo _start = new ProcessStartInfo("mono", "\"" + Path.Combine(_dir, "Program.exe") + "\"");
+      _start.UseShellExecute = false;
+      _start.EnvironmentVariables["MONO_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+      using (Process _program = Process.Start(_start))
+      {
+        if (_program.WaitForExit(30000))
+        {
+          return _program.ExitCode == 0;
+        }
+        _program.Kill();
+
+        return false;
+      }
+    }
+
+    // A program that starts the general params (both copies of the service) and returns from its Main ends: the
+    // refresh thread, which waits here for a database forever, does not keep the process alive.
+    [Fact]
+    public void AProgramThatStartsTheGeneralParamsEndsWhenItsMainReturns()
+    {
+      Assert.True(ProgramEndsWhenItsMainReturns(_il =>
+      {
+        _il.Emit(OpCodes.Call, typeof(WELVOLIA.Common.GeneralParamService).GetMethod("Init"));
+        _il.Emit(OpCodes.Pop);
+        _il.Emit(OpCodes.Call, typeof(Bralavia.CommonExtended.GeneralParamService).GetMethod("Init"));
+        _il.Emit(OpCodes.Pop);
+      }));
     }
 
     // The terminal cache (its tables as the refresh thread reads them; no database here): the cashiers filtered by
