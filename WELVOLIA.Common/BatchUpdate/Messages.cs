@@ -115,7 +115,7 @@ namespace WELVOLIA.Common.BatchUpdate
         m_dt_messages.Columns.Add("TOWARDS_TO_TERMINAL", Type.GetType("System.Boolean"));
         m_dt_messages.Columns.Add("MESSAGE", Type.GetType("System.String"));
         // A message is unique by session, sequence and direction, so the same message added again
-        // makes AddMessage return false.
+        // while it is queued makes AddMessage return false.
         m_dt_messages.Constraints.Add(new UniqueConstraint(new DataColumn[] { m_dt_messages.Columns[COLUMN_SESSION_ID], m_dt_messages.Columns[COLUMN_SEQUENCE_ID], m_dt_messages.Columns[COLUMN_TOWARDS_TO_TERMINAL] }));
 
         m_dt_messages.Columns[0].AutoIncrement = true;
@@ -197,8 +197,7 @@ namespace WELVOLIA.Common.BatchUpdate
         _dr[4] = TowardsToTerminal;
         _dr[5] = Message;
 
-        // The row stays in the Added state until Update takes its snapshot and calls
-        // AcceptChanges.
+        // The row stays in the Added state until Update takes its snapshot and removes it.
         m_dt_messages.Rows.Add(_dr);
       }
       catch (Exception _ex)
@@ -269,9 +268,8 @@ namespace WELVOLIA.Common.BatchUpdate
           m_dt_messages_copy.ImportRow(_dr);
         }
 
-        // After AcceptChanges the rows are Unchanged and no longer picked up, but they are never
-        // removed. Their keys stay and keep blocking duplicates.
-        m_dt_messages.AcceptChanges();
+        // The rows taken are removed, so the queue holds only the messages not yet taken.
+        m_dt_messages.Clear();
       }
       finally
       {

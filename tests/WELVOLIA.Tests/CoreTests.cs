@@ -642,6 +642,23 @@ namespace WELVOLIA.Tests
       }));
     }
 
+    // Terminal messages queued for the batch insert leave the queue once an insert pass has taken them (no database
+    // here: the thread that inserts them is stopped, and the pass, given no transaction, fails to insert).
+    [Fact]
+    public void BatchMessagesTakenByAnInsertPassLeaveTheQueue()
+    {
+      Type _messages = typeof(WELVOLIA.Common.BatchUpdate.Messages);
+
+      WELVOLIA.Common.BatchUpdate.Messages.Init("WCP");
+      ((Thread)_messages.GetField("m_thread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Abort();
+
+      Assert.True(WELVOLIA.Common.BatchUpdate.Messages.AddMessage(8, 9101, 1, false, "<a/>"));
+      Assert.True(WELVOLIA.Common.BatchUpdate.Messages.AddMessage(8, 9101, 2, false, "<b/>"));
+      Assert.False(WELVOLIA.Common.BatchUpdate.Messages.Update(null));
+
+      Assert.Equal(0, ((System.Data.DataTable)_messages.GetField("m_dt_messages", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Rows.Count);
+    }
+
     // The terminal cache (its tables as the refresh thread reads them; no database here): the cashiers filtered by
     // a WHERE clause and sorted by their base name (the second column, unnamed in the cashier query), and the
     // provider tree with one header row per provider.
