@@ -153,6 +153,7 @@ namespace WELVOLIA.Common.BatchUpdate
 
         m_thread = new Thread(Thread);
         m_thread.Name = "Messages.Thread";
+        m_thread.IsBackground = true;
         m_thread.Start();
       }
       finally

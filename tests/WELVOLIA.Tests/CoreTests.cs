@@ -642,6 +642,18 @@ namespace WELVOLIA.Tests
       }));
     }
 
+    // A program that starts the batch insert of terminal messages and returns from its Main ends: the insert
+    // thread, which waits here for a database forever, does not keep the process alive.
+    [Fact]
+    public void AProgramThatStartsTheBatchMessagesEndsWhenItsMainReturns()
+    {
+      Assert.True(ProgramEndsWhenItsMainReturns(_il =>
+      {
+        _il.Emit(OpCodes.Ldstr, "WCP");
+        _il.Emit(OpCodes.Call, typeof(WELVOLIA.Common.BatchUpdate.Messages).GetMethod("Init"));
+      }));
+    }
+
     // Terminal messages queued for the batch insert leave the queue once an insert pass has taken them (no database
     // here: the thread that inserts them is stopped, and the pass, given no transaction, fails to insert).
     [Fact]
