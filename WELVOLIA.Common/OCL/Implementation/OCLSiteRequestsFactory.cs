@@ -85,7 +85,11 @@ namespace WELVOLIA.Common.OCL.Implementation
       catch (System.InvalidOperationException _ex) // Error desirializando
       {
         OCLSiteRequestsRepository rep = new OCLSiteRequestsRepository();
-        rep.DB_DeleteRequestById(Convert.ToInt64(RequestDr[SQL_COLUMN_REQUEST_ID]), SqlTrx);
+        // The caller rolls its transaction back when this throws: the delete is committed here.
+        if (rep.DB_DeleteRequestById(Convert.ToInt64(RequestDr[SQL_COLUMN_REQUEST_ID]), SqlTrx))
+        {
+          SqlTrx.Commit();
+        }
         Bralavia.Logger.Log.Exception(_ex);
         throw;
       }

@@ -231,7 +231,11 @@ namespace WELVOLIA.Common.OCL.Implementation
       }
       catch (System.InvalidOperationException _invalid_operation_exception)
       {
-        (new WELVOLIA.Common.OCL.Implementation.OCLSiteRequestsRepository() as WELVOLIA.Common.OCL.Interface.IOCLSiteRequestsRepository).DB_DeleteRequestById(Convert.ToInt64(RequestDr[SQL_COLUMN_REQUEST_ID]), SqlTrx);
+        // The caller rolls its transaction back when this throws: the delete is committed here.
+        if ((new WELVOLIA.Common.OCL.Implementation.OCLSiteRequestsRepository() as WELVOLIA.Common.OCL.Interface.IOCLSiteRequestsRepository).DB_DeleteRequestById(Convert.ToInt64(RequestDr[SQL_COLUMN_REQUEST_ID]), SqlTrx))
+        {
+          SqlTrx.Commit();
+        }
 
         Log.Exception(_invalid_operation_exception);
 

@@ -78,9 +78,8 @@ namespace WELVOLIA.Common.OCL.Implementation
                     _sb.AppendLine("  ORDER BY DSR_REQUEST_ID                                        ");
 
 
-                    // Reads through its own DB_TRX, which is disposed without Commit, so nothing
-                    // done here, including any work the factory does with the transaction, is
-                    // kept.
+                    // Reads through its own DB_TRX, which is disposed without Commit; only the
+                    // factory commits it, to delete a row whose details can't be read.
                     using (DB_TRX _db_trx = new DB_TRX())
                     {
                         using (SqlCommand _cmd = new SqlCommand(_sb.ToString(), _db_trx.SqlTransaction.Connection, _db_trx.SqlTransaction))
