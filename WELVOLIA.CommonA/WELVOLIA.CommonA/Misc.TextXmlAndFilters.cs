@@ -184,7 +184,8 @@ namespace WELVOLIA.CommonA
       return WELVOLIA.Common.Misc.XmlToClass<T>(Value, out ClassObject);
     } // XmlToClass
 
-    // An object of the given type read from its XML; null (and logged) when the XML does not fit.
+    // An object of the given type read from its XML; when the XML does not fit, the serializer's
+    // InvalidOperationException is logged and thrown on, as the callers look for it.
     public static Object DeserializeObject(String XmlContent, Type ObjectType)
     {
       XmlSerializer _serializer;
@@ -201,9 +202,9 @@ namespace WELVOLIA.CommonA
       {
         Log.Exception(_ex);
         Log.Error("Misc.DeserializeObject: " + ObjectType.Name);
-      }
 
-      return null;
+        throw;
+      }
     } // DeserializeObject
 
     // Writes (replaces) a text file; false, logged, when it can't.

@@ -671,6 +671,26 @@ namespace WELVOLIA.Tests
       Assert.Equal(0, ((System.Data.DataTable)_messages.GetField("m_dt_messages", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Rows.Count);
     }
 
+    // An OCL site request read from DATACENTER_SITE_REQUESTS whose details are not a request's XML fails as the
+    // deserialization error on which the factory deletes the row (no database here to delete it from).
+    [Fact]
+    public void OclRequestWithUnreadableDetailsFailsAsADeserializationError()
+    {
+      // The request reads its defaults from the general params: open the gate (the defaults apply).
+      TestGeneralParams.Set(new Dictionary<String, String>());
+
+      System.Data.DataTable _table = new System.Data.DataTable();
+      foreach (String _column in new String[] { "ID", "SEQ", "ACCOUNT", "CREATED", "UPDATED", "TYPE", "STATUS", "DETAILS", "PRIORITY", "TRIES" })
+      {
+        _table.Columns.Add(_column);
+      }
+      _table.Rows.Add(1, 500, 77, DateTime.Now, DateTime.Now, (Int32)WELVOLIA.Common.OCL.Definitions.OCLSiteRequest_Type.ACCOUNT_ACTIVATION,
+                      (Int32)WELVOLIA.Common.OCL.Definitions.OCLSiteRequest_Status.PENDING, "<Activation>",
+                      (Int32)WELVOLIA.Common.OCL.Definitions.OCLSiteRequest_Priority.HIGH, 3);
+
+      Assert.Throws<InvalidOperationException>(() => WELVOLIA.Common.OCL.Implementation.OCLSiteRequestsFactory.CreateRequestFromDataRow(_table.Rows[0], null));
+    }
+
     // The terminal cache (its tables as the refresh thread reads them; no database here): the cashiers filtered by
     // a WHERE clause and sorted by their base name (the second column, unnamed in the cashier query), and the
     // provider tree with one header row per provider.
