@@ -471,9 +471,8 @@ namespace WELVOLIA.Common
                       }
                       if (!_isCenter)
                       {
-                        // AC_REFERRED_BY_ID comes out as an empty string when there is no
-                        // referrer, and long.Parse then throws into the catch below, leaving the
-                        // remaining referral fields unread.
+                        // ISNULL keeps the bigint type of AC_REFERRED_BY, so an account with no
+                        // referrer reads 0 here.
                         CardInfo.PlayerTracking.ReferredById = long.Parse(_reader["AC_REFERRED_BY_ID"].ToString());
                         CardInfo.PlayerTracking.ReferredByName = _reader["AC_REFERRED_BY_NAME"].ToString();
                         CardInfo.PlayerTracking.IsWinUp = Convert.ToBoolean(_reader["AC_IS_WINUP"]);
@@ -487,8 +486,8 @@ namespace WELVOLIA.Common
 
             using (PerformanceMeter _perf_getCreditLine = new PerformanceMeter("DB_GetByAccountId"))
             {
-              // The credit line is read even when no account row was found; errors here and in the
-              // query are logged and the method goes on with the defaults.
+              // The credit line is read even when no account row was found; an error in the query
+              // above is logged and the method returns false.
               _creditLine.DB_GetByAccountId(CardInfo.AccountId, SqlTrx);
               CardInfo.CreditLineData = _creditLine;
             }
@@ -497,6 +496,8 @@ namespace WELVOLIA.Common
           catch (Exception _ex)
           {
             Log.Exception(_ex);
+
+            return false;
           }
 
           if (!_isCenter)

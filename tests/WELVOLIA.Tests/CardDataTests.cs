@@ -136,6 +136,14 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // An account whose row can't be read (here: no database) is not reported as read with the default data.
+    [Fact]
+    public void AnAccountWhoseRowCannotBeReadIsNotReportedAsRead()
+    {
+      TestGeneralParams.Set(new Dictionary<String, String>());
+      Assert.False(CardData.DB_CardGetAllData(7, new CardData(), false));
+    }
+
     // Card track data: the internal track data (site and sequence) of a card turns into the 20 digits of its external
     // track data and back, with the card type; only a card of this site reads as correct, and a digit changed does not read.
     [Fact]
