@@ -175,16 +175,15 @@ namespace WELVOLIA.Common.CustomerCardPrice
             }
           }
 
-          // A failed commit still reaches the return true below, and the cache is then not
-          // refreshed.
+          // A failed commit returns false below, and the cache is then not refreshed.
           if (_db_trx.Commit())
           {
             foreach (String[] _param in updateList)
             {
               Bralavia.CommonExtended.GeneralParamService.UpdateParameterInDictionary(_param[(int)GeneralParam.COLUMN_NAME.GP_GROUP_KEY] + "." + _param[(int)GeneralParam.COLUMN_NAME.GP_SUBJECT_KEY], _param[(int)GeneralParam.COLUMN_NAME.GP_KEY_VALUE]);
             }
+            return true;
           }
-          return true;
         }
       }
       catch (Exception _ex)
