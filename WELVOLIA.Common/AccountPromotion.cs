@@ -459,7 +459,8 @@ namespace WELVOLIA.Common
                         _row["ACP_PROMO_TYPE"].Equals((Int32)Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.PRIZE_COUPON))
                     {
                         //First, check if it is an preassigned promotion
-                        _sb.AppendLine("  SELECT   TOP 1 ACP_UNIQUE_ID ");
+                        _sb.AppendLine("DECLARE @_unique_id BIGINT ");
+                        _sb.AppendLine("  SELECT   TOP 1 @_unique_id = ACP_UNIQUE_ID ");
                         _sb.AppendLine("    FROM   ACCOUNT_PROMOTIONS ");
                         _sb.AppendLine("  INNER JOIN PROMOTIONS ");
                         _sb.AppendLine("     ON PM_PROMOTION_ID = ACP_PROMO_ID");
@@ -478,12 +479,13 @@ namespace WELVOLIA.Common
                         _sb.AppendLine("ORDER BY   ACP_UNIQUE_ID ASC ");
 
                         //Second, check if it was preassigned but it was updated to not preassigned.
-                        _sb.AppendLine("  SELECT   TOP 1 ACP_UNIQUE_ID ");
+                        _sb.AppendLine("IF @_unique_id IS NULL ");
+                        _sb.AppendLine("  SELECT   TOP 1 @_unique_id = ACP_UNIQUE_ID ");
                         _sb.AppendLine("    FROM   ACCOUNT_PROMOTIONS ");
                         _sb.AppendLine("  INNER JOIN PROMOTIONS ");
                         _sb.AppendLine("     ON PM_PROMOTION_ID = ACP_PROMO_ID");
                         _sb.AppendLine("   WHERE   ACP_PROMO_ID   = @pPromoId ");
-                        _sb.AppendLine("     AND   ACP_STATUS     = @pStatusPreassigned ");
+                        _sb.AppendLine("     AND   ACP_STATUS    <> @pStatusPreassigned ");
                         _sb.AppendLine("     AND   ACP_ACCOUNT_ID = @pAccountId ");
                         _sb.AppendLine("     AND   ACP_BALANCE    = @pBalance ");
                         if (_row["ACP_PROMO_TYPE"].Equals((Int32)Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE.PRIZE_COUPON)) // For prize coupon use ACP_EXPIRATION instead of PM_DATE_FINISH
@@ -495,6 +497,7 @@ namespace WELVOLIA.Common
                             _sb.AppendLine("     AND   GETDATE() < ISNULL(PM_DATE_FINISH, GETDATE()) ");
                         }
                         _sb.AppendLine("ORDER BY   ACP_UNIQUE_ID ASC ");
+                        _sb.AppendLine("SELECT @_unique_id ");
 
                         // The row's status is overwritten before the query runs, so the lookup
                         // searches for this status and the row keeps it even when the lookup
