@@ -843,6 +843,9 @@ namespace WELVOLIA.Common
           return false;
         }
 
+        // The next lock's movement starts from the balance this one left.
+        _initial_balance = FinalBalance;
+
         if (!WELVOLIA.CommonA.MultiPromos.Trx_UpdateAccountPromotionConverted(_promo_won_lock_balance.PromoRedeemable, _account_info.UniqueId, sqlTransaction))
         {
           return false;
