@@ -48,6 +48,7 @@ namespace WELVOLIA.Common
             this.IsKioskTransfer = IsKioskTransfer;
             this.KioskCashierMovement = KioskCashierMovement;
             this.KioskOperationCode = KioskOperationCode;
+            this.IsKioskRedemptionTransfer = IsKioskRedemptionTransfer;
 
             this.CollectorTransferSendInternal(IdSourceCashierSession, IdTargetCashierSession, FillAmounts, SqlTransaction);
         }

@@ -46,7 +46,7 @@ namespace WELVOLIA.Common
     public CashierSessionInfo SourceCashierSession { get; set; }
     public CashierSessionInfo TargetCashierSession { get; set; }
     public Boolean IsKioskTransfer { get; set; }
-    public Boolean IsKioskRedemptionTransfer { get; private set; }
+    public Boolean IsKioskRedemptionTransfer { get; protected set; }
     public OperationCode KioskOperationCode { get; set; }
     public CASHIER_MOVEMENT KioskCashierMovement { get; set; }
     public CashierSessionTransferInfo CashierTransferInfo { get; set; }
