@@ -53,8 +53,8 @@ namespace WELVOLIA.Common
               Byte[] _new_doc_conted = new Byte[_doc.Content.Length];
               _doc.Content.CopyTo(_new_doc_conted, 0);
               ReadOnlyDocument _new_doc = new ReadOnlyDocument(_doc_name, _new_doc_conted);
-              // Both "_1" and "_2" get the same generated name, so the list holds two documents of
-              // that name if both exist.
+              // GenerateDocName adds a new GUID on each call, so "_1" and "_2" get names of their
+              // own.
               _doc_list_renamed.Add(_new_doc);
             }
           }
