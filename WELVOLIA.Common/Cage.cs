@@ -3792,8 +3792,8 @@ namespace WELVOLIA.Common
           }
 
           _quantity_to_save = 0;
-          // _aux_amount is reset per key. It accumulates across rows only for bank card, bank
-          // transfer and check.
+          // _aux_amount is reset per key. It accumulates across rows only for the rows of one bank
+          // card, bank transfer or check denomination.
           _aux_amount = 0;
 
           //! Loop the cage amounts
@@ -3835,6 +3835,25 @@ namespace WELVOLIA.Common
 
             if (_curr_amount_to_substract != 0)
             {
+              // The bank card, bank transfer or check amount gathered from the rows before is
+              // written once a row of another denomination comes, and is not carried into it.
+              if (_aux_amount != 0 && _rowDenomination != _denomination_to_substract)
+              {
+                if ((Int32)_denomination_to_substract == (Int32)CageDenominations.BANK_CARD
+                    || (Int32)_denomination_to_substract == (Int32)CageDenominations.BANK_TRANSFER
+                    || (Int32)_denomination_to_substract == (Int32)CageDenominations.CHECK)
+                {
+                  DataRow _dr_we_will_save = _we_will_update_DT.NewRow();
+                  _dr_we_will_save["CGS_ISO_CODE"] = _rowISOCode;
+                  _dr_we_will_save["CGS_DENOMINATION"] = _denomination_to_substract;
+                  _dr_we_will_save["CGS_CURRENCY_TYPE"] = _cage_currency_type_to_substract;
+                  _dr_we_will_save["CGS_QUANTITY"] = _quantity_to_save;
+                  _dr_we_will_save["ROW_ACTION"] = _stock_row_found_and_updated ? (Int16)DataRowState.Modified : (Int16)DataRowState.Added;
+                  _we_will_update_DT.Rows.Add(_dr_we_will_save);
+                }
+                _aux_amount = 0;
+              }
+
               _stock_row_found_and_updated = false;
 
               //! BANK CARD, BANK TRANSFER OR CHECK: accumulate the values because the amount comes unit by unit
@@ -3843,8 +3862,8 @@ namespace WELVOLIA.Common
                   || ((Int32)_rowDenomination == (Int32)CageDenominations.CHECK)
                 )
               {
-                // For example, two check rows of 100 and 50 add up to 150 and are written once
-                // after the row loop.
+                // For example, two check rows of 100 and 50 add up to 150 and are written once,
+                // when a row of another denomination comes or after the row loop.
                 _aux_amount = _aux_amount + _curr_amount_to_substract;
               }
               else
@@ -3897,7 +3916,7 @@ namespace WELVOLIA.Common
                        || (Int32)_rowDenomination == (Int32)CageDenominations.BANK_TRANSFER
                        || (Int32)_rowDenomination == (Int32)CageDenominations.CHECK)
                     {
-                      break; // saved after the loop
+                      break; // saved when the rows of this denomination end
                     }
 
                     // Cash rows are matched by ISO code, type and denomination. Chip rows are
@@ -3972,10 +3991,12 @@ namespace WELVOLIA.Common
 
           } // foreach CageAmount
 
-          // needed this, because it comes unit by unit of BANK_CARD, BANK_TRANSFER && CHECK
-          if ((Int32)_rowDenomination == (Int32)CageDenominations.BANK_CARD
-            || (Int32)_rowDenomination == (Int32)CageDenominations.BANK_TRANSFER
-            || (Int32)_rowDenomination == (Int32)CageDenominations.CHECK)
+          // needed this, because it comes unit by unit of BANK_CARD, BANK_TRANSFER && CHECK: the
+          // amount gathered last is written, whatever row follows it
+          if (_aux_amount != 0
+            && ((Int32)_denomination_to_substract == (Int32)CageDenominations.BANK_CARD
+            || (Int32)_denomination_to_substract == (Int32)CageDenominations.BANK_TRANSFER
+            || (Int32)_denomination_to_substract == (Int32)CageDenominations.CHECK))
           {
 
             DataRow _dr_we_will_save = _we_will_update_DT.NewRow();
