@@ -159,22 +159,20 @@ namespace WELVOLIA.Common.GamingHall
         {
           var _session_operation = new SessionOperation();
 
-          // Cash the cashier adds to the collection is booked first as a CASH_IN_DIVISA movement.
-          // It is also counted in the total of the collect-refill operation below.
+          // Creates the single cashier operation shared by all terminals in this batch. Its id is
+          // written to every cashier movement that follows.
+          _session_operation.InsertCashierCollectRefillMovement(TerminalsToCollectoAndRefill, m_cashier_session, m_is_collect_to_cashier, AddCashToCollectFromCashier.Decimal, Trx);
+
+          // Cash the cashier adds to the collection is booked as a CASH_IN_DIVISA movement under
+          // that operation. It is also counted in the operation's total.
           if (AddCashToCollectFromCashier > 0)
           {
-            // The operation id used here is still 0, because InsertCashierCollectRefillMovement
-            // has not yet created the cashier operation.
             InsertCashierMovements(CASHIER_MOVEMENT.CASH_IN_DIVISA,
                                    _session_operation.OperationIdCashier,
                                    m_cashier_session,
                                    AddCashToCollectFromCashier.Decimal,
                                    Trx);
           }
-
-          // Creates the single cashier operation shared by all terminals in this batch. Its id is
-          // written to every cashier movement that follows.
-          _session_operation.InsertCashierCollectRefillMovement(TerminalsToCollectoAndRefill, m_cashier_session, m_is_collect_to_cashier, AddCashToCollectFromCashier.Decimal, Trx);
 
           foreach (GamingHallTerminalCollect _terminal in TerminalsToCollectoAndRefill)
           {
