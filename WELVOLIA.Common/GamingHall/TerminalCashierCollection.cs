@@ -161,7 +161,10 @@ namespace WELVOLIA.Common.GamingHall
 
           // Creates the single cashier operation shared by all terminals in this batch. Its id is
           // written to every cashier movement that follows.
-          _session_operation.InsertCashierCollectRefillMovement(TerminalsToCollectoAndRefill, m_cashier_session, m_is_collect_to_cashier, AddCashToCollectFromCashier.Decimal, Trx);
+          if (!_session_operation.InsertCashierCollectRefillMovement(TerminalsToCollectoAndRefill, m_cashier_session, m_is_collect_to_cashier, AddCashToCollectFromCashier.Decimal, Trx))
+          {
+            return false;
+          }
 
           // Cash the cashier adds to the collection is booked as a CASH_IN_DIVISA movement under
           // that operation. It is also counted in the operation's total.
@@ -2264,8 +2267,8 @@ namespace WELVOLIA.Common.GamingHall
 
       /// <summary>
       /// The operation amount is the net of collect minus refill over all terminals, plus any added
-      /// cash. For example, collect 800, refill 150 and 50 added give 700. A failed insert is only
-      /// logged and still returns true.
+      /// cash. For example, collect 800, refill 150 and 50 added give 700. A failed insert is
+      /// logged and returns false.
       /// </summary>
       public Boolean InsertCashierCollectRefillMovement(List<GamingHallTerminalCollect> TerminalsToCollectoAndRefill
                                                         , CashierSessionInfo CashierSession, Boolean IsCollectToCashier, decimal AddCashToCollectFromCashier, SqlTransaction Trx)
@@ -2286,6 +2289,7 @@ namespace WELVOLIA.Common.GamingHall
         {
           Log.Message(String.Format("Error on InsertCashierCollectRefillMovement: Error getting an OperationId for the CashierSessionId {0}",
               CashierSession.CashierSessionId));
+          return false;
         }
 
         return true;
