@@ -349,7 +349,10 @@ namespace WELVOLIA.Common.GamingHall
             _total_refill += _terminal.DenominationsCollect.TotalCurrency;
           }
 
-          _session_operation.BuildRefillCashier(m_cashier_session, _total_refill, m_is_refill_to_cashier, _db_trx.SqlTransaction);
+          if (!_session_operation.BuildRefillCashier(m_cashier_session, _total_refill, m_is_refill_to_cashier, _db_trx.SqlTransaction))
+          {
+            return false;
+          }
 
           foreach (GamingHallTerminalRefill _terminal in TerminalsToRefill)
           {
