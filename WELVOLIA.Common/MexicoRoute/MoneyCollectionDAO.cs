@@ -244,13 +244,11 @@ namespace WELVOLIA.Common.MexicoRoute
 
       try
       {
-        // The collection closes only if all four checks hold; any mismatch leaves it COLLECTED.
-        // ExpectedCoinCount is read as 0, so the coin-count check passes only when no coins are
-        // counted.
+        // The collection closes only if all three checks hold; any mismatch leaves it COLLECTED.
+        // Coins are checked by amount only, as the expected coin count is not stored.
         _denominations = TerminalMoneyCollectionInfo.ExpectedBillAmount == DenominationsCollect.GetTotalByType(CageCurrencyType.Bill) &&
                           CompareDenominationsExpectedAndCollected(DenominationsCollect, TerminalMoneyCollectionInfo.CollectionId, Trx) &&
-                          TerminalMoneyCollectionInfo.ExpectedCoinAmount == DenominationsCollect.GetTotalByType(CageCurrencyType.Coin) &&
-                          TerminalMoneyCollectionInfo.ExpectedCoinCount == DenominationsCollect.GetCountByType(CageCurrencyType.Coin);
+                          TerminalMoneyCollectionInfo.ExpectedCoinAmount == DenominationsCollect.GetTotalByType(CageCurrencyType.Coin);
 
         _sb_SQL = new StringBuilder();
         _sb_SQL.AppendLine("  UPDATE   MONEY_COLLECTIONS                                           ");

@@ -196,8 +196,7 @@ namespace WELVOLIA.Common.MexicoRoute
 
         _denominations = _info.ExpectedBillAmount == _collect.GetTotalByType(CageCurrencyType.Bill) &&
                           CompareDenominationsExpectedAndCollected(_collect, _info.CollectionId, Trx) &&
-                          _info.ExpectedCoinAmount == _collect.GetTotalByType(CageCurrencyType.Coin) &&
-                          _info.ExpectedCoinCount == _collect.GetCountByType(CageCurrencyType.Coin);
+                          _info.ExpectedCoinAmount == _collect.GetTotalByType(CageCurrencyType.Coin);
 
         _sb_SQL = new StringBuilder();
         _sb_SQL.AppendLine("  UPDATE   MONEY_COLLECTIONS                                           ");
