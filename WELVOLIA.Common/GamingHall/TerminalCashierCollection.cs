@@ -1902,9 +1902,9 @@ namespace WELVOLIA.Common.GamingHall
       {
         DataRow[] drs = TerminalMetersInfo.ReadPCDConfiguration(SqlTrx, pcd_id).Tables[1].Select("PMT_PCD_IO_TYPE = 1");
 
-        // Marks the last row so that no comma is written after the final code. If the PCD
-        // configuration returns no rows, indexing drs[-1] throws.
-        DataRow last = drs[drs.Length - 1];
+        // Marks the last row so that no comma is written after the final code. With no rows the
+        // list stays empty, the meters can't be read and the terminal is marked as not changed.
+        DataRow last = drs.Length > 0 ? drs[drs.Length - 1] : null;
 
         foreach (DataRow dr in drs)
         {

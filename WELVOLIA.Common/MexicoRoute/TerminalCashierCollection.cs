@@ -1193,8 +1193,8 @@ namespace WELVOLIA.Common.MexicoRoute
       {
         DataRow[] _meters_config = WELVOLIA.Common.TerminalMetersInfo.ReadPCDConfiguration(SqlTrx, _sas_accounting_denom).Tables[1].Select("PMT_PCD_IO_TYPE = 1");
         // The last row is kept so no comma is added after it. For rows 5, 6 and 7 the request is
-        // "5,6,7". An empty selection makes this index -1.
-        DataRow dr_last = _meters_config[_meters_config.Length - 1];
+        // "5,6,7". An empty selection leaves the request empty, so the meters can't be read.
+        DataRow dr_last = _meters_config.Length > 0 ? _meters_config[_meters_config.Length - 1] : null;
 
         foreach (DataRow _drow in _meters_config)
         {
