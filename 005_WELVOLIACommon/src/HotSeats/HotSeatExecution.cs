@@ -164,8 +164,8 @@ namespace WELVOLIA.Common.HotSeats
 
     #region Private & Internal Methods
     /// <summary>
-    /// This saves through Save, so it takes the same insert or update path, and the update path
-    /// commits the transaction.
+    /// This saves through Save, so it takes the same insert or update path; the caller commits the
+    /// transaction.
     /// </summary>
     internal override Boolean DB_Save(SqlTransaction SqlTrx)
     {
@@ -655,10 +655,6 @@ namespace WELVOLIA.Common.HotSeats
     {
       if (DB_Update(SqlTrx))
       {
-        // This commits the caller's transaction here. After an update the caller gets back a
-        // transaction that is already committed, so it must not go on using it for more work.
-        SqlTrx.Commit();
-        
         return true;
       }
 
