@@ -369,15 +369,15 @@ namespace WELVOLIA.Common
           }
         }
 
-        // Only rows with a zero permanent flag are assigned. Each assignment commits separately,
-        // so a failure part way leaves earlier accounts saved.
+        // Only rows with a zero permanent flag are assigned. Each assignment is made in SqlTrx,
+        // so a failure part way, or the caller's rollback, undoes the earlier accounts too.
         if (_permanent == 0)
         {
           // Origin "A" marks the insert as automatic.
           if (_account_origin.Equals("A"))
-            AccountPromotion.AddNewAccountToPromotion(_account_id, PromotionId, _reward, _level, PromoType, 0, true);
+            AccountPromotion.AddNewAccountToPromotion(_account_id, PromotionId, _reward, _level, PromoType, 0, true, false, SqlTrx);
           else
-            AccountPromotion.AddNewAccountToPromotion(_account_id, PromotionId, _reward, _level, PromoType, 0);
+            AccountPromotion.AddNewAccountToPromotion(_account_id, PromotionId, _reward, _level, PromoType, 0, false, false, SqlTrx);
         }    
       }
 
@@ -385,7 +385,7 @@ namespace WELVOLIA.Common
       return true;
     } // SaveAssignedAccountPromotions
 
-    public static void AddNewAccountToPromotion(Int64 AccountId, Int64 PromotionId, Decimal Reward, Int32 AccountLevel, Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE PromoType, Decimal AssignedAmount = 0, Boolean IsAutomaticInsert = false, Boolean IsDailyInsertProcess = false)
+    public static void AddNewAccountToPromotion(Int64 AccountId, Int64 PromotionId, Decimal Reward, Int32 AccountLevel, Bralavia.Constants.Legacy.Promotions.PROMOTION_TYPE PromoType, Decimal AssignedAmount = 0, Boolean IsAutomaticInsert = false, Boolean IsDailyInsertProcess = false, SqlTransaction SqlTrx = null)
     {
       AccountPromotion _account_promotion;
       DataTable _dt_account_promotion;
@@ -397,9 +397,13 @@ namespace WELVOLIA.Common
       _account_promotion = new AccountPromotion();
       _reward = Reward;
 
-      using (DB_TRX _db_trx = new DB_TRX())
+      // With SqlTrx the work is the caller's to commit; with none, its own transaction is opened
+      // and committed here.
+      using (DB_TRX _db_trx = (SqlTrx == null) ? new DB_TRX() : null)
       {
-        if (!Promotion.ReadPromotionData(_db_trx.SqlTransaction, PromotionId, _account_promotion))
+        SqlTransaction _sql_trx = SqlTrx ?? _db_trx.SqlTransaction;
+
+        if (!Promotion.ReadPromotionData(_sql_trx, PromotionId, _account_promotion))
         {
           throw new Exception("AddNewAccountToPromotion. Error to read a promotion");
         }
@@ -408,7 +412,7 @@ namespace WELVOLIA.Common
         // to it.
         if (AssignedAmount == 0)
         {
-          _assigned_amount = AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id);
+          _assigned_amount = AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id, _sql_trx);
         }
         else
         {
@@ -446,12 +450,15 @@ namespace WELVOLIA.Common
 
         if (AccountPromotion.AddPromotionBonusSpinToAccount(AccountId, AccountLevel, _reward, _account_promotion, _dt_account_promotion, _this_prize_awarded))
         {
-          AccountPromotion.InsertAccountPromotions(_dt_account_promotion, false, _db_trx.SqlTransaction, IsAutomaticInsert);
+          AccountPromotion.InsertAccountPromotions(_dt_account_promotion, false, _sql_trx, IsAutomaticInsert);
         }
 
-        // Commit runs even when nothing was inserted, so the promotion read and the limit query
-        // leave no open work behind.
-        _db_trx.Commit();
+        // Its own transaction is committed even when nothing was inserted, so the promotion read
+        // and the limit query leave no open work behind.
+        if (SqlTrx == null)
+        {
+          _db_trx.Commit();
+        }
       }
     } // AddNewAccountToPromotion
 

@@ -79,13 +79,13 @@ namespace WELVOLIA.Common
           // non-automatic.
           if (_origin.Equals("A"))
           {
-            // Each account goes through its own DB_TRX and commit, not SqlTrx, so earlier accounts
-            // stay inserted if a later one throws.
-            AddNewAccountToPromotion(_account_id, PromotionId, _reward, _account_level, PromoType, 0, true, false);
+            // Each account is inserted in SqlTrx, so a later one that throws, or the caller's
+            // rollback, undoes the earlier ones too.
+            AddNewAccountToPromotion(_account_id, PromotionId, _reward, _account_level, PromoType, 0, true, false, SqlTrx);
           }
           else
           {
-            AddNewAccountToPromotion(_account_id, PromotionId, _reward, _account_level, PromoType, 0, false, false);
+            AddNewAccountToPromotion(_account_id, PromotionId, _reward, _account_level, PromoType, 0, false, false, SqlTrx);
           }
         }
 
@@ -108,12 +108,14 @@ namespace WELVOLIA.Common
     //      - AssignedAmount
     //      - IsAutomaticInsert
     //      - IsDailyInsertProcess
+    //      - SqlTrx: the caller's transaction, which the caller commits; with none, its own is
+    //        opened and committed here.
     //
     //   - OUTPUT:
     //
     // RETURNS:
     //
-    public static void AddNewAccountToPromotion(Int64 AccountId, Int64 PromotionId, Decimal Reward, Int32 AccountLevel, Promotion.PROMOTION_TYPE PromoType, Decimal AssignedAmount = 0, Boolean IsAutomaticInsert = false, Boolean IsDailyInsertProcess = false)
+    public static void AddNewAccountToPromotion(Int64 AccountId, Int64 PromotionId, Decimal Reward, Int32 AccountLevel, Promotion.PROMOTION_TYPE PromoType, Decimal AssignedAmount = 0, Boolean IsAutomaticInsert = false, Boolean IsDailyInsertProcess = false, SqlTransaction SqlTrx = null)
     {
       DataTable _promo_account;
       Boolean _automatic_selection;
@@ -122,10 +124,12 @@ namespace WELVOLIA.Common
       _reward = Reward;
       AccountPromotion _account_promotion  = new AccountPromotion();
 
-      using (DB_TRX _db_trx = new DB_TRX())
+      using (DB_TRX _db_trx = (SqlTrx == null) ? new DB_TRX() : null)
       {
+        SqlTransaction _sql_trx = SqlTrx ?? _db_trx.SqlTransaction;
+
         //Read promotion data
-        if (!Promotion.ReadPromotionData(_db_trx.SqlTransaction, PromotionId, _account_promotion))
+        if (!Promotion.ReadPromotionData(_sql_trx, PromotionId, _account_promotion))
         {
           // Throwing here leaves the transaction uncommitted.
           throw new Exception("AddNewAccountToPromotion. Error to read a promotion");
@@ -134,7 +138,7 @@ namespace WELVOLIA.Common
         if (AssignedAmount == 0)
         {
           // Gets the current limit
-          _monthlyCash = AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id);
+          _monthlyCash = AccountPromotion.GetTotalAssignedPromotion(_account_promotion.Id, _sql_trx);
         }
         else
         {
@@ -178,10 +182,13 @@ namespace WELVOLIA.Common
         if (AccountPromotion.AddPromotionBonusSpinToAccount(AccountId, AccountLevel, (Currency)_reward, _account_promotion, _promo_account, _automatic_selection))
         {
           //Insert values in the respective tables.(Account Promotion- Terminal draws - operations);
-          AccountPromotion.InsertAccountPromotions(_promo_account, false, _db_trx.SqlTransaction, IsAutomaticInsert);
+          AccountPromotion.InsertAccountPromotions(_promo_account, false, _sql_trx, IsAutomaticInsert);
         }
 
-        _db_trx.Commit();
+        if (SqlTrx == null)
+        {
+          _db_trx.Commit();
+        }
       }
 
     }

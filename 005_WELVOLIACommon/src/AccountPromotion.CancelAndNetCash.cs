@@ -446,8 +446,9 @@ namespace WELVOLIA.Common
     /// Gets the sum of assigned promotions by PromoId
     /// </summary>
     /// <param name="PromotionId">Promotion Id to calculate</param> 
+    /// <param name="SqlTrx">The caller's transaction; with none, its own is opened</param>
     /// <returns>Accumulative of assigned promoción by account</returns>
-    public static Decimal GetTotalAssignedPromotion(Int64 PromotionId)
+    public static Decimal GetTotalAssignedPromotion(Int64 PromotionId, SqlTransaction SqlTrx = null)
     {
       try
       {
@@ -458,9 +459,11 @@ namespace WELVOLIA.Common
         _sql_sb.AppendLine("          FROM   ACCOUNT_PROMOTIONS                       ");
         _sql_sb.AppendLine("         WHERE   ACP_PROMO_ID = @pPromotionId             ");
 
-        using (DB_TRX _db_trx = new DB_TRX())
+        using (DB_TRX _db_trx = (SqlTrx == null) ? new DB_TRX() : null)
         {
-          using (SqlCommand _sql_cmd = new SqlCommand(_sql_sb.ToString(), _db_trx.SqlTransaction.Connection, _db_trx.SqlTransaction))
+          SqlTransaction _sql_trx = SqlTrx ?? _db_trx.SqlTransaction;
+
+          using (SqlCommand _sql_cmd = new SqlCommand(_sql_sb.ToString(), _sql_trx.Connection, _sql_trx))
           {
             // The promotion id is sent as a 32-bit int even though the method takes an Int64.
             _sql_cmd.Parameters.Add("@pPromotionId", SqlDbType.Int).Value = PromotionId;

@@ -21,13 +21,14 @@ namespace WELVOLIA.Common
 {
   public partial class AccountPromotion
   {
-    public static Decimal GetTotalAssignedPromotion(Int64 PromotionId)
+    // SqlTrx: the caller's transaction; with none, its own is opened.
+    public static Decimal GetTotalAssignedPromotion(Int64 PromotionId, SqlTransaction SqlTrx = null)
     {
       Promotion.TYPE_PROMO_CREDIT_USED _used;
 
-      using (DB_TRX _db_trx = new DB_TRX())
+      using (DB_TRX _db_trx = (SqlTrx == null) ? new DB_TRX() : null)
       {
-        if (!Promotion.GetUsedCreditPromotion(PromotionId, 0, true, out _used, _db_trx.SqlTransaction))
+        if (!Promotion.GetUsedCreditPromotion(PromotionId, 0, true, out _used, SqlTrx ?? _db_trx.SqlTransaction))
         {
           return 0;
         }
