@@ -1216,9 +1216,9 @@ namespace WELVOLIA.Common
 
           foreach (DataRow _r_player_playing in _rows)
           {
-            // With ProcessAnonymous on, only rows whose AC_USER_TYPE is 0 go on to the checks.
+            // With ProcessAnonymous off, rows whose AC_USER_TYPE is 0 (anonymous) are skipped.
             _user_type = (Int32)_r_player_playing["AC_USER_TYPE"];
-            if ((_process_anonymous) && _user_type != 0)
+            if ((!_process_anonymous) && _user_type == 0)
             {
               continue;
             }
