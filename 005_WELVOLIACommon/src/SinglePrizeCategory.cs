@@ -45,8 +45,7 @@ namespace WELVOLIA.Common
             m_percent_probability = PercentageProbability;
             m_prize_id = PrizeId;
             // The reverse mapping is lossy: a category built here with NR3 or UNR1 keeps that
-            // credit type, but a Copy of it rebuilds the credit type from the prize type and gets
-            // NR2 or UNR2.
+            // credit type, and a Copy of it takes the credit type over as is.
             m_prize_type = GetPrizeTypeByPromoCreditType(PromoPrizeType);
             m_is_winner_type = IsWinnerType;
             m_credit_type = PromoPrizeType;
@@ -74,8 +73,8 @@ namespace WELVOLIA.Common
         }
 
         /// <summary>
-        /// Builds through the prize-type constructor, so m_credit_type is recomputed from
-        /// m_prize_type rather than copied.
+        /// Builds through the prize-type constructor, then takes m_credit_type over as is, so a
+        /// category built with NR3 or UNR1 keeps it.
         /// </summary>
         internal SinglePrizeCategory Copy(int position)
         {
@@ -86,7 +85,7 @@ namespace WELVOLIA.Common
                 m_prize_id,
                 m_prize_type,
                 m_is_winner_type)
-            { m_position = position };
+            { m_position = position, m_credit_type = this.m_credit_type };
         }
 
         /// <summary>
