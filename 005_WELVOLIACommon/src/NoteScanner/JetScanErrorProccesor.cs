@@ -8,31 +8,6 @@ using WELVOLIA.Common;
 namespace WELVOLIA.Common.NoteScanner
 {
   /// <summary>
-  /// Error code defined by the JetScan model.
-  /// </summary>
-  public enum JetScanErrorCode
-  {
-    /// <summary>
-    /// Each value is the character the device sends as the first character of an error message.
-    /// </summary>
-    No_Count = 'B',
-    No_Call = 'C',
-    Stranger_Detected = 'D',
-    Strap_Limit = 'E',
-    Denomination_Change = 'G',
-    Suspect_Document = 'H',
-    Chain_Detected = 'I',
-    Double_Detected = 'J',
-    Jam_Detected = 'K',
-    Facing_Error = 'L',
-    Orientation_Error = 'M',
-    Combined_Denom_And_Strap = 'N',
-    Stacker_Full = 'Q',
-    UndefinedElements = 'Z',
-    UnknownError = '?'
-  }
-
-  /// <summary>
   /// Denomination Codes for Euro currency.
   /// </summary>
   public enum JetScanEuroDenomination
@@ -114,7 +89,7 @@ namespace WELVOLIA.Common.NoteScanner
           return AlarmCode.Reader_Undefined_Elements;
         case JetScanErrorCode.No_Count:
           return AlarmCode.Reader_No_Count;
-        // Codes without their own alarm code, including UnknownError, map to Unknown.
+        // Codes without their own alarm code map to Unknown.
         default:
           return AlarmCode.Unknown;
       }
