@@ -25,9 +25,9 @@ using Bralavia.Database;
 namespace WELVOLIA.Common
 {
   /// <summary>
-  /// Static holder for cashier session opening and handpay registration. All state lives in public
-  /// static fields (sql_command, session_info, _VenueId, _BankMode), so two calls running at once
-  /// on different threads overwrite each other's values.
+  /// Static holder for cashier session opening and handpay registration. Its state lives in public
+  /// static fields (sql_command, session_info, _VenueId, _BankMode), each kept per thread, so two
+  /// calls running at once on different threads do not overwrite each other's values.
   /// </summary>
   public static class Sessions
   {
@@ -35,6 +35,7 @@ namespace WELVOLIA.Common
 
     #region Public Methods
 
+    [ThreadStatic]
     public static SqlCommand sql_command;
 
     // PURPOSE: Opens a new cashier session.
@@ -977,9 +978,12 @@ namespace WELVOLIA.Common
 
     #endregion // Public Methods
 
+    [ThreadStatic]
     public static CashierSessionInfo session_info;
+    [ThreadStatic]
     public static Int32 _VenueId;
 
+    [ThreadStatic]
     public static BankMode _BankMode;
 
     public static HandPayCommon _Handpay;
