@@ -357,14 +357,15 @@ namespace WELVOLIA.CommonA.TerminalDraw
         }
         else
         {
-          // When no game is given, the game of the highest-priority row is used for the whole
-          // read. With no rows, @pGameId stays NULL, so the result is an empty list and the method
-          // still returns true.
+          // When no game is given, the game of the highest-priority pending row is used for the
+          // whole read. With no pending rows, @pGameId stays NULL, so the result is an empty list
+          // and the method still returns true.
           _sb.AppendLine("    SELECT  TOP(1) @pGameId = TDR_GAME_ID                 ");
           _sb.AppendLine("      FROM  TERMINAL_DRAWS_RECHARGES                      ");
           _sb.AppendLine(" LEFT JOIN  ACCOUNT_PROMOTIONS                            ");
           _sb.AppendLine("        ON  TDR_UNIQUE_ID  =  ACP_UNIQUE_ID               ");
           _sb.AppendLine("     WHERE  TDR_ACCOUNT_ID  = @pAccountId                 ");
+          _sb.AppendLine("       AND  TDR_STATUS      = @pStatus                    ");
           _sb.AppendLine("  ORDER BY  TDR_ACCOUNT_ID                                ");
           // The gift has priority
           _sb.AppendLine("           ,CASE WHEN TDR_GAME_TYPE  = 0	 THEN  0        ");
@@ -652,9 +653,9 @@ namespace WELVOLIA.CommonA.TerminalDraw
         }
         else
         {
-          // When no game is given, the game is taken from the account's first row by priority:
-          // game type 0 first, then promo type 27, then promotion order. With no rows, @pGameId
-          // stays NULL and the filters below match nothing.
+          // When no game is given, the game is taken from the account's first pending row by
+          // priority: game type 0 first, then promo type 27, then promotion order. With no pending
+          // rows, @pGameId stays NULL and the filters below match nothing.
           _sb.AppendLine("    SELECT  TOP(1) @pGameId = TDR_GAME_ID                 ");
           _sb.AppendLine("      FROM  TERMINAL_DRAWS_RECHARGES                      ");
           _sb.AppendLine(" LEFT JOIN  ACCOUNT_PROMOTIONS                            ");
@@ -662,6 +663,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
           _sb.AppendLine(" LEFT JOIN  PROMOTIONS                                    ");
           _sb.AppendLine("        ON  PM_PROMOTION_ID = ACP_PROMO_ID                ");
           _sb.AppendLine("     WHERE  TDR_ACCOUNT_ID  = @pAccountId                 ");
+          _sb.AppendLine("       AND  TDR_STATUS      = @pStatusPending             ");
           _sb.AppendLine("  ORDER BY  TDR_ACCOUNT_ID                                ");
           // The Gift type has priority over anything
           _sb.AppendLine("           ,CASE WHEN TDR_GAME_TYPE  = 0	   THEN  0      ");
@@ -714,9 +716,27 @@ namespace WELVOLIA.CommonA.TerminalDraw
         // The OUTPUT rows go into the table variable so the promotion joins and ordering can be
         // applied after the update.
         _sb.AppendLine("    INTO   @temp_terminalDraw                   ");
+        // Only pending rows are taken, and of those the first ones in the order the read below
+        // draws them.
+        _sb.AppendLine("   WHERE   TDR_ID IN ( SELECT TOP (@pNumberOfDraws) TDR_ID     ");
+        _sb.AppendLine("                         FROM TERMINAL_DRAWS_RECHARGES         ");
+        _sb.AppendLine("                    LEFT JOIN ACCOUNT_PROMOTIONS               ");
+        _sb.AppendLine("                           ON TDR_UNIQUE_ID  =  ACP_UNIQUE_ID  ");
+        _sb.AppendLine("                    LEFT JOIN PROMOTIONS                       ");
+        _sb.AppendLine("                           ON PM_PROMOTION_ID = ACP_PROMO_ID   ");
         _sb.AppendLine("   WHERE   TDR_ACCOUNT_ID   = @pAccountId       ");
         _sb.AppendLine("     AND   TDR_GAME_ID      = @pGameId          ");
+        _sb.AppendLine("     AND   TDR_STATUS       = @pStatusPending   ");
         _sb.AppendLine((!String.IsNullOrEmpty(_operation_filter) ? _operation_filter : String.Empty));
+        _sb.AppendLine("                     ORDER BY TDR_OPERATION_ID ASC             ");
+        _sb.AppendLine("                            , TDR_ACCOUNT_ID                   ");
+        _sb.AppendLine("                            , CASE WHEN TDR_GAME_TYPE  = 0  THEN  0 ");
+        _sb.AppendLine("                                   WHEN ACP_PROMO_TYPE = 27 THEN  1 ");
+        _sb.AppendLine("                                   ELSE                           2 ");
+        _sb.AppendLine("                              END                              ");
+        _sb.AppendLine("                            , PM_ORDER                         ");
+        _sb.AppendLine("                            , TDR_GAME_ID                      ");
+        _sb.AppendLine("                            , TDR_GAME_TYPE )                  ");
 
         _sb.AppendLine("SELECT TOP (@pNumberOfDraws)                                ");
         _sb.AppendLine("             TDR_ID                                         ");
@@ -758,6 +778,7 @@ namespace WELVOLIA.CommonA.TerminalDraw
         {
           _cmd.Parameters.Add("@pAccountId", SqlDbType.BigInt).Value = AccountId;
           _cmd.Parameters.Add("@pStatus", SqlDbType.Int).Value = StatusTerminalDraw.SELECTED;
+          _cmd.Parameters.Add("@pStatusPending", SqlDbType.Int).Value = StatusTerminalDraw.PENDING;
           _cmd.Parameters.Add("@pOperationIdValue", SqlDbType.BigInt).Value = OperationId;
           _cmd.Parameters.Add("@pGameIdValue", SqlDbType.BigInt).Value = GameId;
 
