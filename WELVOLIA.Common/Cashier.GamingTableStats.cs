@@ -164,9 +164,15 @@ namespace WELVOLIA.Common
 
                         foreach (TYPE_CASHIER_SESSION_GT_STATS _others_currency in _gt_stats_others_currencies)
                         {
-                            // Other currencies are only folded in when the target currency already
-                            // has a row in gt_stats. If it has none, those amounts are dropped and
-                            // not added anywhere.
+                            // An enabled target currency with no plays of its own gets a row at
+                            // zero, so the other currencies are folded into it and not dropped.
+                            if (gt_currencies_enabled.Contains(_current_currency) && !gt_stats.Exists(x => x.iso_code == _current_currency))
+                            {
+                                gt_stats.Add(new TYPE_CASHIER_SESSION_GT_STATS() { iso_code = _current_currency });
+                            }
+
+                            // Other currencies are only folded in when the target currency has a
+                            // row in gt_stats.
                             if (gt_stats.Exists(x => x.iso_code == _current_currency))
                             {
                                 WELVOLIA.CommonA.CurrencyExchange _exchange;
