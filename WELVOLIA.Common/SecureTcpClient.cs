@@ -39,6 +39,7 @@ namespace WELVOLIA.Common
     internal long m_session_id = 0;
     internal TerminalTypes m_terminal_type = TerminalTypes.UNKNOWN;
     private StringBuilder m_str_builder = new StringBuilder();
+    internal Decoder m_decoder = null;
     private int m_diff_datetime_milliseconds;
     /// <summary>
     /// A synchronized queue, because the read callback enqueues while the server's XML thread

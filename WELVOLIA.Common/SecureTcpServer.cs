@@ -309,10 +309,17 @@ namespace WELVOLIA.Common
       Int32 _pos;
       Int32 _pos2;
       Int32 _len;
+      Char[] _chars;
 
-      // Each read is decoded on its own, so a multi-byte character split across two reads decodes
-      // wrongly.
-      _str = SecureTcpClient.AppendString(m_xml_encoding.GetString(Data, 0, DataLength));
+      // The client's decoder keeps the first bytes of a character split across two reads until the
+      // next read brings the rest.
+      if (SecureTcpClient.m_decoder == null)
+      {
+        SecureTcpClient.m_decoder = m_xml_encoding.GetDecoder();
+      }
+      _chars = new Char[SecureTcpClient.m_decoder.GetCharCount(Data, 0, DataLength)];
+      SecureTcpClient.m_decoder.GetChars(Data, 0, DataLength, _chars, 0);
+      _str = SecureTcpClient.AppendString(new String(_chars));
 
       try
       {

@@ -50,6 +50,7 @@ namespace WELVOLIA.Common
     internal TerminalTypes m_terminal_type;
     private Object m_lock = new Object();
     StringBuilder m_str_builder = new StringBuilder();
+    internal Decoder m_decoder;
     Int32 m_diff_datetime_milliseconds;
 
     public long UniqueID { get { return this.m_id; } }
@@ -641,8 +642,16 @@ namespace WELVOLIA.Common
     protected void XmlProcess(SecureTcpClient SecureTcpClient, Int32 DataLength, byte[] Data)
     {
       String _xml;
+      Char[] _chars;
 
-      _xml = SecureTcpClient.AppendString(m_xml_encoding.GetString(Data, 0, DataLength));
+      // The client's decoder keeps the first bytes of a character split across two reads.
+      if (SecureTcpClient.m_decoder == null)
+      {
+        SecureTcpClient.m_decoder = m_xml_encoding.GetDecoder();
+      }
+      _chars = new Char[SecureTcpClient.m_decoder.GetCharCount(Data, 0, DataLength)];
+      SecureTcpClient.m_decoder.GetChars(Data, 0, DataLength, _chars, 0);
+      _xml = SecureTcpClient.AppendString(new String(_chars));
 
       try
       {

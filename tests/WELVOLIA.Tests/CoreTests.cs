@@ -423,6 +423,38 @@ namespace WELVOLIA.Tests
       }
     }
 
+    // A character whose bytes come in two packets is read whole.
+    [Fact]
+    public void SecureTcpServerReadsACharacterSplitAcrossTwoPackets()
+    {
+      EchoServer _server = new EchoServer();
+      _server.Start();
+      using (System.Net.Sockets.TcpClient _client = new System.Net.Sockets.TcpClient())
+      {
+        _client.Connect(System.Net.IPAddress.Loopback, _server.LocalEndpoint.Port);
+        for (Int32 _i = 0; _i < 150 && _server.Clients.Count == 0; _i++)
+        {
+          Thread.Sleep(100);
+        }
+        SecureTcpClient _accepted = (SecureTcpClient)_server.Clients[0];
+        Byte[] _out = Encoding.UTF8.GetBytes("<WCP>\u00e9</WCP>");
+        // "<WCP>" and the first of the two bytes of the accented letter; once they are read, the rest.
+        _client.GetStream().Write(_out, 0, 6);
+        for (Int32 _i = 0; _i < 150 && _accepted.StringBuffer.Length == 0; _i++)
+        {
+          Thread.Sleep(100);
+        }
+        _client.GetStream().Write(_out, 6, _out.Length - 6);
+
+        Assert.True(_server.Received.WaitOne(15000));
+        lock (_server.Messages)
+        {
+          Assert.Equal(new[] { "<WCP>\u00e9</WCP>" }, _server.Messages.ToArray());
+        }
+      }
+      _server.Stop();
+    }
+
     [Fact]
     public void HolderRfcIsCheckedAgainstTheNamesAndTheBirthDate()
     {
