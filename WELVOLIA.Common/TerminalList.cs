@@ -819,7 +819,7 @@ namespace WELVOLIA.Common
 
         if (GetElementsList(GROUP_ELEMENT_TYPE.ZONE).Rows.Count > 0)
         {
-          _sql_where.AppendLine(String.Format("  AR.AR_AREA_ID IN ({0})  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.ZONE)));
+          _sql_where.AppendLine(String.Format("  AR.AR_SMOKING IN ({0})  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.ZONE)));
         }
 
         if (GetElementsList(GROUP_ELEMENT_TYPE.GROUP).Rows.Count > 0)

@@ -99,7 +99,7 @@ namespace WELVOLIA.Common
       AddIn(_parts, "TE.TE_PROV_ID", List.GetElementsList(GROUP_ELEMENT_TYPE.PROV));
       AddIn(_parts, "TE.TE_BANK_ID", List.GetElementsList(GROUP_ELEMENT_TYPE.BANK));
       AddIn(_parts, "BK.BK_AREA_ID", List.GetElementsList(GROUP_ELEMENT_TYPE.AREA));
-      AddIn(_parts, "AR.AR_AREA_ID", List.GetElementsList(GROUP_ELEMENT_TYPE.ZONE));
+      AddIn(_parts, "AR.AR_SMOKING", List.GetElementsList(GROUP_ELEMENT_TYPE.ZONE));
       AddIn(_parts, "TE.TE_TERMINAL_ID", List.GetElementsList(GROUP_ELEMENT_TYPE.TERM));
       AddIn(_parts, "TG.TG_ELEMENT_ID", List.GetElementsList(GROUP_ELEMENT_TYPE.GROUP));
 

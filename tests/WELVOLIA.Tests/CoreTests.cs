@@ -763,6 +763,19 @@ namespace WELVOLIA.Tests
       Assert.Equal("EGM-2", _result.Rows[2]["TLC_BASE_NAME"]);
     }
 
+    // A terminal list's zones (smoking or not) are matched on the smoking flag of the terminal's area.
+    [Fact]
+    public void TerminalListZoneIsMatchedOnTheAreaSmokingFlag()
+    {
+      // The list reads whether venues are on, a general param: no database here.
+      GeneralParam.SetDataAvaiable();
+      TerminalList _list = new TerminalList();
+      _list.ListType = TerminalList.TerminalListType.Listed;
+      _list.AddElement("Smoking", 1, 0, 0, GROUP_ELEMENT_TYPE.ZONE);
+
+      Assert.Equal("(AR.AR_SMOKING IN (1))", GroupsService.ListCondition(_list));
+    }
+
     // The REST client: a PUT sends a valid JSON object (no trailing comma, quotes escaped), and a
     // compact one-line answer gives its Success and Value.
     [Fact]
