@@ -800,36 +800,36 @@ namespace WELVOLIA.Common
         _sql_from.AppendLine("    INNER JOIN   AREAS AS AR ON AR.AR_AREA_ID = BK.BK_AREA_ID                      ");
         _sql_from.AppendLine("  WHERE 1=1                                                                        ");
 
-        // Each non-empty list adds an IN filter. The filters are appended one after another with
-        // no AND or OR between them.
+        // Each non-empty list adds an IN filter, joined by OR: a terminal under any listed element
+        // matches. GenerateElementsIn closes the parenthesis of the IN.
         if (GetElementsList(GROUP_ELEMENT_TYPE.PROVIDER).Rows.Count > 0)
         {
-          _sql_where.AppendLine(String.Format("  TE.TE_PROV_ID IN ({0})  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.PROVIDER)));
+          _sql_where.AppendLine(String.Format("  OR TE.TE_PROV_ID IN ({0}  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.PROVIDER)));
         }
 
         if (GetElementsList(GROUP_ELEMENT_TYPE.BANK).Rows.Count > 0)
         {
-          _sql_where.AppendLine(String.Format("  TE.TE_BANK_ID IN ({0})  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.BANK)));
+          _sql_where.AppendLine(String.Format("  OR TE.TE_BANK_ID IN ({0}  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.BANK)));
         }
 
         if (GetElementsList(GROUP_ELEMENT_TYPE.AREA).Rows.Count > 0)
         {
-          _sql_where.AppendLine(String.Format("  BK.BK_AREA_ID IN ({0})  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.AREA)));
+          _sql_where.AppendLine(String.Format("  OR BK.BK_AREA_ID IN ({0}  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.AREA)));
         }
 
         if (GetElementsList(GROUP_ELEMENT_TYPE.ZONE).Rows.Count > 0)
         {
-          _sql_where.AppendLine(String.Format("  AR.AR_SMOKING IN ({0})  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.ZONE)));
+          _sql_where.AppendLine(String.Format("  OR AR.AR_SMOKING IN ({0}  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.ZONE)));
         }
 
         if (GetElementsList(GROUP_ELEMENT_TYPE.GROUP).Rows.Count > 0)
         {
-          _sql_where.AppendLine(String.Format("  TG.TG_ELEMENT_ID IN ({0})  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.GROUP)));
+          _sql_where.AppendLine(String.Format("  OR TG.TG_ELEMENT_ID IN ({0}  ", GenerateElementsIn(GROUP_ELEMENT_TYPE.GROUP)));
         }
 
         if (!String.IsNullOrEmpty(_sql_where.ToString()))
         {
-          _sql_from.AppendLine(String.Format("({0})", _sql_where.ToString()));
+          _sql_from.AppendLine(String.Format("  AND (1 = 0 {0})", _sql_where.ToString()));
         }
 
         // Besides the list filters, only terminals of type 1 that have no server id and are not
