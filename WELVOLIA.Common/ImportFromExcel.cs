@@ -132,7 +132,7 @@ namespace WELVOLIA.Common
     /// </summary>
     /// <param name="FileName">File name</param>
     /// <param name="Type">Type of list</param>
-    public Boolean Import(String FileName = @"c:\Blacklist_Import.xlsx", int? Type = null, String _file_type = "")
+    public Boolean Import(String FileName = @"c:\Blacklist_Import.xlsx", int? Type = null, String _file_type = "Excel")
     {
       if (FileName == null || !File.Exists(FileName))
       {

@@ -79,9 +79,9 @@ namespace WELVOLIA.Common
 
     /// <summary>
     /// Reads only the first worksheet. _file_type must be an ENUM_BLACKLIST_ORIGIN member name,
-    /// because Enum.Parse below throws on any other text, including the empty default.
+    /// because Enum.Parse below throws on any other text; the default is the spreadsheet layout.
     /// </summary>
-    public void Import(String FileName = "c:\\Blacklist_Import.xlsx", int? Type = null, String _file_type = "")
+    public void Import(String FileName = "c:\\Blacklist_Import.xlsx", int? Type = null, String _file_type = "Excel")
     {
       IWorkbook _book;
       IWorksheet _sheet;

@@ -237,6 +237,33 @@ namespace WELVOLIA.Tests
       Assert.True(File.Exists(_log));
     }
 
+    // Blacklist import with the default file type: the sheet is read with the spreadsheet layout (headers on
+    // its first row) and its rows are counted before they are written (no database here to write them in).
+    [Fact]
+    public void BlacklistImport_WithTheDefaultFileTypeReadsTheSpreadsheetLayout()
+    {
+      String _path = NewFile("blacklist.xlsx");
+      SpreadsheetGear.IWorkbook _book = SpreadsheetGear.Factory.GetWorkbook();
+      _book.Worksheets[0].Cells["A1"].Value = "NOMBRE";
+      _book.Worksheets[0].Cells["A2"].Value = "ANNA";
+      _book.SaveAs(_path, SpreadsheetGear.FileFormat.OpenXMLWorkbook);
+      _book.Close();
+      SetGeneralParams(new Dictionary<String, String>());
+      WELVOLIA.Common.Entrances.BlacklistImport _import = new WELVOLIA.Common.Entrances.BlacklistImport(null);
+      Int32 _rows = -1;
+      _import.OnRowUpdated += (Object Sender, ImportEventArgs E) => { _rows = E.RowCount; };
+
+      try
+      {
+        _import.Import(_path);
+      }
+      catch (NullReferenceException)
+      {
+        // The transaction the rows are written in: none without a database.
+      }
+      Assert.Equal(1, _rows);
+    }
+
     [Fact]
     public void CoinInReport_BuildsTheMailHtmlFromTheSiteStatistics()
     {
