@@ -262,9 +262,8 @@ namespace WELVOLIA.Common
       }
 
 
-      // The raw bytes are reinterpreted as UTF-16 text. The result is a binary payload and not
-      // readable text.
-      return System.Text.Encoding.Unicode.GetString(this.imageToByteArray());
+      // The raw bytes as Base64 text, which Convert.FromBase64String turns back into the same bytes.
+      return Convert.ToBase64String(this.imageToByteArray());
     }
 
     /// <summary>

@@ -202,9 +202,8 @@ namespace WELVOLIA.Common
         return "";
       }
 
-      // Reinterprets the raw image bytes as UTF-16 text. An odd byte count or invalid pairs do not
-      // round-trip.
-      return Encoding.Unicode.GetString(imageToByteArray());
+      // The raw image bytes as Base64 text, which Convert.FromBase64String turns back into the same bytes.
+      return Convert.ToBase64String(imageToByteArray());
     }
 
     /// <summary>

@@ -170,6 +170,24 @@ namespace WELVOLIA.Tests
       Assert.Single(_book.GetAllPictures());
     }
 
+    // An image given as a string turns back into the same bytes.
+    [Fact]
+    public void BralaviaImage_StringTurnsBackIntoTheImageBytes()
+    {
+      Byte[] _png;
+      using (Bitmap _bmp = new Bitmap(7, 5))
+      using (MemoryStream _ms = new MemoryStream())
+      {
+        _bmp.SetPixel(3, 2, Color.Red);
+        _bmp.Save(_ms, System.Drawing.Imaging.ImageFormat.Png);
+        _png = _ms.ToArray();
+      }
+      SetGeneralParams(new Dictionary<String, String>());
+      BralaviaImage _image = new BralaviaImage(Image.FromStream(new MemoryStream(_png)));
+
+      Assert.Equal(_image.imageToByteArray(), Convert.FromBase64String(_image.ImageToString()));
+    }
+
     // A generic report (GenericReport): its sheets rendered by ToolPDF into one PDF, a header row with
     // the texts of its columns, the numbers formatted by column type, and the header's parameter
     // variables replaced from the report's filter parameters (ReportToolGetDataService.IsCreatePDF hands
