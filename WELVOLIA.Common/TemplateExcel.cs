@@ -76,8 +76,8 @@ namespace WELVOLIA.Common
         }
 
         Template.ImageInfo _pictureinfo;
-        // Images are added in NumPage order. Any action other than ADD stops the fill and returns
-        // false.
+        // Images are added in NumPage order, each one (SetImage's or SetScaleImage's) fitted to its
+        // rectangle. Any other action stops the fill and returns false.
         foreach (DataRow _dr in m_images.Select("", "NumPage"))
         {
           _pictureinfo = (Template.ImageInfo)_dr["Image"];
@@ -85,6 +85,7 @@ namespace WELVOLIA.Common
           switch (_pictureinfo.ActionImg)
           {
             case Template.ACTION_IMG.ADD:
+            case Template.ACTION_IMG.SCALE_TO_FIT:
               m_worksheet.Shapes.AddPicture(_pictureinfo.BytesImg,
                                          _pictureinfo.Rect.X,
                                          _pictureinfo.Rect.Y,

@@ -170,6 +170,28 @@ namespace WELVOLIA.Tests
       Assert.Single(_book.GetAllPictures());
     }
 
+    // An image set to scale to fit its rectangle is added too.
+    [Fact]
+    public void TemplateExcel_AddsAnImageSetToScaleToFit()
+    {
+      TemplateExcel _template = new TemplateExcel(WriteExcelTemplate());
+      _template.m_template_ext = ".xlsx";
+      Byte[] _png;
+      using (Bitmap _bmp = new Bitmap(8, 8))
+      using (MemoryStream _ms = new MemoryStream())
+      {
+        _bmp.Save(_ms, System.Drawing.Imaging.ImageFormat.Png);
+        _png = _ms.ToArray();
+      }
+
+      _template.SetScaleImage(_png, new RectangleF(10, 20, 40, 40));
+      Stream _result = _template.GetStream();
+
+      Assert.NotNull(_result);
+      _result.Position = 0;
+      Assert.Single(new NPOI.XSSF.UserModel.XSSFWorkbook(_result).GetAllPictures());
+    }
+
     // An image given as a string turns back into the same bytes.
     [Fact]
     public void BralaviaImage_StringTurnsBackIntoTheImageBytes()
