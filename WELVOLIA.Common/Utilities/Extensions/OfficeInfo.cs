@@ -56,7 +56,11 @@ namespace WELVOLIA.Common.Utilities.Extensions
           case "15.0":
             versionName = "2013";
             break;
-          // Any version not listed, including "13.0" and newer ones such as "16.0", falls here.
+          // 2016 and every release since report "16.0".
+          case "16.0":
+            versionName = "2016";
+            break;
+          // Any version not listed, such as "13.0", falls here.
           default:
           versionName = "Too Old!";
             break;

@@ -51,6 +51,9 @@ namespace WELVOLIA.Common.Utilities.Extensions
           case "15.0":
             officeName = "2013";
             break;
+          case "16.0":
+            officeName = "2016";
+            break;
           default:
             officeName = "Too Old!";
             break;
